@@ -1,0 +1,47 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using Braveren.NGStudio.BraverenServicesWrapper;
+using Braveren.NGStudio.BaseTools;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
+using Braveren.NGStudio.EditUIServices;
+using Braveren.NGStudio.EditUIServices.EventArguments;
+using Braveren.NGStudio.MediaBrowser;
+using Braveren.NGStudio.NetSrvCommLib;
+using Braveren.NGStudio.NgsIPC;
+using Braveren.NGStudio.Platform;
+using Braveren.NGStudio.WPFTools;
+using Braveren.WPFLayoutToolkit;
+
+namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
+{
+	public partial class FishEyeEditControl : System.Windows.Controls.UserControl
+	{
+		public FishEyeEditControl()
+		{
+			// Loads the XAML. Until it runs, the named fields and resources are not set.
+			this.InitializeComponent();
+		}
+
+		/// <summary>
+		/// Looked up by name at each call. Returns null when no element of that name exists in this
+		/// control's namescope.
+		/// </summary>
+		public UIElement SettingsPanel { get { return FindName("SettingsPanel") as UIElement; } }
+		/// <summary>
+		/// The same Grid instance comes back on every call, and a WPF element can have only one
+		/// parent. It must be detached before it is added elsewhere. Returns null if the resource
+		/// is not a Grid.
+		/// </summary>
+		public Grid InlayGrid { get { return Resources["InlayGrid"] as Grid; } }
+
+		void OnSliderDragStarted(object sender, DragStartedEventArgs e)
+		{
+		}
+		void OnSliderDragCompleted(object sender, DragCompletedEventArgs e)
+		{
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
+{
+    /// <summary>
+    /// None is zero; the four corners run clockwise from top left, then the rotate handle.
+    /// </summary>
+    public enum GraphHandleNumber : int
+    {
+        None,
+        Graph_TopLeft,
+        Graph_TopRight,
+        Graph_BottomRight,
+        Graph_BottomLeft,
+        Graph_Rotate
+    }
+}
