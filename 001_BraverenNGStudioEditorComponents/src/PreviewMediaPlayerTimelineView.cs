@@ -65,7 +65,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
       // be a PreviewMediaPlayerModel here or the cast yields null and this throws.
       if(_transportviewHint != null) {
         var transportModel = ( this.Model as PreviewMediaPlayerModel ).M_Transport;
-        var view = ModelViewManager.GetView(transportModel, new MvViewHint(MvExpertLevel.MvIntermediate, _transportviewHint));
+        var view = ModelViewManager.GetView(transportModel, new MvViewHint(MvExpertLevel.Intermediate, _transportviewHint));
         if(view != null) {
           AddNestedView(view);
 

@@ -79,7 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 			IModel mdl = pmp_mdl.M_Transport;
 			// If no view matches this hint, the slider area stays empty. ButtonsHolder is not
 			// filled here.
-			IView v = ModelViewManager.GetView(mdl, new MvViewHint(MvExpertLevel.Medium, "Preview"));
+			IView v = ModelViewManager.GetView(mdl, new MvViewHint(MvExpertLevel.Intermediate, "Preview"));
 			if (v != null)
 			{
 				AddNestedView(v);

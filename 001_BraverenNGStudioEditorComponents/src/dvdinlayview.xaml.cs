@@ -73,7 +73,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             if (_userControl != null)
             {
                 IModel model = Model;
-                IView subview = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Basic, "TransportControls"));
+                IView subview = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Novice, "TransportControls"));
                 if (subview is ITransportView)
                 {
                     ITransportView transportView = subview as ITransportView;

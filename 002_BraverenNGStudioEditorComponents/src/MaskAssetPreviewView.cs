@@ -36,7 +36,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Each optional part is added only when a view is registered for its hint; a missing
             // one leaves its property null.
-            IView inlayView = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.DesignerComplex, "Inlay"));
+            IView inlayView = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Expert, "Inlay"));
             if (inlayView != null)
             {
                 // Casts the model straight to IPreviewMediaPlayerModel, so a model without that
@@ -46,7 +46,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 ((IPreviewMediaPlayerModel)GenericPreviewModel).EnableWavePreviewScrubZoom = false;
             }
 
-            IView transportRulerView = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.DesignerComplex, "Timeline"));
+            IView transportRulerView = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Expert, "Timeline"));
             if (transportRulerView != null)
             {
                 base.AddNestedView(transportRulerView);
@@ -54,7 +54,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             }
 
-            IView transportView = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.DesignerComplex, "GenericTransportView"));
+            IView transportView = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Expert, "GenericTransportView"));
             if (transportView != null)
             {
                 // ToolView is OR-ed into the nested transport views before the transport view is

@@ -10,6 +10,7 @@ using System.Text;
 using System.Windows.Input;
 using System.ComponentModel;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;

@@ -24,7 +24,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     using Braveren.NGStudio.JohanssonTools.Waveforms;
     using Braveren.NGStudio.LocalizeResources;
 
-    public partial class MaskEditorModel : Braveren.NGStudio.JohanssonTools.EditorModel, IMediaEditorKeyframeContentModel
+    public partial class MaskEditorModel : EditorModel, IMediaEditorKeyframeContentModel
     {
         private ISource _source;
         private uint _trackIndex;

@@ -80,7 +80,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         else if (m == MaskModel.SourcePreviewModel)
         {
-          IView v = ModelViewManager.GetView(MaskModel.SourcePreviewModel, new MvViewHint(MvExpertLevel.Last, "MaskSourcePreviewView"));
+          IView v = ModelViewManager.GetView(MaskModel.SourcePreviewModel, new MvViewHint(MvExpertLevel.Default, "MaskSourcePreviewView"));
           if (v != null)
           {
             AddNestedView(v);
@@ -89,7 +89,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         else if (m == MaskModel.MaskObjectSourcePreviewModel)
         {
-          IView v = ModelViewManager.GetView(MaskModel.MaskObjectSourcePreviewModel, new MvViewHint(MvExpertLevel.Last, "MaskSourcePreviewView"));
+          IView v = ModelViewManager.GetView(MaskModel.MaskObjectSourcePreviewModel, new MvViewHint(MvExpertLevel.Default, "MaskSourcePreviewView"));
           if (v != null)
           {
             AddNestedView(v);

@@ -47,7 +47,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                      base.CreateChildViews();
                      // Both child views are optional; when the model offers no inlay or slider
                      // view, the panel simply goes without that part.
-                     IView view = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Advanced, "Inlay"));
+                     IView view = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Expert, "Inlay"));
                      if (view != null)
                      {
                            AddNestedView(view);
@@ -55,7 +55,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                            ((IPreviewMediaPlayerModel)GenericPreviewModel).EnableWavePreviewScrubZoom = false;
                      }
                      
-                     IView view1 = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Advanced, "Slider")); 
+                     IView view1 = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Expert, "Slider")); 
                      if (view1 != null )
                      {
                            AddNestedView(view1);

@@ -90,7 +90,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             // The child view is only attached when the manager returns an ITransportView;
             // otherwise TransportView stays unset.
-            ITransportView transportView = ModelViewManager.GetView(tlTransportModel, new MvViewHint(MvExpertLevel.ContentPartner,"TransportControls")) as ITransportView;
+            ITransportView transportView = ModelViewManager.GetView(tlTransportModel, new MvViewHint(MvExpertLevel.Expert,"TransportControls")) as ITransportView;
             
             if (transportView != null)
             {

@@ -53,7 +53,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The library view is requested with a "compact" hint. The view it returns must
             // implement IRichLibraryView and IFloatView, because the casts below are used without
             // null checks.
-            IView viewLib = ModelViewManager.GetView(model.BrowserModel, new MvViewHint(MvExpertLevel.Compact, "compact"));
+            IView viewLib = ModelViewManager.GetView(model.BrowserModel, new MvViewHint(MvExpertLevel.Default, "compact"));
             _libView = viewLib as IRichLibraryView;
             // Each pane is initialized before its UIElement is placed into a content slot and
             // registered as a nested view.
@@ -66,7 +66,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             //
             // Setup the Media Editor view
             //
-            IView viewMediaEditor = ModelViewManager.GetView(model.MediaEditorModel, new MvViewHint(MvExpertLevel.Compact));
+            IView viewMediaEditor = ModelViewManager.GetView(model.MediaEditorModel, new MvViewHint(MvExpertLevel.Default));
             _timelineMediaEditorView = viewMediaEditor;
             viewMediaEditor.Initialize(new MVCInfo());
             userControl.editorContent.Content = viewMediaEditor.UIElement;
@@ -77,7 +77,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             //
             // Setup the Mask Editor view
             //
-            IView viewMaskEditor = ModelViewManager.GetView(model.MaskEditorModel, new MvViewHint(MvExpertLevel.Compact));
+            IView viewMaskEditor = ModelViewManager.GetView(model.MaskEditorModel, new MvViewHint(MvExpertLevel.Default));
             _maskEditorView = viewMaskEditor;
             viewMaskEditor.Initialize(new MVCInfo());
             userControl.maskContent.Content = viewMaskEditor.UIElement;

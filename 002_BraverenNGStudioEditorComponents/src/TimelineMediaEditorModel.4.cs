@@ -26,7 +26,7 @@ using Braveren.NGStudio.JohanssonTools.AssetDb;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
-    public partial class TimelineMediaEditorModel : Braveren.NGStudio.JohanssonTools.EditorModel, IMediaEditorKeyframeContentModel  
+    public partial class TimelineMediaEditorModel : EditorModel, IMediaEditorKeyframeContentModel  
     {
         #region Constructor
         public TimelineMediaEditorModel()
@@ -301,7 +301,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set { _SequenceEditMode = value; }
         }
 
-        private double _clipPhysDuration;
         public double ClipPhysDuration
         {
             get { return _clipPhysDuration; }
@@ -421,7 +420,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _panoramaVisible;
         public bool PanoramaVisible
         {
             get
@@ -446,7 +444,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _panAndZoomVisible;
         public bool PanAndZoomVisible
         {
             get
@@ -463,7 +460,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isCorrectionsVis = false;
         public bool IsCorrectionsVis
         {
             get { return _isCorrectionsVis; }
@@ -477,7 +473,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        bool _isPropertyVis;
         public bool IsPropertyVis
         {
             get
@@ -494,7 +489,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isChannelMixerVis;
         public bool IsChannelMixerVis
         {
             get { return _isChannelMixerVis && EffectCategories == SourceCategories.Audio; }
@@ -522,7 +516,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _IsTransitionVis;
         public bool IsTransitionVis
         {
             get { return _IsTransitionVis; }
@@ -536,7 +529,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        bool _isColorVis;
         public bool IsColorVis
         {
             get
@@ -566,7 +558,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _videoVisible;
         public bool VideoVisible
         {
             get { return _videoVisible; }
@@ -580,7 +571,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _audioVisible;
         public bool AudioVisible
         {
             get { return _audioVisible; }
@@ -596,7 +586,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
      
 
-        private bool _isEditClip;
         public bool IsEditClip
         {
             get { return _isEditClip; }
@@ -610,7 +599,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isEditTransIn;
         public bool IsEditTransIn
         {
             get { return _isEditTransIn; }

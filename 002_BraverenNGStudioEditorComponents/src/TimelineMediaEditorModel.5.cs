@@ -150,7 +150,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 OnPropertyChanged("ShowEffectLibrary");
             }
         }
-        private bool _SimulatingAddEffect = false;
 
         void AddEffectImpl(IDbObject dbo, bool bCommit)
         {

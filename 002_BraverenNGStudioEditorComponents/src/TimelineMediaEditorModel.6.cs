@@ -14,6 +14,7 @@ using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents.EnhanceEffects;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.AppFramework;
 
 using BraverenUtil = Braveren.NGStudio.EditorComponents.Util.Util;

@@ -73,7 +73,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isVectorColorCanvas;
         /// <summary>
         /// Gets a value indicating whether is vector color canvas.
         /// </summary>
@@ -223,7 +222,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private ICommand _colorCommand;
         public ICommand ColorCommand { get { return _colorCommand; } }
 
         private void ExecuteColor(object parameter)

@@ -15,8 +15,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
     public partial class TimelineMediaEditorModel : EditorModel, IMediaEditorKeyframeContentModel
     {
-        private bool _isPanoramaCountDownOn = false;
-
         public bool IsShowFishEyeCaptrueButton
         {
             get
@@ -150,7 +148,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             OnPropertyChanged("IsEquirectangularToSphericalPanoramaButtonEnable");
         }
 
-        private bool _isInsertAs360ButtonEnable = true;
         public bool IsInsertAs360ButtonEnable
         {
             get
@@ -168,7 +165,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _is360ToStandardButtonEnable = true;
         public bool Is360ToStandardButtonEnable
         {
             get
@@ -201,7 +197,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isSingleFisheyeToStandardButtonEnable = true;
         public bool IsSingleFisheyeToStandardButtonEnable
         {
             get
@@ -229,7 +224,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isDoubleFisheyeToStandardButtonEnable = true;
         public bool IsDoubleFisheyeToStandardButtonEnable
         {
             get
@@ -257,7 +251,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isSingleFisheyeToEquirectangularButtonEnable = true;
         public bool IsSingleFisheyeToEquirectangularButtonEnable
         {
             get
@@ -285,7 +278,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isDoubleFisheyeToEquirectangularButtonEnable = true;
         public bool IsDoubleFisheyeToEquirectangularButtonEnable
         {
             get
@@ -313,7 +305,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private bool _isEquirectangularToSphericalPanoramaButtonEnable = true;
         public bool IsEquirectangularToSphericalPanoramaButtonEnable
         {
             get
@@ -331,7 +322,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private ICommand _panoramaCommand;
         public ICommand PanoramaCommand { get { return _panoramaCommand; } }
 
         private void ExecutePanorama(object parameter)

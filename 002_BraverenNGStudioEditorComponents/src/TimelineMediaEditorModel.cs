@@ -38,41 +38,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private CorrectionsType _curEditCorrections = CorrectionsType.None;
         private ModelCommand _correctionCommand;
 
-        private bool _IsShowCapture = false;
-
-        private int _selectedPanoramaIdx;
-        private PanoramaType _curPanorama;
-        private bool _isPresetVisible = false;
-
         private ModelCommand _panoramaCommand;
 
         private uint _equirectangularToSphericalPanoramaBeginDocumentVersion;
 
         #region ColorGrading member
-        private bool _isShowColorGradingPreview;
-
-        private VectorColorToolType _toolSelector;
         public event ShowVectorColorCanvasEventHandler ShowVectorColorCanvasEvent;
 
 
         private bool _isVectorColorCanvas = false;
 
-        public delegate void RefreshVectorColorHandler(bool bValue);
         public event RefreshVectorColorHandler RefreshVectorColorEvent;
 
-        public delegate void InitVectorColorHandler(bool bIsClear);
         public event InitVectorColorHandler InitVectorColorEvent;
 
-        public delegate void ExitDrawingModeHandler();
         public event ExitDrawingModeHandler ExitDrawingModeEvent;
 
-        private bool _isDrawing;
-        private bool _hasArea;
-
-        private int _curImageWidth;
-        private int _curImageHeight;
-
-        private ColorType _curEditColor = ColorType.None;
         private ModelCommand _colorCommand;
 
         private BitmapSource oldBmpResult;
@@ -109,14 +90,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private ICommandRegistry _cmdRegistry;
         private CurEditEffectType _curEditEffect = CurEditEffectType.None;
 
-        private IPixieHelper _isFeatureEnabled;
-
         private bool _panoramaVisible = true;
         private bool _panAndZoomVisible = true;
         private bool _isCorrectionsVis = true;
         private bool _isPropertyVis = false;
         private bool _isChannelMixerVis = false;
-        private bool _IsEffectVis;
         private bool _IsTransitionVis = false;
         private bool _isColorVis = false;
 
@@ -128,21 +106,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private bool _isEditTransIn = false;
 
-        private bool _isSelectedEditorTab;
-
-        private bool _isEditorTabFloat;
-
         private double _clipPhysDuration = 0.0;
-        private string _CurretEffectName;
-        private string _CurretEffectDescription;
 
         public ArrayList FxTransitionsList = null;
         public ArrayList FxTransitionsAddon = null;
         public ArrayList FxCategoriesList = null;
         public ArrayList FxCategoriesAddon = null;
         public ArrayList FxCategoriesMyEffectCompositions = null;
-
-        FxCategoriesCollection _Categories;
 
         private ModelCommand _seekCmd;
         private ModelCommand _markSeekCmd;

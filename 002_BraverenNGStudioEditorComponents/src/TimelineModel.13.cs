@@ -254,24 +254,6 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
     #endregion
 
     #region Insert Mode
-    public bool IsInsertMode
-    {
-        get
-        {
-            return _isInsertMode;
-        }
-
-        set
-        {
-            if (_isInsertMode != value)
-            {
-                _isInsertMode = value;
-                OnPropertyChanged("IsInsertMode");
-                // IsTransitionInsertMode depends on this value, so both are notified.
-                OnPropertyChanged("IsTransitionInsertMode");
-            }
-        }
-    }
     public bool IsTransitionInsertMode
     {
         get
@@ -367,23 +349,6 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
         get
         {
             return !BraverenStudio.IsMultiCameraView;
-        }
-    }
-
-    // Used by the Trim Bin to manage the state of the check box edit
-    public bool IsMarkInOutEdit
-    {
-        get
-        {
-            return _isMarkInOutEdit;
-        }
-        set
-        {
-            if(_isMarkInOutEdit != value)
-            {
-                _isMarkInOutEdit = value;
-                OnPropertyChanged("IsMarkInOutEdit");
-            }
         }
     }
     #endregion

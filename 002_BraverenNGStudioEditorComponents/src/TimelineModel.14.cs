@@ -104,19 +104,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        public bool IsAudioDuckingMode
-        {
-            get { return _isAudioDuckingMode; }
-            set
-            {
-                if (_isAudioDuckingMode != value)
-                {
-                    _isAudioDuckingMode = value;
-                    OnPropertyChanged("IsAudioDuckingMode");
-                }
-            }
-        }
-
         /// <summary>
         /// Is dynamic transition tool active?
         /// </summary>
@@ -131,25 +118,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     OnPropertyChanged("IsDynamicTransitionToolMode");
                 }
             }
-        }
-
-        public bool IsVolumeKeyFrameMode
-        {
-            get { return _isVolumeKeyFrameMode; }
-            set { _isVolumeKeyFrameMode = value; OnPropertyChanged("IsVolumeKeyFrameMode"); }
-        }
-
-        public bool IsAudioScrubbing
-        {
-            get { return _isAudioScrubbing; }
-            set { _isAudioScrubbing = value; OnPropertyChanged("IsAudioScrubbing"); }
-
-        }
-
-        ICommand _audioScrubbingToggleCommand;
-        public ICommand AudioScrubbingToggleCommand
-        {
-            get { return _audioScrubbingToggleCommand; }
         }
 
         void ExecuteAudioScrubbingToggle(Object parameter)
@@ -193,7 +161,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
             }
         }
-        public event GetMarkInMarkOutEventHandler GetMarkInMarkOut;
         /// <summary>
         /// Without a subscriber the marks come back as a default struct.
         /// </summary>
@@ -230,8 +197,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 OnPropertyChanged("IsSurroundPanelActivated");
             }
         }
-
-        private uint _surroundPanelTrackIndex;
         public uint SurroundPanelTrackIndex
         {
             get { return _surroundPanelTrackIndex; }
@@ -241,8 +206,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 OnPropertyChanged("SurroundPanelTrackIndex");
             }
         }
-
-        private ISurroundTrackData _surroundTrackData;
         public ISurroundTrackData SurroundTrackData
         {
             get { return _surroundTrackData; }
@@ -453,19 +416,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        public bool IsAutoScrolling
-        {
-            get { return _isAutoScrolling; }
-            set
-            {
-                if (_isAutoScrolling != value)
-                {
-                    _isAutoScrolling = value;
-                    OnPropertyChanged("IsAutoScrolling");
-                }
-            }
-        }
-
         /// <summary>
         /// Returns the trim point nearest the scrubber, or the scrubber time itself when no track
         /// has a trim selection.
@@ -569,7 +519,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             string text = StringTranslator.GetString("MECNS.BasicTimelineControl.TrackMonitoringVideo");
             errorHandler.ReportModalError(Application.Current.MainWindow, "MovieEditor", text, caption);
         }
-        private IList<ID> _insertedClips;
 
         /// <summary>
         /// The pending list is cleared after processing so the same insertion is not reported
@@ -734,34 +683,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        ICommand _resetVolumeCommand;
-        public ICommand ResetVolumeCommand
-        {
-            get { return _resetVolumeCommand; }
-        }
-
         void ExecuteResetVolume(Object parameter)
         {
             // 1.0 is the reset level.
             Volume = 1.0;
         }
 
-        ICommand _setAllTracksSizeCommand;
-        public ICommand SetAllTracksSizeCommand
-        {
-            get { return _setAllTracksSizeCommand; }
-        }
-
         void ExecuteSetAllTracksSize(Object parameter)
         {
             foreach (TrackHeaderModel trackModel in TrackHeaderModels)
                 trackModel.SetTrackSizeCommand.Execute(parameter);
-        }
-
-        ICommand _insertFirstTrackCommand;
-        public ICommand InsertFirstTrackCommand
-        {
-            get { return _insertFirstTrackCommand; }
         }
 
         void ExecuteInsertFirstTrack(Object parameter)
@@ -776,26 +707,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return false;
             // Disabled when there is no sequence or the track limit has been reached.
             return Sequence.GetTrackCount() < MaxAllowedTracks;
-        }
-
-        public ObservableCollection<TrackHeaderModel> TrackHeaderModels
-        {
-            get { return _trackHeaderModels; }
-            set
-            {
-                _trackHeaderModels = value;
-                OnPropertyChanged("TrackHeaderModels");
-            }
-        }
-
-        public ObservableCollection<MaskTrackHeader> MaskTrackHeaderModels
-        {
-            get { return _maskTrackHeaderModels; }
-            set
-            {
-                _maskTrackHeaderModels = value;
-                OnPropertyChanged("MaskTrackHeaderModels");
-            }
         }
 
         /// <summary>

@@ -80,22 +80,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region public Only for IMovieEditor.xaml
 
-        public bool IsShow3DTitleButton
-        {
-            get
-            {
-                return _isShow3DTitleButton;
-            }
-            set
-            {
-                if (value != _isShow3DTitleButton)
-                {
-                    _isShow3DTitleButton = value;
-                    OnPropertyChanged("IsShow3DTitleButton");
-                }
-            }
-        }
-
         /// <summary>
         /// This dummy property is for MovieEditorStyle.xaml(there is no lint
         /// to SequenceHeadInfo Dialog. In addtion, 
@@ -113,25 +97,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set { }
         }
 
-        //--------------------------------------------------------------------
-        private ICommand _scrubCompleteCommand;
-        public ICommand ScrubCompleteCommand
-        {
-            get
-            {
-                return _scrubCompleteCommand;
-            }
-        }
-
         private void ExecuteScrubComplete(object parameter)
         {
             TimelineEditTool = TimelineEditTools.Scrub;
         }
-
-
-
-//--------------------------------------------------------------------
-        private ICommand _lockTrack;
         public ICommand LockTrackCommand
         {
             get
@@ -155,10 +124,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IsFeatureEnabled.RaiseFeaturePropertyChanged(PixieFeatureenum.PixieFeatureLockTrack.ToString());
             return IsFeatureEnabled[PixieFeatureenum.PixieFeatureLockTrack.ToString()];
         }
-
-
-//--------------------------------------------------------------------
-        private ICommand _toggleVideo;
         public ICommand ToggleVideoCommand
         {
             get
@@ -194,9 +159,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             DoEditAction(EditActions.SetTrackSourceCategories, EditActionType.PreAction,
                 new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
         }
-
-//--------------------------------------------------------------------
-        private ICommand _toggleAudio;
         public ICommand ToggleAudioCommand
         {
             get
@@ -233,29 +195,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
         }
 
-//--------------------------------------------------------------------
-        private ICommand _selectAllCommand;
-        public ICommand SelectAllCommand
-        {
-            get
-            {
-                return _selectAllCommand;
-            }
-        }
-
         private void ExecuteSelectAll(object parameter)
         {
             OnEditAction(EditActions.SelectAllClip, EditActionType.PreAction);
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _clearSelectionCommand;
-        public ICommand ClearSelectionCommand
-        {
-            get
-            {
-                return _clearSelectionCommand;
-            }
         }
 
         private void ExecuteClearSelection(object parameter)
@@ -263,29 +205,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             OnEditAction(EditActions.ClearClipSelection, EditActionType.PreAction);
         }
 
-//--------------------------------------------------------------------
-        private ICommand _sliceCommand;
-        public ICommand SliceCommand
-        {
-            get
-            {
-                return _sliceCommand;
-            }
-        }
-
         private void ExecuteSlice(object parameter)
         {
             OnEditAction(EditActions.SliceSelected, EditActionType.PreAction);
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _nudgeClipOneFrameLeftCommand;
-        public ICommand NudgeClipOneFrameLeftCommand
-        {
-            get
-            {
-                return _nudgeClipOneFrameLeftCommand;
-            }
         }
 
         private void ExecuteNudgeClipOneFrameLeft(object parameter)
@@ -293,29 +215,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             NudgeClipOneFrame(true);
         }
 
-//--------------------------------------------------------------------
-        private ICommand _nudgeClipOneFrameRightCommand;
-        public ICommand NudgeClipOneFrameRightCommand
-        {
-            get
-            {
-                return _nudgeClipOneFrameRightCommand;
-            }
-        }
-
         private void ExecuteNudgeClipOneFrameRight(object parameter)
         {
             NudgeClipOneFrame(false);
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _deleteSelectedClipsCommand;
-        public ICommand DeleteSelectedClipsCommand
-        {
-            get
-            {
-                return _deleteSelectedClipsCommand;
-            }
         }
 
         private void ExecuteDeleteSelectedClips(object parameter)
@@ -323,29 +225,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             OnEditAction(EditActions.DeleteSelectedClips, EditActionType.PreAction);
         }
 
-        //--------------------------------------------------------------------
-        private ICommand _disbandCommand;
-        public ICommand DisbandCommand
-        {
-            get
-            {
-                return _disbandCommand;
-            }
-        }
-
         private void ExecuteDisband(object parameter)
         {
             OnEditAction(EditActions.DisbandClip, EditActionType.PreAction);
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _resolutionCommand;
-        public ICommand ResolutionCommand
-        {
-            get
-            {
-                return _resolutionCommand;
-            }
         }
 
         private void ExecuteResolution(object parameter)
@@ -353,16 +235,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // This flips the mode flag only; any work the flip triggers happens in the
             // ResolutionEditMode setter.
             ResolutionEditMode = !ResolutionEditMode;
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _resetMarkInOutCommand;
-        public ICommand ResetMarkInOutCommand
-        {
-            get
-            {
-                return _resetMarkInOutCommand;
-            }
         }
 
         private void ExecuteResetMarkInOutCommand(object parameter)
@@ -384,16 +256,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             SetMarkInOutToSequence(false);
         }
 
-//--------------------------------------------------------------------
-        private ICommand _resetMarkInCommand;
-        public ICommand ResetMarkInCommand
-        {
-            get
-            {
-                return _resetMarkInCommand;
-            }
-        }
-
         private void ExecuteResetMarkInCommand(object parameter)
         {
             MarkIn = (double)0;
@@ -406,16 +268,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsMarkInOutMode = false;
 
             SetMarkInOutToSequence(false);
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _resetMarkOutCommand;
-        public ICommand ResetMarkOutCommand
-        {
-            get
-            {
-                return _resetMarkOutCommand;
-            }
         }
 
         private void ExecuteResetMarkOutCommand(object parameter)
@@ -444,16 +296,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsMarkInOutMode = false;
 
             SetMarkInOutToSequence(false);
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _setMarkInCommand;
-        public ICommand SetMarkInCommand
-        {
-            get
-            {
-                return _setMarkInCommand;
-            }
         }
 
         private void ExecuteSetMarkInCommand(object parameter)
@@ -491,16 +333,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             SetMarkInOutToSequence(false);
         }
 
-//--------------------------------------------------------------------
-        private ICommand _setMarkOutCommand;
-        public ICommand SetMarkOutCommand
-        {
-            get
-            {
-                return _setMarkOutCommand;
-            }
-        }
-
         private void ExecuteSetMarkOutCommand(object parameter)
         {
             if (!IsMarkInOutEdit)
@@ -532,16 +364,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             SetMarkInOutToSequence(false);
 
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _setMarkInByDialogCommand;
-        public ICommand SetMarkInByDialogCommand
-        {
-            get
-            {
-                return _setMarkInByDialogCommand;
-            }
         }
 
         private void ExecuteSetMarkInByDialogCommand(object parameter)
@@ -605,16 +427,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsMarkInOutMode = true;
 
                 SetMarkInOutToSequence(false);
-            }
-        }
-
-//--------------------------------------------------------------------
-        private ICommand _setMarkOutByDialogCommand;
-        public ICommand SetMarkOutByDialogCommand
-        {
-            get
-            {
-                return _setMarkOutByDialogCommand;
             }
         }
 
@@ -796,28 +608,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Toggle Marker
-        //--------------------------------------------------------------------
-        private ICommand _toggleMarkerCommand;
-        public ICommand ToggleMarkerCommand
-        {
-            get
-            {
-                return _toggleMarkerCommand;
-            }
-        }
 
         private void ExecuteToggleMarker(object parameter)
         {
             ToggleMarkers();
-        }
-        //--------------------------------------------------------------------
-        private ICommand _prevMarkerCommand;
-        public ICommand PrevMarkerCommand
-        {
-            get
-            {
-                return _prevMarkerCommand;
-            }
         }
 
         private void ExecutePrevMarker(object parameter)
@@ -825,29 +619,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			_markers.GoToPrevious();
         }
 
-        //--------------------------------------------------------------------
-        private ICommand _nextMarkerCommand;
-        public ICommand NextMarkerCommand
-        {
-            get
-            {
-                return _nextMarkerCommand;
-            }
-        }
-
         private void ExecuteNextMarker(object parameter)
         {
 			_markers.GoToNext();
-        }
-
-        //--------------------------------------------------------------------
-        private ICommand _toggleMarkerPanelCommand;
-        public ICommand ToggleMarkerPanelCommand
-        {
-            get
-            {
-                return _toggleMarkerPanelCommand;
-            }
         }
 
         private void ExecuteToggleMarkerPanel(object parameter)
@@ -886,69 +660,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IsFeatureEnabled.RaiseFeaturePropertyChanged(PixieFeatureenum.PixieFeatureVolumeKeyframeTool.ToString());
             return IsFeatureEnabled[PixieFeatureenum.PixieFeatureVolumeKeyframeTool.ToString()];
-        }
-
-        private ICommand _toggleVolumeKeyFrameModeCommand;
-        public ICommand ToggleVolumeKeyFrameModeCommand
-        {
-            get
-            {
-                return _toggleVolumeKeyFrameModeCommand;
-            }
-        }
-        //--------------------------------------------------------------------
-        private ICommand _toggleMultiCamCommand;
-        public ICommand ToggleMultiCamCommand
-        {
-            get
-            {
-                return _toggleMultiCamCommand;
-            }
-        }
-
-        private ICommand _toggleTransparencyCommand;
-        public ICommand ToggleTransparencyCommand
-        {
-            get
-            {
-                return _toggleTransparencyCommand;
-            }
-        }
-
-        private ICommand _toggleMotionTrackCommand;
-        public ICommand ToggleMotionTrackCommand
-        {
-            get
-            {
-                return _toggleMotionTrackCommand;
-            }
-        }
-
-        private ICommand _toggleMatchColorCommand;
-        public ICommand ToggleMatchColorCommand
-        {
-            get
-            {
-                return _toggleMatchColorCommand;
-            }
-        }
-
-        private ICommand _toggleEditTool;
-        public ICommand ToggleEditTool
-        {
-            get
-            {
-                return _toggleEditTool;
-            }
-        }
-
-        private ICommand _toggleParseXMLToMultiCamCommand;
-        public ICommand ToggleParseXMLToMultiCamCommand
-        {
-            get
-            {
-                return _toggleParseXMLToMultiCamCommand;
-            }
         }
 
 		public event OnMultiCamStartWindowButtonClick onMultiCamStartWindowButtonClick;
@@ -1101,9 +812,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Timeline Toggles
-
-        //--------------------------------------------------------------------
-        private ICommand _toggleAudioDuckingCommand;
         public ICommand ToggleAudioDuckingModeCommand
         {
             get
@@ -1198,9 +906,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             }
         }
-
-        //--------------------------------------------------------------------
-        private ICommand _toggleMagneticCommand;
         public ICommand ToggleMagneticModeCommand
         {
             get
@@ -1213,8 +918,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
 			IsMagneticToolMode = !IsMagneticToolMode;
         }
-        //--------------------------------------------------------------------
-        private ICommand _toggleDynamicTransitionCommand;
         public ICommand ToggleDynamicTransitionModeCommand
         {
             get
@@ -1232,16 +935,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IsFeatureEnabled.RaiseFeaturePropertyChanged(PixieFeatureenum.PixieFeatureDynamicTransitionTool.ToString());
             return IsFeatureEnabled[PixieFeatureenum.PixieFeatureDynamicTransitionTool.ToString()];
-        }
-
-        //--------------------------------------------------------------------
-        private ICommand _toggleTrackExpanderCommand;
-        public ICommand ToggleTrackExpanderCommand
-        {
-            get
-            {
-                return _toggleTrackExpanderCommand;
-            }
         }
 
         private void ExecuteToggleTrackExpander(object parameter)
@@ -1263,16 +956,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
         #region Timeline Toggles
 
-        //--------------------------------------------------------------------
-        private ICommand _fitSequencetoWindowCommand;
-        public ICommand FitSequencetoWindowCommand
-        {
-            get
-            {
-                return _fitSequencetoWindowCommand;
-            }
-        }
-
         private void ExecuteFitSequencetoWindow(object parameter)
         {
             // The scroll state is set before the view values, so listeners see a full visible,
@@ -1292,30 +975,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 VisibleTimespan = TimelineEnd;
             }
         }
-        //--------------------------------------------------------------------
-        private ICommand _showEveryFrameCommand;
-        public ICommand ShowEveryFrameCommand
-        {
-            get
-            {
-                return _showEveryFrameCommand;
-            }
-        }
         private void ExecuteShowEveryFrame(object parameter)
         {
             // The zoom factor is the reciprocal of the current span; for a visible span of 20,
             // Zoom receives 0.05.
             Zoom(1.0 / (double)VisibleTimespan);
-        }
-
-        //--------------------------------------------------------------------
-        private ICommand _toggleTrimModeCommand;
-        public ICommand ToggleTrimModeCommand
-        {
-            get
-            {
-                return _toggleTrimModeCommand;
-            }
         }
 
         private void ExecuteToggleTrimModeCommand(object parameter)

@@ -46,21 +46,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// </summary>
     public partial class TimelineModel : SequenceModel, ITimelineModel, IVolumeOperator {
 
-        public override SequenceEditMode EditMode {
-            get { 
-                return SequenceEditMode.TimelineClip; 
-            }
-        }
-
-        public double Volume { get; set; }
-
         #region select clip
-        /// <summary>
-        /// These caches are static, so every TimelineModel instance shares one selection list and
-        /// one group list.
-        /// </summary>
-        private static List<ClipInfo> _selectAllClip;
-        private static ArrayList _arrayGroup;
 
         /// <summary>
         /// Select clip

@@ -241,18 +241,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             return;
         }
-
-        public bool IsMultiCamEditWindow
-        {
-            set
-            {
-                _isMultiCamEditWindow = value;
-            }
-            get
-            {
-                return _isMultiCamEditWindow;
-            }
-        }
         /// <summary>
         /// Finds the first track, in track order, that has a clip within one frame starting at the
         /// scrubber. On failure it returns false, with clipIndex = uint.MaxValue and clipTrack =
@@ -497,18 +485,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (CommandSequence.TryLockContext(effectInterpolationCommand, 0))
             {
                 CommandSequence.ExecuteAsync(effectInterpolationCommand, null, null);
-            }
-        }
-       
-        public IEditorCanvasContentControlModel PreviewContentControlModel
-        {
-            set
-            {
-                _previewContentControlModel = value;
-            }
-            get
-            {
-                return _previewContentControlModel;
             }
         }
 

@@ -1205,19 +1205,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Insert
 
-        public double InsertScrubberTime 
-        {
-            get
-            {
-                return this._insertScrubberTime;
-            }
-            private set
-            {
-                this._insertScrubberTime = value;
-                this.RaiseChanged("InsertScrubberTime");
-            }
-        }
-
         public bool IsInsertMode
         {
             get
@@ -1236,86 +1223,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     this.RaiseChanged("IsTrimModeAllowed");
                     this.RaiseChanged("IsMarkInOutInEditMode");
                 }
-            }
-        }
-
-        public bool IsInsertAllowed
-        {
-            get
-            {
-                // Insertion is allowed only while insert mode is also on.
-                return this._isInsertMode && this._isInsertAllowed; 
-            }
-        }
-
-        public bool IsTransitionInsertMode
-        {
-            get
-            {
-                // Reads false outside insert mode, whatever the stored flag holds.
-                return this._isInsertMode && this._isTransitionInsertMode;
-            }
-            set
-            {
-                if (value != this._isTransitionInsertMode)
-                {
-                    this._isTransitionInsertMode = value;
-                    this.RaiseChanged("IsTransitionInsertMode");
-                }
-            }
-        }
-
-        public bool AltMode
-        {
-            get
-            {
-                return this._altMode;
-            }
-            set
-            {
-                this._altMode = value;
-                this.RaiseChanged("AltMode");
-                this.RaiseChanged("IsTrimModeAllowed");
-            }
-        }
-
-        public bool InsMode
-        {
-            get
-            {
-                return this._insMode;
-            }
-            set
-            {
-                this._insMode = value;
-                this.RaiseChanged("InsMode");
-                this.RaiseChanged("IsTrimModeAllowed");
-            }
-        }
-
-        public bool ControlMode
-        {
-            get
-            {
-                return this._controlMode;
-            }
-            set
-            {
-                this._controlMode = value;
-                this.RaiseChanged("ControlMode");
-            }
-        }
-
-        public bool ShiftMode
-        {
-            get
-            {
-                return this._shiftMode;
-            }
-            set
-            {
-                this._shiftMode = value;
-                this.RaiseChanged("ShiftMode");
             }
         }
 
@@ -2151,22 +2058,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private DbFileRecord _placeHolderRecord;
 
-        public bool IsMarkInOutMode
-        {
-            get
-            {
-                return this._isMarkInOutMode;
-            }
-            set
-            {
-                if (value != this._isMarkInOutMode)
-                {
-                    this._isMarkInOutMode = value;
-                    this.RaiseChanged("IsMarkInOutMode");
-                }
-            }
-        }
-
         public bool IsMarkInOutInEditMode
         {
             get
@@ -2190,22 +2081,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     this._isMarkInOutEdit = value;
                     this.RaiseChanged("IsMarkInOutEdit");
                     this.RaiseChanged("IsMarkInOutInEditMode");
-                }
-            }
-        }
-
-        public bool IsTrimModeAllowed
-        {
-            get
-            {
-                return this._isTrimModeAllowed;
-            }
-            set
-            {
-                if (value != this._isTrimModeAllowed)
-                {
-                    this._isTrimModeAllowed = value;
-                    this.RaiseChanged("IsTrimModeAllowed");
                 }
             }
         }
@@ -2240,22 +2115,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this._isLeavingTrimMode = true;
             this.IsTrimModeAllowed = false;
             this._isLeavingTrimMode = false;
-        }
-
-        public PipEditMode PipEditMode
-        {
-            get
-            {
-                return this._pipEditMode;
-            }
-            set
-            {
-                if (this._pipEditMode != value)
-                {
-                    this._pipEditMode = value;
-                    this.RaiseChanged("PipEditMode");
-                }
-            }
         }
 
         public bool IsAudioDuckingMode
@@ -2332,66 +2191,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        public double SelectionRectStartTime
-        {
-            set
-            {
-                if (value != null)
-                {
-                    this._selectionRectStartTime = value;
-                    this.RaiseChanged("SelectionRectStartTime");
-                }
-            }
-        }
-
-        public double SelectionRectEndTime
-        {
-            set
-            {
-                if (value != null)
-                {
-                    this._selectionRectEndTime = value;
-                    this.RaiseChanged("SelectionRectEndTime");
-                }
-            }
-        }
-
-        public double SelectionRectTopPercent
-        {
-            set
-            {
-                if (value != null)
-                {
-                    this._selectionRectTopPercent = value;
-                    this.RaiseChanged("SelectionRectTopPercent");
-                }
-            }
-        }
-
-        public double SelectionRectBottomPercent
-        {
-            set
-            {
-                if (value != null)
-                {
-                    this._selectionRectBottomPercent = value;
-                    this.RaiseChanged("SelectionRectBottomPercent");
-                }
-            }
-        }
-
-        public bool SelectionRectVisible
-        {
-            set
-            {
-                if (value != null)
-                {
-                    this._selectionRectVisible = value;
-                    this.RaiseChanged("SelectionRectVisible");
-                }
-            }
-        }
-
         public GetMarkInMarkOutEventHandler GetMarkInMarkOut
         {
             get
@@ -2407,111 +2206,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 
         private Dictionary<int, float[]> _peakList;
-        public Dictionary<int, float[]> PeakList
-        {
-            get
-            {
-                return this._peakList;
-            }
-            set
-            {
-                this._peakList = value;
-            }
-        }
 
         // Use this property to identify if Audio Panner is opened.
         // this variable is initialized with false when one timeline model is instantiated.
         // IsSurroundPanelActivated will trigger property changed event and allow synchronization for state of mutiple tracks Surround Audio Panner.
         private bool _isSurroundPanelActivated = false;
-        public bool IsSurroundPanelActivated
-        {
-            get
-            {
-                return this._isSurroundPanelActivated;
-            }
-            set
-            {
-                if (this._isSurroundPanelActivated != value)
-                {
-                    this._isSurroundPanelActivated = value;
-                    this.RaiseChanged("IsSurroundPanelActivated");
-                }
-            }
-        }
 
         // Use this variable to identify track index of current Surround Audio Panner at editing.
         private uint _surroundPanelTrackIndex;
-        public uint SurroundPanelTrackIndex
-        {
-            get
-            {
-                return this._surroundPanelTrackIndex;
-            }
-            set
-            {
-                this._surroundPanelTrackIndex = value;
-            }
-        }
 
         // Surround Audio data structure shared
         private Braveren.NGStudio.Api.ISurroundTrackData _surroundTrackData;
-        public Braveren.NGStudio.Api.ISurroundTrackData SurroundTrackData
-        {
-            get
-            {
-                // Created on first read, so this getter never returns null unless null is
-                // assigned.
-                if (this._surroundTrackData == null)
-                {
-                    this._surroundTrackData = new SurroundTrackDataModel();
-                }
-
-                return this._surroundTrackData;
-            }
-            set
-            {
-                this._surroundTrackData = value;
-            }
-        }
 
         private bool _isStorylineActive;
-        public bool IsStorylineActive
-        {
-            get
-            {
-                return this._isStorylineActive;
-            }
-            set
-            {
-                this._isStorylineActive = value;
-            }
-        }
 
         private TimelineFeatures _features;
-        public TimelineFeatures Features
-        {
-            get
-            {
-                return this._features;
-            }
-            set
-            {
-                this._features = value;
-            }
-        }
 
         private TimelineEditModes _timelineEditModes;
-        public TimelineEditModes TimelineEditModes
-        {
-            get
-            {
-                return this._timelineEditModes;
-            }
-            set
-            {
-                this._timelineEditModes = value;
-            }
-        }
 
         /// <summary>
         /// Gets or sets a value indicating whether this <see cref="TimelineModel"/> is autoscrolling.
@@ -2549,32 +2260,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Gets or sets the volume.
-        /// </summary>
-        public double Volume
-        {
-            get
-            {
-                return this._volume;
-            }
-
-            set
-            {
-                // The event fires only on a real change. It carries the pre-simulation volume and
-                // the simulate-mode flag alongside the new value.
-                if (this.Volume != value)
-                {
-                    this._volume = value;
-                    this.RaisePropertyChanged("Volume");
-                    if (this.VolumeChangedScroll != null)
-                    {
-                        this.VolumeChangedScroll(this, new VolumeChangedEventArgs(this._volume, this._preSimulateVolume, this._isSimulateVolumeMode));
-                    }
-                }
-            }
-        }
-
-        /// <summary>
         /// Gets or sets the volume changed event.
         /// </summary>
         public EventHandler<VolumeChangedEventArgs> VolumeChangedScroll { get; set; }
@@ -2592,43 +2277,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     this._preSimulateVolume = value;
                     this.RaiseChanged("PreSimulateVolume");
-                }
-            }
-        }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether this instance is simulate volume mode.
-        /// </summary>
-        public bool IsSimulateVolumeMode
-        {
-            get
-            {
-                return this._isSimulateVolumeMode;
-            }
-
-            set
-            {
-                if (this._isSimulateVolumeMode != value)
-                {
-                    this._isSimulateVolumeMode = value;
-                    this.RaiseChanged("IsSimulateVolumeMode");
-                }
-            }
-        }
-
-        public bool IsMuted
-        {
-            get
-            {
-                return this._isMuted;
-            }
-
-            set
-            {
-                if (this._isMuted != value)
-                {
-                    this._isMuted = value;
-                    this.RaiseChanged("IsMuted");
                 }
             }
         }

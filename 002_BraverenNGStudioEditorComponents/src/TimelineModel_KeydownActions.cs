@@ -27,10 +27,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Trim10LeftCommand
-        public ICommand Trim10LeftCommand
-        {
-            get { return _trim10LeftCommand; }
-        }
 
         /// <summary>
         /// In TFP mode this shifts the selected clip or rolls the current edit by ten frames. There
@@ -82,10 +78,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Trim10RightCommand
-        public ICommand Trim10RightCommand
-        {
-            get { return _trim10RightCommand; }
-        }
 
         /// <summary>
         /// This mirrors ExecuteTrim10Right's left counterpart. After the TFP step it can also fall
@@ -126,11 +118,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region TrimLeftCommand
-
-        public ICommand TrimLeftCommand
-        {
-            get { return _trimLeftCommand; }
-        }
 
         /// <summary>
         /// The mode decides what this key does. In TFP mode it nudges one frame and returns. In
@@ -180,11 +167,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region TrimRightCommand
-
-        public ICommand TrimRightCommand
-        {
-            get { return _trimRightCommand; }
-        }
 
         /// <summary>
         /// This is the rightward counterpart of ExecuteTrimLeft. In plain navigation mode it jumps
@@ -252,10 +234,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         #region ForwardOneFrameCommand
-        public ICommand ForwardOneFrameCommand
-        {
-            get { return _forwardOneFrameCommand; }
-        }
 
         /// <summary>
         /// The checks run in this order: trim mode first, then TFP mode, then a plain playhead
@@ -311,10 +289,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region BackwardOneFrameCommand
-        public ICommand BackwardOneFrameCommand
-        {
-            get { return _backwardOneFrameCommand; }
-        }
 
         private void ExecuteBackwardOneFrame(object parameter)
         {
@@ -363,10 +337,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Forward10FramesCommand
-        public ICommand Forward10FramesCommand
-        {
-            get { return _forward10FramesCommand; }
-        }
 
         /// <summary>
         /// This command has no TFP branch. In TFP mode (without trim mode) it moves the playhead
@@ -396,10 +366,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Backward10FramesCommand
-        public ICommand Backward10FramesCommand
-        {
-            get { return _backward10FramesCommand; }
-        }
 
         private void ExecuteBackward10Frames(object parameter)
         {
@@ -424,10 +390,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region GotoNextEditCommand
-        public ICommand GotoNextEditCommand
-        {
-            get { return _gotoNextEditCommand; }
-        }
 
         private void ExecuteGotoNextEdit(object parameter)
         {
@@ -450,10 +412,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region GotoNextGapCommand
-        public ICommand GotoNextGapCommand
-        {
-            get { return _gotoNextGapCommand; }
-        }
 
         private void ExecuteGotoNextGap(object parameter)
         {
@@ -476,10 +434,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region GotoPreviousEditCommand
-        public ICommand GotoPreviousEditCommand
-        {
-            get { return _gotoPreviousEditCommand; }
-        }
 
         private void ExecuteGotoPreviousEdit(object parameter)
         {
@@ -502,10 +456,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region GotoPreviousGapCommand
-        public ICommand GotoPreviousGapCommand
-        {
-            get { return _gotoPreviousGapCommand; }
-        }
 
         private void ExecuteGotoPreviousGap(object parameter)
         {
@@ -528,11 +478,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region GotoHomeCommand
 
-        public ICommand GotoHomeCommand
-        {
-            get { return _gotoHomeCommand; }
-        }
-
         private void ExecuteGotoHome(object parameter)
         {
             IsScrubbing = true;
@@ -543,11 +488,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region GotoEndCommand
-
-        public ICommand GotoEndCommand
-        {
-            get { return _gotoEndCommand; }
-        }
 
         private void ExecuteGotoEnd(object parameter)
         {
@@ -564,11 +504,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region ScrollLeftCommand
 
-        public ICommand ScrollLeftCommand
-        {
-            get { return _scrollLeftCommand; }
-        }
-
         private void ExecuteScrollLeft(object parameter)
         {
             // Scrolls by one twentieth of the visible span. A view of 400 units moves by 20.
@@ -578,11 +513,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region ScrollRightCommand
 
-        public ICommand ScrollRightCommand
-        {
-            get { return _scrollRightCommand; }
-        }
-
         private void ExecuteScrollRight(object parameter)
         {
             VisibleStartTime += VisibleTimespan / 20;
@@ -590,11 +520,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region AltModeToggleCommand
-
-        public ICommand AltModeToggleCommand
-        {
-            get { return _altModeToggleCommand; }
-        }
 
         private void ExecuteAltModeToggle(object parameter)
         {
@@ -604,11 +529,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region InsModeToggleCommand
 
-        public ICommand InsModeToggleCommand
-        {
-            get { return _insModeToggleCommand; }
-        }
-
         private void ExecuteInsModeToggle(object parameter)
         {
             InsMode = !InsMode;
@@ -616,10 +536,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region TabToNextTrimPointCommand
-        public ICommand TabToNextTrimPointCommand
-        {
-            get { return _tabToNextTrimPointCommand; }
-        }
 
         private void ExecuteTabToNextTrimPoint(object parameter)
         {
@@ -633,10 +549,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region TabToPreviousTrimPointCommand
-        public ICommand TabToPreviousTrimPointCommand
-        {
-            get { return _tabToPreviousTrimPointCommand; }
-        }
 
         private void ExecuteTabToPreviousTrimPoint(object parameter)
         {
@@ -648,10 +560,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region ZoomSecondsCommand
-        public ICommand ZoomSecondsCommand
-        {
-            get { return _zoomSecondsCommand; }
-        }
 
         /// <summary>
         /// The parameter is a string giving the number of seconds to show. A null or non-numeric
@@ -670,10 +578,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region ShiftLeftSelectCommand
-        public ICommand ShiftLeftSelectCommand
-        {
-            get { return _shiftLeftSelectCommand; }
-        }
 
         private void ExecuteShiftLeftSelect(object parameter)
         {
@@ -726,10 +630,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region ShiftRightSelectCommand
-        public ICommand ShiftRightSelectCommand
-        {
-            get { return _shiftRightSelectCommand; }
-        }
 
         private void ExecuteShiftRightSelect(object parameter)
         {
@@ -849,10 +749,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         #region ZoomInCommand
-        public ICommand ZoomInCommand
-        {
-            get { return _zoomInCommand; }
-        }
 
         private void ExecuteZoomIn(object parameter)
         {
@@ -862,10 +758,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region ZoomOutCommand
-        public ICommand ZoomOutCommand
-        {
-            get { return _zoomOutCommand; }
-        }
 
         private void ExecuteZoomOut(object parameter)
         {
@@ -892,11 +784,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region FindSourceCommand
-
-        public ICommand FindSourceCommand
-        {
-            get { return _findSourceCommand; }
-        }
 
         /// <summary>
         /// Locates the source media of the first selected clip, in track order and then clip order.

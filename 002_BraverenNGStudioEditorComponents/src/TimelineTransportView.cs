@@ -75,7 +75,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 transportModel.IsNeedMarkDuration = false;
             }
             
-            ITransportView timelineTransportView = ModelViewManager.GetView(transportModel, new MvViewHint(MvExpertLevel.STANDARD_USER, "TransportControls")) as ITransportView;
+            ITransportView timelineTransportView = ModelViewManager.GetView(transportModel, new MvViewHint(MvExpertLevel.Intermediate, "TransportControls")) as ITransportView;
             if (timelineTransportView != null)
             {
                 // With trim mode on, all buttons are shown because the audio play buttons are

@@ -198,7 +198,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
 
         public IView CreateInlayView()
         {
-            _inlay = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Beginner, "Inlay"));
+            _inlay = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Novice, "Inlay"));
 
             return _inlay;
         }

@@ -185,7 +185,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
                     }
                     else if (m is PreviewMediaPlayerModel)
                     {
-                        IView view = ModelViewManager.GetView(m, new MvViewHint(MvExpertLevel.Workgroup, "Inlay"));
+                        IView view = ModelViewManager.GetView(m, new MvViewHint(MvExpertLevel.Expert, "Inlay"));
                         // Initialized with a default MVCInfo rather than this view's MVCInfo,
                         // unlike the transport view.
                         view.Initialize(default(MVCInfo));

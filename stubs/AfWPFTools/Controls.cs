@@ -1,0 +1,12 @@
+// Stand-in for the host application's WPF framework (AfWPFTools): the controls the XAML of the
+// editor components names, as plain WPF controls.
+using System.Windows.Controls;
+
+namespace Braveren.AppFramework.WPF
+{
+    public class StateButton : Button { }
+    public class ScrubSlider : Slider { }
+    public class SettingsExpandersList : ItemsControl { }
+    public class TimelineRulerControl : Control { }
+    public class DragZoomTimeControl : Control { }
+}

@@ -1,0 +1,163 @@
+// Stand-in for the host application's editor API: players, transports, documents and the asset
+// type registry, as the editor components call them.
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.AssetDb;
+
+namespace Braveren.PinnacleServices
+{
+    /// <summary>The engine's player of a loaded document or clip.</summary>
+    public interface IPlayer
+    {
+        MTime Start { get; set; }
+        MTime End { get; set; }
+        MTime Position { get; set; }
+        bool Mute { get; set; }
+        void Pause();
+        void Seek(MTime position, bool exact);
+    }
+
+    public interface ICategories { SourceCategories Categories { get; } }
+    public interface IMediaObject { string TargetPath { get; } }
+    public interface IMediaExtern { IMediaObject GetMediaObject(SourceCategories category); }
+    public interface ISource : IWavform { }
+}
+
+namespace Braveren.PinnacleServices.AssetDb
+{
+    [Flags]
+    public enum AssetTypeOptions { None = 0, AssetTypePlayable = 1, AssetTypeLoadable = 2 }
+
+    public class DbRecord
+    {
+        public Guid Guid { get; set; }
+        public int AssetType { get; set; }
+        public string DisplayName { get; set; }
+        public string PurchasedID { get; set; }
+    }
+
+    public class DbSubRecord : DbRecord
+    {
+        public DbRecord SuperRecord { get; set; }
+        public Guid SuperRecordId { get; set; }
+        public int[] SubIdPath { get; set; }
+    }
+
+    public class DbFxRecord : DbRecord
+    {
+        public Guid EngineGuid { get; set; }
+        public Guid EffectGuid { get; set; }
+        public Guid UIGuid { get; set; }
+    }
+
+    public interface IDbObject { DbRecord Record { get; } }
+}
+
+namespace Braveren.NGStudio.Api
+{
+    public interface IBasePlayerModel : IModel
+    {
+        IPlayer Player { get; }
+        IBaseClip Clip { get; }
+        MTime Position { get; set; }
+        MTime StartPos { get; }
+        MTime EndPos { get; }
+        MTime FrameLength { get; }
+        Size OriginalSize { get; }
+        PlaybackDisplayMode PlaybackDisplayMode { get; set; }
+        bool ForceRescaleForPreview { get; set; }
+        bool IgnoreFirstMenu { get; set; }
+        bool IsPlayable { get; set; }
+        bool IsPlaying { get; }
+        bool IsAssetLoaded { get; }
+        bool IsFullScreen { get; set; }
+        bool IsVideo { get; }
+        bool HasAudio { get; }
+        bool VideoMode { get; }
+        void Play();
+        void SetClip(IBaseClip clip);
+        void SetClip(IBaseClip clip, MTime initialPosition);
+        void SetClip(ITrack track, IBaseClip clip, bool entireTrack);
+        void SetClip(ITrack track, IBaseClip clip, MTime initialPosition, bool entireTrack);
+        void SetFile(string fileName);
+        void SetDocument(IDocument document, object customPlayerInfo);
+        void SetDocument(IDocument document, IBaseClip clip, MTime initialPosition, object customPlayerInfo);
+        void SetEWPInput(IObjectSnapshot ewp, IBaseClip clip);
+        void SetEWPInput(IObjectSnapshot ewp, IBaseClip clip, MTime initialPosition);
+    }
+
+    public interface ITransportModel : IModel
+    {
+        IPlayer Player { get; }
+        MTime Position { get; set; }
+        MTime FrameLength { get; }
+        MTime MarkIn { get; set; }
+        MTime MarkOut { get; set; }
+        bool MarkInState { get; set; }
+        bool MarkOutState { get; set; }
+        MTime Range_Start { get; set; }
+        MTime Range_End { get; set; }
+        PlaybackDisplayMode PlaybackDisplayMode { get; }
+        bool EnableMarkInOut { get; set; }
+        bool IsPlayable { get; set; }
+        bool IsAudioScrubbing { get; set; }
+        bool IsScrubbing { get; set; }
+        bool IsPlayerAtStartPos { get; }
+        bool IsPlayerAtEndPos { get; }
+        void SetPlayer(IPlayer player, bool playable);
+        void SetPlayer(IPlayer player, bool playable, MTime initialPosition);
+        void Seek(MTime position, int seekId, bool firstSeek);
+    }
+
+    public interface IDocument { uint DocumentId { get; } }
+
+    public interface IDocumentManager
+    {
+        IDocument GetDocument(uint documentId);
+        IDocument OpenReadOnlyDocument(Guid recordId);
+        IDocument OpenReadOnlyDocument(Guid superRecordId, int[] subIdPath);
+        uint NewPlayableFXDocument(Guid engine, Guid effect, Guid ui, int track);
+        uint NewPlayableFXCollectionDocument(Guid collection);
+        void CloseDocument(uint documentId);
+    }
+
+    public interface IAssetTypeRegistry
+    {
+        AssetTypeOptions GetAssetTypeOptions(int assetType);
+        int GetTypeIdByName(string name);
+        string GetTypeNameById(int assetType);
+    }
+
+    public enum PlayerType { Default, Logging }
+
+    public class CustomPlayerInfo { public PlayerType PType { get; set; } }
+
+    public interface IPlayerController { object GetDefaultCustomInfo(IDocument document); }
+
+    public interface IMovieEditorModel : IModel { }
+
+    public interface IPurchaseMusicManager
+    {
+        void TrackUserAction(string action, List<string> itemIds, int value, string info);
+    }
+
+    /// <summary>An asset of the music store. The store is not here: no asset is one of its items.</summary>
+    public class PurchaseMusicItem
+    {
+        PurchaseMusicItem() { }
+
+        public static PurchaseMusicItem Create(IDbObject dbObject)
+        {
+            return null;
+        }
+
+        public bool IsHttpWebConnection()
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+// Stand-in for the host engine's command system: command sequences run commands on objects of
+// the engine and report each one executed.
+using System;
+using System.Windows.Threading;
+
+namespace Braveren.PinnacleServices
+{
+    public interface ICommandInfo { }
+
+    public class CommandExecutedEventArgs : EventArgs
+    {
+        public CommandExecutedEventArgs(ICommandInfo info)
+        {
+            CustomCommandInfo = info;
+        }
+
+        public ICommandInfo CustomCommandInfo { get; private set; }
+    }
+
+    public interface IObjectSnapshot { }
+
+    public interface ICommandNotificationDispatcher { }
+
+    /// <summary>Hands command notifications to a WPF dispatcher.</summary>
+    public class WPFCommandNotificationDispatcher : ICommandNotificationDispatcher
+    {
+        public WPFCommandNotificationDispatcher(Dispatcher dispatcher)
+        {
+            Dispatcher = dispatcher;
+        }
+
+        public Dispatcher Dispatcher { get; private set; }
+    }
+
+    public interface ICommandSequence
+    {
+        event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+    }
+
+    public interface ICommandSequenceManager
+    {
+        ICommandSequence CreateCommandSequence(string name, ICommandNotificationDispatcher dispatcher);
+    }
+}

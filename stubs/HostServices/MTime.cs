@@ -1,0 +1,70 @@
+// Stand-in for the host media engine's time value: seconds as a double, with the engine's
+// special values (unassigned, plus and minus infinity).
+using System;
+using System.Globalization;
+
+namespace Braveren.PinnacleServices
+{
+    public struct MTime : IComparable<MTime>, IEquatable<MTime>
+    {
+        public static readonly MTime Zero = new MTime(0.0);
+        public static readonly MTime Unassigned = new MTime(double.NaN);
+        public static readonly MTime PInfinity = new MTime(double.PositiveInfinity);
+        public static readonly MTime MInfinity = new MTime(double.NegativeInfinity);
+
+        readonly double _seconds;
+
+        public MTime(double seconds)
+        {
+            _seconds = seconds;
+        }
+
+        public double Seconds { get { return _seconds; } }
+
+        public bool IsUnassigned { get { return double.IsNaN(_seconds); } }
+        public bool IsAssigned { get { return !double.IsNaN(_seconds); } }
+        public bool IsInfinity { get { return double.IsInfinity(_seconds); } }
+
+        public static implicit operator double(MTime t) { return t._seconds; }
+        public static implicit operator MTime(double seconds) { return new MTime(seconds); }
+
+        public static MTime operator +(MTime a, MTime b) { return new MTime(a._seconds + b._seconds); }
+        public static MTime operator -(MTime a, MTime b) { return new MTime(a._seconds - b._seconds); }
+        public static MTime operator -(MTime a) { return new MTime(-a._seconds); }
+        public static MTime operator *(MTime a, double f) { return new MTime(a._seconds * f); }
+        public static MTime operator /(MTime a, double f) { return new MTime(a._seconds / f); }
+        public static double operator /(MTime a, MTime b) { return a._seconds / b._seconds; }
+        public static bool operator <(MTime a, MTime b) { return a._seconds < b._seconds; }
+        public static bool operator >(MTime a, MTime b) { return a._seconds > b._seconds; }
+        public static bool operator <=(MTime a, MTime b) { return a._seconds <= b._seconds; }
+        public static bool operator >=(MTime a, MTime b) { return a._seconds >= b._seconds; }
+        public static bool operator ==(MTime a, MTime b) { return a.Equals(b); }
+        public static bool operator !=(MTime a, MTime b) { return !a.Equals(b); }
+
+        /// <summary>Unassigned equals only Unassigned.</summary>
+        public bool Equals(MTime other)
+        {
+            return _seconds.Equals(other._seconds);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is MTime && Equals((MTime)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return _seconds.GetHashCode();
+        }
+
+        public int CompareTo(MTime other)
+        {
+            return _seconds.CompareTo(other._seconds);
+        }
+
+        public override string ToString()
+        {
+            return _seconds.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}
