@@ -12,7 +12,7 @@ using System.Windows.Input;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents.EnhanceEffects;
 using Braveren.PinnacleServices;
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents

@@ -4,7 +4,7 @@ using System.Threading;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.AssetWatcherService;
@@ -1215,7 +1215,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 // first to force the change notification and UpdatePreviewClipSettings even when
                 // the stored category equals the current one. The Empty step stores nothing,
                 // because ClipGuid is empty at this point.
-                SourceCategoryMode = SourceCategories.Empty;
+                SourceCategoryMode = SourceCategories.None;
                 SourceCategoryMode = sourceCategory;
                 ClipGuid = saveClipGuid;
                 DBAssetTypeName = asset;

@@ -87,7 +87,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // MulticamVideo tracks get no combobox entry, so combobox positions and track
                 // indexes drift apart after the first skipped track.
-                if (sourceCategory != SourceCategories.MulticamVideo)           //不是视频才添加
+                if (sourceCategory != SourceCategories.MultiCam)           //不是视频才添加
                 {
                     combobox1.Items.Add(BraverenStudio.GetMultiCameraTrackHeaderName(dataContext.GetTrackName(index)));
                     // If trackIndex is skipped or out of range, comboBoxIndex stays 0 and the

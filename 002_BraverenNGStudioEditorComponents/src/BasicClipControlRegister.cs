@@ -9,7 +9,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             depending = dependon;
             publishing = publish;
-            return Error.Success;
+            return Error.OK;
         }
 
         public override Error Init()
@@ -19,7 +19,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             register.Register(new BasicClipControlFactory());
             register.Register(new ViewKeyframeControlFactory());
 
-            return Error.Success;
+            return Error.OK;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return MvRanking.High;
             }
-            return MvRanking.CanNotDisplay;
+            return MvRanking.None;
         }
 
         public bool IsControlMatchViewId(object control, string viewId)

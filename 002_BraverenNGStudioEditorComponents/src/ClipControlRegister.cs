@@ -62,7 +62,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public ITimelineClipControl CreateControl(string viewId)
         {
-            MvRanking maxRanking = MvRanking.Unknown;
+            MvRanking maxRanking = MvRanking.None;
             IClipControlFactory maxFactory = null;
 
             foreach (var factory in _factoryList)

@@ -53,14 +53,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 case EditActions.CLIP_INSERT:
                 case EditActions.REPLACE_RANGE:
-                    if (errorType == EditActionErrorTypes.TargetLockedtrack)
+                    if (errorType == EditActionErrorTypes.LockedTrackError)
                     {
                         ErrorTextKey = "MECNS.LockedTrackError_ClipInsert";
                     }
                     break;
                 case EditActions.EFFECT_REPLACE:
-                case EditActions.EFFECT_INSERT:
-                    if (errorType == EditActionErrorTypes.TargetLockedtrack)
+                case EditActions.EFFECT_ADD:
+                    if (errorType == EditActionErrorTypes.LockedTrackError)
                     {
                         ErrorTextKey = "MECNS.LockedTrackError_EffectAdd";
                     }
@@ -121,7 +121,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public EditActionTransitionInsertMessageError(EditActionErrorTypes errorType)
         {
-            if (errorType == EditActionErrorTypes.TargetLockedtrack)
+            if (errorType == EditActionErrorTypes.LockedTrackError)
             {
                 ErrorTextKey = "MECNS.LockedTrackError_TransitionAdd";
             }

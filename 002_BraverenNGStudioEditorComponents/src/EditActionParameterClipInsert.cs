@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Braveren.NGStudio.Api;
-using Braveren.ClipEditorComponents.Utility;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices.AssetDb;
 
 
@@ -55,6 +55,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private uint? _trackIndex;
         private bool _magneticOff;
         private bool _adjustTran;
+
+        /// <summary>
+        /// A trim by the keyboard: only the time is given.
+        /// </summary>
+        public EditActionParameterTrim(double time, bool isKeyboard)
+            : base(time)
+        {
+        }
 
         /// <summary>
         /// This overload leaves MagneticOff and AdjustTran at false.
@@ -279,6 +287,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// The shortest overload keeps all three default-true flags and leaves CheckSelection
         /// false.
         /// </summary>
+        /// <summary>
+        /// Inserts at the time without a new track, forced scrubbing or replacing.
+        /// </summary>
+        public EditActionParameterClipInsert(uint toTrackIndex, object data, double toTime)
+            : this(toTrackIndex, data, toTime, false, false, false)
+        {
+        }
+
         public EditActionParameterClipInsert(uint toTrackIndex, object data, double toTime, bool insertTrack, bool forcescrubbing, bool replace )
         {
             _toTime = toTime;

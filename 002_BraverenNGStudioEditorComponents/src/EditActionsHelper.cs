@@ -21,15 +21,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 			switch (editAction)
 			{
-				case EditActions.ClipInsert:
+				case EditActions.CLIP_INSERT:
 				// Both insert variants share one display name.
-				case EditActions.ClipInsertNew:
+				case EditActions.MARK_CLIP_INSERT:
 					StringTranslator.TryGetString("MECNS.EditAction_ClipInsert", out retVal);
 					break;
 
 				// Adding and removing an effect show the same translated name.
-				case EditActions.EffectAdd:
-				case EditActions.EffectRemove:
+				case EditActions.EFFECT_ADD:
+				case EditActions.EFFECT_DELETE:
 					StringTranslator.TryGetString("MECNS.EditAction_EffectAdd", out retVal);
 					break;
 			}

@@ -67,9 +67,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // The last argument tells the list whether this is the final step. Intermediate
                 // drag steps pass false.
-                tmp_dragkvpList.Level(param.Position, level, actionType == EditActionType.Commit);
+                tmp_dragkvpList.Level(param.Position, level, actionType == EditActionType.DoIt);
 
-                if (actionType == EditActionType.Commit)
+                if (actionType == EditActionType.DoIt)
                 {
                     // The list is dropped only on Commit, so the next drag builds a fresh
                     // snapshot. Other action types keep it alive between calls.
@@ -83,7 +83,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Actions = new OperatorInterpolationAction[1];
                 Actions[0] = GetSetAction(6, level, param.Position);
 
-                ExecutePropertyChange(Actions, property, ClipDuration, actionType == EditActionType.Commit);
+                ExecutePropertyChange(Actions, property, ClipDuration, actionType == EditActionType.DoIt);
             }
         }
 
@@ -94,10 +94,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private OperatorInterpolationAction GetSetAction(int ParameterID, double value, MTime pos)
         {
             OperatorInterpolationAction action = new OperatorInterpolationAction();
-            action.type = OperatorInterpolationActionType.Parameter_Point_Add;
+            action.type = OperatorInterpolationActionType.Set;
             action.ParameterID = ParameterID;
 
-            Keyframe kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, value), pos), null);
+            Keyframe kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), pos), null);
             action.key = kf;
 
             return action;
@@ -173,7 +173,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // The command is really performed only for Do. Other action types, and testOnly, only
             // ask whether it could run.
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
             return result;
         }
@@ -203,7 +203,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.SnapRange = param.SnapRange;
             command.bAddKeyframe = true;
 
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
             return result;
         }
@@ -223,7 +223,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
             EditActionParameterPanKeyFrame param = parameter as EditActionParameterPanKeyFrame;
-            Braveren.AppFramework.ICommand command = null;
+            Braveren.PinnacleServices.Commands.ICommand command = null;
 
             switch (param.Action)
             {
@@ -284,7 +284,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return result;
             }
             
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
             return result;
         }
@@ -333,7 +333,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 // Each selected clip overwrites CanDo, so the result reflects the
                                 // last clip processed. With no matching selected clip, the error
                                 // result is returned.
-                                result.CanDo = ExecuteCommand(c, actionType == EditActionType.Do, testOnly);
+                                result.CanDo = ExecuteCommand(c, actionType == EditActionType.Simulate, testOnly);
                             }
                         }
                     }
@@ -365,7 +365,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
           command.TrackIndex = param.TrackIndex;
           command.AnchorPosition = param.AnchorPosition;
           command.Speed = param.Speed;
-          result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+          result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
           return result;
        }
@@ -386,7 +386,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
           command.ClipIndex = param.ClipIndex;
           command.TrackIndex = param.TrackIndex;
           command.Mode = param.SpeedMode;
-          result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+          result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
           return result;
        }
@@ -409,7 +409,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
           command.HoldPitch = param.HoldPitch;
           command.Reverse = param.Reverse;
           command.Smooth = param.Smooth;
-          result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+          result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
           return result;
        }
@@ -515,7 +515,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         command.Type = tType;
                         // Without the project settings panel model, IsOverlap falls back to false.
                         command.IsOverlap = tmp != null && tmp.IsOverLapOrMaintainTimeline;
-                        result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+                        result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
                     }
                 }
             }
@@ -540,7 +540,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 command.SetSequence(GetSequence());
                 command.SetEditMode(EditMode);
-                result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+                result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
             }
 
             return result;

@@ -18,7 +18,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 		    // Activation, a non-rolling parameter and test runs all report success without
 		    // building a command, so only real MayDo and Do calls reach the speed command.
-		    if (actionType == EditActionType.Activate || !(parameter is EditActionParameterRolling) || testOnly)
+		    if (actionType == EditActionType.Cancel || !(parameter is EditActionParameterRolling) || testOnly)
 		        return EditActionResultBase.SuccessResult;
 		    var result = EditActionResultBase.ErrorResult;
 
@@ -49,13 +49,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			editCmd.SetSequence(GetSequence());
 			editCmd.SetEditMode(SequenceEditMode.SpeedAdjust);
 
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 			return result;
 		}
 
 		IEditActionResult DoEditAction_clipRolling(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if (actionType == EditActionType.Activate || !(parameter is EditActionParameterRolling) || testOnly)
+			if (actionType == EditActionType.Cancel || !(parameter is EditActionParameterRolling) || testOnly)
 				return EditActionResultBase.SuccessResult;
 			var result = EditActionResultBase.ErrorResult;
 			var epr = parameter as EditActionParameterRolling;
@@ -94,16 +94,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				|| (leftClipDb.Record.AssetType == assetTypeRegistry.GetTypeIdByName("Picture"))) && (
 				(rightClipDb.Record.AssetType == assetTypeRegistry.GetTypeIdByName("Video")) 
 				|| (rightClipDb.Record.AssetType == assetTypeRegistry.GetTypeIdByName("Picture")))) {
-					editCmd.IsSimulate = actionType == EditActionType.MayDo;				
+					editCmd.IsSimulate = actionType == EditActionType.Simulate;				
 			}
 
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 			return result;
 		}
 
 		IEditActionResult DoEditAction_copyAllEffects(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if (actionType == EditActionType.Activate)
+			if (actionType == EditActionType.Cancel)
 				return EditActionResultBase.SuccessResult;
 			var result = EditActionResultBase.ErrorResult;
 
@@ -144,7 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 		IEditActionResult DoEditAction_deleteAllEffects(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if (actionType == EditActionType.Activate)
+			if (actionType == EditActionType.Cancel)
 				return EditActionResultBase.SuccessResult;
 			var result = EditActionResultBase.ErrorResult;
 
@@ -181,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				editCmd.ClipIndex = clipIndex.Value;
 			}
 				
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 			return result;
 		}
 
@@ -239,16 +239,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				ScrubberTime = (double)clipStart;
 				IsScrubbing = false;        // scrubber change complete
 
-                // gs is optional; when no handler is attached, the view still moves and only the
+                // FocusChanged is optional; when no handler is attached, the view still moves and only the
                 // notification is skipped.
-                if (gs != null)
-				    gs(trackIndex, clipIndex);
+                if (FocusChanged != null)
+				    FocusChanged(trackIndex, clipIndex);
             }
 		}
 
 		public IEditActionResult DoEditAction_findMedia(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if (actionType == EditActionType.Activate)
+			if (actionType == EditActionType.Cancel)
 				return EditActionResultBase.SuccessResult;
 			var result = EditActionResultBase.ErrorResult;
 
@@ -272,7 +272,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			if (parm.MediaEnd.IsAssigned)
 				editCmd.MediaEnd = parm.MediaEnd;
 
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 			if (!testOnly)
 				PostDocumentChangedAction(MoveViewToFirstSelectedClip);
 			return result;
@@ -280,7 +280,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 		public IEditActionResult DoEditAction_PasteInputToMontage(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if (actionType == EditActionType.Activate) {
+			if (actionType == EditActionType.Cancel) {
 				return EditActionResultBase.SuccessResult;
 			}
 
@@ -310,7 +310,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			editCmd.DropZoneIndex = epPasteToMontage.DropZoneIndex;		
 				
 
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);			
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);			
 			return result;
 		}
 
@@ -339,7 +339,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 		IEditActionResult DoEditAction_SetMasterVolume(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if (actionType == EditActionType.Activate)
+			if (actionType == EditActionType.Cancel)
 				return EditActionResultBase.SuccessResult;
 
 			var result = EditActionResultBase.ErrorResult;
@@ -355,7 +355,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			editCmd.Volume = epd.Value;
             editCmd.SourceId = GetSequence();				
 				
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 
 			return result;
 		}
@@ -363,7 +363,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		/////// track header
 		IEditActionResult DoEditAction_TrackIsExpandedToggle(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if (actionType == EditActionType.Activate)
+			if (actionType == EditActionType.Cancel)
 				return EditActionResultBase.SuccessResult;
 
 			var result = EditActionResultBase.ErrorResult;
@@ -376,13 +376,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			editCmd.Expanded = !Sequence.IsTrackExpanded(epti.TrackIndex);
 			editCmd.SetSequence(GetSequence());
 			editCmd.SetEditMode(EditMode);
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 			return result;
 		}
 		
 		// ext. effect
 		IEditActionResult DoEditAction_externEffectDeleteVirtualTrack(EditActionType actionType, EditActionParameterBase parameter, bool testOnly) {
-			if (actionType == EditActionType.Activate) {
+			if (actionType == EditActionType.Cancel) {
 				return EditActionResultBase.SuccessResult;
 			}
 
@@ -416,12 +416,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				}					
 			}				
 				
-			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 			return result;
 		}
 
 		IEditActionResult DoEditAction_deleteAllExternEffects(EditActionType actionType, EditActionParameterBase parameter, bool testOnly) {
-			if (actionType == EditActionType.Activate) {
+			if (actionType == EditActionType.Cancel) {
 				return EditActionResultBase.SuccessResult;
 			}
 
@@ -459,7 +459,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 					}					
 				}				
 
-				result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.MayDo, testOnly);
+				result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
 			}
 
 			return result;

@@ -13,7 +13,7 @@ using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.PinnacleServices.Sequence;
-using Braveren.NGStudio.EditorComponents.MediaBrowser;
+using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
 using System.Windows.Markup.Localizer;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -344,12 +344,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Visibility does not depend on the selection, so the menu entry stays visible even
             // when nothing is selected.
-            if (actionType == EditActionType.IsVisible)
+            if (actionType == EditActionType.Cancel)
                 return EditActionResultBase.SuccessResult;
             List<PipInfo> SelectedClipsInfo = SelectedClipList;
             // These checks come before the testOnly return, so a CanExecute query fails when
             // nothing is selected or nobody handles the save-path query.
-            if ((SelectedClipsInfo == null) || (SelectedClipsInfo.Count == 0) || (QuerySaveProjectPathEvent == null))
+            if ((SelectedClipsInfo == null) || (SelectedClipsInfo.Count == 0) || (QuerySaveProjectPath == null))
                 return EditActionResultBase.ErrorResult;
             // Test runs stop here, before the dialog opens or any file is written.
             if (testOnly)
@@ -537,7 +537,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The returned object starts as the error result, and only its CanDo field
                 // reflects the command outcome.
                 var result = EditActionResultBase.ErrorResult;
-                result.CanDo = ExecuteCommand(command, actionType == EditActionType.CanExecute, testOnly);
+                result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
                 return result;
             }
 
@@ -590,7 +590,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             for (int i = (int)TrackIndex - 1; i >= 0; i--)
             {
                 var track = Sequence.GetTrack((uint)i);
-                if (track.GetTrackType() != Braveren.PinnacleServices.TrackType.TRACK_TYPE_MASK)
+                if (track.GetTrackType() != Braveren.PinnacleServices.TrackType.Mask)
                 {
                     PreviewMaskTrackSelectedIndex = (uint)i + 1;
                     break;
@@ -618,12 +618,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.SetEditMode(EditMode);
             // Both ends are aligned to whole frames, so the range always starts and ends on frame
             // boundaries.
-            command.RecIn = startTime.Aligned(FrameLength);
-            command.DragTime = endTime.Aligned(FrameLength);
+            command.RecIn = startTime.Align(FrameLength);
+            command.DragTime = endTime.Align(FrameLength);
             command.TrackIndex = param.TrackIndex;
 
             var result = EditActionResultBase.ErrorResult;
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.CanExecute, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
             return EditActionResultBase.SuccessResult;
 
         }
@@ -664,14 +664,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // NewTrackName is still supplied to the command.
             command.NewTrack = false;
             command.MaskType = 0;
-            command.RecIn = startTime.Aligned(FrameLength);
+            command.RecIn = startTime.Align(FrameLength);
             // Drag-and-create mode: RecIn marks where the drag started and DragTime marks where it
             // ended, both aligned to frames.
             command.IsDragAndCreate = true;
-            command.DragTime = endTime.Aligned(FrameLength);
+            command.DragTime = endTime.Align(FrameLength);
 
             var result = EditActionResultBase.ErrorResult;
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.CanExecute, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
             return EditActionResultBase.SuccessResult;
         }
         private IEditActionResult DoEditAction_selectTransition(EditActionType actionType,
@@ -679,7 +679,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Visibility is always granted. The parameter is checked only for real or test
             // execution.
-            if (actionType == EditActionType.IsVisible)
+            if (actionType == EditActionType.Cancel)
                 return EditActionResultBase.SuccessResult;
        
             var parameterSelect = parameter as EditActionParameterSelect;
@@ -691,14 +691,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.SetEditMode(EditMode);
             // A CanExecute query runs the command as a simulation, so only the check is made and
             // the timeline selection is not changed.
-            command.Simulate = (actionType == EditActionType.CanExecute);
+            command.Simulate = (actionType == EditActionType.Simulate);
             // The transition is located by the start track and start time of the selection
             // parameter.
             command.TrackIndex = parameterSelect.StartTrack;
             command.Position = (MTime)parameterSelect.StartTime;
 
             var result = EditActionResultBase.ErrorResult;
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.CanExecute, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
             return EditActionResultBase.SuccessResult;
         }
     }

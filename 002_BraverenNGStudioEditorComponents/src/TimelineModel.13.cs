@@ -20,7 +20,7 @@ using Braveren.PinnacleServices.Commands.Clip;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.PinnacleServices.Commands.Track;
 using Braveren.PinnacleServices.Source;
-using Braveren.PinnacleServices.VideoEngineOperators;
+using Braveren.PinnacleServices.VideoEngine.Operators;
 using Braveren.PinnacleServices.VideoEngine;
 using Braveren.PinnacleServices.Common;
 using Res;
@@ -62,7 +62,7 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
 
     private IEditActionResult DoEditAction_moveTransition(EditActionType actionType, EditActionParameterBase parameter, bool testonly)
     {
-        if( actionType == EditActionType.CanDo )
+        if( actionType == EditActionType.Cancel )
         {
             return EditActionResultBase.SuccessResult;
         }
@@ -95,7 +95,7 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
     /// <param name="testOnly"></param>
     private void SetIsGainCurClip(EditActionType actionType, bool testOnly)
     {
-        if (!testOnly && actionType == EditActionType.Invoke)
+        if (!testOnly && actionType == EditActionType.DoIt)
         {
             isGainCurClip = true;
 
@@ -146,7 +146,7 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
         {
             return EditActionResultBase.ErrorResult;
         }
-        if (action == EditActions.ClipInsert) 
+        if (action == EditActions.CLIP_INSERT) 
         {
             EditActionParameterClipInsert insertParam = parameter as EditActionParameterClipInsert;
             if(insertParam != null)
@@ -822,7 +822,7 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
 
         // If not committing, start mod
         DoEditAction(EditActions.ModifyMarkerBegin,
-                     bCommit ? EditActionType.Invoke : EditActionType.Simulate);
+                     bCommit ? EditActionType.DoIt : EditActionType.Simulate);
 
         // Works around CP-29704
         MTime positionSafe = position.Align(VideoFormat.FrameLength);
@@ -1035,8 +1035,8 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
 
         // Permission is probed with a test-only StartTrim at the timeline start.
         IsTrimModeAllowed = CanDoEditAction(
-            EditActions.StartTrim,
-            EditActionType.Invoke,
+            EditActions.TRIM_POINT_SET,
+            EditActionType.DoIt,
             new EditActionParameterSetTrimPoint(TimelineStart, 0, false, false, TrimSelectType.Unknown)).CanDo;
 
         // After we load XML project, we want the mark in/out to be displayed.
@@ -1076,10 +1076,10 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
             return;
         }
 
-        if(null !=  hb)
+        if(null !=  CanRefreshMarkEvent)
         {
             // The callback can veto the refresh when it returns false.
-            if (!hb())
+            if (!CanRefreshMarkEvent())
             {
                 return;
             }

@@ -627,7 +627,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (_isSimulateVolumeMode)
                         _preSimulateVolume = Volume;
                     else if (Volume != _preSimulateVolume)
-                        DoEditAction(EditActions.SequenceLevelChange, EditActionType.Do, new EditActionParameterDouble(Volume));
+                        DoEditAction(EditActions.SET_MASTER_VOLUME, EditActionType.DoIt, new EditActionParameterDouble(Volume));
                 }
             }
         }
@@ -643,7 +643,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // In simulate mode level changes are previewed with Simulate actions rather
                     // than recorded.
                     if (Sequence != null && _forceUpdateSourceVolume)
-                        DoEditAction(EditActions.SequenceLevelChange, IsSimulateVolumeMode ? EditActionType.Simulate : EditActionType.Do, new EditActionParameterDouble(_volume));
+                        DoEditAction(EditActions.SET_MASTER_VOLUME, IsSimulateVolumeMode ? EditActionType.Simulate : EditActionType.DoIt, new EditActionParameterDouble(_volume));
                     OnPropertyChanged("Volume");
                 }
                 if (_sequenceLevelProperty.Value != value)
@@ -677,7 +677,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     _isMuted = value;
                     // Muting sends a level of 0 but keeps Volume, so unmuting restores the
                     // previous level.
-                    DoEditAction(EditActions.SequenceLevelChange, EditActionType.Do, new EditActionParameterDouble(_isMuted ? 0.0 : Volume));
+                    DoEditAction(EditActions.SET_MASTER_VOLUME, EditActionType.DoIt, new EditActionParameterDouble(_isMuted ? 0.0 : Volume));
                     OnPropertyChanged("IsMuted");
                 }
             }
@@ -698,7 +698,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         void ExecuteInsertFirstTrack(Object parameter)
         {
             // The new track is always inserted at index 0.
-            DoEditAction(EditActions.InsertTrack, EditActionType.Do, new EditActionParameterTrackIndex(0));
+            DoEditAction(EditActions.TRACK_INSERT, EditActionType.DoIt, new EditActionParameterTrackIndex(0));
         }
 
         bool CanExecuteInsertFirstTrack(Object parameter)

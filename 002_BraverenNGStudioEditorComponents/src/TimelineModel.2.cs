@@ -41,7 +41,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             // The old clip selection is cleared first, so the command replaces the selection
             // rather than adding to it.
-            DoEditAction_clearClipSelection(EditActionType.PreAction, false);
+            DoEditAction_clearClipSelection(EditActionType.DoIt, false);
 
             ISequenceSelectCommand seqSelCmd = CreateCommand<ISequenceSelectCommand>();
             seqSelCmd.SetSequence(GetSequence());
@@ -113,7 +113,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Lock and unlock are the same edit action, applied to the main track only; the action
             // itself decides the new state from the current one.
-            DoEditAction(EditActions.ToggleTrackMainLock, EditActionType.PreAction,
+            DoEditAction(EditActions.TRACK_IS_PROTECTED_TOGGLE, EditActionType.DoIt,
                 new EditActionParameterTrackIndex(Sequence.GetMainTrackIndex()));
         }
 
@@ -156,7 +156,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             	sourceCategories = SourceCategories.Video;
             }
 
-            DoEditAction(EditActions.SetTrackSourceCategories, EditActionType.PreAction,
+            DoEditAction(EditActions.TRACK_SOURCE_SET, EditActionType.DoIt,
                 new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
         }
         public ICommand ToggleAudioCommand
@@ -191,23 +191,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             	sourceCategories = SourceCategories.Audio;
             }
 
-            DoEditAction(EditActions.SetTrackSourceCategories, EditActionType.PreAction,
+            DoEditAction(EditActions.TRACK_SOURCE_SET, EditActionType.DoIt,
                 new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
         }
 
         private void ExecuteSelectAll(object parameter)
         {
-            OnEditAction(EditActions.SelectAllClip, EditActionType.PreAction);
+            OnEditAction(EditActions.SELECTION_SELECT_ALL_CLIPS, EditActionType.DoIt);
         }
 
         private void ExecuteClearSelection(object parameter)
         {
-            OnEditAction(EditActions.ClearClipSelection, EditActionType.PreAction);
+            OnEditAction(EditActions.CLEAR_CLIP_SELECTION, EditActionType.DoIt);
         }
 
         private void ExecuteSlice(object parameter)
         {
-            OnEditAction(EditActions.SliceSelected, EditActionType.PreAction);
+            OnEditAction(EditActions.SLICE, EditActionType.DoIt);
         }
 
         private void ExecuteNudgeClipOneFrameLeft(object parameter)
@@ -222,12 +222,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteDeleteSelectedClips(object parameter)
         {
-            OnEditAction(EditActions.DeleteSelectedClips, EditActionType.PreAction);
+            OnEditAction(EditActions.CLIP_DELETE, EditActionType.DoIt);
         }
 
         private void ExecuteDisband(object parameter)
         {
-            OnEditAction(EditActions.DisbandClip, EditActionType.PreAction);
+            OnEditAction(EditActions.CLIP_DISBAND, EditActionType.DoIt);
         }
 
         private void ExecuteResolution(object parameter)
@@ -543,17 +543,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public bool InsertNewObject_GraphStuff(object objData)
         {
-            return InsertNewObject(objData, EditActions.DoClipInsertInsertMode, true);
+            return InsertNewObject(objData, EditActions.CLIP_INSERT, true);
         }
 
         public bool InsertNewObject_AudioStuff(object objData)
         {
-            return InsertNewObject(objData, EditActions.DoClipInsertInsertMode, false);
+            return InsertNewObject(objData, EditActions.CLIP_INSERT, false);
         }
 
         public bool InsertNewObject(object objData)
         {
-            return InsertNewObject(objData, EditActions.PreAction, false);
+            return InsertNewObject(objData, EditActions.CLIP_INSERT, false);
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     insertParam.IsGraphStuff = IsGraphStuff;
                     // The return value reports whether the edit action could be done; errors are
                     // handled inside DoEditActionHandleErrors.
-                    return DoEditActionHandleErrors(action, EditActionType.PreAction, insertParam).CanDo;
+                    return DoEditActionHandleErrors(action, EditActionType.DoIt, insertParam).CanDo;
                 }
             }
 
@@ -842,7 +842,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 int virtualTrackIndex = 0;
                 for (uint i = 0; i < numOfTracks; ++i)
                 {
-                    if (seq.GetTrackSourceCategories(i) != SourceCategories.AudioOnly)
+                    if (seq.GetTrackSourceCategories(i) != SourceCategories.Audio)
                     {
                         if (virtualTrackIndex == _AudioDuckingLastMasterTrack)
                         {
@@ -867,7 +867,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 for (uint i = 0; i < numOfTracks; i++)
                 {
                     // find first non-audio track
-                    if (seq.GetTrackSourceCategories(i) != SourceCategories.AudioOnly)
+                    if (seq.GetTrackSourceCategories(i) != SourceCategories.Audio)
                     {
                         ClipCount = seq.GetTrack(i).GetClipCount();
                         if (ClipCount != 0)
@@ -997,7 +997,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // scrubber.
                 TrimSelectType trimSelectType = isShiftKeyPressed ? (TrimSelectType.InnerRight) : (TrimSelectType.Closest);
 
-                DoEditAction(EditActions.TrimMode, EditActionType.PreAction,
+                DoEditAction(EditActions.TRIM_POINT_SET, EditActionType.DoIt,
                     new EditActionParameterSetTrimPoint(ScrubberTime, uint.MaxValue, false, false, trimSelectType));
             }
             else
@@ -1005,7 +1005,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The flag is set only while TrimModeDone runs, so code reached during that action
                 // can tell the exit is in progress. If the action throws, the flag stays true.
                 _isLeavingTrimMode = true;
-                DoEditAction(EditActions.TrimModeDone, EditActionType.PreAction);
+                DoEditAction(EditActions.TRIM_POINT_CLEAR, EditActionType.DoIt);
                 _isLeavingTrimMode = false;
             }
         }

@@ -11,8 +11,8 @@ using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.MediaBrowserComponents;
-using Braveren.NGStudio.VideoEngineOperators;
+using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
+using Braveren.PinnacleServices.VideoEngine.Operators;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.NGStudio.WPFLayoutToolkit;
 
@@ -54,7 +54,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         IEditActionResult DoEditAction_slice(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.GetCustomCommandInfo)
+            if (actionType == EditActionType.Cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult res = EditActionResultBase.ErrorResult;
@@ -68,7 +68,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Keyframe time offsetting for filters is requested only while a template document is
             // being edited.
             cmd.IsNeedFilterkeyFrameTimeOffset = IsEditingTemplateDocument();
-            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
             return res;
         }
 
@@ -84,7 +84,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ISequenceDisbandSelectedCommand cmd = this.CreateCommand<ISequenceDisbandSelectedCommand>();
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
-            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
             return res;
         }
 
@@ -93,7 +93,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private bool IsTrackSourceCategoriesVirtual(uint trackIndex)
         {
-            return Sequence != null && Sequence.GetTrackSourceCategories(trackIndex) == SourceCategories.tscVirtual;
+            return Sequence != null && Sequence.GetTrackSourceCategories(trackIndex) == SourceCategories.Virtual;
         }
         /// <summary>
         /// Deletes an effect. Panorama parameters are checked first because they take their own
@@ -102,7 +102,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         IEditActionResult DoEditAction_effectDelete(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.GetCustomCommandInfo)
+            if (actionType == EditActionType.Cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult res = EditActionResultBase.ErrorResult;
@@ -140,7 +140,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 cmd.ClipIndex = EffectDeleteParameter.ClipIndex.Value;
             }
 
-            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
             return res;
         }
 
@@ -150,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoEditAction_deleteAllCorrections(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.GetCustomCommandInfo)
+            if (actionType == EditActionType.Cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult res = EditActionResultBase.ErrorResult;
@@ -161,7 +161,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             var cmd = this.CreateCommand<IResetSourceCorrectionsCommand>();
             cmd.SourceId = track.GetClipId(clipParam.ClipIndex);
-            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
             return res;
         }
 
@@ -430,7 +430,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 IEffect Effect = keyframeParam.Effect;
                 IOperatorProperty collection = Effect.GetProperty(Effect.Categories);
-                var action = keyframeParam.EnableKeyframe ? OperatorParameterAction.operator_enable_keyframes : OperatorParameterAction.operator_disable_keyframes;
+                var action = keyframeParam.EnableKeyframe ? OperatorParameterAction.InstallKeyframes : OperatorParameterAction.Stop;
 
                 var array = new int[collection.Parameters.Count];
                 for (int i = 0; i < collection.Parameters.Count; i++)
@@ -459,7 +459,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         IEditActionResult DoEditAction_AddRotationExternEffect(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.GetCustomCommandInfo)
+            if (actionType == EditActionType.Cancel)
                 return EditActionResultBase.SuccessResult;
 
             // Successfull by default.
@@ -602,7 +602,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         IEditActionResult DoEditAction_effectAdd(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.GetCustomCommandInfo)
+            if (actionType == EditActionType.Cancel)
             {
                 if (!testOnly)
                     IsInsertAllowed = false;
@@ -628,7 +628,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // and CanDo is then decided by the code below.
             if (Sequence.IsTrackProtected(EffectAddParameter.TrackIndex))
             {
-                res = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.EffectAdd);
+                res = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.EFFECT_ADD);
             }
 
             bool showInsertModeButtons = false;
@@ -671,7 +671,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     bool isMaskClip = IsMaskClip(EffectAddParameter.TrackIndex, startClipIndex);
                     // On a drop onto a mask clip, the user chooses mask area or background.
                     // Cancelling the dialog aborts the whole add.
-                    if (isMaskClip && (actionType == EditActionType.Drop))
+                    if (isMaskClip && (actionType == EditActionType.DoIt))
                     {
                         var dlg = new MaskEffectInsertOptions();
                         dlg.Owner = Application.Current.MainWindow;
@@ -765,13 +765,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // On Execute, the command is run with the execute flag false and testOnly true.
                 // Other action types pass their own flags.
-                if (actionType == EditActionType.Execute)
+                if (actionType == EditActionType.Simulate)
                 {
                     res.CanDo = cmd != null ? ExecuteCommand(cmd, false, true) : false;
                 }
                 else
                 {
-                    res.CanDo = cmd != null ? ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly) : false;
+                    res.CanDo = cmd != null ? ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly) : false;
                 }
             }
 
@@ -779,7 +779,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // on mask tracks. The track header list is indexed by the raw track index.
             if (!testOnly)
             {
-                IsInsertMode = !showInsertModeButtons && actionType == EditActionType.Execute;
+                IsInsertMode = !showInsertModeButtons && actionType == EditActionType.Simulate;
                 var isMaskTrack = _trackHeaderModels[(int)EffectAddParameter.TrackIndex].IsMaskTrack;
                 IsInsertAllowed = IsInsertMode && res.CanDo && !isMaskTrack;
             }

@@ -6,7 +6,7 @@ using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.VideoEngine;
+using Braveren.PinnacleServices.VideoEngine;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 
@@ -75,7 +75,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
           // Offline subclips are addressed by super record id plus sub-id path instead of by Guid,
           // and always take the source marks.
-          if (item.Record is DbSubRecord && (item.Record.StatusFlags & RecordStatusFlags.OfflineSubclip) == RecordStatusFlags.OfflineSubclip)
+          if (item.Record is DbSubRecord && (item.Record.StatusFlags & DbRecordStatusFlags.OfflineSubclip) == DbRecordStatusFlags.OfflineSubclip)
           {
             DbSubRecord RecordItem = (DbSubRecord)item.Record;
             uint[] SubRecordPath = new uint[RecordItem.SubIdPath.Length];
@@ -156,16 +156,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       {
         command.DefaultFormat = ProjectSettings.DefaultVideoFormat;
       }
-      if (bMonTag && actionType != EditActionType.EditOperation_Execute)
+      if (bMonTag && actionType != EditActionType.Simulate)
       {
         subCommand = true;
       }
       command.IsSubcommand = subCommand;
-      retV.CanDo = this.ExecuteCommand(command, actionType == EditActionType.EditOperation_Execute, testOnly);
+      retV.CanDo = this.ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
       // For a montage template this overrides CanDo from the insert with the result of the
       // split-screen format update.
-      if (bMonTag && actionType != EditActionType.EditOperation_Execute)
+      if (bMonTag && actionType != EditActionType.Simulate)
       {
         retV.CanDo = this.AsyncSplitScreenVideoFormat(param.ToTrackIndex, param.ToTime, false);
       }
@@ -186,9 +186,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         // The dialog is skipped only when exactly one of AlignIn/AlignOut is enabled and there is
         // no sub-option, because the choice is then unambiguous. Cancelling the dialog fails the
         // edit.
-        if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) == 0 && (options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.Undefine)))
+        if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) == 0 && (options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.None)))
         {
-          if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) == 0 && options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.Undefine))
+          if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) == 0 && options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.None))
           {
             if (!options.ShowWindow())
             {
@@ -280,7 +280,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         changeSpeedCommand.FrameLength = (MTime)this.FrameLength;
         changeSpeedCommand.IsSubcommand = false;
 
-        retV.CanDo = this.ExecuteCommand(changeSpeedCommand, actionType == EditActionType.EditOperation_Execute, testOnly);
+        retV.CanDo = this.ExecuteCommand(changeSpeedCommand, actionType == EditActionType.Simulate, testOnly);
       }
       else
       {
@@ -324,9 +324,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       options.InitialLongSource(para, param);
       if (param.IsKeepSpeed)
       {
-        if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) == 0 && (options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.Undefine)))
+        if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) == 0 && (options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.None)))
         {
-          if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) == 0 && options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.Undefine))
+          if (!((options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignOut) != 0 && (options.EnalbedAlignOption & MarkInsertOptionsEnum.AlignIn) == 0 && options.EnabledSubOptions == MarkInsertOptionsAlignSubOptionsEnum.None))
           {
             if (!options.ShowWindow())
             {
@@ -375,7 +375,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         changeSpeedCommand.FrameLength = (MTime)this.FrameLength;
         changeSpeedCommand.IsSubcommand = false;
 
-        retV.CanDo = this.ExecuteCommand(changeSpeedCommand, actionType == EditActionType.EditOperation_Execute, testOnly);
+        retV.CanDo = this.ExecuteCommand(changeSpeedCommand, actionType == EditActionType.Simulate, testOnly);
       }
       else
       {

@@ -11,16 +11,16 @@ using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.AppFramework;
-using Braveren.AppFramework.AssetDb;
-using Braveren.AppFramework.VideoEngine;
-using Braveren.AppFramework.Commands.Sequence;
+using Braveren.PinnacleServices.AssetDb;
+using Braveren.PinnacleServices.VideoEngine;
+using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.AppFramework.WPF;
 using Braveren.AppFramework.EventSystem;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
 using Braveren.NGStudio.JohanssonTools;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -107,7 +107,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             MTime Duration = MTime.Unassigned;
 
-            SourceCategories src_category = SourceCategories.SourceCategoryMixed;
+            SourceCategories src_category = SourceCategories.Both;
 
             // Source marks and the source category are read only when the dropped data asks for
             // them; otherwise marks stay unassigned and the category stays mixed.
@@ -210,7 +210,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 // the remaining objects are not handled here.
                                 return DoEditAction_transitionInsert(actionType, insertParam, testOnly);
                             }
-                            else if ((dbObject.Record is DbSubRecord) && (((dbObject.Record.StatusFlags & DbStatusFlags.DBS_Scene) == DbStatusFlags.DBS_Scene)))
+                            else if ((dbObject.Record is DbSubRecord) && (((dbObject.Record.StatusFlags & DbRecordStatusFlags.DBS_Scene) == DbRecordStatusFlags.DBS_Scene)))
                             {
                                 DbSubRecord subRecord = ((DbSubRecord)dbObject.Record);
                                 // The sub-ID path is copied element by element into a uint array,
@@ -228,7 +228,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 ri = new RecordInsertInfo(dbObject.Record.Guid, MTime.Unassigned, MTime.Unassigned);
                             }
                         }
-                        else if ((dbObject.Record is DbSubRecord) && (((dbObject.Record.StatusFlags & DbStatusFlags.DBS_Scene) == DbStatusFlags.DBS_Scene)))
+                        else if ((dbObject.Record is DbSubRecord) && (((dbObject.Record.StatusFlags & DbRecordStatusFlags.DBS_Scene) == DbRecordStatusFlags.DBS_Scene)))
                         {
                             DbSubRecord subRecord = ((DbSubRecord)dbObject.Record);
                             uint[] subIdPath = new uint[subRecord.SubIdPath.Length];
@@ -293,7 +293,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             command.SetSequence(this.GetSequence());
 
-            command.Is3DEnable = IsFeatureEnabled[PixieFeatureenum.Enable3D.ToString()];
+            command.Is3DEnable = IsFeatureEnabled[PixieFeatureenum.R_3D_Editing.ToString()];
 
             // A montage template or a leading still never deduces the project format from the
             // first clip.
@@ -342,7 +342,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             // A montage template insert that is not the final action runs as a subcommand.
-            if (putInMonTemp && actionType != EditActionType.DoAction)
+            if (putInMonTemp && actionType != EditActionType.Simulate)
             {
                 command.IsSubcommand = true;
             }
@@ -358,7 +358,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (this.Sequence.IsTrackProtected(insertParam.ToTrackIndex))
                 {
-                    retVal = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.PasteSequence);
+                    retVal = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.CLIP_INSERT);
                 }
             }
 
@@ -367,7 +367,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 this.InsertScrubberTime = insertParam.ToTime;
 
                 // Insert mode stays on only after the action is actually performed.
-                this.IsInsertMode = actionType == EditActionType.DoAction;
+                this.IsInsertMode = actionType == EditActionType.Simulate;
 
                 if (insertParam.ForceScrubbing == true)
                 {
@@ -377,7 +377,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // The document version is recorded and protected before the command runs, so a
             // montage-template preview is pinned to the version at its start.
-            if (putInMonTemp && actionType != EditActionType.DoAction)
+            if (putInMonTemp && actionType != EditActionType.Simulate)
             {
                 this.MontageTemplateBeginDocumentVersion = this.Document.DocumentVersion;
 
@@ -387,10 +387,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The command runs only if no locked-track error was raised earlier.
             if (retVal.CanDo)
             {
-                retVal.CanDo = ExecuteCommand(command, actionType == EditActionType.DoAction, testOnly);
+                retVal.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
             }
 
-            if (putInMonTemp && actionType != EditActionType.DoAction)
+            if (putInMonTemp && actionType != EditActionType.Simulate)
             {
                 // For a montage-template preview, the split-screen format result replaces the
                 // command result.
@@ -403,7 +403,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // clear it and stop scrubbing.
                 this.IsInsertAllowed = retVal.CanDo;
 
-                if (actionType != EditActionType.DoAction)
+                if (actionType != EditActionType.Simulate)
                 {
                     this.IsInsertAllowed = false;
 

@@ -15,7 +15,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Applications.LocalService;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.ClipEditorComponents.PreviewMediaPlayerModel;
+using static Braveren.NGStudio.EditorComponents.ClipEditorComponents.PreviewMediaPlayerModel;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.Util.Logging;
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IEditActionResult result = EditActionResultBase.SuccessResult;
 
-            if (actionType == EditActionType.GetCaps)
+            if (actionType == EditActionType.Cancel)
             {
                 if (testOnly == false)
                 {
@@ -148,7 +148,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     ISource source = bClip.As<ISource>();
                     IEffectSource effectsource = source == null ? null : source.As<IEffectSource>();
                     // Only effect sources whose mask type is MaskObject accept a panel.
-                    if (effectsource == null || effectsource.MaskType != MaskType.MaskObject)
+                    if (effectsource == null || effectsource.MaskType != MaskType.Object)
                         return EditActionResultBase.ErrorResult;
                     IEffect effect = effectsource.GetSourceEffect();
 
@@ -157,7 +157,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (testOnly == false)
                     {
                         InsertScrubberTime = p.ToTime;
-                        IsInsertMode = (actionType == EditActionType.Perform);
+                        IsInsertMode = (actionType == EditActionType.Simulate);
                         if (p.ForceScrubbing)
                             IsScrubbing = true;
                     }
@@ -179,7 +179,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         acmd.SourceIndex = MaskEditorModel.PanelAssetIndex;
                         acmd.MaskShapeOp = opproperty;
                         acmd.PanelSourcePropertyID = EffectGuidParameterIDs.MaskPanelPropertyID;
-                        result.CanDo = this.ExecuteCommand(acmd, actionType == EditActionType.Perform, testOnly);
+                        result.CanDo = this.ExecuteCommand(acmd, actionType == EditActionType.Simulate, testOnly);
                     }
                     else
                     {   // use replace logic
@@ -187,7 +187,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         rcmd.AddInsertInfo(newInfo);
                         rcmd.SetFilterSourceID(source.ObjectId);
                         rcmd.SourceIndex = MaskEditorModel.PanelAssetIndex;
-                        result.CanDo = this.ExecuteCommand(rcmd, actionType == EditActionType.Perform, testOnly);
+                        result.CanDo = this.ExecuteCommand(rcmd, actionType == EditActionType.Simulate, testOnly);
                     }
                 }
 
@@ -196,7 +196,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (testOnly == false)
                 {
                     IsInsertAllowed = result.CanDo;
-                    if (actionType != EditActionType.Perform)
+                    if (actionType != EditActionType.Simulate)
                     {
                         IsInsertAllowed = false;
                         IsScrubbing = false;
@@ -425,7 +425,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.Categories = cat;
             // During a Perform the new track name uses the count plus one; previews use the
             // current count.
-            cmd.NewTrackName = this.GetNewTrackName(actionType == EditActionType.Perform ? Sequence.GetTrackCount() + 1 : Sequence.GetTrackCount());
+            cmd.NewTrackName = this.GetNewTrackName(actionType == EditActionType.Simulate ? Sequence.GetTrackCount() + 1 : Sequence.GetTrackCount());
             cmd.TrackIndex = p.ToTrackIndex;
             cmd.SnapFrames = p.UseMagnetic ? MagneticFrames : 0;
             cmd.AutoSnapFirstClip = IsMagneticMode;
@@ -435,7 +435,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 cmd.DefaultFormat = this.ProjectSettings.DefaultVideoFormat;
             }
             // During previews a montage target or montage source makes the insert a subcommand.
-            if (isProjectMontageTemplate == true && actionType != EditActionType.Perform)
+            if (isProjectMontageTemplate == true && actionType != EditActionType.Simulate)
             {
                 cmd.IsSubcommand = true;
             }
@@ -449,7 +449,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 isProjMontage = true;
             }
-            if (isProjMontage == true && actionType != EditActionType.Perform)
+            if (isProjMontage == true && actionType != EditActionType.Simulate)
             {
                 cmd.IsSubcommand = true;
             }
@@ -458,23 +458,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (p.ToTrackIndex < Sequence.GetTrackCount())
             {
                 if (Sequence.IsTrackProtected(p.ToTrackIndex) == true)
-                    result = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.Insert);
+                    result = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.CLIP_INSERT);
             }
             if (testOnly == false)
             {
                 InsertScrubberTime = p.ToTime;
-                IsInsertMode = (actionType == EditActionType.Perform);
+                IsInsertMode = (actionType == EditActionType.Simulate);
                 if (p.ForceScrubbing)
                     IsScrubbing = true;
             }
 
             if (result.CanDo)
-                result.CanDo = this.ExecuteCommand(cmd, actionType == EditActionType.Perform, testOnly);
+                result.CanDo = this.ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
 
             if (testOnly == false)
             {
                 IsInsertAllowed = result.CanDo;
-                if (actionType != EditActionType.Perform)
+                if (actionType != EditActionType.Simulate)
                 {
                     IsInsertAllowed = false;
                     IsScrubbing = false;
@@ -483,7 +483,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // For a montage sequence in a preview, the number state is reset in overwrite mode.
             // This result overwrites the insert's CanDo.
-            if (isProjMontage == true && actionType != EditActionType.Perform)
+            if (isProjMontage == true && actionType != EditActionType.Simulate)
             {
                      IReSetNumberStateCommand inSetResetCommand = this.CreateCommand<IReSetNumberStateCommand>();
                      inSetResetCommand.SetSequence(this.GetSequence());
@@ -496,7 +496,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 result.CanDo = this.ExecuteCommand(inSetResetCommand, false, false);
 
             }
-            if (isProjectMontageTemplate == true && actionType != EditActionType.Perform)
+            if (isProjectMontageTemplate == true && actionType != EditActionType.Simulate)
             {
                 // The split-screen format step also overwrites CanDo for template drops outside
                 // Perform.
@@ -504,7 +504,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             }
 
-            if (actionType != EditActionType.Perform && p.RequireSeek == true)
+            if (actionType != EditActionType.Simulate && p.RequireSeek == true)
                 OnPropertyChanged("RequireSeek");
 
             return result;
@@ -515,7 +515,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoEditAction_setTrimPoint(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.GetCaps)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -564,19 +564,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (is3Dtrimenabled == false)
             {
                 ITrack trimmerTrack = Sequence.GetTrack(p.TrackIndex);
-                IList<Time> trimeList = GetTrimPoints(trimmerTrack);
+                IList<KeyValuePair<double, bool>> trimeList = GetTrimPoints(trimmerTrack);
                 if (trimeList.Count >= 1)
                 {
                     dcmd.SelectType = TrimSelectType.Default;
                 }
             }
-            result.CanDo = this.ExecuteCommand(dcmd, actionType == EditActionType.Perform, testOnly);
+            result.CanDo = this.ExecuteCommand(dcmd, actionType == EditActionType.Simulate, testOnly);
             return result;
         }
 
         private IEditActionResult DoEditAction_clipTrim(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.GetCaps)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -604,13 +604,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             dcmd.SetSequence(this.GetSequence());
             // Snapping is on by default and turned off only when MagneticOff is set.
             dcmd.SnapFrames = p.MagneticOff ? 0 : MagneticFrames;
-            result.CanDo = this.ExecuteCommand(dcmd, actionType == EditActionType.Perform, testOnly);
+            result.CanDo = this.ExecuteCommand(dcmd, actionType == EditActionType.Simulate, testOnly);
             return result;
         }
 
         private IEditActionResult DoEditAction_clipTrimNextMonitorPosition(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.GetCaps)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -623,7 +623,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.direction = p.Value ? 1 : -1;
             cmd.SetEditMode(EditMode);
             cmd.SetSequence(GetSequence());
-            result.CanDo = this.ExecuteCommand(cmd, actionType == EditActionType.Perform, testOnly);
+            result.CanDo = this.ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
             return result;
         }
 

@@ -9,8 +9,8 @@ using System.Windows;
 using Braveren.AppFramework.WPF;
 
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.ClipEditorComponents.Visualizers;
-using Braveren.NGStudio.EditorComponents.EditorComponentUtilities;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Rule;
@@ -20,7 +20,7 @@ using Braveren.PinnacleServices.Commands.MediaManager;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.PinnacleServices.StaticLayer;
 
-using LocalizationTools;
+using Braveren.LocalizationTools;
 using PR06172_InstantAudioMix;
 using System.Xml.Serialization;
 using System.Windows.Controls;
@@ -36,8 +36,8 @@ using Ceps.Services.Framework.Attributes;
 using AppLog = TRC.ApplicationServices.Logging.Log;
 using AppLogType = TRC.ApplicationServices.Logging.LogType;
 using AppLogLevel = TRC.ApplicationServices.Logging.LogLevel;
-using IVideoEngineOperators;
-using IVideoEngine;
+using Braveren.PinnacleServices.VideoEngine.Operators;
+using Braveren.PinnacleServices.VideoEngine;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -57,7 +57,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_clipSelect(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return  EditActionResultBase.SuccessResult;
             }
@@ -214,7 +214,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region paste clip
         private IEditActionResult DoEditAction_SelectionPasteToMovie(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -239,7 +239,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_PasteToMovie(EditActionType actionType, EditActionParameterBase parameter, IDataObject iDO, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -289,7 +289,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // DoExecute runs the command and other action types only evaluate it, so the same
                 // code serves the enable check and the real paste.
-                result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+                result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
             }
             
             return result;
@@ -297,7 +297,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_SelectionPasteToTrack(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -337,7 +337,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -393,7 +393,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_SelectionCopy(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -425,7 +425,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_clipSetFormatter(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -444,7 +444,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.ClipIndices = parm.ClipIndices;
             cmd.ResetParam = parm.bDeleteParam;
             
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
             return result;
         }
 
@@ -452,7 +452,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_trackMove(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return  EditActionResultBase.SuccessResult;
             }
@@ -471,7 +471,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
             
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;    
         }
@@ -545,7 +545,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_trackInsert(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -596,7 +596,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 effectCmd.SetSequence(GetSequence());
                 effectCmd.SetEditMode(EditMode);
 
-                result.CanDo = base.ExecuteCommand(effectCmd, (actionType == EditActionType.DoExecute), testOnly);
+                result.CanDo = base.ExecuteCommand(effectCmd, (actionType == EditActionType.Simulate), testOnly);
                 return result;
             }
 
@@ -608,14 +608,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
             return result;
 
         }
 
         private IEditActionResult DoEditAction_trackEffectsPaste(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -651,7 +651,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 pasteTrackFxAttributesCmd.Clipboard = clipObj;
                 pasteTrackFxAttributesCmd.TrackIndex = parm.TrackIndex;
 
-                result.CanDo = base.ExecuteCommand(pasteTrackFxAttributesCmd, (actionType == EditActionType.DoExecute), testOnly);
+                result.CanDo = base.ExecuteCommand(pasteTrackFxAttributesCmd, (actionType == EditActionType.Simulate), testOnly);
             }
 
             return result;
@@ -659,7 +659,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_trackDelete(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -680,7 +680,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -688,7 +688,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_trackEditName(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -704,7 +704,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -719,7 +719,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_trackSourceSet(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -737,7 +737,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -752,7 +752,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_trackLevel(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -768,7 +768,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -783,7 +783,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_trackIsProtectedToggle(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -802,7 +802,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -817,7 +817,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_trackProtectedAll(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -836,7 +836,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -851,7 +851,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_trackMetadataStore(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.DoStart)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -868,7 +868,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.DoExecute), testOnly);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
 
@@ -882,7 +882,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
 
             // With no track structure, the action reports success and does nothing.
-            if (actionType == EditActionType.DoStart || this.TrackStructure == null)
+            if (actionType == EditActionType.Cancel || this.TrackStructure == null)
             {
                 return EditActionResultBase.SuccessResult;
             }

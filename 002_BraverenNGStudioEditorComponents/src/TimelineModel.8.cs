@@ -2,9 +2,9 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.ClipEditorComponents.EffectEditor;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.Service;
-using Braveren.NGStudio.EditorComponents.Utility;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands;
@@ -34,7 +34,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_DeleteTimeFreeze(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -54,14 +54,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.Simulate = false;
             command.TrackIndex = (uint)para.TrackIndex;
             command.ClipIndex = (uint)para.ClipIndex;
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.ExecuteAction, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
             return result;
         }
 
         private IEditActionResult DoEditAction_TimeFreeze(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi || this.TrackStructure == null)
+            if (actionType == EditActionType.Cancel || this.TrackStructure == null)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -69,9 +69,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             //Check which clip is selected
             var result = EditActionResultBase.SuccessResult;
 
-            // gv performs the actual freeze insert. Without it the action cannot go ahead, so it
+            // OnTimeFreeze performs the actual freeze insert. Without it the action cannot go ahead, so it
             // fails before any document change is made.
-            if (this.gv == null)
+            if (this.OnTimeFreeze == null)
             {
                 return EditActionResultBase.ErrorResult;
             }
@@ -169,10 +169,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint version = Document.DocumentVersion;
             Document.SetVersionProtection(version, true);
 
-            // Inserts the freeze through the gv delegate first. The trim that follows then
+            // Inserts the freeze through the OnTimeFreeze delegate first. The trim that follows then
             // lengthens the clip by the same duration, so the frozen frames add to the clip's
             // length instead of replacing its frames.
-            gv(new EditActionParameterTimeFreeze(null, trackIndex, clipIndex, duration, para.Time));
+            OnTimeFreeze(new EditActionParameterTimeFreeze(null, trackIndex, clipIndex, duration, para.Time));
 
             ISequenceAdjustCommand adjustCommand = this.CreateCommand<ISequenceAdjustCommand>();
             // Trims at the last frame of the clip: its record-in plus its duration, minus one
@@ -185,7 +185,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             adjustCommand.SetSequence(this.GetSequence());
             adjustCommand.SnapFrames = this.MagneticFrames;
             adjustCommand.TrimBoth = false;
-            this.ExecuteCommand(adjustCommand, actionType == EditActionType.ExecuteAction, testOnly);
+            this.ExecuteCommand(adjustCommand, actionType == EditActionType.Simulate, testOnly);
 
             // Drops the versions created by the freeze and the trim between the saved version and
             // the current one, then lifts the protection. Keep this pair after both edits, or the
@@ -203,7 +203,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_SetVideoFormat(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -215,7 +215,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             setVideoFormatCommand.VideoFormat = args.VideoFormat;
             setVideoFormatCommand.SetObject(this.Sequence.ObjectId);
             setVideoFormatCommand.IsSetApply = args.IsSetApply;
-            result.CanDo = ExecuteCommand(setVideoFormatCommand, actionType == EditActionType.ExecuteAction, testOnly);
+            result.CanDo = ExecuteCommand(setVideoFormatCommand, actionType == EditActionType.Simulate, testOnly);
             return result;
         }
         /// <summary>
@@ -227,7 +227,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_clipMove(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 this.TimelineEditModes = TimelineEditModes.None;
                 return EditActionResultBase.SuccessResult;
@@ -279,14 +279,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (dClipRef.Record.AssetType == typeReg.GetTypeIdByName("Video")
                         || dClipRef.Record.AssetType == typeReg.GetTypeIdByName("Picture"))
                     {
-                        moveCommand.IsSimulate = actionType == EditActionType.ExecuteAction;
+                        moveCommand.IsSimulate = actionType == EditActionType.Simulate;
                     }
                 }
             }
             // The drag mode stays set only during a real execution and is cleared for tests and
             // after the UI update.
-            this.TimelineEditModes = actionType == EditActionType.ExecuteAction ? TimelineEditModes.DrapTimeLine : Braveren.NGStudio.Api.TimelineEditModes.None;
-            result.CanDo = ExecuteCommand(moveCommand, actionType == EditActionType.ExecuteAction, testOnly);
+            this.TimelineEditModes = actionType == EditActionType.Simulate ? TimelineEditModes.DrapTimeLine : Braveren.NGStudio.Api.TimelineEditModes.None;
+            result.CanDo = ExecuteCommand(moveCommand, actionType == EditActionType.Simulate, testOnly);
 
             return result;
         }
@@ -319,7 +319,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IEditActionResult DoEditAction_gapClose(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
 
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -352,7 +352,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint clipIdx = 0;
             // If the right-click time lies before the first clip, the gap in front of clip 0 is
             // closed, in Ripple mode so that later clips move left with it.
-            if (time < track.GetClipTime(0, MarkType.MarkIn))
+            if (time < track.GetClipTime(0, (int)e_HILO_AB_TAG.TT_MARK_IN))
             {
                 CloseGapClipListInTrack tracInsClip;
                 tracInsClip.uTrackIndex = trackIdx;
@@ -372,8 +372,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // gap is closed by naming the clip to its right.
             for (clipIdx = 0; clipIdx < clipCount - 1; clipIdx++)
             {
-                double cur_end = track.GetClipTime(clipIdx, MarkType.MarkOut);
-                double next_start = track.GetClipTime(clipIdx + 1, MarkType.MarkIn);
+                double cur_end = track.GetClipTime(clipIdx, (int)e_HILO_AB_TAG.TT_MARK_OUT);
+                double next_start = track.GetClipTime(clipIdx + 1, (int)e_HILO_AB_TAG.TT_MARK_IN);
                 if (time > cur_end && time < next_start)
                 {
                     CloseGapClipListInTrack tracInsClip;
@@ -481,7 +481,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_clipReplace(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -503,8 +503,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ITrack mainTrack = Sequence.GetTrack(para.TrackIndex);
             if (mainTrack == null)
                 return result;
-            double mainInPoint = mainTrack.GetClipTime(para.ClipIndex, MarkType.MarkIn);
-            double mainOutPoint = mainTrack.GetClipTime(para.ClipIndex, MarkType.MarkOut);
+            double mainInPoint = mainTrack.GetClipTime(para.ClipIndex, (int)e_HILO_AB_TAG.TT_MARK_IN);
+            double mainOutPoint = mainTrack.GetClipTime(para.ClipIndex, (int)e_HILO_AB_TAG.TT_MARK_OUT);
             // The replace command is positioned at the midpoint of the target clip, so the
             // position falls inside that clip and not on an edge it shares with a neighbour.
             double ripplePosition = (mainInPoint + mainOutPoint) / 2.0;
@@ -514,8 +514,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             mainTrack = Sequence.GetTrack(para.MultiCameraTrackIndex);
             if (mainTrack == null)
                 return result;
-            double inPoint = mainTrack.GetClipTime(para.MultiCameraClipIndex, MarkType.MarkIn);
-            double outPoint = mainTrack.GetClipTime(para.MultiCameraClipIndex, MarkType.MarkOut);
+            double inPoint = mainTrack.GetClipTime(para.MultiCameraClipIndex, (int)e_HILO_AB_TAG.TT_MARK_IN);
+            double outPoint = mainTrack.GetClipTime(para.MultiCameraClipIndex, (int)e_HILO_AB_TAG.TT_MARK_OUT);
             double videoSrcInPoint = (double)mainTrack.GetMarkIn(para.MultiCameraClipIndex);
             // The timeline in point of the camera clip is passed as the virtual media start time.
             double virtualMediaBeginTime = inPoint;
@@ -589,7 +589,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.VirtualTrackName = VirtualTrackName;
             command.SetSequence(this.GetSequence());
             command.SetEditMode(SequenceEditMode.Ripple);
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.ExecuteAction, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
             return result;
         }
 
@@ -602,7 +602,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_selectionGroup(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -798,7 +798,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_selectionUngroup(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -831,7 +831,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IEditActionResult DoEditAction_selectAllClips(EditActionType actionType, bool testOnly)
         {
 
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -846,7 +846,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 (PinnacleServices.SelectionType)SelectionType.Select, false);
             selectCmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(selectCmd, actionType == EditActionType.ExecuteAction, testOnly);
+            result.CanDo = ExecuteCommand(selectCmd, actionType == EditActionType.Simulate, testOnly);
             return result;
         }
         /// <summary>
@@ -856,7 +856,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns></returns>
         private IEditActionResult DoEditAction_clearTrimPoints(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.UpdateUi)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -866,7 +866,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             clearTrimPointsCmd.SetSequence(this.GetSequence());
             clearTrimPointsCmd.SetEditMode(this.EditMode);
 
-            result.CanDo = ExecuteCommand(clearTrimPointsCmd, actionType == EditActionType.ExecuteAction, testOnly);
+            result.CanDo = ExecuteCommand(clearTrimPointsCmd, actionType == EditActionType.Simulate, testOnly);
             return result;
         }
     }

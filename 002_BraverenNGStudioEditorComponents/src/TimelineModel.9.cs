@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
         private IEditActionResult DoEditAction_clearClipSelection(EditActionType actionType, bool testOnly) {
             // Do_NotUndo does nothing and reports success. Only Do_And_Undo and Undo_NoDo reach
             // the command, and Undo_NoDo runs it as an undo.
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -41,13 +41,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             ISequenceSelectionClearCommand cmd = CreateCommand<ISequenceSelectionClearCommand>();
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
         }
 
         private IEditActionResult DoEditAction_clipDelete(EditActionType actionType, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -56,7 +56,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             ISequenceDeleteSelectedCommand cmd = CreateCommand<ISequenceDeleteSelectedCommand>();
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             // Deleting clips changes the sequence's overall layout, so the panorama view is told
             // to refresh.
@@ -67,7 +67,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
         }
 
         private IEditActionResult DoEditAction_rangeSet(EditActionType actionType, EditActionParameterBase parameter, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -96,12 +96,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             cmd.End = end;
             cmd.SnapFrames = this.MagneticFrames;
 
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);            
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);            
             return result;       
         }
 
         private IEditActionResult DoEditAction_rangeMoveCopy(EditActionType actionType, bool copy, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -123,13 +123,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
 			cmd.TimeShift = (MTime)(Double)ScrubberTime - fullStart;
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
             
             return result;       
         }
 
         private IEditActionResult DoEditAction_rangeDeleteGaps(EditActionType actionType, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -138,13 +138,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             ISequenceDeleteRangeGapsCommand cmd = CreateCommand<ISequenceDeleteRangeGapsCommand>();
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
             
             return result;       
         }
 
         private IEditActionResult DoEditAction_rangeDelete(EditActionType actionType, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -153,13 +153,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             ISequenceDeleteRangeCommand cmd = CreateCommand<ISequenceDeleteRangeCommand>();
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
             
             return result;       
         }
 
         private IEditActionResult DoEditAction_rangeClear(EditActionType actionType, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -168,13 +168,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             ISequenceClearRangeCommand cmd = CreateCommand<ISequenceClearRangeCommand>();
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
            
             return result;       
         }
 
         private IEditActionResult DoEditAction_setMainTrack(EditActionType actionType, EditActionParameterBase parameter, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -186,13 +186,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
             cmd.TrackIndex = rightParameter.TrackIndex;
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
            
             return result;       
         }
 
         private IEditActionResult DoEditAction_setStoryTrack(EditActionType actionType, EditActionParameterBase parameter, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.SuccessResult;
             }
 
@@ -204,7 +204,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
             cmd.TrackIndex = rightParameter.TrackIndex;
-            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Undo_NoDo), testOnly);
+            result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
             
             return result;       
         }
@@ -215,7 +215,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
 
             // Unlike the range actions, Do_NotUndo counts as an error here and not as a no-op
             // success.
-            if (actionType == EditActionType.Do_NotUndo || rightParameter == null || Sequence == null) {
+            if (actionType == EditActionType.Cancel || rightParameter == null || Sequence == null) {
                 return EditActionResultBase.ErrorResult;
             }
             
@@ -226,7 +226,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                 return EditActionResultBase.ErrorResult;
             }
 
-            bool execute = (actionType == EditActionType.Do_And_Undo);
+            bool execute = (actionType == EditActionType.DoIt);
 
             ICommandRegistry commandRegistry = PublicInterface.Get<ICommandRegistry>();
             if (commandRegistry == null) {
@@ -257,12 +257,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             cmd.Simulate = (!execute); 
 
             cmd.EffectId = rightParameter.Effect.ObjectId;
-            cmd.SetAction(rightParameter.EnableKeyframe ? OperatorParameterAction.Start : OperatorParameterAction.Stop);
+            cmd.SetAction(rightParameter.EnableKeyframe ? OperatorParameterAction.InstallKeyframes : OperatorParameterAction.Stop);
             cmd.SetParameterIDs(parameterIDs.ToArray());
             cmd.EffectDuration = track.GetDuration(rightParameter.ClipIndex);
             // The scrubber sits in timeline time and is converted to time within the clip, then
             // snapped to a frame boundary so that keyframes land on whole frames.
-            cmd.SetPosition(this.SequenceHelper.TimelineTimeToClipTime(ScrubberTime, track, rightParameter.ClipIndex).Align(FrameLength));
+            cmd.SetPosition(SequenceHelper.TimelineTimeToClipTime(ScrubberTime, track, rightParameter.ClipIndex).Align(FrameLength));
             cmd.ChangeType = rightParameter.PropertyType;
             cmd.SetActions(null);
             cmd.KeySnapTolerance = FrameLength;
@@ -273,7 +273,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
         }
 
         private IEditActionResult DoEditAction_TransparencyKeyframs(EditActionType actionType, EditActionParameterBase parameter, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.ErrorResult;
             }
 
@@ -313,7 +313,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                                 // works in 0..100. For example, 0.25 is stored as 25.
                                 actions[0] = GetSetAction(TransparencyParameterID, rightParameter.Value * 100, rightParameter.Position);
                                 this.ExecutePropertyEffectChange(actions, property, track.GetDuration(rightParameter.ClipIndex),
-                                    PropertyType.Transparency, actionType == EditActionType.Do_And_Undo);
+                                    PropertyType.Transparency, actionType == EditActionType.DoIt);
                                 break;
                         }
                     }
@@ -375,7 +375,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
         }
 
         private IEditActionResult DoEditAction_TransparencyTrack(EditActionType actionType, EditActionParameterBase parameter, bool testOnly) {
-            if (actionType == EditActionType.Do_NotUndo) {
+            if (actionType == EditActionType.Cancel) {
                 return EditActionResultBase.ErrorResult;
             }
 
@@ -411,7 +411,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             cmd.Transparency = transparency;
             // The undo flag is the negation of Do_And_Undo, which differs from the other actions
             // that pass Undo_NoDo. Keep this in mind before aligning it with them.
-            result.CanDo = ExecuteCommand(cmd, !(actionType == EditActionType.Do_And_Undo), testOnly);  
+            result.CanDo = ExecuteCommand(cmd, !(actionType == EditActionType.DoIt), testOnly);  
             
             return result;       
         }
@@ -426,7 +426,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             }
 
             prop.Duration = duration;
-            bool executed = (actionType == EditActionType.Do_And_Undo);
+            bool executed = (actionType == EditActionType.DoIt);
             ICommandRegistry commandRegistry = PublicInterface.Get<ICommandRegistry>();
             if (commandRegistry == null) {
                 return;
@@ -491,7 +491,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                 this.ExecuteCommand(cmd, executed);
         }
 
-        private void ExecuteCommand(Braveren.AppFramework.ICommand cmd, bool commit)
+        private void ExecuteCommand(Braveren.PinnacleServices.Commands.ICommand cmd, bool commit)
         {
             // A zero timeout means the command is simply skipped when the command context is
             // already locked, for example while a previous asynchronous preview is still running.
@@ -517,7 +517,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                                         bool testOnly) {
             IOperatorProperty prop = property.GetProperty(property.Categories);
             if (prop == null) return;
-            bool executed = actionType == EditActionType.Do_And_Undo;
+            bool executed = actionType == EditActionType.DoIt;
 
             ICommandRegistry commandRegistry = PublicInterface.Get<ICommandRegistry>();
             if (commandRegistry == null) {
@@ -569,7 +569,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             OperatorInterpolationAction[] actions = new OperatorInterpolationAction[1];
             actions[0] = GetSetAction(TransparencyParameterID, tmp, param.Position.Align(FrameLength));
             this.ExecutePropertyEffectChange(actions, property, ClipDuration,
-                                             PropertyType.Transparency, actionType == EditActionType.Do_And_Undo);
+                                             PropertyType.Transparency, actionType == EditActionType.DoIt);
         }
 
         private void EffectKeyframeAction_Slip(IEffect property, MTime ClipDuration, 
@@ -602,11 +602,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                 tmp_dragkvpList.Add(kfList);
             }
 
-            tmp_dragkvpList.Slip(param.Position, param.Shift, actionType == EditActionType.Do_And_Undo);
+            tmp_dragkvpList.Slip(param.Position, param.Shift, actionType == EditActionType.DoIt);
             // A committed step, Do_And_Undo, ends the drag. Clearing the cache makes the next drag
             // take a fresh snapshot. If it were left set, the next drag would start from stale
             // keyframes.
-            if (actionType == EditActionType.Do_And_Undo) {
+            if (actionType == EditActionType.DoIt) {
                 tmp_dragkvpList = null;
             }
             return;
@@ -642,8 +642,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                 }
                 tmp_dragkvpList.Add(kfList);
             }
-            tmp_dragkvpList.TransparencyKeyframeMove(param.Position, param.Shift, value, actionType == EditActionType.Do_And_Undo);
-            if (actionType == EditActionType.Do_And_Undo) {
+            tmp_dragkvpList.TransparencyKeyframeMove(param.Position, param.Shift, value, actionType == EditActionType.DoIt);
+            if (actionType == EditActionType.DoIt) {
                 tmp_dragkvpList = null;
             }
         }

@@ -9,12 +9,12 @@ using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.PinnacleServices.Serialization;
 using Braveren.PinnacleServices.Commands;
-using Braveren.PinnacleServices.AssetWatcher;
+using Braveren.PinnacleServices.AssetWatcherService;
 using Braveren.PinnacleServices.Storage;
 using Braveren.NGStudio.JohanssonTools;
-using Braveren.NGStudio.MediaBrowserComponents;
-using Braveren.NGStudio.ClipEditorComponents;
-using Braveren.NGStudio.ClipEditorComponents.ClipAreaCanvas;
+using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.AppFramework;
 using Braveren.PinnacleServices.Storage.BasicAsset;
 using System.Windows;
@@ -23,7 +23,7 @@ using System.Collections;
 using Braveren.PinnacleServices.Utility;
 using System.Xml;
 using System.Windows.Controls;
-using Braveren.NGStudio.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -721,22 +721,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (MarkInState == false)
                 {
-                    return MarkType.Blue;
+                    return MarkType.Point;
                 }
                 else
                 {
-                    return MarkType.Red;
+                    return MarkType.Range;
                 }
              }
             else 
             {
                 if (MarkOutState == false)
                 {
-                    return MarkType.Blue;
+                    return MarkType.Point;
                 }
                 else
                 {
-                    return MarkType.Red;
+                    return MarkType.Range;
                 }
             }
         }
@@ -744,9 +744,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public void EditCurrentSelectedClipEffect(int effectIndex)
         {
-            if (gw != null)
+            if (CurrentSelectedClipEffectEdit != null)
             {
-                gw(effectIndex);
+                CurrentSelectedClipEffectEdit(effectIndex);
             }
         }
 
@@ -822,9 +822,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         protected override bool OpenSubModel(IObjectsInDocument ids, ICommandSequence commandSeqeuce)
         {
-            // Opening a sub-project is handled by the gx callback. It returns false when none is
+            // Opening a sub-project is handled by the OpenSubProject callback. It returns false when none is
             // set.
-            return gx != null && gx(ids);
+            return OpenSubProject != null && OpenSubProject(ids);
         }
 
         #endregion Sub-Project

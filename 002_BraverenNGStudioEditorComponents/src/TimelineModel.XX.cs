@@ -4,9 +4,9 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Utilities;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.Sequence;
-using Braveren.NGStudio.EditorComponents.MediaBrowser;
+using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
@@ -96,18 +96,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 // A real insert always executes for real, even when a test-only pass was
                 // requested.
-                if (actionType == EditActionType.Insert)
+                if (actionType == EditActionType.Simulate)
                 {
                     result.CanDo = cmd != null ? ExecuteCommand(cmd, false, true) : false;
                 }
                 else
                 {
-                    result.CanDo = cmd != null ? ExecuteCommand(cmd, actionType == EditActionType.Insert, testOnly) : false;
+                    result.CanDo = cmd != null ? ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly) : false;
                 }
             }
             if (!testOnly)
             {
-                IsInsertMode = !onlyDelete && actionType == EditActionType.Insert;
+                IsInsertMode = !onlyDelete && actionType == EditActionType.Simulate;
                 IsInsertAllowed = IsInsertMode && result.CanDo;
             }
 
@@ -151,7 +151,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     command.ClipIndex = iClip;
                     command.SetSequence(GetSequence());
                     command.SetEditMode(EditMode);
-                    result.CanDo = ExecuteCommand(command, actionType == EditActionType.Insert, testOnly);
+                    result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
                 }
             }
 
@@ -229,7 +229,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (!testOnly)
             {
-                IsInsertMode = actionType == EditActionType.Insert;
+                IsInsertMode = actionType == EditActionType.Simulate;
                 IsTransitionInsertMode = IsInsertMode;
                 IsScrubbing = true;
                 InsertScrubberTime = param.ToTime;
@@ -258,7 +258,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 cmd.IsOverlap = projectInspector != null && projectInspector.IsOverLapOrMaintainTimeline;
                 if (result.CanDo)
                 {
-                    result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Insert, testOnly);
+                    result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
                 }
             }
             else
@@ -280,7 +280,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 List<System.Windows.Point> endFrameAdjustPointList = null;
                 // Adjust points come only from a hint pass, which renders frames from the
                 // sequence; for any other action type the command receives null lists.
-                if (actionType == EditActionType.Hint)
+                if (actionType == EditActionType.DoIt)
                 {
                     GetMorphingTransitionAdjustPointList(param.ToTrackIndex, insertTime, out startFrameAdjustPointList, out endFrameAdjustPointList);
                 }
@@ -288,7 +288,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 cmd.EndFrameAdjustPointList = endFrameAdjustPointList;
                 if (result.CanDo)
                 {
-                    result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Insert, testOnly);
+                    result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
                 }
             }
 
@@ -297,13 +297,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsInsertAllowed = result.CanDo;
                 // The callback is only fired for a hint that would succeed, and never during a
                 // test-only pass.
-                if (actionType == EditActionType.Hint && IsInsertAllowed && gu != null)
+                if (actionType == EditActionType.DoIt && IsInsertAllowed && TransitionInserted != null)
                 {
-                    gu(fxRecord.Id);
+                    TransitionInserted(fxRecord.Id);
                 }
                 // Only a real insert leaves the insert flags raised; hint and cancel passes clear
                 // them after reporting, so the preview does not persist.
-                if (actionType != EditActionType.Insert)
+                if (actionType != EditActionType.Simulate)
                 {
                     IsInsertAllowed = false;
                     IsScrubbing = false;
@@ -332,14 +332,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             MTime fadeoutTime = track.GetRecFadeOut(startClipIndex);
             MTime startFrameNewPosition = (MTime)0;
             MTime endFrameNewPosition = (MTime)0;
-            TransitionType transitionType = TransitionType.fadein;
+            TransitionType transitionType = TransitionType.FadeIn;
             ITransition transition = track.GetFadeIn(startClipIndex);
             // Compares against half the sum of in and out times, not the clip's midpoint, so the
             // choice of fade-in or fade-out depends on absolute timeline position as well as clip
             // length.
             if (position >= (clipInTime + clipOutTime) / 2)
             {
-                transitionType = TransitionType.fadeout;
+                transitionType = TransitionType.FadeOut;
                 transition = track.GetFadeOut(startClipIndex);
             }
             MorphingTransitionHelper.GetStartFrameAndEndFramePosition(transitionType, clipInTime, clipOutTime, fadeinTime, fadeoutTime, VideoFormat.FrameLength, ref startFrameNewPosition, ref endFrameNewPosition);
@@ -488,8 +488,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint clipCount = track.GetTrackLength();
             for (uint index = 0; index < clipCount; index++)
             {
-                var clipin = track.GetClipTime(index, (uint)ClipTimeBasis.In);
-                var clipout = track.GetClipTime(index, (uint)ClipTimeBasis.Out);
+                var clipin = track.GetClipTime(index, (uint)e_HILO_AB_TAG.TT_MARK_IN);
+                var clipout = track.GetClipTime(index, (uint)e_HILO_AB_TAG.TT_MARK_OUT);
 
 
                 // In mark mode clips starting at or past the mark-out do not limit the gap, so the
@@ -538,8 +538,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint clipCount = track.GetTrackLength();
             for (uint index = 0; index < clipCount; index++)
             {
-                var clipin = track.GetClipTime(index, (uint)ClipTimeBasis.In);
-                var clipout = track.GetClipTime(index, (uint)ClipTimeBasis.Out);
+                var clipin = track.GetClipTime(index, (uint)e_HILO_AB_TAG.TT_MARK_IN);
+                var clipout = track.GetClipTime(index, (uint)e_HILO_AB_TAG.TT_MARK_OUT);
 
                 if (clipin <= position && clipout >= position)
                 {
@@ -588,7 +588,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 sourceInTime = param.MarkIn;
                 sourceOutTime = param.MarkOut;
                 sourDuration = param.Duration;
-                AssetCategories cate = param.SourceCategory;
+                SourceCategories cate = param.SourceCategory;
 
                 if (inType == MarkType.Off && outType == MarkType.Off)
                 {
@@ -605,7 +605,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // around for an unsigned index.
                     if (startClipAtOut == endClipAtOutThen)
                     {
-                        MTime lastTimelineClipAssetIn = new MTime(track.GetClipTime(startClipAtOut - 1, (uint)ClipTimeBasis.Out)).Align(FrameLength);
+                        MTime lastTimelineClipAssetIn = new MTime(track.GetClipTime(startClipAtOut - 1, (uint)e_HILO_AB_TAG.TT_MARK_OUT)).Align(FrameLength);
                         if (MarkOutTime > lastTimelineClipAssetIn)
                             insertIn = (double)lastTimelineClipAssetIn;
                     }
@@ -616,11 +616,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     insertIn = (double)MarkInTime;
                     // Assumes the track has at least one clip; with an empty track the unsigned
                     // index wraps around.
-                    MTime lastTimelineClipAssetOut = new MTime(track.GetClipTime(PreTrackLength - 1, (uint)ClipTimeBasis.Out)).Align(FrameLength);
+                    MTime lastTimelineClipAssetOut = new MTime(track.GetClipTime(PreTrackLength - 1, (uint)e_HILO_AB_TAG.TT_MARK_OUT)).Align(FrameLength);
                     insertOut = (double)lastTimelineClipAssetOut;
                     if (startClipAtIn == endClipAtIn)
                     {
-                        MTime fistTimelineClipAssetIn = new MTime(track.GetClipTime(startClipAtIn, (uint)ClipTimeBasis.In)).Align(FrameLength);
+                        MTime fistTimelineClipAssetIn = new MTime(track.GetClipTime(startClipAtIn, (uint)e_HILO_AB_TAG.TT_MARK_IN)).Align(FrameLength);
                         // A mark-in past the last clip has no following clip, so the out point
                         // comes from the source length, e.g. in 5 s with source 2 s to 6 s gives
                         // out 9 s.
@@ -694,7 +694,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // range lookups below see its clips.
             if (Sequence.GetMainTrackIndex() != (parameter as EditActionParameterClipInsert).ToTrackIndex)
             {
-                DoEditAction_setMainTrack(EditActionType.Hint, new EditActionParameterTrackIndex((parameter as EditActionParameterClipInsert).ToTrackIndex), false);
+                DoEditAction_setMainTrack(EditActionType.DoIt, new EditActionParameterTrackIndex((parameter as EditActionParameterClipInsert).ToTrackIndex), false);
                 Document.Refresh();
             }
             EditActionParameterMarkInsert param = GetInsertParam((parameter as EditActionParameterClipInsert).ToTrackIndex);
@@ -801,7 +801,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (para.EditMode == SequenceEditMode.Ripple)
                 command.TrackIndex = para.param.ToTrackIndex;
 
-            ExecuteCommand(command, actionType == EditActionType.Insert, testOnly);
+            ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
         }
 
         #endregion

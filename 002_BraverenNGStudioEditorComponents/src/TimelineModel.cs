@@ -29,6 +29,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     using UEIPCS;
     using UEIPCS.Service;
     using WPFLayoutToolkit;
+    using X_RTFxWrapperCSLib;
 
     using XLocalization = Braveren.Localization.Languages.X_MovieEditorComponents.Strings;
 
@@ -222,7 +223,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The 3D title button is shown only when the registry value exists.
             this.IsShow3DTitleButton = (null != Utility.ReadRegistryString(@"HKEY_LOCAL_MACHINE\SOFTWARE\Cyrofen\Pinnacle\3DTitleEditor"));
             // The starting insert alignment comes from the shared MarkInsertOption instance.
-            this.insertAlignOption = (MarkInsertOptionsEnum)MarkInsertOption.Instance.InsertOption;
+            this.InsertAlignOption = (MarkInsertOptionsEnum)MarkInsertOption.Instance.InsertOption;
 
             //In System.NGStudio.Editorcomponents.EditorComponents.Test, we need set this.TimelinePlayer separately to make it work
             //If this.TimelinePlayer is null, then probable we are running in System.NGStudio.Editorcomponents.EditorComponents.Test, so just make some scenarios work.
@@ -291,10 +292,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // Ruler, scroll bar and end-time bindings all depend on the start, so each of them
                 // is notified.
-                this.RaiseChanged("VisibleStartTime");
-                this.RaiseChanged("TimelineRulerVisibleStartTime");
-                this.RaiseChanged("TimelineScrollBarVisibleStartTime");
-                this.RaiseChanged("TimelineVisibleEndTime");
+                this.OnPropertyChanged("VisibleStartTime");
+                this.OnPropertyChanged("TimelineRulerVisibleStartTime");
+                this.OnPropertyChanged("TimelineScrollBarVisibleStartTime");
+                this.OnPropertyChanged("TimelineVisibleEndTime");
             }
         }
 
@@ -302,7 +303,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// Gets or sets the visible duration.
         /// </summary>
         /// <value>The visible duration.</value>
-        public double VisibleDuration
+        public double VisibleTimespan
         {
             get
             {
@@ -313,11 +314,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Duration is not checked. Derived end-time properties are notified so bound views
                 // recalculate.
                 this._visibleTimespan = value;
-                this.RaiseChanged("TimelineRulerVisibleEndTime");
-                this.RaiseChanged("TimelineScrollBarVisibleEndTime");
-                this.RaiseChanged("TimelineScrollBarVisibleTime");
-                this.RaiseChanged("VisibleDuration");
-                this.RaiseChanged("TimelineVisibleEndTime");
+                this.OnPropertyChanged("TimelineRulerVisibleEndTime");
+                this.OnPropertyChanged("TimelineScrollBarVisibleEndTime");
+                this.OnPropertyChanged("TimelineScrollBarVisibleTime");
+                this.OnPropertyChanged("VisibleTimespan");
+                this.OnPropertyChanged("TimelineVisibleEndTime");
             }
         }
 
@@ -334,12 +335,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 this._visibleStartTime = 0;
             }
             this._visibleTimespan = duration;
-            this.RaiseChanged("VisibleStartTime");
-            this.RaiseChanged("TimelineRulerVisibleStartTime");
-            this.RaiseChanged("TimelineScrollBarVisibleStartTime");
-            this.RaiseChanged("TimelineRulerVisibleEndTime");
-            this.RaiseChanged("VisibleDuration");
-            this.RaiseChanged("TimelineVisibleEndTime");
+            this.OnPropertyChanged("VisibleStartTime");
+            this.OnPropertyChanged("TimelineRulerVisibleStartTime");
+            this.OnPropertyChanged("TimelineScrollBarVisibleStartTime");
+            this.OnPropertyChanged("TimelineRulerVisibleEndTime");
+            this.OnPropertyChanged("VisibleTimespan");
+            this.OnPropertyChanged("TimelineVisibleEndTime");
         }
 
         /// <summary>
@@ -367,7 +368,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set
             {
                 this._navigatorStartTime = value;
-                this.RaiseChanged("NavigatorVisibleStartTime");
+                this.OnPropertyChanged("NavigatorVisibleStartTime");
             }
         }
 
@@ -384,7 +385,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set
             {
                 this._navigatorTimeSpan = value;
-                this.RaiseChanged("NavigatorVisibleDuration");
+                this.OnPropertyChanged("NavigatorVisibleDuration");
             }
         }
         /// <summary>
@@ -402,7 +403,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set
             {
                 this._timelineVisibleEnd = value;
-                this.RaiseChanged("TimelineVisibleEnd");
+                this.OnPropertyChanged("TimelineVisibleEnd");
             }
         }
 
@@ -424,7 +425,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (this._markIn != value)
                 {
                     this._markIn = value;
-                    this.RaiseChanged("MarkInTime");
+                    this.OnPropertyChanged("MarkInTime");
                 }
             }
         }
@@ -447,7 +448,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (this._markOut != value)
                 {
                     this._markOut = value;
-                    this.RaiseChanged("MarkOutTime");
+                    this.OnPropertyChanged("MarkOutTime");
                 }
             }
         }
@@ -1218,10 +1219,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // IsInsertAllowed, IsTrimModeAllowed and IsMarkInOutInEditMode depend on
                     // insert mode, so they are re-notified.
                     this._isInsertMode = value;
-                    this.RaiseChanged("IsInsertMode");
-                    this.RaiseChanged("IsInsertAllowed");
-                    this.RaiseChanged("IsTrimModeAllowed");
-                    this.RaiseChanged("IsMarkInOutInEditMode");
+                    this.OnPropertyChanged("IsInsertMode");
+                    this.OnPropertyChanged("IsInsertAllowed");
+                    this.OnPropertyChanged("IsTrimModeAllowed");
+                    this.OnPropertyChanged("IsMarkInOutInEditMode");
                 }
             }
         }
@@ -1245,9 +1246,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ILKeyDownMessageArgs leftKeyDownArgs= new LKeyDownMessageArgsClass(70, IntPtr.Zero);
             foreach (var item in this.TimelinePlayer.MessageDispatcher.SubscriberList)
             {
-                if (item is EpicGlobalKeyDownEvent)
+                if (item is EpicEditorComponents.EpicGlobalKeyDownEvent)
                 {
-                    if ((item as EpicGlobalKeyDownEvent).KeyDown(leftKeyDownArgs) || (item as EpicEditorComponents.EpicGlobalKeyDownEvent).KeyDown(keyDownArgs))
+                    if ((item as EpicEditorComponents.EpicGlobalKeyDownEvent).KeyDown(leftKeyDownArgs) || (item as EpicEditorComponents.EpicGlobalKeyDownEvent).KeyDown(keyDownArgs))
                     {
                         
                         return true;
@@ -1318,7 +1319,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (this._resolutionEditMode != value)
                 {
                     this._resolutionEditMode = value;
-                    this.RaiseChanged("ResolutionEditMode");
+                    this.OnPropertyChanged("ResolutionEditMode");
                 }
             }
         }
@@ -1347,7 +1348,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 this._trackHeaderModels = value;
 
                 // Replacing the collection re-evaluates whether the selection command can run.
-                this.SelectionChangedCommand.RaiseCanExecuteChanged();
+                this.SelectionChangedCommand.OnCanExecuteChanged();
             }
         }
 
@@ -1362,7 +1363,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 this._maskTrackHeaderModels = value;
 
-                this.SelectedParameterTrackChangedCommand.RaiseCanExecuteChanged();
+                this.SelectedParameterTrackChangedCommand.OnCanExecuteChanged();
             }
         }
 
@@ -1386,7 +1387,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (value != this._isShow3DTitleButton)
                 {
                     this._isShow3DTitleButton = value;
-                    this.RaiseChanged("IsShow3DTitleButton");
+                    this.OnPropertyChanged("IsShow3DTitleButton");
                 }
             }
         }
@@ -1436,7 +1437,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set
             {
                 this._soloModeEnabled = value;
-                this.RaiseChanged("SoloModeEnabled");
+                this.OnPropertyChanged("SoloModeEnabled");
                 // Turning solo off clears Solo on every user track and then recomputes the solo
                 // state. This only happens when CanRefreshSolo is set.
                 if (!this._soloModeEnabled && this.CanRefreshSolo)
@@ -1466,14 +1467,30 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public bool MarkInState
         {
             get { return this._markInState; }
+            set
+            {
+                if (this._markInState != value)
+                {
+                    this._markInState = value;
+                    this.OnPropertyChanged("MarkInState");
+                }
+            }
         }
 
         public bool MarkOutState
         {
             get { return this._markOutState; }
+            set
+            {
+                if (this._markOutState != value)
+                {
+                    this._markOutState = value;
+                    this.OnPropertyChanged("MarkOutState");
+                }
+            }
         }
 
-        public MarkInsertOptionsEnum insertAlignOption
+        public MarkInsertOptionsEnum InsertAlignOption
         {
             get
             {
@@ -1487,7 +1504,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
 
                 this._insertAlignOption = value;
-                this.RaiseChanged("insertAlignOption");
+                this.OnPropertyChanged("InsertAlignOption");
             }
         }
 
@@ -1510,7 +1527,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set
             {
                 this._toolTipTrackInfo = value;
-                this.RaiseChanged("ToolTipTrackInfo");
+                this.OnPropertyChanged("ToolTipTrackInfo");
             }
         }
 
@@ -1532,21 +1549,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // depending on its state flag.
             if (this._markInState)
             {
-                this.Player.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_Mark, this._markIn.ToString()));
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_Mark, this._markIn.ToString()));
             }
 
             else
             {
-                this.Player.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_Mark, null));
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_Mark, null));
             }
 
             if (this._markOutState)
             {
-                this.Player.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_RippleMark, this._markOut.ToString()));
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_RippleMark, this._markOut.ToString()));
             }
             else
             {
-                this.Player.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_RippleMark, null));
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_RippleMark, null));
             }
         }
 
@@ -1734,17 +1751,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             TaskCompletionSource<string> tcs = new TaskCompletionSource<string>();
 
-            Task.Factory.StartNew(() => this.Player.MessageDispatcher.SendMessageToSubs(new CalculateResolutionMessageArgs(GlobalSettings.OutputVideoResolution.Width, GlobalSettings.OutputVideoResolution.Height)));
-            Task.Factory.StartNew(() => this.Player.MessageDispatcher.SendMessageToSubs(new CatchPlaceHolderMessageArgs(args.Asset)));
+            Task.Factory.StartNew(() => this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new CalculateResolutionMessageArgs(GlobalSettings.OutputVideoResolution.Width, GlobalSettings.OutputVideoResolution.Height)));
+            Task.Factory.StartNew(() => this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new CatchPlaceHolderMessageArgs(args.Asset)));
             Task.Factory.StartNew(() =>
             {
                 if (TimelineModel.IsClipNameFollowingBin())
                 {
-                    this.Player.MessageDispatcher.SendMessageToSubs(new CatchPlaceHolderMessageArgs(args.Asset, isFollowingBin: true));
+                    this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new CatchPlaceHolderMessageArgs(args.Asset, isFollowingBin: true));
                 }
                 else
                 {
-                    this.Player.MessageDispatcher.SendMessageToSubs(new CatchPlaceHolderMessageArgs(args.Asset));
+                    this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new CatchPlaceHolderMessageArgs(args.Asset));
                 }
             });
 
@@ -1753,7 +1770,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Sends the position of the first target track within UserTracks, not its
                 // TrackIndex. First throws if no user track has that index.
                 var trackGroup = this.UserTracks.IndexOf(this.UserTracks.First(t => t.TrackIndex == args.TrackIDs[0])).ToString();
-                this.Player.MessageDispatcher.SendMessageToSubs(new TabIndexMessageArgs(trackGroup));
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new TabIndexMessageArgs(trackGroup));
             });
 
             iless lessLib = new ilessClass();
@@ -1763,11 +1780,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // first-project handler.
             Action action = () =>
             {
-                ivideo video = this.Player.MessageDispatcher.SendMessageToSubs(new ContentImportMessageArgs(args.Clip, args.InPoint, args.OutPoint, args.Duration, args.Locked, args.Position, defaultThumbnailDuration)) as ivideo;
+                ivideo video = this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new ContentImportMessageArgs(args.Clip, args.InPoint, args.OutPoint, args.Duration, args.Locked, args.Position, defaultThumbnailDuration)) as ivideo;
 
                 if (args.NeedName && args.FirstProjHandler != null)
                 {
-                    var bins = from item in this.Player.MessageDispatcher.SubscriberList
+                    var bins = from item in this.TimelinePlayer.MessageDispatcher.SubscriberList
                                     where item.GetType().GetInterface("IGetFirstProject", true) != null
                                     select item as IGetFirstProject;
 
@@ -1780,7 +1797,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         { 
                             DbFileRecord record;
                             var trackCount = tracks.GetTrackCount();
-                            var project = this.TimelinePlayer.FromJohanssonType(this.Player.Options.FrameRate) as IProject;
+                            var project = this.TimelinePlayer.FromJohanssonType(this.TimelinePlayer.Options.FrameRate) as IProject;
                             if (trackCount > 0)
                             {
                                 if (project != null)
@@ -1865,7 +1882,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 case XlessInsertOption.AudioTrim:
                     {
-                        this.Player.MessageDispatcher.SendMessageToSubs(new ContentImportMessageArgs(args.Asset, args.InPoint, args.OutPoint, args.Duration, args.Locked, args.Position, defaultThumbnailDuration));
+                        this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new ContentImportMessageArgs(args.Asset, args.InPoint, args.OutPoint, args.Duration, args.Locked, args.Position, defaultThumbnailDuration));
                     }
 
                     break;
@@ -1881,12 +1898,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // Mark in/out change tracking is switched off while the clip is placed. The task
                 // started after the result is read switches it back on.
-                this.Player.MessageDispatcher.SendMessageToSubs(new ChangeMarkInOutChangedFlagMessageArgs(false));
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new ChangeMarkInOutChangedFlagMessageArgs(false));
                 if (!isMaskClipInsert || maskInsertMode == null)
                 {
-                    return (double?)this.Player.MessageDispatcher.SendMessageToSubs(new ClipInsertionMessageArgs(guid, args.Time,args.Gap,MediaType.Audio, XlessInsertOption.NewAudioClip, false, position: args.Position)) ?? 0.0;
+                    return (double?)this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new ClipInsertionMessageArgs(guid, args.Time,args.Gap,MediaType.Audio, XlessInsertOption.NewAudioClip, false, position: args.Position)) ?? 0.0;
                 }
-                return (double?)this.Player.MessageDispatcher.SendMessageToSubs(new ClipInsertionMessageArgs(guid, args.Time, args.Gap, MediaType.Audio, XlessInsertOption.NewAudioClip, false, position: args.Position, maskInsertMode: maskInsertMode)) ?? 0.0;
+                return (double?)this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new ClipInsertionMessageArgs(guid, args.Time, args.Gap, MediaType.Audio, XlessInsertOption.NewAudioClip, false, position: args.Position, maskInsertMode: maskInsertMode)) ?? 0.0;
             });
 
             // Blocks the calling thread until the insertion message has been answered, so the
@@ -1894,7 +1911,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // message is sent. A null answer counts as 0.0.
             time = task.Result;
             
-            Task.Factory.StartNew(() =>  this.Player.MessageDispatcher.SendMessageToSubs(new ChangeMarkInOutChangedFlagMessageArgs(true)));
+            Task.Factory.StartNew(() =>  this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new ChangeMarkInOutChangedFlagMessageArgs(true)));
 
             Task.Factory.StartNew(() =>
             {
@@ -1904,7 +1921,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     msgArgs.IsNameHandled = true;
                 }
-                this.Player.MessageDispatcher.SendMessageToSubs(msgArgs);
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(msgArgs);
             });
             
 
@@ -1914,7 +1931,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // moved for a positive time.
             if (time > 0 && isUseMarkInInsert)
             {
-                this.Player.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_Mark, time.ToString()));
+                this.TimelinePlayer.MessageDispatcher.SendMessageToSubs(new MarkChangedForPlayerMessageArgs(eMarkerType.Marker_Mark, time.ToString()));
             }
 
             IMediaTypes clipInsertedClip = null;
@@ -2079,8 +2096,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (value != this._isMarkInOutEdit)
                 {
                     this._isMarkInOutEdit = value;
-                    this.RaiseChanged("IsMarkInOutEdit");
-                    this.RaiseChanged("IsMarkInOutInEditMode");
+                    this.OnPropertyChanged("IsMarkInOutEdit");
+                    this.OnPropertyChanged("IsMarkInOutInEditMode");
                 }
             }
         }
@@ -2132,7 +2149,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 this._isAudioDuckingMode = value;
                 if (old != value)
                 {
-                    this.RaiseChanged("IsAudioDuckingMode");
+                    this.OnPropertyChanged("IsAudioDuckingMode");
                 }
             }
         }
@@ -2150,7 +2167,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 if (old != value)
                 {
-                    this.RaiseChanged("IsVolumeKeyFrameMode");
+                    this.OnPropertyChanged("IsVolumeKeyFrameMode");
                 }
             }
         }
@@ -2172,7 +2189,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (this._isAudioScrubbing != value)
                 {
                     this._isAudioScrubbing = value;
-                    this.RaiseChanged("IsAudioScrubbing");
+                    this.OnPropertyChanged("IsAudioScrubbing");
                 }
             }
         }
@@ -2241,7 +2258,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (this._isAutoScrolling != value)
                 {
                     this._isAutoScrolling = value;
-                    this.RaiseChanged("IsAutoScrolling");
+                    this.OnPropertyChanged("IsAutoScrolling");
                 }
             }
         }
@@ -2276,7 +2293,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (this._preSimulateVolume != value)
                 {
                     this._preSimulateVolume = value;
-                    this.RaiseChanged("PreSimulateVolume");
+                    this.OnPropertyChanged("PreSimulateVolume");
                 }
             }
         }

@@ -24,7 +24,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // undo and redo - just use multiple commands per action
 
-            if (actionType == EditActionType.UndoBlock)
+            if (actionType == EditActionType.Cancel)
             {
                 // Clears the edit mode that a DoBlock left in place, so the undo step ends the
                 // drag.
@@ -54,12 +54,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (!testOnly) this.TimelineEditModes = TimelineEditModes.DoingEditAction;
 
             // Execute the command.
-            result.CanDo = ExecuteCommand(command, (actionType == EditActionType.DoBlock), testOnly);
+            result.CanDo = ExecuteCommand(command, (actionType == EditActionType.Simulate), testOnly);
 
             // Update TimelineEditModes.
             if (!testOnly)
             {
-                this.TimelineEditModes = actionType == EditActionType.DoBlock ? TimelineEditModes.DoingEditAction : TimelineEditModes.None;
+                this.TimelineEditModes = actionType == EditActionType.Simulate ? TimelineEditModes.DoingEditAction : TimelineEditModes.None;
             }
             
             return result;
@@ -70,7 +70,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_clipAdjustFade(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UndoBlock)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -84,7 +84,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             MTime shift = new MTime(paramClipAdjust.Shift).Align(this.VideoFormat.FrameLength);
 
-            if (!testOnly) this.TimelineEditModes = actionType == EditActionType.DoBlock ? TimelineEditModes.AdjustingFade : TimelineEditModes.None;
+            if (!testOnly) this.TimelineEditModes = actionType == EditActionType.Simulate ? TimelineEditModes.AdjustingFade : TimelineEditModes.None;
 
             command.Position = new MTime(paramClipAdjust.Position);
             command.Shift = shift;
@@ -97,7 +97,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.IsOverlap = settings != null && settings.IsOverLapOrMaintainTimeline;
 
             // Execute the command.
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.DoBlock, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
            
             return result;
         }
@@ -107,7 +107,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_clipSetDuration(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UndoBlock)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -120,7 +120,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.SetSequence(GetSequence());
          
             // Execute the command.
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.DoBlock, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
            
             return result;
         }
@@ -130,7 +130,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_clipRouting(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UndoBlock)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -167,7 +167,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             command.SetSequence(GetSequence());
 
                             // Execute the command.
-                            result.CanDo = ExecuteCommand(command, (actionType == EditActionType.DoBlock), testOnly);
+                            result.CanDo = ExecuteCommand(command, (actionType == EditActionType.Simulate), testOnly);
                         }
                     }
                 }
@@ -181,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_clipTransitionDuration(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UndoBlock)
+            if (actionType == EditActionType.Cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -199,7 +199,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.SetSequence(GetSequence());
 
             // Execute the command.
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.DoBlock, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
             return result;
         }
@@ -266,11 +266,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             track.GetRange(position, position, out rangeClipIndex, out nextClipIndex);
             
-            // Raises gs only when a clip is actually under the position. An index at or past the
+            // Raises FocusChanged only when a clip is actually under the position. An index at or past the
             // clip count means no clip.
-            if ((rangeClipIndex < track.GetClipCount()) && gs != null)
+            if ((rangeClipIndex < track.GetClipCount()) && FocusChanged != null)
             {
-                gs(focusTrackIndex, rangeClipIndex);
+                FocusChanged(focusTrackIndex, rangeClipIndex);
             }
         }
 
@@ -541,7 +541,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ITrack track = this.Sequence.GetTrack(startTrack);
             // Selecting an effect track on a single click raises SelectedEffectTrack before the
             // select command runs.
-            if (selectType == SelectionType.Single && track.GetTrackType() == TrackType.EffectTrack)
+            if (selectType == SelectionType.Single && track.GetTrackType() == TrackType.Effect)
             {
                 this.OnPropertyChanged("SelectedEffectTrack");
             }
@@ -868,9 +868,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 UpdateOnSelectionChanged(param.SelectionType, param.StartTrack, new MTime(param.StartTime), true);
             }
             
-            if (gq != null)
+            if (CurrentSelectedMaskClipEdit != null)
             {
-                gq(param.SelectionType, param.StartTrack, new MTime(param.StartTime));
+                CurrentSelectedMaskClipEdit(param.SelectionType, param.StartTrack, new MTime(param.StartTime));
             }
 
             // Focus is reported only for a plain click, where the start and end track match and

@@ -5,7 +5,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.EditorComponents.Util;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -51,7 +51,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // to move.
                     if (trackIndex != UInt32.MaxValue)
                     {
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                      new EditActionParameterClipMove(trackIndex, trackIndex, 10 * VideoFormat.FrameLength, 0, false));
                     }
                 }
@@ -60,7 +60,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
                     // Here the direction is the sign of the offset: -10 frames rolls the edit
                     // point left.
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, -10 * VideoFormat.FrameLength));
                 }
             }
@@ -71,7 +71,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // A trim with no trim points would act on nothing, so it is skipped.
             if (GetTrimPointsCount() > 0)
             {
-                DoEditAction( EditActions.Trim, EditActionType.All,
+                DoEditAction( EditActions.CLIP_TRIM, EditActionType.DoIt,
                             new EditActionParameterTrim(-VideoFormat.FrameLength*10, isKeyboard: true));
             }
         }
@@ -94,14 +94,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     if (trackIndex != UInt32.MaxValue)
                     {
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                      new EditActionParameterClipMove(trackIndex, trackIndex, 0, 10 * VideoFormat.FrameLength, false));
                     }
                 }
                 else if (TimelineEditTool == TimelineEditTools.RollTool && movieEditorModel != null && movieEditorModel.TFPEditorModel != null)
                 {
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, 10 * VideoFormat.FrameLength));
                 }
             }
@@ -111,7 +111,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             if (GetTrimPointsCount() > 0)
             {
-                DoEditAction(EditActions.Trim, EditActionType.All,
+                DoEditAction(EditActions.CLIP_TRIM, EditActionType.DoIt,
                             new EditActionParameterTrim(VideoFormat.FrameLength * 10, isKeyboard: true));
             }
         }
@@ -137,7 +137,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     if (trackIndex != UInt32.MaxValue)
                     {
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                      new EditActionParameterClipMove(trackIndex, trackIndex, VideoFormat.FrameLength, 0, false));
                         return;
                     }
@@ -145,7 +145,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else if (TimelineEditTool == TimelineEditTools.RollTool && movieEditorModel != null && movieEditorModel.TFPEditorModel != null)
                 {
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, -VideoFormat.FrameLength));
                     return;
                 }
@@ -159,7 +159,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.All,new EditActionParameterTrim(-VideoFormat.FrameLength, isKeyboard: true));
+                    DoEditAction(EditActions.CLIP_TRIM, EditActionType.DoIt,new EditActionParameterTrim(-VideoFormat.FrameLength, isKeyboard: true));
                 }
             }
         }
@@ -183,7 +183,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     if (trackIndex != UInt32.MaxValue)
                     {
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                      new EditActionParameterClipMove(trackIndex, trackIndex, 0, VideoFormat.FrameLength, false));
                         return;
                     }
@@ -191,7 +191,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else if (TimelineEditTool == TimelineEditTools.RollTool && movieEditorModel != null && movieEditorModel.TFPEditorModel != null)
                 {
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, VideoFormat.FrameLength));
                     return;
                 }
@@ -205,7 +205,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_TRIM, EditActionType.DoIt,
                                  new EditActionParameterTrim(VideoFormat.FrameLength, isKeyboard: true));
                 }
             }
@@ -245,7 +245,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_TRIM, EditActionType.DoIt,
                                  new EditActionParameterTrim(VideoFormat.FrameLength, isKeyboard: true));
 
                     // After the trim, the view is scrolled so the edited point stays in sight.
@@ -261,7 +261,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     if (trackIndex != UInt32.MaxValue)
                     {
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                      new EditActionParameterClipMove(trackIndex, trackIndex, 0, VideoFormat.FrameLength, false));
                         return;
                     }
@@ -269,7 +269,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else if (TimelineEditTool == TimelineEditTools.RollTool && movieEditorModel != null &&movieEditorModel.TFPEditorModel != null)
                 {
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, VideoFormat.FrameLength));
                     return;
                 }
@@ -296,7 +296,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_TRIM, EditActionType.DoIt,
                                  new EditActionParameterTrim(-VideoFormat.FrameLength, isKeyboard: true));
 
                     ScrollView();
@@ -313,7 +313,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         // Backward movement goes in the first offset slot of the clip move, as in
                         // ExecuteTrimLeft.
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                      new EditActionParameterClipMove(trackIndex, trackIndex, VideoFormat.FrameLength, 0, false));
                         return;
                     }
@@ -321,7 +321,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else if (TimelineEditTool == TimelineEditTools.RollTool && movieEditorModel != null && movieEditorModel.TFPEditorModel != null)
                 {
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, -VideoFormat.FrameLength));
                     return;
                 }
@@ -348,7 +348,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_TRIM, EditActionType.DoIt,
                                  new EditActionParameterTrim(VideoFormat.FrameLength * 10, isKeyboard: true));
 
                     ScrollView();
@@ -373,7 +373,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_TRIM, EditActionType.DoIt,
                                  new EditActionParameterTrim(-VideoFormat.FrameLength * 10, isKeyboard: true));
 
                     ScrollView();
@@ -543,7 +543,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // True selects the next trim point and false the previous one. Outside trim mode
                 // the key is ignored.
-                OnEditAction(EditActions.SelectTrimPoint, EditActionType.All, new EditActionParameterBool(true));
+                OnEditAction(EditActions.TRIM_NEXT_MONITOR_POSITION, EditActionType.DoIt, new EditActionParameterBool(true));
             }
         }
         #endregion
@@ -554,7 +554,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (IsTrimMode)
             {
-                OnEditAction(EditActions.SelectTrimPoint, EditActionType.All, new EditActionParameterBool(false));
+                OnEditAction(EditActions.TRIM_NEXT_MONITOR_POSITION, EditActionType.DoIt, new EditActionParameterBool(false));
             }
         } 
         #endregion
@@ -590,7 +590,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     if (trackIndex != UInt32.MaxValue)
                     {
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                 new EditActionParameterClipMove(trackIndex, trackIndex, 10 * VideoFormat.FrameLength, 0, false));
                         return;
                     }
@@ -598,7 +598,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else if (TimelineEditTool == TimelineEditTools.RollTool && movieEditorModel != null && movieEditorModel.TFPEditorModel != null)
                 {
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, -10 * VideoFormat.FrameLength));
                     return;
                 }
@@ -642,7 +642,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     if (trackIndex != UInt32.MaxValue)
                     {
-                        DoEditAction(EditActions.MoveClips, EditActionType.All,
+                        DoEditAction(EditActions.CLIP_MOVE, EditActionType.DoIt,
                                 new EditActionParameterClipMove(trackIndex, trackIndex, 0, 10 * VideoFormat.FrameLength, false));
                         return;
                     }
@@ -650,7 +650,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else if (TimelineEditTool == TimelineEditTools.RollTool && movieEditorModel != null && movieEditorModel.TFPEditorModel != null)
                 {
                     TFPEditorModel tempTFPEditorModel = movieEditorModel.TFPEditorModel as TFPEditorModel;
-                    DoEditAction(EditActions.Roll, EditActionType.All,
+                    DoEditAction(EditActions.CLIP_ROLLING, EditActionType.DoIt,
                                      new EditActionParameterRolling(tempTFPEditorModel.CurRollingTrackIndex, tempTFPEditorModel.CurRollingClipIndex, tempTFPEditorModel.CurRollingType, 10 * VideoFormat.FrameLength));
                     return;
                 }

@@ -541,7 +541,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (TrackStructure != null && Sequence != null)
                 {
                     ITrack track = Sequence.GetTrack(TrackStructure.TrackIndex);
-                    return track.GetTrackType() == TrackType.MaskTrack;
+                    return track.GetTrackType() == TrackType.Mask;
                 }
                 return false;
             }
@@ -651,7 +651,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                 }
 
-                this.SequenceModel.DoEditAction(EditActions.RenameTrack, EditActionType.Perform, new EditActionParameterName(newTrackName, TrackStructure.TrackIndex));
+                this.SequenceModel.DoEditAction(EditActions.TRACK_EDIT_NAME, EditActionType.DoIt, new EditActionParameterName(newTrackName, TrackStructure.TrackIndex));
             }
         }
 
@@ -676,7 +676,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Height = value;
 
             SequenceModel.DoEditAction(
-               EditActions.StoreTrackDataInMetadata,
+               EditActions.TRACK_METADATA_STORE,
                actionType,
                new EditActionParameterTrackMetadataStore(
                TrackStructure.TrackIndex,
@@ -697,12 +697,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // message.
             if (double.TryParse(parameter as string, out newValue))
             {
-                SetHeight(newValue, EditActionType.Perform);
+                SetHeight(newValue, EditActionType.DoIt);
             }
         }
         private void InsertTrackCore(uint trackIndex)
         {
-            this.SequenceModel.DoEditAction(EditActions.InsertTrack, EditActionType.Perform,
+            this.SequenceModel.DoEditAction(EditActions.TRACK_INSERT, EditActionType.DoIt,
                                            new EditActionParameterTrackIndex(trackIndex));
         }
 
@@ -725,7 +725,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             for (; trackIndex >= 0; --trackIndex)
             {
                 track = Sequence.GetTrack((uint)trackIndex);
-                if (track.GetTrackType() == TrackType.VideoAudioTrack) break;
+                if (track.GetTrackType() == TrackType.Normal) break;
             }
 
             if (trackIndex == -1)
@@ -768,7 +768,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The mask track is inserted at this track's own index, flagged as an effect track;
             // the false argument's meaning depends on EditActionParameterTrackIndex.
-            this.SequenceModel.DoEditAction(EditActions.InsertTrack, EditActionType.Perform,
+            this.SequenceModel.DoEditAction(EditActions.TRACK_INSERT, EditActionType.DoIt,
                                            new EditActionParameterTrackIndex((uint)TrackStructure.TrackIndex, false) { IsEffectTrack = true });
         }
 
@@ -782,7 +782,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         private void ExecuteRemoveTrack(Object parameter)
         {
-            this.SequenceModel.DoEditAction(EditActions.RemoveTrack, EditActionType.Perform,
+            this.SequenceModel.DoEditAction(EditActions.TRACK_DELETE, EditActionType.DoIt,
                                                 new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
         }
         private bool CanExecuteRemoveTrack(Object parameter)
@@ -812,7 +812,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         private void ExecuteStoreTrackMetadata(Object parameter)
         {
-            this.SequenceModel.DoEditAction(EditActions.StoreTrackDataInMetadata, EditActionType.Perform,
+            this.SequenceModel.DoEditAction(EditActions.TRACK_METADATA_STORE, EditActionType.DoIt,
                                                new EditActionParameterTrackMetadataStore(
                                                TrackStructure.TrackIndex,
                                                TrackStructure.PropertyBag.XMLValueTree));

@@ -10,7 +10,6 @@ namespace Braveren.AppFramework.WPF
     public class CanDragEventArgs : EventArgs { }
     public class DraggingEventArgs : EventArgs { }
     public class DropEventArgs : EventArgs { }
-    public class ValuePropertyBase { }
 }
 
 namespace Braveren.AppFramework.WPF.CommandSystem

@@ -92,6 +92,27 @@ namespace Braveren.AppFramework.WPF
             return ok;
         }
 
+        /// <summary>
+        /// The nearest model up the chain of parent models that is of the type; null when none is.
+        /// </summary>
+        public IModel FindParentModel(Type type)
+        {
+            return FindParentModel(type, false);
+        }
+
+        public IModel FindParentModel(Type type, bool includeSelf)
+        {
+            IModel model = includeSelf ? this : (Info == null ? null : Info.ParentModel);
+            while (model != null)
+            {
+                if (type.IsInstanceOfType(model))
+                    return model;
+                Model parent = model as Model;
+                model = parent == null || parent.Info == null ? null : parent.Info.ParentModel;
+            }
+            return null;
+        }
+
         protected virtual void OnPropertyChanged(string propertyName)
         {
             PropertyChangedEventHandler handler = PropertyChanged;

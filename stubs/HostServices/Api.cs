@@ -11,8 +11,20 @@ using Braveren.PinnacleServices.AssetDb;
 namespace Braveren.PinnacleServices
 {
     /// <summary>The engine's player of a loaded document or clip.</summary>
-    public interface IPlayer
+    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing }
+
+    public class PlayerOptions
     {
+        public double FrameRate { get; set; }
+    }
+
+    public interface IPlayer : System.ComponentModel.INotifyPropertyChanged
+    {
+        UEIPCS.MessageDispatcher MessageDispatcher { get; }
+        PlayerStates State { get; }
+        PlayerOptions Options { get; }
+        object FromJohanssonType(double frameRate);
+        void OpenSequence(X_RTFxWrapperCSLib.ivid sequence);
         MTime Start { get; set; }
         MTime End { get; set; }
         MTime Position { get; set; }
@@ -23,8 +35,18 @@ namespace Braveren.PinnacleServices
 
     public interface ICategories { SourceCategories Categories { get; } }
     public interface IMediaObject { string TargetPath { get; } }
-    public interface IMediaExtern { IMediaObject GetMediaObject(SourceCategories category); }
-    public interface ISource : IWavform { }
+    public interface IMediaExtern
+    {
+        IMediaObject GetMediaObject(SourceCategories category);
+        uint TrackIndex { get; }
+        string TrackName { get; }
+    }
+    public interface ISource : IWavform
+    {
+        ID ObjectId { get; }
+        double Volume { get; }
+        T As<T>() where T : class;
+    }
 }
 
 namespace Braveren.PinnacleServices.AssetDb
@@ -34,6 +56,9 @@ namespace Braveren.PinnacleServices.AssetDb
 
     public class DbRecord
     {
+        public uint Id { get; set; }
+        public DbRecordStatusFlags StatusFlags { get; set; }
+        public MTime Duration { get; set; }
         public Guid Guid { get; set; }
         public int AssetType { get; set; }
         public string DisplayName { get; set; }
@@ -113,7 +138,21 @@ namespace Braveren.NGStudio.Api
         void Seek(MTime position, int seekId, bool firstSeek);
     }
 
-    public interface IDocument { uint DocumentId { get; } }
+    public interface IDocument
+    {
+        uint DocumentId { get; }
+
+        /// <summary>The version of the document's content; each change counts it up.</summary>
+        uint DocumentVersion { get; }
+
+        /// <summary>One round of changes of the document.</summary>
+        event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+
+        IObjectSnapshot GetObject(ID objectId);
+        void Refresh();
+        void SetVersionProtection(uint version, bool protect);
+        void PurgeBetween(uint fromVersion, uint toVersion);
+    }
 
     public interface IDocumentManager
     {
@@ -123,6 +162,9 @@ namespace Braveren.NGStudio.Api
         uint NewPlayableFXDocument(Guid engine, Guid effect, Guid ui, int track);
         uint NewPlayableFXCollectionDocument(Guid collection);
         void CloseDocument(uint documentId);
+        bool IsDocumentEdited(string path);
+        uint CreateDucumentBySelectedClips(ID sequenceId, uint documentId);
+        void SaveDocument(uint documentId, string path, bool a, bool b, bool c);
     }
 
     public interface IAssetTypeRegistry
@@ -138,11 +180,64 @@ namespace Braveren.NGStudio.Api
 
     public interface IPlayerController { object GetDefaultCustomInfo(IDocument document); }
 
-    public interface IMovieEditorModel : IModel { }
+    public interface IMovieEditorModel : IModel
+    {
+        IModel TFPEditorModel { get; }
+        bool IsDualMode { get; set; }
+    }
+
+    public enum EditorModelRanking { NotApplicable }
+
+    /// <summary>The model of an editor opened for some objects.</summary>
+    public interface IEditorModel : IModel { }
+
+    /// <summary>Makes editors for the objects it can edit.</summary>
+    public interface IEditorModelFactory
+    {
+        IEditorModel Create(object objData, string hint, ICommandSequence parentCommandSequence);
+    }
+
+    /// <summary>Keeps the editor factories and opens editors.</summary>
+    public interface IEditorModelManager
+    {
+        IList<IEditorModelFactory> GetMatchingEditors(object objData, string hint);
+        void OpenEditor(IEditorModel editor);
+    }
+
+    /// <summary>Objects of a document, the first being the one to edit.</summary>
+    public class ObjectsInDocument : IObjectsInDocument
+    {
+        public ObjectsInDocument(IDocument document, ID[] objects)
+        {
+            Document = document;
+            AllObjects = objects;
+        }
+
+        public IDocument Document { get; private set; }
+        public ID[] AllObjects { get; private set; }
+        public ID ObjectID { get { return AllObjects == null || AllObjects.Length == 0 ? null : AllObjects[0]; } }
+    }
+
+    /// <summary>The formats of drag-and-drop and clipboard data.</summary>
+    public static class DragDropFormats
+    {
+        public const string DbObjectList = "Braveren.PinnacleServices.AssetDb.DbObjectList";
+        public const string ObjectIdList = "Braveren.PinnacleServices.ObjectIdList";
+        public const string InsertClipHint = "Braveren.NGStudio.InsertClipHint";
+        public const string Braveren_PinnacleServices_IClipboardObject = "Braveren.PinnacleServices.IClipboardObject";
+    }
+
+    public static class ProjectFileTypes
+    {
+        public const string ProjectMontageTemplateAssetName = "ProjectMontageTemplate";
+    }
+
+    public enum PanoramaViewEffectParameter { Pan = 1, Tilt = 2, Fov = 3 }
 
     public interface IPurchaseMusicManager
     {
         void TrackUserAction(string action, List<string> itemIds, int value, string info);
+        void DownLoadMusic(uint recordId);
     }
 
     /// <summary>An asset of the music store. The store is not here: no asset is one of its items.</summary>
@@ -156,6 +251,11 @@ namespace Braveren.NGStudio.Api
         }
 
         public bool IsHttpWebConnection()
+        {
+            return false;
+        }
+
+        public bool IsPurchaseMusicDownLoadPreview(IDbObject dbObject)
         {
             return false;
         }

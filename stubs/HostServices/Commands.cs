@@ -5,7 +5,15 @@ using System.Windows.Threading;
 
 namespace Braveren.PinnacleServices
 {
-    public interface ICommandInfo { }
+    public enum CommandExecutionMode { UserUndoable, SystemUndoable, NotUndoable }
+
+    /// <summary>How a command the sequence executed went.</summary>
+    public interface ICommandInfo
+    {
+        Type CommandType { get; }
+        bool Success { get; }
+        CommandExecutionMode ExecutionMode { get; }
+    }
 
     public class CommandExecutedEventArgs : EventArgs
     {
@@ -17,7 +25,16 @@ namespace Braveren.PinnacleServices
         public ICommandInfo CustomCommandInfo { get; private set; }
     }
 
-    public interface IObjectSnapshot { }
+    public interface IObjectSnapshot
+    {
+        ID ObjectId { get; }
+        uint GetNumberOfMarkers();
+        MTime GetMarkerPosition(uint index);
+        MTime GetMarkerDuration(uint index);
+        string GetMarkerProperty(uint index, string name);
+        string GetMetadata(string name);
+        bool Is<T>() where T : class;
+    }
 
     public interface ICommandNotificationDispatcher { }
 
@@ -35,6 +52,10 @@ namespace Braveren.PinnacleServices
     public interface ICommandSequence
     {
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        bool TryLockContext(Braveren.PinnacleServices.Commands.ICommand command, int timeout);
+        bool Execute(Braveren.PinnacleServices.Commands.ICommand command);
+        void ExecuteAsync(Braveren.PinnacleServices.Commands.ICommand command, object callback, object state);
+        bool CanExecute(Braveren.PinnacleServices.Commands.ICommand command);
     }
 
     public interface ICommandSequenceManager

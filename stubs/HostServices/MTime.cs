@@ -5,6 +5,11 @@ using System.Globalization;
 
 namespace Braveren.PinnacleServices
 {
+    public struct TimeValue
+    {
+        public double seconds;
+    }
+
     public struct MTime : IComparable<MTime>, IEquatable<MTime>
     {
         public static readonly MTime Zero = new MTime(0.0);
@@ -12,7 +17,7 @@ namespace Braveren.PinnacleServices
         public static readonly MTime PInfinity = new MTime(double.PositiveInfinity);
         public static readonly MTime MInfinity = new MTime(double.NegativeInfinity);
 
-        readonly double _seconds;
+        double _seconds;
 
         public MTime(double seconds)
         {
@@ -20,6 +25,29 @@ namespace Braveren.PinnacleServices
         }
 
         public double Seconds { get { return _seconds; } }
+
+        /// <summary>The time of a value counted in units of 1/timescale seconds.</summary>
+        public void SetValue(long value, long timescale)
+        {
+            _seconds = (double)value / timescale;
+        }
+
+        public TimeValue GetTime()
+        {
+            return new TimeValue { seconds = _seconds };
+        }
+
+        /// <summary>The time rounded to whole frames of the given length.</summary>
+        public MTime Align(double frameLength)
+        {
+            return frameLength > 0 && !IsInfinity && IsAssigned ? new MTime(Math.Round(_seconds / frameLength) * frameLength) : this;
+        }
+
+        /// <summary>The smallest time after this one.</summary>
+        public MTime VariedUp()
+        {
+            return new MTime(_seconds + 1e-9);
+        }
 
         public bool IsUnassigned { get { return double.IsNaN(_seconds); } }
         public bool IsAssigned { get { return !double.IsNaN(_seconds); } }
@@ -33,6 +61,7 @@ namespace Braveren.PinnacleServices
         public static MTime operator -(MTime a) { return new MTime(-a._seconds); }
         public static MTime operator *(MTime a, double f) { return new MTime(a._seconds * f); }
         public static MTime operator /(MTime a, double f) { return new MTime(a._seconds / f); }
+        public static MTime operator /(MTime a, int f) { return new MTime(a._seconds / f); }
         public static double operator /(MTime a, MTime b) { return a._seconds / b._seconds; }
         public static bool operator <(MTime a, MTime b) { return a._seconds < b._seconds; }
         public static bool operator >(MTime a, MTime b) { return a._seconds > b._seconds; }

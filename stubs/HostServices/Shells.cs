@@ -7,21 +7,115 @@ using System.ComponentModel;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { Empty = 0, Video = 1, Audio = 2, Both = Video | Audio }
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16 }
     public enum PlaybackDisplayMode { None, Software, Hardware }
     public enum MarkerTypes { Normal, Chapter }
     public enum AudioType { Mono, Stereo, Surround }
-    public interface IImageSource { }
-    public interface IOperatorProperty { }
-    public interface IEffect { }
-    public interface ITrack { }
+    public interface IImageSource
+    {
+        Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail thumbnail, ImageParameters parameters, ThumbnailRequestOptions options, object callback);
+    }
+    public interface IOperatorProperty
+    {
+        OperatorId ID { get; }
+        System.Xml.XmlDocument XML { get; }
+        MTime Duration { get; set; }
+        IList<IParameter> Parameters { get; }
+        IParameter GetParameter(int parameterId);
+    }
+    /// <summary>A parameter of an effect and its keyframes.</summary>
+    public interface IParameter
+    {
+        ParameterValue InterpolatedValue(MTime time);
+        int ID { get; }
+        bool KeyframesEnabled { get; }
+        IList<Keyframe> Keyframes { get; }
+    }
+    public interface IEffect
+    {
+        ID ObjectId { get; }
+        SourceCategories Categories { get; }
+        IOperatorProperty GetProperty(SourceCategories categories);
+    }
+    public interface ITrack
+    {
+        IClipboardObject GetEffectsClipboard(uint clipIndex);
+        ID ObjectId { get; }
+        TrackType GetTrackType();
+        uint GetClipCount();
+        uint GetTrackLength();
+        IBaseClip GetClip(uint clipIndex);
+        ID GetClipId(uint clipIndex);
+        MTime GetClipTime(uint clipIndex, int basis);
+        MTime GetClipTime(uint clipIndex, uint basis);
+        MTime GetRecIn(uint clipIndex);
+        MTime GetRecFadeIn(uint clipIndex);
+        MTime GetRecFadeOut(uint clipIndex);
+        MTime GetDuration(uint clipIndex);
+        MTime GetMarkIn(uint clipIndex);
+        MTime GetMarkOut(uint clipIndex);
+        bool GetRange(MTime start, MTime end, out uint startClipIndex, out uint endClipIndex);
+        bool IsSelected(uint clipIndex);
+        uint GetSelectClipCount();
+        MTime GetMinSelect();
+        MTime GetMaxSelect();
+        bool IsGroupSelected(uint clipIndex);
+        uint GetGroup(uint clipIndex);
+        void ModifyGroup(uint clipIndex, int groupState, uint group);
+        bool Trim_GetSelection(out uint startClipIndex, out TrimType startTrimType, out uint endClipIndex, out TrimType endTrimType);
+        ITransition GetFadeIn(uint clipIndex);
+        ITransition GetFadeOut(uint clipIndex);
+        IClipboardObject GetFadeInClipboard(uint clipIndex);
+        IClipboardObject GetFadeOutClipboard(uint clipIndex);
+        IClipboardObject GetPanoramaClipBoard(uint clipIndex);
+        IEffectCollection GetClipEffects(uint clipIndex);
+        IEffectCollection Effects { get; }
+        SpeedMode GetSpeedMode(uint clipIndex);
+        TimeFreezeItem[] GetTimeFreezes(uint clipIndex);
+    }
     public interface IBaseClip
     {
+        ID ObjectId { get; }
+        Braveren.PinnacleServices.AssetDb.IDbObject GetClipDbObject();
         string Name { get; }
         bool Valid { get; }
+        ObjectType ObjectType { get; }
+        MTime ClipOut { get; }
         T As<T>() where T : class;
     }
-    public interface ISequence { }
+    public interface ISequence : IObjectSnapshot
+    {
+        VideoFormat VideoFormat { get; }
+        MTime ClipDuration { get; }
+        IClipboardObject Clipboard { get; }
+        bool IsTimelineSettingApply { get; }
+        bool IsSplitScreen { get; }
+        T As<T>() where T : class;
+        MTime GetDuration();
+        uint GetTrackCount();
+        ITrack GetTrack(uint trackIndex);
+        ID GetTrackId(uint trackIndex);
+        uint GetTrackEntryId(uint trackIndex);
+        string GetTrackName(uint trackIndex);
+        SourceCategories GetTrackSourceCategories(uint trackIndex);
+        uint GetTrackSubLevel(uint trackIndex);
+        bool IsTrackProtected(uint trackIndex);
+        bool IsTrackCollapsed(uint trackIndex);
+        bool IsTrackExpanded(uint trackIndex);
+        uint GetMainTrackIndex();
+        uint GetStoryTrackIndex();
+        bool IsTrimMode();
+        bool GetFocus(out uint trackIndex, out uint clipIndex);
+        bool GetTrackAndIndex(ID objectId, out uint trackIndex, out uint clipIndex);
+        bool GetRange(uint trackIndex, MTime start, MTime end, out uint startClipIndex, out uint endClipIndex);
+        bool GetSelectedRange(out MTime start, out MTime end);
+        bool GetActiveRange(out MTime start, out MTime end);
+        void GetTimelineMarkInOut(out MTime markIn, out MTime markOut);
+        IClipboardObject GetTrackEffectsClipboard(uint trackIndex);
+        MTime SnapToGap(MTime time, TrackSelector tracks, bool forward);
+        MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward);
+        double SnapToMagnetic(double time, int frames);
+    }
     public interface IMarkersListItem
     {
         int ItemIndex { get; }
@@ -76,11 +170,49 @@ namespace Braveren.NGStudio.Api
     public interface IPreviewEWPInputPlayerModel { }
     public interface IPreviewMediaPlayerTimelineView { }
     public interface IPreviewMediaPlayerTransportView { }
-    public interface IProjectSettingsInspectorControlPanelModel { }
+    /// <summary>The editing settings of the project.</summary>
+    public interface IProjectSettingsInspectorControlPanelModel
+    {
+        bool IsUseFirstClipSettings { get; }
+        bool IsOverLapOrMaintainTimeline { get; }
+        bool IsDynamicTrimMode { get; }
+        Braveren.PinnacleServices.VideoFormat DefaultVideoFormat { get; }
+        double DefaultStillsDuration { get; }
+        double DefaultTitleDuration { get; }
+        double Default3DTitleDuration { get; }
+        double DefaultTransitionsDuration { get; }
+    }
     public interface IEffectModel : Braveren.AppFramework.WPF.IModel { }
-    public interface IEditorCanvasContentControlModel : INotifyPropertyChanged { bool IsEnable { get; set; } }
+    public interface IEditorCanvasContentControlModel : INotifyPropertyChanged
+    {
+        bool IsEnable { get; set; }
+        double Pan { get; set; }
+        double MinPan { get; set; }
+        double MaxPan { get; set; }
+        double Tilt { get; set; }
+        double MinTilt { get; set; }
+        double MaxTilt { get; set; }
+        double Fov { get; set; }
+        double MinFov { get; set; }
+        double MaxFov { get; set; }
+        double Horizontal { get; }
+        double Vertical { get; }
+        double Angle { get; }
+    }
     public class EditorCanvasContentControlModel : IEditorCanvasContentControlModel
     {
+        public double Pan { get; set; }
+        public double MinPan { get; set; }
+        public double MaxPan { get; set; }
+        public double Tilt { get; set; }
+        public double MinTilt { get; set; }
+        public double MaxTilt { get; set; }
+        public double Fov { get; set; }
+        public double MinFov { get; set; }
+        public double MaxFov { get; set; }
+        public double Horizontal { get; set; }
+        public double Vertical { get; set; }
+        public double Angle { get; set; }
         bool _isEnable = true;
         public event PropertyChangedEventHandler PropertyChanged;
         public bool IsEnable
@@ -96,10 +228,6 @@ namespace Braveren.NGStudio.Api
     }
 }
 
-namespace Braveren.NGStudio.ElromexTools
-{
-    public interface IPixieHelper { }
-}
 
 namespace Braveren.PinnacleServices
 {
@@ -150,7 +278,7 @@ namespace Braveren.NGStudio.Utility
     }
 }
 
-namespace Braveren.NGStudio.Localization
+namespace Braveren.AppFramework.WPF
 {
     /// <summary>The host's string table is not here: a key translates to itself.</summary>
     public static class StringTranslator

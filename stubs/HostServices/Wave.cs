@@ -1,4 +1,6 @@
 // Stand-in for the host media engine's waveform access.
+using System.Collections.Generic;
+
 namespace Braveren.PinnacleServices
 {
     /// <summary>The wave data read from a source's waveform.</summary>
@@ -10,5 +12,19 @@ namespace Braveren.PinnacleServices
         }
 
         public IWavform Waveform { get; private set; }
+
+        /// <summary>The samples read last, one array per channel.</summary>
+        public WaveSamples m_pSamples = new WaveSamples();
+
+        /// <summary>Reads the samples for audio ducking; the stand-in source has none to read.</summary>
+        public bool GetAudioDuckingSamples(ref WaveFormat format, int start, int count)
+        {
+            return false;
+        }
+    }
+
+    public class WaveSamples
+    {
+        public List<byte[]> m_pSamples = new List<byte[]>();
     }
 }

@@ -122,8 +122,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
 
             OperatorInterpolationAction opa = new OperatorInterpolationAction();
             {
-                opa.type = OperatorInterpolationActionType.DELETE_KEYFRAME;
-                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.TYPE_FLOAT, 0), time));
+                opa.type = OperatorInterpolationActionType.DeleteKeyframePoint;
+                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, 0), time));
 
                 opa.ParameterID = parameterID;
             }
@@ -143,8 +143,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
 
             OperatorInterpolationAction opa = new OperatorInterpolationAction();
             {
-                opa.type = OperatorInterpolationActionType.SET_KEYFRAME_VALUE;
-                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.TYPE_FLOAT, value), time));
+                opa.type = OperatorInterpolationActionType.Set;
+                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), time));
 
                 opa.ParameterID = parameterID;
             }
@@ -200,12 +200,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         /// </summary>
         public static void GetStartFrameAndEndFramePosition(TransitionType type, MTime recIn, MTime recOut, MTime tDur, MTime tCT, MTime frameLength, ref MTime startFramePosition, ref MTime endFramePosition)
         {
-            if (type == TransitionType.SingleOpenTransition)
+            if (type == TransitionType.FadeIn)
             {
                  startFramePosition = recIn + tCT - (tDur / 2) - frameLength;
                 endFramePosition = recIn + tCT + (tDur / 2) - frameLength;
             }
-            else if (type == TransitionType.SingleCloseTransition)
+            else if (type == TransitionType.FadeOut)
             {
                 startFramePosition = recOut + tCT - (tDur / 2) + frameLength;
                 endFramePosition = recOut + tCT + (tDur / 2) + frameLength;

@@ -1,0 +1,39 @@
+using Braveren.PinnacleServices;
+
+namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
+{
+    /// <summary>
+    /// Finds the effect collections of a clip: its own effects and, for a mask clip, the effects
+    /// of the mask area and of the background.
+    /// </summary>
+    public static class EffectCollectionHandler
+    {
+        /// <summary>
+        /// The effects of the mask area of a mask clip (the effects of its source), or the clip's
+        /// own effects for any other clip; null for no clip.
+        /// </summary>
+        public static IEffectCollection GetCollection(ITrack track, IBaseClip clip)
+        {
+            if (track == null || clip == null)
+                return null;
+            IEffectSource source = clip.As<IEffectSource>();
+            if (source != null)
+                return source.Effects;
+            for (uint clipIndex = 0; clipIndex < track.GetClipCount(); clipIndex++)
+            {
+                if (track.GetClip(clipIndex) == clip)
+                    return track.GetClipEffects(clipIndex);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The effects of the background of a mask clip; null for a clip that is no mask.
+        /// </summary>
+        public static IEffectCollection GetCollection_MaskBackground(ITrack track, IBaseClip clip)
+        {
+            IEffectSource source = clip == null ? null : clip.As<IEffectSource>();
+            return source == null ? null : source.MaskBackgroundEffects;
+        }
+    }
+}

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using Braveren.AppFramework;
+using Braveren.PinnacleServices;
+namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
+{
+    /// <summary>
+    /// One keyframe of a parameter, as a keyframe line shows it.
+    /// </summary>
+    public class KeyframeListItem
+    {
+        public KeyframeListItem(Keyframe key, string parameterName)
+        {
+            Key = key;
+            ParameterName = parameterName;
+        }
+
+        public Keyframe Key { get; private set; }
+
+        public string ParameterName { get; private set; }
+
+        public MTime Time
+        {
+            get { return Key.key.Time; }
+        }
+    }
+
+    /// <summary>
+    /// The keyframes of one parameter: the items of one keyframe line.
+    /// </summary>
+    public class KeyframeList : ObservableCollection<KeyframeListItem>
+    {
+        public int ParameterID { get; set; }
+
+        /// <summary>
+        /// The list this line was added to; null until then.
+        /// </summary>
+        public KeyframedParametersList Parent { get; internal set; }
+    }
+
+    /// <summary>
+    /// Asks the owner of the keyframes to move Items by MoveOffset; Commit is false for the
+    /// intermediate steps of a drag. The owner sets Handled when it moved them.
+    /// </summary>
+    public class KeyframedParametersListChangeRequestArgs : EventArgs
+    {
+        public KeyframedParametersListChangeRequestArgs(IList<KeyframeListItem> items, MTime moveOffset, bool commit)
+        {
+            Items = items;
+            MoveOffset = moveOffset;
+            Commit = commit;
+        }
+
+        public IList<KeyframeListItem> Items { get; private set; }
+        public MTime MoveOffset { get; private set; }
+        public bool Commit { get; private set; }
+        public bool Handled { get; set; }
+    }
+
+    /// <summary>
+    /// The keyframe lines of an effect's parameters, with the commands that clicks and context
+    /// menus on the lines run.
+    /// </summary>
+    public class KeyframedParametersList : ObservableCollection<KeyframeList>
+    {
+        public ICommand SeekCommand { get; set; }
+
+        /// <summary>
+        /// Added to a time on a line to give the time to seek to.
+        /// </summary>
+        public MTime SeekOffset { get; set; }
+
+        public ICommand CopyKeyCommand { get; set; }
+
+        public ICommand PasteKeyCommand { get; set; }
+
+        public event EventHandler<KeyframedParametersListChangeRequestArgs> ChangeRequest;
+
+        protected override void InsertItem(int index, KeyframeList item)
+        {
+            item.Parent = this;
+            base.InsertItem(index, item);
+        }
+
+        public void RequestChange(IList<KeyframeListItem> items, MTime moveOffset, bool commit)
+        {
+            if (ChangeRequest != null)
+                ChangeRequest(this, new KeyframedParametersListChangeRequestArgs(items, moveOffset, commit));
+        }
+
+        /// <summary>
+        /// The effect whose keyframes the lists hold, its duration, and the command sequence the
+        /// changes run through; a drag of the timeline sets them when it takes its snapshot.
+        /// </summary>
+        public ID EffectID { get; set; }
+
+        public MTime EffectDuration { get; set; }
+
+        public ICommandSequence CommandSequence { get; set; }
+
+        /// <summary>
+        /// Moved keyframes snap to frames of this length.
+        /// </summary>
+        public double FrameLength { get; set; }
+
+        /// <summary>
+        /// Gives every keyframe of the lists the level. Commit false previews the step of a drag.
+        /// </summary>
+        public void Level(MTime position, double level, bool commit)
+        {
+            List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
+            foreach (KeyframeList list in this)
+            {
+                foreach (KeyframeListItem item in list)
+                    actions.Add(SetAction(list.ParameterID, item.Time, level));
+            }
+            Execute(actions, commit);
+        }
+
+        /// <summary>
+        /// Moves every keyframe of the lists by the shift from where it was when the lists were
+        /// taken, keeping its value.
+        /// </summary>
+        public void Slip(MTime position, MTime shift, bool commit)
+        {
+            List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
+            foreach (KeyframeList list in this)
+            {
+                foreach (KeyframeListItem item in list)
+                {
+                    actions.Add(DeleteAction(list.ParameterID, item.Time));
+                    actions.Add(SetAction(list.ParameterID, item.Time + shift, ValueOf(item)));
+                }
+            }
+            Execute(actions, commit);
+        }
+
+        /// <summary>
+        /// Moves the keyframe nearest the drag's start (SeekOffset) by the shift and gives it the
+        /// value.
+        /// </summary>
+        public void TransparencyKeyframeMove(MTime position, MTime shift, double value, bool commit)
+        {
+            KeyframeList nearestList = null;
+            KeyframeListItem nearest = null;
+            foreach (KeyframeList list in this)
+            {
+                foreach (KeyframeListItem item in list)
+                {
+                    if (nearest == null || Math.Abs((double)(item.Time - SeekOffset)) < Math.Abs((double)(nearest.Time - SeekOffset)))
+                    {
+                        nearest = item;
+                        nearestList = list;
+                    }
+                }
+            }
+            if (nearest == null)
+                return;
+            List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
+            actions.Add(DeleteAction(nearestList.ParameterID, nearest.Time));
+            actions.Add(SetAction(nearestList.ParameterID, nearest.Time + shift, value));
+            Execute(actions, commit);
+        }
+
+        private static double ValueOf(KeyframeListItem item)
+        {
+            TypedParameterValue<double> value = item.Key.key.Value as TypedParameterValue<double>;
+            return value == null ? 0 : value.Value;
+        }
+
+        private OperatorInterpolationAction SetAction(int parameterId, MTime time, double value)
+        {
+            OperatorInterpolationAction action = new OperatorInterpolationAction();
+            action.type = OperatorInterpolationActionType.Set;
+            action.ParameterID = parameterId;
+            action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), time.Align(FrameLength)));
+            return action;
+        }
+
+        private static OperatorInterpolationAction DeleteAction(int parameterId, MTime time)
+        {
+            OperatorInterpolationAction action = new OperatorInterpolationAction();
+            action.type = OperatorInterpolationActionType.DeleteKeyframePoint;
+            action.ParameterID = parameterId;
+            action.key = new Keyframe(new ParameterPoint(null, time));
+            return action;
+        }
+
+        /// <summary>
+        /// Runs the changes as one interpolation command of the effect: committed at once, or as
+        /// a preview that the next step replaces.
+        /// </summary>
+        private void Execute(List<OperatorInterpolationAction> actions, bool commit)
+        {
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            if (registry == null || CommandSequence == null || actions.Count == 0)
+                return;
+            IEffectInterpolationCommand command = registry.CreateCommand<IEffectInterpolationCommand>();
+            command.EffectId = EffectID;
+            command.SetActions(actions.ToArray());
+            command.KeySnapTolerance = FrameLength;
+            command.Simulate = !commit;
+            command.EffectDuration = EffectDuration;
+            if (CommandSequence.TryLockContext(command, 0))
+            {
+                if (commit)
+                    CommandSequence.Execute(command);
+                else
+                    CommandSequence.ExecuteAsync(command, null, null);
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
+{
+    /// <summary>
+    /// A group of markers. The timeline names it (TimelineModel.13.cs) but calls none of its
+    /// members yet.
+    /// </summary>
+    public class MarkerGroup
+    {
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using Braveren.NGStudio.Api;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.AssetDb;
+
+namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
+{
+    /// <summary>
+    /// Reads facts about the clips, tracks and selection of a sequence that the timeline's models
+    /// need: a clip's media, its effects and keyframes, and the clips of the sub-level tracks that
+    /// follow a track.
+    /// </summary>
+    public static class SequenceHelper
+    {
+        /// <summary>
+        /// The engine id of the per-clip transparency effect, and the parameter of it that holds
+        /// the transparency.
+        /// </summary>
+        private static readonly Guid TransparencyEffectGuid = new Guid("1AA2AED0-17F4-460C-B1B8-E71DC489EC7D");
+        private const int TransparencyParameterID = 6;
+
+        /// <summary>
+        /// The asset of the database a clip was made from; null for no clip.
+        /// </summary>
+        public static IDbObject GetClipDbObject(IBaseClip clip)
+        {
+            return clip == null ? null : clip.GetClipDbObject();
+        }
+
+        /// <summary>
+        /// The GUID of the media a clip plays: the file's record, also for a scene (sub record)
+        /// of it. Guid.Empty when the clip has no asset.
+        /// </summary>
+        public static Guid GetClipMediaGuid(ITrack track, uint clipIndex)
+        {
+            IDbObject dbObject = track == null ? null : GetClipDbObject(track.GetClip(clipIndex));
+            if (dbObject == null || dbObject.Record == null)
+                return Guid.Empty;
+            DbSubRecord subRecord = dbObject.Record as DbSubRecord;
+            return subRecord != null ? subRecord.SuperRecordId : dbObject.Record.Guid;
+        }
+
+        /// <summary>
+        /// Where in its media a clip starts: its mark-in.
+        /// </summary>
+        public static MTime GetSceneOffset(ITrack track, uint clipIndex)
+        {
+            return track.GetMarkIn(clipIndex);
+        }
+
+        /// <summary>
+        /// The clips of the sub-level tracks after the track that play the same media within the
+        /// clip's span, one track index and one clip index per clip. False when there are none.
+        /// </summary>
+        public static bool CreateVirtualTrackClipLists(ISequence sequence, uint trackIndex, uint clipIndex, out IList<uint> trackIndexList, out IList<uint> clipIndexList)
+        {
+            trackIndexList = new List<uint>();
+            clipIndexList = new List<uint>();
+            ITrack track = sequence.GetTrack(trackIndex);
+            if (track == null || clipIndex >= track.GetClipCount())
+                return false;
+
+            Guid mediaGuid = GetClipMediaGuid(track, clipIndex);
+            MTime clipIn = track.GetClipTime(clipIndex, (int)e_HILO_AB_TAG.TT_MARK_IN);
+            MTime clipOut = track.GetClipTime(clipIndex, (int)e_HILO_AB_TAG.TT_MARK_OUT);
+            for (uint subTrackIndex = trackIndex + 1; subTrackIndex < sequence.GetTrackCount() && sequence.GetTrackSubLevel(subTrackIndex) > 0; subTrackIndex++)
+            {
+                ITrack subTrack = sequence.GetTrack(subTrackIndex);
+                uint startClipIndex, endClipIndex;
+                if (subTrack == null || !subTrack.GetRange(clipIn, clipOut, out startClipIndex, out endClipIndex))
+                    continue;
+                for (uint subClipIndex = startClipIndex; subClipIndex < endClipIndex; subClipIndex++)
+                {
+                    if (GetClipMediaGuid(subTrack, subClipIndex) == mediaGuid)
+                    {
+                        trackIndexList.Add(subTrackIndex);
+                        clipIndexList.Add(subClipIndex);
+                    }
+                }
+            }
+            return trackIndexList.Count > 0;
+        }
+
+        /// <summary>
+        /// Whether the clip has effects of its own.
+        /// </summary>
+        public static bool IsClipEffectAssigned(ITrack track, uint clipIndex)
+        {
+            IEffectCollection effects = track == null ? null : track.GetClipEffects(clipIndex);
+            return effects != null && effects.Count > 0;
+        }
+
+        /// <summary>
+        /// Whether the clip's source carries effects (effects from outside the clip, such as a
+        /// mask's).
+        /// </summary>
+        public static bool IsClipExternEffectAssigned(ITrack track, uint clipIndex)
+        {
+            IBaseClip clip = track == null ? null : track.GetClip(clipIndex);
+            IEffectSource source = clip == null ? null : clip.As<IEffectSource>();
+            return source != null && source.Effects != null && source.Effects.Count > 0;
+        }
+
+        public static bool IsClipCorrectionsAssigned(IBaseClip clip)
+        {
+            ICorrections corrections = clip == null ? null : clip.As<ICorrections>();
+            return corrections != null && corrections.IsAssigned;
+        }
+
+        /// <summary>
+        /// Whether the clip has a colour setting other than the default one.
+        /// </summary>
+        public static bool IsClipColorAssignedExceptDefaultColor(IBaseClip clip)
+        {
+            IColors colors = clip == null ? null : clip.As<IColors>();
+            return colors != null && colors.IsAssigned && !colors.IsDefault;
+        }
+
+        /// <summary>
+        /// Whether the sequence is a split-screen project being edited.
+        /// </summary>
+        public static bool IsEditSplitScreenProject(ISequence sequence)
+        {
+            return sequence != null && sequence.IsSplitScreen;
+        }
+
+        /// <summary>
+        /// The number of selected clips on all tracks.
+        /// </summary>
+        public static uint GetSelectedClipsCount(ISequence sequence)
+        {
+            uint count = 0;
+            for (uint trackIndex = 0; trackIndex < sequence.GetTrackCount(); trackIndex++)
+            {
+                ITrack track = sequence.GetTrack(trackIndex);
+                if (track != null)
+                    count += track.GetSelectClipCount();
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// The frozen stretches of the clip.
+        /// </summary>
+        public static TimeFreezeItem[] GetTimeFreeze(ITrack track, uint clipIndex)
+        {
+            return track.GetTimeFreezes(clipIndex);
+        }
+
+        /// <summary>
+        /// A time of the timeline as a time within the clip, counted from the clip's start on the
+        /// timeline.
+        /// </summary>
+        public static MTime TimelineTimeToClipTime(double time, ITrack track, uint clipIndex)
+        {
+            return new MTime(time) - track.GetRecIn(clipIndex);
+        }
+
+        /// <summary>
+        /// What setting the clip's transparency at the timeline position does: change the keyframe
+        /// that lies there (within half a frame) or add one.
+        /// </summary>
+        public static ViewKeyFrameListAction GetTransparencyEffectKey(ISequence sequence, uint trackIndex, uint clipIndex, MTime position)
+        {
+            ITrack track = sequence.GetTrack(trackIndex);
+            IEffectCollection effects = track == null ? null : track.GetClipEffects(clipIndex);
+            if (effects == null)
+                return ViewKeyFrameListAction.AddKeyFrame;
+
+            double tolerance = sequence.VideoFormat == null ? 0 : (double)sequence.VideoFormat.FrameLength / 2;
+            MTime clipTime = TimelineTimeToClipTime(position, track, clipIndex);
+            foreach (IEffect effect in effects)
+            {
+                IOperatorProperty property = effect.GetProperty(effect.Categories);
+                if (property == null || property.ID.Operator != TransparencyEffectGuid)
+                    continue;
+                IParameter parameter = property.GetParameter(TransparencyParameterID);
+                if (parameter == null || parameter.Keyframes == null)
+                    continue;
+                foreach (Keyframe keyframe in parameter.Keyframes)
+                {
+                    if (Math.Abs((double)(keyframe.key.Time - clipTime)) <= tolerance)
+                        return ViewKeyFrameListAction.ChangeKeyFrame;
+                }
+            }
+            return ViewKeyFrameListAction.AddKeyFrame;
+        }
+    }
+}

@@ -1,0 +1,592 @@
+using System;
+using System.Collections.Generic;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.Util;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.Commands;
+
+namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
+{
+    /// <summary>
+    /// Hands a view the changes of one round of document changes: the changed objects, how the
+    /// view's scroll state changed and whether everything must be refreshed.
+    /// </summary>
+    public delegate void ViewRefreshHandler(IList<ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh);
+
+    /// <summary>
+    /// Base of the models that show and edit one sequence of a document (the timeline and the
+    /// storyline). It holds the document, its sequence and the command sequence the edits run
+    /// through, follows the document's changes and hands each round of them to the derived model
+    /// (OnSequenceChanged, OnTrackStructureUpdate, EndDocumentChangesProcessingOverride) and then
+    /// to the views (ViewRefreshEvent), and routes edit actions to the derived model.
+    /// </summary>
+    public abstract class SequenceModel : Model
+    {
+        /// <summary>
+        /// The most tracks a sequence may hold; adding a track is refused at this count.
+        /// </summary>
+        public const uint DefaultMaxAllowedTracks = 100;
+
+        private IDocument _document;
+        private ISequence _sequence;
+        private TrackViewStructure _trackStructure;
+        private bool _isTrimMode;
+        private bool _isScrubbing;
+        private double _scrubberTime;
+        private ViewChangeStates _scrollState;
+        private bool _isDocumentSimulating;
+        private bool _isHooked;
+        private bool _keyboardModeControl;
+        private bool _keyboardModeShift;
+        private bool _keyboardModeAlt;
+        private bool _keyboardModeIns;
+        private IPixieHelper _isFeatureEnabled;
+        private readonly List<Action> _documentChangedActions = new List<Action>();
+
+        /// <summary>The markers of the sequence.</summary>
+        protected readonly MarkerList _markers = new MarkerList();
+
+        /// <summary>The asset types the insert actions tell apart, read from the asset type registry.</summary>
+        protected readonly int _audioAssetType;
+        protected readonly int _videoAssetType;
+        protected readonly int _pictureAssetType;
+        protected readonly int _titleAssetType;
+        protected readonly int _transitionAssetType;
+        protected readonly int _effectCompositionAssetType;
+        protected readonly int _dvdProjectType;
+        protected readonly int _dvdMenuType;
+        protected readonly int _movieBundleType;
+        protected readonly int _dvdBundleType;
+
+        public event ViewRefreshHandler ViewRefreshEvent;
+
+        protected SequenceModel()
+        {
+            IAssetTypeRegistry registry = PublicInterface.Get<IAssetTypeRegistry>();
+            if (registry != null)
+            {
+                _audioAssetType = registry.GetTypeIdByName("Audio");
+                _videoAssetType = registry.GetTypeIdByName("Video");
+                _pictureAssetType = registry.GetTypeIdByName("Picture");
+                _titleAssetType = registry.GetTypeIdByName("Title");
+                _transitionAssetType = registry.GetTypeIdByName("Transition");
+                _effectCompositionAssetType = registry.GetTypeIdByName(EffectCompositionModel.AssetTypeString);
+                _dvdProjectType = registry.GetTypeIdByName("DVDProject");
+                _dvdMenuType = registry.GetTypeIdByName("DVDMenu");
+                _movieBundleType = registry.GetTypeIdByName("MovieBundle");
+                _dvdBundleType = registry.GetTypeIdByName("DVDBundle");
+            }
+            MaxAllowedTracks = DefaultMaxAllowedTracks;
+        }
+
+        protected SequenceModel(ICompositionCommands compositionCommands)
+            : this()
+        {
+            CompositionCommands = compositionCommands;
+        }
+
+        public ICompositionCommands CompositionCommands { get; private set; }
+
+        #region Document and sequence
+
+        /// <summary>
+        /// The document whose sequence the model shows. Setting it drops the hook on the previous
+        /// document's changes; OnSetDocument then lets the derived model react.
+        /// </summary>
+        public IDocument Document
+        {
+            get { return _document; }
+            set
+            {
+                if (_document == value)
+                    return;
+                UnhookDocumentChanges();
+                _document = value;
+                OnSetDocument();
+                OnPropertyChanged("Document");
+            }
+        }
+
+        /// <summary>
+        /// The sequence shown. Setting it lets the derived model take the new sequence
+        /// (OnSetSequence), rebuilds the track structure for it and follows the document's changes.
+        /// </summary>
+        public ISequence Sequence
+        {
+            get { return _sequence; }
+            set
+            {
+                if (_sequence == value)
+                    return;
+                _sequence = value;
+                OnSetSequence();
+                if (_sequence != null)
+                {
+                    OnTrackStructureUpdate();
+                    HookDocumentChanges(false);
+                }
+                OnPropertyChanged("Sequence");
+            }
+        }
+
+        /// <summary>
+        /// The id of the sequence, as the engine's commands take it.
+        /// </summary>
+        protected ID GetSequence()
+        {
+            return Sequence == null ? null : Sequence.ObjectId;
+        }
+
+        protected virtual void OnSetDocument()
+        {
+        }
+
+        protected virtual void OnSetSequence()
+        {
+        }
+
+        /// <summary>
+        /// The tracks of the view, one structure per track of the sequence.
+        /// </summary>
+        public TrackViewStructure TrackStructure
+        {
+            get { return _trackStructure; }
+            set
+            {
+                if (_trackStructure != value)
+                {
+                    _trackStructure = value;
+                    OnPropertyChanged("TrackStructure");
+                }
+            }
+        }
+
+        public virtual void OnTrackMetaDataRestore(ITrackViewStructure track, uint trackIndex)
+        {
+        }
+
+        /// <summary>
+        /// Called when the sequence was set or its tracks changed.
+        /// </summary>
+        protected virtual void OnTrackStructureUpdate()
+        {
+        }
+
+        public uint MaxAllowedTracks { get; protected set; }
+
+        /// <summary>
+        /// The editing settings of the project.
+        /// </summary>
+        public IProjectSettingsInspectorControlPanelModel ProjectSettings
+        {
+            get { return PublicInterface.Get<IProjectSettingsInspectorControlPanelModel>(); }
+        }
+
+        public IPixieHelper IsFeatureEnabled
+        {
+            get { return _isFeatureEnabled ?? (_isFeatureEnabled = PublicInterface.Get<IPixieHelper>()); }
+        }
+
+        #endregion
+
+        #region Document changes
+
+        /// <summary>
+        /// True while the document shows a simulated (previewed) change rather than a committed one.
+        /// </summary>
+        public bool IsDocumentSimulating
+        {
+            get { return _isDocumentSimulating; }
+        }
+
+        /// <summary>
+        /// Follows the changes of the document. With refresh, the views are refreshed at once.
+        /// </summary>
+        protected void HookDocumentChanges(bool refresh)
+        {
+            if (_document != null && !_isHooked)
+            {
+                _document.DocumentChanged += OnDocumentChanged;
+                _isHooked = true;
+            }
+            if (refresh)
+                RefreshView();
+        }
+
+        protected void UnhookDocumentChanges()
+        {
+            if (_document != null && _isHooked)
+                _document.DocumentChanged -= OnDocumentChanged;
+            _isHooked = false;
+        }
+
+        /// <summary>
+        /// Runs the action once the current round of document changes has been processed.
+        /// </summary>
+        protected void PostDocumentChangedAction(Action action)
+        {
+            if (action != null)
+                _documentChangedActions.Add(action);
+        }
+
+        /// <summary>
+        /// One round of document changes: the derived model sees each change of the sequence,
+        /// rebuilds its tracks when their number changed, ends the round, the views refresh and
+        /// the posted actions run.
+        /// </summary>
+        private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
+        {
+            if (_sequence == null)
+                return;
+
+            _isDocumentSimulating = e.IsSimulating;
+            BeginDocumentChangesProcessingOverride(e.ChangeType, e.ChangedInfos);
+
+            bool trackStructureChanged = false;
+            if (e.ChangedInfos != null)
+            {
+                foreach (ObjectChangedInfo info in e.ChangedInfos)
+                {
+                    if (info.ObjectId == _sequence.ObjectId)
+                        trackStructureChanged |= OnSequenceChanged(_document.GetObject(info.ObjectId), info);
+                }
+            }
+            if (trackStructureChanged)
+                OnTrackStructureUpdate();
+
+            bool forceRefresh = false;
+            EndDocumentChangesProcessingOverride(e.ChangeType, e.ChangedInfos, ref forceRefresh);
+
+            if (ViewRefreshEvent != null)
+                ViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
+
+            List<Action> actions = new List<Action>(_documentChangedActions);
+            _documentChangedActions.Clear();
+            foreach (Action action in actions)
+                action();
+        }
+
+        protected virtual void BeginDocumentChangesProcessingOverride(DocumentChangeType changeType, IList<ObjectChangedInfo> changedInfos)
+        {
+        }
+
+        /// <summary>
+        /// Called for each change of the sequence; true when its tracks must be rebuilt, which
+        /// is when the number of tracks no longer matches the track structure.
+        /// </summary>
+        protected virtual bool OnSequenceChanged(IObjectSnapshot snapshot, ObjectChangedInfo info)
+        {
+            return TrackStructure == null || TrackStructure.Count != Sequence.GetTrackCount();
+        }
+
+        protected virtual void EndDocumentChangesProcessingOverride(DocumentChangeType changeType, IList<ObjectChangedInfo> changedInfos, ref bool bForceRefresh)
+        {
+        }
+
+        /// <summary>
+        /// Refreshes the views with everything.
+        /// </summary>
+        protected void RefreshView()
+        {
+            if (ViewRefreshEvent != null)
+                ViewRefreshEvent(new List<ObjectChangedInfo>(), ScrollState, true);
+        }
+
+        public ViewChangeStates ScrollState
+        {
+            get { return _scrollState; }
+            set
+            {
+                if (_scrollState != value)
+                {
+                    _scrollState = value;
+                    OnPropertyChanged("ScrollState");
+                }
+            }
+        }
+
+        #endregion
+
+        #region Commands
+
+        /// <summary>
+        /// The command sequence of the document, through which the edits run and are undone.
+        /// </summary>
+        public ICommandSequence CommandSequence { get; set; }
+
+        protected T CreateCommand<T>() where T : class, ICommand
+        {
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            return registry == null ? null : registry.CreateCommand<T>();
+        }
+
+        /// <summary>
+        /// Runs the command. testOnly only asks whether it could run; a simulated command previews
+        /// its change, which the next command replaces. Returns whether the command could run.
+        /// </summary>
+        protected bool ExecuteCommand(ICommand command, bool simulate, bool testOnly)
+        {
+            if (command == null || CommandSequence == null)
+                return false;
+            if (testOnly)
+                return CommandSequence.CanExecute(command);
+            if (!CommandSequence.TryLockContext(command, 0))
+                return false;
+            if (simulate)
+            {
+                CommandSequence.ExecuteAsync(command, null, null);
+                return true;
+            }
+            return CommandSequence.Execute(command);
+        }
+
+        /// <summary>
+        /// Runs the command for real.
+        /// </summary>
+        protected bool ExecuteCommand(ICommand command)
+        {
+            return ExecuteCommand(command, false, false);
+        }
+
+        /// <summary>
+        /// Called by the command sequence for each command it executed.
+        /// </summary>
+        protected virtual void OnCommandExecuted(object sender, CommandExecutedEventArgs e)
+        {
+        }
+
+        #endregion
+
+        #region Edit actions
+
+        public IEditActionResult DoEditAction(EditActions action, EditActionType actionType)
+        {
+            return DoEditAction(action, actionType, null);
+        }
+
+        public IEditActionResult DoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
+        {
+            return OnEditAction(action, actionType, parameter);
+        }
+
+        /// <summary>
+        /// Asks whether the action could be done, changing nothing.
+        /// </summary>
+        public IEditActionResult CanDoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
+        {
+            return OnCanEditAction(action, actionType, parameter);
+        }
+
+        /// <summary>
+        /// Does the action and lets a failed result tell the user why.
+        /// </summary>
+        public IEditActionResult DoEditActionHandleErrors(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
+        {
+            IEditActionResult result = DoEditAction(action, actionType, parameter);
+            if (result != null && !result.CanDo)
+                result.GetProcessor().ProcessError();
+            return result;
+        }
+
+        protected abstract IEditActionResult OnEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
+
+        protected IEditActionResult OnEditAction(EditActions action, EditActionType actionType)
+        {
+            return OnEditAction(action, actionType, null);
+        }
+
+        protected abstract IEditActionResult OnCanEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
+
+        public abstract SequenceEditMode EditMode { get; }
+
+        #endregion
+
+        #region Scrubber and trim
+
+        public double ScrubberTime
+        {
+            get { return _scrubberTime; }
+            set
+            {
+                if (_scrubberTime != value)
+                {
+                    _scrubberTime = value;
+                    OnPropertyChanged("ScrubberTime");
+                }
+            }
+        }
+
+        public bool IsScrubbing
+        {
+            get { return _isScrubbing; }
+            set
+            {
+                if (_isScrubbing != value)
+                {
+                    _isScrubbing = value;
+                    OnIsScrubbingChanged(value);
+                    OnPropertyChanged("IsScrubbing");
+                }
+            }
+        }
+
+        protected virtual void OnIsScrubbingChanged(bool isScrubbing)
+        {
+        }
+
+        public bool IsTrimMode
+        {
+            get { return _isTrimMode; }
+            set
+            {
+                if (_isTrimMode != value)
+                {
+                    _isTrimMode = value;
+                    OnPropertyChanged("IsTrimMode");
+                    OnPropertyChanged("EditMode");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Static trim: the sequence is in trim mode while the project does not trim dynamically.
+        /// </summary>
+        public virtual bool IsStaticTrimMode
+        {
+            get
+            {
+                IProjectSettingsInspectorControlPanelModel settings = ProjectSettings;
+                return Sequence != null && Sequence.IsTrimMode() && settings != null && !settings.IsDynamicTrimMode;
+            }
+        }
+
+        #endregion
+
+        #region Time line extent
+
+        public VideoFormat VideoFormat
+        {
+            get { return Sequence == null ? null : Sequence.VideoFormat; }
+        }
+
+        /// <summary>The length of one frame of the sequence's video format, in seconds.</summary>
+        public double FrameLength
+        {
+            get { return VideoFormat == null ? 0 : (double)VideoFormat.FrameLength; }
+        }
+
+        public double FrameRate
+        {
+            get { return FrameLength > 0 ? 1 / FrameLength : 0; }
+        }
+
+        public double TimelineStart
+        {
+            get { return 0; }
+        }
+
+        /// <summary>The end of the sequence's content.</summary>
+        public double SequenceEnd
+        {
+            get { return Sequence == null ? 0 : (double)Sequence.GetDuration(); }
+        }
+
+        public double TimelineEnd
+        {
+            get { return SequenceEnd; }
+        }
+
+        public double TimelineLength
+        {
+            get { return TimelineEnd - TimelineStart; }
+        }
+
+        #endregion
+
+        #region Keyboard modes
+
+        public bool KeyboardModeControl
+        {
+            get { return _keyboardModeControl; }
+            set { if (_keyboardModeControl != value) { _keyboardModeControl = value; OnKeyboardCtrlModeChanged(); } }
+        }
+
+        public bool KeyboardModeShift
+        {
+            get { return _keyboardModeShift; }
+            set { if (_keyboardModeShift != value) { _keyboardModeShift = value; OnKeyboardShiftModeChanged(); } }
+        }
+
+        public bool KeyboardModeAlt
+        {
+            get { return _keyboardModeAlt; }
+            set { if (_keyboardModeAlt != value) { _keyboardModeAlt = value; OnKeyboardAltModeChanged(); } }
+        }
+
+        public bool KeyboardModeIns
+        {
+            get { return _keyboardModeIns; }
+            set { if (_keyboardModeIns != value) { _keyboardModeIns = value; OnKeyboardInsModeChanged(); } }
+        }
+
+        protected virtual void OnKeyboardCtrlModeChanged() { }
+        protected virtual void OnKeyboardShiftModeChanged() { }
+        protected virtual void OnKeyboardAltModeChanged() { }
+        protected virtual void OnKeyboardInsModeChanged() { }
+
+        #endregion
+
+        /// <summary>
+        /// Opens the editor the host offers first for the clip (with the effect, when one is
+        /// given); the hint names the kind of editor wanted.
+        /// </summary>
+        public void OpenEditor(uint trackIndex, uint clipIndex, ID effectId, string hint)
+        {
+            if (Sequence == null || !OnCanOpenNestedEditor(trackIndex, clipIndex, effectId, hint))
+                return;
+            IEditorModelManager manager = PublicInterface.Get<IEditorModelManager>();
+            ITrack track = Sequence.GetTrack(trackIndex);
+            IBaseClip clip = track == null ? null : track.GetClip(clipIndex);
+            if (manager == null || clip == null)
+                return;
+
+            List<ID> ids = new List<ID>();
+            if (effectId != null && effectId != ID.InvalidId)
+                ids.Add(effectId);
+            ids.Add(clip.ObjectId);
+            ids.Add(Sequence.ObjectId);
+            ids.Add(track.ObjectId);
+            ObjectsInDocument objects = new ObjectsInDocument(Document, ids.ToArray());
+            IList<IEditorModelFactory> factories = manager.GetMatchingEditors(objects, hint);
+            if (factories == null || factories.Count == 0)
+                return;
+            manager.OpenEditor(factories[0].Create(objects, hint, CommandSequence));
+        }
+
+        /// <summary>
+        /// Whether an editor may be opened for the clip: it must exist.
+        /// </summary>
+        protected virtual bool OnCanOpenNestedEditor(uint trackIndex, uint clipIndex, ID effectId, string hint)
+        {
+            ITrack track = Sequence == null ? null : Sequence.GetTrack(trackIndex);
+            return track != null && clipIndex < track.GetClipCount();
+        }
+
+        /// <summary>
+        /// Opens the objects as a sub-model (a nested project); false when the model cannot.
+        /// </summary>
+        protected virtual bool OpenSubModel(IObjectsInDocument ids, ICommandSequence commandSeqeuce)
+        {
+            return false;
+        }
+
+        public override bool Shutdown()
+        {
+            UnhookDocumentChanges();
+            return base.Shutdown();
+        }
+    }
+}

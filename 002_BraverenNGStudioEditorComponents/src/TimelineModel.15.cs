@@ -1,0 +1,478 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.Api;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.AssetDb;
+using Braveren.PinnacleServices.Timeline;
+using UEIPCS;
+
+namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
+{
+    /// <summary>
+    /// The timeline's own members that the other pieces use and none of them declares.
+    /// </summary>
+    public partial class TimelineModel
+    {
+        private bool isGainCurClip;
+        private SmartButtonModes _smartEditingMode;
+        private bool _magneticMode;
+        private bool _isMagneticToolMode;
+        private bool _isRulerEnabled;
+        private bool _isDynamicTransitionToolMode;
+        private bool _isLogarithmicalZoomStepEnabled;
+        private int _AudioDuckingLastMasterTrack = -1;
+        private AudioMeterLevels _masterAudioLevels;
+        private readonly ValuePropertyDouble _sequenceLevelProperty = new ValuePropertyDouble("SequenceLevel", "", 0, 1, 1);
+        private readonly IPixieHandler _pixie = PublicInterface.Get<IPixieHandler>();
+        private TimelineEditTools _timelineEditTool;
+        private bool _isTFPMode;
+        private ITrackViewStructure _viewKeyframesTrackStructure;
+        private bool _isAudioMixerExpanded;
+        private bool _isTransparencyExpanded;
+        private bool _isRefreshMode;
+        private double _focusTime;
+        private readonly SelectionController _selectionController = new SelectionController();
+        private readonly List<UserTrack> _userTracks = new List<UserTrack>();
+        private bool _liftEnabled;
+        private bool _rippleEnabled;
+        private int _maskTransparency;
+        private object maskInsertMode;
+        private bool isMaskClipInsert;
+        private bool isUseMarkInInsert;
+
+        /// <summary>
+        /// Raised to show the asset with the GUID in the library, at the offset within it.
+        /// </summary>
+        public event Action<Guid, MTime> NavigateToDbGuid;
+
+        public IProjectCommands ProjectCommands { get; private set; }
+
+        public IMultiCompositionCommands MultiCompositionCommands { get; private set; }
+
+        public ISequenceProperties SequenceProperties { get; set; }
+
+        /// <summary>
+        /// The version of the document before a clip went into a montage template; the insert
+        /// protects it so that the template edit can be purged back to it.
+        /// </summary>
+        public uint MontageTemplateBeginDocumentVersion { get; private set; }
+
+        /// <summary>
+        /// Tell that the track headers or mask track headers were replaced.
+        /// </summary>
+        public ModelCommand SelectionChangedCommand { get; } = new ModelCommand(null);
+
+        public ModelCommand SelectedParameterTrackChangedCommand { get; } = new ModelCommand(null);
+
+        /// <summary>
+        /// The tracks of the timeline the user works on.
+        /// </summary>
+        public IList<UserTrack> UserTracks
+        {
+            get { return _userTracks; }
+        }
+
+        /// <summary>
+        /// Whether turning solo mode off recomputes which tracks play solo.
+        /// </summary>
+        public bool CanRefreshSolo { get; set; }
+
+        public bool LiftEnabled
+        {
+            get { return _liftEnabled; }
+            set
+            {
+                if (_liftEnabled != value)
+                {
+                    _liftEnabled = value;
+                    OnPropertyChanged("LiftEnabled");
+                }
+            }
+        }
+
+        public bool RippleEnabled
+        {
+            get { return _rippleEnabled; }
+            set
+            {
+                if (_rippleEnabled != value)
+                {
+                    _rippleEnabled = value;
+                    OnPropertyChanged("RippleEnabled");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The transparency, in percent, mask tracks are shown with.
+        /// </summary>
+        public int MaskTransparency
+        {
+            get { return _maskTransparency; }
+            set
+            {
+                if (_maskTransparency != value)
+                {
+                    _maskTransparency = value;
+                    OnPropertyChanged("MaskTransparency");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Tells the views which user tracks now play solo, and then completes the task.
+        /// </summary>
+        private void UpdateSoloTracks(TaskCompletionSource<object> tcs)
+        {
+            OnPropertyChanged("UserTracks");
+            tcs.TrySetResult(null);
+        }
+
+        /// <summary>
+        /// Folds the track expander (the audio mixer) again.
+        /// </summary>
+        private void ResetTrackExpander()
+        {
+            IsAudioMixerExpanded = false;
+        }
+
+        /// <summary>
+        /// Asks the editor to insert the video file, as InsertAudio does for audio.
+        /// </summary>
+        public void InsertVideo(string filePath, bool isLock)
+        {
+            PostMediaInsert(filePath, true, isLock);
+        }
+
+        /// <summary>
+        /// Asks the editor to show the file's thumbnail, without inserting a clip.
+        /// </summary>
+        public void InsertThumbnail(string filePath)
+        {
+            PostMediaInsert(filePath, false, false);
+        }
+
+        private void PostMediaInsert(string filePath, bool isInsertClip, bool isLock)
+        {
+            MessageDispatcher messageDispatcher = TimelinePlayer == null ? null : TimelinePlayer.MessageDispatcher;
+            if (messageDispatcher == null)
+            {
+                return;
+            }
+            ExternalMediaInsertMessageArgs args = new ExternalMediaInsertMessageArgs();
+            args.IsInsertClip = isInsertClip;
+            args.AssetPath = filePath;
+            args.IsLock = isLock;
+            messageDispatcher.PostMessage(this, args);
+        }
+
+        /// <summary>
+        /// The scrubber follows the timeline player's position.
+        /// </summary>
+        private void TimelinePlayerChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Position" && TimelinePlayer != null)
+            {
+                ScrubberTime = (double)TimelinePlayer.Position;
+            }
+        }
+
+        /// <summary>
+        /// The clips show assets of the database, so the views refresh when it changes.
+        /// </summary>
+        private void OnAssetDbChanged(object sender, AssetDbChangedEventArgs e)
+        {
+            RefreshView();
+        }
+
+        private void OnMessageReceiveActivity(object sender, AssetMessageActivityEventArgs e)
+        {
+            RefreshView();
+        }
+
+        private void MessageTransceiver_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            RefreshView();
+        }
+
+        private void OnNavigateToDbGuid(Guid dbGuid, MTime offset)
+        {
+            if (NavigateToDbGuid != null)
+            {
+                NavigateToDbGuid(dbGuid, offset);
+            }
+        }
+
+        /// <summary>
+        /// Whether a montage template of the document is being edited: a clip went into one and
+        /// the version before it is kept.
+        /// </summary>
+        private bool IsEditingTemplateDocument()
+        {
+            return MontageTemplateBeginDocumentVersion != 0;
+        }
+
+        /// <summary>
+        /// The tool the timeline edits with.
+        /// </summary>
+        public TimelineEditTools TimelineEditTool
+        {
+            get { return _timelineEditTool; }
+            set
+            {
+                if (_timelineEditTool != value)
+                {
+                    _timelineEditTool = value;
+                    OnPropertyChanged("TimelineEditTool");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the timeline works with the TFP editor (roll edits with left and right frames).
+        /// </summary>
+        public bool IsTFPMode
+        {
+            get { return _isTFPMode; }
+            set
+            {
+                if (_isTFPMode != value)
+                {
+                    _isTFPMode = value;
+                    OnPropertyChanged("IsTFPMode");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The track whose keyframes the keyframe view shows; null while it is hidden.
+        /// </summary>
+        public ITrackViewStructure ViewKeyframesTrackStructure
+        {
+            get { return _viewKeyframesTrackStructure; }
+            private set
+            {
+                if (_viewKeyframesTrackStructure != value)
+                {
+                    _viewKeyframesTrackStructure = value;
+                    OnPropertyChanged("ViewKeyframesTrackStructure");
+                }
+            }
+        }
+
+        public void ShowViewKeyframes(uint trackIndex)
+        {
+            ViewKeyframesTrackStructure = trackIndex < TrackStructure.Count ? TrackStructure[(int)trackIndex] : null;
+        }
+
+        public void HideViewkeyframes()
+        {
+            ViewKeyframesTrackStructure = null;
+        }
+
+        public bool IsAudioMixerExpanded
+        {
+            get { return _isAudioMixerExpanded; }
+            set
+            {
+                if (_isAudioMixerExpanded != value)
+                {
+                    _isAudioMixerExpanded = value;
+                    OnPropertyChanged("IsAudioMixerExpanded");
+                }
+            }
+        }
+
+        public bool IsTransparencyExpanded
+        {
+            get { return _isTransparencyExpanded; }
+            set
+            {
+                if (_isTransparencyExpanded != value)
+                {
+                    _isTransparencyExpanded = value;
+                    OnPropertyChanged("IsTransparencyExpanded");
+                }
+            }
+        }
+
+        public bool IsRefreshMode
+        {
+            get { return _isRefreshMode; }
+            set
+            {
+                if (_isRefreshMode != value)
+                {
+                    _isRefreshMode = value;
+                    OnPropertyChanged("IsRefreshMode");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The selected clips of all tracks, track by track.
+        /// </summary>
+        public List<PipInfo> SelectedClipList
+        {
+            get
+            {
+                List<PipInfo> list = new List<PipInfo>();
+                if (Sequence == null)
+                    return list;
+                for (uint t = 0; t < Sequence.GetTrackCount(); t++)
+                {
+                    ITrack track = Sequence.GetTrack(t);
+                    for (uint c = 0; track != null && c < track.GetClipCount(); c++)
+                    {
+                        if (track.IsSelected(c))
+                            list.Add(new PipInfo(t, c));
+                    }
+                }
+                return list;
+            }
+        }
+
+        /// <summary>
+        /// The shortest span between two keyframes: one frame.
+        /// </summary>
+        private double MinKeyFrameSpan
+        {
+            get { return FrameLength; }
+        }
+
+        public double FocusTime
+        {
+            get { return _focusTime; }
+            set
+            {
+                if (_focusTime != value)
+                {
+                    _focusTime = value;
+                    OnPropertyChanged("FocusTime");
+                }
+            }
+        }
+
+        public double MarkIn
+        {
+            get { return _markIn; }
+            set
+            {
+                if (_markIn != value)
+                {
+                    _markIn = value;
+                    OnPropertyChanged("MarkIn");
+                }
+            }
+        }
+
+        /// <summary>
+        /// NaN means no out mark.
+        /// </summary>
+        public double MarkOut
+        {
+            get { return _markOut; }
+            set
+            {
+                if (!_markOut.Equals(value))
+                {
+                    _markOut = value;
+                    OnPropertyChanged("MarkOut");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps a scrubber time within the timeline.
+        /// </summary>
+        private double OnRangeScrubberTime(double time)
+        {
+            return Math.Max(TimelineStart, Math.Min(time, Math.Max(TimelineStart, TimelineEnd)));
+        }
+
+        /// <summary>
+        /// Keeps the visible range within the timeline after its length changed: the span is at
+        /// least MINTIME and the start not past the end.
+        /// </summary>
+        private void RangeVisibleTimes()
+        {
+            if (VisibleTimespan < MINTIME)
+                VisibleTimespan = MINTIME;
+            if (VisibleStartTime > Math.Max(TimelineStart, TimelineEnd - VisibleTimespan))
+                VisibleStartTime = Math.Max(TimelineStart, TimelineEnd - VisibleTimespan);
+        }
+
+        /// <summary>
+        /// Brings the time into view; centred, or at the edge it lies beyond.
+        /// </summary>
+        protected void MoveView(MTime position, bool setToCenter)
+        {
+            double time = (double)position;
+            if (setToCenter)
+                VisibleStartTime = time - VisibleTimespan / 2;
+            else if (time < VisibleStartTime)
+                VisibleStartTime = time;
+            else if (time > VisibleStartTime + VisibleTimespan)
+                VisibleStartTime = time - VisibleTimespan;
+        }
+
+        public void MoveView(MTime position)
+        {
+            MoveView(position, false);
+        }
+
+        /// <summary>
+        /// Brings the scrubber into view.
+        /// </summary>
+        private void ScrollView()
+        {
+            MoveView((MTime)ScrubberTime);
+        }
+
+        /// <summary>
+        /// Takes the focused clip as the anchor of shift-arrow selection, unless an anchor is held
+        /// and no edit action ran since.
+        /// </summary>
+        private void GetCurClip()
+        {
+            if (_curClip != null && !isGainCurClip)
+                return;
+            uint trackIndex, clipIndex;
+            if (Sequence != null && Sequence.GetFocus(out trackIndex, out clipIndex) && clipIndex != uint.MaxValue)
+                _curClip = new EditActionParameterCurClipIndex(trackIndex, clipIndex);
+        }
+
+        /// <summary>
+        /// The run of selected clips around the anchor clip on its track; null without an anchor.
+        /// </summary>
+        private EditActionParameterSlectClipRange GetShiftArrowSelectRange()
+        {
+            if (_curClip == null)
+                return null;
+            ITrack track = Sequence.GetTrack(_curClip.TrackIndex);
+            if (track == null)
+                return null;
+            uint start = _curClip.ClipIndex;
+            uint end = _curClip.ClipIndex;
+            while (start > 0 && track.IsSelected(start - 1))
+                start--;
+            while (end + 1 < track.GetClipCount() && track.IsSelected(end + 1))
+                end++;
+            return new EditActionParameterSlectClipRange(_curClip.TrackIndex, start, _curClip.TrackIndex, end);
+        }
+
+        /// <summary>
+        /// Opens the match colour editor for the first of the clips.
+        /// </summary>
+        private void OpenMatchColorEditor(List<PipInfo> clips)
+        {
+            if (clips != null && clips.Count > 0)
+                OpenEditor(clips[0].TrackIndex, clips[0].ClipIndex, ID.InvalidId, "MatchColor");
+        }
+    }
+}

@@ -1,0 +1,309 @@
+// Stand-in for the host application's framework (AfWPFTools) as the movie-editor part calls it:
+// the value-property bags that keep a track's view settings, the height converter over them and
+// the timeline's zoom calculator.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace Braveren.AppFramework
+{
+    /// <summary>A named value; a bag holds such values and other bags.</summary>
+    public abstract class ValuePropertyBase
+    {
+        protected ValuePropertyBase(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+
+        public event Action<ValuePropertyBase, string> ChangeEvent;
+
+        protected void OnChanged(string propertyName)
+        {
+            if (ChangeEvent != null)
+                ChangeEvent(this, propertyName);
+        }
+    }
+
+    /// <summary>A named bag of value properties.</summary>
+    public class ValuePropertyBag : ValuePropertyBase
+    {
+        readonly List<ValuePropertyBase> _list = new List<ValuePropertyBase>();
+
+        public ValuePropertyBag(string name) : base(name) { }
+
+        public ValuePropertyBag(string name, Action<ValuePropertyBase, string> changed) : base(name)
+        {
+            if (changed != null)
+                ChangeEvent += changed;
+        }
+
+        public IList<ValuePropertyBase> ValuePropertyList { get { return _list; } }
+
+        public ValuePropertyBase this[string name]
+        {
+            get { return _list.FirstOrDefault(p => p.Name == name); }
+        }
+
+        public void Add(ValuePropertyBase property)
+        {
+            _list.Add(property);
+        }
+
+        /// <summary>Takes over the other bag's values; with overwrite, its values replace same-named ones.</summary>
+        public void Merge(ValuePropertyBag other, bool overwrite)
+        {
+            if (other == null)
+                return;
+            foreach (ValuePropertyBase property in other._list)
+            {
+                ValuePropertyBase own = this[property.Name];
+                if (own is ValuePropertyBag && property is ValuePropertyBag)
+                    ((ValuePropertyBag)own).Merge((ValuePropertyBag)property, overwrite);
+                else if (own == null)
+                    _list.Add(property);
+                else if (overwrite)
+                    _list[_list.IndexOf(own)] = property;
+            }
+            OnChanged(Name);
+        }
+
+        /// <summary>The bag as the XML the host stores in metadata; the stand-in writes none.</summary>
+        public string XMLValueTree
+        {
+            get { return string.Empty; }
+        }
+
+        /// <summary>The host merges stored XML metadata here; the stand-in keeps its values.</summary>
+        public void XMLMerge(string xml) { }
+    }
+
+    public class ValuePropertyDouble : ValuePropertyBase
+    {
+        double _value;
+
+        public ValuePropertyDouble(string name, string hint, double min, double max, double value) : base(name)
+        {
+            Min = min;
+            Max = max;
+            _value = value;
+        }
+
+        public double Min { get; private set; }
+        public double Max { get; private set; }
+
+        public double Value
+        {
+            get { return _value; }
+            set
+            {
+                if (_value == value)
+                    return;
+                _value = value;
+                OnChanged("Value");
+            }
+        }
+    }
+
+    public class ValuePropertyBool : ValuePropertyBase
+    {
+        public ValuePropertyBool(string name, string hint, bool value) : base(name)
+        {
+            Value = value;
+        }
+
+        public bool Value { get; set; }
+    }
+
+    /// <summary>
+    /// Reads and writes one double of a bag's view sub-bag; the parameter gives
+    /// "name;default;min;max".
+    /// </summary>
+    public class ValuePropertyBagToDoubleConverter
+    {
+        public string ViewGuid { get; set; }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            string[] p = ((string)parameter).Split(';');
+            double result = double.Parse(p[1], CultureInfo.InvariantCulture);
+            ValuePropertyBag bag = value as ValuePropertyBag;
+            ValuePropertyBag view = bag == null ? null : bag[ViewGuid] as ValuePropertyBag;
+            ValuePropertyDouble property = view == null ? null : view[p[0]] as ValuePropertyDouble;
+            if (property != null)
+                result = property.Value;
+            return Math.Min(Math.Max(result, double.Parse(p[2], CultureInfo.InvariantCulture)), double.Parse(p[3], CultureInfo.InvariantCulture));
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            string[] p = ((string)parameter).Split(';');
+            ValuePropertyBag bag = new ValuePropertyBag("MetaData");
+            ValuePropertyBag view = new ValuePropertyBag(ViewGuid);
+            view.Add(new ValuePropertyDouble(p[0], "", double.Parse(p[2], CultureInfo.InvariantCulture), double.Parse(p[3], CultureInfo.InvariantCulture), (double)value));
+            bag.Add(view);
+            return bag;
+        }
+    }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>Works out a new visible range when a view zooms around an anchor time.</summary>
+    public class ZoomCalculator
+    {
+        double _min, _max, _start, _span, _anchor;
+
+        public ZoomCalculator(double min, double max, double anchor)
+        {
+            SetBoundaries(min, max);
+            _anchor = anchor;
+        }
+
+        public void SetBoundaries(double min, double max)
+        {
+            _min = min;
+            _max = max;
+        }
+
+        public void PrepareZoom(double startTime, double timeSpan, double anchor, bool forceKeepAnchor)
+        {
+            _start = startTime;
+            _span = timeSpan;
+            _anchor = anchor;
+        }
+
+        /// <summary>Scales the span by the factor around the anchor; false when nothing would change.</summary>
+        public bool ZoomByFactor(double factor, out double newStartTime, out double newTimeSpan)
+        {
+            newTimeSpan = Math.Min(_span * factor, _max);
+            newStartTime = Math.Max(_anchor - (_anchor - _start) * newTimeSpan / _span, _min);
+            return factor > 0 && newTimeSpan != _span;
+        }
+
+        /// <summary>The change of the visible span; the stand-in keeps the linear change.</summary>
+        public static double CalcLogViewportSizeDiff(double timeSpan, double delta, double length, double min, double max)
+        {
+            return delta;
+        }
+    }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>The application's dialog window.</summary>
+    public class BraverenWindow : System.Windows.Window { }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>Asks for the name of a new group (a nested project).</summary>
+    public class NewGroupWindow : BraverenWindow
+    {
+        public string FileName { get; set; }
+    }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>Reads and writes the formats of drag-and-drop and clipboard data.</summary>
+    public static class DataObjectHelper
+    {
+        public static object GetData(object data, string format)
+        {
+            System.Windows.IDataObject dataObject = data as System.Windows.IDataObject;
+            return dataObject != null && dataObject.GetDataPresent(format) ? dataObject.GetData(format) : null;
+        }
+
+        /// <summary>Puts the value in the data without making it serializable.</summary>
+        public static void SetDataNonSerialized(System.Windows.DataObject data, string format, object value)
+        {
+            data.SetData(format, value, false);
+        }
+    }
+
+    /// <summary>The application's message box.</summary>
+    public static class BraverenMessageBox
+    {
+        public static System.Windows.MessageBoxResult Show(string message, string caption, System.Windows.MessageBoxButton button)
+        {
+            return System.Windows.MessageBox.Show(message, caption, button);
+        }
+
+        public static System.Windows.MessageBoxResult Show(string message, string caption, System.Windows.MessageBoxButton button, System.Windows.MessageBoxImage image)
+        {
+            return System.Windows.MessageBox.Show(message, caption, button, image);
+        }
+
+        /// <summary>Shows a message the user can ask not to see again.</summary>
+        public static System.Windows.MessageBoxResult Show(string dontAskAgainKey, System.Windows.MessageBoxResult defaultResult, string message, string caption)
+        {
+            return System.Windows.MessageBox.Show(message, caption, System.Windows.MessageBoxButton.OKCancel);
+        }
+
+        /// <summary>The answer the user asked to keep for the key; None while none is kept.</summary>
+        public static System.Windows.MessageBoxResult GetDontAskAgain(string dontAskAgainKey)
+        {
+            return System.Windows.MessageBoxResult.None;
+        }
+    }
+}
+
+namespace Braveren.AppFramework
+{
+    /// <summary>The application's clipboard.</summary>
+    public static class ClipboardWrapper
+    {
+        public static System.Windows.IDataObject GetDataObject()
+        {
+            return System.Windows.Clipboard.GetDataObject();
+        }
+
+        public static void SetDataObject(object data)
+        {
+            System.Windows.Clipboard.SetDataObject(data);
+        }
+    }
+
+    /// <summary>Debug output of the host; the stand-in writes nothing.</summary>
+    public static class ResDebug
+    {
+        public static void wPrintf(uint user, uint level, string text) { }
+    }
+
+    public static class MemDebug
+    {
+        /// <summary>Marks an object that should be collected now; the stand-in keeps no record.</summary>
+        public static void ShouldCollect(object obj, string name, string kind) { }
+    }
+
+    public static class DebugLog
+    {
+        public static void Trace(string user, string text) { }
+    }
+
+    public static class DebugUser
+    {
+        public static class Af
+        {
+            public static class TimelineModel
+            {
+                public const string SmartInsertParam = "Af.TimelineModel.SmartInsertParam";
+            }
+        }
+    }
+
+    public static class FileUtil
+    {
+        /// <summary>The path, numbered when a file of that name exists.</summary>
+        public static string AutonameFile(string path)
+        {
+            string candidate = path;
+            for (int i = 2; System.IO.File.Exists(candidate); i++)
+                candidate = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), System.IO.Path.GetFileNameWithoutExtension(path) + " (" + i + ")" + System.IO.Path.GetExtension(path));
+            return candidate;
+        }
+    }
+}
