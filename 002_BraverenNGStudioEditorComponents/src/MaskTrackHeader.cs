@@ -23,13 +23,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private Thickness _margin;
+        // Held boxed, so that the header, a model, loads without the WPF presentation assemblies.
+        private object _margin = new Thickness();
         public Thickness Margin
         {
-            get { return _margin; }
+            get { return (Thickness)_margin; }
             set
             {
-                if (_margin != value)
+                if ((Thickness)_margin != value)
                 {
                     _margin = value;
                     OnPropertyChanged("Margin");

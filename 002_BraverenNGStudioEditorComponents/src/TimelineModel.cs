@@ -199,6 +199,77 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public TimelineModel(IProjectCommands projectCommands, ICompositionCommands compositionCommands, IMultiCompositionCommands multiCompositionCommands)
             : base(compositionCommands)
         {
+            // The commands run the Execute and CanExecute handlers of their names; the zoom
+            // commands work through the zoom calculator.
+            _altModeToggleCommand = new ModelCommand(ExecuteAltModeToggle);
+            _audioScrubbingToggleCommand = new ModelCommand(ExecuteAudioScrubbingToggle);
+            _backward10FramesCommand = new ModelCommand(ExecuteBackward10Frames);
+            _backwardOneFrameCommand = new ModelCommand(ExecuteBackwardOneFrame);
+            _clearSelectionCommand = new ModelCommand(ExecuteClearSelection);
+            _deleteSelectedClipsCommand = new ModelCommand(ExecuteDeleteSelectedClips);
+            _disbandCommand = new ModelCommand(ExecuteDisband);
+            _findSourceCommand = new ModelCommand(ExecuteFindSource);
+            _fitSequencetoWindowCommand = new ModelCommand(ExecuteFitSequencetoWindow);
+            _forward10FramesCommand = new ModelCommand(ExecuteForward10Frames);
+            _forwardOneFrameCommand = new ModelCommand(ExecuteForwardOneFrame);
+            _gotoEndCommand = new ModelCommand(ExecuteGotoEnd);
+            _gotoHomeCommand = new ModelCommand(ExecuteGotoHome);
+            _gotoNextEditCommand = new ModelCommand(ExecuteGotoNextEdit);
+            _gotoNextGapCommand = new ModelCommand(ExecuteGotoNextGap);
+            _gotoPreviousEditCommand = new ModelCommand(ExecuteGotoPreviousEdit);
+            _gotoPreviousGapCommand = new ModelCommand(ExecuteGotoPreviousGap);
+            _insModeToggleCommand = new ModelCommand(ExecuteInsModeToggle);
+            _insertFirstTrackCommand = new ModelCommand(ExecuteInsertFirstTrack, CanExecuteInsertFirstTrack);
+            _lockTrack = new ModelCommand(ExecuteLockTrack, CanExecuteLockTrack);
+            _nextMarkerCommand = new ModelCommand(ExecuteNextMarker);
+            _nudgeClipOneFrameLeftCommand = new ModelCommand(ExecuteNudgeClipOneFrameLeft);
+            _nudgeClipOneFrameRightCommand = new ModelCommand(ExecuteNudgeClipOneFrameRight);
+            _prevMarkerCommand = new ModelCommand(ExecutePrevMarker);
+            _resetMarkInCommand = new ModelCommand(ExecuteResetMarkInCommand);
+            _resetMarkInOutCommand = new ModelCommand(ExecuteResetMarkInOutCommand);
+            _resetMarkOutCommand = new ModelCommand(ExecuteResetMarkOutCommand);
+            _resetVolumeCommand = new ModelCommand(ExecuteResetVolume);
+            _resolutionCommand = new ModelCommand(ExecuteResolution);
+            _scrollLeftCommand = new ModelCommand(ExecuteScrollLeft);
+            _scrollRightCommand = new ModelCommand(ExecuteScrollRight);
+            _scrubCompleteCommand = new ModelCommand(ExecuteScrubComplete);
+            _selectAllCommand = new ModelCommand(ExecuteSelectAll);
+            _setAllTracksSizeCommand = new ModelCommand(ExecuteSetAllTracksSize);
+            _setMarkInByDialogCommand = new ModelCommand(ExecuteSetMarkInByDialogCommand);
+            _setMarkInCommand = new ModelCommand(ExecuteSetMarkInCommand);
+            _setMarkOutByDialogCommand = new ModelCommand(ExecuteSetMarkOutByDialogCommand);
+            _setMarkOutCommand = new ModelCommand(ExecuteSetMarkOutCommand);
+            _shiftLeftSelectCommand = new ModelCommand(ExecuteShiftLeftSelect);
+            _shiftRightSelectCommand = new ModelCommand(ExecuteShiftRightSelect);
+            _showEveryFrameCommand = new ModelCommand(ExecuteShowEveryFrame);
+            _sliceCommand = new ModelCommand(ExecuteSlice);
+            _tabToNextTrimPointCommand = new ModelCommand(ExecuteTabToNextTrimPoint);
+            _tabToPreviousTrimPointCommand = new ModelCommand(ExecuteTabToPreviousTrimPoint);
+            _toggleAudio = new ModelCommand(ExecuteToggleAudio);
+            _toggleAudioDuckingCommand = new ModelCommand(ExecuteToggleAudioDucking);
+            _toggleDynamicTransitionCommand = new ModelCommand(ExecuteDynamicTransition, CanExecuteDynamicTransition);
+            _toggleEditTool = new ModelCommand(ExecuteToggleEditTool);
+            _toggleMagneticCommand = new ModelCommand(ExecuteToggleMagnetic);
+            _toggleMarkerCommand = new ModelCommand(ExecuteToggleMarker);
+            _toggleMarkerPanelCommand = new ModelCommand(ExecuteToggleMarkerPanel);
+            _toggleMatchColorCommand = new ModelCommand(ExecuteToggleMatchColor);
+            _toggleMotionTrackCommand = new ModelCommand(ExecuteToggleMotionTrack, CanExecuteToggleMotionTrack);
+            _toggleMultiCamCommand = new ModelCommand(ExecuteToggleMultiCam);
+            _toggleParseXMLToMultiCamCommand = new ModelCommand(ExecuteToggleParseXMLToXultiCam);
+            _toggleTrackExpanderCommand = new ModelCommand(ExecuteToggleTrackExpander);
+            _toggleTransparencyCommand = new ModelCommand(ExecuteToggleTransparency);
+            _toggleTrimModeCommand = new ModelCommand(ExecuteToggleTrimModeCommand, CanExecuteToggleTrimModeCommand);
+            _toggleVideo = new ModelCommand(ExecuteToggleVideo);
+            _toggleVolumeKeyFrameModeCommand = new ModelCommand(ExecuteToggleVolumeKeyFrameMode, CanExecuteToggleVolumeKeyFrameMode);
+            _trim10LeftCommand = new ModelCommand(ExecuteTrim10Left);
+            _trim10RightCommand = new ModelCommand(ExecuteTrim10Right);
+            _trimLeftCommand = new ModelCommand(ExecuteTrimLeft);
+            _trimRightCommand = new ModelCommand(ExecuteTrimRight);
+            _zoomInCommand = new ModelCommand(ExecuteZoomIn);
+            _zoomOutCommand = new ModelCommand(ExecuteZoomOut);
+            _zoomSecondsCommand = new ModelCommand(ExecuteZoomSeconds);
+            _zoomCalculator = new ZoomCalculator(double.NegativeInfinity, double.PositiveInfinity, 0);
+
             this.ProjectCommands = projectCommands;
             this.MultiCompositionCommands = multiCompositionCommands;
             this.Features = new TimelineFeatures();

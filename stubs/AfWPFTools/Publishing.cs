@@ -39,6 +39,15 @@ namespace Braveren.AppFramework
             return (T)Activator.CreateInstance(list[0], true);
         }
 
+        /// <summary>Creates the first type published for T with the constructor arguments; null when none is.</summary>
+        public static T CreateInstance<T>(params object[] args) where T : class
+        {
+            List<Type> list;
+            if (!_types.TryGetValue(typeof(T), out list) || list.Count == 0)
+                return null;
+            return (T)Activator.CreateInstance(list[0], args);
+        }
+
         public static void Clear()
         {
             _types.Clear();

@@ -1,0 +1,398 @@
+// Stand-in for the host media engine's objects: a document, its sequence, tracks and clips, the
+// command sequence and the command registry. A plain stand-in: it keeps what it is given and
+// hands it back; it edits nothing by itself. A command runs by being recorded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using Braveren.AppFramework;
+using Braveren.NGStudio.Api;
+using Braveren.PinnacleServices.AssetDb;
+using Braveren.PinnacleServices.Commands;
+
+namespace Braveren.PinnacleServices
+{
+    /// <summary>A clip on a track: where it sits on the timeline and what of its media it plays.</summary>
+    public class EngineClip : IBaseClip
+    {
+        public EngineClip(MTime recIn, MTime duration)
+        {
+            ObjectId = new ID(ObjectType.Clip);
+            RecIn = recIn;
+            Duration = duration;
+        }
+
+        public ID ObjectId { get; private set; }
+        public MTime RecIn { get; set; }
+        public MTime Duration { get; set; }
+        public MTime MarkIn { get; set; }
+        public bool IsSelected { get; set; }
+        public uint Group { get; set; }
+        public IDbObject DbObject { get; set; }
+        public string Name { get; set; }
+        public bool Valid { get { return true; } }
+        public ObjectType ObjectType { get { return ObjectType.Clip; } }
+        public MTime ClipOut { get { return MarkIn + Duration; } }
+
+        public IDbObject GetClipDbObject()
+        {
+            return DbObject;
+        }
+
+        public T As<T>() where T : class
+        {
+            return this as T;
+        }
+    }
+
+    /// <summary>A track: its clips in time order and its settings.</summary>
+    public class EngineTrack : ITrack
+    {
+        readonly List<EngineClip> _clips = new List<EngineClip>();
+
+        public EngineTrack()
+        {
+            ObjectId = new ID(ObjectType.Unknown);
+            SourceCategories = SourceCategories.Both;
+            Name = string.Empty;
+        }
+
+        public ID ObjectId { get; private set; }
+        public IList<EngineClip> Clips { get { return _clips; } }
+        public TrackType TrackType { get; set; }
+        public string Name { get; set; }
+        public bool IsProtected { get; set; }
+        public bool IsCollapsed { get; set; }
+        public bool IsExpanded { get; set; }
+        public uint SubLevel { get; set; }
+        public SourceCategories SourceCategories { get; set; }
+        public IEffectCollection Effects { get { return null; } }
+
+        public TrackType GetTrackType() { return TrackType; }
+        public uint GetClipCount() { return (uint)_clips.Count; }
+        public uint GetTrackLength() { return (uint)_clips.Count; }
+        public IBaseClip GetClip(uint clipIndex) { return clipIndex < _clips.Count ? _clips[(int)clipIndex] : null; }
+        public ID GetClipId(uint clipIndex) { return _clips[(int)clipIndex].ObjectId; }
+        public MTime GetRecIn(uint clipIndex) { return _clips[(int)clipIndex].RecIn; }
+        public MTime GetDuration(uint clipIndex) { return _clips[(int)clipIndex].Duration; }
+        public MTime GetMarkIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
+        public MTime GetMarkOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
+        public MTime GetRecFadeIn(uint clipIndex) { return GetRecIn(clipIndex); }
+        public MTime GetRecFadeOut(uint clipIndex) { return GetRecIn(clipIndex) + GetDuration(clipIndex); }
+
+        /// <summary>The clip's in (basis 0) or out (basis 1) point on the timeline.</summary>
+        public MTime GetClipTime(uint clipIndex, int basis)
+        {
+            return basis == (int)e_HILO_AB_TAG.TT_MARK_IN ? GetRecIn(clipIndex) : GetRecIn(clipIndex) + GetDuration(clipIndex);
+        }
+
+        public MTime GetClipTime(uint clipIndex, uint basis)
+        {
+            return GetClipTime(clipIndex, (int)basis);
+        }
+
+        /// <summary>The clips that overlap start..end, as a half-open index range; false when none does.</summary>
+        public bool GetRange(MTime start, MTime end, out uint startClipIndex, out uint endClipIndex)
+        {
+            startClipIndex = endClipIndex = 0;
+            int first = -1, last = -1;
+            for (int i = 0; i < _clips.Count; i++)
+            {
+                MTime clipStart = _clips[i].RecIn;
+                MTime clipEnd = clipStart + _clips[i].Duration;
+                if (clipStart <= end && (clipEnd > start || (start == end && clipStart == start)))
+                {
+                    if (first < 0)
+                        first = i;
+                    last = i;
+                }
+            }
+            if (first < 0)
+                return false;
+            startClipIndex = (uint)first;
+            endClipIndex = (uint)last + 1;
+            return true;
+        }
+
+        public bool IsSelected(uint clipIndex) { return _clips[(int)clipIndex].IsSelected; }
+        public uint GetSelectClipCount() { return (uint)_clips.Count(c => c.IsSelected); }
+        public MTime GetMinSelect() { return _clips.Where(c => c.IsSelected).Select(c => c.RecIn).DefaultIfEmpty(MTime.Unassigned).Min(); }
+        public MTime GetMaxSelect() { return _clips.Where(c => c.IsSelected).Select(c => c.RecIn + c.Duration).DefaultIfEmpty(MTime.Unassigned).Max(); }
+        public bool IsGroupSelected(uint clipIndex) { return IsSelected(clipIndex) && GetGroup(clipIndex) != 0; }
+        public uint GetGroup(uint clipIndex) { return _clips[(int)clipIndex].Group; }
+        public void ModifyGroup(uint clipIndex, int groupState, uint group) { _clips[(int)clipIndex].Group = group; }
+
+        public bool Trim_GetSelection(out uint startClipIndex, out TrimType startTrimType, out uint endClipIndex, out TrimType endTrimType)
+        {
+            startClipIndex = endClipIndex = 0;
+            startTrimType = endTrimType = TrimType.TrimTypeNone;
+            return false;
+        }
+
+        public ITransition GetFadeIn(uint clipIndex) { return null; }
+        public ITransition GetFadeOut(uint clipIndex) { return null; }
+        public IClipboardObject GetFadeInClipboard(uint clipIndex) { return null; }
+        public IClipboardObject GetFadeOutClipboard(uint clipIndex) { return null; }
+        public IClipboardObject GetPanoramaClipBoard(uint clipIndex) { return null; }
+        public IClipboardObject GetEffectsClipboard(uint clipIndex) { return null; }
+        public IEffectCollection GetClipEffects(uint clipIndex) { return null; }
+        public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
+        public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return new TimeFreezeItem[0]; }
+    }
+
+    /// <summary>A sequence: its tracks, main track, focus, marks and video format.</summary>
+    public class EngineSequence : ISequence, ISource
+    {
+        readonly List<EngineTrack> _tracks = new List<EngineTrack>();
+
+        public EngineSequence(VideoFormat videoFormat)
+        {
+            ObjectId = new ID(ObjectType.Sequence);
+            VideoFormat = videoFormat;
+            MarkIn = MTime.Unassigned;
+            MarkOut = MTime.Unassigned;
+            FocusTrackIndex = uint.MaxValue;
+            FocusClipIndex = uint.MaxValue;
+            Volume = 1;
+        }
+
+        /// <summary>The sequence's master volume.</summary>
+        public double Volume { get; set; }
+
+        public ID ObjectId { get; private set; }
+        public IList<EngineTrack> Tracks { get { return _tracks; } }
+        public VideoFormat VideoFormat { get; private set; }
+        public uint MainTrackIndex { get; set; }
+        public uint StoryTrackIndex { get; set; }
+        public bool TrimMode { get; set; }
+        public MTime MarkIn { get; set; }
+        public MTime MarkOut { get; set; }
+        public uint FocusTrackIndex { get; set; }
+        public uint FocusClipIndex { get; set; }
+        public bool IsSplitScreen { get; set; }
+        public bool IsTimelineSettingApply { get; set; }
+        public MTime ClipDuration { get; set; }
+        public IClipboardObject Clipboard { get; set; }
+
+        public T As<T>() where T : class { return this as T; }
+        public bool Is<T>() where T : class { return this is T; }
+
+        /// <summary>The end of the last clip on any track.</summary>
+        public MTime GetDuration()
+        {
+            MTime end = MTime.Zero;
+            foreach (EngineTrack track in _tracks)
+                foreach (EngineClip clip in track.Clips)
+                    if (clip.RecIn + clip.Duration > end)
+                        end = clip.RecIn + clip.Duration;
+            return end;
+        }
+
+        public uint GetTrackCount() { return (uint)_tracks.Count; }
+        public ITrack GetTrack(uint trackIndex) { return trackIndex < _tracks.Count ? _tracks[(int)trackIndex] : null; }
+        public ID GetTrackId(uint trackIndex) { return _tracks[(int)trackIndex].ObjectId; }
+        public uint GetTrackEntryId(uint trackIndex) { return _tracks[(int)trackIndex].ObjectId; }
+        public string GetTrackName(uint trackIndex) { return _tracks[(int)trackIndex].Name; }
+        public SourceCategories GetTrackSourceCategories(uint trackIndex) { return _tracks[(int)trackIndex].SourceCategories; }
+        public uint GetTrackSubLevel(uint trackIndex) { return _tracks[(int)trackIndex].SubLevel; }
+        public bool IsTrackProtected(uint trackIndex) { return _tracks[(int)trackIndex].IsProtected; }
+        public bool IsTrackCollapsed(uint trackIndex) { return _tracks[(int)trackIndex].IsCollapsed; }
+        public bool IsTrackExpanded(uint trackIndex) { return _tracks[(int)trackIndex].IsExpanded; }
+        public uint GetMainTrackIndex() { return MainTrackIndex; }
+        public uint GetStoryTrackIndex() { return StoryTrackIndex; }
+        public bool IsTrimMode() { return TrimMode; }
+
+        public bool GetFocus(out uint trackIndex, out uint clipIndex)
+        {
+            trackIndex = FocusTrackIndex;
+            clipIndex = FocusClipIndex;
+            return trackIndex != uint.MaxValue;
+        }
+
+        public bool GetTrackAndIndex(ID objectId, out uint trackIndex, out uint clipIndex)
+        {
+            for (int t = 0; t < _tracks.Count; t++)
+            {
+                for (int c = 0; c < _tracks[t].Clips.Count; c++)
+                {
+                    if (_tracks[t].Clips[c].ObjectId == objectId)
+                    {
+                        trackIndex = (uint)t;
+                        clipIndex = (uint)c;
+                        return true;
+                    }
+                }
+            }
+            trackIndex = clipIndex = uint.MaxValue;
+            return false;
+        }
+
+        public bool GetRange(uint trackIndex, MTime start, MTime end, out uint startClipIndex, out uint endClipIndex)
+        {
+            startClipIndex = endClipIndex = 0;
+            return trackIndex < _tracks.Count && _tracks[(int)trackIndex].GetRange(start, end, out startClipIndex, out endClipIndex);
+        }
+
+        /// <summary>From the start of the first selected clip to the end of the last; false without a selection.</summary>
+        public bool GetSelectedRange(out MTime start, out MTime end)
+        {
+            IEnumerable<EngineClip> selected = _tracks.SelectMany(t => t.Clips).Where(c => c.IsSelected).ToList();
+            start = selected.Select(c => c.RecIn).DefaultIfEmpty(MTime.Unassigned).Min();
+            end = selected.Select(c => c.RecIn + c.Duration).DefaultIfEmpty(MTime.Unassigned).Max();
+            return selected.Any();
+        }
+
+        public bool GetActiveRange(out MTime start, out MTime end)
+        {
+            start = MTime.Zero;
+            end = GetDuration();
+            return end > start;
+        }
+
+        public void GetTimelineMarkInOut(out MTime markIn, out MTime markOut)
+        {
+            markIn = MarkIn;
+            markOut = MarkOut;
+        }
+
+        public IClipboardObject GetTrackEffectsClipboard(uint trackIndex) { return null; }
+        public MTime SnapToGap(MTime time, TrackSelector tracks, bool forward) { return time; }
+        public MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward) { return time; }
+        public double SnapToMagnetic(double time, int frames) { return time; }
+
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }
+        public MTime GetMarkerDuration(uint index) { return MTime.Unassigned; }
+        public string GetMarkerProperty(uint index, string name) { return null; }
+        public string GetMetadata(string name) { return null; }
+    }
+
+    /// <summary>A document with one sequence; it tells the changes it is told of.</summary>
+    public class EngineDocument : IDocument
+    {
+        public EngineDocument(EngineSequence sequence)
+        {
+            Sequence = sequence;
+        }
+
+        public EngineSequence Sequence { get; private set; }
+        public uint DocumentId { get { return 1; } }
+        public uint DocumentVersion { get; set; }
+
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+
+        public IObjectSnapshot GetObject(ID objectId)
+        {
+            return objectId == Sequence.ObjectId ? Sequence : null;
+        }
+
+        public void Refresh() { }
+        public void SetVersionProtection(uint version, bool protect) { }
+        public void PurgeBetween(uint fromVersion, uint toVersion) { }
+
+        /// <summary>Tells the followers that the sequence changed.</summary>
+        public void RaiseSequenceChanged(ObjectChangeType changeType, bool isSimulating)
+        {
+            DocumentVersion++;
+            if (DocumentChanged != null)
+                DocumentChanged(this, new DocumentChangedEventArgs(default(DocumentChangeType), new List<ObjectChangedInfo> { new ObjectChangedInfo(Sequence.ObjectId, changeType) }, isSimulating));
+        }
+    }
+
+    /// <summary>Runs a document's commands by recording them, in the order they came.</summary>
+    public class EngineCommandSequence : ICommandSequence
+    {
+        readonly List<ICommand> _executed = new List<ICommand>();
+        readonly List<ICommand> _previewed = new List<ICommand>();
+
+        public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+
+        /// <summary>The commands run for real.</summary>
+        public IList<ICommand> Executed { get { return _executed; } }
+
+        /// <summary>The commands run as previews.</summary>
+        public IList<ICommand> Previewed { get { return _previewed; } }
+
+        public bool TryLockContext(ICommand command, int timeout) { return true; }
+
+        public bool CanExecute(ICommand command) { return command.CanDo(); }
+
+        public bool Execute(ICommand command)
+        {
+            _executed.Add(command);
+            return true;
+        }
+
+        public void ExecuteAsync(ICommand command, object callback, object state)
+        {
+            _previewed.Add(command);
+        }
+    }
+
+    /// <summary>
+    /// Makes each command as an object that keeps the values set on it and the calls made to it.
+    /// </summary>
+    public class EngineCommandRegistry : ICommandRegistry
+    {
+        public T CreateCommand<T>() where T : class, ICommand
+        {
+            return (T)new RecordedCommand(typeof(T)).GetTransparentProxy();
+        }
+    }
+
+    /// <summary>A command that keeps what it is given: its properties and its method calls.</summary>
+    public class RecordedCommand : RealProxy
+    {
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        readonly List<KeyValuePair<string, object[]>> _calls = new List<KeyValuePair<string, object[]>>();
+
+        public RecordedCommand(Type commandType) : base(commandType)
+        {
+            CommandType = commandType;
+        }
+
+        public Type CommandType { get; private set; }
+
+        /// <summary>The value last set on the property; null when none was.</summary>
+        public object this[string property]
+        {
+            get
+            {
+                object value;
+                return _values.TryGetValue(property, out value) ? value : null;
+            }
+        }
+
+        /// <summary>The arguments of the method's calls, in order.</summary>
+        public IList<object[]> CallsOf(string method)
+        {
+            return _calls.Where(c => c.Key == method).Select(c => c.Value).ToList();
+        }
+
+        /// <summary>The recorded command behind a command the registry made.</summary>
+        public static RecordedCommand Of(object command)
+        {
+            return System.Runtime.Remoting.RemotingServices.GetRealProxy(command) as RecordedCommand;
+        }
+
+        public override IMessage Invoke(IMessage message)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)message;
+            MethodInfo method = (MethodInfo)call.MethodBase;
+            object result = null;
+            if (method.Name.StartsWith("set_", StringComparison.Ordinal))
+                _values[method.Name.Substring(4)] = call.InArgs[0];
+            else if (method.Name.StartsWith("get_", StringComparison.Ordinal))
+                result = this[method.Name.Substring(4)];
+            else if (method.Name == "CanDo")
+                result = true;
+            else
+                _calls.Add(new KeyValuePair<string, object[]>(method.Name, call.InArgs));
+            if (result == null && method.ReturnType.IsValueType && method.ReturnType != typeof(void))
+                result = Activator.CreateInstance(method.ReturnType);
+            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+        }
+    }
+}
