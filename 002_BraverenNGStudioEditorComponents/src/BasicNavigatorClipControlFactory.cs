@@ -13,12 +13,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
         public override ExtenderRegistration.Error GetDependencies(out string[] depending, out string[] publishing) {
             depending = dependon;
             publishing = publish;
-            return ExtenderRegistration.Error.Passed;
+            return ExtenderRegistration.Error.OK;
         }
         public override ExtenderRegistration.Error Init() {
             IClipControlRegister reg = PublicInterface.Get<IClipControlRegister>();
             reg.Register(new BasicNavigatorClipControlFactory());
-            return Error.Passed;
+            return Error.OK;
         }
     }
 
@@ -31,7 +31,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
         /// </summary>
         public MvRanking GetRanking(string viewId) {
             if (viewId == "NavigatorView") {
-                return MvRanking.First;
+                return MvRanking.Perfect;
             } else {
                 return MvRanking.None;
             }

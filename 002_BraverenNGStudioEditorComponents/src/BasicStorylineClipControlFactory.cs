@@ -9,7 +9,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			depending = dependon;
 			publishing = publish;
-			return Error.ok;
+			return Error.OK;
 		}
 
 		public override Error Init()
@@ -18,7 +18,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// dependency.
 			var clipControlregister = PublicInterface.Get<IClipControlRegister>();
 			clipControlregister.Register(new BasicStorylineClipControlFactory());
-			return Error.ok;
+			return Error.OK;
 		}
 
 		static string[] dependon = { "IClipControlRegister" };
@@ -32,8 +32,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// Only the exact, case-sensitive id "StorylineView" gets special ranking; every other
 			// view gets none.
-			if (viewId == "StorylineView") return MvRanking.special;
-			return MvRanking.none;
+			if (viewId == "StorylineView") return MvRanking.High;
+			return MvRanking.None;
 		}
 
 		

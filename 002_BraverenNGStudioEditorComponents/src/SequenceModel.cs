@@ -14,7 +14,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// Hands a view the changes of one round of document changes: the changed objects, how the
     /// view's scroll state changed and whether everything must be refreshed.
     /// </summary>
-    public delegate void ViewRefreshHandler(IList<ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh);
+    public delegate void ViewRefreshEventHandler(IList<ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh);
 
     /// <summary>
     /// Base of the models that show and edit one sequence of a document (the timeline and the
@@ -61,7 +61,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         protected readonly int _movieBundleType;
         protected readonly int _dvdBundleType;
 
-        public event ViewRefreshHandler ViewRefreshEvent;
+        public event ViewRefreshEventHandler ViewRefreshEvent;
+
+        /// <summary>
+        /// Raised, after ViewRefreshEvent, for a round of changes that only simulates an edit.
+        /// </summary>
+        public event ViewRefreshEventHandler SimulateViewRefreshEvent;
 
         protected SequenceModel()
         {
@@ -262,6 +267,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (ViewRefreshEvent != null)
                 ViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
+            if (e.IsSimulating && SimulateViewRefreshEvent != null)
+                SimulateViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
 
             List<Action> actions = new List<Action>(_documentChangedActions);
             _documentChangedActions.Clear();

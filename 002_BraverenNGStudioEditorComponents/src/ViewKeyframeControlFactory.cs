@@ -14,7 +14,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return MvRanking.Perfect;
             }
-            return MvRanking.Unusable;
+            return MvRanking.None;
         }
 
         public bool IsControlMatchViewId(object control, string viewId)

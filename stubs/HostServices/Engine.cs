@@ -69,6 +69,8 @@ namespace Braveren.PinnacleServices
         public uint SubLevel { get; set; }
         public SourceCategories SourceCategories { get; set; }
         public IEffectCollection Effects { get { return null; } }
+        public bool Valid { get { return true; } }
+        public bool IsRippleTrim(uint clipIndex) { return false; }
 
         public TrackType GetTrackType() { return TrackType; }
         public uint GetClipCount() { return (uint)_clips.Count; }

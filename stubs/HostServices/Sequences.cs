@@ -24,7 +24,7 @@ namespace Braveren.PinnacleServices
     public enum ObjectType
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
-        Clip, VividTrack
+        Clip, VividTrack, Scorefitter, Title, Photo
     }
 
     /// <summary>The engine's id of an object in a document.</summary>

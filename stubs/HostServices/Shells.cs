@@ -39,6 +39,8 @@ namespace Braveren.PinnacleServices
     }
     public interface ITrack
     {
+        bool Valid { get; }
+        bool IsRippleTrim(uint clipIndex);
         IClipboardObject GetEffectsClipboard(uint clipIndex);
         ID ObjectId { get; }
         TrackType GetTrackType();
