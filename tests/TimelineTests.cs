@@ -204,6 +204,34 @@ public class TimelineTests
     }
 
     [Fact]
+    public void ClipsOfTheSameMediaOnTheSubTracksBelowAreLinked()
+    {
+        var media = new Asset(Guid.NewGuid());
+        var other = new Asset(Guid.NewGuid());
+        var main = new EngineTrack();
+        main.Clips.Add(new EngineClip(0, 4) { DbObject = media });
+        var sub = new EngineTrack { SubLevel = 1 };
+        sub.Clips.Add(new EngineClip(0, 2) { DbObject = other });
+        sub.Clips.Add(new EngineClip(2, 2) { DbObject = media });
+        var next = new EngineTrack();
+        next.Clips.Add(new EngineClip(0, 4) { DbObject = media });
+        foreach (var track in new[] { main, sub, next })
+            _sequence.Tracks.Add(track);
+
+        System.Collections.Generic.IList<uint> tracks, clips;
+        Assert.True(SequenceHelper.CreateVirtualTrackClipLists(_sequence, 0, 0, out tracks, out clips));
+        Assert.Equal(new[] { 1u }, tracks);
+        Assert.Equal(new[] { 1u }, clips);
+        Assert.False(SequenceHelper.CreateVirtualTrackClipLists(_sequence, 2, 0, out tracks, out clips));
+    }
+
+    class Asset : Braveren.PinnacleServices.AssetDb.IDbObject
+    {
+        public Asset(Guid guid) { Record = new Braveren.PinnacleServices.AssetDb.DbRecord { Guid = guid }; }
+        public Braveren.PinnacleServices.AssetDb.DbRecord Record { get; private set; }
+    }
+
+    [Fact]
     public void TheClipControlOfTheBestRankedFactoryIsCreatedAndTheLaterWinsATie()
     {
         var registration = typeof(TimelineModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.ClipControlRegisterRegister");

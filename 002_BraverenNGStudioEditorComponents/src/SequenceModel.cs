@@ -574,6 +574,25 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
+        /// Whether the clip can be edited in an editor of its own.
+        /// </summary>
+        public bool CanEditClip(uint trackIndex, uint clipIndex)
+        {
+            return OnCanOpenNestedEditor(trackIndex, clipIndex, null, null);
+        }
+
+        /// <summary>
+        /// Raised to show the asset with the GUID in the library, at the offset within it.
+        /// </summary>
+        public event Action<Guid, MTime> NavigateToDbGuid;
+
+        public void OnNavigateToDbGuid(Guid dbGuid, MTime offset)
+        {
+            if (NavigateToDbGuid != null)
+                NavigateToDbGuid(dbGuid, offset);
+        }
+
+        /// <summary>
         /// Whether an editor may be opened for the clip: it must exist.
         /// </summary>
         protected virtual bool OnCanOpenNestedEditor(uint trackIndex, uint clipIndex, ID effectId, string hint)

@@ -45,11 +45,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool isMaskClipInsert;
         private bool isUseMarkInInsert;
 
-        /// <summary>
-        /// Raised to show the asset with the GUID in the library, at the offset within it.
-        /// </summary>
-        public event Action<Guid, MTime> NavigateToDbGuid;
-
         public IProjectCommands ProjectCommands { get; private set; }
 
         public IMultiCompositionCommands MultiCompositionCommands { get; private set; }
@@ -198,14 +193,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void MessageTransceiver_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             RefreshView();
-        }
-
-        private void OnNavigateToDbGuid(Guid dbGuid, MTime offset)
-        {
-            if (NavigateToDbGuid != null)
-            {
-                NavigateToDbGuid(dbGuid, offset);
-            }
         }
 
         /// <summary>
