@@ -158,8 +158,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// What setting the clip's transparency at the timeline position does: change the keyframe
-        /// that lies there (within half a frame) or add one.
+        /// What setting the clip's transparency at a position does: change the keyframe that lies
+        /// there (within half a frame) or add one. The position is counted within the clip, as the
+        /// transparency keyframes are stored: the keyframe view and the edit action both pass the
+        /// clip's time, not the timeline's.
         /// </summary>
         public static ViewKeyFrameListAction GetTransparencyEffectKey(ISequence sequence, uint trackIndex, uint clipIndex, MTime position)
         {
@@ -169,7 +171,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return ViewKeyFrameListAction.AddKeyFrame;
 
             double tolerance = sequence.VideoFormat == null ? 0 : (double)sequence.VideoFormat.FrameLength / 2;
-            MTime clipTime = TimelineTimeToClipTime(position, track, clipIndex);
             foreach (IEffect effect in effects)
             {
                 IOperatorProperty property = effect.GetProperty(effect.Categories);
@@ -180,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     continue;
                 foreach (Keyframe keyframe in parameter.Keyframes)
                 {
-                    if (Math.Abs((double)(keyframe.key.Time - clipTime)) <= tolerance)
+                    if (Math.Abs((double)(keyframe.key.Time - position)) <= tolerance)
                         return ViewKeyFrameListAction.ChangeKeyFrame;
                 }
             }
