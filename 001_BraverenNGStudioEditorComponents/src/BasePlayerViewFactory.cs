@@ -5,11 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Model;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices;
 using Braveren.AppFramework;
-using Braveren.NGStudio.EditorComponents.Main;
 
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
@@ -40,16 +38,16 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
   {
     public IView Create(IModel model, MvViewHint hint)
     {
-      return new BasePlayerView();
+      return new DVDInlayView();
     }
     public MvRanking GetRanking(IModel model, MvViewHint hint)
     {
       // Any model that is a BasePlayerModel or derives from it is accepted; other models get
       // MvCanNot so this factory is never chosen for them.
       if( typeof(BasePlayerModel).IsAssignableFrom(model.GetType()) == false )
-        return MvRanking.MvCanNot;
+        return MvRanking.None;
 
-      return MvRanking.MvVeryGood;
+      return MvRanking.Good;
     }
   }
 

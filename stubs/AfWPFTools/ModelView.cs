@@ -64,12 +64,27 @@ namespace Braveren.AppFramework.WPF
 
         public IList<IModel> NestedModels { get { return _nested; } }
 
+        /// <summary>The model this one is nested in; null for a root model.</summary>
+        public Model ParentModel { get; private set; }
+
         protected MVCInfo Info { get; private set; }
 
         public void AddNestedModel(IModel model)
         {
-            if (model != null && !_nested.Contains(model))
-                _nested.Add(model);
+            if (model == null || _nested.Contains(model))
+                return;
+            _nested.Add(model);
+            Model nested = model as Model;
+            if (nested != null)
+                nested.ParentModel = this;
+        }
+
+        public IModel FindRootModel()
+        {
+            Model root = this;
+            while (root.ParentModel != null)
+                root = root.ParentModel;
+            return root;
         }
 
         public void RemoveNestedModel(IModel model)
@@ -138,6 +153,12 @@ namespace Braveren.AppFramework.WPF
         {
             if (view != null && !_nestedViews.Contains(view))
                 _nestedViews.Add(view);
+        }
+
+        /// <summary>Places an element of another view into this one at target; false when it has no such place.</summary>
+        public virtual bool Inject(FrameworkElement element, string target)
+        {
+            return false;
         }
 
         public virtual FrameworkElement GetElementByName(string name)

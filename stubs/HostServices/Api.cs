@@ -11,12 +11,18 @@ using Braveren.PinnacleServices.AssetDb;
 namespace Braveren.PinnacleServices
 {
     /// <summary>The engine's player of a loaded document or clip.</summary>
-    public interface IPlayer
+    public interface IPlayer : System.ComponentModel.INotifyPropertyChanged
     {
         MTime Start { get; set; }
         MTime End { get; set; }
         MTime Position { get; set; }
+        MTime FrameLength { get; }
+        Size VideoSize { get; }
+        bool HasVideo { get; }
+        bool HasAudio { get; }
+        bool IsPlaying { get; }
         bool Mute { get; set; }
+        void Play();
         void Pause();
         void Seek(MTime position, bool exact);
     }
@@ -136,9 +142,22 @@ namespace Braveren.NGStudio.Api
 
     public class CustomPlayerInfo { public PlayerType PType { get; set; } }
 
-    public interface IPlayerController { object GetDefaultCustomInfo(IDocument document); }
+    /// <summary>The engine's player factory: a player for a clip, document, file or snapshot.</summary>
+    public interface IPlayerController
+    {
+        object GetDefaultCustomInfo(IDocument document);
+        IPlayer CreatePlayer(object source, object customInfo, IPlayerNotificationDispatcher dispatcher);
+    }
 
-    public interface IMovieEditorModel : IModel { }
+    public interface ITimelineModel : IModel
+    {
+        bool IsThreeOrFourPointsMode { get; }
+    }
+
+    public interface IMovieEditorModel : IModel
+    {
+        ITimelineModel TimelineModel { get; }
+    }
 
     public interface IPurchaseMusicManager
     {
