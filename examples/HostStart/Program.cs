@@ -1,0 +1,75 @@
+// The host's part and no more: it loads the extenders of the component libraries in the order
+// of their dependencies, creates a model through the published types, asks ModelViewManager for
+// its view and shows it in a window.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.Api;
+using Braveren.PinnacleServices;
+
+static class Program
+{
+    [STAThread]
+    static int Main()
+    {
+        var app = new Application();
+        // The engine the host brings along.
+        PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+
+        var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
+        var extenders = libraries.SelectMany(a => a.GetTypes())
+            .Where(t => typeof(ExtenderRegistration).IsAssignableFrom(t) && !t.IsAbstract)
+            .Select(t => (ExtenderRegistration)Activator.CreateInstance(t, true)).ToList();
+        List<ExtenderRegistration> started = Start(extenders);
+
+        var model = ClassTypeImplementingInterface.CreateInstance<ITransportModel>();
+        IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Novice, "TransportControls"));
+        var window = new Window { Title = "Editor components", Width = 640, Height = 120, Content = view == null ? null : view.UIElement };
+        int exitCode = app.Run(window);
+
+        if (view != null)
+            view.Shutdown();
+        for (int i = started.Count - 1; i >= 0; i--)
+            started[i].ShutDown();
+        return exitCode;
+    }
+
+    /// <summary>
+    /// Inits each extender once all it depends on is published, by another extender or by the
+    /// host (a name that no extender publishes is the host's own), then PostInits them in that order.
+    /// </summary>
+    static List<ExtenderRegistration> Start(List<ExtenderRegistration> extenders)
+    {
+        var depending = new Dictionary<ExtenderRegistration, string[]>();
+        var publishing = new Dictionary<ExtenderRegistration, string[]>();
+        foreach (var extender in extenders)
+        {
+            string[] d, p;
+            extender.GetDependencies(out d, out p);
+            depending[extender] = d ?? new string[0];
+            publishing[extender] = p ?? new string[0];
+        }
+        var fromExtenders = new HashSet<string>(publishing.Values.SelectMany(p => p));
+        var available = new HashSet<string>(depending.Values.SelectMany(d => d).Where(d => !fromExtenders.Contains(d)));
+        var order = new List<ExtenderRegistration>();
+        var waiting = new List<ExtenderRegistration>(extenders);
+        ExtenderRegistration next;
+        while ((next = waiting.FirstOrDefault(e => depending[e].All(available.Contains))) != null)
+        {
+            waiting.Remove(next);
+            if (next.Init() != ExtenderRegistration.Error.OK)
+                continue;
+            order.Add(next);
+            available.UnionWith(publishing[next]);
+        }
+        foreach (var extender in waiting)
+            Console.Error.WriteLine(extender.GetType().Name + " waits for what nobody publishes.");
+        foreach (var extender in order)
+            extender.PostInit();
+        return order;
+    }
+}
