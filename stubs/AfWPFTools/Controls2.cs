@@ -1,15 +1,54 @@
 // Stand-in for the host application's WPF framework: list box, drag and drop, clipboard helpers.
 using System;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Braveren.AppFramework.WPF
 {
-    public class BraverenListBox : ListBox { }
-    public class DragManager { }
-    public class DropManager { }
-    public class CanDragEventArgs : EventArgs { }
-    public class DraggingEventArgs : EventArgs { }
-    public class DropEventArgs : EventArgs { }
+    public class BraverenListBox : ListBox
+    {
+        public DropFlags AllowDropFlags { get; set; }
+        public DragFlags AllowDragFlags { get; set; }
+    }
+
+    public class DragManager
+    {
+        public const double DefaultDragFeedbackOpacity = 0.7;
+
+        public event EventHandler<CanDragEventArgs> CanDrag;
+        public event EventHandler<DraggingEventArgs> BeginDrag;
+        public event EventHandler<DraggingEventArgs> EndDrag;
+        public double DragFeedbackOpacity { get; set; }
+    }
+
+    public class DropManager
+    {
+        public event EventHandler<DropEventArgs> CanDrop;
+        public event EventHandler<DropEventArgs> CanDropRepeated;
+        public event EventHandler<DropEventArgs> Dropped;
+    }
+
+    public class CanDragEventArgs : EventArgs
+    {
+        public bool CanDrag { get; set; }
+    }
+
+    public class DraggingEventArgs : EventArgs
+    {
+        public MouseEventArgs MouseEventArgs { get; set; }
+        public IDataObject DataObject { get; set; }
+        public UIElement DragFeedback { get; set; }
+        public Point DragFeedbackOffset { get; set; }
+        public double DragFeedbackOpacity { get; set; }
+        public DragDropEffects AllowedEffects { get; set; }
+    }
+
+    public class DropEventArgs : EventArgs
+    {
+        public DragEventArgs DragEventArgs { get; set; }
+    }
+
     public class ValuePropertyBase { }
 }
 

@@ -17,7 +17,14 @@ namespace Braveren.PinnacleServices
         public ICommandInfo CustomCommandInfo { get; private set; }
     }
 
-    public interface IObjectSnapshot { }
+    public interface IObjectSnapshot
+    {
+        ID ObjectId { get; }
+        uint GetNumberOfMarkers();
+        MTime GetMarkerPosition(uint index);
+        MTime GetMarkerDuration(uint index);
+        string GetMarkerProperty(uint index, string name);
+    }
 
     public interface ICommandNotificationDispatcher { }
 
@@ -35,6 +42,8 @@ namespace Braveren.PinnacleServices
     public interface ICommandSequence
     {
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        bool TryLockContext(Braveren.PinnacleServices.Commands.IBaseCommand command, int timeout);
+        void Execute(Braveren.PinnacleServices.Commands.IBaseCommand command);
     }
 
     public interface ICommandSequenceManager

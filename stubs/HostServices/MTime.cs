@@ -24,6 +24,8 @@ namespace Braveren.PinnacleServices
         public bool IsUnassigned { get { return double.IsNaN(_seconds); } }
         public bool IsAssigned { get { return !double.IsNaN(_seconds); } }
         public bool IsInfinity { get { return double.IsInfinity(_seconds); } }
+        public bool IsPInfinity { get { return double.IsPositiveInfinity(_seconds); } }
+        public bool IsMInfinity { get { return double.IsNegativeInfinity(_seconds); } }
 
         public static implicit operator double(MTime t) { return t._seconds; }
         public static implicit operator MTime(double seconds) { return new MTime(seconds); }

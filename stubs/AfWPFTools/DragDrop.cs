@@ -1,0 +1,60 @@
+// Stand-in for the host application's WPF framework: drag and drop formats and helpers, the
+// visual tree search and the drag feedback, with only the members the components call.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Braveren.AppFramework.WPF
+{
+    public enum DropFlags { None = 0 }
+
+    public enum DragFlags { None = 0 }
+
+    /// <summary>The data formats the editor's drag and drop uses.</summary>
+    public static class DragDropFormats
+    {
+        public const string DVDMarker = "Braveren.DVDMarker";
+    }
+
+    public static class DataObjectHelper
+    {
+        /// <summary>The data in the given format; null when the data object holds none.</summary>
+        public static object GetData(IDataObject data, string format)
+        {
+            return data.GetDataPresent(format) ? data.GetData(format) : null;
+        }
+    }
+
+    public static class VisualTree
+    {
+        /// <summary>The nearest visual ancestor of type T, starting with the element itself.</summary>
+        public static T FindParent<T>(DependencyObject element) where T : DependencyObject
+        {
+            while (element != null && !(element is T))
+                element = VisualTreeHelper.GetParent(element);
+            return element as T;
+        }
+
+        /// <summary>The first visual descendant (depth first) assignable to T.</summary>
+        public static T FindAssignableChild<T>(DependencyObject element) where T : class
+        {
+            for (int i = 0; element != null && i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                T found = child as T ?? FindAssignableChild<T>(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+    }
+
+    public class BraverenPassiveListBoxItem : ListBoxItem { }
+
+    /// <summary>The picture of the dragged element that follows the mouse.</summary>
+    public class DragFeedbackControl : FrameworkElement
+    {
+        public DragFeedbackControl(UIElement element) { }
+    }
+}
