@@ -12,7 +12,11 @@ namespace Braveren.PinnacleServices
     public enum MarkerTypes { Normal, Chapter }
     public enum AudioType { Mono, Stereo, Surround }
     public interface IImageSource { }
-    public interface IOperatorProperty { }
+    public interface IOperatorProperty
+    {
+        OperatorId ID { get; }
+        IParameter GetParameter(int index);
+    }
     public interface IEffect { }
     public interface ITrack { }
     public interface IBaseClip
