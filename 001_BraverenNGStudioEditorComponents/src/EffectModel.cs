@@ -148,7 +148,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                     return SourceCategories.Video;
                 }
 
-                return SourceCategories.Unassigned;
+                return SourceCategories.Empty;
             }
         }
 
@@ -382,7 +382,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             }
         }
 
-        MTime _Duration = null;
+        MTime _Duration = MTime.Unassigned;
 
 
         /// <summary>

@@ -465,7 +465,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // 12.5 with _recIn 10 gives 2.5. OnEffectEditorPropertyChanged adds RecIn back.
             EffectEditor.CurrentPos = _position - _recIn;
             EffectEditor.AllowKeyframes = enableKeyframe? 
-                EffectModelKeyframeMode.ExtendedParameters : EffectModelKeyframeMode.Off;
+                EffectModelKeyframeMode.Extended : EffectModelKeyframeMode.Disabled;
             if (setVirtualFirst)
                 EffectEditor.IsVirtual = false; // Need to make sure this changes first, if we want to change the effect.
 

@@ -41,7 +41,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // always passes.
             MTime? frameLength = new MTime?((MTime)((double)this.FrameLength));
             conditionEnvironment.Stereoscopic = this.VideoFormat.StereoscopicType.Value;
-            this.M_TransitionEditor.AllowKeyframes = EffectModelKeyframeMode.EnableKeyframe;
+            this.M_TransitionEditor.AllowKeyframes = EffectModelKeyframeMode.Enabled;
             this.M_TransitionEditor.ExtendedParameters = true;
             this.M_TransitionEditor.Duration = (MTime)((double)this.Duration);
             if (frameLength != null)

@@ -10,7 +10,10 @@ namespace Braveren.AppFramework.WPF
     public class CanDragEventArgs : EventArgs { }
     public class DraggingEventArgs : EventArgs { }
     public class DropEventArgs : EventArgs { }
-    public class ValuePropertyBase { }
+    public class ValuePropertyBase
+    {
+        public string Hint { get; set; }
+    }
 }
 
 namespace Braveren.AppFramework.WPF.CommandSystem

@@ -35,6 +35,9 @@ namespace Braveren.PinnacleServices
     public interface ICommandSequence
     {
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        bool TryLockContext(System.Windows.Input.ICommand command, int timeout);
+        void Execute(System.Windows.Input.ICommand command);
+        void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state);
     }
 
     public interface ICommandSequenceManager

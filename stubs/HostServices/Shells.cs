@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Braveren.PinnacleServices;
 
 namespace Braveren.PinnacleServices
 {
@@ -12,16 +13,42 @@ namespace Braveren.PinnacleServices
     public enum MarkerTypes { Normal, Chapter }
     public enum AudioType { Mono, Stereo, Surround }
     public interface IImageSource { }
-    public interface IOperatorProperty { }
-    public interface IEffect { }
-    public interface ITrack { }
+    public interface IOperatorProperty
+    {
+        OperatorId ID { get; }
+        IParameter GetParameter(int index);
+        MTime Duration { get; set; }
+        IList<IParameter> Parameters { get; }
+    }
+    public interface IEffect
+    {
+        ID ObjectId { get; }
+        SourceCategories Categories { get; }
+        ChangeCount ObjectVersion { get; }
+        IOperatorProperty GetProperty(SourceCategories category);
+        T As<T>() where T : class;
+    }
+    public interface ITrack
+    {
+        uint GetClipIndex(ID clipId);
+        IBaseClip GetClip(uint clipIndex);
+        MTime GetDuration(uint clipIndex);
+        IEffectCollection GetClipEffects(uint clipIndex);
+        IEffectCollection GetClipExternEffects(uint clipIndex);
+        IEffectCollection GetClipAllEffects(uint clipIndex);
+    }
     public interface IBaseClip
     {
+        ID ObjectId { get; }
         string Name { get; }
         bool Valid { get; }
         T As<T>() where T : class;
     }
-    public interface ISequence { }
+    public interface ISequence
+    {
+        ITrack GetTrack(uint trackIndex);
+        uint GetTrackIndex(ITrack track);
+    }
     public interface IMarkersListItem
     {
         int ItemIndex { get; }
@@ -35,7 +62,7 @@ namespace Braveren.PinnacleServices
     public interface IWavform { }
     public class AudioSourceInfo
     {
-        public int Channels { get; set; }
+        public uint Channels { get; set; }
         public AudioType SampleType { get; set; }
     }
     public class AudioMeterLevels { }
@@ -77,7 +104,23 @@ namespace Braveren.NGStudio.Api
     public interface IPreviewMediaPlayerTimelineView { }
     public interface IPreviewMediaPlayerTransportView { }
     public interface IProjectSettingsInspectorControlPanelModel { }
-    public interface IEffectModel : Braveren.AppFramework.WPF.IModel { }
+    public interface IEffectModel : Braveren.AppFramework.WPF.IModel
+    {
+        IEffect TheEffect { get; set; }
+        IOperatorProperty TheEffectProperty { get; set; }
+        IOperatorProperty VirtualProperty { get; set; }
+        bool IsVirtual { get; set; }
+        bool ExtendedParameters { get; set; }
+        EffectModelKeyframeMode AllowKeyframes { get; set; }
+        MTime Duration { get; set; }
+        MTime CurrentPos { get; set; }
+        ISequence ParentSequence { get; set; }
+        ITrack ParentTrack { get; set; }
+        IBaseClip ParentClip { get; set; }
+        void ResetPreset();
+        System.Xml.XmlDocument GetCurrentPropAsPreset(bool bOnlyInTimeZero, bool bKeepF);
+        void SetEffectLockTime(OperatorParameterAction action, MTime cur_pos);
+    }
     public interface IEditorCanvasContentControlModel : INotifyPropertyChanged { bool IsEnable { get; set; } }
     public class EditorCanvasContentControlModel : IEditorCanvasContentControlModel
     {
@@ -98,7 +141,10 @@ namespace Braveren.NGStudio.Api
 
 namespace Braveren.NGStudio.ElromexTools
 {
-    public interface IPixieHelper { }
+    public interface IPixieHelper
+    {
+        bool this[string feature] { get; }
+    }
 }
 
 namespace Braveren.PinnacleServices
@@ -122,6 +168,8 @@ namespace Braveren.NGStudio.Service
         }
 
         public System.Windows.UIElement Element { get; private set; }
+
+        public void Deactivate() { }
         public event EventHandler<ClipboardEventArgs> Copy;
         public event EventHandler<ClipboardEventArgs> Paste;
 
@@ -151,6 +199,11 @@ namespace Braveren.NGStudio.Utility
 }
 
 namespace Braveren.NGStudio.Localization
+{
+    public class LocalizationPlaceholder { }
+}
+
+namespace Braveren.AppFramework.WPF
 {
     /// <summary>The host's string table is not here: a key translates to itself.</summary>
     public static class StringTranslator

@@ -1,0 +1,309 @@
+// Stand-in for the host's effect engine and editor services as the effect and transition editors
+// call them: effects, their operator properties, parameters and keyframes, the effect commands,
+// the editor descriptions and the property bag that lays a property out for editing. Only the
+// members the components call; the engine keeps what it is given and hands it back.
+using System;
+using System.Collections.Generic;
+using System.Windows.Input;
+using Braveren.PinnacleServices;
+
+namespace Braveren.PinnacleServices
+{
+    /// <summary>Identifies an object of the engine.</summary>
+    public class ID { }
+
+    /// <summary>Id of an effect operator: its engine, effect and UI guids.</summary>
+    public struct OperatorId : IEquatable<OperatorId>
+    {
+        public OperatorId(Guid engine, Guid op, Guid ui)
+        {
+            Engine = engine;
+            Operator = op;
+            UI = ui;
+        }
+
+        public Guid Engine { get; private set; }
+        public Guid Operator { get; private set; }
+        public Guid UI { get; private set; }
+
+        public bool Equals(OperatorId other)
+        {
+            return Engine == other.Engine && Operator == other.Operator && UI == other.UI;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is OperatorId && Equals((OperatorId)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return Engine.GetHashCode() ^ Operator.GetHashCode() ^ UI.GetHashCode();
+        }
+
+        public static bool operator ==(OperatorId a, OperatorId b) { return a.Equals(b); }
+        public static bool operator !=(OperatorId a, OperatorId b) { return !a.Equals(b); }
+    }
+
+    public enum ParameterType
+    {
+        eParmType_Null, eParmType_Bool, eParmType_Byte, eParmType_Int32, eParmType_Double, eParmType_MTime,
+        eParmType_String, eParmType_TextTable
+    }
+
+    public enum InterpolationTypes { eInterp_None, eInterp_Hold, eInterp_Linear, eInterp_TCB }
+
+    public interface IParameter
+    {
+        int ID { get; }
+        ParameterType ValueType { get; }
+        bool IsActivated { get; }
+        InterpolationTypes SupportedInterpolationTypes { get; }
+        bool KeyframesEnabled { get; }
+        IList<Keyframe> Keyframes { get; }
+        ParameterValue InterpolatedValue(MTime time);
+    }
+
+    public class ParameterValue
+    {
+        public ParameterType ValueType { get; protected set; }
+
+        public virtual bool EqualValues(ParameterValue other)
+        {
+            return ReferenceEquals(this, other);
+        }
+    }
+
+    public class TypedParameterValue<T> : ParameterValue
+    {
+        public TypedParameterValue(ParameterType type, T value)
+        {
+            ValueType = type;
+            Value = value;
+        }
+
+        public T Value { get; set; }
+
+        public override bool EqualValues(ParameterValue other)
+        {
+            TypedParameterValue<T> typed = other as TypedParameterValue<T>;
+            return typed != null && EqualityComparer<T>.Default.Equals(Value, typed.Value);
+        }
+    }
+
+    /// <summary>A value of a parameter at a time.</summary>
+    public class ParameterPoint
+    {
+        public ParameterPoint(ParameterValue value, MTime time)
+        {
+            Value = value;
+            Time = time;
+        }
+
+        public ParameterValue Value { get; private set; }
+        public MTime Time { get; private set; }
+    }
+
+    public class Keyframe
+    {
+        public ParameterPoint key;
+
+        public Keyframe(ParameterPoint key)
+        {
+            this.key = key;
+        }
+
+        public InterpolationTypes Interpolation { get; set; }
+    }
+
+    public enum OperatorParameterAction { eUserPropActn_Enable_Keyframe, eUserPropActn_Disable_Keyframe }
+
+    /// <summary>One change of a parameter's keyframes, as the property bag reports an edit.</summary>
+    public class OperatorInterpolationAction { }
+
+    public interface IOperatorEditorDescription { }
+
+    /// <summary>An object whose operator property carries its own editor description.</summary>
+    public interface IAccessProperty
+    {
+        IOperatorEditorDescription GetEditorDescription(SourceCategories category);
+    }
+
+    public interface ITransition
+    {
+        ID ObjectId { get; }
+        IOperatorProperty GetProperty(SourceCategories category);
+    }
+
+    public interface IEffectCollection
+    {
+        int Count { get; }
+        IEffect this[int index] { get; }
+        bool IsActive(int index);
+    }
+
+    public enum EffectUsage { Correction, PropertyOverride }
+
+    /// <summary>
+    /// The engine's access to the effect storages of a clip and to grouped (virtual) tracks. The
+    /// stand-in's clips hold no corrections or overrides and no track is grouped.
+    /// </summary>
+    public static class EffectCollectionHandler
+    {
+        public static IEffectCollection GetCollection(ISource source, EffectUsage usage)
+        {
+            return null;
+        }
+
+        public static void SetEffectActive(ISource source, int index, bool active, EffectUsage usage, ICommandSequence sequence, bool commit)
+        {
+        }
+
+        public static bool IsTrackSourceCategoriesVirtual(ISequence sequence, uint trackIndex)
+        {
+            return false;
+        }
+
+        public static bool CreateVirtualTrackClipLists(ISequence sequence, uint trackIndex, uint clipIndex, out IList<uint> childTracks, out IList<uint> childClips)
+        {
+            childTracks = new List<uint>();
+            childClips = new List<uint>();
+            return false;
+        }
+    }
+
+    public interface IOperatorManager
+    {
+        IOperatorProperty GetOperatorProperties(OperatorId id);
+    }
+
+    /// <summary>Creates the engine's commands by their interface.</summary>
+    public interface ICommandRegistry
+    {
+        T CreateCommand<T>() where T : class;
+    }
+
+    public interface IEffectPropertySetCommand : ICommand
+    {
+        ID EffectId { get; set; }
+        bool Simulate { get; set; }
+        MTime EffectDuration { get; set; }
+        void SetNewProp(IOperatorProperty property);
+    }
+
+    public interface IEffectInterpolationCommand : ICommand
+    {
+        ID EffectId { get; set; }
+        bool Simulate { get; set; }
+        bool SyncKeyframes { get; set; }
+        MTime KeySnapTolerance { get; set; }
+        MTime EffectDuration { get; set; }
+        void SetActions(OperatorInterpolationAction[] actions);
+    }
+
+    public interface IEffectPropertyParameterCommand : ICommand
+    {
+        ID EffectId { get; set; }
+        bool SyncKeyframes { get; set; }
+        MTime EffectDuration { get; set; }
+        void SetAction(OperatorParameterAction action);
+        void SetParameterIDs(int[] parameterIds);
+        void SetPosition(MTime position);
+    }
+
+    public interface IEffectPropertyPresetCommand : ICommand
+    {
+        ID EffectId { get; set; }
+        MTime EffectDuration { get; set; }
+        void SetPresetName(string presetName);
+    }
+
+    /// <summary>The element and attribute names of an operator's XML description. The stand-in names each after itself.</summary>
+    public static class OperatorXMLTags
+    {
+        public const string OperatorExtension_NodeName = "OperatorExtension_NodeName";
+        public const string Root_EngineGuid = "Root_EngineGuid";
+        public const string Root_EffectGuid = "Root_EffectGuid";
+        public const string UIDescExtension_NodeName = "UIDescExtension_NodeName";
+        public const string UIDesc_UIGuid = "UIDesc_UIGuid";
+        public const string UIDesc_Preset_NodeName = "UIDesc_Preset_NodeName";
+        public const string UIDesc_Preset_Name = "UIDesc_Preset_Name";
+        public const string UIDesc_Preset_Parameter_NodeName = "UIDesc_Preset_Parameter_NodeName";
+        public const string UIDesc_Preset_Parameter_ID = "UIDesc_Preset_Parameter_ID";
+        public const string UIDesc_Preset_Parameter_Value = "UIDesc_Preset_Parameter_Value";
+        public const string UIDesc_Preset_Keyframe_NodeName = "UIDesc_Preset_Keyframe_NodeName";
+        public const string UIDesc_Preset_Keyframe_Value = "UIDesc_Preset_Keyframe_Value";
+        public const string UIDesc_Preset_Keyframe_Position = "UIDesc_Preset_Keyframe_Position";
+        public const string UIDesc_Preset_Keyframe_Interpolation = "UIDesc_Preset_Keyframe_Interpolation";
+    }
+}
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>Whether an effect editor offers keyframes, and with the extended parameter set.</summary>
+    public enum EffectModelKeyframeMode { Disabled, Enabled, Extended }
+
+    public interface IEffectPropertyModel : Braveren.AppFramework.WPF.IModel { }
+
+    public interface ITransitionModel : Braveren.AppFramework.WPF.IModel
+    {
+        ITransition TheTransition { get; set; }
+        IOperatorProperty TheTransitionProperty { get; set; }
+    }
+
+    /// <summary>The editor's effect service: how the editor lays out an operator's parameters.</summary>
+    public interface IEffectManager
+    {
+        IOperatorEditorDescription GetEditorDescription(OperatorId id);
+    }
+}
+
+namespace Braveren.NGStudio.ElromexTools
+{
+    public enum PixieFeatureenum { kFeature_AnimKey }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    public delegate void OperatorParametersChangedHandler(OperatorInterpolationAction[] actions, bool commit);
+
+    public delegate void OperatorParameterActionHandler(OperatorParameterAction action, MTime position, int[] parameterIds);
+
+    /// <summary>
+    /// The value properties through which an editor shows an operator property, laid out by its
+    /// editor description; it reports the user's edits as keyframe actions. The stand-in keeps the
+    /// property and the group states it is given and builds no value properties.
+    /// </summary>
+    public class OperatorPropertyBag
+    {
+        public event EventHandler QueryCustomUI;
+        public event EventHandler QueryAuto;
+        public event EventHandler QueryStabilize;
+        public event EventHandler QueryCustomUIModeless;
+        public event EventHandler QueryActivateTool;
+        public event OperatorParametersChangedHandler ParametersChanged;
+        public event OperatorParameterActionHandler ParameterAction;
+
+        public MTime CurrentPos { get; set; }
+
+        public IOperatorProperty Property { get; private set; }
+
+        /// <summary>Expanded (true) or collapsed state of each group, in layout order.</summary>
+        public IList<bool> ExpandedStates { get; set; }
+
+        public void Fill(IOperatorProperty property, IOperatorEditorDescription description, int editorDescriptorID, bool extendedParameters, bool extendedKeyframes)
+        {
+            Property = property;
+        }
+
+        public void UpdateValues(IOperatorProperty property)
+        {
+            Property = property;
+        }
+
+        public void Clear()
+        {
+            Property = null;
+        }
+    }
+}
