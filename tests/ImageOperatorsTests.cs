@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Windows;
 using Braveren.AppFramework;
@@ -145,17 +146,9 @@ public class ImageOperatorsTests
         Assert.Equal(3, loaded.Count);
     }
 
-    class Image2dProperty : IOperatorProperty
+    static IOperatorProperty Image2dProperty(OperatorId id, double[] values)
     {
-        public OperatorId ID { get; set; }
-        public double[] Values;
-        public IParameter GetParameter(int index) { return new Parameter { Value = Values[index] }; }
-
-        class Parameter : IParameter
-        {
-            public double Value;
-            public ParameterValue InterpolatedValue(MTime time) { return new TypedParameterValue<double> { Value = Value }; }
-        }
+        return new EffectModelTests.Prop(values.Select((v, i) => new EffectModelTests.Param(i, v)).ToArray()) { ID = id };
     }
 
     [Fact]
@@ -166,10 +159,10 @@ public class ImageOperatorsTests
         var crop = new ImageCrop();
         var rotate = new ImageRotate();
         var straighten = new ImageStraighten();
-        GeometricProcessingHelper.SplitCombinedGeometry(new Size(), new Image2dProperty { ID = ImageOperator.CropID, Values = values }, crop, rotate, straighten);
+        GeometricProcessingHelper.SplitCombinedGeometry(new Size(), Image2dProperty(ImageOperator.CropID, values), crop, rotate, straighten);
         Assert.False(rotate.IsActive || straighten.IsActive || crop.IsActive);
 
-        GeometricProcessingHelper.SplitCombinedGeometry(new Size(), new Image2dProperty { ID = ImageOperator.Image2dID, Values = values }, crop, rotate, straighten);
+        GeometricProcessingHelper.SplitCombinedGeometry(new Size(), Image2dProperty(ImageOperator.Image2dID, values), crop, rotate, straighten);
         Assert.Equal(180, rotate.Rotate);
         // The remaining -65 degrees are beyond what straighten allows.
         Assert.Equal(-20.0, straighten.Angle);

@@ -27,16 +27,20 @@ public class MarkersTests
         public bool Simulate { get; set; }
         public bool CanDo() { return true; }
         public void SetObject(ID objectId) { }
+        public event EventHandler CanExecuteChanged;
+        public bool CanExecute(object parameter) { return true; }
+        public void Execute(object parameter) { }
     }
 
     class Engine : ICommandRegistry, ICommandSequence
     {
         public bool Lock = true;
-        public List<IBaseCommand> Executed = new List<IBaseCommand>();
+        public List<System.Windows.Input.ICommand> Executed = new List<System.Windows.Input.ICommand>();
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
         public T CreateCommand<T>() where T : class { return new ModifyCommand() as T; }
-        public bool TryLockContext(IBaseCommand command, int timeout) { return Lock; }
-        public void Execute(IBaseCommand command) { Executed.Add(command); }
+        public bool TryLockContext(System.Windows.Input.ICommand command, int timeout) { return Lock; }
+        public void Execute(System.Windows.Input.ICommand command) { Executed.Add(command); }
+        public void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state) { }
     }
 
     static MarkerList Fill(params Tuple<double, double, string>[] markers)

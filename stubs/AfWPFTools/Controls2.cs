@@ -49,7 +49,10 @@ namespace Braveren.AppFramework.WPF
         public DragEventArgs DragEventArgs { get; set; }
     }
 
-    public class ValuePropertyBase { }
+    public class ValuePropertyBase
+    {
+        public string Hint { get; set; }
+    }
 }
 
 namespace Braveren.AppFramework.WPF.CommandSystem

@@ -48,6 +48,28 @@ namespace Braveren.AppFramework.WPF
             }
             return null;
         }
+
+        /// <summary>The first visual descendant (depth first) of type T.</summary>
+        public static T FindChild<T>(DependencyObject element) where T : DependencyObject
+        {
+            return FindAssignableChild<T>(element);
+        }
+
+        /// <summary>The first visual descendant (depth first) with the given name.</summary>
+        public static DependencyObject FindChild(DependencyObject element, string name)
+        {
+            for (int i = 0; element != null && i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                FrameworkElement named = child as FrameworkElement;
+                if (named != null && named.Name == name)
+                    return child;
+                DependencyObject found = FindChild(child, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
     }
 
     public class BraverenPassiveListBoxItem : ListBoxItem { }

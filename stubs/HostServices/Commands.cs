@@ -42,8 +42,9 @@ namespace Braveren.PinnacleServices
     public interface ICommandSequence
     {
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
-        bool TryLockContext(Braveren.PinnacleServices.Commands.IBaseCommand command, int timeout);
-        void Execute(Braveren.PinnacleServices.Commands.IBaseCommand command);
+        bool TryLockContext(System.Windows.Input.ICommand command, int timeout);
+        void Execute(System.Windows.Input.ICommand command);
+        void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state);
     }
 
     public interface ICommandSequenceManager

@@ -8,51 +8,6 @@ using System.Windows.Media.Imaging;
 
 namespace Braveren.PinnacleServices
 {
-    /// <summary>Id of an effect operator: its engine, effect and UI guids.</summary>
-    public struct OperatorId : IEquatable<OperatorId>
-    {
-        public OperatorId(Guid engine, Guid op, Guid ui)
-        {
-            Engine = engine;
-            Operator = op;
-            UI = ui;
-        }
-
-        public Guid Engine { get; private set; }
-        public Guid Operator { get; private set; }
-        public Guid UI { get; private set; }
-
-        public bool Equals(OperatorId other)
-        {
-            return Engine == other.Engine && Operator == other.Operator && UI == other.UI;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is OperatorId && Equals((OperatorId)obj);
-        }
-
-        public override int GetHashCode()
-        {
-            return Engine.GetHashCode() ^ Operator.GetHashCode() ^ UI.GetHashCode();
-        }
-
-        public static bool operator ==(OperatorId a, OperatorId b) { return a.Equals(b); }
-        public static bool operator !=(OperatorId a, OperatorId b) { return !a.Equals(b); }
-    }
-
-    public interface IParameter
-    {
-        ParameterValue InterpolatedValue(MTime time);
-    }
-
-    public class ParameterValue { }
-
-    public class TypedParameterValue<T> : ParameterValue
-    {
-        public T Value { get; set; }
-    }
-
     /// <summary>The engine's image effect modules.</summary>
     public enum ModuleDef
     {

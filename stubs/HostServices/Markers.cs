@@ -5,27 +5,16 @@ using System.Windows;
 using System.Windows.Controls;
 using Braveren.PinnacleServices;
 
-namespace Braveren.PinnacleServices
-{
-    /// <summary>Identifies an object of the engine.</summary>
-    public struct ID { }
-
-    /// <summary>Creates the engine's commands by their interface.</summary>
-    public interface ICommandRegistry
-    {
-        T CreateCommand<T>() where T : class;
-    }
-}
-
 namespace Braveren.PinnacleServices.Commands
 {
-    public interface IBaseCommand
+    /// <summary>A command of the engine; command sequences run it.</summary>
+    public interface ICommand : System.Windows.Input.ICommand
     {
         bool CanDo();
     }
 
     /// <summary>A command that works on one engine object.</summary>
-    public interface IObjectCommand : IBaseCommand
+    public interface IObjectCommand : ICommand
     {
         void SetObject(ID objectId);
     }
