@@ -1,4 +1,5 @@
 using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.PinnacleServices;
@@ -75,12 +76,30 @@ public class PlayerTransportTests
     }
 
     [Fact]
+    public void PreviewPlayerRegistrationPublishesTheModelAndItsViewFactory()
+    {
+        // As the host does: the extender is found by its base class and initialised.
+        var type = typeof(PreviewMediaPlayerModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.ClipEditorComponents.PreviewMediaPlayerRegistration");
+        var registration = (ExtenderRegistration)System.Activator.CreateInstance(type, true);
+        string[] depending, publishing;
+        Assert.Equal(ExtenderRegistration.Error.OK, registration.GetDependencies(out depending, out publishing));
+        Assert.Equal(new[] { "IPreviewMediaPlayerModel" }, publishing);
+        Assert.Equal(ExtenderRegistration.Error.OK, registration.Init());
+
+        // The nested models come from the clip editor's registration, whose Init needs WPF.
+        ClassTypeImplementingInterface.Publish<IBasePlayerModel>(typeof(BasePlayerModel));
+        ClassTypeImplementingInterface.Publish<ITransportModel>(typeof(TransportModel));
+        var preview = ClassTypeImplementingInterface.CreateInstance<IPreviewMediaPlayerModel>();
+        Assert.IsType<PreviewMediaPlayerViewFactory>(ModelViewManager.FindFactory(preview, new MvViewHint(MvExpertLevel.Expert, "Timeline")));
+        Assert.Null(ModelViewManager.FindFactory(preview, new MvViewHint(MvExpertLevel.Expert, "Inlay")));
+    }
+
+    [Fact]
     public void PreviewPlayerKeepsItsMarksAFrameInsideTheClip()
     {
         ClassTypeImplementingInterface.Publish<IBasePlayerModel>(typeof(BasePlayerModel));
         ClassTypeImplementingInterface.Publish<ITransportModel>(typeof(TransportModel));
-        ClassTypeImplementingInterface.Publish<IPreviewMediaPlayerModel>(typeof(PreviewMediaPlayerModel));
-        var preview = (PreviewMediaPlayerModel)ClassTypeImplementingInterface.CreateInstance<IPreviewMediaPlayerModel>();
+        var preview = new PreviewMediaPlayerModel();
         preview.M_Transport.SetPlayer(Loaded(10), true);
 
         // A mark in past the end is held one frame before it, and an earlier mark out follows it.

@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 			depending = dependon;
 			publishing = publish;
 
-			return ExtenderRegistration.Error.ERR_SUCCESS;
+			return ExtenderRegistration.Error.OK;
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
 			// Publishing the model type and registering the view factory both happen before
 			// success is reported.
-			return ExtenderRegistration.Error.ERR_SUCCESS;
+			return ExtenderRegistration.Error.OK;
 		}
 
 		/// <summary>
