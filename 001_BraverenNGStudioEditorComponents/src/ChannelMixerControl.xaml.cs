@@ -37,7 +37,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 		/// Channels property
 		/// </summary>
 		public static readonly DependencyProperty ChannelsProperty =
-			DependencyProperty.Register("Channels", typeof (uint), typeof (ChannelMixerControlBase), new UIPropertyMetadata(null));
+			DependencyProperty.Register("Channels", typeof (uint), typeof (ChannelMixerControlBase), new UIPropertyMetadata(0u));
 
 		/// <summary>
 		/// SampleType property

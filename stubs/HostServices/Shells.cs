@@ -11,7 +11,7 @@ namespace Braveren.PinnacleServices
     public enum SourceCategories { Empty = 0, Video = 1, Audio = 2, Both = Video | Audio }
     public enum PlaybackDisplayMode { None, Software, Hardware }
     public enum MarkerTypes { Normal, Chapter }
-    public enum AudioType { Mono, Stereo, Surround }
+    public class AudioType { }
     public interface IImageSource { }
     public interface IOperatorProperty
     {
