@@ -9,9 +9,6 @@ using Braveren.PinnacleServices.Commands;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Xunit;
 
-// The host's registries are static, so tests that publish into them must not run side by side.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class TimelineTests
 {
     readonly EngineCommandSequence _commands = new EngineCommandSequence();

@@ -1,10 +1,13 @@
+using System.Collections.Generic;
 using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
     /// <summary>
     /// Finds the effect collections of a clip: its own effects and, for a mask clip, the effects
-    /// of the mask area and of the background.
+    /// of the mask area and of the background; and the effect storages of a source and the
+    /// grouped (virtual) tracks, which the engine here does not expose: a source holds no
+    /// corrections or overrides and no track is grouped.
     /// </summary>
     public static class EffectCollectionHandler
     {
@@ -34,6 +37,27 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
             IEffectSource source = clip == null ? null : clip.As<IEffectSource>();
             return source == null ? null : source.MaskBackgroundEffects;
+        }
+
+        public static IEffectCollection GetCollection(ISource source, EffectUsage usage)
+        {
+            return null;
+        }
+
+        public static void SetEffectActive(ISource source, int index, bool active, EffectUsage usage, ICommandSequence sequence, bool commit)
+        {
+        }
+
+        public static bool IsTrackSourceCategoriesVirtual(ISequence sequence, uint trackIndex)
+        {
+            return false;
+        }
+
+        public static bool CreateVirtualTrackClipLists(ISequence sequence, uint trackIndex, uint clipIndex, out IList<uint> childTracks, out IList<uint> childClips)
+        {
+            childTracks = new List<uint>();
+            childClips = new List<uint>();
+            return false;
         }
     }
 }

@@ -175,7 +175,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             OperatorInterpolationAction action = new OperatorInterpolationAction();
             action.type = OperatorInterpolationActionType.Set;
             action.ParameterID = parameterId;
-            action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), time.Align(FrameLength)));
+            action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, value), time.Align(FrameLength)));
             return action;
         }
 

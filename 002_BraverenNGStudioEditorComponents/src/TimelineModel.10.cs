@@ -97,7 +97,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             action.type = OperatorInterpolationActionType.Set;
             action.ParameterID = ParameterID;
 
-            Keyframe kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), pos), null);
+            Keyframe kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, value), pos), null);
             action.key = kf;
 
             return action;

@@ -430,7 +430,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 IEffect Effect = keyframeParam.Effect;
                 IOperatorProperty collection = Effect.GetProperty(Effect.Categories);
-                var action = keyframeParam.EnableKeyframe ? OperatorParameterAction.InstallKeyframes : OperatorParameterAction.Stop;
+                var action = keyframeParam.EnableKeyframe ? OperatorParameterAction.eUserPropActn_Enable_Keyframe : OperatorParameterAction.eUserPropActn_Disable_Keyframe;
 
                 var array = new int[collection.Parameters.Count];
                 for (int i = 0; i < collection.Parameters.Count; i++)

@@ -257,7 +257,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             cmd.Simulate = (!execute); 
 
             cmd.EffectId = rightParameter.Effect.ObjectId;
-            cmd.SetAction(rightParameter.EnableKeyframe ? OperatorParameterAction.InstallKeyframes : OperatorParameterAction.Stop);
+            cmd.SetAction(rightParameter.EnableKeyframe ? OperatorParameterAction.eUserPropActn_Enable_Keyframe : OperatorParameterAction.eUserPropActn_Disable_Keyframe);
             cmd.SetParameterIDs(parameterIDs.ToArray());
             cmd.EffectDuration = track.GetDuration(rightParameter.ClipIndex);
             // The scrubber sits in timeline time and is converted to time within the clip, then
@@ -533,7 +533,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             IPropertyChangedCommand cmd = commandRegistry.CreateCommand<IPropertyChangedCommand>();
             cmd.Simulate = (!executed);
             cmd.EffectId = property.ObjectId;
-            cmd.SetAction(OperatorParameterAction.Stop);
+            cmd.SetAction(OperatorParameterAction.eUserPropActn_Disable_Keyframe);
             cmd.SetParameterIDs(parameterIDs.ToArray());
             cmd.EffectDuration = ClipDuration;
             // The position is zero because the constant value applies to the whole clip and not to

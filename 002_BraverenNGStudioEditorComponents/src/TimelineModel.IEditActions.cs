@@ -424,15 +424,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             MTime keyframeTime = MTime.Zero;
             array[0].ParameterID = (int)PanoramaViewEffectParameter.Pan;
             array[0].key = new Keyframe(
-                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.Double, pan)), keyframeTime), (ParameterPoint[])null,
+                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, pan)), keyframeTime), (ParameterPoint[])null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
             array[1].ParameterID = (int)PanoramaViewEffectParameter.Tilt;
             array[1].key = new Keyframe(
-                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.Double, tilt)), keyframeTime), (ParameterPoint[])null,
+                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, tilt)), keyframeTime), (ParameterPoint[])null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
             array[2].ParameterID = (int)PanoramaViewEffectParameter.Fov;
             array[2].key = new Keyframe(
-                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.Double, fov)), keyframeTime), (ParameterPoint[])null,
+                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, fov)), keyframeTime), (ParameterPoint[])null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
             return array;
         }
@@ -588,7 +588,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // Turns on keyframes for parameter 6 if they are not yet on. Otherwise the
                     // action stays Error.
-                    action = OperatorParameterAction.InstallKeyframes;
+                    action = OperatorParameterAction.eUserPropActn_Enable_Keyframe;
                 }
             }
             else if (type == PropertyType.Rect)
@@ -606,7 +606,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 if (operatorProperty.GetParameter(dRightTopCornerX).KeyframesEnabled)
                 {
-                    action = OperatorParameterAction.InstallKeyframes;
+                    action = OperatorParameterAction.eUserPropActn_Enable_Keyframe;
                 }
             }
 

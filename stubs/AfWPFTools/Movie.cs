@@ -18,6 +18,8 @@ namespace Braveren.AppFramework
 
         public string Name { get; private set; }
 
+        public string Hint { get; set; }
+
         public event Action<ValuePropertyBase, string> ChangeEvent;
 
         protected void OnChanged(string propertyName)
@@ -208,22 +210,6 @@ namespace Braveren.AppFramework.WPF
 
 namespace Braveren.AppFramework.WPF
 {
-    /// <summary>Reads and writes the formats of drag-and-drop and clipboard data.</summary>
-    public static class DataObjectHelper
-    {
-        public static object GetData(object data, string format)
-        {
-            System.Windows.IDataObject dataObject = data as System.Windows.IDataObject;
-            return dataObject != null && dataObject.GetDataPresent(format) ? dataObject.GetData(format) : null;
-        }
-
-        /// <summary>Puts the value in the data without making it serializable.</summary>
-        public static void SetDataNonSerialized(System.Windows.DataObject data, string format, object value)
-        {
-            data.SetData(format, value, false);
-        }
-    }
-
     /// <summary>The application's message box.</summary>
     public static class BraverenMessageBox
     {
@@ -265,12 +251,6 @@ namespace Braveren.AppFramework
         {
             System.Windows.Clipboard.SetDataObject(data);
         }
-    }
-
-    /// <summary>Debug output of the host; the stand-in writes nothing.</summary>
-    public static class ResDebug
-    {
-        public static void wPrintf(uint user, uint level, string text) { }
     }
 
     public static class MemDebug

@@ -28,7 +28,13 @@ namespace Braveren.PinnacleServices
         MTime Start { get; set; }
         MTime End { get; set; }
         MTime Position { get; set; }
+        MTime FrameLength { get; }
+        Size VideoSize { get; }
+        bool HasVideo { get; }
+        bool HasAudio { get; }
+        bool IsPlaying { get; }
         bool Mute { get; set; }
+        void Play();
         void Pause();
         void Seek(MTime position, bool exact);
     }
@@ -178,10 +184,21 @@ namespace Braveren.NGStudio.Api
 
     public class CustomPlayerInfo { public PlayerType PType { get; set; } }
 
-    public interface IPlayerController { object GetDefaultCustomInfo(IDocument document); }
+    /// <summary>The engine's player factory: a player for a clip, document, file or snapshot.</summary>
+    public interface IPlayerController
+    {
+        object GetDefaultCustomInfo(IDocument document);
+        IPlayer CreatePlayer(object source, object customInfo, IPlayerNotificationDispatcher dispatcher);
+    }
+
+    public interface ITimelineModel : IModel
+    {
+        bool IsThreeOrFourPointsMode { get; }
+    }
 
     public interface IMovieEditorModel : IModel
     {
+        ITimelineModel TimelineModel { get; }
         IModel TFPEditorModel { get; }
         bool IsDualMode { get; set; }
     }
@@ -225,6 +242,7 @@ namespace Braveren.NGStudio.Api
         public const string ObjectIdList = "Braveren.PinnacleServices.ObjectIdList";
         public const string InsertClipHint = "Braveren.NGStudio.InsertClipHint";
         public const string Braveren_PinnacleServices_IClipboardObject = "Braveren.PinnacleServices.IClipboardObject";
+        public const string DVDMarker = "Braveren.DVDMarker";
     }
 
     public static class ProjectFileTypes

@@ -52,10 +52,10 @@ namespace Braveren.PinnacleServices
     public interface ICommandSequence
     {
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
-        bool TryLockContext(Braveren.PinnacleServices.Commands.ICommand command, int timeout);
-        bool Execute(Braveren.PinnacleServices.Commands.ICommand command);
-        void ExecuteAsync(Braveren.PinnacleServices.Commands.ICommand command, object callback, object state);
-        bool CanExecute(Braveren.PinnacleServices.Commands.ICommand command);
+        bool TryLockContext(System.Windows.Input.ICommand command, int timeout);
+        bool Execute(System.Windows.Input.ICommand command);
+        void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state);
+        bool CanExecute(System.Windows.Input.ICommand command);
     }
 
     public interface ICommandSequenceManager

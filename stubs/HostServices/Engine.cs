@@ -1,12 +1,16 @@
 // Stand-in for the host media engine's objects: a document, its sequence, tracks and clips, the
-// command sequence and the command registry. A plain stand-in: it keeps what it is given and
-// hands it back; it edits nothing by itself. A command runs by being recorded.
+// command sequence and the command registry, and its players. A plain stand-in: it keeps what it
+// is given and hands it back; it edits nothing by itself. A command runs by being recorded. A
+// player keeps its range, position and play state and reports changes through the notification
+// dispatcher it is given; it renders nothing.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Windows;
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices.AssetDb;
@@ -77,6 +81,7 @@ namespace Braveren.PinnacleServices
         public uint GetTrackLength() { return (uint)_clips.Count; }
         public IBaseClip GetClip(uint clipIndex) { return clipIndex < _clips.Count ? _clips[(int)clipIndex] : null; }
         public ID GetClipId(uint clipIndex) { return _clips[(int)clipIndex].ObjectId; }
+        public uint GetClipIndex(ID clipId) { return (uint)_clips.FindIndex(c => c.ObjectId == clipId); }
         public MTime GetRecIn(uint clipIndex) { return _clips[(int)clipIndex].RecIn; }
         public MTime GetDuration(uint clipIndex) { return _clips[(int)clipIndex].Duration; }
         public MTime GetMarkIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
@@ -140,6 +145,8 @@ namespace Braveren.PinnacleServices
         public IClipboardObject GetPanoramaClipBoard(uint clipIndex) { return null; }
         public IClipboardObject GetEffectsClipboard(uint clipIndex) { return null; }
         public IEffectCollection GetClipEffects(uint clipIndex) { return null; }
+        public IEffectCollection GetClipExternEffects(uint clipIndex) { return null; }
+        public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
         public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return new TimeFreezeItem[0]; }
     }
@@ -194,6 +201,7 @@ namespace Braveren.PinnacleServices
 
         public uint GetTrackCount() { return (uint)_tracks.Count; }
         public ITrack GetTrack(uint trackIndex) { return trackIndex < _tracks.Count ? _tracks[(int)trackIndex] : null; }
+        public uint GetTrackIndex(ITrack track) { return (uint)_tracks.IndexOf(track as EngineTrack); }
         public ID GetTrackId(uint trackIndex) { return _tracks[(int)trackIndex].ObjectId; }
         public uint GetTrackEntryId(uint trackIndex) { return _tracks[(int)trackIndex].ObjectId; }
         public string GetTrackName(uint trackIndex) { return _tracks[(int)trackIndex].Name; }
@@ -306,28 +314,28 @@ namespace Braveren.PinnacleServices
     /// <summary>Runs a document's commands by recording them, in the order they came.</summary>
     public class EngineCommandSequence : ICommandSequence
     {
-        readonly List<ICommand> _executed = new List<ICommand>();
-        readonly List<ICommand> _previewed = new List<ICommand>();
+        readonly List<System.Windows.Input.ICommand> _executed = new List<System.Windows.Input.ICommand>();
+        readonly List<System.Windows.Input.ICommand> _previewed = new List<System.Windows.Input.ICommand>();
 
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
 
         /// <summary>The commands run for real.</summary>
-        public IList<ICommand> Executed { get { return _executed; } }
+        public IList<System.Windows.Input.ICommand> Executed { get { return _executed; } }
 
         /// <summary>The commands run as previews.</summary>
-        public IList<ICommand> Previewed { get { return _previewed; } }
+        public IList<System.Windows.Input.ICommand> Previewed { get { return _previewed; } }
 
-        public bool TryLockContext(ICommand command, int timeout) { return true; }
+        public bool TryLockContext(System.Windows.Input.ICommand command, int timeout) { return true; }
 
-        public bool CanExecute(ICommand command) { return command.CanDo(); }
+        public bool CanExecute(System.Windows.Input.ICommand command) { return ((ICommand)command).CanDo(); }
 
-        public bool Execute(ICommand command)
+        public bool Execute(System.Windows.Input.ICommand command)
         {
             _executed.Add(command);
             return true;
         }
 
-        public void ExecuteAsync(ICommand command, object callback, object state)
+        public void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state)
         {
             _previewed.Add(command);
         }
@@ -395,6 +403,107 @@ namespace Braveren.PinnacleServices
             if (result == null && method.ReturnType.IsValueType && method.ReturnType != typeof(void))
                 result = Activator.CreateInstance(method.ReturnType);
             return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+        }
+    }
+
+    public class EnginePlayer : IPlayer
+    {
+        readonly IPlayerNotificationDispatcher _dispatcher;
+        MTime _position;
+        bool _isPlaying;
+
+        public EnginePlayer(object source, IPlayerNotificationDispatcher dispatcher)
+        {
+            Source = source;
+            _dispatcher = dispatcher;
+            Start = MTime.Zero;
+            End = MTime.Zero;
+            FrameLength = new MTime(1.0 / 25);
+            Options = new PlayerOptions();
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public object Source { get; private set; }
+        public MTime Start { get; set; }
+        public MTime End { get; set; }
+        public MTime FrameLength { get; set; }
+        public Size VideoSize { get; set; }
+        public bool HasVideo { get; set; }
+        public bool HasAudio { get; set; }
+        public bool Mute { get; set; }
+        public bool IsPlaying { get { return _isPlaying; } }
+        public PlayerStates State { get { return _isPlaying ? PlayerStates.PS_Playing : PlayerStates.PS_Paused; } }
+        public PlayerOptions Options { get; private set; }
+        public UEIPCS.MessageDispatcher MessageDispatcher { get; set; }
+
+        /// <summary>The engine's project for the frame rate; the stand-in engine has none.</summary>
+        public object FromJohanssonType(double frameRate)
+        {
+            return null;
+        }
+
+        public void OpenSequence(X_RTFxWrapperCSLib.ivid sequence)
+        {
+            Source = sequence;
+        }
+
+        public MTime Position
+        {
+            get { return _position; }
+            set { Seek(value, true); }
+        }
+
+        public void Play()
+        {
+            SetPlaying(true);
+        }
+
+        public void Pause()
+        {
+            SetPlaying(false);
+        }
+
+        public void Seek(MTime position, bool exact)
+        {
+            if (_position == position)
+                return;
+            _position = position;
+            Notify("Position");
+        }
+
+        void SetPlaying(bool playing)
+        {
+            if (_isPlaying == playing)
+                return;
+            _isPlaying = playing;
+            Notify("IsPlaying");
+        }
+
+        void Notify(string name)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler == null)
+                return;
+            PropertyChangedEventArgs args = new PropertyChangedEventArgs(name);
+            if (_dispatcher != null)
+                _dispatcher.BeginInvoke(handler, this, args);
+            else
+                handler(this, args);
+        }
+    }
+
+    /// <summary>Creates an EnginePlayer for whatever source it is handed.</summary>
+    public class EnginePlayerController : IPlayerController
+    {
+        public object GetDefaultCustomInfo(IDocument document)
+        {
+            return null;
+        }
+
+        public IPlayer CreatePlayer(object source, object customInfo, IPlayerNotificationDispatcher dispatcher)
+        {
+            return source == null ? null : new EnginePlayer(source, dispatcher);
         }
     }
 }

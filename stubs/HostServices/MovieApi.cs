@@ -51,7 +51,6 @@ namespace Braveren.NGStudio.Api
     public interface IStuffInsert { }
     public interface INestedObjectEditorHost { }
     public interface ICommandSequenceHolder { }
-    public interface ITimelineModel : IModel { }
 
     public delegate void TrackViewStructureChangeEventHandler(ITrackViewStructure sender, string propertyName);
 
@@ -166,7 +165,7 @@ namespace Braveren.NGStudio
         icmFeatureNLE, icmFeatureMovieEditor, PixieFeatureLockTrack, PixieFeatureMarkerList,
         PixieFeatureVolumeKeyframeTool, PixieFeatureDynamicTransitionTool, PixieFeature_Enable_Disband_Selected,
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
-        FEATURE_RANGE
+        FEATURE_RANGE, kFeature_AnimKey
     }
 
     /// <summary>

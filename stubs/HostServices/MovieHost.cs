@@ -399,11 +399,6 @@ namespace Braveren.PinnacleServices
         ID ObjectId { get; }
     }
 
-    public interface IAccessProperty
-    {
-        IOperatorProperty GetProperty(SourceCategories categories);
-    }
-
     public interface IQueryInterface
     {
         T As<T>() where T : class;

@@ -5,36 +5,6 @@ using System;
 using System.Collections.Generic;
 using Braveren.PinnacleServices.Commands;
 
-namespace Braveren.PinnacleServices
-{
-    public interface IEffectInterpolationCommand : ICommand
-    {
-        ID EffectId { get; set; }
-        void SetActions(OperatorInterpolationAction[] actions);
-        MTime KeySnapTolerance { get; set; }
-        bool Simulate { get; set; }
-        MTime EffectDuration { get; set; }
-        bool SubCommand { get; set; }
-        bool SyncKeyframes { get; set; }
-    }
-
-    public interface IEffectPropertyParameterCommand : ICommand
-    {
-        ID EffectId { get; set; }
-        void SetAction(OperatorParameterAction action);
-        void SetParameterIDs(int[] parameterIds);
-        MTime EffectDuration { get; set; }
-        void SetPosition(MTime position);
-    }
-
-    public interface IEffectPropertyPresetCommand : ICommand
-    {
-        ID EffectId { get; set; }
-        MTime EffectDuration { get; set; }
-        void SetPresetName(string presetName);
-    }
-}
-
 namespace Braveren.PinnacleServices.Commands.Sequence
 {
     public interface IAddTrackEffectCommand : ICommand

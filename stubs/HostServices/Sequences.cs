@@ -34,6 +34,8 @@ namespace Braveren.PinnacleServices
 
         public static readonly ID InvalidId = new ID(ObjectType.Unknown);
 
+        public ID() : this(ObjectType.Unknown) { }
+
         public ID(ObjectType objectType)
         {
             ObjectType = objectType;
@@ -51,8 +53,6 @@ namespace Braveren.PinnacleServices
         }
     }
 
-    public interface ITransition { ID ObjectId { get; } }
-
     /// <summary>What the engine put on the clipboard (clips, effects, a transition).</summary>
     public interface IClipboardObject { }
     public enum TrackType { Normal, Audio, Effect, Mask }
@@ -63,12 +63,6 @@ namespace Braveren.PinnacleServices
     /// <summary>Which time of a clip GetClipTime reads: its in or its out point on the timeline.</summary>
     public enum e_HILO_AB_TAG { TT_MARK_IN = 0, TT_MARK_OUT = 1 }
 
-    /// <summary>The effects of a clip or track.</summary>
-    public interface IEffectCollection : IEnumerable<IEffect>
-    {
-        int Count { get; }
-        IEffect this[int index] { get; }
-    }
     public interface IObjectsInDocument
     {
         Braveren.NGStudio.Api.IDocument Document { get; }
@@ -124,56 +118,8 @@ namespace Braveren.PinnacleServices
         public IList<ObjectChangedInfo> ChangedInfos { get; private set; }
         public bool IsSimulating { get; private set; }
     }
-    public enum ParameterType { Double }
-    public enum InterpolationTypes { Default }
     public enum TimeInterpolation { Default }
     public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation }
-    public enum OperatorParameterAction { None, Error, InstallKeyframes, Stop }
-
-    public abstract class ParameterValue { }
-
-    public class TypedParameterValue<T> : ParameterValue
-    {
-        public TypedParameterValue(ParameterType type, T value)
-        {
-            Type = type;
-            Value = value;
-        }
-
-        public ParameterType Type { get; private set; }
-        public T Value { get; private set; }
-    }
-
-    /// <summary>A value of a parameter at a time.</summary>
-    public class ParameterPoint
-    {
-        public ParameterPoint(ParameterValue value, MTime time)
-        {
-            Value = value;
-            Time = time;
-        }
-
-        public ParameterValue Value { get; private set; }
-        public MTime Time { get; private set; }
-    }
-
-    /// <summary>A keyframe: its point and the points of its handles.</summary>
-    public class Keyframe
-    {
-        public Keyframe(ParameterPoint key) : this(key, null) { }
-
-        public Keyframe(ParameterPoint key, ParameterPoint[] handles)
-            : this(key, handles, InterpolationTypes.Default, TimeInterpolation.Default) { }
-
-        public Keyframe(ParameterPoint key, ParameterPoint[] handles, InterpolationTypes interpolation, TimeInterpolation timeInterpolation)
-        {
-            this.key = key;
-            this.handles = handles;
-        }
-
-        public ParameterPoint key;
-        public ParameterPoint[] handles;
-    }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -183,20 +129,6 @@ namespace Braveren.PinnacleServices
         public Keyframe key;
     }
 
-    /// <summary>The engine's id of an effect operator: its engine, effect and user-interface guids.</summary>
-    public struct OperatorId
-    {
-        public OperatorId(Guid engine, Guid op, Guid ui)
-        {
-            Engine = engine;
-            Operator = op;
-            UI = ui;
-        }
-
-        public Guid Engine { get; private set; }
-        public Guid Operator { get; private set; }
-        public Guid UI { get; private set; }
-    }
 
     /// <summary>A video format; the edits align times to its frames.</summary>
     public class VideoFormat
@@ -447,43 +379,6 @@ namespace Braveren.PinnacleServices.Timeline
         }
 
         public void Refresh() { }
-    }
-}
-
-namespace Braveren.PinnacleServices.Commands
-{
-    /// <summary>A command of the engine, run through a command sequence.</summary>
-    public interface ICommand
-    {
-        /// <summary>Whether the command has what it needs to run.</summary>
-        bool CanDo();
-    }
-
-    /// <summary>A command that works on one engine object.</summary>
-    public interface IObjectCommand : ICommand
-    {
-        void SetObject(ID objectId);
-    }
-
-    public interface IObjectAddMarkerCommand : IObjectCommand
-    {
-        MTime Position { get; set; }
-        MTime Duration { get; set; }
-        string Property { get; set; }
-    }
-
-    public interface IObjectModifyMarkerCommand : IObjectCommand
-    {
-        uint Index { get; set; }
-        MTime NewPosition { get; set; }
-        MTime NewDuration { get; set; }
-        string NewProperty { get; set; }
-        bool Simulate { get; set; }
-    }
-
-    public interface IObjectRemoveMarkerCommand : IObjectCommand
-    {
-        uint Index { get; set; }
     }
 }
 

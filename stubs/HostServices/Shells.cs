@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Braveren.PinnacleServices;
 
 namespace Braveren.PinnacleServices
 {
@@ -10,7 +11,7 @@ namespace Braveren.PinnacleServices
     public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16 }
     public enum PlaybackDisplayMode { None, Software, Hardware }
     public enum MarkerTypes { Normal, Chapter }
-    public enum AudioType { Mono, Stereo, Surround }
+    public class AudioType { }
     public interface IImageSource
     {
         Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail thumbnail, ImageParameters parameters, ThumbnailRequestOptions options, object callback);
@@ -23,19 +24,13 @@ namespace Braveren.PinnacleServices
         IList<IParameter> Parameters { get; }
         IParameter GetParameter(int parameterId);
     }
-    /// <summary>A parameter of an effect and its keyframes.</summary>
-    public interface IParameter
-    {
-        ParameterValue InterpolatedValue(MTime time);
-        int ID { get; }
-        bool KeyframesEnabled { get; }
-        IList<Keyframe> Keyframes { get; }
-    }
     public interface IEffect
     {
         ID ObjectId { get; }
         SourceCategories Categories { get; }
-        IOperatorProperty GetProperty(SourceCategories categories);
+        ChangeCount ObjectVersion { get; }
+        IOperatorProperty GetProperty(SourceCategories category);
+        T As<T>() where T : class;
     }
     public interface ITrack
     {
@@ -46,6 +41,7 @@ namespace Braveren.PinnacleServices
         TrackType GetTrackType();
         uint GetClipCount();
         uint GetTrackLength();
+        uint GetClipIndex(ID clipId);
         IBaseClip GetClip(uint clipIndex);
         ID GetClipId(uint clipIndex);
         MTime GetClipTime(uint clipIndex, int basis);
@@ -71,6 +67,8 @@ namespace Braveren.PinnacleServices
         IClipboardObject GetFadeOutClipboard(uint clipIndex);
         IClipboardObject GetPanoramaClipBoard(uint clipIndex);
         IEffectCollection GetClipEffects(uint clipIndex);
+        IEffectCollection GetClipExternEffects(uint clipIndex);
+        IEffectCollection GetClipAllEffects(uint clipIndex);
         IEffectCollection Effects { get; }
         SpeedMode GetSpeedMode(uint clipIndex);
         TimeFreezeItem[] GetTimeFreezes(uint clipIndex);
@@ -96,6 +94,7 @@ namespace Braveren.PinnacleServices
         MTime GetDuration();
         uint GetTrackCount();
         ITrack GetTrack(uint trackIndex);
+        uint GetTrackIndex(ITrack track);
         ID GetTrackId(uint trackIndex);
         uint GetTrackEntryId(uint trackIndex);
         string GetTrackName(uint trackIndex);
@@ -131,7 +130,7 @@ namespace Braveren.PinnacleServices
     public interface IWavform { }
     public class AudioSourceInfo
     {
-        public int Channels { get; set; }
+        public uint Channels { get; set; }
         public AudioType SampleType { get; set; }
     }
     public class AudioMeterLevels { }
@@ -184,7 +183,23 @@ namespace Braveren.NGStudio.Api
         double Default3DTitleDuration { get; }
         double DefaultTransitionsDuration { get; }
     }
-    public interface IEffectModel : Braveren.AppFramework.WPF.IModel { }
+    public interface IEffectModel : Braveren.AppFramework.WPF.IModel
+    {
+        IEffect TheEffect { get; set; }
+        IOperatorProperty TheEffectProperty { get; set; }
+        IOperatorProperty VirtualProperty { get; set; }
+        bool IsVirtual { get; set; }
+        bool ExtendedParameters { get; set; }
+        EffectModelKeyframeMode AllowKeyframes { get; set; }
+        MTime Duration { get; set; }
+        MTime CurrentPos { get; set; }
+        ISequence ParentSequence { get; set; }
+        ITrack ParentTrack { get; set; }
+        IBaseClip ParentClip { get; set; }
+        void ResetPreset();
+        System.Xml.XmlDocument GetCurrentPropAsPreset(bool bOnlyInTimeZero, bool bKeepF);
+        void SetEffectLockTime(OperatorParameterAction action, MTime cur_pos);
+    }
     public interface IEditorCanvasContentControlModel : INotifyPropertyChanged
     {
         bool IsEnable { get; set; }
@@ -252,6 +267,8 @@ namespace Braveren.NGStudio.Service
         }
 
         public System.Windows.UIElement Element { get; private set; }
+
+        public void Deactivate() { }
         public event EventHandler<ClipboardEventArgs> Copy;
         public event EventHandler<ClipboardEventArgs> Paste;
 
@@ -278,6 +295,11 @@ namespace Braveren.NGStudio.Utility
             element.SetValue(HasInjectedElementProperty, value);
         }
     }
+}
+
+namespace Braveren.NGStudio.Localization
+{
+    public class LocalizationPlaceholder { }
 }
 
 namespace Braveren.AppFramework.WPF

@@ -123,7 +123,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
             OperatorInterpolationAction opa = new OperatorInterpolationAction();
             {
                 opa.type = OperatorInterpolationActionType.DeleteKeyframePoint;
-                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, 0), time));
+                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, 0), time));
 
                 opa.ParameterID = parameterID;
             }
@@ -144,7 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
             OperatorInterpolationAction opa = new OperatorInterpolationAction();
             {
                 opa.type = OperatorInterpolationActionType.Set;
-                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), time));
+                opa.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, value), time));
 
                 opa.ParameterID = parameterID;
             }

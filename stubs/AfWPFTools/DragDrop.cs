@@ -1,0 +1,84 @@
+// Stand-in for the host application's WPF framework: drag and drop helpers, the
+// visual tree search and the drag feedback, with only the members the components call.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Braveren.AppFramework.WPF
+{
+    public enum DropFlags { None = 0 }
+
+    public enum DragFlags { None = 0 }
+
+    /// <summary>Reads and writes the formats of drag-and-drop and clipboard data.</summary>
+    public static class DataObjectHelper
+    {
+        /// <summary>The data in the given format; null when the data is no data object or holds none.</summary>
+        public static object GetData(object data, string format)
+        {
+            IDataObject dataObject = data as IDataObject;
+            return dataObject != null && dataObject.GetDataPresent(format) ? dataObject.GetData(format) : null;
+        }
+
+        /// <summary>Puts the value in the data without making it serializable.</summary>
+        public static void SetDataNonSerialized(DataObject data, string format, object value)
+        {
+            data.SetData(format, value, false);
+        }
+    }
+
+    public static class VisualTree
+    {
+        /// <summary>The nearest visual ancestor of type T, starting with the element itself.</summary>
+        public static T FindParent<T>(DependencyObject element) where T : DependencyObject
+        {
+            while (element != null && !(element is T))
+                element = VisualTreeHelper.GetParent(element);
+            return element as T;
+        }
+
+        /// <summary>The first visual descendant (depth first) assignable to T.</summary>
+        public static T FindAssignableChild<T>(DependencyObject element) where T : class
+        {
+            for (int i = 0; element != null && i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                T found = child as T ?? FindAssignableChild<T>(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>The first visual descendant (depth first) of type T.</summary>
+        public static T FindChild<T>(DependencyObject element) where T : DependencyObject
+        {
+            return FindAssignableChild<T>(element);
+        }
+
+        /// <summary>The first visual descendant (depth first) with the given name.</summary>
+        public static DependencyObject FindChild(DependencyObject element, string name)
+        {
+            for (int i = 0; element != null && i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                FrameworkElement named = child as FrameworkElement;
+                if (named != null && named.Name == name)
+                    return child;
+                DependencyObject found = FindChild(child, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+    }
+
+    public class BraverenPassiveListBoxItem : ListBoxItem { }
+
+    /// <summary>The picture of the dragged element that follows the mouse.</summary>
+    public class DragFeedbackControl : FrameworkElement
+    {
+        public DragFeedbackControl(UIElement element) { }
+    }
+}
