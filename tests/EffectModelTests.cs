@@ -52,7 +52,7 @@ public class EffectModelTests : IDisposable
         public IOperatorProperty GetOperatorProperties(OperatorId id) { return Original; }
     }
 
-    class Desc : IOperatorEditorDescription { }
+    class Desc : IOperatorEditorDescription { public IList<IOperatorEditorElement> Elements { get { return null; } } }
 
     class Gate : IPixieHelper
     {
@@ -96,6 +96,7 @@ public class EffectModelTests : IDisposable
         public Prop Prop;
         public IOperatorEditorDescription Own;
         public ID ObjectId { get; } = new ID();
+        public string Name { get { return null; } }
         public SourceCategories Categories { get; set; } = SourceCategories.Video;
         public ChangeCount ObjectVersion { get; } = new ChangeCount();
         public IOperatorProperty GetProperty(SourceCategories category) { return Prop; }

@@ -18,6 +18,7 @@ public class MarkersTests
         public string GetMarkerProperty(uint i, string name) { return Markers[(int)i].Item3; }
         public string GetMetadata(string name) { return null; }
         public bool Is<T>() where T : class { return this is T; }
+        public T As<T>() where T : class { return this as T; }
     }
 
     class ModifyCommand : IObjectModifyMarkerCommand

@@ -48,6 +48,10 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
         }
 
+        public static void RemoveAllEffect(ISource source, EffectUsage usage, ICommandSequence sequence)
+        {
+        }
+
         public static bool IsTrackSourceCategoriesVirtual(ISequence sequence, uint trackIndex)
         {
             return false;

@@ -511,7 +511,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (!pixieMgr.IsFeatureEnabled(PixieFeatureenum.EnableGroupAsProject))
                return false;
 
-            return ClipModel.SequenceModel.CanDoEditAction(EditActions.GroupAsProject).CanDo;
+            return ClipModel.SequenceModel.CanDoEditAction(EditActions.GROUP_AS_PROJECT).CanDo;
          }
       }
       /// <summary>
@@ -523,7 +523,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          {
             // Visibility is queried through DoEditAction, where the other checks use
             // CanDoEditAction.
-            return ClipModel.SequenceModel.DoEditAction(EditActions.CreategroupOperator, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None)).CanDo;
+            return ClipModel.SequenceModel.DoEditAction(EditActions.IS_GROUP, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None)).CanDo;
          }
       }
       /// <summary>
@@ -533,7 +533,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       {
          get
          {
-            return ClipModel.SequenceModel.DoEditAction(EditActions.UnGroupOperator, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None)).CanDo;
+            return ClipModel.SequenceModel.DoEditAction(EditActions.IS_UNGROUP, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None)).CanDo;
          }
       }
       
@@ -1013,7 +1013,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             // Shown only if the reset-volume action could run on this clip.
-            IEditActionResult res = ClipModel.SequenceModel.CanDoEditAction(EditActions.ResetTrackVolume, EditActionType.Normal, 
+            IEditActionResult res = ClipModel.SequenceModel.CanDoEditAction(EditActions.REMOVE_VOLUME, EditActionType.DoIt, 
                new EditActionParameterSelectIndex(ClipModel.TrackIndex, ClipModel.ClipIndex, SelectionType.None));
             return res.CanDo;
          }
@@ -1124,7 +1124,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // The nested-editor check runs for every clip type. Its result counts only for Image,
             // MovieSource and Picture.
-            bool bEditActionResult = ClipModel.SequenceModel.DoEditAction(EditActions.OpenNestedEffectEditor, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None)).CanDo;
+            bool bEditActionResult = ClipModel.SequenceModel.DoEditAction(EditActions.IS_CUSTOM, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None)).CanDo;
 
             ObjectType objectType = ClipModel.BaseClip.ObjectType;
             if ((objectType == ObjectType.Image) || (objectType == ObjectType.MovieSource) || (objectType == ObjectType.Picture) )
@@ -1321,7 +1321,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          // found.
          foreach (BraverenStudio.VirtualTrackInfo vtInfo in BraverenStudio.VirtualTrackList)
          {
-            if (vtInfo.fileGuid == fGuid && vtInfo.trackIndex == trackIndex)
+            if (vtInfo.masterClipID == fGuid && vtInfo.trackIndex == trackIndex)
             {
                return vtInfo.trackIndex;
             }
@@ -1396,8 +1396,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return false;
          }
 
-         double trackInTime = track.GetClipTime(clipIndex, TrackRelatedTime.ClipIn);
-         double trackOutTime = track.GetClipTime(clipIndex, TrackRelatedTime.ClipOut);
+         double trackInTime = track.GetClipTime(clipIndex, (int)e_HILO_AB_TAG.TT_MARK_IN);
+         double trackOutTime = track.GetClipTime(clipIndex, (int)e_HILO_AB_TAG.TT_MARK_OUT);
 
          track = ClipModel.Sequence.GetTrack(cameraTrackIndex);
          if (track == null)
@@ -1408,8 +1408,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          uint iVirtualTrackClipCount = track.GetClipCount();
          for (uint clipNum = 0; clipNum < iVirtualTrackClipCount; clipNum++)
          {
-            double cmClipInTime = track.GetClipTime(clipNum, TrackRelatedTime.ClipIn);
-            double cmClipOutTime = track.GetClipTime(clipNum, TrackRelatedTime.ClipOut);
+            double cmClipInTime = track.GetClipTime(clipNum, (int)e_HILO_AB_TAG.TT_MARK_IN);
+            double cmClipOutTime = track.GetClipTime(clipNum, (int)e_HILO_AB_TAG.TT_MARK_OUT);
 
             // Falls back to 3 seconds when the project settings give no default transition
             // duration.
@@ -1902,7 +1902,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ISequence clipSequence = ClipModel.BaseClip.As<ISequence>();
             // Only montage-template assets whose sequence is an editable split-screen project
             // qualify.
-            return SequenceHelper.IsEditEableSplitScreenProject(clipSequence) ;
+            return SequenceHelper.IsEditSplitScreenProject(clipSequence) ;
          }
       }
       
@@ -2330,7 +2330,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          // on whatever the current mode happens to be at that time
          if (ClipModel.SequenceModel.IsTrimMode)
          {
-            ClipModel.SequenceModel.DoEditAction(EditActions.TrimMode);
+            ClipModel.SequenceModel.DoEditAction(EditActions.TRIM_POINT_CLEAR);
          }
          
          ClipModel.SequenceModel.OpenEditor(ClipModel.TrackIndex, ClipModel.ClipIndex, id, hint);
@@ -2386,7 +2386,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       }
       bool CanExecuteOpenMotionTrackEditor(object parameter)
       {
-         return (ClipModel.SequenceModel.DoEditAction(EditActions.OpenMotionTrackEditor, new EditActionParameterSelectIndex(ClipModel.TrackIndex, ClipModel.ClipIndex, SelectionType.ClipClick)).CanDo);
+         return (ClipModel.SequenceModel.DoEditAction(EditActions.MOTION_TRACK_EDITOR_ENABLED, new EditActionParameterSelectIndex(ClipModel.TrackIndex, ClipModel.ClipIndex, SelectionType.ClipClick)).CanDo);
       }
 
       #endregion
@@ -2400,7 +2400,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       }
       bool CanExecuteOpenMotion3DTrackEditor(object parameter)
       {
-         return (ClipModel.SequenceModel.DoEditAction(EditActions.OpenMotionTrackEditor, new EditActionParameterSelectIndex(ClipModel.TrackIndex, ClipModel.ClipIndex, SelectionType.ClipClick)).CanDo);
+         return (ClipModel.SequenceModel.DoEditAction(EditActions.MOTION_TRACK_EDITOR_ENABLED, new EditActionParameterSelectIndex(ClipModel.TrackIndex, ClipModel.ClipIndex, SelectionType.ClipClick)).CanDo);
       }
 
       #endregion
@@ -2465,7 +2465,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand ResetVolumeCommand { get { return _ResetVolumeCommand; } }
       void ExecuteResetVolume(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.ResetTrackVolume, EditActionType.Normal, 
+         ClipModel.SequenceModel.DoEditAction(EditActions.REMOVE_VOLUME, EditActionType.DoIt, 
             new EditActionParameterSelectIndex(ClipModel.TrackIndex, ClipModel.ClipIndex, SelectionType.None));
       }
       bool CanExecuteResetVolume(object parameter)
@@ -2513,7 +2513,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand RemoveSpeedCommand { get { return _removeSpeedCommand; } }
       void ExecuteRemoveSpeed(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.RemoveSpeed, EditActionType.Normal, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
+         ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_SPEED_DELETE, EditActionType.DoIt, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
       }
       bool CanExecuteRemoveSpeed(object parameter)
       {
@@ -2553,7 +2553,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          // on.
          tracks.Add(ClipModel.TrackIndex);
          clipIds.Add(ClipModel.ClipIndex);
-         ClipModel.SequenceModel.DoEditAction(EditActions.ClipSetFormatter, EditActionType.Normal, new EditActionParameterClipSetFormatter(alphaMode, aspectMode, tracks, clipIds));
+         ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_SET_FORMATTER, EditActionType.DoIt, new EditActionParameterClipSetFormatter(alphaMode, aspectMode, tracks, clipIds));
          return true;
       }
 
@@ -2637,7 +2637,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       /// <param name="streamCategory">the stream category to route.</param>
       void ActivateStreamCore(SourceCategories streamCategory)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.ClipRouting, EditActionType.Normal, new EditActionParameterClipRouting(streamCategory, ClipModel.ClipIndex, ClipModel.TrackIndex));
+         ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_ROUTING, EditActionType.DoIt, new EditActionParameterClipRouting(streamCategory, ClipModel.ClipIndex, ClipModel.TrackIndex));
       }
 
       #endregion
@@ -2679,11 +2679,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       {
          // The dialog opens with the clip's current duration. Nothing happens if it returns an
          // unassigned time.
-         MTime duration = TimeControlDialog.GetDuration(ClipModel.Track.GetDuration(ClipModel.ClipIndex), ClipModel.SequenceModel.FrameRate);
+         MTime duration = TimeFreezeControlDialog.GetDuration(ClipModel.Track.GetDuration(ClipModel.ClipIndex), ClipModel.SequenceModel.FrameRate);
          if (duration.IsAssigned)
          {
             // this timing needs to be passed to the operation
-            ClipModel.SequenceModel.DoEditAction(EditActions.AdjustClipDuration, EditActionType.Normal,
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_SET_DURATION, EditActionType.DoIt,
                                      new EditActionParameterTime((double)duration));
          }
       }
@@ -2739,7 +2739,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          // Opens Explorer with the file selected. The path is changed to backslashes and quoted so
          // that spaces survive. Sub-records are resolved to their parent file record.
          String cmd = "explorer.exe";
-         String args = "/select,\"" + tempRecord.FullPath.Replace('/', '\\') + "\"";
+         String args = "/select,\"" + tempRecord.FullLocation.Replace('/', '\\') + "\"";
 
          //Start the explorer
          System.Diagnostics.Process.Start(cmd, args);
@@ -2781,7 +2781,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand CutCommand { get { return _cutCommand; } }
       void ExecuteCut(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.Cut);
+         ClipModel.SequenceModel.DoEditAction(EditActions.SELECTION_CUT);
       }
       bool CanExecuteCut(object parameter)
       {
@@ -2795,7 +2795,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand CopyCommand { get { return _copyCommand; } }
       void ExecuteCopy(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.Copy);
+         ClipModel.SequenceModel.DoEditAction(EditActions.SELECTION_COPY);
       }
       bool CanExecuteCopy(object parameter)
       {
@@ -2854,11 +2854,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
          }
 
-         ClipModel.SequenceModel.DoEditAction(EditActions.Paste);
+         ClipModel.SequenceModel.DoEditAction(EditActions.SELECTION_PASTE);
       }
       bool CanExecutePaste(object parameter)
       {
-         return ClipModel.SequenceModel.CanDoEditAction(EditActions.Paste, EditActionType.Normal, new EditActionParameterTrackIndex(ClipModel.TrackIndex)).CanDo;
+         return ClipModel.SequenceModel.CanDoEditAction(EditActions.SELECTION_PASTE, EditActionType.DoIt, new EditActionParameterTrackIndex(ClipModel.TrackIndex)).CanDo;
       }
 
       #endregion
@@ -2868,7 +2868,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand DeleteCommand { get { return _deleteCommand; } }
       void ExecuteDelete(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.Delete);
+         ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_DELETE);
       }
       bool CanExecuteDelete(object parameter)
       {
@@ -2882,11 +2882,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand RemoveRippleTransitionCommand { get { return _removeRippleTransitionCommand; } }
       void ExecuteRemoveRippleTransition(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.RemoveRippleTransition);
+         ClipModel.SequenceModel.DoEditAction(EditActions.REMOVE_TRANSITION);
       }
       bool CanExecuteRemoveRippleTransition(object parameter)
       {
-         return (IsClipModelValid && ClipModel.SequenceModel.CanDoEditAction(EditActions.RemoveRippleTransition).CanDo);
+         return (IsClipModelValid && ClipModel.SequenceModel.CanDoEditAction(EditActions.REMOVE_TRANSITION).CanDo);
       }
 
       #endregion
@@ -2908,15 +2908,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
          return (IsClipModelValid &&
                  ClipModel.SequenceModel.CanDoEditAction(
-                           EditActions.RippleTransition,
-                           EditActionType.Normal,
+                           EditActions.RIPPLE_TRANSITION,
+                           EditActionType.DoIt,
                            new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None)).CanDo);
       }
       void RippleTransitionCore(TransitionType transitionType)
       {
          ClipModel.SequenceModel.DoEditAction(
-                    EditActions.RippleTransition,
-                    EditActionType.Normal,
+                    EditActions.RIPPLE_TRANSITION,
+                    EditActionType.DoIt,
                     new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, transitionType));
       }
 
@@ -2970,12 +2970,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand GroupCommand { get {return _groupCommand; } }
       void ExecuteGroup(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.Group);
+         ClipModel.SequenceModel.DoEditAction(EditActions.SELECTION_GROUP);
       }
       public ICommand GroupAsProjectCommand { get {return _groupAsProjectCommand; } }
       void ExecuteGroupAsProject(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.GroupAsProject);
+         ClipModel.SequenceModel.DoEditAction(EditActions.GROUP_AS_PROJECT);
       }
 
       bool CanExecuteGroup(object parameter)
@@ -3051,7 +3051,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          // for each linked clip.
          SequenceHelper.CreateVirtualTrackClipLists(ClipModel.Sequence, ClipModel.TrackIndex, ClipModel.ClipIndex, out tracks, out clipIds);
 
-         ClipModel.SequenceModel.DoEditAction(EditActions.SelectExternEffect, new EditActionParameterExternEffectClipList(ClipModel.TrackIndex, ClipModel.ClipIndex, tracks, clipIds));
+         ClipModel.SequenceModel.DoEditAction(EditActions.ADD_ROTATION_EXTERN, new EditActionParameterExternEffectClipList(ClipModel.TrackIndex, ClipModel.ClipIndex, tracks, clipIds));
          ITrack myTrack;
          IBaseClip selectedClip;
          for (int i = tracks == null ? 0 : tracks.Count, index = 0; index < i; index++)
@@ -3100,7 +3100,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          {
             uint trackId = tracks[i];
             uint clipId = clips[i];
-            ClipModel.SequenceModel.DoEditAction(EditActions.CopyTransition, new EditActionParameterCopyTransition(clipId, trackId, TransitionType.None, true));
+            ClipModel.SequenceModel.DoEditAction(EditActions.EFFECT_REFRESH, new EditActionParameterCopyTransition(clipId, trackId, TransitionType.None, true));
          }
       }
 
@@ -3217,7 +3217,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          Value = Value + index * 90;
          IList<ParameterValue> parameterValues = new List<ParameterValue>();
          ParameterValue parameterValue = null;
-         parameterValue = new TypedParameterValue<double>(ParameterType.Double, Value);
+         parameterValue = new TypedParameterValue<double>(ParameterType.eParmType_Double, Value);
          parameterValues.Add(parameterValue);
          List<OperatorInterpolationAction> actionsList = new List<OperatorInterpolationAction>();
          MTime paraTime = MTime.Zero;
@@ -3270,7 +3270,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand UngroupCommand { get { return _ungroupCommand; } }
       void ExecuteUngroup(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.Ungroup);
+         ClipModel.SequenceModel.DoEditAction(EditActions.SELECTION_UNGROUP);
       }
       bool CanExecuteUngroup(object parameter)
       {
@@ -3284,7 +3284,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand CloseGapsCommand { get { return _closeGapsCommand; } }
       void ExecuteCloseGaps(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.CloseGaps, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None));
+         ClipModel.SequenceModel.DoEditAction(EditActions.SELECTION_CLOSE_GAPS, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType.None));
       }
       bool CanExecuteCloseGaps(object parameter)
       {
@@ -3315,7 +3315,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          }
          if (ClipCanRepalceMultiCameraTrack(1, ClipModel.TrackIndex, ClipModel.ClipIndex, out srcTrackIndex, out srcClipIndex))
          {
-            ClipModel.SequenceModel.DoEditAction(EditActions.MultiCamReplaceClip, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 1));
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_REPLACE, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 1));
          }
       }
       bool CanExecuteCamera1(object parameter)
@@ -3345,7 +3345,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          }
          if (ClipCanRepalceMultiCameraTrack(2, ClipModel.TrackIndex, ClipModel.ClipIndex, out srcTrackIndex, out srcClipIndex))
          {
-            ClipModel.SequenceModel.DoEditAction(EditActions.MultiCamReplaceClip, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 2));
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_REPLACE, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 2));
          }
 
       }
@@ -3376,7 +3376,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          }
          if (ClipCanRepalceMultiCameraTrack(3, ClipModel.TrackIndex, ClipModel.ClipIndex, out srcTrackIndex, out srcClipIndex))
          {
-            ClipModel.SequenceModel.DoEditAction(EditActions.MultiCamReplaceClip, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 3));
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_REPLACE, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 3));
          }
       }
       bool CanExecuteCamera3(object parameter)
@@ -3406,7 +3406,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          }
          if (ClipCanRepalceMultiCameraTrack(4, ClipModel.TrackIndex, ClipModel.ClipIndex, out srcTrackIndex, out srcClipIndex))
          {
-            ClipModel.SequenceModel.DoEditAction(EditActions.MultiCamReplaceClip, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 4));
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_REPLACE, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 4));
          }
       }
       bool CanExecuteCamera4(object parameter)
@@ -3436,7 +3436,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          }
          if (ClipCanRepalceMultiCameraTrack(5, ClipModel.TrackIndex, ClipModel.ClipIndex, out srcTrackIndex, out srcClipIndex))
          {
-            ClipModel.SequenceModel.DoEditAction(EditActions.MultiCamReplaceClip, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 5));
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_REPLACE, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 5));
          }
       }
       bool CanExecuteCamera5(object parameter)
@@ -3466,7 +3466,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          }
          if (ClipCanRepalceMultiCameraTrack(6, ClipModel.TrackIndex, ClipModel.ClipIndex, out srcTrackIndex, out srcClipIndex))
          {
-            ClipModel.SequenceModel.DoEditAction(EditActions.MultiCamReplaceClip, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 6));
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_REPLACE, new EditActionParameterClipReplace(ClipModel.TrackIndex, ClipModel.ClipIndex, srcTrackIndex, srcClipIndex, sourceCategories, 6));
          }
       }
       bool CanExecuteCamera6(object parameter)
@@ -3631,7 +3631,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
          }
 
-         _clipModel.SequenceModel.DoEditAction(EditActions.VideoFormat, EditActionType.Normal, new EditActionParameterVideoFormat(outformat, false));
+         _clipModel.SequenceModel.DoEditAction(EditActions.SET_VIDEO_FORMAT, EditActionType.DoIt, new EditActionParameterVideoFormat(outformat, false));
       }
 
       bool CanExecuteEquirectangularToSphericalPanoramaCommand(object parameter)
@@ -3696,7 +3696,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Guid operatorGUID = operatorId.Operator;
             if (operatorProperty.ID.Operator.Equals(pattern.OperatorId))
             {
-               ClipModel.SequenceModel.DoEditAction(EditActions.RemovePanoramaEffect, EditActionType.Normal, new EditActionParameterPanoramaEffectDelete(ClipModel.TrackIndex, ClipModel.ClipIndex));
+               ClipModel.SequenceModel.DoEditAction(EditActions.DeletePanoramaEffect, EditActionType.DoIt, new EditActionParameterPanoramaEffectDelete(ClipModel.TrackIndex, ClipModel.ClipIndex));
             }
          }
       }
@@ -3705,8 +3705,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       {
          // The effect is placed one frame after the clip's in point, so the position falls inside
          // this clip and not on the boundary it shares with the clip before.
-         double position = ClipModel.Track.GetClipTime(ClipModel.ClipIndex, TrackRelatedTime.ClipIn) + ClipModel.SequenceModel.FrameLength;
-         ClipModel.SequenceModel.DoEditAction(EditActions.AddPanoramaEffect, EditActionType.Normal, new EditActionParameterPanoramaEffectAdd(ClipModel.TrackIndex, position, new OperatorId(pattern.EngineId, pattern.OperatorId, pattern.UIId)));
+         double position = ClipModel.Track.GetClipTime(ClipModel.ClipIndex, (int)e_HILO_AB_TAG.TT_MARK_IN) + ClipModel.SequenceModel.FrameLength;
+         ClipModel.SequenceModel.DoEditAction(EditActions.AddPanoramaEffect, EditActionType.DoIt, new EditActionParameterPanoramaEffectAdd(ClipModel.TrackIndex, position, new OperatorId(pattern.EngineId, pattern.OperatorId, pattern.UIId)));
          TimelineModel timelineModel = ClipModel.SequenceModel as TimelineModel;
          if (timelineModel != null)
          {
@@ -3754,8 +3754,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          {
              double dMarkIn = 0;
              double dMarkOut = 0;
-             dMarkIn = ClipModel.Track.GetClipTime(iClipCount, TrackRelatedTime.ClipIn);
-             dMarkOut = ClipModel.Track.GetClipTime(iClipCount,TrackRelatedTime.ClipOut);
+             dMarkIn = ClipModel.Track.GetClipTime(iClipCount, (int)e_HILO_AB_TAG.TT_MARK_IN);
+             dMarkOut = ClipModel.Track.GetClipTime(iClipCount,(int)e_HILO_AB_TAG.TT_MARK_OUT);
              if (ClipModel.SequenceModel.ScrubberTime >= dMarkIn && ClipModel.SequenceModel.ScrubberTime <= dMarkOut)
              {
                 iTrackClipIndex = iClipCount;
@@ -3769,7 +3769,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          // measured from the start of the source media and not from the start of the clip on the
          // timeline.
          MTime cliptrimed = ClipModel.Track.GetMarkIn(iTrackClipIndex) - baseClipin;
-         double trimedTime = ClipModel.SequenceModel.ScrubberTime - ClipModel.Track.GetClipTime(iTrackClipIndex, TrackRelatedTime.ClipIn);
+         double trimedTime = ClipModel.SequenceModel.ScrubberTime - ClipModel.Track.GetClipTime(iTrackClipIndex, (int)e_HILO_AB_TAG.TT_MARK_IN);
          double dTime = (double)((MTime)trimedTime + cliptrimed);
          //get the current time except time frozen
          TimeFreezeItem[] timeFreezeArr = SequenceHelper.GetTimeFreeze(ClipModel.Track, iTrackClipIndex);
@@ -3819,7 +3819,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          if (duration.IsAssigned)
          {
             // this timing needs to be passed to the operation
-            ClipModel.SequenceModel.DoEditAction(EditActions.TimeFreeze, EditActionType.Normal,
+            ClipModel.SequenceModel.DoEditAction(EditActions.TIME_FREEZE, EditActionType.DoIt,
                                      new EditActionParameterTimeFreezeTime(dTime, (double)duration, ClipModel.TrackIndex, iTrackClipIndex));
          }
       }
@@ -3834,7 +3834,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public bool IsDeleteTimeFreezeEnabled { get { return CanExecuteTimeFreezeDeleteCommand(null); } }
       bool CanExecuteTimeFreezeDeleteCommand(object parameter)
       {
-         IEditActionResult check = ClipModel.SequenceModel.CanDoEditAction(EditActions.TimeFreezeDelete, EditActionType.Normal, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
+         IEditActionResult check = ClipModel.SequenceModel.CanDoEditAction(EditActions.TIME_FREEZE_DELETE, EditActionType.DoIt, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
          bool bRet = (bool)check.CanDo;
          return bRet;
       }
@@ -3857,15 +3857,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          // pair is collapsed into a single document change.
          uint documentVersion = ClipModel.SequenceModel.Document.DocumentVersion;
          ClipModel.SequenceModel.Document.SetVersionProtection(documentVersion, true);
-         ClipModel.SequenceModel.DoEditAction(EditActions.AdjustClipDuration, EditActionType.Normal, new EditActionParameterTime((double)datTrimmedDuration));
-         ClipModel.SequenceModel.DoEditAction(EditActions.TimeFreezeDelete, EditActionType.Normal, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
+         ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_SET_DURATION, EditActionType.DoIt, new EditActionParameterTime((double)datTrimmedDuration));
+         ClipModel.SequenceModel.DoEditAction(EditActions.TIME_FREEZE_DELETE, EditActionType.DoIt, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
          ClipModel.SequenceModel.Document.PurgeBetween(documentVersion, ClipModel.SequenceModel.Document.DocumentVersion); 
          ClipModel.SequenceModel.Document.SetVersionProtection(documentVersion, false);
       }
 
       void ExecuteResetPropertyCommand(object parameter)
       {
-         ClipModel.SequenceModel.DoEditAction(EditActions.AddPropertyEffect, EditActionType.Normal, new EditActionParameterEffectApplyPreset(StringTranslator.GetString("Effect_Default"), new Guid("{1AA2AED0-17F4-460C-B1B8-E71DC489EC7D}"), ClipModel.TrackIndex, ClipModel.ClipIndex));
+         ClipModel.SequenceModel.DoEditAction(EditActions.EFFECT_APPLY_PRESET, EditActionType.DoIt, new EditActionParameterEffectApplyPreset(StringTranslator.GetString("Effect_Default"), new Guid("{1AA2AED0-17F4-460C-B1B8-E71DC489EC7D}"), ClipModel.TrackIndex, ClipModel.ClipIndex));
       }
       bool CanExecuteResetPropertyCommand(object parameter)
       {

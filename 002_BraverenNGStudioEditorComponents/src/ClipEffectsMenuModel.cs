@@ -8,7 +8,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.NGStudio.EditorComponents.Util;
-    using Braveren.NGStudio.ElromexTools;
+    using Braveren.NGStudio.JohanssonTools;
     using Braveren.LocalizationTools;
 
     /// <summary>
@@ -33,7 +33,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IEnumerable<IEffectItemModel> _effectList;
         private IEnumerable<IEffectItemModel> _noPropertyEffectList;
         private ISequenceClipModel _clipModel;
-        public AppFramework.ICommandSequence _seq;
+        public PinnacleServices.ICommandSequence _seq;
 
         #endregion
 
@@ -337,7 +337,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             var alphamode = PinnacleServices.FormatterAlphaModes.LEAVE_UNCHANGED;
             var formatter = PinnacleServices.FormatterScalerModes.REMOVE_PARAMETERS;
 
-            sequenceModel.DoEditAction(EditActions.ClipSetFormatter, EditActionType.Undoable, new EditActionParameterClipSetFormatter(alphamode, formatter, trackIndices, clipIndices, true));
+            sequenceModel.DoEditAction(EditActions.CLIP_SET_FORMATTER, EditActionType.DoIt, new EditActionParameterClipSetFormatter(alphamode, formatter, trackIndices, clipIndices, true));
         }
 
         private bool CanExecutePanAndZoomDelete(object parameter)
@@ -356,7 +356,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteEffectCutAll(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.EffectCut, EditActionType.Undoable, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.CUT_ALL_EFFECTS, EditActionType.DoIt, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
         private bool CanExecuteEffectCutAll(object parameter)
@@ -386,7 +386,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteEffectCopyAll(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.EffectCopy, EditActionType.Undoable, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.COPY_ALL_EFFECTS, EditActionType.DoIt, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
         private bool CanExecuteEffectCopyAll(object parameter)
@@ -414,7 +414,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteEffectDeleteAll(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.EffectDelete, EditActionType.Undoable, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.DELETE_ALL_EFFECTS, EditActionType.DoIt, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
         private bool CanExecuteEffectDeleteAll(object parameter)
@@ -438,7 +438,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             var currentEffectComposition = new EffectCompositionModel(String.Empty, effectsInClip);
             // Undefined is passed as the source category when the bag is built from the clip's
             // effects.
-            currentEffectComposition.BagFromEffects(PinnacleServices.SourceCategories.Undefined);
+            currentEffectComposition.BagFromEffects(PinnacleServices.SourceCategories.None);
             EffectCompositionSaveDialog.RunDialog(currentEffectComposition);
         }
 
@@ -466,7 +466,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteCorrectionCopyAll(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.EffectCorrectCopy, EditActionType.Undoable, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.COPY_ALL_CORRECTIONS, EditActionType.DoIt, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
         private bool CanExecuteCorrectionCopyAll(object parameter)
@@ -496,7 +496,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // colour.
             if (_clipModel.SequenceModel.IsTrimMode)
             {
-                _clipModel.SequenceModel.DoEditAction(EditActions.ReExecuteTransition);
+                _clipModel.SequenceModel.DoEditAction(EditActions.TRIM_POINT_CLEAR);
             }
 
             var tlModel = _clipModel.SequenceModel as TimelineModel;
@@ -524,7 +524,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteColorCopy(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.EffectColorCopy, EditActionType.Undoable, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.COPY_COLOR, EditActionType.DoIt, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
         private bool CanExecuteColorCopy(object parameter)
@@ -575,7 +575,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecutePanoramaCopy(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.PanoramaCopy, EditActionType.Undoable, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.COPY_PANORAMA, EditActionType.DoIt, new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
         private bool CanExecutePanoramaCopy(object parameter)

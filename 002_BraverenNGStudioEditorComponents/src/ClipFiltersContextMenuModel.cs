@@ -234,7 +234,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // A track whose source category is SourceCategoriesEvstaticmark hides the correction,
             // color, pan-and-zoom and 360-degree items.
-            return IsClipModelValid && ClipModel.Sequence.GetTrackSourceCategories(ClipModel.TrackIndex) == SourceCategories.SourceCategoriesEvstaticmark;
+            return IsClipModelValid && ClipModel.Sequence.GetTrackSourceCategories(ClipModel.TrackIndex) == SourceCategories.Virtual;
         }
 
         public bool IsCorrectionsVisible
@@ -274,7 +274,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // it will revert the edit this UI editor does not have turning off move as part of the edit
             if(this.ClipModel.SequenceModel.IsTrimMode == true)
             {
-                this.ClipModel.SequenceModel.DoEditAction(EditActions.TurnOffTrim);
+                this.ClipModel.SequenceModel.DoEditAction(EditActions.TRIM_POINT_CLEAR);
             }
             // The editor is opened by name. "Corrections" selects which editor opens for this
             // track and clip.
@@ -313,8 +313,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void ExecuteCorrectionsRevertToOriginal(object parameter)
         {
             this.ClipModel.SequenceModel.DoEditAction(
-                EditActions.RevertCorrectionsToOriginal,
-                EditActionType.Async,
+                EditActions.DELETE_ALL_CORRECTIONS,
+                EditActionType.DoIt,
                 new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex)
                 );
         }
@@ -474,7 +474,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // The delete is queued as Async, so the clip may still hold the effect when
                     // the notification below fires.
                     ClipModel.SequenceModel.DoEditAction(EditActions.DeletePanoramaEffect,
-                        EditActionType.Async,
+                        EditActionType.DoIt,
                         new EditActionParameterPanoramaEffectDelete(ClipModel.TrackIndex, ClipModel.ClipIndex));
                 }
             }

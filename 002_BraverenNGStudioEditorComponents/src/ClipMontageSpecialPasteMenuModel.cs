@@ -88,7 +88,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get
             {
                 // Only montage effect clips get drop zones; every other clip gives a null list.
-                return _clipModel != null && ClipModel.BaseClip != null && ClipModel.BaseClip.ObjectType == ObjectType.MontageEffect;
+                return _clipModel != null && ClipModel.BaseClip != null && ClipModel.BaseClip.ObjectType == ObjectType.Montage;
             }
         }
 
@@ -119,7 +119,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return null;
 
             IAccessProperty accessProperty = ClipModel.BaseClip.As<IAccessProperty>();
-            IOperatorProperty operatorProperty = accessProperty != null ? accessProperty.GetProperty(SourceCategories.T_VIDEO) : null;
+            IOperatorProperty operatorProperty = accessProperty != null ? accessProperty.GetProperty(SourceCategories.Video) : null;
 
             IEffectManager effectManager  =  PublicInterface.Get<IEffectManager>();
             if (operatorProperty == null || effectManager == null)
@@ -129,7 +129,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // property only when the manager has none.
             IOperatorEditorDescription editorDesc = effectManager.GetEditorDescription(operatorProperty.ID);
             if (editorDesc == null)
-                editorDesc = accessProperty.GetEditorDescription(SourceCategories.T_VIDEO);
+                editorDesc = accessProperty.GetEditorDescription(SourceCategories.Video);
             if (editorDesc == null)
                 return null;
 
@@ -161,7 +161,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         // Each zone asks the sequence model whether the paste is possible, so
                         // CanDrop reflects the current sequence state.
-                        bool canPasteCurrentMonInb = _clipModel.SequenceModel.CanDoEditAction(EditActions.MontagePasteInput, EditActionType.Normal,
+                        bool canPasteCurrentMonInb = _clipModel.SequenceModel.CanDoEditAction(EditActions.PASTE_INPUT_TO_MONTAGE, EditActionType.DoIt,
                            new EditActionParameterPasteInputToMontage(_clipModel.ClipIndex, _clipModel.TrackIndex, (UInt32)controlDescription.ParameterIDs[0])).CanDo;
                         dropList.Add(new MontageDropZoneItemModel(_clipModel, (UInt32)controlDescription.ParameterIDs[0], canPasteCurrentMonInb));
                     }

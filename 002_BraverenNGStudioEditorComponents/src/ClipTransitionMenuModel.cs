@@ -268,7 +268,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             ITransition fade = null;
 
-            if (TransitionType == TransitionType.FADEIN) {
+            if (TransitionType == TransitionType.FadeIn) {
                 fade = ClipModel.Track.GetFadeIn(ClipModel.ClipIndex);
             }
             else {
@@ -278,7 +278,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (fade != null) {
                 // A transition counts as morphing only when its effect id operator equals the
                 // morphing effect GUID. A missing fade counts as not morphing.
-                return (fade.GetProperty(SourceCategories.PROP_EFFECT_ID).ID.Operator.Equals(BraverenStudio.MorphingTransitionEffectGUID));
+                return (fade.GetProperty(SourceCategories.COMPOSITE).ID.Operator.Equals(BraverenStudio.MorphingTransitionEffectGUID));
             }
 
             return false;
@@ -296,9 +296,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // other type counts as unassigned, which disables edit, copy, remove and find.
                 switch (TransitionType)
                 {
-                    case TransitionType.FADEIN:
+                    case TransitionType.FadeIn:
                         return (ClipModel.IsLeftTransitionAssigned);
-                    case TransitionType.FADEOUT:
+                    case TransitionType.FadeOut:
                         return (ClipModel.IsRightTransitionAssigned);
                     default:
                         return false;
@@ -322,7 +322,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                
         private void ExecuteCopyTransition(object parameter)
         {
-            ClipModel.SequenceModel.DoEditAction(EditActions.COPY_TRANSITION, EditActionType.BATCH, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType));           
+            ClipModel.SequenceModel.DoEditAction(EditActions.COPY_TRANSITION, EditActionType.DoIt, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType));           
         }
        
         private bool CanExecuteCopyTransition(object parameter)
@@ -358,7 +358,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {        
             // Setting the transition duration to zero is how the transition is removed. No
             // separate remove action is used.
-            ClipModel.SequenceModel.DoEditAction(EditActions.SET_TRANSITION_DURATION, EditActionType.BATCH, new EditActionParameterSetTransitionDuration(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType, new MTime(0.0)));
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_TRANSITION_DURATION, EditActionType.DoIt, new EditActionParameterSetTransitionDuration(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType, new MTime(0.0)));
         }
        
         private bool CanExecuteRemoveTransition(object parameter)
@@ -377,7 +377,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void ExecuteRippleTransition(object parameter)
         {
             // Ripple reuses the copy-transition parameter type. Only the edit action differs.
-            ClipModel.SequenceModel.DoEditAction(EditActions.RIPPLE_TRANSITION, EditActionType.BATCH, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType));    
+            ClipModel.SequenceModel.DoEditAction(EditActions.RIPPLE_TRANSITION, EditActionType.DoIt, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType));    
         }
        
         private bool CanExecuteRippleTransition(object parameter)
@@ -400,7 +400,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Unlike the other commands, ripple asks the sequence model whether the edit can be
             // applied at this clip and track.
-            return ClipModel.SequenceModel.CanDoEditAction(EditActions.RIPPLE_TRANSITION, EditActionType.BATCH, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType)).CanDo;
+            return ClipModel.SequenceModel.CanDoEditAction(EditActions.RIPPLE_TRANSITION, EditActionType.DoIt, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType)).CanDo;
         }
         #endregion
 
@@ -415,7 +415,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Only FADEIN picks the fade-in. Any other TransitionType reads the fade-out.
             // CanExecute only allows this when a transition is assigned.
-            ITransition fade = (TransitionType == TransitionType.FADEIN) ? ClipModel.Track.GetFadeIn(ClipModel.ClipIndex) : ClipModel.Track.GetFadeOut(ClipModel.ClipIndex);
+            ITransition fade = (TransitionType == TransitionType.FadeIn) ? ClipModel.Track.GetFadeIn(ClipModel.ClipIndex) : ClipModel.Track.GetFadeOut(ClipModel.ClipIndex);
 
             // MTime.Unassigned passes no time position, so navigation goes only to the
             // transition's database entry.
@@ -454,13 +454,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // A fade-out is placed one frame before the clip's end and snapped to the frame grid.
             // For example, at a frame length of 0.04 a clip ending at 10.0 gives a start of 9.96.
-            if (TransitionType == TransitionType.FADEOUT) {
+            if (TransitionType == TransitionType.FadeOut) {
                 startPos = new MTime((double)(recOut - (MTime)frameLength)).Align(frameLength);               
             }
 
             // Replacing a transition is done as a clip insert of the transition asset at the
             // computed position on the same track.
-            ClipModel.SequenceModel.DoEditAction(EditActions.INSERT_CLIP, EditActionType.BATCH, new EditActionParameterClipInsert(ClipModel.TrackIndex, dataObject, (double)startPos, false, false, false, false, true, false)); 
+            ClipModel.SequenceModel.DoEditAction(EditActions.CLIP_INSERT, EditActionType.DoIt, new EditActionParameterClipInsert(ClipModel.TrackIndex, dataObject, (double)startPos, false, false, false, false, true, false)); 
         }
        
         private bool CanExecuteReplaceTransition(object parameter)

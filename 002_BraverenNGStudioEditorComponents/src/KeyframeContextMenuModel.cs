@@ -3,7 +3,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
     using Braveren.AppFramework;
     using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
-    using Braveren.NGStudio.ElromexTools;
+    using Braveren.NGStudio.JohanssonTools;
 
     /// <summary>
     /// Context-menu model for keyframes; every command hands a bool to the implementation, true to

@@ -6,7 +6,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.CommonWPFControls;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.JohanssonTools.Ibrary;
-using Braveren.NGStudio.JohanssonTools.VideoFormatPresets;
+using static Braveren.NGStudio.JohanssonTools.VideoFormatPresets;
 using Braveren.NGStudio.StudioToolsWPFControls;
 using Braveren.NGStudio.Utilities;
 using Braveren.PinnacleServices;

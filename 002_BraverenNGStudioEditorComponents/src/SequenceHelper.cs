@@ -21,6 +21,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private const int TransparencyParameterID = 6;
 
         /// <summary>
+        /// The operator ids of the 360-degree effects, as the menus' effect patterns name them.
+        /// </summary>
+        private static readonly Guid PanoramaConvertOperator = new Guid("050D0C35-B9DB-40CD-97CA-7E14693A5109");
+        private static readonly Guid PanoramaViewOperator = new Guid("DE117428-A3E9-4BC8-A446-1DD8DB62B986");
+        private static readonly Guid SingleFisheyeToStandardOperator = new Guid("17B05C3A-82E5-4BC3-977C-250CF63B00AB");
+        private static readonly Guid DualFisheyeToStandardOperator = new Guid("9C932A64-D31A-4995-809A-A479964B2B6B");
+        private static readonly Guid SingleFisheyeToEquirectangularOperator = new Guid("A5C63242-8721-4C11-9C87-FF951E3420FE");
+        private static readonly Guid DualFisheyeToEquirectangularOperator = new Guid("9AFAFF53-C297-4314-8D7C-750F8CDF09F2");
+        private static readonly Guid EquirectangularToSphericalPanoramaOperator = new Guid("7C61A739-44F5-4B7A-847D-AD1C28B8818E");
+
+        /// <summary>
         /// The asset of the database a clip was made from; null for no clip.
         /// </summary>
         public static IDbObject GetClipDbObject(IBaseClip clip)
@@ -80,6 +91,152 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
             }
             return trackIndexList.Count > 0;
+        }
+
+        /// <summary>
+        /// The selected clips of all tracks, one track index and one clip index per clip. False
+        /// when none is selected.
+        /// </summary>
+        public static bool CreateSelectedLists(ISequence sequence, out IList<uint> trackIndexList, out IList<uint> clipIndexList)
+        {
+            trackIndexList = new List<uint>();
+            clipIndexList = new List<uint>();
+            for (uint trackIndex = 0; trackIndex < sequence.GetTrackCount(); trackIndex++)
+            {
+                ITrack track = sequence.GetTrack(trackIndex);
+                for (uint clipIndex = 0; track != null && clipIndex < track.GetClipCount(); clipIndex++)
+                {
+                    if (track.IsSelected(clipIndex))
+                    {
+                        trackIndexList.Add(trackIndex);
+                        clipIndexList.Add(clipIndex);
+                    }
+                }
+            }
+            return trackIndexList.Count > 0;
+        }
+
+        /// <summary>
+        /// Whether the clip plays its video stream, as its routing says.
+        /// </summary>
+        public static bool IsClipActiveTrackVideoOn(ITrack track, uint clipIndex)
+        {
+            return (track.GetClipRouting(clipIndex) & SourceCategories.Video) != 0;
+        }
+
+        /// <summary>
+        /// Whether the clip plays its audio stream, as its routing says.
+        /// </summary>
+        public static bool IsClipActiveTrackAudioOn(ITrack track, uint clipIndex)
+        {
+            return (track.GetClipRouting(clipIndex) & SourceCategories.Audio) != 0;
+        }
+
+        public static FormatterAlphaModes GetClipCurrentFormatterAlphaMode(ITrack track, uint clipIndex)
+        {
+            return track.GetFormatterAlphaMode(clipIndex);
+        }
+
+        public static FormatterScalerModes GetClipCurrentFormatterScalerModes(ITrack track, uint clipIndex)
+        {
+            return track.GetFormatterScalerMode(clipIndex);
+        }
+
+        /// <summary>
+        /// Whether the clip is scaled to fit the frame (letterboxed).
+        /// </summary>
+        public static bool IsClipFitAspectChecked(ITrack track, uint clipIndex)
+        {
+            return GetClipCurrentFormatterScalerModes(track, clipIndex) == FormatterScalerModes.Fit;
+        }
+
+        /// <summary>
+        /// Whether the clip is scaled to fill the frame (cropped).
+        /// </summary>
+        public static bool IsClipFitAspectCropChecked(ITrack track, uint clipIndex)
+        {
+            return GetClipCurrentFormatterScalerModes(track, clipIndex) == FormatterScalerModes.Fill;
+        }
+
+        public static bool IsClipAlphaKeepChecked(ITrack track, uint clipIndex)
+        {
+            return GetClipCurrentFormatterAlphaMode(track, clipIndex) == FormatterAlphaModes.AlwaysKeep;
+        }
+
+        public static bool IsClipAlphaRemoveChecked(ITrack track, uint clipIndex)
+        {
+            return GetClipCurrentFormatterAlphaMode(track, clipIndex) == FormatterAlphaModes.NeverKeep;
+        }
+
+        public static bool IsClipAlphaGenerateChecked(ITrack track, uint clipIndex)
+        {
+            return GetClipCurrentFormatterAlphaMode(track, clipIndex) == FormatterAlphaModes.AutoGenerate;
+        }
+
+        public static bool IsPanoramaConvertEffect(ITrack track, uint clipIndex)
+        {
+            return IsClipPanoramaEffect(track, clipIndex, PanoramaConvertOperator);
+        }
+
+        public static bool IsPanoramaViewEffect(ITrack track, uint clipIndex)
+        {
+            return IsClipPanoramaEffect(track, clipIndex, PanoramaViewOperator);
+        }
+
+        public static bool IsSingleFisheyeToStandardEffect(ITrack track, uint clipIndex)
+        {
+            return IsClipPanoramaEffect(track, clipIndex, SingleFisheyeToStandardOperator);
+        }
+
+        public static bool IsDualFisheyeToStandardEffect(ITrack track, uint clipIndex)
+        {
+            return IsClipPanoramaEffect(track, clipIndex, DualFisheyeToStandardOperator);
+        }
+
+        public static bool IsSingleFisheyeToEquirectangularEffect(ITrack track, uint clipIndex)
+        {
+            return IsClipPanoramaEffect(track, clipIndex, SingleFisheyeToEquirectangularOperator);
+        }
+
+        public static bool IsDualFisheyeToEquirectangularEffect(ITrack track, uint clipIndex)
+        {
+            return IsClipPanoramaEffect(track, clipIndex, DualFisheyeToEquirectangularOperator);
+        }
+
+        public static bool IsEquirectangularToSphericalPanoramaEffect(ITrack track, uint clipIndex)
+        {
+            return IsClipPanoramaEffect(track, clipIndex, EquirectangularToSphericalPanoramaOperator);
+        }
+
+        /// <summary>
+        /// Whether the clip's 360-degree effect is the one with the operator id; a clip holds one
+        /// such effect at most.
+        /// </summary>
+        private static bool IsClipPanoramaEffect(ITrack track, uint clipIndex, Guid operatorId)
+        {
+            IEffect effect = track.GetClipPanoramaEffect(clipIndex);
+            IOperatorProperty property = effect == null ? null : effect.GetProperty(effect.Categories);
+            return property != null && property.ID.Operator == operatorId;
+        }
+
+        /// <summary>
+        /// The GUID under which the effect is kept in the database: its operator's; Guid.Empty
+        /// for no effect.
+        /// </summary>
+        public static Guid GetEffectGuid(IEffect effect)
+        {
+            IOperatorProperty property = effect == null ? null : effect.GetProperty(effect.Categories);
+            return property == null ? Guid.Empty : property.ID.Operator;
+        }
+
+        /// <summary>
+        /// The GUID under which the transition is kept in the database: its operator's; Guid.Empty
+        /// for no transition.
+        /// </summary>
+        public static Guid GetTransitionGuid(ITransition transition)
+        {
+            IOperatorProperty property = transition == null ? null : transition.GetProperty(SourceCategories.COMPOSITE);
+            return property == null ? Guid.Empty : property.ID.Operator;
         }
 
         /// <summary>

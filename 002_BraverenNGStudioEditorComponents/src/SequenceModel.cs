@@ -23,7 +23,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// (OnSequenceChanged, OnTrackStructureUpdate, EndDocumentChangesProcessingOverride) and then
     /// to the views (ViewRefreshEvent), and routes edit actions to the derived model.
     /// </summary>
-    public abstract class SequenceModel : Model
+    public abstract class SequenceModel : Model, IFeatureService
     {
         /// <summary>
         /// The most tracks a sequence may hold; adding a track is refused at this count.
@@ -369,6 +369,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Edit actions
 
+        public IEditActionResult DoEditAction(EditActions action)
+        {
+            return DoEditAction(action, EditActionType.DoIt, null);
+        }
+
+        public IEditActionResult DoEditAction(EditActions action, EditActionParameterBase parameter)
+        {
+            return DoEditAction(action, EditActionType.DoIt, parameter);
+        }
+
+        public IEditActionResult CanDoEditAction(EditActions action)
+        {
+            return CanDoEditAction(action, EditActionType.DoIt, null);
+        }
+
         public IEditActionResult DoEditAction(EditActions action, EditActionType actionType)
         {
             return DoEditAction(action, actionType, null);
@@ -424,6 +439,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     OnPropertyChanged("ScrubberTime");
                 }
             }
+        }
+
+        /// <summary>
+        /// Whether the scrubber stands within the clip, from its start up to, not including, its end.
+        /// </summary>
+        public bool IsClipUnderScrubber(uint trackIndex, uint clipIndex)
+        {
+            ITrack track = Sequence == null ? null : Sequence.GetTrack(trackIndex);
+            if (track == null || clipIndex >= track.GetClipCount())
+                return false;
+            MTime recIn = track.GetRecIn(clipIndex);
+            return ScrubberTime >= recIn && ScrubberTime < recIn + track.GetDuration(clipIndex);
         }
 
         public bool IsScrubbing
@@ -590,6 +617,38 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (NavigateToDbGuid != null)
                 NavigateToDbGuid(dbGuid, offset);
+        }
+
+        /// <summary>
+        /// Raised to show the information of the asset with the GUID, at the offset within it.
+        /// </summary>
+        public event Action<Guid, MTime> NavigateShowDbGuidInfo;
+
+        public void OnNavigateShowDbGuidInfo(Guid dbGuid, MTime offset)
+        {
+            if (NavigateShowDbGuidInfo != null)
+                NavigateShowDbGuidInfo(dbGuid, offset);
+        }
+
+        /// <summary>
+        /// Raised to edit the fade-in or fade-out transition of the clip the objects name.
+        /// </summary>
+        public event Action<IObjectsInDocument, Braveren.PinnacleServices.Commands.Sequence.TransitionType> TransitionEdit;
+
+        public void OnTransitionEdit(IObjectsInDocument objects, Braveren.PinnacleServices.Commands.Sequence.TransitionType transitionType)
+        {
+            if (TransitionEdit != null)
+                TransitionEdit(objects, transitionType);
+        }
+
+        /// <summary>
+        /// Asked for the database ids of the transitions used last; none while nobody answers.
+        /// </summary>
+        public event Func<IList<uint>> GetRecentTransitionCollection;
+
+        public IList<uint> OnGetRecentTransitionCollection()
+        {
+            return GetRecentTransitionCollection != null ? GetRecentTransitionCollection() : new List<uint>();
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// The effect is applied before DialogResult is set, because setting DialogResult on a
 			// modal window closes it.
-			this.speedControl.ApplySpeedEffect(EditActionType.Branch);
+			this.speedControl.ApplySpeedEffect(EditActionType.DoIt);
 			this.DialogResult = true;
 		}
 

@@ -323,7 +323,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // Percent to factor: a slider value of 150 becomes a speed of 1.5.
                 double speedValue = SliderSpeedValue / 100;
-                SequenceModel.DoEditAction(EditActions.ApplySpeedEffect, editaction, new EditActionParameterApplySpeedEffect((uint)ClipIndex, (uint)TrackIndex, GetAnchorPosition(), speedValue, mode, cbReverse.IsChecked ?? false, cbSmoothMotion.IsChecked ?? false, cbHoldPitch.IsChecked ?? false));
+                SequenceModel.DoEditAction(EditActions.CLIP_APPLY_SPEED_EFFECT, editaction, new EditActionParameterApplySpeedEffect((uint)ClipIndex, (uint)TrackIndex, GetAnchorPosition(), speedValue, mode, cbReverse.IsChecked ?? false, cbSmoothMotion.IsChecked ?? false, cbHoldPitch.IsChecked ?? false));
             }
         }
 
@@ -346,7 +346,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                     double speedValue = SliderSpeedValue / 100;
 
-                    SequenceModel.DoEditAction(EditActions.SetSpeed, editaction, new EditActionParameterSetSpeed((uint)ClipIndex, (uint)TrackIndex, speedValue, GetAnchorPosition()));
+                    SequenceModel.DoEditAction(EditActions.CLIP_SET_SPEED, editaction, new EditActionParameterSetSpeed((uint)ClipIndex, (uint)TrackIndex, speedValue, GetAnchorPosition()));
                 }
             }
         }
@@ -369,7 +369,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // set speed mode state in case we need to undo a simulation
                 _setModeInSiumation = (editaction == EditActionType.Simulate);
 
-                SequenceModel.DoEditAction(EditActions.SetSpeedMode, editaction, new EditActionParameterSetSpeedMode((uint)ClipIndex, (uint)TrackIndex, mode));
+                SequenceModel.DoEditAction(EditActions.CLIP_SET_SPEED_MODE, editaction, new EditActionParameterSetSpeedMode((uint)ClipIndex, (uint)TrackIndex, mode));
             }
         }
 
@@ -379,7 +379,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 _setOptionsInSimulation = (editaction == EditActionType.Simulate);
 
-                SequenceModel.DoEditAction(EditActions.SetSpeedOptions, editaction, new EditActionParameterSetSpeedOptions((uint)ClipIndex, (uint)TrackIndex, cbReverse.IsChecked ?? false, cbSmoothMotion.IsChecked ?? false, cbHoldPitch.IsChecked ?? false));
+                SequenceModel.DoEditAction(EditActions.CLIP_SET_SPEED_OPTIONS, editaction, new EditActionParameterSetSpeedOptions((uint)ClipIndex, (uint)TrackIndex, cbReverse.IsChecked ?? false, cbSmoothMotion.IsChecked ?? false, cbHoldPitch.IsChecked ?? false));
             }
         }
 
@@ -407,7 +407,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if ((SequenceModel != null) && (Sequence != null))
             {
                 // Deletion is always a direct Do, with no simulation to cancel.
-                SequenceModel.DoEditAction(EditActions.DeleteSpeedEffect, EditActionType.Do, new EditActionParameterTrackClipIndex((uint)ClipIndex, (uint)TrackIndex));
+                SequenceModel.DoEditAction(EditActions.CLIP_SPEED_DELETE, EditActionType.DoIt, new EditActionParameterTrackClipIndex((uint)ClipIndex, (uint)TrackIndex));
             }
         }
 

@@ -229,6 +229,11 @@ namespace Braveren.AppFramework.WPF
             return System.Windows.MessageBox.Show(message, caption, System.Windows.MessageBoxButton.OKCancel);
         }
 
+        public static System.Windows.MessageBoxResult Show(string dontAskAgainKey, System.Windows.MessageBoxResult defaultResult, System.Windows.Window owner, string message, string caption, System.Windows.MessageBoxButton button, System.Windows.MessageBoxResult dontAskAgainResult)
+        {
+            return System.Windows.MessageBox.Show(owner, message, caption, button);
+        }
+
         /// <summary>The answer the user asked to keep for the key; None while none is kept.</summary>
         public static System.Windows.MessageBoxResult GetDontAskAgain(string dontAskAgainKey)
         {

@@ -212,6 +212,8 @@ namespace Braveren.NGStudio.Api
     public interface IEditorModelFactory
     {
         IEditorModel Create(object objData, string hint, ICommandSequence parentCommandSequence);
+        string DataName { get; }
+        bool CanOpenFromContextMenu(object objData, string hint);
     }
 
     /// <summary>Keeps the editor factories and opens editors.</summary>

@@ -34,6 +34,7 @@ namespace Braveren.PinnacleServices
         string GetMarkerProperty(uint index, string name);
         string GetMetadata(string name);
         bool Is<T>() where T : class;
+        T As<T>() where T : class;
     }
 
     public interface ICommandNotificationDispatcher { }

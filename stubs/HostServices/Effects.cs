@@ -124,7 +124,10 @@ namespace Braveren.PinnacleServices
 
     public enum OperatorParameterAction { None, Error, eUserPropActn_Enable_Keyframe, eUserPropActn_Disable_Keyframe }
 
-    public interface IOperatorEditorDescription { }
+    public interface IOperatorEditorDescription
+    {
+        IList<IOperatorEditorElement> Elements { get; }
+    }
 
     /// <summary>An object whose operator property carries its own editor description.</summary>
     public interface IAccessProperty
@@ -147,7 +150,7 @@ namespace Braveren.PinnacleServices
         bool IsActive(int index);
     }
 
-    public enum EffectUsage { Correction, PropertyOverride }
+    public enum EffectUsage { Correction, PropertyOverride, EFFECT_TYPE_EDIT }
 
     public interface IOperatorManager
     {

@@ -38,7 +38,11 @@ namespace Braveren.PinnacleServices
         public string Name { get; set; }
         public bool Valid { get { return true; } }
         public ObjectType ObjectType { get { return ObjectType.Clip; } }
+        public MTime ClipIn { get { return MarkIn; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
+        public SourceCategories Routing { get; set; }
+        public FormatterAlphaModes AlphaMode { get; set; }
+        public FormatterScalerModes ScalerMode { get; set; }
 
         public IDbObject GetClipDbObject()
         {
@@ -149,6 +153,12 @@ namespace Braveren.PinnacleServices
         public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
         public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return new TimeFreezeItem[0]; }
+        public IEffect GetClipPanoramaEffect(uint clipIndex) { return null; }
+        public MTime GetOverlapIn(uint clipIndex) { return GetMarkIn(clipIndex); }
+        public ISpeed GetClipSpeed(uint clipIndex) { return null; }
+        public SourceCategories GetClipRouting(uint clipIndex) { return _clips[(int)clipIndex].Routing; }
+        public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return _clips[(int)clipIndex].AlphaMode; }
+        public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return _clips[(int)clipIndex].ScalerMode; }
     }
 
     /// <summary>A sequence: its tracks, main track, focus, marks and video format.</summary>
@@ -271,6 +281,8 @@ namespace Braveren.PinnacleServices
         public MTime SnapToGap(MTime time, TrackSelector tracks, bool forward) { return time; }
         public MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward) { return time; }
         public double SnapToMagnetic(double time, int frames) { return time; }
+        public bool IsSubVirtualTrack(uint trackIndex) { return GetTrackSubLevel(trackIndex) > 0; }
+        public bool IsCopyedEffects(IClipboardObject clipboardObject) { return false; }
 
         public uint GetNumberOfMarkers() { return 0; }
         public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }

@@ -33,7 +33,7 @@ namespace Braveren.NGStudio.Api
         TRACK_IS_EXPANDED_TOGGLE, TRACK_IS_PROTECTED_TOGGLE, TRACK_LEVEL, TRACK_METADATA_STORE, TRACK_MOVE,
         TRACK_PROTECT_ALL, TRACK_SOURCE_SET, TRANSPARENCY_KEYFRAMES, TRANSPARENCY_TRACK, TRIM_NEXT_MONITOR_POSITION,
         TRIM_POINT_CLEAR, TRIM_POINT_SET, VOLUME_KEYFRAME, VOLUME_KEYFRAME_ADJUST,
-        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff
+        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, DetachAudio, AddPanoramaEffect, DeletePanoramaEffect
     }
 
     public interface IEditActionErrorProcessor { void ProcessError(); }
@@ -67,7 +67,7 @@ namespace Braveren.NGStudio.Api
     }
 
     public enum MarkType { Off, Point, Range }
-    public enum PipEditMode { EditModeNone }
+    public enum PipEditMode { EditModeNone, Edl }
     public enum SmartButtonModes { Undefined, FocusMode, FrontFillMode, BackFillMode, ThreeOrFourPointsMode, TrimMode }
 
     public enum TimelineEditModes
@@ -165,7 +165,9 @@ namespace Braveren.NGStudio
         icmFeatureNLE, icmFeatureMovieEditor, PixieFeatureLockTrack, PixieFeatureMarkerList,
         PixieFeatureVolumeKeyframeTool, PixieFeatureDynamicTransitionTool, PixieFeature_Enable_Disband_Selected,
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
-        FEATURE_RANGE, kFeature_AnimKey
+        FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
+        KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
+        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION
     }
 
     /// <summary>

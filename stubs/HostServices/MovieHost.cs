@@ -372,6 +372,11 @@ namespace Braveren.PinnacleServices.AssetDb
         {
             return null;
         }
+
+        public IDbObject GetDbObject(uint id)
+        {
+            return null;
+        }
     }
 }
 
@@ -516,10 +521,22 @@ namespace Braveren.NGStudio.JohanssonTools
         }
 
         /// <summary>The id of the asset type with the name; 0 without a registry.</summary>
-        public static int GetTypeId(string name)
+        public static uint GetTypeId(string name)
         {
             IAssetTypeRegistry registry = Braveren.AppFramework.PublicInterface.Get<IAssetTypeRegistry>();
-            return registry == null ? 0 : registry.GetTypeIdByName(name);
+            return registry == null ? 0 : (uint)registry.GetTypeIdByName(name);
+        }
+
+        /// <summary>The ids of the dissolve transitions the menus offer first; the stand-in has none.</summary>
+        public static IList<uint> GetStandardDissolveTransitions()
+        {
+            return new List<uint>();
+        }
+
+        /// <summary>The ids of the best-rated transitions; the stand-in has none.</summary>
+        public static IList<uint> GetTopRatedTransitions()
+        {
+            return new List<uint>();
         }
     }
 

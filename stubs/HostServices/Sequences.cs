@@ -15,16 +15,17 @@ namespace Braveren.PinnacleServices
         SequenceEditModeStaticTrimFocus, SequenceEditModeTrim
     }
 
-    public enum SelectionType { Single, Select, Replace, Add, Cursor }
+    public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick }
     public enum TrimSelectType { Unknown, Default, Closest, InnerRight, AddPoint, Toggle, Lock }
-    public enum SpeedMode { Normal }
-    public enum FormatterScalerModes { }
-    public enum FormatterAlphaModes { }
+    public enum SpeedMode { Normal, kConstant, kStretch }
+    public enum FormatterScalerModes { Fit, Fill, REMOVE_PARAMETERS }
+    public enum FormatterAlphaModes { AlwaysKeep, NeverKeep, AutoGenerate, LEAVE_UNCHANGED }
 
     public enum ObjectType
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
-        Clip, VividTrack, Scorefitter, Title, Photo
+        Clip, VividTrack, Scorefitter, Title, Photo, MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
+        MotionEndFreezeFrame
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -119,7 +120,7 @@ namespace Braveren.PinnacleServices
         public bool IsSimulating { get; private set; }
     }
     public enum TimeInterpolation { Default }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -133,12 +134,18 @@ namespace Braveren.PinnacleServices
     /// <summary>A video format; the edits align times to its frames.</summary>
     public class VideoFormat
     {
+        public VideoFormat() { }
+
         public VideoFormat(MTime frameLength)
         {
             FrameLength = frameLength;
         }
 
         public MTime FrameLength { get; private set; }
+        public int? PixelX { get; set; }
+        public int? PixelY { get; set; }
+        public int InterlacedType { get; set; }
+        public StereoscopicType? StereoscopicType { get; set; }
     }
 }
 
@@ -175,6 +182,7 @@ namespace Braveren.PinnacleServices.AssetDb
         DbFileRecord GetFileNoContainerExt(string mediaPath, string name, string type, string a, string b, string c);
         bool FindRecord(DbFileRecordKeyPattern pattern, out Guid guid);
         IDbObject GetDbObject(Guid guid);
+        IDbObject GetDbObject(uint id);
     }
 
     public interface IAssetMessageTransceiver : System.ComponentModel.INotifyPropertyChanged
@@ -322,6 +330,8 @@ namespace Braveren.NGStudio
         }
 
         public static readonly Guid TransparencyPropertyEffectGUID = new Guid("2c1d9a51-7c8e-4b0f-9f3e-0d3a6c1e3605");
+        /// <summary>The operator id of the property (transparency) effect every clip carries.</summary>
+        public static readonly Braveren.PinnacleServices.OperatorId PropertyEffectID = new Braveren.PinnacleServices.OperatorId(Guid.Empty, TransparencyPropertyEffectGUID, Guid.Empty);
     }
 }
 

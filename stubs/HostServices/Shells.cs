@@ -27,6 +27,7 @@ namespace Braveren.PinnacleServices
     public interface IEffect
     {
         ID ObjectId { get; }
+        string Name { get; }
         SourceCategories Categories { get; }
         ChangeCount ObjectVersion { get; }
         IOperatorProperty GetProperty(SourceCategories category);
@@ -72,6 +73,12 @@ namespace Braveren.PinnacleServices
         IEffectCollection Effects { get; }
         SpeedMode GetSpeedMode(uint clipIndex);
         TimeFreezeItem[] GetTimeFreezes(uint clipIndex);
+        IEffect GetClipPanoramaEffect(uint clipIndex);
+        MTime GetOverlapIn(uint clipIndex);
+        ISpeed GetClipSpeed(uint clipIndex);
+        SourceCategories GetClipRouting(uint clipIndex);
+        FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex);
+        FormatterScalerModes GetFormatterScalerMode(uint clipIndex);
     }
     public interface IBaseClip
     {
@@ -80,6 +87,7 @@ namespace Braveren.PinnacleServices
         string Name { get; }
         bool Valid { get; }
         ObjectType ObjectType { get; }
+        MTime ClipIn { get; }
         MTime ClipOut { get; }
         T As<T>() where T : class;
     }
@@ -116,6 +124,8 @@ namespace Braveren.PinnacleServices
         MTime SnapToGap(MTime time, TrackSelector tracks, bool forward);
         MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward);
         double SnapToMagnetic(double time, int frames);
+        bool IsSubVirtualTrack(uint trackIndex);
+        bool IsCopyedEffects(IClipboardObject clipboardObject);
     }
     public interface IMarkersListItem
     {
