@@ -172,7 +172,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Anchors lying strictly inside the frame that contains Position are dropped before
             // the key is built.
             bool bAligned = AlignAnchors(Position, frameLength, ref anchors);
-            actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.DOUBLEPARAM, param.zoom), Position), anchors, InterpolationTypes.BEZIER, ti);
+            actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, param.zoom), Position), anchors, InterpolationTypes.BEZIER, ti);
 
             actions[1].ParameterID = (int)PZMembers.H_FLOAT;
             if (Position == MTime.Zero && iop.GetParameter((int)PZMembers.H_FLOAT).Keyframes.Count > 0)
@@ -181,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 anchors = k.AnchorPoints;
             }
             bool bAligned1 = AlignAnchors(Position, frameLength, ref anchors);
-            actions[1].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.DOUBLEPARAM, param.x), Position), anchors, InterpolationTypes.BEZIER, ti);
+            actions[1].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, param.x), Position), anchors, InterpolationTypes.BEZIER, ti);
 
             actions[2].ParameterID = (int)PZMembers.V_FLOAT;
             if (Position == MTime.Zero && iop.GetParameter((int)PZMembers.V_FLOAT).Keyframes.Count > 0)
@@ -190,7 +190,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 anchors = k.AnchorPoints;
             }
             bool bAligned2 = AlignAnchors(Position, frameLength, ref anchors);
-            actions[2].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.DOUBLEPARAM, param.y), Position), anchors, InterpolationTypes.BEZIER, ti);
+            actions[2].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, param.y), Position), anchors, InterpolationTypes.BEZIER, ti);
 
             actions[3].ParameterID = (int)PZMembers.ROTATION;
             // The rotation parameter may be absent, so it is null-checked before its keyframes are
@@ -200,7 +200,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 anchors = iop.GetParameter((int)PZMembers.ROTATION).Keyframes[0].AnchorPoints;
             }
             bool bAligned3 = AlignAnchors(Position, frameLength, ref anchors);
-            actions[3].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.DOUBLEPARAM, param.r), Position), anchors, InterpolationTypes.BEZIER, ti);
+            actions[3].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, param.r), Position), anchors, InterpolationTypes.BEZIER, ti);
 
             return actions;
         }
@@ -231,7 +231,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private OperatorInterpolationAction CreateAnchorInterpolationAction(int ParameterID, MTime time, double value, IOperatorProperty iop, MTime frameLength)
         {
-            ParameterPoint point = new ParameterPoint(new TypedParameterValue<double>(ParameterType.DOUBLEPARAM, value), time);
+            ParameterPoint point = new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, value), time);
             OperatorInterpolationAction action = new OperatorInterpolationAction();
             // Uses the parameter's first keyframe, so that parameter must have at least one
             // keyframe.

@@ -25,7 +25,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 PanoramaStates state = (PanoramaStates)value;
                 switch (state)
                 {
-                    case PanoramaStates.Edit:
+                    case PanoramaStates.Editing:
                         return 1;
                     default:
                         return 0;

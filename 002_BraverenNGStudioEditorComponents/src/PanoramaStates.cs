@@ -9,6 +9,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         Paused,
         Seeking,
         Stopped,
-        Closed
+        Closed,
+        Editing
     }
 }

@@ -187,5 +187,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             return ViewKeyFrameListAction.AddKeyFrame;
         }
+
+        /// <summary>
+        /// The point turned about the origin by the angle, in radians.
+        /// </summary>
+        public static System.Windows.Point RotationPoint(System.Windows.Point point, double angle)
+        {
+            double cos = Math.Cos(angle);
+            double sin = Math.Sin(angle);
+            return new System.Windows.Point(point.X * cos - point.Y * sin, point.X * sin + point.Y * cos);
+        }
     }
 }

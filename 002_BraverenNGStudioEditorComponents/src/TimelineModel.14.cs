@@ -80,7 +80,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // none is active.
                     IRuntime runTime = PublicInterface.Get<IRuntime>();
                     if (runTime != null) 
-                        runTime.PauseBR(value != PipEditMode.EditModeNone);
+                        runTime.PauseBR(value != PipEditMode.PMM_NONE);
                     
                     _pipEditMode = value;
                     OnPropertyChanged("PipEditMode");

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Braveren.AppFramework.WPF;
-using X_EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -111,13 +111,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         protected void ToggleVideoClipRoutingMode()
         {
-            if (SourceCategoryMode == SourceCategories.BothVideoAudio)
+            if (SourceCategoryMode == SourceCategories.Both)
             {
                 SourceCategoryMode = SourceCategories.Video;
             }
             else if (SourceCategoryMode == SourceCategories.Video && IsVideo && HasAudio)
             {
-                SourceCategoryMode = SourceCategories.BothVideoAudio;
+                SourceCategoryMode = SourceCategories.Both;
             }
         }
 
@@ -127,20 +127,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         protected void ToggleAudioClipRoutingMode()
         {
-            if (SourceCategoryMode == SourceCategories.BothVideoAudio)
+            if (SourceCategoryMode == SourceCategories.Both)
             {
                 SourceCategoryMode = SourceCategories.Audio;
             }
             else if (SourceCategoryMode == SourceCategories.Audio && IsVideo && HasAudio)
             {
-                SourceCategoryMode = SourceCategories.BothVideoAudio;
+                SourceCategoryMode = SourceCategories.Both;
             }
         }
 
         protected void UpdateAudioVideoButtonState()
         {
             // AudioButtonState is 1 in Both or Video mode and 0 otherwise, including Audio mode.
-            if ((SourceCategoryMode == SourceCategories.BothVideoAudio) || (SourceCategoryMode == SourceCategories.Video))
+            if ((SourceCategoryMode == SourceCategories.Both) || (SourceCategoryMode == SourceCategories.Video))
             {
                 AudioButtonState = 1;
             }
@@ -150,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             // VideoButtonState is 1 in Both or Audio mode and 0 otherwise, including Video mode.
-            if ((SourceCategoryMode == SourceCategories.BothVideoAudio) || (SourceCategoryMode == SourceCategories.Audio))
+            if ((SourceCategoryMode == SourceCategories.Both) || (SourceCategoryMode == SourceCategories.Audio))
             {
                 VideoButtonState = 1;
             }
@@ -164,7 +164,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             bool videoMode;
             // VideoMode is false only in Video mode; Both, Audio and any other category give true.
-            if ((SourceCategoryMode == SourceCategories.BothVideoAudio) || (SourceCategoryMode == SourceCategories.Audio))
+            if ((SourceCategoryMode == SourceCategories.Both) || (SourceCategoryMode == SourceCategories.Audio))
             {
                 videoMode = true;
             }

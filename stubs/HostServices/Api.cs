@@ -11,7 +11,7 @@ using Braveren.PinnacleServices.AssetDb;
 namespace Braveren.PinnacleServices
 {
     /// <summary>The engine's player of a loaded document or clip.</summary>
-    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing }
+    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, TimelinePlaying }
 
     public class PlayerOptions
     {

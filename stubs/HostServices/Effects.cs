@@ -48,7 +48,7 @@ namespace Braveren.PinnacleServices
         eParmType_String, eParmType_TextTable
     }
 
-    public enum InterpolationTypes { eInterp_None, eInterp_Hold, eInterp_Linear, eInterp_TCB, Default }
+    public enum InterpolationTypes { eInterp_None, eInterp_Hold, eInterp_Linear, eInterp_TCB, BEZIER, Default }
 
     public interface IParameter
     {
@@ -105,7 +105,6 @@ namespace Braveren.PinnacleServices
     public class Keyframe
     {
         public ParameterPoint key;
-        public ParameterPoint[] handles;
 
         public Keyframe(ParameterPoint key) : this(key, null) { }
 
@@ -115,11 +114,14 @@ namespace Braveren.PinnacleServices
         public Keyframe(ParameterPoint key, ParameterPoint[] handles, InterpolationTypes interpolation, TimeInterpolation timeInterpolation)
         {
             this.key = key;
-            this.handles = handles;
+            AnchorPoints = handles;
             Interpolation = interpolation;
+            TimeInterpolation = timeInterpolation;
         }
 
+        public ParameterPoint[] AnchorPoints { get; private set; }
         public InterpolationTypes Interpolation { get; set; }
+        public TimeInterpolation TimeInterpolation { get; private set; }
     }
 
     public enum OperatorParameterAction { None, Error, eUserPropActn_Enable_Keyframe, eUserPropActn_Disable_Keyframe }

@@ -43,6 +43,12 @@ namespace Braveren.PinnacleServices
             return frameLength > 0 && !IsInfinity && IsAssigned ? new MTime(Math.Round(_seconds / frameLength) * frameLength) : this;
         }
 
+        /// <summary>The time cut down to whole frames of the given length.</summary>
+        public MTime Trunc(double frameLength)
+        {
+            return new MTime(Math.Floor(_seconds / frameLength) * frameLength);
+        }
+
         /// <summary>The smallest time after this one.</summary>
         public MTime VariedUp()
         {

@@ -67,7 +67,7 @@ namespace Braveren.NGStudio.Api
     }
 
     public enum MarkType { Off, Point, Range }
-    public enum PipEditMode { EditModeNone }
+    public enum PipEditMode { PMM_NONE, PMM_SCALE, PMM_CROP }
     public enum SmartButtonModes { Undefined, FocusMode, FrontFillMode, BackFillMode, ThreeOrFourPointsMode, TrimMode }
 
     public enum TimelineEditModes

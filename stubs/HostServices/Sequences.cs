@@ -119,7 +119,7 @@ namespace Braveren.PinnacleServices
         public bool IsSimulating { get; private set; }
     }
     public enum TimeInterpolation { Default }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, ModifyAction, AddOrModifyKeyAndAnchorables }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -127,6 +127,7 @@ namespace Braveren.PinnacleServices
         public OperatorInterpolationActionType type;
         public int ParameterID;
         public Keyframe key;
+        public Keyframe ModifiedKey;
     }
 
 

@@ -1,0 +1,48 @@
+// Stand-in for the host application's WPF framework (AfWPFTools): the controls and helpers the
+// preview, trim, pan-and-zoom and panorama parts of the movie editor name.
+using System.Windows.Controls;
+
+namespace Braveren.AppFramework.WPF
+{
+    public class ScrubberControl : Control { }
+
+    public class UpDownControl : Control { }
+}
+
+namespace Braveren.AppFramework.WPF.EventAggregator
+{
+    /// <summary>An event of the aggregator, published with its arguments.</summary>
+    public class CompositeEvent<TArgs>
+    {
+        public void Publish(TArgs args) { }
+    }
+
+    public interface IEventAggregator
+    {
+        T GetEvent<T>() where T : new();
+    }
+
+    /// <summary>The application's one event aggregator: one event object per event type.</summary>
+    public class EventAggregator : IEventAggregator
+    {
+        static readonly EventAggregator _instance = new EventAggregator();
+        readonly System.Collections.Generic.Dictionary<System.Type, object> _events = new System.Collections.Generic.Dictionary<System.Type, object>();
+
+        public static IEventAggregator GetInstance() { return _instance; }
+
+        public T GetEvent<T>() where T : new()
+        {
+            object e;
+            if (!_events.TryGetValue(typeof(T), out e))
+                _events[typeof(T)] = e = new T();
+            return (T)e;
+        }
+    }
+}
+
+// Namespaces that the preview files import and take nothing from.
+namespace Braveren.AppFramework.Framework { public class FrameworkPlaceholder { } }
+namespace Braveren.AppFramework.Log { public class LogPlaceholder { } }
+namespace Braveren.AppFramework.ResourceResolver { public class ResourceResolverPlaceholder { } }
+namespace Braveren.AppFramework.Serialization { public class SerializationPlaceholder { } }
+namespace Braveren.AppFramework.WpfSampleComponents { public class WpfSampleComponentsPlaceholder { } }

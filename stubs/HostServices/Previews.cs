@@ -1,0 +1,88 @@
+// Stand-in for the host application's editor API and services as the movie editor's previews,
+// transports, trim and TFP editors, pan-and-zoom and panorama parts call them.
+using System;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.PinnacleServices;
+
+namespace Braveren.NGStudio.Api
+{
+    public interface IGenericPreviewModel : IModel { }
+    public interface IGenericPreviewView : IView { }
+    public interface ISourcePreviewView : IGenericPreviewView { }
+    public interface ISourceTransportView : IView { }
+    public interface ITrimEditorModel : IModel { }
+    public interface ITFPEditorModel : IModel { }
+    public interface IPAZPreviewModel : IModel { }
+    public interface IPAZPreviewView : IView { }
+    public interface IPanoramaPreviewModel : IModel { }
+    public interface IPanoramaPreviewView : IView { }
+    public interface IPanoPreviewModel : IModel { }
+    public interface IPanZoomModel { }
+    public interface IFeatureService { }
+    public interface IPlaybackSwitcherModel { }
+    public interface ICustomFormatterSupport { }
+}
+
+namespace Braveren.PinnacleServices
+{
+    /// <summary>The pan-and-zoom effect's parameters, by their index in the effect.</summary>
+    public enum PZMembers { ZOOM, H_FLOAT, V_FLOAT, ROTATION }
+
+    /// <summary>A pan-and-zoom view as the effect's parameters 0 to 3 hold it.</summary>
+    public struct PZParameter
+    {
+        public double zoom;
+        public double x;
+        public double y;
+        public double r;
+    }
+
+    public enum PanAndZoomEditMode { NONE, StayInTheArea, Animated, OnTheFly }
+
+    /// <summary>The pan-and-zoom keyframe helper the movie editor publishes for the host.</summary>
+    public interface IPAZHelper
+    {
+        void CheckOperatorInterpolationActionsForSmooth(OperatorInterpolationAction[] InterpolationActions, TimeInterpolation ti);
+        void ChangeOperatorInterpolationActionsForKeyframsMode(PanAndZoomEditMode mode, MTime position, PZParameter pzp, IOperatorProperty iop, TimeInterpolation ti, MTime frameLength, ref OperatorInterpolationAction[] InterpolationActions);
+        void ChangeOperatorInterpolationActionsForRemoveKeyframe(MTime position, IOperatorProperty iop, ref OperatorInterpolationAction[] InterpolationActions);
+    }
+}
+
+namespace Braveren.NGStudio.Api.MovieEditor
+{
+    public interface IVideo360Model : IModel { }
+}
+
+// Namespaces that the preview files import and take nothing from.
+namespace Braveren.InfrastructureServices { public class InfrastructureServicesPlaceholder { } }
+namespace Braveren.NGStudio.Api.ApiView { public class ApiViewPlaceholder { } }
+namespace Braveren.NGStudio.Api.AssetDB { public class AssetDBPlaceholder { } }
+namespace Braveren.NGStudio.Api.AssetMediaEngine { public class AssetMediaEnginePlaceholder { } }
+namespace Braveren.NGStudio.Api.MediaManager { public class MediaManagerPlaceholder { } }
+namespace Braveren.NGStudio.Api.Player { public class PlayerPlaceholder { } }
+namespace Braveren.NGStudio.Api.Settings { public class SettingsPlaceholder { } }
+namespace Braveren.NGStudio.AppComponent { public class AppComponentPlaceholder { } }
+namespace Braveren.NGStudio.AudioService.Services { public class ServicesPlaceholder { } }
+namespace Braveren.NGStudio.BaseTools { public class BaseToolsPlaceholder { } }
+namespace Braveren.NGStudio.BraverenServicesWrapper { public class BraverenServicesWrapperPlaceholder { } }
+namespace Braveren.NGStudio.CoreServices { public class CoreServicesPlaceholder { } }
+namespace Braveren.NGStudio.EditUIServices { public class EditUIServicesPlaceholder { } }
+namespace Braveren.NGStudio.ElrenoTypes { public class ElrenoTypesPlaceholder { } }
+namespace Braveren.NGStudio.IEditCommands { public class IEditCommandsPlaceholder { } }
+namespace Braveren.NGStudio.IMediaManager { public class IMediaManagerPlaceholder { } }
+namespace Braveren.NGStudio.MonitorEngine { public class MonitorEnginePlaceholder { } }
+namespace Braveren.NGStudio.NetSrvCommLib { public class NetSrvCommLibPlaceholder { } }
+namespace Braveren.NGStudio.NgsIPC { public class NgsIPCPlaceholder { } }
+namespace Braveren.NGStudio.PersistentStorage { public class PersistentStoragePlaceholder { } }
+namespace Braveren.NGStudio.Platform { public class PlatformPlaceholder { } }
+namespace Braveren.NGStudio.PluginSDK { public class PluginSDKPlaceholder { } }
+namespace Braveren.NGStudio.WPFTools { public class WPFToolsPlaceholder { } }
+namespace Braveren.PinnacleServices.AssetDb.Roughs { public class RoughsPlaceholder { } }
+namespace Braveren.PinnacleServices.Commands.Base { public class BasePlaceholder { } }
+namespace Braveren.PinnacleServices.Commands.Core { public class CorePlaceholder { } }
+namespace Braveren.PinnacleServices.DataTypes { public class DataTypesPlaceholder { } }
+namespace Braveren.PinnacleServices.Interfaces { public class InterfacesPlaceholder { } }
+namespace Braveren.SSDFramework { public class SSDFrameworkPlaceholder { } }
+namespace Braveren.AFFExtend { public class AFFExtendPlaceholder { } }
+namespace Braveren.AFFExtend.Utility { public class UtilityPlaceholder { } }
