@@ -136,8 +136,26 @@ namespace Braveren.AppFramework.WPF
         }
     }
 
-    public abstract class View : IView
+    public abstract class View : IView, INotifyPropertyChanged, INotifyPropertyChanging
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangingEventHandler PropertyChanging;
+
+        /// <summary>The hint the view was asked for with.</summary>
+        public MvViewHint MvViewHint { get; set; }
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected virtual void OnPropertyChanging(string propertyName)
+        {
+            if (PropertyChanging != null)
+                PropertyChanging(this, new PropertyChangingEventArgs(propertyName));
+        }
+
         readonly List<IView> _nestedViews = new List<IView>();
         IModel _model;
 
@@ -186,6 +204,11 @@ namespace Braveren.AppFramework.WPF
         {
             return UIElement == null ? null : UIElement.FindName(name) as FrameworkElement;
         }
+
+        /// <summary>Whether the view is shown in a floating window of its own.</summary>
+        public virtual bool IsFloat { get; set; }
+
+        public virtual string FloatTitle { get; set; }
 
         public virtual void Shutdown()
         {
@@ -239,6 +262,9 @@ namespace Braveren.AppFramework.WPF
             IView view = factory.Create(model, hint);
             if (view == null)
                 return null;
+            View withHint = view as View;
+            if (withHint != null)
+                withHint.MvViewHint = hint;
             view.Model = model;
             view.Initialize(new MVCInfo());
             return view;

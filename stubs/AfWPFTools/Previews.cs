@@ -7,6 +7,36 @@ namespace Braveren.AppFramework.WPF
     public class ScrubberControl : Control { }
 
     public class UpDownControl : Control { }
+
+    /// <summary>A value property whose value is a block of bytes (a colour area, an HSL curve).</summary>
+    public class ValuePropertyBinary : ValuePropertyBase
+    {
+        public ValuePropertyBinary(string name) : base(name) { }
+    }
+
+    /// <summary>The value property of a white-balance picker.</summary>
+    public class WhiteBalanceSelectorValueProperty : ValuePropertyBase
+    {
+        public WhiteBalanceSelectorValueProperty(string name) : base(name) { }
+    }
+
+    /// <summary>An effect editor asks for a colour area to be picked in the preview.</summary>
+    public class EffectColorSelectAreaEventArgs : System.EventArgs
+    {
+        public ValuePropertyBinary Value { get; set; }
+    }
+
+    /// <summary>An effect editor asks for a white-balance point to be picked in the preview.</summary>
+    public class EffectColorBasicWhiteBalanceEventArgs : System.EventArgs
+    {
+        public WhiteBalanceSelectorValueProperty Value { get; set; }
+    }
+
+    /// <summary>An effect editor asks for an HSL adjustment in the preview.</summary>
+    public class ColorHSLAdjustEventArgs : System.EventArgs
+    {
+        public ValuePropertyBinary Value { get; set; }
+    }
 }
 
 namespace Braveren.AppFramework.WPF.EventAggregator
@@ -41,7 +71,7 @@ namespace Braveren.AppFramework.WPF.EventAggregator
 }
 
 // Namespaces that the preview files import and take nothing from.
-namespace Braveren.AppFramework.Framework { public class FrameworkPlaceholder { } }
+namespace Braveren.AppFramework.Framework.Settings { public class SettingsPlaceholder { } }
 namespace Braveren.AppFramework.Log { public class LogPlaceholder { } }
 namespace Braveren.AppFramework.ResourceResolver { public class ResourceResolverPlaceholder { } }
 namespace Braveren.AppFramework.Serialization { public class SerializationPlaceholder { } }

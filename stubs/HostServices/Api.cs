@@ -37,6 +37,9 @@ namespace Braveren.PinnacleServices
         void Play();
         void Pause();
         void Seek(MTime position, bool exact);
+        eSeekMonitor SeekMonitor { get; set; }
+        eSimulateMode SimulateMode { get; set; }
+        float[] Peaks { get; }
     }
 
     public interface ICategories { SourceCategories Categories { get; } }
@@ -108,8 +111,14 @@ namespace Braveren.NGStudio.Api
         bool IsFullScreen { get; set; }
         bool IsVideo { get; }
         bool HasAudio { get; }
-        bool VideoMode { get; }
+        bool VideoMode { get; set; }
+        PlaybackQuality PlaybackQualityMode { get; set; }
+        bool EnableDoubleClick { get; set; }
         void Play();
+        void Suspend();
+        void SuspendClose();
+        void Resume();
+        void Unload();
         void SetClip(IBaseClip clip);
         void SetClip(IBaseClip clip, MTime initialPosition);
         void SetClip(ITrack track, IBaseClip clip, bool entireTrack);
@@ -142,6 +151,14 @@ namespace Braveren.NGStudio.Api
         void SetPlayer(IPlayer player, bool playable);
         void SetPlayer(IPlayer player, bool playable, MTime initialPosition);
         void Seek(MTime position, int seekId, bool firstSeek);
+        double JogShuttleSpeed { get; }
+        bool IsTrimMode { get; set; }
+        bool IsNeedMarkDuration { get; set; }
+        int LoopState { get; set; }
+        MTime WantSeekPosition { get; }
+        VideoFormat VideoFormat { get; set; }
+        ExecuteJumpDelegate OnExecuteJump { set; }
+        event TransPortGetStartEndEventHandler GetStartEnd;
     }
 
     public interface IDocument

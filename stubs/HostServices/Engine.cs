@@ -432,6 +432,9 @@ namespace Braveren.PinnacleServices
         public bool HasVideo { get; set; }
         public bool HasAudio { get; set; }
         public bool Mute { get; set; }
+        public eSeekMonitor SeekMonitor { get; set; }
+        public eSimulateMode SimulateMode { get; set; }
+        public float[] Peaks { get; set; }
         public bool IsPlaying { get { return _isPlaying; } }
         public PlayerStates State { get { return _isPlaying ? PlayerStates.PS_Playing : PlayerStates.PS_Paused; } }
         public PlayerOptions Options { get; private set; }

@@ -165,7 +165,7 @@ namespace Braveren.NGStudio
         icmFeatureNLE, icmFeatureMovieEditor, PixieFeatureLockTrack, PixieFeatureMarkerList,
         PixieFeatureVolumeKeyframeTool, PixieFeatureDynamicTransitionTool, PixieFeature_Enable_Disband_Selected,
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
-        FEATURE_RANGE, kFeature_AnimKey
+        FEATURE_RANGE, kFeature_AnimKey, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode
     }
 
     /// <summary>

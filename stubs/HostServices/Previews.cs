@@ -7,8 +7,21 @@ using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.Api
 {
-    public interface IGenericPreviewModel : IModel { }
+    /// <summary>A preview: a player and its transport, as the preview views show them.</summary>
+    public interface IGenericPreviewModel : IPreviewMediaPlayerModel
+    {
+        IBasePlayerModel M_Player { get; }
+        ITransportModel M_Transport { get; }
+        bool IsAssetLoaded { get; }
+        bool IsDualMode { get; set; }
+    }
     public interface IGenericPreviewView : IView { }
+
+    /// <summary>A player's view, which can show another view's controls over the picture.</summary>
+    public interface IBasePlayerView : IView
+    {
+        IView OverlayControlView { get; set; }
+    }
     public interface ISourcePreviewView : IGenericPreviewView { }
     public interface ISourceTransportView : IView { }
     public interface ITrimEditorModel : IModel { }
@@ -19,9 +32,51 @@ namespace Braveren.NGStudio.Api
     public interface IPanoramaPreviewView : IView { }
     public interface IPanoPreviewModel : IModel { }
     public interface IPanZoomModel { }
-    public interface IFeatureService { }
+    /// <summary>A model that answers the edition's licence check for its views.</summary>
+    public interface IFeatureService
+    {
+        IPixieHelper IsFeatureEnabled { get; }
+    }
+
+    public enum LoopMode { None }
     public interface IPlaybackSwitcherModel { }
     public interface ICustomFormatterSupport { }
+
+    public delegate void ExecuteJumpDelegate(object parameter);
+    public delegate void TransPortGetStartEndEventHandler(object sender, EventArgs e);
+    public delegate void ClipPropertyChangedEventHandler(uint trackIndex, uint clipIndex, OperatorInterpolationAction[] actions, bool commit);
+
+    /// <summary>Asks the timeline to move a trim point to the given monitor position and track.</summary>
+    public class SetTrimPointEventArgs : EventArgs
+    {
+        public SetTrimPointEventArgs(MTime position, uint trackIndex, bool isOverTrimPoint)
+        {
+            Position = position;
+            TrackIndex = trackIndex;
+            IsOverTrimPoint = isOverTrimPoint;
+        }
+
+        public MTime Position { get; private set; }
+        public uint TrackIndex { get; private set; }
+        public bool IsOverTrimPoint { get; private set; }
+    }
+
+    /// <summary>Asks the timeline to trim by an amount at a monitor position of a track.</summary>
+    public class DoTrimEventArgs : EventArgs
+    {
+        public DoTrimEventArgs(MTime position, MTime amount, uint trackIndex, EditActionType actionType)
+        {
+            Position = position;
+            Amount = amount;
+            TrackIndex = trackIndex;
+            ActionType = actionType;
+        }
+
+        public MTime Position { get; private set; }
+        public MTime Amount { get; private set; }
+        public uint TrackIndex { get; private set; }
+        public EditActionType ActionType { get; private set; }
+    }
 }
 
 namespace Braveren.PinnacleServices
@@ -47,6 +102,14 @@ namespace Braveren.PinnacleServices
         void ChangeOperatorInterpolationActionsForKeyframsMode(PanAndZoomEditMode mode, MTime position, PZParameter pzp, IOperatorProperty iop, TimeInterpolation ti, MTime frameLength, ref OperatorInterpolationAction[] InterpolationActions);
         void ChangeOperatorInterpolationActionsForRemoveKeyframe(MTime position, IOperatorProperty iop, ref OperatorInterpolationAction[] InterpolationActions);
     }
+}
+
+namespace Braveren.PinnacleServices
+{
+    public enum eSeekMonitor { SEEK_MONITOR_UNMODIFIED, SEEK_MONITOR_LEFT_IN, SEEK_MONITOR_RIGHT_IN }
+    public enum eSimulateMode { }
+    public enum PlaybackQuality { PlaybackHighQuality, PlaybackHighRes }
+    public enum TrimPosition { TrimPositionLeft, TrimPositionRight }
 }
 
 namespace Braveren.NGStudio.Api.MovieEditor

@@ -161,9 +161,14 @@ namespace Braveren.NGStudio.Api
         Splice = 1L << 13,
         TimecodeDisplay = 1L << 14,
         ViewToggle = 1L << 15,
+        AV = 1L << 16,
+        JumpToNext = 1L << 17,
+        JumpToPrevious = 1L << 18,
+        JumpToLast = 1L << 19,
+        Loop = 1L << 20,
         StepFrame = SingleStepBackward | SingleStepForward,
         Repositions = GoFirst | GoLast | FastBackward | FastForward,
-        All = (1L << 16) - 1
+        All = (1L << 21) - 1
     }
 
     public interface ITransportView : Braveren.AppFramework.WPF.IView { TransportElements Elements { get; set; } }

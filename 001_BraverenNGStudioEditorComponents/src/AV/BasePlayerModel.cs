@@ -57,8 +57,27 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public bool HasAudio { get { return _player != null && _player.HasAudio; } }
 
-        /// <summary>True while a video is loaded; an audio-only source shows its waveform instead.</summary>
-        public bool VideoMode { get { return IsVideo; } }
+        /// <summary>
+        /// True while a video is loaded and shown as video; an audio-only source, or a video set out
+        /// of video mode, shows its waveform instead.
+        /// </summary>
+        public bool VideoMode
+        {
+            get { return IsVideo && _videoMode; }
+            set
+            {
+                if (_videoMode != value)
+                {
+                    _videoMode = value;
+                    OnPropertyChanged("VideoMode");
+                }
+            }
+        }
+        private bool _videoMode = true;
+
+        public PlaybackQuality PlaybackQualityMode { get; set; }
+
+        public bool EnableDoubleClick { get; set; }
 
         public bool ForceRescaleForPreview { get; set; }
 
@@ -157,6 +176,30 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
             _clip = clip;
             Load(ewp, null, initialPosition);
+        }
+
+        /// <summary>Pauses playback; the player stays loaded.</summary>
+        public void Suspend()
+        {
+            if (_player != null && _player.IsPlaying)
+                _player.Pause();
+        }
+
+        /// <summary>Pauses playback and keeps the player open until Unload.</summary>
+        public void SuspendClose()
+        {
+            Suspend();
+        }
+
+        /// <summary>Playback starts again through Play, so there is nothing more to resume.</summary>
+        public void Resume()
+        {
+        }
+
+        /// <summary>Releases the player.</summary>
+        public void Unload()
+        {
+            Load(null, null, MTime.Unassigned);
         }
 
         public override bool Shutdown()

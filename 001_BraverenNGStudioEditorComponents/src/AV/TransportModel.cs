@@ -60,6 +60,39 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public MTime FrameLength { get { return _player != null ? _player.FrameLength : MTime.Unassigned; } }
 
+        /// <summary>The jog or shuttle speed, 1 being normal forward play; 0 while not shuttling.</summary>
+        public double JogShuttleSpeed { get; private set; }
+
+        /// <summary>The position a seek is waiting for; zero when none is pending.</summary>
+        public MTime WantSeekPosition { get; private set; }
+
+        public bool IsTrimMode
+        {
+            get { return _isTrimMode; }
+            set
+            {
+                if (_isTrimMode != value)
+                {
+                    _isTrimMode = value;
+                    OnPropertyChanged("IsTrimMode");
+                }
+            }
+        }
+        private bool _isTrimMode;
+
+        /// <summary>Whether the marks show the duration between them.</summary>
+        public bool IsNeedMarkDuration { get; set; }
+
+        public int LoopState { get; set; }
+
+        public VideoFormat VideoFormat { get; set; }
+
+        /// <summary>Run after a jump command has moved the position.</summary>
+        public ExecuteJumpDelegate OnExecuteJump { get; set; }
+
+        /// <summary>Asks for the start or end of the clip when a go-to-start or go-to-end needs it.</summary>
+        public event TransPortGetStartEndEventHandler GetStartEnd;
+
         /// <summary>The range the transport moves in: Range_Start/Range_End where set, else the player's.</summary>
         private MTime RangeStart { get { return _rangeStart.IsAssigned ? _rangeStart : _player.Start; } }
 
