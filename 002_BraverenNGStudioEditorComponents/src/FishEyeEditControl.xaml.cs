@@ -4,16 +4,16 @@ using System.Windows.Controls.Primitives;
 using Braveren.NGStudio.BraverenServicesWrapper;
 using Braveren.NGStudio.BaseTools;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditUIServices;
 using Braveren.NGStudio.EditUIServices.EventArguments;
-using Braveren.NGStudio.MediaBrowser;
+using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
 using Braveren.NGStudio.NetSrvCommLib;
 using Braveren.NGStudio.NgsIPC;
 using Braveren.NGStudio.Platform;
 using Braveren.NGStudio.WPFTools;
-using Braveren.WPFLayoutToolkit;
+using Braveren.NGStudio.WPFLayoutToolkit;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -7,7 +7,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -7,7 +7,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.Api.Player.Events;
-    using Braveren.NGStudio.ElromexTools;
+    using Braveren.NGStudio.JohanssonTools;
     using API = Braveren.NGStudio.Api;
     using PS = Braveren.PinnacleServices;
 

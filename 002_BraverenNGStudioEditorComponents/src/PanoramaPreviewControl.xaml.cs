@@ -5,9 +5,7 @@ using System.Windows.Controls.Primitives;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.CoreServices;
 using AC = Braveren.NGStudio.AppComponent;
-using TL = Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineModelPrivateAgent<Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineModel>;
 using TLP = Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineModel;
-using X = Braveren.NGStudio.EditorComponents.MovieEditorComponents.Xaml.MovieEditorComponents;
 using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents

@@ -15,7 +15,7 @@ using Braveren.NGStudio.EditorComponents.Util.FloatWindow;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api.Settings;
 using Braveren.NGStudio.JohanssonTools;
-using Braveren.NGStudio.PinnacleServicesTypes.DataTypes;
+using Braveren.PinnacleServices.DataTypes;
 using util = Braveren.NGStudio.EditorComponents.Util;   
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -7,14 +7,14 @@ using System.Windows.Threading;
 using System.ComponentModel;
 
 
-using Braveren.NGStudio.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.IMediaManager;
-using Braveren.NGStudio.MediaBrowserComponents;
+using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
 using Braveren.NGStudio.IEditCommands;
 using Braveren.NGStudio.ElrenoTypes;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -121,9 +121,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 LeftContent.Content = null;
                 // The same inlay UIElement is moved between the quad and normal hosts; the old
                 // host is cleared first because a WPF element can have only one logical parent.
-                QuadLeftContnet.Content = (view.LeftPreviewView as Braveren.NGStudio.ClipEditorComponents.TimelinePreviewView).InlayView.UIElement;
+                QuadLeftContnet.Content = (view.LeftPreviewView as TimelinePreviewView).InlayView.UIElement;
                 RightContent.Content = null;
-                QuadRightContent.Content = (view.RightPreviewView as Braveren.NGStudio.ClipEditorComponents.TimelinePreviewView).InlayView.UIElement;
+                QuadRightContent.Content = (view.RightPreviewView as TimelinePreviewView).InlayView.UIElement;
             }
             else
             {
@@ -132,9 +132,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 QuadRightImage.Source = null;
                 RightImage.Source = model.RightImage;
                 QuadLeftContnet.Content = null;
-                LeftContent.Content = (view.LeftPreviewView as Braveren.NGStudio.ClipEditorComponents.TimelinePreviewView).InlayView.UIElement;
+                LeftContent.Content = (view.LeftPreviewView as TimelinePreviewView).InlayView.UIElement;
                 QuadRightContent.Content = null;
-                RightContent.Content = (view.RightPreviewView as Braveren.NGStudio.ClipEditorComponents.TimelinePreviewView).InlayView.UIElement;
+                RightContent.Content = (view.RightPreviewView as TimelinePreviewView).InlayView.UIElement;
             }
         }
 

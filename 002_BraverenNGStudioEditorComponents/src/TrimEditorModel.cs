@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Runtime.InteropServices;
 
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.PinnacleServices;

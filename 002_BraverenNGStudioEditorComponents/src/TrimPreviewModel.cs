@@ -3,8 +3,8 @@ using Braveren.AppFramework.WPF;
 using System.Windows;
 using Braveren.PinnacleServices;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.IVideoEngine;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.PinnacleServices.VideoEngine;
+using Braveren.NGStudio.JohanssonTools;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
