@@ -67,7 +67,7 @@ namespace Braveren.NGStudio.Api
     }
 
     public enum MarkType { Off, Point, Range }
-    public enum PipEditMode { EditModeNone, Edl }
+    public enum PipEditMode { PMM_NONE, PMM_SCALE, PMM_CROP, Edl }
     public enum SmartButtonModes { Undefined, FocusMode, FrontFillMode, BackFillMode, ThreeOrFourPointsMode, TrimMode }
 
     public enum TimelineEditModes
@@ -167,7 +167,7 @@ namespace Braveren.NGStudio
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
         FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
         KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
-        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION
+        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode
     }
 
     /// <summary>

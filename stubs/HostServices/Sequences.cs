@@ -120,7 +120,7 @@ namespace Braveren.PinnacleServices
         public bool IsSimulating { get; private set; }
     }
     public enum TimeInterpolation { Default }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -128,6 +128,7 @@ namespace Braveren.PinnacleServices
         public OperatorInterpolationActionType type;
         public int ParameterID;
         public Keyframe key;
+        public Keyframe ModifiedKey;
     }
 
 
