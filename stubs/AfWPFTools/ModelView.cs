@@ -228,6 +228,12 @@ namespace Braveren.AppFramework.WPF
             return best;
         }
 
+        /// <summary>The view for the default hint.</summary>
+        public static IView GetView(IModel model)
+        {
+            return GetView(model, new MvViewHint(MvExpertLevel.Default));
+        }
+
         /// <summary>Creates, binds and initialises the view; null when no factory can show the model.</summary>
         public static IView GetView(IModel model, MvViewHint hint)
         {

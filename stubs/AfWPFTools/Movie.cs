@@ -273,6 +273,14 @@ namespace Braveren.AppFramework
                 public const string SmartInsertParam = "Af.TimelineModel.SmartInsertParam";
             }
         }
+
+        public static class Perf
+        {
+            public static class Misc
+            {
+                public const string OpenEditor = "Perf.Misc.OpenEditor";
+            }
+        }
     }
 
     public static class FileUtil

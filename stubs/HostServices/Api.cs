@@ -52,6 +52,7 @@ namespace Braveren.PinnacleServices
         ID ObjectId { get; }
         double Volume { get; }
         T As<T>() where T : class;
+        bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info);
     }
 }
 
@@ -95,11 +96,13 @@ namespace Braveren.NGStudio.Api
         IPlayer Player { get; }
         IBaseClip Clip { get; }
         MTime Position { get; set; }
-        MTime StartPos { get; }
-        MTime EndPos { get; }
+        MTime StartPos { get; set; }
+        MTime EndPos { get; set; }
         MTime FrameLength { get; }
         Size OriginalSize { get; }
         PlaybackDisplayMode PlaybackDisplayMode { get; set; }
+        PlaybackQuality PlaybackQualityMode { get; set; }
+        bool ForceCPUDisplay { get; set; }
         bool ForceRescaleForPreview { get; set; }
         bool IgnoreFirstMenu { get; set; }
         bool IsPlayable { get; set; }
@@ -147,6 +150,9 @@ namespace Braveren.NGStudio.Api
     public interface IDocument
     {
         uint DocumentId { get; }
+
+        /// <summary>The object the document was made for (its sequence).</summary>
+        ID RootObjectId { get; }
 
         /// <summary>The version of the document's content; each change counts it up.</summary>
         uint DocumentVersion { get; }
@@ -203,7 +209,7 @@ namespace Braveren.NGStudio.Api
         bool IsDualMode { get; set; }
     }
 
-    public enum EditorModelRanking { NotApplicable }
+    public enum EditorModelRanking { NotApplicable, ERank_NoSpecific, ERank_Editor, OpenFromServerWithMultipleMedia, MatchColorStandardEditor }
 
     /// <summary>The model of an editor opened for some objects.</summary>
     public interface IEditorModel : IModel { }
@@ -212,6 +218,9 @@ namespace Braveren.NGStudio.Api
     public interface IEditorModelFactory
     {
         IEditorModel Create(object objData, string hint, ICommandSequence parentCommandSequence);
+
+        /// <summary>How well the factory's editor suits the objects; the manager opens the best.</summary>
+        EditorModelRanking GetRanking(object objData, string hint);
     }
 
     /// <summary>Keeps the editor factories and opens editors.</summary>

@@ -38,7 +38,9 @@ namespace Braveren.PinnacleServices
         public string Name { get; set; }
         public bool Valid { get { return true; } }
         public ObjectType ObjectType { get { return ObjectType.Clip; } }
+        public MTime ClipIn { get { return MarkIn; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
+        public MTime ClipDuration { get { return Duration; } }
 
         public IDbObject GetClipDbObject()
         {
@@ -88,6 +90,20 @@ namespace Braveren.PinnacleServices
         public MTime GetMarkOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
         public MTime GetRecFadeIn(uint clipIndex) { return GetRecIn(clipIndex); }
         public MTime GetRecFadeOut(uint clipIndex) { return GetRecIn(clipIndex) + GetDuration(clipIndex); }
+        public MTime GetOverlapIn(uint clipIndex) { return MTime.Zero; }
+        public MTime GetOverlapOut(uint clipIndex) { return MTime.Zero; }
+
+        /// <summary>A clip has no transitions here: cut time, out and duration are 0.</summary>
+        public void GetClipTransitionIn(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn)
+        {
+            ct = outPos = duration = 0;
+            hemidemisemiOn = false;
+        }
+
+        public void GetClipTransitionOut(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn)
+        {
+            GetClipTransitionIn(clipIndex, out ct, out outPos, out duration, out hemidemisemiOn);
+        }
 
         /// <summary>The clip's in (basis 0) or out (basis 1) point on the timeline.</summary>
         public MTime GetClipTime(uint clipIndex, int basis)
@@ -167,6 +183,13 @@ namespace Braveren.PinnacleServices
             Volume = 1;
         }
 
+        /// <summary>The video format of the sequence, at any position.</summary>
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
+        {
+            info = new VideoSourceInfo { VideoFormat = VideoFormat };
+            return true;
+        }
+
         /// <summary>The sequence's master volume.</summary>
         public double Volume { get; set; }
 
@@ -187,6 +210,13 @@ namespace Braveren.PinnacleServices
 
         public T As<T>() where T : class { return this as T; }
         public bool Is<T>() where T : class { return this is T; }
+
+        public string Name { get; set; }
+        public bool Valid { get { return true; } }
+        public ObjectType ObjectType { get { return ObjectType.Sequence; } }
+        public MTime ClipIn { get { return MTime.Zero; } }
+        public MTime ClipOut { get { return GetDuration(); } }
+        public IDbObject GetClipDbObject() { return null; }
 
         /// <summary>The end of the last clip on any track.</summary>
         public MTime GetDuration()
@@ -289,6 +319,7 @@ namespace Braveren.PinnacleServices
 
         public EngineSequence Sequence { get; private set; }
         public uint DocumentId { get { return 1; } }
+        public ID RootObjectId { get { return Sequence.ObjectId; } }
         public uint DocumentVersion { get; set; }
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;

@@ -86,7 +86,7 @@ namespace Braveren.NGStudio.Api
         ToggleKeyFrame, Trim, TrimTo
     }
 
-    public enum DocumentChangeType { }
+    public enum DocumentChangeType { Undone = 1 }
 
     /// <summary>A clip, by track and clip index, chosen for picture-in-picture editing.</summary>
     public class PipInfo
@@ -165,7 +165,7 @@ namespace Braveren.NGStudio
         icmFeatureNLE, icmFeatureMovieEditor, PixieFeatureLockTrack, PixieFeatureMarkerList,
         PixieFeatureVolumeKeyframeTool, PixieFeatureDynamicTransitionTool, PixieFeature_Enable_Disband_Selected,
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
-        FEATURE_RANGE, kFeature_AnimKey
+        FEATURE_RANGE, kFeature_AnimKey, ePixMatchColorEditFeatureEnum
     }
 
     /// <summary>

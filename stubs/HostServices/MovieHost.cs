@@ -424,7 +424,8 @@ namespace Braveren.PinnacleServices
         public double Duration;
     }
 
-    public enum ThumbnailRequestOptions { WaitForMediaRecorder }
+    [Flags]
+    public enum ThumbnailRequestOptions { WaitForMediaRecorder = 1, Display = 2, Full = 4, IgnoreCache = 8 }
 
     /// <summary>What frame of a sequence to render.</summary>
     public class ImageParameters
@@ -516,10 +517,10 @@ namespace Braveren.NGStudio.JohanssonTools
         }
 
         /// <summary>The id of the asset type with the name; 0 without a registry.</summary>
-        public static int GetTypeId(string name)
+        public static uint GetTypeId(string name)
         {
             IAssetTypeRegistry registry = Braveren.AppFramework.PublicInterface.Get<IAssetTypeRegistry>();
-            return registry == null ? 0 : registry.GetTypeIdByName(name);
+            return registry == null ? 0 : (uint)registry.GetTypeIdByName(name);
         }
     }
 

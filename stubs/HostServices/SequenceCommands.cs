@@ -245,6 +245,7 @@ namespace Braveren.PinnacleServices.Commands.Sequence
         void SetSequence(ID sequence);
         int SnapFrames { get; set; }
         bool IsOverlap { get; set; }
+        bool Simulate { get; set; }
     }
 
     public interface ISequenceAdjustTransitionCommand : ICommand

@@ -12,7 +12,7 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead
     }
 
     public enum SelectionType { Single, Select, Replace, Add, Cursor }
@@ -24,7 +24,7 @@ namespace Braveren.PinnacleServices
     public enum ObjectType
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
-        Clip, VividTrack, Scorefitter, Title, Photo
+        Clip, VividTrack, Scorefitter, Title, Photo, EffectMask
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -133,12 +133,20 @@ namespace Braveren.PinnacleServices
     /// <summary>A video format; the edits align times to its frames.</summary>
     public class VideoFormat
     {
+        public VideoFormat() { }
+
         public VideoFormat(MTime frameLength)
         {
             FrameLength = frameLength;
         }
 
-        public MTime FrameLength { get; private set; }
+        public MTime FrameLength { get; set; }
+        public int PixelX { get; set; }
+        public int PixelY { get; set; }
+        public double PixelAspect { get; set; }
+        public InterlacedType InterlacedType { get; set; }
+        public StereoscopicType StereoscopicType { get; set; }
+        public uint Bitrate { get; set; }
     }
 }
 

@@ -8,8 +8,8 @@ using Braveren.PinnacleServices;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16 }
-    public enum PlaybackDisplayMode { None, Software, Hardware }
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = 32 }
+    public enum PlaybackDisplayMode { None, Software, Hardware, FrameForward }
     public enum MarkerTypes { Normal, Chapter }
     public class AudioType { }
     public interface IImageSource
@@ -49,6 +49,10 @@ namespace Braveren.PinnacleServices
         MTime GetRecIn(uint clipIndex);
         MTime GetRecFadeIn(uint clipIndex);
         MTime GetRecFadeOut(uint clipIndex);
+        MTime GetOverlapIn(uint clipIndex);
+        MTime GetOverlapOut(uint clipIndex);
+        void GetClipTransitionIn(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn);
+        void GetClipTransitionOut(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn);
         MTime GetDuration(uint clipIndex);
         MTime GetMarkIn(uint clipIndex);
         MTime GetMarkOut(uint clipIndex);
@@ -80,11 +84,14 @@ namespace Braveren.PinnacleServices
         string Name { get; }
         bool Valid { get; }
         ObjectType ObjectType { get; }
+        MTime ClipIn { get; }
         MTime ClipOut { get; }
+        MTime ClipDuration { get; }
         T As<T>() where T : class;
     }
-    public interface ISequence : IObjectSnapshot
+    public interface ISequence : IObjectSnapshot, IBaseClip
     {
+        new ID ObjectId { get; }
         VideoFormat VideoFormat { get; }
         MTime ClipDuration { get; }
         IClipboardObject Clipboard { get; }
@@ -163,11 +170,35 @@ namespace Braveren.NGStudio.Api
         ViewToggle = 1L << 15,
         StepFrame = SingleStepBackward | SingleStepForward,
         Repositions = GoFirst | GoLast | FastBackward | FastForward,
-        All = (1L << 16) - 1
+        All = (1L << 16) - 1,
+        EditButtons = 1L << 16,
+        NextAndPrev = 1L << 17,
+        PlayButtons = 1L << 18,
+        JumpToCuts = 1L << 19
+    }
+
+    public static class TransportElementsExtensions
+    {
+        /// <summary>Every element but the given ones.</summary>
+        public static TransportElements Inverse(this TransportElements elements)
+        {
+            return ~elements;
+        }
     }
 
     public interface ITransportView : Braveren.AppFramework.WPF.IView { TransportElements Elements { get; set; } }
-    public interface IPreviewMediaPlayerModel : Braveren.AppFramework.WPF.IModel { }
+    public interface IPreviewMediaPlayerModel : Braveren.AppFramework.WPF.IModel
+    {
+        IBasePlayerModel M_Player { get; }
+        ITransportModel M_Transport { get; }
+        System.Windows.Size OriginalSize { get; }
+        bool IsAssetLoaded { get; }
+        MTime Position { get; set; }
+        void SetClip(IBaseClip clip);
+        void SetClip(IBaseClip clip, MTime initialPosition);
+        void SetClip(Braveren.PinnacleServices.AssetDb.IDbObject dbObject);
+        void SetDocument(IDocument document);
+    }
     public interface IPreviewEWPInputPlayerModel { }
     public interface IPreviewMediaPlayerTimelineView { }
     public interface IPreviewMediaPlayerTransportView { }

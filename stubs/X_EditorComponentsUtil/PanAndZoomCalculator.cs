@@ -7,7 +7,7 @@ using Braveren.NGStudio.Api;
 
 namespace Braveren.NGStudio.EditorComponents.Util
 {
-    public class PanAndZoomCalculator : INotifyPropertyChanged
+    public class PanAndZoomCalculator : INotifyPropertyChanged, Braveren.NGStudio.Api.IPanAndZoomCalculator
     {
         Size _canvasSize = Size.Empty;
         Size _originalContentSize = Size.Empty;
@@ -17,6 +17,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public event PropertyChangedEventHandler PropertyChanged;
 
         public ZoomModes ZoomMode { get; set; }
+
+        public Thickness FitMargin { get; set; }
 
         public Size CanvasSize
         {

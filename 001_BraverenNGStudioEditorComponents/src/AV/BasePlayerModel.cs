@@ -41,9 +41,23 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             set { if (_player != null) _player.Seek(value, true); }
         }
 
-        public MTime StartPos { get { return _player != null ? _player.Start : MTime.Unassigned; } }
+        public MTime StartPos
+        {
+            get { return _player != null ? _player.Start : MTime.Unassigned; }
+            set { if (_player != null) _player.Start = value; }
+        }
 
-        public MTime EndPos { get { return _player != null ? _player.End : MTime.Unassigned; } }
+        public MTime EndPos
+        {
+            get { return _player != null ? _player.End : MTime.Unassigned; }
+            set { if (_player != null) _player.End = value; }
+        }
+
+        /// <summary>The quality the player renders in; the engine reads it when it plays.</summary>
+        public PlaybackQuality PlaybackQualityMode { get; set; }
+
+        /// <summary>Shows the frames through the CPU rather than the graphics card.</summary>
+        public bool ForceCPUDisplay { get; set; }
 
         public MTime FrameLength { get { return _player != null ? _player.FrameLength : MTime.Unassigned; } }
 

@@ -2,6 +2,7 @@ using Braveren.AppFramework;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
+using Braveren.NGStudio.Api;
 using System.ComponentModel;
 using System.Windows.Media;
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEditor
@@ -118,7 +119,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
                 ICacheRequest req = imageSource.GetImage(thumbnail, imageParameters, ThumbnailRequestOptions.Display, null);
                 // Only a request already in the Success state replaces the picture; any other
                 // state keeps the previous thumbnail and raises no change.
-                if(req.State == CacheRequestState.Success)
+                if(req.State == CacheRequestState.Loaded)
                 {
                     _thumbnail = thumbnail.BitmapSource;
                     OnPropertyChanged("Thumbnail");

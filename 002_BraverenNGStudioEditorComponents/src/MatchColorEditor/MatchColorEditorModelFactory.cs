@@ -4,7 +4,7 @@ using Braveren.NGStudio.Api;
 using Braveren.AppFramework;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.LocalizationTools;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEditor
@@ -91,7 +91,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
                     obj = document.GetObject(ids[i]);
                     IBaseClip clip = obj == null ? null : obj.As<IBaseClip>();
                     // Effect masks are accepted here too, along with video and image clips.
-                    if (clip == null || ((clip.ObjectType != ObjectType.VideoClip) && (clip.ObjectType != ObjectType.ImageClip) && (clip.ObjectType != ObjectType.EffectMask)))
+                    if (clip == null || ((clip.ObjectType != ObjectType.Video) && (clip.ObjectType != ObjectType.Image) && (clip.ObjectType != ObjectType.EffectMask)))
                         return EditorModelRanking.NotApplicable;
                 }
 

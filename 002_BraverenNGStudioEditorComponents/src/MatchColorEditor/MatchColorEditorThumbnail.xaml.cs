@@ -5,11 +5,11 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 
 using Braveren.NGStudio.Editor.EditorControls;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.MessageInfo;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.PinnacleServicesUtil.ThreadingTool;
-using Braveren.NGStudio.PinnacleServicesTypesLib;
+using Braveren.PinnacleServices;
 using Braveren.NGStudio.PinnacleServicesUtil;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEditor

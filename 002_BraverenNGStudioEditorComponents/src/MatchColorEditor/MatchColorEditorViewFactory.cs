@@ -14,9 +14,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
         {
             // A subclass of MatchColorEditorModel also counts as a direct match.
             if (!typeof(MatchColorEditorModel).IsAssignableFrom(model.GetType()))
-                return MvRanking.NoMatch;
+                return MvRanking.None;
 
-            return MvRanking.DirectMatch;
+            return MvRanking.Perfect;
         }
         #endregion
     }

@@ -283,7 +283,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
                 // thumbnail.
                 ICacheRequest cacheRequest = inputValue.GetImage(dataHandler, imageParams, ThumbnailRequestOptions.Full | ThumbnailRequestOptions.IgnoreCache, null);
                 BitmapSource bitmapSource = null;
-                if (cacheRequest.State == CacheRequestState.Success)
+                if (cacheRequest.State == CacheRequestState.Loaded)
                 {
                     bitmapSource = dataHandler.BitmapSource;
                 }

@@ -176,12 +176,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
                                 ITransition trans = _parentTrack.GetFadeIn(_clipIndex);
                                 if (trans != null && trans.ObjectId == _transition.ObjectId)
                                 {
-                                    _transitionType = TransitionType.In;
+                                    _transitionType = TransitionType.FadeIn;
                                 }
                                 trans = _parentTrack.GetFadeOut(_clipIndex);
                                 if (trans != null && trans.ObjectId == _transition.ObjectId)
                                 {
-                                    _transitionType = TransitionType.Out;
+                                    _transitionType = TransitionType.FadeOut;
                                 }
                             }
                             if (_parentSequence != null)
@@ -272,7 +272,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
 
             if (_document != null)
             {
-                _document.Changed -= OnDocumentChanged;
+                _document.DocumentChanged -= OnDocumentChanged;
             }
 
             _document = null;
@@ -296,7 +296,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
 
             _document = document;
             _document.Refresh();
-            _document.Changed += OnDocumentChanged;
+            _document.DocumentChanged += OnDocumentChanged;
 
             _initialDocumentVersion = _document.DocumentVersion;
             
@@ -333,10 +333,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
                 return;
 
             Document.Refresh();
-            if (changedArgs.ChangedObjectIds == null || changedArgs.ChangedObjectIds.Count == 0)
+            if (changedArgs.ChangedInfos == null || changedArgs.ChangedInfos.Count == 0)
                 return;
             bool hasChangeOnTimeline = false;
-            foreach (ObjectChangedInfo ci in changedArgs.ChangedObjectIds)
+            foreach (ObjectChangedInfo ci in changedArgs.ChangedInfos)
             {
                 IObjectSnapshot obj = Document.GetObject(ci.ObjectId);
                 ITransition trans = null;
@@ -348,7 +348,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
                 }
                 switch (ci.ChangeType)
                 {
-                    case ObjectChangeType.Edited:
+                    case ObjectChangeType.Modified:
                         if (trans != null)
                         {
                             SetAdjustPointListFromTransition();
@@ -669,7 +669,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         {
             get
             {
-                if (_transitionType == TransitionType.In)
+                if (_transitionType == TransitionType.FadeIn)
                 {
                     return TlCT + TlDur / 2;                    
                 }
@@ -683,7 +683,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         {
             get
             {
-                if (_transitionType == TransitionType.In)
+                if (_transitionType == TransitionType.FadeIn)
                 {
                     return TlRecIn + TlCT  + TlDur / 2;
                 }
@@ -697,7 +697,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         {
             get
             {
-                if (_transitionType == TransitionType.In)
+                if (_transitionType == TransitionType.FadeIn)
                 {
                     // For a fade-in, emphasis runs from the end of the intro to the range end;
                     // otherwise from 0 to the extro start.
@@ -714,7 +714,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         {
             get
             {
-                if (_transitionType == TransitionType.In)
+                if (_transitionType == TransitionType.FadeIn)
                 {
                     return TlRecOut;
                 }
@@ -737,14 +737,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         {
             get
             {
-                return _transitionType == TransitionType.In && !_hasOverlapIn;
+                return _transitionType == TransitionType.FadeIn && !_hasOverlapIn;
             }
         }
         public bool AdjustFadeOut
         {
             get
             {
-                return _transitionType == TransitionType.Out && !_hasOverlapOut;
+                return _transitionType == TransitionType.FadeOut && !_hasOverlapOut;
             }
         }
         
@@ -790,7 +790,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
             // A fade-in widens the range back over the previous clip only when that clip ends
             // exactly where this one starts; a fade-out likewise widens forward over a next clip
             // that starts exactly at this one's end.
-            if (_transitionType == TransitionType.In && clipInd > 0)
+            if (_transitionType == TransitionType.FadeIn && clipInd > 0)
             {
                 MTime prevOut = _parentTrack.GetRecIn(clipInd - 1) + _parentTrack.GetDuration(clipInd - 1);
                 if (prevOut == currentIn)
@@ -799,7 +799,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
                     currentDur = currentOut - currentIn;
                 }
             }
-            else if (_transitionType == TransitionType.Out && clipInd < _parentTrack.GetClipCount() - 1)
+            else if (_transitionType == TransitionType.FadeOut && clipInd < _parentTrack.GetClipCount() - 1)
             {
                 MTime nextIn = _parentTrack.GetRecIn(clipInd + 1);
                 if (currentOut == nextIn)
@@ -853,7 +853,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
             double outPos;
             double dur;
             bool hemidemisemiON;
-            if (_transitionType == TransitionType.In)
+            if (_transitionType == TransitionType.FadeIn)
             {
                 _parentTrack.GetClipTransitionIn(_clipIndex, out ct, out outPos, out dur, out hemidemisemiON);
                 TlDur = dur;

@@ -10,7 +10,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         /// Builds the model on its own command sequence under the parent sequence, then attaches
         /// the data object.
         /// </summary>
-        public IEditorModel Create(object objData, string Hint, AppFramework.ICommandSequence ParentCommandSequence)
+        public IEditorModel Create(object objData, string Hint, PinnacleServices.ICommandSequence ParentCommandSequence)
         {
             MorphingTransitionEditorModel m = new MorphingTransitionEditorModel();
             m.CreateCommandSequence("MorphingTransitionEditor Sequence", ParentCommandSequence);

@@ -19,9 +19,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
             // Ranks only MorphingTransitionEditorModel and its subclasses; a null model throws
             // here.
             if (!typeof(MorphingTransitionEditorModel).IsAssignableFrom(model.GetType()))
-                return MvRanking.RankNone;
+                return MvRanking.None;
 
-            return MvRanking.RankSpecific;
+            return MvRanking.Perfect;
         }
     }
 }

@@ -1,0 +1,151 @@
+// Stand-in for the host application's services as the timeline media editor, the movie-editor
+// tab and the morphing-transition and match-colour editors call them: the editor model and view
+// bases, the pan-and-zoom and bottom-bar models, video source information. Plain stand-ins with
+// only the members these callers use.
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using Braveren.NGStudio.Api;
+using Braveren.PinnacleServices;
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>A model that runs its edits on a command sequence.</summary>
+    public class CommandEnabledModel : Model
+    {
+        public virtual ICommandSequence CommandSequence { get; set; }
+
+        /// <summary>Gives the model its own sequence under the parent; the stand-in runs the edits on the parent's.</summary>
+        public void CreateCommandSequence(string name, ICommandSequence parentCommandSequence)
+        {
+            CommandSequence = parentCommandSequence;
+        }
+    }
+
+    /// <summary>The model of an editor the host opens for some objects (objData).</summary>
+    public class EditorModel : CommandEnabledModel, IEditorModel
+    {
+        public virtual object objData { get; set; }
+
+        public virtual bool IsActive { get; set; }
+
+        public bool IsShuttingDown { get; private set; }
+
+        public string Name { get; set; }
+
+        public override bool Shutdown()
+        {
+            IsShuttingDown = true;
+            return base.Shutdown();
+        }
+    }
+
+    /// <summary>The view of an editor model.</summary>
+    public abstract class EditorView : View
+    {
+        public MVCInfo MVCInfo { get; private set; }
+
+        public override void Initialize(MVCInfo info)
+        {
+            MVCInfo = info;
+            base.Initialize(info);
+        }
+    }
+}
+
+namespace Braveren.NGStudio.Api
+{
+    public enum PanZoomStates { VideoFitToFrame }
+
+    /// <summary>Pan and zoom of a preview.</summary>
+    public interface IPanZoomModel : Braveren.AppFramework.WPF.IModel
+    {
+        PanZoomStates PanZoomState { get; set; }
+        IPanAndZoomCalculator PnZCal { get; }
+        Size OriginalContentSize { get; set; }
+    }
+
+    /// <summary>Fits the content of a preview into its canvas.</summary>
+    public interface IPanAndZoomCalculator
+    {
+        Thickness FitMargin { get; set; }
+    }
+
+    [Flags]
+    public enum EditorBottomBarElements { None = 0, PanZoomTB = 1, PanZoomSlider = 2 }
+
+    /// <summary>The bar under an editor's preview.</summary>
+    public interface IEditorBottomBarModel : Braveren.AppFramework.WPF.IModel
+    {
+        IPanZoomModel PanZoomModel { get; set; }
+        EditorBottomBarElements Elements { get; set; }
+        void Initialize(Braveren.AppFramework.WPF.IModel editorModel);
+    }
+
+    /// <summary>The morphing-transition editor as its point canvases reach it.</summary>
+    public interface IMorphingTransitionEditorModel : Braveren.AppFramework.WPF.IModel
+    {
+        void OnAdjustPointListChanged(List<Point> adjustPointList, string canvasName);
+    }
+
+    public enum PlaybackQuality { Maximum, PlaybackHighQuality, PlaybackHighRes }
+}
+
+namespace Braveren.PinnacleServices
+{
+    public enum InterlacedType { Progressive }
+
+    public enum StereoscopicType { None }
+
+    public class VideoSourceInfo
+    {
+        public VideoFormat VideoFormat { get; set; }
+    }
+}
+
+namespace Braveren.AppFramework
+{
+    /// <summary>Times a block of work for the debug log; the stand-in measures nothing.</summary>
+    public class GBMess : IDisposable
+    {
+        public GBMess(string user, string text) { }
+
+        public void Dispose() { }
+    }
+}
+
+namespace UEIPCS
+{
+    /// <summary>The usage-tracking service; the stand-in records nothing.</summary>
+    public static class UEIPAdapter
+    {
+        public static void Trace(string feature, string action) { }
+    }
+}
+
+namespace Braveren.AppFramework.Utilities { public class UtilitiesPlaceholder { } }
+namespace Braveren.AppFramework.WPF.Commands { public class CommandsPlaceholder { } }
+namespace Braveren.AppFramework.WPF.Native { public class NativePlaceholder { } }
+namespace AppFramework.WPF.Windows.Layout { public class LayoutPlaceholder { } }
+namespace Braveren.PinnacleServices.Msg.Common { public class CommonPlaceholder { } }
+namespace Braveren.PinnacleServices.Msg.AssetWatcher { public class AssetWatcherPlaceholder { } }
+namespace Braveren.PinnacleServices.Client { public class ClientPlaceholder { } }
+namespace Braveren.PinnacleServices.Assets { public class AssetsPlaceholder { } }
+namespace Braveren.PinnacleServices.ProjectServices { public class ProjectServicesPlaceholder { } }
+
+namespace Braveren.PinnacleServices
+{
+    public static class ObjectSnapshotExtensions
+    {
+        /// <summary>The snapshot seen as T; null when it is no T.</summary>
+        public static T As<T>(this IObjectSnapshot snapshot) where T : class
+        {
+            return snapshot as T;
+        }
+    }
+}
+
+namespace Braveren.NGStudio.Editor.EditorControls { public class EditorControlsPlaceholder { } }
+namespace Braveren.NGStudio.MessageInfo { public class MessageInfoPlaceholder { } }
+namespace Braveren.NGStudio.PinnacleServicesUtil { public class PinnacleServicesUtilPlaceholder { } }
+namespace Braveren.NGStudio.PinnacleServicesUtil.ThreadingTool { public class ThreadingToolPlaceholder { } }

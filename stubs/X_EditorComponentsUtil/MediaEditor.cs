@@ -1,0 +1,116 @@
+// Stand-in for the host's editor-components utility assembly (X_EditorComponentsUtil): the time
+// panel and its items that the timeline media editor and the morphing-transition editor name,
+// with only the members they call.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Braveren.NGStudio.EditorComponents.Util
+{
+    public enum DurationTypeEnum { MediaFrames }
+
+    public delegate void DurationChangedEventHandler(TimelineItem Element, double TimeChange, double NewDuration, bool SimulateOn);
+    public delegate void StartAndDurationChangedEventHandler(TimelineItem Element, double TimeChange, double NewStart, double NewDuration, bool SimulateOn);
+
+    /// <summary>Lays out its items along a visible time span.</summary>
+    public class TimelinePanel : Panel
+    {
+        public static readonly DependencyProperty StartTimeProperty = DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationProperty = DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationTypeProperty = DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new PropertyMetadata(DurationTypeEnum.MediaFrames));
+
+        public double VisibleStartTime { get; set; }
+        public double VisibleTimespan { get; set; }
+
+        public event DurationChangedEventHandler DurationChangedEvent;
+        public event StartAndDurationChangedEventHandler StartAndDurationChangedEvent;
+
+        /// <summary>The time at x on a panel of the given width.</summary>
+        public double GetTimeFromX(double x, double width)
+        {
+            return VisibleStartTime + x / width * VisibleTimespan;
+        }
+    }
+
+    public class TimelineItem : ContentControl
+    {
+        public bool IsLeftThumbVisible { get; set; }
+        public bool IsRightThumbVisible { get; set; }
+        public bool AllowMove { get; set; }
+        public bool IsHighlighted { get; set; }
+    }
+}
+
+namespace Braveren.NGStudio.EditorComponents.Util.DrawCanvas
+{
+    using System.Collections.Generic;
+    using System.Windows.Input;
+    using System.Windows.Media;
+
+    public enum ShapeToolType { SelectGraph }
+
+    /// <summary>A tool of the drawing canvas, handed the canvas's mouse events.</summary>
+    public class DrawTool
+    {
+        public virtual void OnMouseUp(DrawingCanvas canvas, MouseButtonEventArgs e) { }
+    }
+
+    /// <summary>A shape drawn on the canvas, with numbered handles (1 to HandleCount).</summary>
+    public abstract class GraphicsBase
+    {
+        public bool IsSelected { get; set; }
+        public abstract int HandleCount { get; }
+        public abstract Point GetHandle(int handleNumber);
+
+        /// <summary>The number of the handle at the point; 0 for none.</summary>
+        public abstract int MakeHitTest(Point point);
+
+        public void RefreshDrawing() { }
+    }
+
+    /// <summary>A polyline whose points are its handles.</summary>
+    public class GraphicsMultiLine : GraphicsBase
+    {
+        public GraphicsMultiLine(List<Point> points, double width, double height, double lineWidth, Color objectColor, double actualScale)
+        {
+            PointList = points;
+        }
+
+        public List<Point> PointList { get; private set; }
+
+        public override int HandleCount { get { return PointList.Count; } }
+
+        public override Point GetHandle(int handleNumber)
+        {
+            return PointList[handleNumber - 1];
+        }
+
+        public override int MakeHitTest(Point point)
+        {
+            return PointList.FindIndex(p => (p - point).Length <= 4) + 1;
+        }
+    }
+
+    /// <summary>A canvas drawing one shape with the chosen tool.</summary>
+    public class DrawingCanvas : Canvas
+    {
+        protected DrawTool[] tools = new DrawTool[] { new DrawTool() };
+
+        public DrawingCanvas()
+        {
+            MouseUp += DrawingCanvas_MouseUp;
+        }
+
+        public ShapeToolType Tool { get; set; }
+        public GraphicsBase GraphicsObject { get; set; }
+        public double LineWidth { get; set; }
+        public Color ObjectColor { get; set; }
+        public double ActualScale { get; set; }
+
+        public void Clear()
+        {
+            GraphicsObject = null;
+        }
+
+        protected virtual void DrawingCanvas_MouseUp(object sender, MouseButtonEventArgs e) { }
+    }
+}
