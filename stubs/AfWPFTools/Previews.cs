@@ -4,8 +4,6 @@ using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
-    public class ScrubberControl : Control { }
-
     public class UpDownControl : Control { }
 
     /// <summary>A value property whose value is a block of bytes (a colour area, an HSL curve).</summary>

@@ -86,7 +86,7 @@ namespace Braveren.NGStudio.Api
         ToggleKeyFrame, Trim, TrimTo
     }
 
-    public enum DocumentChangeType { }
+    public enum DocumentChangeType { Undone = 1 }
 
     /// <summary>A clip, by track and clip index, chosen for picture-in-picture editing.</summary>
     public class PipInfo
@@ -167,7 +167,7 @@ namespace Braveren.NGStudio
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
         FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
         KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
-        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode
+        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum
     }
 
     /// <summary>

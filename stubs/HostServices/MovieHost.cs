@@ -429,7 +429,8 @@ namespace Braveren.PinnacleServices
         public double Duration;
     }
 
-    public enum ThumbnailRequestOptions { WaitForMediaRecorder }
+    [Flags]
+    public enum ThumbnailRequestOptions { WaitForMediaRecorder = 1, Display = 2, Full = 4, IgnoreCache = 8 }
 
     /// <summary>What frame of a sequence to render.</summary>
     public class ImageParameters

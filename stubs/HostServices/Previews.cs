@@ -31,7 +31,6 @@ namespace Braveren.NGStudio.Api
     public interface IPanoramaPreviewModel : IModel { }
     public interface IPanoramaPreviewView : IView { }
     public interface IPanoPreviewModel : IModel { }
-    public interface IPanZoomModel { }
     /// <summary>A model that answers the edition's licence check for its views.</summary>
     public enum LoopMode { None }
     public interface IPlaybackSwitcherModel { }
@@ -103,7 +102,7 @@ namespace Braveren.PinnacleServices
 {
     public enum eSeekMonitor { SEEK_MONITOR_UNMODIFIED, SEEK_MONITOR_LEFT_IN, SEEK_MONITOR_RIGHT_IN }
     public enum eSimulateMode { }
-    public enum PlaybackQuality { PlaybackHighQuality, PlaybackHighRes }
+    public enum PlaybackQuality { Maximum, PlaybackHighQuality, PlaybackHighRes }
     public enum TrimPosition { TrimPositionLeft, TrimPositionRight }
 }
 

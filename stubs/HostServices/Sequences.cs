@@ -12,7 +12,7 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead
     }
 
     public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick }
@@ -25,7 +25,7 @@ namespace Braveren.PinnacleServices
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
         Clip, VividTrack, Scorefitter, Title, Photo, MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
-        MotionEndFreezeFrame
+        MotionEndFreezeFrame, EffectMask
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -142,11 +142,13 @@ namespace Braveren.PinnacleServices
             FrameLength = frameLength;
         }
 
-        public MTime FrameLength { get; private set; }
-        public int? PixelX { get; set; }
-        public int? PixelY { get; set; }
-        public int InterlacedType { get; set; }
+        public MTime FrameLength { get; set; }
+        public int PixelX { get; set; }
+        public int PixelY { get; set; }
+        public double PixelAspect { get; set; }
+        public InterlacedType InterlacedType { get; set; }
         public StereoscopicType? StereoscopicType { get; set; }
+        public uint Bitrate { get; set; }
     }
 }
 

@@ -15,7 +15,6 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
     public class EditorCanvasPanAndZoomItem : Control { }
 
-    public class TimelinePanel : Canvas { }
 }
 
 namespace Braveren.NGStudio.EditorComponents.Util.AggregatorEventArgs
