@@ -324,7 +324,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public ICommandSequence CommandSequence { get; set; }
 
-        protected T CreateCommand<T>() where T : class, ICommand
+        public T CreateCommand<T>() where T : class, ICommand
         {
             ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
             return registry == null ? null : registry.CreateCommand<T>();

@@ -5,9 +5,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.EssentialCore.Types;
 using Braveren.EssentialCore.Service;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.AppFramework;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
-using Braveren.NGStudio.AppFramework.WPF;
 using DL = Braveren.NGStudio.EditorComponents.MovieEditorComponents.DL;
 using RD = Braveren.NGStudio.EditorComponents.MovieEditorComponents.RD;
 
@@ -30,7 +28,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             depending = dependon;
             publishing = publish;
-            return Error.None;
+            return Error.OK;
         }
 
         public override Error Init()
@@ -38,7 +36,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Maps the interface to its implementing type before the view factory is registered.
             ClassTypeImplementingInterface.Publish<IVoiceOverModel>(typeof(VoiceOverModel));
             Braveren.AppFramework.WPF.ModelViewManager.RegisterView(new VoiceOverViewFactory());
-            return Error.None;
+            return Error.OK;
         }
     }
 }

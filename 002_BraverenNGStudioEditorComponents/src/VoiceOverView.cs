@@ -766,7 +766,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             var driveType = (DriveType) Win32Import.GetDriveType(Path.GetPathRoot(path));
 
             // do not allow: REMOVABLE and CDROM drives
-            if (driveType == DriveType.Removable || driveType == DriveType.CDROM)
+            if (driveType == DriveType.Removable || driveType == DriveType.CDRom)
             {
                 return false;
             }

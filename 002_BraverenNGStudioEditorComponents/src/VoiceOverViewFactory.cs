@@ -18,10 +18,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (!typeof (VoiceOverModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Never;
+                return MvRanking.None;
             }
 
-            return MvRanking.MediumHigh;
+            return MvRanking.High;
         }
     }
 }

@@ -79,12 +79,29 @@ namespace Braveren.AppFramework.WPF
                 nested.ParentModel = this;
         }
 
-        public IModel FindRootModel()
+        public Model FindRootModel()
         {
             Model root = this;
             while (root.ParentModel != null)
                 root = root.ParentModel;
             return root;
+        }
+
+        /// <summary>This model or the first nested one, depth first, that is of the type; null when none is.</summary>
+        public IModel FindModel(Type type, bool includeSelf)
+        {
+            if (includeSelf && type.IsInstanceOfType(this))
+                return this;
+            foreach (IModel nested in _nested)
+            {
+                if (type.IsInstanceOfType(nested))
+                    return nested;
+                Model model = nested as Model;
+                IModel found = model == null ? null : model.FindModel(type, false);
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
 
         public void RemoveNestedModel(IModel model)
@@ -136,10 +153,19 @@ namespace Braveren.AppFramework.WPF
         }
     }
 
-    public abstract class View : IView
+    public abstract class View : IView, INotifyPropertyChanged
     {
         readonly List<IView> _nestedViews = new List<IView>();
         IModel _model;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         public abstract string ViewName { get; }
 

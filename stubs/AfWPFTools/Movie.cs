@@ -223,6 +223,16 @@ namespace Braveren.AppFramework.WPF
             return System.Windows.MessageBox.Show(message, caption, button, image);
         }
 
+        public static System.Windows.MessageBoxResult Show(System.Windows.Window owner, string message, string caption, System.Windows.MessageBoxButton button, System.Windows.MessageBoxResult defaultResult)
+        {
+            return System.Windows.MessageBox.Show(owner, message, caption, button, System.Windows.MessageBoxImage.None, defaultResult);
+        }
+
+        public static System.Windows.MessageBoxResult Show(System.Windows.Window owner, string message, string caption, System.Windows.MessageBoxButton button, System.Windows.MessageBoxImage image, System.Windows.MessageBoxResult defaultResult)
+        {
+            return System.Windows.MessageBox.Show(owner, message, caption, button, image, defaultResult);
+        }
+
         /// <summary>Shows a message the user can ask not to see again.</summary>
         public static System.Windows.MessageBoxResult Show(string dontAskAgainKey, System.Windows.MessageBoxResult defaultResult, string message, string caption)
         {
@@ -262,6 +272,8 @@ namespace Braveren.AppFramework
     public static class DebugLog
     {
         public static void Trace(string user, string text) { }
+
+        public static void Trace(uint user, uint area, string text) { }
     }
 
     public static class DebugUser

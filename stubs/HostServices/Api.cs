@@ -104,6 +104,7 @@ namespace Braveren.NGStudio.Api
         bool IgnoreFirstMenu { get; set; }
         bool IsPlayable { get; set; }
         bool IsPlaying { get; }
+        bool Mute { get; set; }
         bool IsAssetLoaded { get; }
         bool IsFullScreen { get; set; }
         bool IsVideo { get; }

@@ -68,6 +68,7 @@ namespace Braveren.PinnacleServices
         public TrackType TrackType { get; set; }
         public string Name { get; set; }
         public bool IsProtected { get; set; }
+        public bool IsNarrator { get; set; }
         public bool IsCollapsed { get; set; }
         public bool IsExpanded { get; set; }
         public uint SubLevel { get; set; }
@@ -207,6 +208,8 @@ namespace Braveren.PinnacleServices
         public string GetTrackName(uint trackIndex) { return _tracks[(int)trackIndex].Name; }
         public SourceCategories GetTrackSourceCategories(uint trackIndex) { return _tracks[(int)trackIndex].SourceCategories; }
         public uint GetTrackSubLevel(uint trackIndex) { return _tracks[(int)trackIndex].SubLevel; }
+        public bool Valid { get { return true; } }
+        public bool IsTrackNarrator(uint trackIndex) { return _tracks[(int)trackIndex].IsNarrator; }
         public bool IsTrackProtected(uint trackIndex) { return _tracks[(int)trackIndex].IsProtected; }
         public bool IsTrackCollapsed(uint trackIndex) { return _tracks[(int)trackIndex].IsCollapsed; }
         public bool IsTrackExpanded(uint trackIndex) { return _tracks[(int)trackIndex].IsExpanded; }

@@ -476,8 +476,14 @@ namespace Braveren.AppFramework
         public SystemTagsClass SystemTagsClassType { get; set; }
     }
 
+    public class MediaImportFileMetaData
+    {
+        public long FileSize { get; set; }
+    }
+
     public class MediaImportFilePostMetaData
     {
+        public IList<string> Tags { get; } = new List<string>();
         public IList<string> Collections { get; set; }
         public SystemTagsClass SystemTagsClassType { get; set; }
     }
@@ -489,7 +495,8 @@ namespace Braveren.AppFramework
     {
         void BeginJob(MediaImportJobSummary summary);
         void PrepareFileImport(string path, object options);
-        void ImportFile(MediaImportFilePostMetaData metaData);
+        void ReportProgress(long progress);
+        DbFileRecord ImportFile(MediaImportFilePostMetaData metaData);
         void EndJob(bool cancelled, object result, bool showSummary);
     }
 

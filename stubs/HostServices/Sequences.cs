@@ -12,7 +12,7 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, NoSync
     }
 
     public enum SelectionType { Single, Select, Replace, Add, Cursor }
@@ -46,6 +46,11 @@ namespace Braveren.PinnacleServices
 
         /// <summary>The number of the object in its document.</summary>
         public uint Number { get; private set; }
+
+        public bool IsInvalid()
+        {
+            return this == InvalidId;
+        }
 
         public static implicit operator uint(ID id)
         {
@@ -193,6 +198,8 @@ namespace Braveren.PinnacleServices.Commands.Sequence
     /// <summary>An asset of the database from an in point for a duration.</summary>
     public class RecordInsertInfo : InsertInfo
     {
+        public RecordInsertInfo(Guid recordGuid) : this(recordGuid, MTime.Unassigned, MTime.Unassigned) { }
+
         public RecordInsertInfo(Guid recordGuid, MTime markIn, MTime duration)
         {
             RecordGuid = recordGuid;

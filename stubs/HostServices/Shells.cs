@@ -85,6 +85,8 @@ namespace Braveren.PinnacleServices
     }
     public interface ISequence : IObjectSnapshot
     {
+        bool Valid { get; }
+        bool IsTrackNarrator(uint trackIndex);
         VideoFormat VideoFormat { get; }
         MTime ClipDuration { get; }
         IClipboardObject Clipboard { get; }
@@ -133,7 +135,6 @@ namespace Braveren.PinnacleServices
         public uint Channels { get; set; }
         public AudioType SampleType { get; set; }
     }
-    public class AudioMeterLevels { }
     public class ChangeCount { }
 }
 
@@ -304,6 +305,12 @@ namespace Braveren.NGStudio.Localization
 
 namespace Braveren.AppFramework.WPF
 {
+    /// <summary>The levels an audio meter shows, one a channel.</summary>
+    public class AudioMeterLevels
+    {
+        public AudioMeterLevels(double[] levels) { }
+    }
+
     /// <summary>The host's string table is not here: a key translates to itself.</summary>
     public static class StringTranslator
     {

@@ -57,6 +57,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public bool HasAudio { get { return _player != null && _player.HasAudio; } }
 
+        public bool Mute
+        {
+            get { return _player != null && _player.Mute; }
+            set { if (_player != null) _player.Mute = value; }
+        }
+
         /// <summary>True while a video is loaded; an audio-only source shows its waveform instead.</summary>
         public bool VideoMode { get { return IsVideo; } }
 

@@ -14,6 +14,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     {
         private IPlayer _player;
         private bool _isPlayable;
+        private bool _isEnabled = true;
         private bool _enableMarkInOut = true;
         private bool _isScrubbing;
         private bool _isAudioScrubbing;
@@ -135,6 +136,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
             get { return _isPlayable; }
             set { _isPlayable = value; OnPropertyChanged("IsPlayable"); }
+        }
+
+        /// <summary>False while the transport is to stay off, as during a voice-over recording.</summary>
+        public bool IsEnabled
+        {
+            get { return _isEnabled; }
+            set { _isEnabled = value; OnPropertyChanged("IsEnabled"); }
         }
 
         public bool IsScrubbing

@@ -1,0 +1,4 @@
+// Stand-in for the host's editor-component assemblies as the mask editor calls them: namespaces
+// it imports and takes nothing from (each holds a marker type so that its using directive
+// resolves) and the float window that undocks a view.
+namespace Braveren.NGStudio.EditorComponents.EffectEditor { public class EffectEditorPlaceholder { } }

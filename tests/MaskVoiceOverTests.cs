@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.NGStudio;
+using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.Commands;
+using Braveren.PinnacleServices.Commands.Sequence;
+using Xunit;
+
+public class MaskVoiceOverTests
+{
+    readonly EngineCommandSequence _commands = new EngineCommandSequence();
+    readonly EngineSequence _sequence = new EngineSequence(new VideoFormat(0.04));
+    readonly VoiceRecorder _recorder = new VoiceRecorder();
+    BasePlayerModel _player;
+    TimelineModel _timeline;
+
+    /// <summary>
+    /// The voice over as its registration publishes it, nested in a timeline that shows a
+    /// sequence with clips of the given lengths, beside a player with a loaded movie.
+    /// </summary>
+    VoiceOverModel CreateVoiceOver(params double[] clipLengths)
+    {
+        var registration = typeof(VoiceOverModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.VoiceOverRegistration");
+        string[] depending, publishing;
+        var extender = (ExtenderRegistration)Activator.CreateInstance(registration, true);
+        Assert.Equal(ExtenderRegistration.Error.OK, extender.GetDependencies(out depending, out publishing));
+        Assert.Equal(new[] { "ITimelineModel" }, depending);
+        Assert.Equal(ExtenderRegistration.Error.OK, extender.Init());
+
+        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
+        PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+        PublicInterface.Publish<IVoiceRecorder>(_recorder);
+        var track = new EngineTrack();
+        double start = 0;
+        foreach (double length in clipLengths)
+        {
+            track.Clips.Add(new EngineClip(start, length));
+            start += length;
+        }
+        _sequence.Tracks.Add(track);
+        PublicInterface.Publish<IPixieHelper>(new PixieFeatures());
+        ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
+        _timeline = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
+        _timeline.CommandSequence = _commands;
+        _timeline.Document = new EngineDocument(_sequence);
+        _timeline.Sequence = _sequence;
+        _player = new BasePlayerModel();
+        _player.SetFile("movie.mpg");
+        var voiceOver = (VoiceOverModel)ClassTypeImplementingInterface.CreateInstance<IVoiceOverModel>();
+        _timeline.AddNestedModel(_player);
+        _timeline.AddNestedModel(voiceOver);
+        voiceOver.Initialize(new MVCInfo { ParentModel = _timeline });
+        Assert.IsType<VoiceOverViewFactory>(ModelViewManager.FindFactory(voiceOver, new MvViewHint(MvExpertLevel.Default)));
+        return voiceOver;
+    }
+
+    [Fact]
+    public void RecordingFromTheScrubberPlaysTheCountInAndStoppingPutsThePlayerBack()
+    {
+        var voiceOver = CreateVoiceOver();
+        _timeline.ScrubberTime = 10;
+        voiceOver.StartAudioMeter();
+        bool stopped = false;
+        voiceOver.RecordingStopped += (s, e) => stopped = true;
+
+        voiceOver.StartRecord(Path.GetTempPath(), "take", true);
+
+        // The player runs the 3-second count-in muted, from 7 s, into a temporary file.
+        Assert.True(voiceOver.IsPrerollState);
+        Assert.True(_player.Mute);
+        Assert.True(_player.IsPlaying);
+        Assert.Equal(7.0, _player.Position.Seconds, 6);
+        Assert.True(File.Exists(_recorder.FileName));
+
+        voiceOver.StopRecord();
+
+        Assert.True(stopped);
+        Assert.True(_recorder.IsReleased);
+        Assert.False(_player.IsPlaying);
+        Assert.False(_player.Mute);
+        Assert.Equal(10.0, _player.Position.Seconds, 6);
+        voiceOver.Reset();
+        voiceOver.RefuseAudioFile();
+        Assert.False(File.Exists(_recorder.FileName));
+        voiceOver.StopAudioMeter();
+    }
+
+    [Fact]
+    public void ANameThatIsEmptyOrNotAFileNameIsRefusedBeforeAnythingStarts()
+    {
+        var voiceOver = CreateVoiceOver();
+        voiceOver.StartAudioMeter();
+
+        foreach (string name in new[] { "", "a/b" })
+        {
+            var refused = Record.Exception(() => voiceOver.StartRecord(Path.GetTempPath(), name, true));
+            Assert.Equal("VoiceOverException", refused.GetType().Name);
+        }
+
+        Assert.False(voiceOver.IsPrerollState);
+        Assert.False(_player.Mute);
+        Assert.Null(_recorder.FileName);
+        voiceOver.StopAudioMeter();
+    }
+
+    [Fact]
+    public void ARangeThatStartsWithinTheCountInWaitsToPlayAndAResetCancelsIt()
+    {
+        var voiceOver = CreateVoiceOver(5, 10);
+        voiceOver.StartAudioMeter();
+
+        voiceOver.StartRecord(Path.GetTempPath(), "take", false);
+
+        // The range starts at 0: playback waits out the count-in there instead of starting now.
+        Assert.True(voiceOver.IsPrerollState);
+        Assert.False(_player.IsPlaying);
+        Assert.False(_player.Mute);
+        voiceOver.Reset();
+        Assert.False(voiceOver.IsPrerollState);
+        Assert.False(voiceOver.IsRecording);
+        voiceOver.RefuseAudioFile();
+        voiceOver.StopAudioMeter();
+    }
+
+    [Fact]
+    public void ANarrationTrackIsAddedOnlyWhenNoUnprotectedOneExists()
+    {
+        var voiceOver = CreateVoiceOver(5);
+        _sequence.Tracks[0].IsNarrator = true;
+        _sequence.Tracks[0].IsProtected = true;
+
+        voiceOver.AddNarrationTrack();
+
+        var add = RecordedCommand.Of(_commands.Executed.OfType<ISequenceAddNarratorTrackCommand>().Single());
+        Assert.Equal(SequenceEditMode.NoSync, add.CallsOf("SetEditMode").Single()[0]);
+        Assert.Equal(_sequence.ObjectId, add.CallsOf("SetSequence").Single()[0]);
+        _sequence.Tracks[0].IsProtected = false;
+        voiceOver.AddNarrationTrack();
+        Assert.Single(_commands.Executed);
+    }
+}
