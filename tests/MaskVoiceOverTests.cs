@@ -10,6 +10,7 @@ using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.Commands;
 using Braveren.PinnacleServices.Commands.Sequence;
+using System.Windows;
 using Xunit;
 
 public class MaskVoiceOverTests
@@ -143,5 +144,73 @@ public class MaskVoiceOverTests
         _sequence.Tracks[0].IsProtected = false;
         voiceOver.AddNarrationTrack();
         Assert.Single(_commands.Executed);
+    }
+
+    static readonly Type Parsing = typeof(MaskGraphicsHelper).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.MaskBinaryParsing");
+
+    static byte[] Pack(byte[] data, int version)
+    {
+        return (byte[])Parsing.GetMethod("Pack").Invoke(null, new object[] { data, version });
+    }
+
+    static byte[] Unpack(byte[] pack, out int version)
+    {
+        var args = new object[] { pack, 0 };
+        var data = (byte[])Parsing.GetMethod("Unpack").Invoke(null, args);
+        version = (int)args[1];
+        return data;
+    }
+
+    [Fact]
+    public void MaskAssetDataComesBackFromItsBinaryBlockWithItsVersion()
+    {
+        byte[] block = Pack(new byte[] { 1, 2, 3 }, 7);
+
+        int version;
+        Assert.Equal(15, block.Length);
+        Assert.Equal(new byte[] { 1, 2, 3 }, Unpack(block, out version));
+        Assert.Equal(7, version);
+    }
+
+    [Fact]
+    public void ABlockWithAnotherMagicALengthThatDisagreesOrNoHeaderIsRefused()
+    {
+        byte[] wrongMagic = Pack(new byte[] { 1 }, 1);
+        wrongMagic[0] ^= 1;
+        byte[] trailing = Pack(new byte[] { 1 }, 1).Concat(new byte[] { 0 }).ToArray();
+
+        int version;
+        foreach (byte[] block in new[] { wrongMagic, trailing, new byte[8], null })
+        {
+            Assert.Null(Unpack(block, out version));
+            Assert.Equal(-1, version);
+        }
+    }
+
+    [Fact]
+    public void AFixedAspectIsWidthOverHeightAndAFreeOneLeavesTheCornersAlone()
+    {
+        Assert.Equal(16.0 / 9.0, MaskGraphicsHelper.GetAspectRatio(ShapeAspect.Aspect_16_9));
+        Assert.Equal(0.75, MaskGraphicsHelper.GetAspectRatio(ShapeAspect.Aspect_3_4));
+        double free = MaskGraphicsHelper.GetAspectRatio(ShapeAspect.Aspect_Free);
+        Assert.Equal(0.0, free);
+
+        Point tl = new Point(0, 0), tr = new Point(30, 0), br = new Point(30, 10), bl = new Point(0, 10);
+        MaskGraphicsHelper.GetAspectPoint(GraphHandleNumber.Graph_BottomRight, free, 45, ref tl, ref tr, ref br, ref bl);
+        Assert.Equal(new Point(30, 10), br);
+    }
+
+    [Fact]
+    public void ADraggedCornerIsHeldTheMinimumSizeAwayFromTheFixedOne()
+    {
+        // Top left dragged to (95, 5) with the bottom right fixed at (100, 50): at least 20 x 20.
+        Point dragged = new Point(95, 5);
+        MaskGraphicsHelper.GetLimitPoint(ref dragged, new Point(100, 50), new Point(50, 25), 0, 20, 20, GraphHandleNumber.Graph_TopLeft);
+        Assert.Equal(new Point(80, 5), dragged);
+
+        // Bottom left dragged far enough keeps its place.
+        dragged = new Point(10, 90);
+        MaskGraphicsHelper.GetLimitPoint(ref dragged, new Point(100, 50), new Point(50, 25), 0, 20, 20, GraphHandleNumber.Graph_BottomLeft);
+        Assert.Equal(new Point(10, 90), dragged);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using PinnacleServicesTypes;
 using Braveren.PinnacleServices;
 using Braveren.AppFramework.Commanding;
 using Api.Client.RWAMT;

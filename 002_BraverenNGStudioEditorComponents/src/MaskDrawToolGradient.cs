@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents

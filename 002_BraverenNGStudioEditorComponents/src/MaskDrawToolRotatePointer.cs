@@ -7,7 +7,7 @@ using System.Windows.Media.Animation;
 using Braveren.AppFramework.WPF;
 
 using Braveren.PinnacleServices;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

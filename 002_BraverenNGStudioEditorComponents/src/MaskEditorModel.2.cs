@@ -14,7 +14,6 @@ using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
-using Braveren.NGStudio.ElromexTools;
 using Braveren.PinnacleServices;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
@@ -30,6 +29,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
         public delegate void DrawEndEventHandler();
         public delegate void InitToolSelectorEventHandler();
+        public delegate void RefreshShapeHandler();
 
         public void MaskDrawDone()
         {

@@ -12,11 +12,11 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using Braveren.PublicInterface.MediaManager;
+using Braveren.NGStudio.MediaManager;
 using System.Runtime.InteropServices;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 using System.Windows.Input;
 using System.Windows.Media;

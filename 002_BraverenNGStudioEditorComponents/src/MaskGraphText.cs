@@ -578,8 +578,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     this._isBold = Convert.ToBoolean(xmlElement.GetAttribute("isBold"));
                     this._isItalic = Convert.ToBoolean(xmlElement.GetAttribute("isItalic"));
                     this._isUnderline = Convert.ToBoolean(xmlElement.GetAttribute("isUnderline"));
-                    this._align = (TextAlign)Enum.Parse(typeof(TextAlignTypes), xmlElement.GetAttribute("align"));
-                    this._flow = (TextFlow)Enum.Parse(typeof(TextFlowTypes), xmlElement.GetAttribute("flow"));
+                    this._align = (TextAlign)Enum.Parse(typeof(TextAlign), xmlElement.GetAttribute("align"));
+                    this._flow = (TextFlow)Enum.Parse(typeof(TextFlow), xmlElement.GetAttribute("flow"));
                     this._fontStyle = xmlElement.GetAttribute("fontStyle");
                     this._fontSize = Convert.ToInt32(xmlElement.GetAttribute("fontSize"));
                     

@@ -11,7 +11,7 @@ using Braveren.AppFramework;
 
 using Braveren.PinnacleServices;
 
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 
 using Braveren.AppFramework.WPF;
 using System.Runtime.InteropServices;

@@ -2,7 +2,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
   using System;
   using System.Windows;
-  using Braveren.NGStudio.ElromexTools;
+  using Braveren.NGStudio.JohanssonTools;
 
   /// <summary>
   /// 比例状态下的缩放调整.修改点四个顶点的坐标.
@@ -16,7 +16,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                           double aspect, double rotate,
                                           ref Point tl, ref Point tr, ref Point br, ref Point bl)
     {
-      // An aspect of 0 means no fixed ratio (Aspect_NULL), and the corners are left as they are.
+      // An aspect of 0 means no fixed ratio (Aspect_Free), and the corners are left as they are.
       if (aspect == 0.0)
       {
         return;
@@ -119,12 +119,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// </summary>
     public static double GetAspectRatio(ShapeAspect shapeAspect)
     {
-      // Width divided by height; Aspect_NULL and unknown values give 0, which GetAspectPoint
+      // Width divided by height; Aspect_Free and unknown values give 0, which GetAspectPoint
       // treats as no constraint.
       double result = 0.0;
       switch (shapeAspect)
       {
-        case ShapeAspect.Aspect_NULL:
+        case ShapeAspect.Aspect_Free:
           return result;
         case ShapeAspect.Aspect_16_9:
           result = 16.0 / 9.0;

@@ -2,9 +2,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
        using Braveren.NGStudio.Api;
        using Braveren.AppFramework.WPF;
-       using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
-       using Braveren.NGStudio.ClipEditorComponents;
-       using Braveren.NGStudio.MediaBrowserComponents;
+       using Braveren.NGStudio.EditorComponents.Util;
+       using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+       using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
        using System.Windows;
        using System.ComponentModel;
        

@@ -26,7 +26,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // without a parameter, return visible if no mask type is set and collapsed otherwise
             if (parameter == null || false == parameter is string)
             {
-                if (mask_type == MaskType.kMaskType_None)
+                if (mask_type == MaskType.None)
                 {
                     return Visibility.Visible;
                 }
@@ -39,7 +39,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // do not show the reverse checkbox if no mask type is set
             if (command == "Reverse")
             {
-                if (mask_type == MaskType.kMaskType_None)
+                if (mask_type == MaskType.None)
                 {
                     return Visibility.Collapsed;
                 }

@@ -11,7 +11,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 
 using Braveren.PinnacleServices;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -50,7 +50,12 @@ namespace Braveren.AppFramework.WPF
     }
 }
 
-namespace Braveren.AppFramework.WPF.CommandSystem
+namespace Braveren.AppFramework.WPF
 {
     public class InspectorRegisterContainerList { }
+}
+
+namespace Braveren.AppFramework.WPF.CommandSystem
+{
+    public class CommandSystemPlaceholder { }
 }

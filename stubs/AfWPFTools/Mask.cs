@@ -3,7 +3,11 @@
 // the mask shapes are built on.
 using System;
 using System.IO;
+using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
 
 namespace Braveren.AppFramework.WPF
 {
@@ -16,9 +20,6 @@ namespace Braveren.AppFramework.WPF
         public bool IsDragging { get; set; }
     }
 
-    public class DrawingToolsBase : UserControl
-    {
-    }
 }
 
 namespace Braveren.AFFExtend { public class AFFExtendPlaceholder { } }
@@ -119,5 +120,176 @@ namespace Braveren.AppFramework.WPF.Shell
             text = null;
             return 1;
         }
+    }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>What drawing tools draw on: it raises the mouse events the tools follow.</summary>
+    public interface IDrawSource : IInputElement
+    {
+        event MouseButtonEventHandler MouseDown;
+        event MouseButtonEventHandler MouseUp;
+    }
+
+    /// <summary>What a graph answers to a hit test: which graph and which of its handles is hit.</summary>
+    public struct BraverenDrawHitResultStruct
+    {
+    }
+
+    /// <summary>A shape drawn on a drawing canvas, with handles to move and resize it.</summary>
+    public abstract class GraphBase
+    {
+        public bool IsSelected { get; set; }
+
+        public virtual int HandleCount { get { return 0; } }
+
+        public virtual void Draw(DrawingContext drawingContext) { }
+
+        public virtual bool Contains(Point point) { return false; }
+
+        public virtual BraverenDrawHitResultStruct MakeHitTest(Point point) { return new BraverenDrawHitResultStruct(); }
+
+        public virtual Point GetHandle(int handleNumber) { return new Point(); }
+
+        public virtual Cursor GetHandleCursor(int handleNumber) { return Cursors.Arrow; }
+
+        public virtual GraphBase MoveHandleTo(Point point, ref int handleNumber) { return this; }
+
+        public virtual void Move(double deltaX, double deltaY) { }
+
+        public virtual void OnDrawCanvasSizeChanged(SizeChangedInfo sizeInfo) { }
+    }
+
+    /// <summary>A tool that turns the mouse on a drawing canvas into graphs.</summary>
+    public abstract class DrawToolBase
+    {
+        public virtual void OnMouseDown(DrawingCanvasBase drawCanvas, MouseButtonEventArgs e) { }
+
+        public virtual void OnMouseMove(DrawingCanvasBase drawCanvas, MouseEventArgs e) { }
+
+        public virtual void OnMouseUp(DrawingCanvasBase drawCanvas, MouseButtonEventArgs e) { }
+
+        public virtual void SetCursor(DrawingCanvasBase drawCanvas) { }
+    }
+
+    /// <summary>A canvas that keeps a list of graphs and follows its own mouse.</summary>
+    public class DrawingCanvasBase : Canvas, IDrawSource
+    {
+        protected List<GraphBase> _graphicsList = new List<GraphBase>();
+
+        public DrawingCanvasBase()
+        {
+            MouseDown += OnMouseDown;
+            MouseMove += OnMouseMove;
+            MouseUp += OnMouseUp;
+        }
+
+        protected virtual void OnMouseDown(object sender, MouseButtonEventArgs e) { }
+
+        protected virtual void OnMouseMove(object sender, MouseEventArgs e) { }
+
+        protected virtual void OnMouseUp(object sender, MouseButtonEventArgs e) { }
+
+        protected virtual void ResizeGraphClipOnRenderSizeChanged(SizeChangedInfo sizeInfo) { }
+
+        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
+        {
+            base.OnRenderSizeChanged(sizeInfo);
+            ResizeGraphClipOnRenderSizeChanged(sizeInfo);
+        }
+    }
+
+    /// <summary>
+    /// A set of drawing tools over a draw target: the mouse on the target goes to the current tool.
+    /// </summary>
+    public class DrawingToolsBase : UserControl
+    {
+        protected List<DrawToolBase> _tools = new List<DrawToolBase>();
+        protected int _curToolIndex;
+        IDrawSource _drawTarget;
+
+        public virtual IDrawSource DrawTarget
+        {
+            get { return _drawTarget; }
+            set
+            {
+                if (_drawTarget != null)
+                {
+                    _drawTarget.MouseDown -= OnTargetMouseDown;
+                    _drawTarget.MouseMove -= OnTargetMouseMove;
+                    _drawTarget.MouseUp -= OnTargetMouseUp;
+                }
+                _drawTarget = value;
+                if (_drawTarget != null)
+                {
+                    _drawTarget.MouseDown += OnTargetMouseDown;
+                    _drawTarget.MouseMove += OnTargetMouseMove;
+                    _drawTarget.MouseUp += OnTargetMouseUp;
+                }
+            }
+        }
+
+        public DrawingCanvasBase DrawCanvas
+        {
+            get { return _drawTarget as DrawingCanvasBase; }
+        }
+
+        public DrawToolBase CurTool
+        {
+            get { return _curToolIndex >= 0 && _curToolIndex < _tools.Count ? _tools[_curToolIndex] : null; }
+        }
+
+        public virtual void OnTargetMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (CurTool != null)
+                CurTool.OnMouseDown(DrawCanvas, e);
+        }
+
+        public virtual void OnTargetMouseMove(object sender, MouseEventArgs e)
+        {
+            if (CurTool != null)
+                CurTool.OnMouseMove(DrawCanvas, e);
+        }
+
+        public virtual void OnTargetMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (CurTool != null)
+                CurTool.OnMouseUp(DrawCanvas, e);
+        }
+    }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    using System.Collections.ObjectModel;
+
+    /// <summary>An effect category of the effect browser, with its sub-categories.</summary>
+    public class EffectCategory
+    {
+    }
+
+    /// <summary>The effect browser's categories.</summary>
+    public class FxCategoriesCollection : Collection<EffectCategory>
+    {
+    }
+
+    /// <summary>The selected items of a list, by key.</summary>
+    public class SelectionModel<T>
+    {
+    }
+}
+
+namespace Braveren.AppFramework
+{
+    public class ValuePropertyInt : ValuePropertyBase
+    {
+        public ValuePropertyInt(string name) : base(name) { }
+    }
+
+    /// <summary>An effect parameter shown as a value property, with its keyframes.</summary>
+    public class ExtendedParameterValueProperty : ValuePropertyBase
+    {
+        public ExtendedParameterValueProperty(string name) : base(name) { }
     }
 }

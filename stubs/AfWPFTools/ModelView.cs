@@ -153,12 +153,47 @@ namespace Braveren.AppFramework.WPF
         }
     }
 
-    public abstract class View : IView, INotifyPropertyChanged
+    /// <summary>A view that can be undocked into a window of its own.</summary>
+    public interface IFloatView
+    {
+        bool IsFloat { get; set; }
+        string FloatTitle { get; }
+    }
+
+    public abstract class View : IView, INotifyPropertyChanged, INotifyPropertyChanging, IFloatView
     {
         readonly List<IView> _nestedViews = new List<IView>();
         IModel _model;
+        protected bool _isFloatMode;
 
         public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangingEventHandler PropertyChanging;
+
+        protected virtual void OnPropertyChanging(string propertyName)
+        {
+            PropertyChangingEventHandler handler = PropertyChanging;
+            if (handler != null)
+                handler(this, new PropertyChangingEventArgs(propertyName));
+        }
+
+        /// <summary>The hint the view was made for.</summary>
+        public MvViewHint MvViewHint { get; set; }
+
+        /// <summary>Whether the view is undocked into a window of its own.</summary>
+        public virtual bool IsFloat
+        {
+            get { return _isFloatMode; }
+            set
+            {
+                if (_isFloatMode == value)
+                    return;
+                OnPropertyChanging("IsFloat");
+                _isFloatMode = value;
+                OnPropertyChanged("IsFloat");
+            }
+        }
+
+        public virtual string FloatTitle { get { return ViewName; } }
 
         protected virtual void OnPropertyChanged(string propertyName)
         {

@@ -102,3 +102,93 @@ namespace Braveren.PinnacleServices
         public void SetVolumeLevel(double level) { VolumeLevel = level; }
     }
 }
+
+namespace Braveren.NGStudio.Api
+{
+    using Braveren.AppFramework.WPF;
+
+    /// <summary>The model of a preview: a player with a transport.</summary>
+    public interface IGenericPreviewModel : IModel
+    {
+    }
+
+    /// <summary>An editor whose keyframes the media editor's keyframe tracks show.</summary>
+    public interface IMediaEditorKeyframeContentModel
+    {
+    }
+
+    /// <summary>The control that holds the media editor's keyframe tracks.</summary>
+    public interface IMediaEditorKeyframeParentControl
+    {
+        IMediaEditorKeyframeContentModel MediaEditorKeyframeContentModel { get; }
+    }
+
+    /// <summary>The media library (assets, effects) that views show as browsers.</summary>
+    public interface IMediaLibraryModel : IModel
+    {
+    }
+
+    public interface ILowerLibraryView : IView
+    {
+    }
+
+    public class BrowserItemTappedEventArgs : System.EventArgs
+    {
+    }
+
+    public class BrowserItemExecuteEventArgs : System.EventArgs
+    {
+    }
+
+    /// <summary>What a keyframe drag hands back: the limits the dragged keyframes keep within.</summary>
+    public class DragKeyframeParameter
+    {
+    }
+}
+
+namespace Braveren.NGStudio.JohanssonTools
+{
+    /// <summary>Base of the editors the host opens on a clip (media editor, mask editor).</summary>
+    public abstract class EditorModel : Braveren.AppFramework.WPF.Model, Braveren.NGStudio.Api.IEditorModel
+    {
+    }
+}
+
+namespace Braveren.NGStudio.EditorComponents.Common
+{
+    /// <summary>Adds, removes and orders the effects of a clip.</summary>
+    public class EffectsOperationsHandler
+    {
+    }
+}
+
+namespace Braveren.PinnacleServices
+{
+    public enum TextAlign { Left, Center, Right }
+
+    public enum TextFlow { LeftToRight, RightToLeft, TopToBottom }
+}
+
+namespace Braveren.NGStudio.JohanssonTools
+{
+    using System.Windows;
+    using System.Windows.Media;
+
+    /// <summary>The geometry helpers the editors' shapes are drawn with.</summary>
+    public static class GraphicsHelper
+    {
+        /// <summary>The point turned by the angle in degrees about the center, as a RotateTransform turns it.</summary>
+        public static Point RotatePoint(Point point, double angle, Point center)
+        {
+            Matrix matrix = Matrix.Identity;
+            matrix.RotateAt(angle, center.X, center.Y);
+            return matrix.Transform(point);
+        }
+
+        /// <summary>Makes the box hold the aspect (width over height): the width stays, the height follows.</summary>
+        public static void GetAspectWidthHeight(double aspect, ref double width, ref double height)
+        {
+            height = width / aspect;
+        }
+    }
+}

@@ -509,7 +509,7 @@ namespace Braveren.AppFramework
 
 namespace Braveren.NGStudio
 {
-    public enum MaskType { Object }
+    public enum MaskType { Object, None }
 }
 
 namespace Braveren.NGStudio.JohanssonTools
