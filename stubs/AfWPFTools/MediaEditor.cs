@@ -18,8 +18,6 @@ namespace Braveren.AppFramework.WPF
 
     public class SmartStackPanel : StackPanel { }
 
-    public class DrawingToolsBase : UserControl { }
-
     public class ScrubberControl : Control
     {
         public bool IsDragging { get; set; }

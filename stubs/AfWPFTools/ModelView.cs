@@ -79,12 +79,29 @@ namespace Braveren.AppFramework.WPF
                 nested.ParentModel = this;
         }
 
-        public IModel FindRootModel()
+        public Model FindRootModel()
         {
             Model root = this;
             while (root.ParentModel != null)
                 root = root.ParentModel;
             return root;
+        }
+
+        /// <summary>This model or the first nested one, depth first, that is of the type; null when none is.</summary>
+        public IModel FindModel(Type type, bool includeSelf)
+        {
+            if (includeSelf && type.IsInstanceOfType(this))
+                return this;
+            foreach (IModel nested in _nested)
+            {
+                if (type.IsInstanceOfType(nested))
+                    return nested;
+                Model model = nested as Model;
+                IModel found = model == null ? null : model.FindModel(type, false);
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
 
         public void RemoveNestedModel(IModel model)
@@ -136,28 +153,54 @@ namespace Braveren.AppFramework.WPF
         }
     }
 
-    public abstract class View : IView, INotifyPropertyChanged, INotifyPropertyChanging
+    /// <summary>A view that can be undocked into a window of its own.</summary>
+    public interface IFloatView
     {
+        bool IsFloat { get; set; }
+        string FloatTitle { get; }
+    }
+
+    public abstract class View : IView, INotifyPropertyChanged, INotifyPropertyChanging, IFloatView
+    {
+        readonly List<IView> _nestedViews = new List<IView>();
+        IModel _model;
+        protected bool _isFloatMode;
+
         public event PropertyChangedEventHandler PropertyChanged;
         public event PropertyChangingEventHandler PropertyChanging;
 
-        /// <summary>The hint the view was asked for with.</summary>
+        protected virtual void OnPropertyChanging(string propertyName)
+        {
+            PropertyChangingEventHandler handler = PropertyChanging;
+            if (handler != null)
+                handler(this, new PropertyChangingEventArgs(propertyName));
+        }
+
+        /// <summary>The hint the view was made for.</summary>
         public MvViewHint MvViewHint { get; set; }
+
+        /// <summary>Whether the view is undocked into a window of its own.</summary>
+        public virtual bool IsFloat
+        {
+            get { return _isFloatMode; }
+            set
+            {
+                if (_isFloatMode == value)
+                    return;
+                OnPropertyChanging("IsFloat");
+                _isFloatMode = value;
+                OnPropertyChanged("IsFloat");
+            }
+        }
+
+        public virtual string FloatTitle { get { return ViewName; } }
 
         protected virtual void OnPropertyChanged(string propertyName)
         {
-            if (PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
         }
-
-        protected virtual void OnPropertyChanging(string propertyName)
-        {
-            if (PropertyChanging != null)
-                PropertyChanging(this, new PropertyChangingEventArgs(propertyName));
-        }
-
-        readonly List<IView> _nestedViews = new List<IView>();
-        IModel _model;
 
         public abstract string ViewName { get; }
 
@@ -204,11 +247,6 @@ namespace Braveren.AppFramework.WPF
         {
             return UIElement == null ? null : UIElement.FindName(name) as FrameworkElement;
         }
-
-        /// <summary>Whether the view is shown in a floating window of its own.</summary>
-        public virtual bool IsFloat { get; set; }
-
-        public virtual string FloatTitle { get; set; }
 
         public virtual void Shutdown()
         {

@@ -22,24 +22,6 @@ namespace Braveren.AppFramework.WPF
         }
     }
 
-    /// <summary>The model of an editor the host opens for some objects (objData).</summary>
-    public class EditorModel : CommandEnabledModel, IEditorModel
-    {
-        public virtual object objData { get; set; }
-
-        public virtual bool IsActive { get; set; }
-
-        public bool IsShuttingDown { get; private set; }
-
-        public string Name { get; set; }
-
-        public override bool Shutdown()
-        {
-            IsShuttingDown = true;
-            return base.Shutdown();
-        }
-    }
-
     /// <summary>The view of an editor model.</summary>
     public abstract class EditorView : View
     {

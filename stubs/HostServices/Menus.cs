@@ -175,7 +175,7 @@ namespace Braveren.NGStudio.Api
     }
 
     /// <summary>The media browser's model: how it shows its items and what it lists.</summary>
-    public interface IMediaLibraryModel
+    public interface IMediaLibraryModel : Braveren.AppFramework.WPF.IModel
     {
         ItemDisplayStyle ItemDisplay { get; set; }
         int ItemDisplaySize { get; set; }

@@ -482,8 +482,14 @@ namespace Braveren.AppFramework
         public SystemTagsClass SystemTagsClassType { get; set; }
     }
 
+    public class MediaImportFileMetaData
+    {
+        public long FileSize { get; set; }
+    }
+
     public class MediaImportFilePostMetaData
     {
+        public IList<string> Tags { get; } = new List<string>();
         public IList<string> Collections { get; set; }
         public SystemTagsClass SystemTagsClassType { get; set; }
     }
@@ -495,7 +501,8 @@ namespace Braveren.AppFramework
     {
         void BeginJob(MediaImportJobSummary summary);
         void PrepareFileImport(string path, object options);
-        void ImportFile(MediaImportFilePostMetaData metaData);
+        void ReportProgress(long progress);
+        DbFileRecord ImportFile(MediaImportFilePostMetaData metaData);
         void EndJob(bool cancelled, object result, bool showSummary);
     }
 
@@ -508,7 +515,7 @@ namespace Braveren.AppFramework
 
 namespace Braveren.NGStudio
 {
-    public enum MaskType { Object }
+    public enum MaskType { Object, None }
 }
 
 namespace Braveren.NGStudio.JohanssonTools

@@ -113,7 +113,6 @@ namespace Braveren.NGStudio.Api.MovieEditor
 
 // Namespaces that the preview files import and take nothing from.
 namespace Braveren.InfrastructureServices { public class InfrastructureServicesPlaceholder { } }
-namespace Braveren.NGStudio.Api.ApiView { public class ApiViewPlaceholder { } }
 namespace Braveren.NGStudio.Api.AssetDB { public class AssetDBPlaceholder { } }
 namespace Braveren.NGStudio.Api.AssetMediaEngine { public class AssetMediaEnginePlaceholder { } }
 namespace Braveren.NGStudio.Api.MediaManager { public class MediaManagerPlaceholder { } }
@@ -141,5 +140,4 @@ namespace Braveren.PinnacleServices.Commands.Core { public class CorePlaceholder
 namespace Braveren.PinnacleServices.DataTypes { public class DataTypesPlaceholder { } }
 namespace Braveren.PinnacleServices.Interfaces { public class InterfacesPlaceholder { } }
 namespace Braveren.SSDFramework { public class SSDFrameworkPlaceholder { } }
-namespace Braveren.AFFExtend { public class AFFExtendPlaceholder { } }
 namespace Braveren.AFFExtend.Utility { public class UtilityPlaceholder { } }

@@ -71,6 +71,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public bool HasAudio { get { return _player != null && _player.HasAudio; } }
 
+        public bool Mute
+        {
+            get { return _player != null && _player.Mute; }
+            set { if (_player != null) _player.Mute = value; }
+        }
+
         /// <summary>
         /// True while a video is loaded and shown as video; an audio-only source, or a video set out
         /// of video mode, shows its waveform instead.

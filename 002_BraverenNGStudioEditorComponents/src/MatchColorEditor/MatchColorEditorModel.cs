@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
