@@ -43,6 +43,7 @@ namespace Braveren.PinnacleServices
         public SourceCategories Routing { get; set; }
         public FormatterAlphaModes AlphaMode { get; set; }
         public FormatterScalerModes ScalerMode { get; set; }
+        public TimeFreezeItem[] TimeFreezes { get; set; }
 
         public IDbObject GetClipDbObject()
         {
@@ -152,7 +153,7 @@ namespace Braveren.PinnacleServices
         public IEffectCollection GetClipExternEffects(uint clipIndex) { return null; }
         public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
-        public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return new TimeFreezeItem[0]; }
+        public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return _clips[(int)clipIndex].TimeFreezes ?? new TimeFreezeItem[0]; }
         public IEffect GetClipPanoramaEffect(uint clipIndex) { return null; }
         public MTime GetOverlapIn(uint clipIndex) { return GetMarkIn(clipIndex); }
         public ISpeed GetClipSpeed(uint clipIndex) { return null; }

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.NGStudio;
+using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.Commands;
+using Braveren.PinnacleServices.Commands.Sequence;
+using Xunit;
+
+public class MenusTests
+{
+    readonly EngineCommandSequence _commands = new EngineCommandSequence();
+    readonly PixieFeatures _features = new PixieFeatures();
+    readonly EngineSequence _sequence = new EngineSequence(new VideoFormat(0.04));
+    TimelineModel _timeline;
+
+    /// <summary>
+    /// The context menu of a clip of a one-track timeline, as the timeline opens it on a right
+    /// click: over the timeline's clip model.
+    /// </summary>
+    ClipContextMenuModel CreateClipMenu(uint clipIndex, params EngineClip[] clips)
+    {
+        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
+        PublicInterface.Publish<IPixieHelper>(_features);
+        PublicInterface.Publish<IPixieHandler>(_features);
+        var track = new EngineTrack();
+        foreach (EngineClip clip in clips)
+            track.Clips.Add(clip);
+        _sequence.Tracks.Add(track);
+        ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
+        _timeline = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
+        _timeline.CommandSequence = _commands;
+        _timeline.Document = new EngineDocument(_sequence);
+        _timeline.Sequence = _sequence;
+        _commands.Executed.Clear();
+        Type clipModelType = typeof(TimelineModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineClipModel");
+        return new ClipContextMenuModel((ISequenceClipModel)Activator.CreateInstance(clipModelType, _timeline, 0u, clipIndex));
+    }
+
+    RecordedCommand Executed<T>() where T : ICommand
+    {
+        return RecordedCommand.Of(_commands.Executed.OfType<T>().Single());
+    }
+
+    [Fact]
+    public void TheMenuFactoryBuildsTheClipMenusAndNothingElse()
+    {
+        var menu = CreateClipMenu(0, new EngineClip(0, 4));
+        var factory = new ClipContextMenuViewFactory();
+        var hint = new MvViewHint(MvExpertLevel.Expert, "Mask");
+
+        Assert.Equal(MvRanking.High, factory.GetRanking(menu, hint));
+        Assert.Equal(MvRanking.High, factory.GetRanking((IModel)menu.FadeInModel, hint));
+        Assert.Equal(MvRanking.High, factory.GetRanking(new ClipFiltersContextMenuModel(menu.ClipModel), hint));
+        Assert.Equal(MvRanking.None, factory.GetRanking(_timeline, hint));
+    }
+
+    [Fact]
+    public void RemovingTimeFreezesShortensTheClipByThemBeforeDeletingThem()
+    {
+        var clip = new EngineClip(0, 8) { TimeFreezes = new[] { new TimeFreezeItem { Start = 2, Duration = 1 }, new TimeFreezeItem { Start = 5, Duration = 0.5 } } };
+        var menu = CreateClipMenu(0, clip);
+
+        menu.TimeFreezeDeleteCommand.Execute(null);
+
+        Assert.IsAssignableFrom<ISequenceSelectionSetDurationCommand>(_commands.Executed[0]);
+        Assert.Equal(new MTime(6.5), RecordedCommand.Of(_commands.Executed[0]).CallsOf("SetDuration").Single()[0]);
+        var delete = Executed<ISequenceDeleteTimeFreezeCommand>();
+        Assert.Equal(0u, delete["ClipIndex"]);
+        Assert.Same(delete, RecordedCommand.Of(_commands.Executed[1]));
+    }
+
+    [Fact]
+    public void FitScalingKeepsTheAlphaModeForTheSelectionAndTheClickedClipOnly()
+    {
+        var clicked = new EngineClip(0, 4) { AlphaMode = FormatterAlphaModes.AutoGenerate };
+        var other = new EngineClip(4, 4);
+        var menu = CreateClipMenu(0, clicked, other);
+
+        menu.SetFitScalingCommand.Execute(null);
+        Assert.Empty(_commands.Executed);
+
+        other.IsSelected = true;
+        menu.SetFitScalingCommand.Execute(null);
+
+        var formatter = Executed<ISetFormatterModesCommand>();
+        Assert.Equal(FormatterAlphaModes.AutoGenerate, formatter["AlphaMode"]);
+        Assert.Equal(FormatterScalerModes.Fit, formatter["ScalerMode"]);
+        Assert.Equal(new uint[] { 1, 0 }, (IList<uint>)formatter["ClipIndices"]);
+    }
+
+    [Fact]
+    public void AStreamCanBeSwitchedToOnlyWhileTheOtherOnePlays()
+    {
+        var menu = CreateClipMenu(0, new EngineClip(0, 4) { Routing = SourceCategories.Audio });
+
+        Assert.True(menu.ActivateVideoStreamCommand.CanExecute(null));
+        Assert.False(menu.ActivateAudioStreamCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public void CuttingAllEffectsWaitsForItsLicensedFeature()
+    {
+        var menu = CreateClipMenu(0, new EngineClip(0, 4));
+
+        Assert.False(menu.ClipEffectsModel.EffectCutAllCommand.CanExecute(null));
+        _features.Enable(PixieFeatureenum.EFFECT_CUT);
+        Assert.True(menu.ClipEffectsModel.EffectCutAllCommand.CanExecute(null));
+    }
+
+    class Keyframes : IKeyframeContextMenuImplementation
+    {
+        public List<string> Calls = new List<string>();
+        public bool AddKeyframe(bool testOnly) { Calls.Add("add " + testOnly); return true; }
+        public bool DeleteKeyframe(bool testOnly) { Calls.Add("delete " + testOnly); return true; }
+        public bool DeleteAllKeyframes(bool testOnly) { Calls.Add("delete all " + testOnly); return true; }
+    }
+
+    [Fact]
+    public void TheKeyframeMenuAsksBeforeItActsAndAddsOnlyWithTheFeature()
+    {
+        PublicInterface.Publish<IPixieHelper>(_features);
+        var keyframes = new Keyframes();
+        var menu = new KeyframeContextMenuModel(keyframes);
+
+        Assert.False(menu.AddKeyframeCommand.CanExecute(null));
+        menu.DeleteKeyframeCommand.Execute(null);
+
+        Assert.Equal(new[] { "delete True", "delete False" }, keyframes.Calls);
+    }
+}
