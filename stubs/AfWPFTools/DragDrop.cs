@@ -57,6 +57,28 @@ namespace Braveren.AppFramework.WPF
             return FindAssignableChild<T>(element);
         }
 
+        /// <summary>
+        /// The element or its nearest ancestor of the type (the visual parent, else the logical one,
+        /// as for a popup's content), looked for below the nearest element of the stop type only;
+        /// null when there is none.
+        /// </summary>
+        public static DependencyObject FindAncestorOrSelf(DependencyObject element, Type type, Type stopType)
+        {
+            while (element != null && !type.IsInstanceOfType(element))
+            {
+                if (stopType.IsInstanceOfType(element))
+                    return null;
+                DependencyObject parent = element is Visual ? VisualTreeHelper.GetParent(element) : null;
+                element = parent ?? LogicalTreeHelper.GetParent(element);
+            }
+            return element;
+        }
+
+        public static T FindAncestorOrSelf<T, TStop>(DependencyObject element) where T : DependencyObject
+        {
+            return FindAncestorOrSelf(element, typeof(T), typeof(TStop)) as T;
+        }
+
         /// <summary>The first visual descendant (depth first) with the given name.</summary>
         public static DependencyObject FindChild(DependencyObject element, string name)
         {

@@ -140,6 +140,9 @@ namespace Braveren.AppFramework.WPF
     {
         readonly List<IView> _nestedViews = new List<IView>();
         IModel _model;
+        IView _parentView;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public abstract string ViewName { get; }
 
@@ -165,10 +168,42 @@ namespace Braveren.AppFramework.WPF
 
         public virtual void Initialize(MVCInfo info)
         {
+            _parentView = info == null ? null : info.ParentView;
             CreateChildViews();
         }
 
         public virtual void CreateChildViews() { }
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>The outermost view above this one, through the parents the views were initialized with.</summary>
+        public View FindRootView()
+        {
+            View view = this;
+            while (view._parentView is View)
+                view = (View)view._parentView;
+            return view;
+        }
+
+        /// <summary>The nested view of the name; with recursive, also among the nested views' own.</summary>
+        public IView FindView(string viewName, bool recursive)
+        {
+            foreach (IView view in _nestedViews)
+            {
+                if (view.ViewName == viewName)
+                    return view;
+                View nested = view as View;
+                IView found = recursive && nested != null ? nested.FindView(viewName, true) : null;
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
 
         public void AddNestedView(IView view)
         {

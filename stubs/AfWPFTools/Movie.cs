@@ -267,6 +267,7 @@ namespace Braveren.AppFramework
     public static class DebugLog
     {
         public static void Trace(string user, string text) { }
+        public static void Trace(uint user, uint level, string text) { }
     }
 
     public static class DebugUser

@@ -194,6 +194,7 @@ namespace Braveren.NGStudio.Api
     public interface ITimelineModel : IModel
     {
         bool IsThreeOrFourPointsMode { get; }
+        bool DoFocusOnTimeline { set; }
     }
 
     public interface IMovieEditorModel : IModel
