@@ -44,6 +44,7 @@ namespace Braveren.PinnacleServices
         public FormatterAlphaModes AlphaMode { get; set; }
         public FormatterScalerModes ScalerMode { get; set; }
         public MTime ClipDuration { get { return Duration; } }
+        public TimeFreezeItem[] TimeFreezes { get; set; }
 
         public IDbObject GetClipDbObject()
         {
@@ -168,7 +169,7 @@ namespace Braveren.PinnacleServices
         public IEffectCollection GetClipExternEffects(uint clipIndex) { return null; }
         public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
-        public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return new TimeFreezeItem[0]; }
+        public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return _clips[(int)clipIndex].TimeFreezes ?? new TimeFreezeItem[0]; }
         public IEffect GetClipPanoramaEffect(uint clipIndex) { return null; }
         public ISpeed GetClipSpeed(uint clipIndex) { return null; }
         public SourceCategories GetClipRouting(uint clipIndex) { return _clips[(int)clipIndex].Routing; }
