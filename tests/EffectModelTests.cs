@@ -42,7 +42,9 @@ public class EffectModelTests : IDisposable
         public readonly List<ICommand> Done = new List<ICommand>();
         public OperatorId Described;
         public Prop Original;
+        public event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        public void CancelSimulation() { }
         public T CreateCommand<T>() where T : class, Braveren.PinnacleServices.Commands.ICommand { return new Cmd() as T; }
         public bool TryLockContext(ICommand command, int timeout) { return true; }
         public bool CanExecute(ICommand command) { return true; }

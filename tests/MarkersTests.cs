@@ -38,7 +38,9 @@ public class MarkersTests
     {
         public bool Lock = true;
         public List<System.Windows.Input.ICommand> Executed = new List<System.Windows.Input.ICommand>();
+        public event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        public void CancelSimulation() { }
         public T CreateCommand<T>() where T : class, ICommand { return new ModifyCommand() as T; }
         public bool TryLockContext(System.Windows.Input.ICommand command, int timeout) { return Lock; }
         public bool CanExecute(System.Windows.Input.ICommand command) { return true; }

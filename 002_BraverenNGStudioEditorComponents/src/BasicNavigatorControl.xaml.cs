@@ -213,7 +213,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     Sequence.GetRange(trackIndex, (MTime)mouseTime, (MTime)mouseTime, out startIndex, out endIndex);
                     // Selection is issued whenever a track row was hit, even if no object lies at
                     // that time.
-                    SequenceModel.DoEditAction(EditActions.Selection, EditActionType.Edit,
+                    SequenceModel.DoEditAction(EditActions.CLIP_SELECT, EditActionType.DoIt,
                                            new EditActionParameterSelect(trackIndex,
                                                                          trackIndex,
                                                                          mouseTime, mouseTime,

@@ -8,7 +8,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
   using Braveren.AppFramework;
   using Braveren.AppFramework.WPF;
   using Braveren.NGStudio.Api;
-  using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+  using Braveren.NGStudio.EditorComponents.Util;
 
 
 

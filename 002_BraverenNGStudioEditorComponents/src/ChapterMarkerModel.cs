@@ -487,7 +487,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // The old document is unsubscribed first, so events from a replaced document
                     // can no longer rebuild the list.
-                    _document.Changed -= new EventHandler<DocumentChangedEventArgs>(OnDocumentChanged);
+                    _document.DocumentChanged -= new EventHandler<DocumentChangedEventArgs>(OnDocumentChanged);
                 }
 
                 _document = value;
@@ -498,7 +498,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 if (_document != null)
                 {
-                    _document.Changed += new EventHandler<DocumentChangedEventArgs>(OnDocumentChanged);
+                    _document.DocumentChanged += new EventHandler<DocumentChangedEventArgs>(OnDocumentChanged);
                     OnDocumentSet();
                 }
             }

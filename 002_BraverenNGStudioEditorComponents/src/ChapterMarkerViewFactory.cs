@@ -19,9 +19,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (!typeof(ChapterMarkerModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.NonApplicable;
+                return MvRanking.None;
             }
-            return MvRanking.Suitable;
+            return MvRanking.Good;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set;
 
         }
-        ITrackViewStructure TrackStructure
+        TrackViewStructure TrackStructure
         {
             get;
         }

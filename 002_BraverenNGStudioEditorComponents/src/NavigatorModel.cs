@@ -480,7 +480,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // pushed into it.
                     if (!_isEditorMode)
                     {
-                        _timelineModel.NavigatorStartTime = _navigatorStartTime;
+                        _timelineModel.NavigatorVisibleStartTime = _navigatorStartTime;
                     }
 
                     OnPropertyChanged("NavigatorStartTime");
@@ -502,7 +502,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                     if (!_isEditorMode)
                     {
-                        _timelineModel.NavigatorTimespan = _navigatorTimespan;
+                        _timelineModel.NavigatorVisibleDuration = _navigatorTimespan;
                     }
 
                     OnPropertyChanged("NavigatorTimespan");

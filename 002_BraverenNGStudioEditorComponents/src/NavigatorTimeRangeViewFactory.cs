@@ -25,15 +25,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // and null or any other value is refused.
             if (!typeof(NavigatorModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.UNACCEPTIBLE;
+                return MvRanking.None;
             }
 
             if ((string)hint.config == "NavigatorTimeRangeView")
             {
-                return MvRanking.PREFERRED;
+                return MvRanking.Perfect;
             }
 
-            return MvRanking.UNACCEPTIBLE;
+            return MvRanking.None;
         }
 
         #endregion

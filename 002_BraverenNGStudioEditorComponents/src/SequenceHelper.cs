@@ -141,6 +141,37 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
+        /// Where the first selected clip (on the first track that has one) sits on the timeline;
+        /// false when no clip is selected.
+        /// </summary>
+        public static bool GetSelectedClipRec(ISequence sequence, out double clipStart, out double clipEnd)
+        {
+            clipStart = clipEnd = 0;
+            for (uint trackIndex = 0; sequence != null && trackIndex < sequence.GetTrackCount(); trackIndex++)
+            {
+                ITrack track = sequence.GetTrack(trackIndex);
+                for (uint clipIndex = 0; track != null && clipIndex < track.GetClipCount(); clipIndex++)
+                {
+                    if (track.IsSelected(clipIndex))
+                    {
+                        clipStart = (double)track.GetRecIn(clipIndex);
+                        clipEnd = clipStart + (double)track.GetDuration(clipIndex);
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The kind of the clip (video, audio, title...), by the name of its object type.
+        /// </summary>
+        public static string GetClipType(ITrack track, uint clipIndex)
+        {
+            return track.GetClip(clipIndex).ObjectType.ToString();
+        }
+
+        /// <summary>
         /// The frozen stretches of the clip.
         /// </summary>
         public static TimeFreezeItem[] GetTimeFreeze(ITrack track, uint clipIndex)

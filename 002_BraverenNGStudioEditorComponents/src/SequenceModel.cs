@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Threading;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -44,6 +48,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _keyboardModeAlt;
         private bool _keyboardModeIns;
         private IPixieHelper _isFeatureEnabled;
+        private VideoFormat _videoFormat;
+        private IObjectsInDocument _objectsToEdit;
         private readonly List<Action> _documentChangedActions = new List<Action>();
 
         /// <summary>The markers of the sequence.</summary>
@@ -62,6 +68,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         protected readonly int _dvdBundleType;
 
         public event ViewRefreshEventHandler ViewRefreshEvent;
+
+        /// <summary>
+        /// Raised at the end of each round of document changes, after the views were refreshed.
+        /// </summary>
+        public event DocumentChangedHandler DocumentChanged;
+
+        /// <summary>
+        /// Tells the views the indices of the items whose views must be refreshed.
+        /// </summary>
+        public event Action<IList<uint>> RefreshItems;
 
         /// <summary>
         /// Raised, after ViewRefreshEvent, for a round of changes that only simulates an edit.
@@ -94,6 +110,32 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         public ICompositionCommands CompositionCommands { get; private set; }
+
+        public virtual string Description
+        {
+            get { return "SequenceModel"; }
+        }
+
+        /// <summary>
+        /// The dispatcher of the view that shows the model; its timers and deferred work run there.
+        /// </summary>
+        public Dispatcher UIDispatcher { get; set; }
+
+        /// <summary>
+        /// The objects an editor opened from this model edits: a clip with its sequence and track.
+        /// </summary>
+        public IObjectsInDocument ObjectsToEdit
+        {
+            get { return _objectsToEdit; }
+            set
+            {
+                if (_objectsToEdit != value)
+                {
+                    _objectsToEdit = value;
+                    OnPropertyChanged("ObjectsToEdit");
+                }
+            }
+        }
 
         #region Document and sequence
 
@@ -269,6 +311,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 ViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
             if (e.IsSimulating && SimulateViewRefreshEvent != null)
                 SimulateViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
+            if (DocumentChanged != null)
+                DocumentChanged(_document, e.ChangeType, e.ChangedInfos);
 
             List<Action> actions = new List<Action>(_documentChangedActions);
             _documentChangedActions.Clear();
@@ -296,7 +340,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
         /// Refreshes the views with everything.
         /// </summary>
-        protected void RefreshView()
+        public void RefreshView()
         {
             if (ViewRefreshEvent != null)
                 ViewRefreshEvent(new List<ObjectChangedInfo>(), ScrollState, true);
@@ -368,6 +412,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Edit actions
+
+        public IEditActionResult DoEditAction(EditActions action)
+        {
+            return DoEditAction(action, EditActionType.DoIt, null);
+        }
+
+        public IEditActionResult CanDoEditAction(EditActions action)
+        {
+            return CanDoEditAction(action, EditActionType.DoIt, null);
+        }
 
         public IEditActionResult DoEditAction(EditActions action, EditActionType actionType)
         {
@@ -490,6 +544,35 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return FrameLength > 0 ? 1 / FrameLength : 0; }
         }
 
+        /// <summary>
+        /// The width of the sequence's picture over its height (pixel aspect taken in); 16:9 while
+        /// the format does not tell its size.
+        /// </summary>
+        public double AspectRatio
+        {
+            get
+            {
+                VideoFormat format = VideoFormat;
+                if (format == null || !format.PixelX.HasValue || !format.PixelY.HasValue || format.PixelY.Value == 0)
+                    return 16.0 / 9.0;
+                return format.PixelX.Value * format.PixelAspect.GetValueOrDefault(1.0) / format.PixelY.Value;
+            }
+        }
+
+        /// <summary>
+        /// Takes the video format of the sequence; true when it is another one than before.
+        /// </summary>
+        protected bool UpdateGetVideoFormat()
+        {
+            VideoFormat format = VideoFormat;
+            if (format == _videoFormat)
+                return false;
+            _videoFormat = format;
+            OnPropertyChanged("VideoFormat");
+            OnPropertyChanged("AspectRatio");
+            return true;
+        }
+
         public double TimelineStart
         {
             get { return 0; }
@@ -574,6 +657,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
+        /// The model an editor opened for the clip navigates with, to move to another clip; none
+        /// unless the derived model offers one.
+        /// </summary>
+        protected virtual IModel GetContextNavigationModel(uint trackIndex, uint clipIndex)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Called when an editor opened from this model closed.
+        /// </summary>
+        protected virtual void OnMyNestedEditorClosed(IEditorModel editor, ModelShuttingDownEventArgs e)
+        {
+        }
+
+        /// <summary>
         /// Whether the clip can be edited in an editor of its own.
         /// </summary>
         public bool CanEditClip(uint trackIndex, uint clipIndex)
@@ -608,6 +707,88 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             return false;
         }
+
+        #region Selection and dragged data
+
+        /// <summary>
+        /// The index of the first selected clip of the track; uint.MaxValue when none is.
+        /// </summary>
+        public uint GetFirstSelectedClipIndex(uint trackIndex)
+        {
+            ITrack track = Sequence == null ? null : Sequence.GetTrack(trackIndex);
+            uint count = track == null ? 0 : track.GetClipCount();
+            for (uint clipIndex = 0; clipIndex < count; clipIndex++)
+            {
+                if (track.IsSelected(clipIndex))
+                    return clipIndex;
+            }
+            return uint.MaxValue;
+        }
+
+        /// <summary>
+        /// The index of the last selected clip of the track; uint.MaxValue when none is.
+        /// </summary>
+        public uint GetLastSelectedClipIndex(uint trackIndex)
+        {
+            ITrack track = Sequence == null ? null : Sequence.GetTrack(trackIndex);
+            for (uint clipIndex = track == null ? 0 : track.GetClipCount(); clipIndex > 0; clipIndex--)
+            {
+                if (track.IsSelected(clipIndex - 1))
+                    return clipIndex - 1;
+            }
+            return uint.MaxValue;
+        }
+
+        /// <summary>
+        /// Where the first selected clip of the track starts; unassigned when none is selected.
+        /// </summary>
+        public MTime GetFirstSelectedClipStart(uint trackIndex)
+        {
+            uint clipIndex = GetFirstSelectedClipIndex(trackIndex);
+            return clipIndex == uint.MaxValue ? MTime.Unassigned : Sequence.GetTrack(trackIndex).GetRecIn(clipIndex);
+        }
+
+        /// <summary>
+        /// Whether the views follow the simulated (previewed) changes of the document too.
+        /// </summary>
+        public bool IsListenToSimulation { get; set; } = true;
+
+        /// <summary>
+        /// Whether the dragged data is media of the library or objects of the engine.
+        /// </summary>
+        public bool IsBrowserDragData(IDataObject data)
+        {
+            return data != null && (data.GetDataPresent(DragDropFormats.DbObjectList) || data.GetDataPresent(DragDropFormats.ObjectIdList));
+        }
+
+        /// <summary>
+        /// Whether the library objects dragged are all effects (or effect compositions) to put on clips.
+        /// </summary>
+        public bool IsFilterDragData(IDataObject data)
+        {
+            IList<IDbObject> objects = DataObjectHelper.GetData(data, DragDropFormats.DbObjectList) as IList<IDbObject>;
+            return objects != null && objects.Count > 0 && objects.All(o => IsFilterRecord(o.Record));
+        }
+
+        /// <summary>
+        /// Whether the library objects dragged are all transitions.
+        /// </summary>
+        public bool IsTransitionDragData(IDataObject data)
+        {
+            IList<IDbObject> objects = DataObjectHelper.GetData(data, DragDropFormats.DbObjectList) as IList<IDbObject>;
+            return objects != null && objects.Count > 0 && objects.All(o => o.Record.AssetType == _transitionAssetType);
+        }
+
+        private bool IsFilterRecord(DbRecord record)
+        {
+            if (record.AssetType == _transitionAssetType)
+                return false;
+            DbSubRecord subRecord = record as DbSubRecord;
+            return record is DbFxRecord || (subRecord != null && subRecord.SuperRecord is DbFxRecord)
+                || record.AssetType == _effectCompositionAssetType;
+        }
+
+        #endregion
 
         public override bool Shutdown()
         {

@@ -1,7 +1,7 @@
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
     using System.Windows;
-    using Braveren.NGStudio.ElromexTools;
+    using Braveren.NGStudio.JohanssonTools;
     using API = Braveren.NGStudio.Api;
     using PS = Braveren.PinnacleServices;
 

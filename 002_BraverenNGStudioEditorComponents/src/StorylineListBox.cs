@@ -331,8 +331,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         if (index != uint.MaxValue && !StorylineModel.IsSelected(index))
                         {                        
                             StorylineModel.DoEditAction(
-                                EditActions.SetStorylineSelection,
-                                EditActionType.Complete,
+                                EditActions.StorylineSelectionSet,
+                                EditActionType.DoIt,
                                 new EditActionStorylineSelectionSetParameter(
                                     index,
                                     index,
@@ -446,20 +446,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void OnCut(object sender, ClipboardEventArgs e)
         {
-            StorylineModel.DoEditAction(EditActions.Cut);
+            StorylineModel.DoEditAction(EditActions.SELECTION_CUT);
             // After a cut or copy, the model decides whether paste is now available.
-            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.Paste).CanDo;
+            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.SELECTION_PASTE).CanDo;
         }
 
         private void OnCopy(object sender, ClipboardEventArgs e)
         {
-            StorylineModel.DoEditAction(EditActions.Copy);
-            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.Paste).CanDo;
+            StorylineModel.DoEditAction(EditActions.SELECTION_COPY);
+            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.SELECTION_PASTE).CanDo;
         }
 
         private void OnPaste(object sender, ClipboardEventArgs e)
         {
-            StorylineModel.DoEditAction(EditActions.Paste);
+            StorylineModel.DoEditAction(EditActions.SELECTION_PASTE);
         }
 
         private static void OnKeyboardKeyStateChanged(object sender, KeyEventArgs e)
@@ -824,7 +824,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 CheckCreateDragFeedbackOverride(action);
 
-                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Single, CreateDropZoneInfo(action));
+                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Simulate, CreateDropZoneInfo(action));
                 e.IsSelfDrop = true;
                 e.DragEventArgs.Effects = DragDropEffects.Copy | DragDropEffects.Move;
                 e.Handled = true;
@@ -836,7 +836,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             StorylineDragDropAction action;
             if (StorylineModel.CanDoDrop(e.DragEventArgs.Data, false, out action))
             {
-                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Complete, CreateDropZoneInfo(action));
+                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.DoIt, CreateDropZoneInfo(action));
                 // The size is reset so a later drag does not measure with this drag's feedback
                 // size.
                 _dragFeedbackSize = new Size(0, 0);
@@ -851,7 +851,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // when the pointer is really outside the padded area.
             if (!IsInsideDragArea(GetPanelMousePosition()))
             {
-                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Exit, StorylineDropZoneInfo.Invalid);
+                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Cancel, StorylineDropZoneInfo.Invalid);
                 CheckRemoveDragFeedbackOverride();
             }
         }
@@ -862,7 +862,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // is only sent while a drag is active.
             if (StorylineModel != null && StorylineModel.IsDragDropMode)
             {
-                StorylineModel.DoDragDrop(null, EditActionType.Exit, StorylineDropZoneInfo.Invalid);
+                StorylineModel.DoDragDrop(null, EditActionType.Cancel, StorylineDropZoneInfo.Invalid);
                 CheckRemoveDragFeedbackOverride();
             }
         }
@@ -914,8 +914,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (!StorylineModel.IsSelected(index))
             {
                 StorylineModel.DoEditAction( 
-                    EditActions.SetStorylineSelection,
-                    EditActionType.Complete,
+                    EditActions.StorylineSelectionSet,
+                    EditActionType.DoIt,
                     new EditActionStorylineSelectionSetParameter(
                         index,
                         index,

@@ -6,14 +6,14 @@ using System.Windows;
 using System.Windows.Input;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.AppFramework;
+using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.JohanssonTools;
-using Braveren.NGStudio.PinnacleServicesTypes;
-using Braveren.NGStudio.PinnacleServicesTypes.AssetDb;
-using Braveren.NGStudio.PinnacleServicesTypes.Commands.Sequence;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.AssetDb;
+using Braveren.PinnacleServices.Commands.Sequence;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands.Sequence;
@@ -532,11 +532,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       get
       {
         // Overwrite is the fallback until both the sequence and project settings exist.
-        if (!IsStorylineInitialized || _projectSettings == null)
+        if (!IsStorylineInitialized || ProjectSettings == null)
           return SequenceEditMode.Overwrite;
         // Static trim means the sequence is in trim mode while the project uses non-dynamic trim.
         // Each smart button then maps to its trim-mode counterpart.
-        bool bIsStaticTrim = Sequence.IsTrimMode() && !_projectSettings.IsDynamicTrimMode;
+        bool bIsStaticTrim = Sequence.IsTrimMode() && !ProjectSettings.IsDynamicTrimMode;
         switch (_smartEditingMode)
         {
           case SmartButtonModes.Smart:
@@ -1244,7 +1244,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       insertCommand.SetEditMode(EditMode);
       insertCommand.InsertGridIndex = insertParameter.InsertStorylineIndex;
       insertCommand.ReplaceExistingClip = insertParameter.Replace;
-      insertCommand.DeduceFormatFromFirstClip = _projectSettings.IsUseFirstClipSettings;
+      insertCommand.DeduceFormatFromFirstClip = ProjectSettings.IsUseFirstClipSettings;
 
       if (!testOnly)
       {
@@ -1303,8 +1303,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       {
         // The still duration is aligned to the frame length. Without project settings it falls
         // back to 1 second.
-        MTime stillDuration = _projectSettings != null
-                                ? new MTime(_projectSettings.DefaultStillsDuration).Align((double) VideoFormat.FrameLength)
+        MTime stillDuration = ProjectSettings != null
+                                ? new MTime(ProjectSettings.DefaultStillsDuration).Align((double) VideoFormat.FrameLength)
                                 : new MTime(1.0).Align((double) VideoFormat.FrameLength);
         foreach (IDbObject dbObject in dbObjects)
         {
@@ -1334,7 +1334,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
           }
           if (recordInsert == null
               && dbObject.Record is DbSubRecord
-              && (dbObject.Record.StatusFlags & Api.RecordFlags.SubRecord) == Api.RecordFlags.SubRecord)
+              && (dbObject.Record.StatusFlags & DbRecordStatusFlags.IsSubRecord) == DbRecordStatusFlags.IsSubRecord)
           {
             DbSubRecord dbSub = (DbSubRecord) dbObject.Record;
 
@@ -1440,7 +1440,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       IEditActionResult result = ExecuteEditAction(EditActions.StorylineCopy, EditActionType.DoIt, null, testOnly);
       if (!result.CanDo)
         return result;
-      return ExecuteEditAction(EditActions.Delete, EditActionType.DoIt, null, testOnly);
+      return ExecuteEditAction(EditActions.CLIP_DELETE, EditActionType.DoIt, null, testOnly);
     }
     
     private IEditActionResult DoStorylineCopy(EditActionType actionType, bool testOnly)
@@ -1529,7 +1529,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
     private void ExecuteDeleteSelection(object parameter)
     {
-      DoEditAction(EditActions.Delete);
+      DoEditAction(EditActions.CLIP_DELETE);
     }
 
     public ICommand NavigateCommand

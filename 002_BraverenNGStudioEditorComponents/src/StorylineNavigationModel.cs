@@ -61,7 +61,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch (action)
             {
-                case EditActions.StorylineSetSelection:
+                case EditActions.StorylineSelectionSet:
                     EditActionStorylineSelectionSetParameter sParam = parameter as EditActionStorylineSelectionSetParameter;
                     if (CheckSelectionValid(sParam))
                         return base.OnCanEditAction(action, actionType, parameter);

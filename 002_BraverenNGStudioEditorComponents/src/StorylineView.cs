@@ -158,21 +158,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void OnCut(object sender, ClipboardEventArgs e)
         {
-            StorylineModel.DoEditAction(EditActions.Cut);
+            StorylineModel.DoEditAction(EditActions.SELECTION_CUT);
             // Cut and copy fill the model's clipboard, so paste availability is asked again from
             // the model.
-            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.Paste).CanDo;
+            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.SELECTION_PASTE).CanDo;
         }
 
         private void OnCopy(object sender, ClipboardEventArgs e)
         {
-            StorylineModel.DoEditAction(EditActions.Copy);
-            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.Paste).CanDo;
+            StorylineModel.DoEditAction(EditActions.SELECTION_COPY);
+            _clipboardManager.CanPaste = StorylineModel.CanDoEditAction(EditActions.SELECTION_PASTE).CanDo;
         }
 
         private void OnPaste(object sender, ClipboardEventArgs e)
         {
-            StorylineModel.DoEditAction(EditActions.Paste);
+            StorylineModel.DoEditAction(EditActions.SELECTION_PASTE);
         }
 
         ////////////////////////////////////////////
@@ -235,8 +235,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             {
                                 StorylineModel.DoEditAction(
                                     EditActions.StorylineSelectionSet,
-                                    EditActionType.Commit,
-                                    new EditActionStorylineSelectionSetParameter(storylineIndex, storylineIndex, storylineIndex, SelectionType.NEW));
+                                    EditActionType.DoIt,
+                                    new EditActionStorylineSelectionSetParameter(storylineIndex, storylineIndex, storylineIndex, SelectionType.Single));
                             }
                         }
                     }
@@ -738,7 +738,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 var dropZoneInfo = CreateDropZoneInfo(dragDropAction);
                 // Each DragOver applies the preview as an uncommitted Do. Dropped commits it and
                 // DragLeave or cancel rolls it back, so every Do must end in one of these.
-                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Do, dropZoneInfo);
+                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Simulate, dropZoneInfo);
                 Panel.FakeInsertions = dropZoneInfo.FakeInsertions;
                 if (dropZoneInfo.AffectsLayout)
                 {
@@ -757,7 +757,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (StorylineModel.CanDoDrop(e.DragEventArgs.Data, false, out dragDropAction))
             {
                 var dropZoneInfo = CreateDropZoneInfo(dragDropAction);
-                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Commit, dropZoneInfo);
+                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.DoIt, dropZoneInfo);
                 // The gaps are removed after the commit, since the model now holds the real
                 // layout.
                 Panel.FakeInsertions = null;
@@ -778,7 +778,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // active.
             if (!IsInsideDragArea() && StorylineModel.IsDragDropMode)
             {
-                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Rollback, StorylineDropZoneInfo.Invalid);
+                StorylineModel.DoDragDrop(e.DragEventArgs.Data, EditActionType.Cancel, StorylineDropZoneInfo.Invalid);
                 Panel.FakeInsertions = null;
                 Panel.InvalidateLayout();
             }
@@ -789,7 +789,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (StorylineModel != null && StorylineModel.IsDragDropMode)
             {
                 // A cancel has no data object to pass, so null is used with an invalid zone.
-                StorylineModel.DoDragDrop(null, EditActionType.Rollback, StorylineDropZoneInfo.Invalid);
+                StorylineModel.DoDragDrop(null, EditActionType.Cancel, StorylineDropZoneInfo.Invalid);
                 Panel.FakeInsertions = null;
                 Panel.InvalidateLayout();
             }
@@ -846,8 +846,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 StorylineModel.DoEditAction(
                     EditActions.StorylineSelectionSet,
-                    EditActionType.Commit,
-                    new EditActionStorylineSelectionSetParameter(storylineIndex, storylineIndex, storylineIndex, SelectionType.NEW));
+                    EditActionType.DoIt,
+                    new EditActionStorylineSelectionSetParameter(storylineIndex, storylineIndex, storylineIndex, SelectionType.Single));
 
                 dragFeedback = CreateDragFeedback(1);
             }

@@ -13,17 +13,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Only storyline models are claimed; all others get RankCantDoIt, which makes Create rely
+        /// Only storyline models are claimed; all others get None, which makes Create rely
         /// on this check because it ignores the model and hint.
         /// </summary>
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             if (model is IStorylineModelInternal)
             {
-                return MvRanking.RankQuiteHigh;
+                return MvRanking.High;
             }
 
-            return MvRanking.RankCantDoIt;
+            return MvRanking.None;
         }
         #endregion         
     }

@@ -2136,7 +2136,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return path.StartsWith(GlobalConstants.SEPARATOR_STRING, StringComparison.Ordinal) && path.Count(c => c == (char)0) == 6;
         }
 
-        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void OnSelectionChanged(SelectionType selectionType, uint trackIndex, MTime position)
         {
             this.ResetTrackExpander();
         }

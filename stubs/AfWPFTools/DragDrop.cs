@@ -7,7 +7,8 @@ using System.Windows.Media;
 
 namespace Braveren.AppFramework.WPF
 {
-    public enum DropFlags { None = 0 }
+    [Flags]
+    public enum DropFlags { None = 0, Copy = 1, Media = 2, File = 4, Text = 8, Storyline = 16 }
 
     public enum DragFlags { None = 0 }
 

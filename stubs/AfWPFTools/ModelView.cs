@@ -136,10 +136,18 @@ namespace Braveren.AppFramework.WPF
         }
     }
 
-    public abstract class View : IView
+    public abstract class View : IView, INotifyPropertyChanged
     {
         readonly List<IView> _nestedViews = new List<IView>();
         IModel _model;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         public abstract string ViewName { get; }
 

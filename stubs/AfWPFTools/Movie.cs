@@ -156,7 +156,7 @@ namespace Braveren.AppFramework.WPF
     /// <summary>Works out a new visible range when a view zooms around an anchor time.</summary>
     public class ZoomCalculator
     {
-        double _min, _max, _start, _span, _anchor;
+        double _min, _max, _start, _span, _anchor, _minSpan;
 
         public ZoomCalculator(double min, double max, double anchor)
         {
@@ -168,6 +168,33 @@ namespace Braveren.AppFramework.WPF
         {
             _min = min;
             _max = max;
+        }
+
+        /// <summary>The boundaries and the smallest span a zoom may reach.</summary>
+        public void SetBoundaries(double min, double max, double minSpan)
+        {
+            SetBoundaries(min, max);
+            _minSpan = minSpan;
+        }
+
+        /// <summary>How much faster the view's start or end moves than the dragged edge; NaN while it moves as fast.</summary>
+        public double StartAspectRate { get { return double.NaN; } }
+        public double EndAspectRate { get { return double.NaN; } }
+
+        /// <summary>Moves the start of the prepared view by diff and keeps its end; false when the span would fall below the smallest.</summary>
+        public bool ZoomByViewStartDiff(double diff, out double newStartTime, out double newTimeSpan)
+        {
+            newStartTime = Math.Max(_start + diff, _min);
+            newTimeSpan = _start + _span - newStartTime;
+            return newTimeSpan >= _minSpan;
+        }
+
+        /// <summary>Moves the end of the prepared view by diff and keeps its start; false when the span would fall below the smallest.</summary>
+        public bool ZoomByViewEndDiff(double diff, out double newStartTime, out double newTimeSpan)
+        {
+            newStartTime = _start;
+            newTimeSpan = Math.Min(_span + diff, _max - _start);
+            return newTimeSpan >= _minSpan;
         }
 
         public void PrepareZoom(double startTime, double timeSpan, double anchor, bool forceKeepAnchor)
@@ -213,6 +240,11 @@ namespace Braveren.AppFramework.WPF
     /// <summary>The application's message box.</summary>
     public static class BraverenMessageBox
     {
+        public static System.Windows.MessageBoxResult Show(System.Windows.Window owner, string message, string caption, System.Windows.MessageBoxButton button)
+        {
+            return System.Windows.MessageBox.Show(owner, message, caption, button);
+        }
+
         public static System.Windows.MessageBoxResult Show(string message, string caption, System.Windows.MessageBoxButton button)
         {
             return System.Windows.MessageBox.Show(message, caption, button);
@@ -262,6 +294,20 @@ namespace Braveren.AppFramework
     public static class DebugLog
     {
         public static void Trace(string user, string text) { }
+
+        /// <summary>Traces a formatted line for a user and area; the stand-in keeps no log.</summary>
+        public static void Trace(uint user, uint area, string format, params object[] args) { }
+
+        public static void Traceln(uint user, uint area, string format, params object[] args) { }
+    }
+
+    /// <summary>The trace users and areas of the storyline.</summary>
+    public static class DL
+    {
+        public const uint StorylineUser = 0x400;
+        public const uint StorylineModel = 1;
+        public const uint StorylineNavigation = 2;
+        public const uint StorylinePanelLayout = 3;
     }
 
     public static class DebugUser

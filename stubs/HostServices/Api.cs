@@ -147,6 +147,7 @@ namespace Braveren.NGStudio.Api
     public interface IDocument
     {
         uint DocumentId { get; }
+        ID RootObjectId { get; }
 
         /// <summary>The version of the document's content; each change counts it up.</summary>
         uint DocumentVersion { get; }
@@ -155,7 +156,7 @@ namespace Braveren.NGStudio.Api
         event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
         IObjectSnapshot GetObject(ID objectId);
-        void Refresh();
+        IList<ObjectChangedInfo> Refresh();
         void SetVersionProtection(uint version, bool protect);
         void PurgeBetween(uint fromVersion, uint toVersion);
     }
@@ -194,6 +195,26 @@ namespace Braveren.NGStudio.Api
     public interface ITimelineModel : IModel
     {
         bool IsThreeOrFourPointsMode { get; }
+        event Action<uint, uint> FocusChanged;
+        event DocumentChangedHandler DocumentChanged;
+        IDocument Document { get; }
+        ISequence Sequence { get; }
+        VideoFormat VideoFormat { get; }
+        System.Windows.Threading.Dispatcher UIDispatcher { get; }
+        IObjectsInDocument ObjectsToEdit { get; set; }
+        double TimelineStart { get; }
+        double TimelineEnd { get; }
+        double TimelineLength { get; }
+        double SequenceEnd { get; }
+        double VisibleStartTime { get; set; }
+        double VisibleTimespan { get; set; }
+        double NavigatorVisibleStartTime { get; set; }
+        double NavigatorVisibleDuration { get; set; }
+        double ScrubberTime { get; set; }
+        bool IsScrubbing { get; }
+        int MagneticFrames { get; }
+        void Zoom(double fact, MTime anchorPosition, bool bForceKeepAnchor);
+        void RefreshView();
     }
 
     public interface IMovieEditorModel : IModel
@@ -243,6 +264,8 @@ namespace Braveren.NGStudio.Api
         public const string InsertClipHint = "Braveren.NGStudio.InsertClipHint";
         public const string Braveren_PinnacleServices_IClipboardObject = "Braveren.PinnacleServices.IClipboardObject";
         public const string DVDMarker = "Braveren.DVDMarker";
+        public const string DVDButton = "Braveren.DVDButton";
+        public const string Storyline = "Braveren.NGStudio.Storyline";
     }
 
     public static class ProjectFileTypes

@@ -51,7 +51,9 @@ namespace Braveren.PinnacleServices
 
     public interface ICommandSequence
     {
+        event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        void CancelSimulation();
         bool TryLockContext(System.Windows.Input.ICommand command, int timeout);
         bool Execute(System.Windows.Input.ICommand command);
         void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state);

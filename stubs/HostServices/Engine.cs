@@ -51,6 +51,32 @@ namespace Braveren.PinnacleServices
         }
     }
 
+    /// <summary>An item of the storyline.</summary>
+    public class EngineStoryItem : IStoryItem
+    {
+        public EngineStoryItem(uint id, uint clipIndex, MTime start, MTime duration)
+        {
+            Id = id;
+            ClipIndex = clipIndex;
+            Start = start;
+            Duration = duration;
+        }
+
+        public uint Id { get; private set; }
+        public uint ClipIndex { get; private set; }
+        public MTime Start { get; private set; }
+        public MTime Duration { get; private set; }
+    }
+
+    /// <summary>A chapter of a sequence.</summary>
+    public class EngineChapter : IChapterInfo
+    {
+        public uint ChapterUID { get; set; }
+        public string ChapterName { get; set; }
+        public MTime Position { get; set; }
+        public bool IsSelected { get; set; }
+    }
+
     /// <summary>A track: its clips in time order and its settings.</summary>
     public class EngineTrack : ITrack
     {
@@ -120,6 +146,17 @@ namespace Braveren.PinnacleServices
                 return false;
             startClipIndex = (uint)first;
             endClipIndex = (uint)last + 1;
+            return true;
+        }
+
+        /// <summary>From the start of the first clip to the end of the last; false when the track is empty.</summary>
+        public bool GetMinMax(out MTime start, out MTime end)
+        {
+            start = end = MTime.Zero;
+            if (_clips.Count == 0)
+                return false;
+            start = _clips[0].RecIn;
+            end = _clips[_clips.Count - 1].RecIn + _clips[_clips.Count - 1].Duration;
             return true;
         }
 
@@ -212,6 +249,29 @@ namespace Braveren.PinnacleServices
         public bool IsTrackExpanded(uint trackIndex) { return _tracks[(int)trackIndex].IsExpanded; }
         public uint GetMainTrackIndex() { return MainTrackIndex; }
         public uint GetStoryTrackIndex() { return StoryTrackIndex; }
+
+        /// <summary>The chapters of the sequence.</summary>
+        public IList<IChapterInfo> Chapters { get; } = new List<IChapterInfo>();
+
+        public void GetChapterList(ref List<IChapterInfo> chapters)
+        {
+            chapters = new List<IChapterInfo>(Chapters);
+        }
+
+        public IClipboardObject StorylineClipboard { get; set; }
+
+        /// <summary>The clips of the story track, one item each, in their order.</summary>
+        public IList<IStoryItem> GetStorylineItems(bool withDropIndication)
+        {
+            List<IStoryItem> items = new List<IStoryItem>();
+            if (StoryTrackIndex < _tracks.Count)
+            {
+                IList<EngineClip> clips = _tracks[(int)StoryTrackIndex].Clips;
+                for (int i = 0; i < clips.Count; i++)
+                    items.Add(new EngineStoryItem(clips[i].ObjectId.Number, (uint)i, clips[i].RecIn, clips[i].Duration));
+            }
+            return items;
+        }
         public bool IsTrimMode() { return TrimMode; }
 
         public bool GetFocus(out uint trackIndex, out uint clipIndex)
@@ -289,6 +349,7 @@ namespace Braveren.PinnacleServices
 
         public EngineSequence Sequence { get; private set; }
         public uint DocumentId { get { return 1; } }
+        public ID RootObjectId { get { return Sequence.ObjectId; } }
         public uint DocumentVersion { get; set; }
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
@@ -298,7 +359,16 @@ namespace Braveren.PinnacleServices
             return objectId == Sequence.ObjectId ? Sequence : null;
         }
 
-        public void Refresh() { }
+        readonly List<ObjectChangedInfo> _unrefreshed = new List<ObjectChangedInfo>();
+
+        /// <summary>The changes told since the last refresh.</summary>
+        public IList<ObjectChangedInfo> Refresh()
+        {
+            List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>(_unrefreshed);
+            _unrefreshed.Clear();
+            return changes;
+        }
+
         public void SetVersionProtection(uint version, bool protect) { }
         public void PurgeBetween(uint fromVersion, uint toVersion) { }
 
@@ -306,8 +376,10 @@ namespace Braveren.PinnacleServices
         public void RaiseSequenceChanged(ObjectChangeType changeType, bool isSimulating)
         {
             DocumentVersion++;
+            ObjectChangedInfo change = new ObjectChangedInfo(Sequence.ObjectId, changeType);
+            _unrefreshed.Add(change);
             if (DocumentChanged != null)
-                DocumentChanged(this, new DocumentChangedEventArgs(default(DocumentChangeType), new List<ObjectChangedInfo> { new ObjectChangedInfo(Sequence.ObjectId, changeType) }, isSimulating));
+                DocumentChanged(this, new DocumentChangedEventArgs(default(DocumentChangeType), new List<ObjectChangedInfo> { change }, isSimulating));
         }
     }
 
@@ -317,6 +389,7 @@ namespace Braveren.PinnacleServices
         readonly List<System.Windows.Input.ICommand> _executed = new List<System.Windows.Input.ICommand>();
         readonly List<System.Windows.Input.ICommand> _previewed = new List<System.Windows.Input.ICommand>();
 
+        public event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
 
         /// <summary>The commands run for real.</summary>
@@ -331,13 +404,23 @@ namespace Braveren.PinnacleServices
 
         public bool Execute(System.Windows.Input.ICommand command)
         {
+            if (CommandExecuting != null)
+                CommandExecuting(this, new CommandExecutingEventArgs(new CommandExecutingInfo { Simulate = false }));
             _executed.Add(command);
             return true;
         }
 
         public void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state)
         {
+            if (CommandExecuting != null)
+                CommandExecuting(this, new CommandExecutingEventArgs(new CommandExecutingInfo { Simulate = true }));
             _previewed.Add(command);
+        }
+
+        /// <summary>Drops the previews.</summary>
+        public void CancelSimulation()
+        {
+            _previewed.Clear();
         }
     }
 

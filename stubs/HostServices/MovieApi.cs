@@ -33,7 +33,9 @@ namespace Braveren.NGStudio.Api
         TRACK_IS_EXPANDED_TOGGLE, TRACK_IS_PROTECTED_TOGGLE, TRACK_LEVEL, TRACK_METADATA_STORE, TRACK_MOVE,
         TRACK_PROTECT_ALL, TRACK_SOURCE_SET, TRANSPARENCY_KEYFRAMES, TRANSPARENCY_TRACK, TRIM_NEXT_MONITOR_POSITION,
         TRIM_POINT_CLEAR, TRIM_POINT_SET, VOLUME_KEYFRAME, VOLUME_KEYFRAME_ADJUST,
-        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff
+        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, Unknown, StorylineSetFocus, StorylineAddFilter,
+        StorylineSelectionSet, StorylineSelectionMove, StorylineSourceInsert, StorylineClearSelection, StorylineCut,
+        StorylineCopy, StorylinePaste
     }
 
     public interface IEditActionErrorProcessor { void ProcessError(); }
@@ -47,7 +49,14 @@ namespace Braveren.NGStudio.Api
     /// <summary>Base of the parameters an edit action carries.</summary>
     public class EditActionParameterBase { }
 
-    public interface IEditActions { }
+    /// <summary>Does and tests the edit actions of a model.</summary>
+    public interface IEditActions
+    {
+        IEditActionResult DoEditAction(EditActions action);
+        IEditActionResult DoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
+        IEditActionResult CanDoEditAction(EditActions action);
+        IEditActionResult CanDoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
+    }
     public interface IStuffInsert { }
     public interface INestedObjectEditorHost { }
     public interface ICommandSequenceHolder { }
@@ -68,7 +77,7 @@ namespace Braveren.NGStudio.Api
 
     public enum MarkType { Off, Point, Range }
     public enum PipEditMode { EditModeNone }
-    public enum SmartButtonModes { Undefined, FocusMode, FrontFillMode, BackFillMode, ThreeOrFourPointsMode, TrimMode }
+    public enum SmartButtonModes { Undefined, FocusMode, FrontFillMode, BackFillMode, ThreeOrFourPointsMode, TrimMode, Smart, SmartLargest, AppendMode, ReplaceMode }
 
     public enum TimelineEditModes
     {
@@ -77,7 +86,13 @@ namespace Braveren.NGStudio.Api
     }
 
     [Flags]
-    public enum ViewChangeStates { None = 0, Visible = 1, Begin = 2, End = 4, Horizontal = 8, Zoom = 16 }
+    public enum ViewChangeStates
+    {
+        None = 0, Visible = 1, Begin = 2, End = 4, Horizontal = 8, Zoom = 16, Width = 32, Height = 64,
+        ItemsOnly = 128, ItemsSize = 256, ItemsIndex = 512, ItemsForceUpdate = 1024, Invalid = 2048,
+        MouseStartNavRangeScroll = 4096, MouseScrollNavRange = 8192, MouseEndNavRangeScroll = 16384,
+        MouseStartNavEqualScroll = 32768, MouseEqualNavScroll = 65536, MouseEndNavEqualScroll = 131072
+    }
 
     public enum ViewKeyFrameListAction
     {
@@ -86,7 +101,7 @@ namespace Braveren.NGStudio.Api
         ToggleKeyFrame, Trim, TrimTo
     }
 
-    public enum DocumentChangeType { }
+    public enum DocumentChangeType { Update, Undo, PropertyChange, MarkPointChange, PreStageChange, PreUpdate }
 
     /// <summary>A clip, by track and clip index, chosen for picture-in-picture editing.</summary>
     public class PipInfo
@@ -127,7 +142,7 @@ namespace Braveren.NGStudio.Api
     public delegate void TimelineInsertMenuItemHandler(IDbObject obj);
     public delegate void OnMultiCamStartWindowButtonClick();
     public delegate bool GetFirstProjectBinHandler(ref string projectBin);
-    public delegate void SelectionChangedHandler(object sender, SelectionChangedEventArgs e);
+    public delegate void SelectionChangedHandler(SelectionType selectionType, uint trackIndex, MTime position);
     public delegate bool OpenSubProjectHandler(IObjectsInDocument objects);
     public delegate void QuerySaveProjectPathHandler();
     public delegate void MaskClipSelectedHandler(SelectionType selectionType, uint trackIndex, MTime time);
@@ -162,7 +177,7 @@ namespace Braveren.NGStudio
     /// <summary>The edition's features that a licence may enable.</summary>
     public enum PixieFeatureenum
     {
-        icmFeatureNLE, icmFeatureMovieEditor, PixieFeatureLockTrack, PixieFeatureMarkerList,
+        icmFeatureNLE, icmFeatureMovieEditor, Stereo, PixieFeatureLockTrack, PixieFeatureMarkerList,
         PixieFeatureVolumeKeyframeTool, PixieFeatureDynamicTransitionTool, PixieFeature_Enable_Disband_Selected,
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
         FEATURE_RANGE, kFeature_AnimKey

@@ -455,6 +455,7 @@ namespace Braveren.AppFramework
     public interface IErrorHandler
     {
         void ReportModalError(System.Windows.Window owner, string context, string text, string caption);
+        void ReportWarning(string context, string text, string caption);
     }
 
     /// <summary>The application's main window and desktop services.</summary>

@@ -12,10 +12,10 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, StaticTrim, Append, AppendTrim, Replace, Fit
     }
 
-    public enum SelectionType { Single, Select, Replace, Add, Cursor }
+    public enum SelectionType { Single, Select, Replace, Add, Cursor, None, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }
     public enum TrimSelectType { Unknown, Default, Closest, InnerRight, AddPoint, Toggle, Lock }
     public enum SpeedMode { Normal }
     public enum FormatterScalerModes { }
@@ -139,6 +139,9 @@ namespace Braveren.PinnacleServices
         }
 
         public MTime FrameLength { get; private set; }
+        public int? PixelX { get; set; }
+        public int? PixelY { get; set; }
+        public double? PixelAspect { get; set; }
     }
 }
 

@@ -8,7 +8,7 @@ using Braveren.PinnacleServices;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16 }
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, TimelineMarks = 32 }
     public enum PlaybackDisplayMode { None, Software, Hardware }
     public enum MarkerTypes { Normal, Chapter }
     public class AudioType { }
@@ -53,6 +53,7 @@ namespace Braveren.PinnacleServices
         MTime GetMarkIn(uint clipIndex);
         MTime GetMarkOut(uint clipIndex);
         bool GetRange(MTime start, MTime end, out uint startClipIndex, out uint endClipIndex);
+        bool GetMinMax(out MTime start, out MTime end);
         bool IsSelected(uint clipIndex);
         uint GetSelectClipCount();
         MTime GetMinSelect();
@@ -105,6 +106,9 @@ namespace Braveren.PinnacleServices
         bool IsTrackExpanded(uint trackIndex);
         uint GetMainTrackIndex();
         uint GetStoryTrackIndex();
+        IList<IStoryItem> GetStorylineItems(bool withDropIndication);
+        IClipboardObject StorylineClipboard { get; }
+        void GetChapterList(ref List<IChapterInfo> chapters);
         bool IsTrimMode();
         bool GetFocus(out uint trackIndex, out uint clipIndex);
         bool GetTrackAndIndex(ID objectId, out uint trackIndex, out uint clipIndex);
@@ -254,12 +258,27 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.NGStudio.Service
 {
-    public class ClipboardEventArgs : EventArgs { }
+    public class ServicePlaceholder { }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    public class ClipboardEventArgs : EventArgs
+    {
+        /// <summary>What the clipboard holds.</summary>
+        public System.Windows.IDataObject DataObject { get; set; }
+    }
 
     /// <summary>Routes the clipboard commands of an element to its Copy and Paste handlers.</summary>
     public class ClipboardManager
     {
-        public enum Activation { DirectConnect, Focus }
+        public enum Activation { DirectConnect, Focus, Global, WhenFocus }
+
+        public event EventHandler<ClipboardEventArgs> Activated;
+        public event EventHandler<ClipboardEventArgs> Cut;
+        public bool CanCopy { get; set; }
+        public bool CanCut { get; set; }
+        public bool CanPaste { get; set; }
 
         public ClipboardManager(System.Windows.UIElement element, Activation activation)
         {

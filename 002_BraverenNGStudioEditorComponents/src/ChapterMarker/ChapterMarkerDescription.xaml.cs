@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using Braveren.AppFramework.WPF;
 using Braveren.PinnacleServices;
 using System.ComponentModel;
-using Api;
+using Braveren.NGStudio.Api;
 using System.Globalization;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.ChapterMarker

@@ -1,0 +1,128 @@
+// Stand-in for the host application's WPF framework as the navigator, the storyline and the
+// chapter markers call it: the selection model and its adorner, the soft scroll viewer, cursors
+// and the trace categories, with only the members the components call.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>The items selected in a view, and the rounds of selection changes.</summary>
+    public class SelectionModel<T> : Model
+    {
+        readonly ObservableCollection<T> _selectedItems = new ObservableCollection<T>();
+
+        public event EventHandler SelectionChanged;
+        public event EventHandler SelectionChangeEnded;
+        public event EventHandler SingleItemReselected;
+
+        public IList<T> SelectedItems { get { return _selectedItems; } }
+
+        public bool IsSelected(T item)
+        {
+            return _selectedItems.Contains(item);
+        }
+
+        public void AddItem(T item)
+        {
+            if (_selectedItems.Contains(item))
+                return;
+            _selectedItems.Add(item);
+            if (SelectionChanged != null)
+                SelectionChanged(this, EventArgs.Empty);
+        }
+
+        public void RemoveItem(T item)
+        {
+            if (!_selectedItems.Remove(item))
+                return;
+            if (SelectionChanged != null)
+                SelectionChanged(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>The keys that move the selection of a selection adorner.</summary>
+    public enum SelectionAdornerNavigationPoint { Left, Right, Up, Down, First, Last }
+
+    /// <summary>What a selection adorner asks of the view it selects in.</summary>
+    public interface ISelectionInfo<TVisual, TItem>
+    {
+        IEnumerable<TItem> GetItemsInRange(TVisual beginElement, TItem beginItem, TVisual endElement, TItem endItem);
+        IEnumerable<TItem> GetAllItems();
+        IEnumerable<TItem> GetItemsInRect(Rect rect);
+        IEnumerable<TItem> GetSelectableItems(TVisual testElement, HitTestParameters adornedParam, HitTestParameters hitParam);
+        void Navigate(TVisual originElement, TItem originItem, SelectionAdornerNavigationPoint nav, object param, out TVisual visual, out TItem item);
+    }
+
+    /// <summary>Turns mouse and keys on an element into changes of a selection model.</summary>
+    public class SelectionAdorner<TVisual, TItem>
+    {
+        public SelectionAdorner(FrameworkElement element, ISelectionInfo<TVisual, TItem> info, SelectionModel<TItem> selectionModel) { }
+
+        public bool EnableSelectionChangeEndedAfterDragging { get; set; }
+        public bool IsLassoEnabled { get; set; }
+
+        public void Detach() { }
+    }
+
+    /// <summary>A cursor kept in the application's resources.</summary>
+    public class CursorHelper
+    {
+        public Cursor Cursor { get; set; }
+    }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>Where the mouse is over an element.</summary>
+    public static class MouseUtil
+    {
+        public static Point GetPosition(Visual relativeTo)
+        {
+            return Mouse.GetPosition(relativeTo as IInputElement);
+        }
+    }
+}
+
+namespace Braveren.AppFramework.WPF.Converters
+{
+    /// <summary>The sender and arguments of an event that a command was bound to.</summary>
+    public class EventCommandParameter<TSender, TArgs> where TArgs : EventArgs
+    {
+        public TSender Sender { get; set; }
+        public TArgs EventArgs { get; set; }
+
+        /// <summary>The parameter as one of these; null when it is none.</summary>
+        public static EventCommandParameter<TSender, TArgs> Cast(object parameter)
+        {
+            return parameter as EventCommandParameter<TSender, TArgs>;
+        }
+    }
+}
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>Compares doubles with the tolerance of layout arithmetic.</summary>
+    public static class DoubleUtil
+    {
+        const double Epsilon = 2.2204460492503131e-016;
+
+        public static bool AreClose(double value1, double value2)
+        {
+            if (value1 == value2)
+                return true;
+            double delta = value1 - value2;
+            double tolerance = (Math.Abs(value1) + Math.Abs(value2) + 10.0) * Epsilon;
+            return -tolerance < delta && tolerance > delta;
+        }
+
+        public static bool IsZero(double value)
+        {
+            return Math.Abs(value) < 10.0 * Epsilon;
+        }
+    }
+}
