@@ -90,9 +90,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 		private void ExecutePasteToDropZone(object parameter)
 		{
-			// Branch edit that pastes into input slot _index. The parameter takes the clip index
+			// Pastes the clipboard into input slot _index. The parameter takes the clip index
 			// before the track index.
-			_clipModel.SequenceModel.DoEditAction(EditActions.EffectEditRender, EditActionType.Branch,
+			_clipModel.SequenceModel.DoEditAction(EditActions.PASTE_INPUT_TO_MONTAGE, EditActionType.DoIt,
 			new EditActionParameterPasteInputToMontage(_clipModel.ClipIndex, _clipModel.TrackIndex, _index));
 		}
 

@@ -110,6 +110,27 @@ namespace Braveren.NGStudio.Interfaces
 
 namespace Braveren.PinnacleServices
 {
+    /// <summary>The inputs of a clip that takes other clips in (a montage's drop zones).</summary>
+    public interface IInputList
+    {
+        ID GetInput(uint index);
+    }
+
+    /// <summary>What the engine plays.</summary>
+    public interface IPlayee { }
+
+    /// <summary>A playee that shows a sequence.</summary>
+    public interface ISequencePlayee : IPlayee
+    {
+        ISequence DisplaySequence { get; }
+    }
+
+    /// <summary>Makes the engine's playees.</summary>
+    public interface IPlayeeController
+    {
+        IPlayee CreateEWPInputPlayee(ID clipId, ID inputClipId);
+    }
+
     public static class ObjectSnapshotExtensions
     {
         /// <summary>The snapshot as the engine object type T; null when it is none.</summary>
