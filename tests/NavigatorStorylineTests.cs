@@ -96,6 +96,7 @@ public class NavigatorStorylineTests
         public IDocument Document { get; set; }
         public ISequence Sequence { get; set; }
         public uint TrackIndex { get; set; }
+        public double ScrubberTime { get; set; }
         public bool IsDragDropMode { get; set; }
 
         public bool IsActive

@@ -86,6 +86,10 @@ namespace Braveren.AppFramework.WPF
     public class DropEventArgs : EventArgs
     {
         public DragEventArgs DragEventArgs { get; set; }
+        public bool Handled { get; set; }
+
+        /// <summary>Whether the data was dragged from the element it is dropped on.</summary>
+        public bool IsSelfDrop { get; set; }
     }
 }
 

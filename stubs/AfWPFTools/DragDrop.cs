@@ -22,6 +22,12 @@ namespace Braveren.AppFramework.WPF
             return dataObject != null && dataObject.GetDataPresent(format) ? dataObject.GetData(format) : null;
         }
 
+        /// <summary>Puts the value in the data in the format.</summary>
+        public static void SetData(DataObject data, string format, object value)
+        {
+            data.SetData(format, value);
+        }
+
         /// <summary>Puts the value in the data without making it serializable.</summary>
         public static void SetDataNonSerialized(DataObject data, string format, object value)
         {
@@ -58,16 +64,24 @@ namespace Braveren.AppFramework.WPF
             return FindAssignableChild<T>(element);
         }
 
+        /// <summary>The nearest visual ancestor assignable to T, starting with the element itself.</summary>
+        public static T FindAssignableParent<T>(this DependencyObject element) where T : class
+        {
+            while (element != null && !(element is T))
+                element = VisualTreeHelper.GetParent(element);
+            return element as T;
+        }
+
         /// <summary>The first visual descendant (depth first) with the given name.</summary>
-        public static DependencyObject FindChild(DependencyObject element, string name)
+        public static FrameworkElement FindChild(this DependencyObject element, string name)
         {
             for (int i = 0; element != null && i < VisualTreeHelper.GetChildrenCount(element); i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(element, i);
                 FrameworkElement named = child as FrameworkElement;
                 if (named != null && named.Name == name)
-                    return child;
-                DependencyObject found = FindChild(child, name);
+                    return named;
+                FrameworkElement found = FindChild(child, name);
                 if (found != null)
                     return found;
             }
@@ -80,6 +94,14 @@ namespace Braveren.AppFramework.WPF
     /// <summary>The picture of the dragged element that follows the mouse.</summary>
     public class DragFeedbackControl : FrameworkElement
     {
+        /// <summary>The most elements a feedback of several elements shows.</summary>
+        public const int PreferredMaximumNumberOfUIElements = 5;
+
         public DragFeedbackControl(UIElement element) { }
+
+        /// <summary>A picture of several dragged elements, in the given number of rows.</summary>
+        public DragFeedbackControl(System.Collections.Generic.IList<UIElement> elements, int rows) { }
+
+        public DragFeedbackControl(System.Collections.Generic.IList<UIElement> elements, int rows, bool showCount) { }
     }
 }

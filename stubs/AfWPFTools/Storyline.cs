@@ -126,3 +126,61 @@ namespace Braveren.AppFramework.WPF
         }
     }
 }
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>A control that follows the property changes of the model in its DataContext.</summary>
+    public interface IModelChangeTrackerTarget<T> where T : FrameworkElement
+    {
+        Func<bool> CanDragCallback { get; }
+        ModelChangeTracker<T> ChangeTracker { get; }
+    }
+
+    /// <summary>Hands the property changes of a control's DataContext model to a handler, whichever model it holds.</summary>
+    public class ModelChangeTracker<T> where T : FrameworkElement
+    {
+        readonly System.ComponentModel.PropertyChangedEventHandler _handler;
+
+        /// <summary>Readies the tracking of the controls of type T.</summary>
+        public static void Init() { }
+
+        public ModelChangeTracker(T target, System.ComponentModel.PropertyChangedEventHandler handler)
+        {
+            _handler = handler;
+            target.DataContextChanged += OnDataContextChanged;
+        }
+
+        void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            System.ComponentModel.INotifyPropertyChanged oldModel = e.OldValue as System.ComponentModel.INotifyPropertyChanged;
+            if (oldModel != null)
+                oldModel.PropertyChanged -= _handler;
+            System.ComponentModel.INotifyPropertyChanged newModel = e.NewValue as System.ComponentModel.INotifyPropertyChanged;
+            if (newModel != null)
+                newModel.PropertyChanged += _handler;
+        }
+    }
+
+    /// <summary>The scrolling of a panel, which its owner may step in its own units.</summary>
+    public class SoftScrollInfo : DependencyObject
+    {
+        public double HorizontalOffset { get; private set; }
+
+        public void SetHorizontalOffset(double offset)
+        {
+            HorizontalOffset = Math.Max(0, offset);
+        }
+
+        public virtual void LineLeft() { }
+        public virtual void LineRight() { }
+    }
+
+    /// <summary>A scroll viewer that scrolls smoothly unless asked to jump.</summary>
+    public class SoftScrollViewer : ScrollViewer
+    {
+        public void ScrollToHorizontalOffsetHard(double offset)
+        {
+            ScrollToHorizontalOffset(offset);
+        }
+    }
+}

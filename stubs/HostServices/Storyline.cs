@@ -35,6 +35,7 @@ namespace Braveren.NGStudio.Api
         IDocument Document { get; set; }
         ISequence Sequence { get; set; }
         uint TrackIndex { get; }
+        double ScrubberTime { get; }
         bool IsActive { get; set; }
         bool IsDragDropMode { get; }
     }
