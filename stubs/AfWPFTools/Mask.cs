@@ -11,8 +11,6 @@ using System.Windows.Media;
 
 namespace Braveren.AppFramework.WPF
 {
-    public class SoftScrollViewer : ScrollViewer { }
-
 }
 
 namespace Braveren.AFFExtend { public class AFFExtendPlaceholder { } }
@@ -267,9 +265,6 @@ namespace Braveren.AppFramework.WPF
     }
 
     /// <summary>The selected items of a list, by key.</summary>
-    public class SelectionModel<T>
-    {
-    }
 }
 
 namespace Braveren.AppFramework

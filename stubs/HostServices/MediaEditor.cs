@@ -10,18 +10,6 @@ using Braveren.PinnacleServices;
 
 namespace Braveren.AppFramework.WPF
 {
-    /// <summary>A model that runs its edits on a command sequence.</summary>
-    public class CommandEnabledModel : Model
-    {
-        public virtual ICommandSequence CommandSequence { get; set; }
-
-        /// <summary>Gives the model its own sequence under the parent; the stand-in runs the edits on the parent's.</summary>
-        public void CreateCommandSequence(string name, ICommandSequence parentCommandSequence)
-        {
-            CommandSequence = parentCommandSequence;
-        }
-    }
-
     /// <summary>The view of an editor model.</summary>
     public abstract class EditorView : View
     {
@@ -85,13 +73,10 @@ namespace Braveren.AppFramework
     {
         public GBMess(string user, string text) { }
 
+        public GBMess(uint user, uint area, string text) { }
+
         public void Dispose() { }
     }
-}
-
-namespace UEIPCS
-{
-    /// <summary>The usage-tracking service; the stand-in records nothing.</summary>
 }
 
 namespace Braveren.AppFramework.Utilities { public class UtilitiesPlaceholder { } }

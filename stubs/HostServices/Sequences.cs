@@ -12,10 +12,10 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit
     }
 
-    public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick }
+    public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }
     public enum TrimSelectType { Unknown, Default, Closest, InnerRight, AddPoint, Toggle, Lock }
     public enum SpeedMode { Normal, kConstant, kStretch }
     public enum FormatterScalerModes { Fit, Fill, REMOVE_PARAMETERS }
@@ -148,9 +148,9 @@ namespace Braveren.PinnacleServices
         }
 
         public MTime FrameLength { get; set; }
-        public int PixelX { get; set; }
-        public int PixelY { get; set; }
-        public double PixelAspect { get; set; }
+        public int? PixelX { get; set; }
+        public int? PixelY { get; set; }
+        public double? PixelAspect { get; set; }
         public InterlacedType InterlacedType { get; set; }
         public StereoscopicType? StereoscopicType { get; set; }
         public uint Bitrate { get; set; }
