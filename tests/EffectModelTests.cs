@@ -96,6 +96,7 @@ public class EffectModelTests : IDisposable
         public Prop Prop;
         public IOperatorEditorDescription Own;
         public ID ObjectId { get; } = new ID();
+        public string Name { get; set; }
         public SourceCategories Categories { get; set; } = SourceCategories.Video;
         public ChangeCount ObjectVersion { get; } = new ChangeCount();
         public IOperatorProperty GetProperty(SourceCategories category) { return Prop; }

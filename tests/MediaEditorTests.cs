@@ -6,7 +6,9 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
+using Braveren.PinnacleServices.Commands;
 using Braveren.PinnacleServices.Commands.Sequence;
+using System.Linq;
 using Xunit;
 
 public class MediaEditorTests
@@ -70,5 +72,41 @@ public class MediaEditorTests
         two[1] = new Media { Record = new DbSubRecord() };
         Assert.Equal(EditorModelRanking.NotApplicable, factory.GetRanking(two, null));
         PublicInterface.Unpublish<IPixieHelper>();
+    }
+
+    class Fx : IEffect
+    {
+        public ID ObjectId { get; } = new ID();
+        public string Name { get; set; }
+        public SourceCategories Categories { get; set; }
+        public ChangeCount ObjectVersion { get; } = new ChangeCount();
+        public IOperatorProperty GetProperty(SourceCategories category) { return null; }
+        public T As<T>() where T : class { return this as T; }
+    }
+
+    [Fact]
+    public void AnEffectOfTheListIsDeletedFromItsClipOnTheTimeline()
+    {
+        var commands = new EngineCommandSequence();
+        var features = new PixieFeatures();
+        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
+        PublicInterface.Publish<IPixieHelper>(features);
+        PublicInterface.Publish<IPixieHandler>(features);
+        ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
+        var sequence = new EngineSequence(new VideoFormat(0.04));
+        var track = new EngineTrack();
+        track.Clips.Add(new EngineClip(0, 4));
+        track.Clips.Add(new EngineClip(4, 2));
+        sequence.Tracks.Add(track);
+        var timeline = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
+        timeline.CommandSequence = commands;
+        timeline.Document = new EngineDocument(sequence);
+        timeline.Sequence = sequence;
+        var clip = (ISequenceClipModel)Activator.CreateInstance(Internal("TimelineClipModel"), timeline, 0u, 1u);
+
+        new EffectItemModel(clip, new Fx(), 2).DeleteCommand.Execute(null);
+
+        var delete = RecordedCommand.Of(commands.Executed.OfType<IDeleteTrackEffectCommand>().Single());
+        Assert.Equal(new object[] { 0u, 1u, new MTime(2) }, new[] { delete["TrackIndex"], delete["ClipIndex"], delete["Position"] });
     }
 }

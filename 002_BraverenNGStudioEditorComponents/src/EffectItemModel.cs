@@ -68,7 +68,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return new OperatorId();
 
                 // if it is a video effect
-                SourceCategories src = (_effectObject.Categories & SourceCategories.Avir) != 0 ? SourceCategories.Avir : SourceCategories.Aaud;
+                SourceCategories src = (_effectObject.Categories & SourceCategories.Video) != 0 ? SourceCategories.Video : SourceCategories.Audio;
 
                 // The Avir property is read when the Avir flag is set, even if other flags are set
                 // too. Every other effect falls back to the Aaud property.
@@ -99,7 +99,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Trim mode is left first, so the effect editor opens in normal edit mode.
             if (sequenceModel.IsTrimMode)
             {
-                sequenceModel.DoEditAction(EditActions.Mode_EditNormal);
+                sequenceModel.DoEditAction(EditActions.MODE_EDIT_NORMAL);
             }
             
             // Only a timeline sequence model can edit the selected clip's effect. With any other
@@ -130,8 +130,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Revertable, so the deletion can be undone. The track, clip and effect indexes locate
             // the effect as they are at the time of the call.
-            _clipModel.SequenceModel.DoEditAction(EditActions.Effect_Delete,
-                EditActionType.Revertable, new EditActionParameterEffectDelete(_clipModel.TrackIndex, _clipModel.ClipIndex, _effectIndex));
+            _clipModel.SequenceModel.DoEditAction(EditActions.EFFECT_DELETE,
+                EditActionType.DoIt, new EditActionParameterEffectDelete(_clipModel.TrackIndex, _clipModel.ClipIndex, _effectIndex));
         }
 
         private bool CanExecuteDelete(object parameter)

@@ -42,6 +42,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
+        /// The GUID of an effect's operator, by which the asset database knows the effect;
+        /// Guid.Empty without an effect or property.
+        /// </summary>
+        public static Guid GetEffectGuid(IEffect effect)
+        {
+            IOperatorProperty property = effect == null ? null : effect.GetProperty(effect.Categories);
+            return property == null ? Guid.Empty : property.ID.Operator;
+        }
+
+        /// <summary>
         /// Where in its media a clip starts: its mark-in.
         /// </summary>
         public static MTime GetSceneOffset(ITrack track, uint clipIndex)

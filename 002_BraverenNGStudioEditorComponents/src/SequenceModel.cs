@@ -369,6 +369,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Edit actions
 
+        public IEditActionResult DoEditAction(EditActions action)
+        {
+            return DoEditAction(action, EditActionType.DoIt);
+        }
+
         public IEditActionResult DoEditAction(EditActions action, EditActionType actionType)
         {
             return DoEditAction(action, actionType, null);

@@ -28,4 +28,17 @@ namespace Braveren.AppFramework.WPF
     public class TimeRangeControl : Control { }
 
     public class InspectorItemComboSliderA : Control { }
+
+    /// <summary>The sender and event arguments of an event that runs a command.</summary>
+    public class EventCommandParameter<TSender, TEventArgs> where TEventArgs : EventArgs
+    {
+        public TSender Sender { get; set; }
+        public TEventArgs EventArgs { get; set; }
+
+        /// <summary>The parameter as one of this kind; null when it is not.</summary>
+        public static EventCommandParameter<TSender, TEventArgs> Cast(object parameter)
+        {
+            return parameter as EventCommandParameter<TSender, TEventArgs>;
+        }
+    }
 }

@@ -8,8 +8,10 @@ using System.Windows;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 
-namespace Braveren.AppFramework.WPF
+namespace Braveren.NGStudio.JohanssonTools
 {
+    using Braveren.AppFramework.WPF;
+
     /// <summary>A model that runs its edits on a command sequence.</summary>
     public class CommandEnabledModel : Model
     {
@@ -123,15 +125,15 @@ namespace UEIPCS
     }
 }
 
-namespace Braveren.AppFramework.Utilities { public class UtilitiesPlaceholder { } }
-namespace Braveren.AppFramework.WPF.Commands { public class CommandsPlaceholder { } }
-namespace Braveren.AppFramework.WPF.Native { public class NativePlaceholder { } }
-namespace AppFramework.WPF.Windows.Layout { public class LayoutPlaceholder { } }
-namespace Braveren.PinnacleServices.Msg.Common { public class CommonPlaceholder { } }
-namespace Braveren.PinnacleServices.Msg.AssetWatcher { public class AssetWatcherPlaceholder { } }
-namespace Braveren.PinnacleServices.Client { public class ClientPlaceholder { } }
-namespace Braveren.PinnacleServices.Assets { public class AssetsPlaceholder { } }
-namespace Braveren.PinnacleServices.ProjectServices { public class ProjectServicesPlaceholder { } }
+namespace Braveren.AppFramework.Utilities { public class MediaEditorPlaceholder { } }
+namespace Braveren.AppFramework.WPF.Commands { public class MediaEditorPlaceholder { } }
+namespace Braveren.AppFramework.WPF.Native { public class MediaEditorPlaceholder { } }
+namespace AppFramework.WPF.Windows.Layout { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Msg.Common { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Msg.AssetWatcher { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Client { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Assets { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.ProjectServices { public class MediaEditorPlaceholder { } }
 
 namespace Braveren.PinnacleServices
 {
@@ -145,7 +147,7 @@ namespace Braveren.PinnacleServices
     }
 }
 
-namespace Braveren.NGStudio.Editor.EditorControls { public class EditorControlsPlaceholder { } }
-namespace Braveren.NGStudio.MessageInfo { public class MessageInfoPlaceholder { } }
-namespace Braveren.NGStudio.PinnacleServicesUtil { public class PinnacleServicesUtilPlaceholder { } }
-namespace Braveren.NGStudio.PinnacleServicesUtil.ThreadingTool { public class ThreadingToolPlaceholder { } }
+namespace Braveren.NGStudio.Editor.EditorControls { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.MessageInfo { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.PinnacleServicesUtil { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.PinnacleServicesUtil.ThreadingTool { public class MediaEditorPlaceholder { } }

@@ -33,7 +33,7 @@ namespace Braveren.NGStudio.Api
         TRACK_IS_EXPANDED_TOGGLE, TRACK_IS_PROTECTED_TOGGLE, TRACK_LEVEL, TRACK_METADATA_STORE, TRACK_MOVE,
         TRACK_PROTECT_ALL, TRACK_SOURCE_SET, TRANSPARENCY_KEYFRAMES, TRANSPARENCY_TRACK, TRIM_NEXT_MONITOR_POSITION,
         TRIM_POINT_CLEAR, TRIM_POINT_SET, VOLUME_KEYFRAME, VOLUME_KEYFRAME_ADJUST,
-        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff
+        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, MODE_EDIT_NORMAL
     }
 
     public interface IEditActionErrorProcessor { void ProcessError(); }

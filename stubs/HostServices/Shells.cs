@@ -27,6 +27,7 @@ namespace Braveren.PinnacleServices
     public interface IEffect
     {
         ID ObjectId { get; }
+        string Name { get; }
         SourceCategories Categories { get; }
         ChangeCount ObjectVersion { get; }
         IOperatorProperty GetProperty(SourceCategories category);

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 
