@@ -1,5 +1,6 @@
 using Braveren.NGStudio.ApplicationServices;
 using Braveren.NGStudio.JohanssonTools;
+using Braveren.AppFramework.WPF.CommandSystem;
 using System.Windows;
 using System.Windows.Controls;
 using Braveren.AppFramework.WPF;

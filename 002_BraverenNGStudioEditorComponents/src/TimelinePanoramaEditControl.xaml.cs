@@ -9,7 +9,6 @@ using Braveren.NGStudio.EditorComponents.TimelineComponents.TimelineNoteEditor;
 using Braveren.NGStudio.EditorComponents.UndoRedoCommand;
 using Braveren.NGStudio.General.ErrorManager;
 using Braveren.NGStudio.General.Log;
-using Braveren.NGStudio.Model;
 using Braveren.NGStudio.UxpPlatform.Interface;
 using Braveren.NGStudio.General.Extensions;
 using Braveren.NGStudio.General.Util;

@@ -7,32 +7,18 @@ using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
-    /// <summary>The accordion of settings groups; drags and drops its items.</summary>
-    public class SettingsAccordion : System.Windows.Controls.Primitives.Selector
-    {
-        public DataTemplate ContentTemplate { get; set; }
-        public event EventHandler<DraggingEventArgs> BeginDrag;
-        public event EventHandler<DropEventArgs> CanDrop;
-        public event EventHandler<DropEventArgs> Dropped;
-    }
+    /// <summary>The accordion of settings groups.</summary>
+    public class SettingsAccordion : ItemsControl { }
 
     public class SmartStackPanel : StackPanel { }
 
-    public class DrawingToolsBase : UserControl { }
-
-    public class ScrubberControl : Control
-    {
-        public bool IsDragging { get; set; }
-    }
+    public class ScrubberControl : Control { }
 
     public class TimeRangeControl : Control { }
-
-    public class InspectorItemComboSliderA : Control { }
 
     /// <summary>The sender and event arguments of an event that runs a command.</summary>
     public class EventCommandParameter<TSender, TEventArgs> where TEventArgs : EventArgs
     {
-        public TSender Sender { get; set; }
         public TEventArgs EventArgs { get; set; }
 
         /// <summary>The parameter as one of this kind; null when it is not.</summary>

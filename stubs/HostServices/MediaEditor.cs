@@ -29,17 +29,7 @@ namespace Braveren.NGStudio.JohanssonTools
     {
         public virtual object objData { get; set; }
 
-        public virtual bool IsActive { get; set; }
-
-        public bool IsShuttingDown { get; private set; }
-
         public string Name { get; set; }
-
-        public override bool Shutdown()
-        {
-            IsShuttingDown = true;
-            return base.Shutdown();
-        }
     }
 
     /// <summary>The view of an editor model.</summary>
@@ -151,3 +141,13 @@ namespace Braveren.NGStudio.Editor.EditorControls { public class MediaEditorPlac
 namespace Braveren.NGStudio.MessageInfo { public class MediaEditorPlaceholder { } }
 namespace Braveren.NGStudio.PinnacleServicesUtil { public class MediaEditorPlaceholder { } }
 namespace Braveren.NGStudio.PinnacleServicesUtil.ThreadingTool { public class MediaEditorPlaceholder { } }
+
+namespace Braveren.AppFramework.Errors { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.ApplicationServices { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.TimelineComponents.TimelineNoteEditor { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.UndoRedoCommand { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.ErrorManager { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.Extensions { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.Log { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.Util { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.UxpPlatform.Interface { public class MediaEditorPlaceholder { } }

@@ -195,7 +195,6 @@ namespace Braveren.NGStudio.Api
         System.Windows.Size OriginalSize { get; }
         bool IsAssetLoaded { get; }
         MTime Position { get; set; }
-        void SetClip(IBaseClip clip);
         void SetClip(IBaseClip clip, MTime initialPosition);
         void SetClip(Braveren.PinnacleServices.AssetDb.IDbObject dbObject);
         void SetDocument(IDocument document);
