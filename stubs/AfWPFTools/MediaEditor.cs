@@ -7,14 +7,8 @@ using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
-    /// <summary>The accordion of settings groups; drags and drops its items.</summary>
-    public class SettingsAccordion : System.Windows.Controls.Primitives.Selector
-    {
-        public DataTemplate ContentTemplate { get; set; }
-        public event EventHandler<DraggingEventArgs> BeginDrag;
-        public event EventHandler<DropEventArgs> CanDrop;
-        public event EventHandler<DropEventArgs> Dropped;
-    }
+    /// <summary>The accordion of settings groups.</summary>
+    public class SettingsAccordion : ItemsControl { }
 
     public class SmartStackPanel : StackPanel { }
 
@@ -24,4 +18,16 @@ namespace Braveren.AppFramework.WPF
     }
 
     public class TimeRangeControl : Control { }
+
+    /// <summary>The sender and event arguments of an event that runs a command.</summary>
+    public class EventCommandParameter<TSender, TEventArgs> where TEventArgs : EventArgs
+    {
+        public TEventArgs EventArgs { get; set; }
+
+        /// <summary>The parameter as one of this kind; null when it is not.</summary>
+        public static EventCommandParameter<TSender, TEventArgs> Cast(object parameter)
+        {
+            return parameter as EventCommandParameter<TSender, TEventArgs>;
+        }
+    }
 }

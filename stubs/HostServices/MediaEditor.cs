@@ -8,8 +8,10 @@ using System.Windows;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 
-namespace Braveren.AppFramework.WPF
+namespace Braveren.NGStudio.JohanssonTools
 {
+    using Braveren.AppFramework.WPF;
+
     /// <summary>The view of an editor model.</summary>
     public abstract class EditorView : View
     {
@@ -79,15 +81,15 @@ namespace Braveren.AppFramework
     }
 }
 
-namespace Braveren.AppFramework.Utilities { public class UtilitiesPlaceholder { } }
-namespace Braveren.AppFramework.WPF.Commands { public class CommandsPlaceholder { } }
-namespace Braveren.AppFramework.WPF.Native { public class NativePlaceholder { } }
-namespace AppFramework.WPF.Windows.Layout { public class LayoutPlaceholder { } }
-namespace Braveren.PinnacleServices.Msg.Common { public class CommonPlaceholder { } }
-namespace Braveren.PinnacleServices.Msg.AssetWatcher { public class AssetWatcherPlaceholder { } }
-namespace Braveren.PinnacleServices.Client { public class ClientPlaceholder { } }
-namespace Braveren.PinnacleServices.Assets { public class AssetsPlaceholder { } }
-namespace Braveren.PinnacleServices.ProjectServices { public class ProjectServicesPlaceholder { } }
+namespace Braveren.AppFramework.Utilities { public class MediaEditorPlaceholder { } }
+namespace Braveren.AppFramework.WPF.Commands { public class MediaEditorPlaceholder { } }
+namespace Braveren.AppFramework.WPF.Native { public class MediaEditorPlaceholder { } }
+namespace AppFramework.WPF.Windows.Layout { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Msg.Common { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Msg.AssetWatcher { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Client { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Assets { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.ProjectServices { public class MediaEditorPlaceholder { } }
 
 namespace Braveren.PinnacleServices
 {
@@ -101,7 +103,17 @@ namespace Braveren.PinnacleServices
     }
 }
 
-namespace Braveren.NGStudio.Editor.EditorControls { public class EditorControlsPlaceholder { } }
-namespace Braveren.NGStudio.MessageInfo { public class MessageInfoPlaceholder { } }
-namespace Braveren.NGStudio.PinnacleServicesUtil { public class PinnacleServicesUtilPlaceholder { } }
-namespace Braveren.NGStudio.PinnacleServicesUtil.ThreadingTool { public class ThreadingToolPlaceholder { } }
+namespace Braveren.NGStudio.Editor.EditorControls { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.MessageInfo { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.PinnacleServicesUtil { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.PinnacleServicesUtil.ThreadingTool { public class MediaEditorPlaceholder { } }
+
+namespace Braveren.AppFramework.Errors { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.ApplicationServices { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.TimelineComponents.TimelineNoteEditor { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.UndoRedoCommand { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.ErrorManager { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.Extensions { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.Log { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.General.Util { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.UxpPlatform.Interface { public class MediaEditorPlaceholder { } }
