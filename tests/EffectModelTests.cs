@@ -52,9 +52,11 @@ public class EffectModelTests : IDisposable
         public void ExecuteAsync(ICommand command, object callback, object state) { }
         public IOperatorEditorDescription GetEditorDescription(OperatorId id) { return id == Described ? new Desc() : null; }
         public IOperatorProperty GetOperatorProperties(OperatorId id) { return Original; }
+        public bool IsLocked(OperatorId id) { return false; }
+        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId id) { return null; }
     }
 
-    class Desc : IOperatorEditorDescription { public IList<IOperatorEditorElement> Elements { get { return null; } } }
+    class Desc : IOperatorEditorDescription { public string name { get { return null; } } public IList<IOperatorEditorElement> Elements { get { return null; } } }
 
     class Gate : IPixieHelper
     {
@@ -91,6 +93,8 @@ public class EffectModelTests : IDisposable
         public MTime Duration { get; set; }
         public IList<IParameter> Parameters { get; private set; }
         public IParameter GetParameter(int id) { return Parameters.FirstOrDefault(p => p.ID == id); }
+        public MTime LockTime { get { return MTime.Unassigned; } }
+        public void GetNumericParameterInfo(int parameterId, out double min, out double max, out double defaultValue, out double step) { min = max = defaultValue = step = 0; }
     }
 
     class Fx : IEffect, ITransition, IAccessProperty
@@ -104,6 +108,7 @@ public class EffectModelTests : IDisposable
         public IOperatorProperty GetProperty(SourceCategories category) { return Prop; }
         public T As<T>() where T : class { return this as T; }
         public IOperatorEditorDescription GetEditorDescription(SourceCategories category) { return Own; }
+        public bool IsExternEffect { get { return false; } }
     }
 
     static readonly OperatorId Blur = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());

@@ -82,6 +82,7 @@ public class MediaEditorTests
         public ChangeCount ObjectVersion { get; } = new ChangeCount();
         public IOperatorProperty GetProperty(SourceCategories category) { return null; }
         public T As<T>() where T : class { return this as T; }
+        public bool IsExternEffect { get { return false; } }
     }
 
     [Fact]
@@ -108,5 +109,66 @@ public class MediaEditorTests
 
         var delete = RecordedCommand.Of(commands.Executed.OfType<IDeleteTrackEffectCommand>().Single());
         Assert.Equal(new object[] { 0u, 1u, new MTime(2) }, new[] { delete["TrackIndex"], delete["ClipIndex"], delete["Position"] });
+    }
+
+    static System.Collections.ArrayList Entries(params string[][] entries)
+    {
+        var list = new System.Collections.ArrayList();
+        foreach (var entry in entries)
+            list.Add(new System.Collections.ArrayList(entry));
+        return list;
+    }
+
+    [Fact]
+    public void EffectCategoriesAreBuiltFromTheListPathsAndSelectedAsAChain()
+    {
+        var categories = FxCategoriesCollection.GetCategories(DbEffectTypeFlags.eSourceEffect, 7, null,
+            Entries(new[] { "Color" }, new[] { "Motion Tracking/Follow Object", "Follows a point" }), Entries(new[] { "Blur" }));
+
+        Assert.Equal(new[] { "Color", "Motion Tracking", "Blur" }, categories.Select(c => c.Name).ToArray());
+        EffectCategory follow = categories.Find("Motion Tracking/Follow Object");
+        Assert.Equal("Follows a point", follow.TooltipText);
+        Assert.Equal(7u, follow.AssetType);
+
+        // A sub-category is selected with the categories above it; another top category drops that chain.
+        categories.ToggleSubCategory("Motion Tracking/Follow Object");
+        Assert.Same(categories[1], categories.SelectedSubCategory);
+        Assert.Same(follow, categories[1].SelectedSubCategory);
+        categories.ToggleSubCategory("Color");
+        Assert.Same(categories[0], categories.SelectedSubCategory);
+        Assert.Null(categories[1].SelectedSubCategory);
+        // Choosing the selected category again, or an unknown one, drops the selection.
+        categories.ToggleSubCategory("Color");
+        Assert.Null(categories.SelectedSubCategory);
+        categories.ToggleSubCategory("Motion Tracking");
+        categories.ToggleSubCategory("Nothing");
+        Assert.Null(categories.SelectedSubCategory);
+    }
+
+    [Fact]
+    public void AnEffectOfTheStackIsFoundByItsOperatorAndTheSameOperatorsAfterIt()
+    {
+        OperatorId a = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+        OperatorId b = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+        var stack = new TimelineFxCollection();
+        foreach (OperatorId id in new[] { a, b, a, a })
+            stack.Add(new TimelineFxItem(stack, null, null, null, null, new ID(), null, id, EffectUsage.Default, SourceCategories.Video, "fx", true, false));
+        OperatorId found;
+        int index;
+        EffectUsage usage;
+        SourceCategories category;
+
+        // The last effect of an operator has index 0; on a motion track the first one has.
+        Assert.True(stack.GetEffectIDIdx(0, out found, out index, out usage, out category));
+        Assert.Equal(a, found);
+        Assert.Equal(2, index);
+        stack.GetEffectIDIdx(3, out found, out index, out usage, out category);
+        Assert.Equal(0, index);
+        stack.IsMotionTrack = true;
+        stack.GetEffectIDIdx(3, out found, out index, out usage, out category);
+        Assert.Equal(2, index);
+        Assert.False(stack.GetEffectIDIdx(4, out found, out index, out usage, out category));
+        Assert.Equal(OperatorId.Empty, found);
+        Assert.Equal(-1, index);
     }
 }

@@ -52,6 +52,103 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
         }
 
+        /// <summary>
+        /// The position in the source's corrections of its correction with the operator in the
+        /// category; -1 when it has none.
+        /// </summary>
+        public static int FindCorrectionPos(ISource source, OperatorId id, SourceCategories category)
+        {
+            return FindOperatorPos(GetCollection(source, EffectUsage.Correction), id, 0, category);
+        }
+
+        /// <summary>
+        /// The position in the source's effects of the given usage of the effect with the operator
+        /// that has index later effects with the same operator after it (0 for the last one); -1
+        /// when there is none.
+        /// </summary>
+        public static int FindOperatorPos(ISource source, OperatorId id, int index, EffectUsage usage, SourceCategories category)
+        {
+            return FindOperatorPos(GetCollection(source, usage), id, index, category);
+        }
+
+        /// <summary>
+        /// The same search in all the effects that apply to a clip on a track, those coming from
+        /// outside the clip first.
+        /// </summary>
+        public static int FindOperatorPos(ITrack track, IBaseClip clip, OperatorId id, int index, SourceCategories category)
+        {
+            uint clipIndex;
+            if (!FindClipIndex(track, clip, out clipIndex))
+                return -1;
+            return FindOperatorPos(track.GetClipAllEffects(clipIndex), id, index, category);
+        }
+
+        /// <summary>The number of the effects that apply to a clip from outside it (its track, a group).</summary>
+        public static int GetExternEffectCount(ITrack track, IBaseClip clip)
+        {
+            uint clipIndex;
+            if (!FindClipIndex(track, clip, out clipIndex))
+                return 0;
+            IEffectCollection effects = track.GetClipExternEffects(clipIndex);
+            return effects == null ? 0 : effects.Count;
+        }
+
+        /// <summary>Switches a track-attached effect of a clip on or off; false when it cannot be reached.</summary>
+        public static bool SetEffectActive(ISequence sequence, ITrack track, IBaseClip clip, int index, bool active, ICommandSequence commandSequence)
+        {
+            return false;
+        }
+
+        /// <summary>Switches an effect of a source on or off; false when it cannot be reached.</summary>
+        public static bool SetEffectActive(ISource source, int index, bool active, EffectUsage usage, ICommandSequence commandSequence)
+        {
+            return false;
+        }
+
+        public static void RemoveEffect(ISource source, int index, EffectUsage usage, ICommandSequence commandSequence)
+        {
+        }
+
+        public static void RemoveEffect(ISequence sequence, ITrack track, IBaseClip clip, int index, ICommandSequence commandSequence)
+        {
+        }
+
+        public static void RemoveMotionTrack(ISequence sequence, ITrack track, IBaseClip clip, int index, ICommandSequence commandSequence)
+        {
+        }
+
+        static int FindOperatorPos(IEffectCollection effects, OperatorId id, int index, SourceCategories category)
+        {
+            if (effects == null)
+                return -1;
+            // Counted from the end: the last effect with the operator has index 0.
+            int count = 0;
+            for (int i = effects.Count - 1; i >= 0; i--)
+            {
+                IOperatorProperty property = effects[i].GetProperty(category);
+                if (property != null && property.ID == id)
+                {
+                    if (count == index)
+                        return i;
+                    count++;
+                }
+            }
+            return -1;
+        }
+
+        static bool FindClipIndex(ITrack track, IBaseClip clip, out uint clipIndex)
+        {
+            clipIndex = 0;
+            if (track == null || clip == null)
+                return false;
+            for (clipIndex = 0; clipIndex < track.GetClipCount(); clipIndex++)
+            {
+                if (track.GetClip(clipIndex) == clip)
+                    return true;
+            }
+            return false;
+        }
+
         public static bool IsTrackSourceCategoriesVirtual(ISequence sequence, uint trackIndex)
         {
             return false;

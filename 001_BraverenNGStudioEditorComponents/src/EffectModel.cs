@@ -1264,6 +1264,53 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             }
         }
 
+        /// <summary>A colour control asks for an area of the preview to be picked.</summary>
+        public event EffectColorSelectAreaEventHandler EffectColorSelectArea
+        {
+            add { _EffectPropertyBag.EffectColorSelectArea += value; }
+            remove { _EffectPropertyBag.EffectColorSelectArea -= value; }
+        }
+
+        /// <summary>A white-balance control asks for a point of the preview to be picked.</summary>
+        public event EffectColorBasicWhiteBalanceEventHandler EffectColorBasicWhiteBalance
+        {
+            add { _EffectPropertyBag.EffectColorBasicWhiteBalance += value; }
+            remove { _EffectPropertyBag.EffectColorBasicWhiteBalance -= value; }
+        }
+
+        /// <summary>An HSL control asks for an adjustment in the preview.</summary>
+        public event ColorHSLAdjustEventHandler ColorHSLAdjust
+        {
+            add { _EffectPropertyBag.ColorHSLAdjust += value; }
+            remove { _EffectPropertyBag.ColorHSLAdjust -= value; }
+        }
+
+        /// <summary>A selective-colour control adds or deletes a colour.</summary>
+        public event EffectSelectiveColorEventHandler EffectSelectiveColor
+        {
+            add { _EffectPropertyBag.EffectSelectiveColor += value; }
+            remove { _EffectPropertyBag.EffectSelectiveColor -= value; }
+        }
+
+        /// <summary>Parameters of the effect that get no control.</summary>
+        public int[] IgnoreParameterIDs
+        {
+            get { return _EffectPropertyBag.IgnoreParameterIDs; }
+            set { _EffectPropertyBag.IgnoreParameterIDs = value; }
+        }
+
+        /// <summary>The effect's own presets, whatever the filter offers.</summary>
+        public IList<IOperatorPreset> GetRealPresets()
+        {
+            return _EffectPropertyBag.Presets;
+        }
+
+        /// <summary>Offers only the presets with these ids; null offers them all.</summary>
+        public void SetRealPresetsFilter(List<int> presetIds)
+        {
+            _EffectPropertyBag.PresetsFilter = presetIds;
+        }
+
         public event VirtualPropertyChangedEvent VirtualPropertyChanged;
 
         public event EventHandler ChangingProperties;

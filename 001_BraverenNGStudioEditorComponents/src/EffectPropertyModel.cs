@@ -44,6 +44,40 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             get { return _EffectPropertyBag; }
         }
 
+        /// <summary>The value properties the edited property is laid out as.</summary>
+        public ValuePropertyBag TheBag
+        {
+            get { return _EffectPropertyBag.TheBag; }
+        }
+
+        /// <summary>The conditions (such as stereoscopy) the editor description is read under.</summary>
+        public ConditionEnvironment Environment
+        {
+            get { return _EffectPropertyBag.Environment; }
+            set { _EffectPropertyBag.Environment = value; }
+        }
+
+        /// <summary>Lets the owner make the value property of a control before the bag makes its own.</summary>
+        public event PropertyCreatedHandler DefaultPropertyCreated
+        {
+            add { _EffectPropertyBag.DefaultPropertyCreated += value; }
+            remove { _EffectPropertyBag.DefaultPropertyCreated -= value; }
+        }
+
+        /// <summary>Lets the owner fill the value properties it made from the edited property.</summary>
+        public event PropertySettedHandler PropertySetted
+        {
+            add { _EffectPropertyBag.PropertySetted += value; }
+            remove { _EffectPropertyBag.PropertySetted -= value; }
+        }
+
+        /// <summary>Lets the owner give the parameter values of the value properties it made.</summary>
+        public event PropertyQueriedHander PropertyQueried
+        {
+            add { _EffectPropertyBag.PropertyQueried += value; }
+            remove { _EffectPropertyBag.PropertyQueried -= value; }
+        }
+
         /// <summary>
         /// Position in the edited property, relative to its start; the bag shows the values there.
         /// </summary>

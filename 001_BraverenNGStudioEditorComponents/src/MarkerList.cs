@@ -42,6 +42,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public MarkerListProperties Properties { get; private set; }
 
+        /// <summary>The command the marker rows seek with, given the time as a string.</summary>
+        public System.Windows.Input.ICommand SeekCommand { get; set; }
+
         /// <summary>
         /// The frame rate of the sequence the markers belong to.
         /// </summary>

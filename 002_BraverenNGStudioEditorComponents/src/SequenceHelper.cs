@@ -32,6 +32,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private static readonly Guid EquirectangularToSphericalPanoramaOperator = new Guid("7C61A739-44F5-4B7A-847D-AD1C28B8818E");
 
         /// <summary>
+        /// The sequence a document was made for (its root object); null for no document or one
+        /// whose root is no sequence.
+        /// </summary>
+        public static ISequence GetSequence(IDocument document)
+        {
+            if (document == null)
+                return null;
+            IObjectSnapshot snapshot = document.GetObject(document.RootObjectId);
+            return snapshot == null ? null : snapshot.As<ISequence>();
+        }
+
+        /// <summary>
         /// The asset of the database a clip was made from; null for no clip.
         /// </summary>
         public static IDbObject GetClipDbObject(IBaseClip clip)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using Braveren.PinnacleServices;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -3,7 +3,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.AppFramework.WPF.MVVM;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 using System;
 using System.Collections.Generic;
@@ -55,7 +55,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// from developer mode once, here only.
         /// </summary>
         public TimelineFxItem(TimelineFxCollection parent, ISource src, ISequence sequence, ITrack track, IBaseClip clip, ID objectID, ICommandSequence seq, OperatorId id, EffectUsage use,
-            SourceCategories cat, string name, bool bactive, bool bCanExpand, bool bCanDelete, bool bCanReorder, IEffectModel editor, bool bCanReset = false)
+            SourceCategories cat, string name, bool bactive, bool bCanExpand, bool bCanDelete = false, bool bCanReorder = false, IEffectModel editor = null, bool bCanReset = false)
         {
             EffectId = id;
             EffectName = name;
@@ -103,7 +103,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// see new values when something else notifies.
         /// </summary>
         public void Update(TimelineFxCollection parent, ISource src, ISequence sequence, ITrack track, IBaseClip clip, ID objectID, ICommandSequence seq, OperatorId id, EffectUsage use,
-            SourceCategories cat,  string name, bool bactive, bool bCanExpand, bool bCanDelete, bool bCanReorder, IEffectModel editor, bool bCanReset = false)
+            SourceCategories cat,  string name, bool bactive, bool bCanExpand, bool bCanDelete = false, bool bCanReorder = false, IEffectModel editor = null, bool bCanReset = false)
         {
             EffectId = id;
             EffectName = name;
@@ -564,7 +564,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void UnlockEffectItemCommandExec(object Parameter)
         {
-            var pixieHandler = PublicInterface.Get<ElromexTools.IPixieHandler>();
+            var pixieHandler = PublicInterface.Get<IPixieHandler>();
             if (pixieHandler != null)
             {
                 var res = pixieHandler.UnlockCreativeElement(EffectId.Engine, EffectId.Operator, EffectId.UI);
@@ -732,7 +732,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             get
             {
-                var pixieHandler = PublicInterface.Get<ElromexTools.IPixieHandler>();
+                var pixieHandler = PublicInterface.Get<IPixieHandler>();
                 if(pixieHandler != null){
                     // Without a pixie handler, only the properties item rule applies.
                     return pixieHandler.IsFeatureEnabled(PixieFeatureenum.AVX_9220101) && this.EffectId != propertyID;
@@ -834,7 +834,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             get
             {
-                var pixieHandler = PublicInterface.Get<ElromexTools.IPixieHandler>();
+                var pixieHandler = PublicInterface.Get<IPixieHandler>();
 
                 return pixieHandler.IsFeatureEnabled(PixieFeatureenum.AVX_9220301);
             }

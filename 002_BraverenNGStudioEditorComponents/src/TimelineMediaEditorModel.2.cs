@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.JohanssonTools;
-using Braveren.NGStudio.LocalizationTools;
+using Braveren.LocalizationTools;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.Commands;
 using Braveren.PinnacleServices.Commands.Sequence;
@@ -43,7 +42,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Keyframe key = _FormatterProperty.Parameters[0].Keyframes[0];
                 action.key = key;
                 action.ModifiedKey = new Keyframe(key.key, key.AnchorPoints, key.Interpolation, type);
-                action.type = OperatorInterpolationActionType.Modified;
+                action.type = OperatorInterpolationActionType.ModifyAction;
                 actions.Add(action);
             }
             
@@ -54,7 +53,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Keyframe key = _FormatterProperty.Parameters[1].Keyframes[0];
                 action.key = key;
                 action.ModifiedKey = new Keyframe(key.key, key.AnchorPoints, key.Interpolation, type);
-                action.type = OperatorInterpolationActionType.Modified;
+                action.type = OperatorInterpolationActionType.ModifyAction;
                 actions.Add(action);
             }
 
@@ -65,7 +64,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Keyframe key = _FormatterProperty.Parameters[2].Keyframes[0];
                 action.key = key;
                 action.ModifiedKey = new Keyframe(key.key, key.AnchorPoints, key.Interpolation, type);
-                action.type = OperatorInterpolationActionType.Modified;
+                action.type = OperatorInterpolationActionType.ModifyAction;
                 actions.Add(action);
             }
 
@@ -76,7 +75,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Keyframe key = _FormatterProperty.Parameters[3].Keyframes[0];
                 action.key = key;
                 action.ModifiedKey = new Keyframe(key.key, key.AnchorPoints, key.Interpolation, type);
-                action.type = OperatorInterpolationActionType.Modified;
+                action.type = OperatorInterpolationActionType.ModifyAction;
                 actions.Add(action);
             }
             this.ModifyFormatterInterpolationPCLE(actions.ToArray(), true);
@@ -514,7 +513,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // process keyframe action
                 AppFramework.ValuePropertyBase source_valueProperty = (sender as ExtendedParameterValueProperty).ValueProperty;
-                OperatorParameterAction action = (sender as ExtendedParameterValueProperty).KeyframesEnabled ? OperatorParameterAction.Add : OperatorParameterAction.Remove;
+                OperatorParameterAction action = (sender as ExtendedParameterValueProperty).KeyframesEnabled ? OperatorParameterAction.eUserPropActn_Enable_Keyframe : OperatorParameterAction.eUserPropActn_Disable_Keyframe;
                 int[] ids = _formatOpBag.GetPropertyIDs(source_valueProperty);
                 OnEffectParametersChanged2(action, RecOut - RecIn, ids);
             }
@@ -646,7 +645,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				return;
 
 			IPAZHelper helper = AppFramework.PublicInterface.Get<IPAZHelper>();
-			if (actions[0].type == OperatorInterpolationActionType.Added)
+			if (actions[0].type == OperatorInterpolationActionType.AddNodeAction)
 			{
                 if (actions[0].key.key.Time == RecOut - RecIn)
                 {
@@ -702,7 +701,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void OnEffectParametersChanged2(OperatorParameterAction action, MTime cur_pos, int[] parameter_ids)
         {
-            if (action == OperatorParameterAction.Add)
+            if (action == OperatorParameterAction.eUserPropActn_Enable_Keyframe)
             {
                 EnablePanAndZoomKeyframe(action, cur_pos, parameter_ids);
                 return;
@@ -727,12 +726,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// Marked as a sub-command and run without a context lock. The document is refreshed before
         /// the property is read again so that the newly added keyframes are included.
         /// </summary>
-        private void EnablePanAndZoomKeyframe(OperatorParameterAction action, MTime cur_pos, int[] parameter_ids)
+        private void EnablePanAndZoomKeyframe(OperatorParameterAction parameterAction, MTime cur_pos, int[] parameter_ids)
         {
             ICommandRegistry cmd_registry = AppFramework.PublicInterface.Get<ICommandRegistry>();
             IEffectPropertyParameterCommand command = cmd_registry.CreateCommand<IEffectPropertyParameterCommand>();
             command.EffectId = _track.GetFormatterEffectID(_clipIndex);
-            command.SetAction(OperatorParameterAction.Add);
+            command.SetAction(OperatorParameterAction.eUserPropActn_Enable_Keyframe);
             command.SetParameterIDs(parameter_ids);
             command.EffectDuration = RecOut - RecIn;
             command.SyncKeyframes = false;
@@ -756,9 +755,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         OperatorInterpolationAction action = new OperatorInterpolationAction();
                         action.ParameterID = id;
-                        action.type = OperatorInterpolationActionType.Modified;
+                        action.type = OperatorInterpolationActionType.ModifyAction;
                         action.key = k;
-                        action.ModifiedKey = new Keyframe(k.key, k.AnchorPoints, InterpolationTypes.Smooth, GetCurTimeInterpolation());
+                        action.ModifiedKey = new Keyframe(k.key, k.AnchorPoints, InterpolationTypes.eInterp_TCB, GetCurTimeInterpolation());
 
                         actions.Add(action);
                     }

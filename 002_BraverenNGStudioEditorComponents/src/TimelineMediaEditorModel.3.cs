@@ -39,7 +39,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     ParameterValue value;
                     // The value is chosen in this order: the value of an added key, then the last
                     // anchor of the modified key, then the value of the current first keyframe.
-                    if (action.type == OperatorInterpolationActionType.ADD_KEY)
+                    if (action.type == OperatorInterpolationActionType.AddNodeAction)
                         value = action.key.key.Value;
                     else if (action.ModifiedKey.AnchorPoints != null && action.ModifiedKey.AnchorPoints.Length > 0)
                         value = action.ModifiedKey.AnchorPoints[action.ModifiedKey.AnchorPoints.Length - 1].Value;
@@ -52,9 +52,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     var modifyAction = new OperatorInterpolationAction
                     {
                         ParameterID = action.ParameterID,
-                        type = OperatorInterpolationActionType.MODIFY_KEY,
+                        type = OperatorInterpolationActionType.ModifyAction,
                         key = endKeyFrame,
-                        ModifiedKey = new Keyframe(newPt, endKeyFrame.AnchorPoints, InterpolationTypes.STATIC, GetCurTimeInterpolation())
+                        ModifiedKey = new Keyframe(newPt, endKeyFrame.AnchorPoints, InterpolationTypes.eInterp_Hold, GetCurTimeInterpolation())
                     };
 
                     // These modifications are appended after the original actions, so they run
@@ -93,9 +93,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 var modifyAction = new OperatorInterpolationAction
                 {
                     ParameterID = _syncIDs[index],
-                    type = OperatorInterpolationActionType.MODIFY_KEY,
+                    type = OperatorInterpolationActionType.ModifyAction,
                     key = endKeyFrame,
-                    ModifiedKey = new Keyframe(newPt, endKeyFrame.AnchorPoints, InterpolationTypes.STATIC, GetCurTimeInterpolation())
+                    ModifiedKey = new Keyframe(newPt, endKeyFrame.AnchorPoints, InterpolationTypes.eInterp_Hold, GetCurTimeInterpolation())
                 };
 
                 actions.Add(modifyAction);
@@ -121,7 +121,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Syncing only happens in keyframes edit mode, and only when the caller has not
             // already done it.
-            if (isSynchronizeLastkeyframe && this.EditMode == PanAndZoomEditMode.COMMENT_KEYFRAMES_EDIT)
+            if (isSynchronizeLastkeyframe && this.EditMode == PanAndZoomEditMode.Animated)
                 actions = SynchronizeLastkeyframe(actions);
 
             var cmdModify = _cmdRegistry.CreateCommand<Braveren.PinnacleServices.IFormatterInterpolationCommand>();
@@ -171,7 +171,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 case 1:
                     return TimeInterpolation.SMOOTH;
                 case 2:
-                    return _editMode == PanAndZoomEditMode.COMMENT_ON_THE_FLY_EDIT ? TimeInterpolation.INSTANT : TimeInterpolation.POSITIONAL_ACCEL;
+                    return _editMode == PanAndZoomEditMode.OnTheFly ? TimeInterpolation.INSTANT : TimeInterpolation.POSITIONAL_ACCEL;
                 case 3:
                     return TimeInterpolation.CONSTANT;
                 default:
@@ -310,15 +310,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 ParameterValue curValue;
                 if (index == 0) // zoom
-                    curValue = new TypedParameterValue<double>(PinnacleServices.ParameterType.DOUBLE, scalePer);
+                    curValue = new TypedParameterValue<double>(PinnacleServices.ParameterType.eParmType_Double, scalePer);
                 else
-                    curValue = new TypedParameterValue<double>(PinnacleServices.ParameterType.DOUBLE, 0);
+                    curValue = new TypedParameterValue<double>(PinnacleServices.ParameterType.eParmType_Double, 0);
 
                 ParameterPoint curPoint = new ParameterPoint(curValue, (MTime)(Position - RecIn));
-                action.key = new Keyframe(curPoint, null, InterpolationTypes.LINEAR);
+                action.key = new Keyframe(curPoint, null, InterpolationTypes.eInterp_Linear);
 
                 action.ParameterID = index;
-                action.type = OperatorInterpolationActionType.ADD_KEY;
+                action.type = OperatorInterpolationActionType.AddNodeAction;
                 list.Add(action);
             }
 
@@ -346,7 +346,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             pz.ChangeOperatorInterpolationActionsForKeyframsMode(this.EditMode, new MTime(this.Position - this.RecIn), this._FormatterParameter, this._FormatterProperty, this.GetCurTimeInterpolation(), new MTime(this.FrameLength), ref actions);
 
 
-            if (this.EditMode == PanAndZoomEditMode.COMMENT_KEYFRAMES_EDIT)
+            if (this.EditMode == PanAndZoomEditMode.Animated)
                 actions = SynchronizeLastkeyframe(actions);
 
             this.CurrentFormatterPreset = null;

@@ -13,13 +13,15 @@ using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
-using RTFx2Wrapper;
+using S_RTFx2Wrapper;
 using System.Windows.Controls;
 using System.Collections;
 using System.Windows;
 using Braveren.NGStudio.EditorComponents.Util;
 using System.ComponentModel;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents.EnhanceEffects;
+using Braveren.NGStudio.EditorComponents.Common;
+using AssetDb = Braveren.PinnacleServices.AssetDb;
 using System.Windows.Media;
 using Braveren.NGStudio.JohanssonTools.AssetDb;
 

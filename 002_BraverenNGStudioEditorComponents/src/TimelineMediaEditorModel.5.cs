@@ -36,17 +36,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // kVideo, kNestedVideo and kNestedAudioMixing appear in both lists, so such a clip is
             // treated as video and audio at once. kVideoWithEffect, kNestedVideoWithEffect and
             // kStreaming are video only, and kAudio is audio only.
-            bool isVideo = t == ObjectType.kVideo || t == ObjectType.kVideoWithEffect || t == ObjectType.kNestedVideo || t == ObjectType.kStreaming || t == ObjectType.kNestedAudioMixing || t == ObjectType.kNestedVideoWithEffect;
+            bool isVideo = t == ObjectType.Video || t == ObjectType.kVideoWithEffect || t == ObjectType.kNestedVideo || t == ObjectType.kStreaming || t == ObjectType.kNestedAudioMixing || t == ObjectType.kNestedVideoWithEffect;
             // A clip can be neither video nor audio, for example kTransition. The category rules
             // below then leave EffectCategories unchanged.
-            bool isAudio = t == ObjectType.kVideo || t == ObjectType.kNestedVideo || t == ObjectType.kNestedAudioMixing || t == ObjectType.kAudio;
+            bool isAudio = t == ObjectType.Video || t == ObjectType.kNestedVideo || t == ObjectType.kNestedAudioMixing || t == ObjectType.Audio;
             VideoVisible = isVideo;
             AudioVisible = isAudio;
             PanAndZoomVisible = CanDisplayPanAndZoom && isVideo;
             PanoramaVisible = isVideo;
-            TimeRemappingEnable = (t != ObjectType.kStreaming && t != ObjectType.kNestedVideoWithEffect && t != ObjectType.kNestedVideo && t != ObjectType.kNestedAudioMixing && t != ObjectType.kTransition);
-            IsColorVis = (t == ObjectType.kStreaming || t == ObjectType.kVideoWithEffect || t == ObjectType.kVideo);
-            IsCorrectionsVis = (t != ObjectType.kTransition && t != ObjectType.kNestedVideo && t != ObjectType.kNestedVideoWithEffect && t != ObjectType.kNestedAudioMixing);
+            TimeRemappingEnable = (t != ObjectType.kStreaming && t != ObjectType.kNestedVideoWithEffect && t != ObjectType.kNestedVideo && t != ObjectType.kNestedAudioMixing && t != ObjectType.Transition);
+            IsColorVis = (t == ObjectType.kStreaming || t == ObjectType.kVideoWithEffect || t == ObjectType.Video);
+            IsCorrectionsVis = (t != ObjectType.Transition && t != ObjectType.kNestedVideo && t != ObjectType.kNestedVideoWithEffect && t != ObjectType.kNestedAudioMixing);
 
             // Restores the category and editor last used on this clip. When an entry exists, none
             // of the fallback rules below are applied, even if the clip type would otherwise force
@@ -78,7 +78,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                          ? CurEditEffectType.Property
                                          : CurEditEffectType.ChannelMixer;
                 }
-                else if (t == ObjectType.kTransition)
+                else if (t == ObjectType.Transition)
                 {
                     // A transition clip allows only the Effect, TransitionIn and TransitionOut
                     // editors. Any other editor falls back to Effect, and the category is always
@@ -122,8 +122,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _clipEditStateDictonary.Add(_curEditID, new Tuple<SourceCategories, CurEditEffectType>(EffectCategories, CurEditEffect));
             }
 
-            IsPropertyVis = t != ObjectType.kTransition;
-            IsChannelMixerVis = t != ObjectType.kTransition;
+            IsPropertyVis = t != ObjectType.Transition;
+            IsChannelMixerVis = t != ObjectType.Transition;
             IsEffectVis = true;
             IsTransitionVis = false;
 
@@ -296,7 +296,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 duration = (MTime)(double)panel.DefaultTransitionsDuration;
             // The transition is applied to the clip's start when IsEditTransIn is set, and to its
             // end otherwise.
-            TransitionType type = IsEditTransIn ? TransitionType.kIn : TransitionType.kOut;
+            TransitionType type = IsEditTransIn ? TransitionType.FadeIn : TransitionType.FadeOut;
             InvokeTransitionApply(type, effectId, presetid, duration, bCommit);
         }
 
@@ -700,7 +700,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             start.Align(FrameLength);
             _fadeIn = (double)start;
 
-            InvokeTransitionUpdate(TransitionType.kIn, start - (MTime)_recIn, bChanging);
+            InvokeTransitionUpdate(TransitionType.FadeIn, start - (MTime)_recIn, bChanging);
 
             UpdateSectionProperties();
         }
@@ -716,7 +716,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             end.Align(FrameLength);
             _fadeOut = (double)end;
 
-            InvokeTransitionUpdate(TransitionType.kOut, (MTime)_recOut - end, bChanging);
+            InvokeTransitionUpdate(TransitionType.FadeOut, (MTime)_recOut - end, bChanging);
             UpdateSectionProperties();
         }
 

@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using System.Drawing;
 
 using Braveren.PinnacleServices;
-using Braveren.NGStudio.ElromexTools;
 using Braveren.NGStudio.EditorComponents.AppCommon;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
@@ -17,7 +16,6 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.AppFramework;
 
-using BraverenUtil = Braveren.NGStudio.EditorComponents.Util.Util;
 using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents

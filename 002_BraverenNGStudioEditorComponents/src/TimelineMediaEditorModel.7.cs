@@ -12,6 +12,7 @@ using Braveren.PinnacleServices.Commands.Sequence;
 
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.JohanssonTools;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -620,11 +621,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             SpeedSetCommandSpeedOptionsSet opsSet = new SpeedSetCommandSpeedOptionsSet();
             // Both options are sent together as flags, so changing either one re-sends the other.
-            SpeedOptions ops = SpeedOptions.None;
+            SpeedOption ops = SpeedOption.None;
             if (IsSmooth)
-                ops |= SpeedOptions.Smooth;
+                ops |= SpeedOption.kSmoothMotion;
             if (IsHoldPitch)
-                ops |= SpeedOptions.HoldPitch;
+                ops |= SpeedOption.kHoldPitch;
             opsSet.value = ops;
             ExcuteSpeedCommand(opsSet);
         }
@@ -669,8 +670,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             AnchorPosition = _speed.Anchor;
             IsReverse = _speed.Reverse;
             // Each option is decoded from its own bit of the speed option flags.
-            IsSmooth = (((uint)(_speed.SpeedOption) & (uint)(SpeedOptions.Smooth)) == 0 ? false : true);
-            IsHoldPitch = (((uint)(_speed.SpeedOption) & (uint)(SpeedOptions.HoldPitch)) == 0 ? false : true);
+            IsSmooth = (((uint)(_speed.SpeedOption) & (uint)(SpeedOption.kSmoothMotion)) == 0 ? false : true);
+            IsHoldPitch = (((uint)(_speed.SpeedOption) & (uint)(SpeedOption.kHoldPitch)) == 0 ? false : true);
 
             if (_speed.SpeedType == SpeedTypes.Keyframe)
             {

@@ -16,8 +16,7 @@ using UserInterfaceLayout;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.Api;
 using Braveren.AppFramework.Tools.Impl;
-using WaveAmplitudeDataJE = Braveren.AppFramework.Tools.Impl.WaveAmplitudeData;
-using Braveren.NGStudio.MediaBrowserComponents;
+using Braveren.NGStudio.EditorComponents.MediaBrowserComponents;
 using Braveren.AppFramework.Windows;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -70,6 +69,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             new Guid("DE619E94-A7C5-46CC-B3DE-D165996B63BB"));
         public enum CurEditEffectType
         {
+            None = -1,
             Property = 0,
             Corrections = 1,
             Color = 2,
@@ -219,7 +219,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
 
                     // Create a new keyframe
-                    cmd.action = KeyframeSetAction.Create;
+                    cmd.action = KeyframeSetAction.Add;
                     cmd.Key = keyframe;
                     ExcuteSpeedCommand(cmd, !_curSpeedProperty.Changing);
                 }
@@ -234,7 +234,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private void ExcuteSpeedCommand(SpeedSetCommandBase cmd, bool commit)
+        private void ExcuteSpeedCommand(SpeedSetCommandBase cmd, bool commit = true)
         {
             List<SpeedSetCommandBase> list = new List<SpeedSetCommandBase>();
             list.Add(cmd);
@@ -246,7 +246,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// applied as one step; nothing happens while a speed update is in progress or when the
         /// registry gives no command.
         /// </summary>
-        private void ExcuteSpeedCommand(IList<SpeedSetCommandBase> commandList, bool commit)
+        private void ExcuteSpeedCommand(IList<SpeedSetCommandBase> commandList, bool commit = true)
         {
             if (0 != _updateSpeedCount)
             {
@@ -289,7 +289,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             ViewKeyFrame frame = GetSpeedKeyframeByTime(position);
             value = panelValueToKeyValue(value);
-            if (action == ViewKeyFrameListAction.Set)
+            if (action == ViewKeyFrameListAction.Add)
             {
                 OnVolumeKeyFrameListAction_Set(position, frame, value);
                 return;
@@ -299,9 +299,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 OnVolumeKeyFrameListAction_Move(position, shift, value, actionType);
                 return;
             }
-            else if (action == ViewKeyFrameListAction.Modify)
+            else if (action == ViewKeyFrameListAction.Adjust)
             {
-                // Modify only changes the constant speed; in keyframe mode a Modify is ignored
+                // Adjust only changes the constant speed; in keyframe mode an Adjust is ignored
                 // here.
                 if (SpeedKeyframesEnabled == false)
                 {
@@ -309,13 +309,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     SpeedSetCommandDoubleSet cmd = new SpeedSetCommandDoubleSet();
                     cmd.Type = SpeedDoubleSetType.Speed;
                     cmd.value = value;
-                    ExcuteSpeedCommand(cmd, actionType == EditActionType.DragEnded);
+                    ExcuteSpeedCommand(cmd, actionType == EditActionType.DoIt);
                 }
             }
         }
 
         /// <summary>
-        /// In constant-speed mode the first Set does not create a keyframe; it only moves
+        /// In constant-speed mode the first Add does not create a keyframe; it only moves
         /// SpeedPosition and turns keyframe mode on.
         /// </summary>
         private void OnVolumeKeyFrameListAction_Set(MTime position, ViewKeyFrame key, double value)
@@ -330,7 +330,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (null == key)
             {
                 SpeedSetCommandKeyframeSet cmd = new SpeedSetCommandKeyframeSet();
-                cmd.action = KeyframeSetAction.Create;
+                cmd.action = KeyframeSetAction.Add;
                 ISpeedKeyframe keyframe = ClassTypeImplementingInterface.CreateInstance<ISpeedKeyframe>();
                 keyframe.TLPos = position;
                 keyframe.Speed = value;
@@ -371,7 +371,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             // The target time is the start position plus the accumulated shift; only the DragEnded
             // action commits.
-            DealDrag(position + shift, actionType == EditActionType.DragEnded, value);
+            DealDrag(position + shift, actionType == EditActionType.DoIt, value);
         }
 
         /// <summary>
@@ -381,9 +381,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private ViewKeyFrameListAction OnAskForFaderKeyCallback(ref MTime position, MTime snap)
         {
             // With no speed data or a non-variable speed type, the panel may always modify.
-            if (null == _speed || _speed.SpeedType != SpeedTypes.Variable)
+            if (null == _speed || _speed.SpeedType != SpeedTypes.Keyframe)
             {
-                return ViewKeyFrameListAction.Modify;
+                return ViewKeyFrameListAction.Add;
             }
             int before = -1;
             int after = -1;
@@ -403,9 +403,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // keyframe, or on one, are still allowed.
             if (before != -1 && after != -1 && Math.Abs(SpeedKeyframeList[before].Time - SpeedKeyframeList[after].Time) >= 0.01)
             {
-                return ViewKeyFrameListAction.Refuse;
+                return ViewKeyFrameListAction.Move;
             }
-            return ViewKeyFrameListAction.Modify;
+            return ViewKeyFrameListAction.Add;
         }
 
         /// <summary>
@@ -564,7 +564,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             kfToPaste.TLPos = SpeedPosition;
             kfToPaste.Speed = kfCopied.Speed;
             SpeedSetCommandKeyframeSet cmdToPaste = new SpeedSetCommandKeyframeSet();
-            cmdToPaste.action = KeyframeSetAction.Create;
+            cmdToPaste.action = KeyframeSetAction.Add;
             cmdToPaste.Key = kfToPaste;
 
             List<SpeedSetCommandBase> list = new List<SpeedSetCommandBase>();
@@ -572,7 +572,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (isCut)
             {
                 SpeedSetCommandKeyframeSet cmdToDel = new SpeedSetCommandKeyframeSet();
-                cmdToDel.action = KeyframeSetAction.Delete; 
+                cmdToDel.action = KeyframeSetAction.Remove; 
                 cmdToDel.Key = kfCopied;
                 list.Add(cmdToDel);
 

@@ -244,22 +244,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 case "Basic_Video":
                     ResDebug.wPrintf(822, 0, "ExecuteColor Basic_Video\r\n");
-                    ToggleColor(enhanceID, SourceCategories.SC_Video, ColorType.Basic_Video);
+                    ToggleColor(enhanceID, SourceCategories.Video, ColorType.Basic_Video);
                     break;
 
                 case "ToneCurve_Video":
                     ResDebug.wPrintf(822, 0, "ExecuteColor ToneCurve_Video\r\n");
-                    ToggleColor(ToneCurveID, SourceCategories.SC_Video, ColorType.ToneCurve_Video);
+                    ToggleColor(ToneCurveID, SourceCategories.Video, ColorType.ToneCurve_Video);
                     break;
 
                 case "HSLTuning":
                     ResDebug.wPrintf(822, 0, "ExecuteColor HSLTuning\r\n");
-                    ToggleColor(HSLTuningID, SourceCategories.SC_Video, ColorType.HSLTuning);
+                    ToggleColor(HSLTuningID, SourceCategories.Video, ColorType.HSLTuning);
                     break;
 
                 case "ColorWheel":
                     ResDebug.wPrintf(822, 0, "ExecuteColor ColorWheel\r\n");
-                    ToggleColor(ColorWheelID, SourceCategories.SC_Video, ColorType.ColorWheel);
+                    ToggleColor(ColorWheelID, SourceCategories.Video, ColorType.ColorWheel);
                     break;
             }
             ResDebug.wPrintf(822, 0, "ExecuteColor End\r\n");

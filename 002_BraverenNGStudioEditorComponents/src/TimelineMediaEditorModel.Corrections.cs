@@ -79,7 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // Video sources whose clip is not GT_Video get the video button set, and GT_Video
                 // clips get the picture set. The checks must stay in this order.
-                if (EffectCategories == SourceCategories.SC_Video)
+                if (EffectCategories == SourceCategories.Video)
                 {
                     IBaseClip baseClip = _source == null ? null : _source.As<IBaseClip>();
                     if (baseClip == null) return null;
@@ -89,7 +89,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     else
                         return System.Windows.Application.Current.FindResource("correctionButtons_picture");
                 }
-                else if (EffectCategories == SourceCategories.SC_Audio)
+                else if (EffectCategories == SourceCategories.Audio)
                     return System.Windows.Application.Current.FindResource("correctionButtons_audio");
                 else
                     return null;

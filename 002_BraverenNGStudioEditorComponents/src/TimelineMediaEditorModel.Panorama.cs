@@ -341,22 +341,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             switch (strValue)
             {
                 case "InsertAs360":
-                    TogglePanorama(InsertAs360ID, SourceCategories.SC_Video, PanoramaType.InsertAs360);
+                    TogglePanorama(InsertAs360ID, SourceCategories.Video, PanoramaType.InsertAs360);
                     break;
                 case "Convert360ToStandard":
-                    TogglePanorama(Convert360ToStandardID, SourceCategories.SC_Video, PanoramaType.Convert360ToStandard);
+                    TogglePanorama(Convert360ToStandardID, SourceCategories.Video, PanoramaType.Convert360ToStandard);
                     break;
                 case "SingleFisheyeToStandard":
-                    TogglePanorama(SingleFisheyeToStandardID, SourceCategories.SC_Video, PanoramaType.SingleFisheyeToStandard);
+                    TogglePanorama(SingleFisheyeToStandardID, SourceCategories.Video, PanoramaType.SingleFisheyeToStandard);
                     break;
                 case "DoubleFisheyeToStandard":
-                    TogglePanorama(DoubleFisheyeToStandardID, SourceCategories.SC_Video, PanoramaType.DoubleFisheyeToStandard);
+                    TogglePanorama(DoubleFisheyeToStandardID, SourceCategories.Video, PanoramaType.DoubleFisheyeToStandard);
                     break;
                 case "SingleFisheyeToEquirectangular":
-                    TogglePanorama(SingleFisheyeToEquirectangularID, SourceCategories.SC_Video, PanoramaType.SingleFisheyeToEquirectangular);
+                    TogglePanorama(SingleFisheyeToEquirectangularID, SourceCategories.Video, PanoramaType.SingleFisheyeToEquirectangular);
                     break;
                 case "DoubleFisheyeToEquirectangular":
-                    TogglePanorama(DoubleFisheyeToEquirectangularID, SourceCategories.SC_Video, PanoramaType.DoubleFisheyeToEquirectangular);
+                    TogglePanorama(DoubleFisheyeToEquirectangularID, SourceCategories.Video, PanoramaType.DoubleFisheyeToEquirectangular);
                     break;
                 case "EquirectangularToSphericalPanorama":
                     // Purge the video format change command when undo
@@ -377,7 +377,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         SetVideoFormat(VideoFormatType.SQUARE_ASPECT_RATIO);
                     }
 
-                    TogglePanorama(EquirectangularToSphericalPanoramaID, SourceCategories.SC_Video, PanoramaType.EquirectangularToSphericalPanorama);
+                    TogglePanorama(EquirectangularToSphericalPanoramaID, SourceCategories.Video, PanoramaType.EquirectangularToSphericalPanorama);
 
                     // Protection must be released after the purge, otherwise the begin version
                     // would stay locked.
@@ -427,7 +427,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             // Do video format change action
-            _timelineModel.DoEditAction(EditActions.ActionSetVideoFormat, EditActionType.Single, new EditActionParameterVideoFormat(targetFormat));
+            _timelineModel.DoEditAction(EditActions.ActionSetVideoFormat, EditActionType.DoIt, new EditActionParameterVideoFormat(targetFormat));
         }
 
         /// <summary>
@@ -457,7 +457,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 CurPanorama = type;
 
                 // Add command
-                Braveren.PinnacleServices.IPanoramaAddEffect cmd = _cmdRegistry.CreateCommand<IPanoramaAddEffect>();
+                IPanoramaAddEffect cmd = _cmdRegistry.CreateCommand<IPanoramaAddEffect>();
                 cmd.SetEditMode(SequenceEditMode.EM_MultiTrackMovie);
                 cmd.SetSequence(_seq.ObjectId);
                 cmd.TrackIndex = TrackIndex;
@@ -537,14 +537,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // editor keeps its state. PanoramaUpdate tells the editor which path was taken.
             if (_fxPanorama.Count == 1 && _fxPanorama[0].EffectId == prop.ID)
             {
-                _fxPanorama[0].Update(_fxPanorama, _source, _seq, _track, _source.As<IBaseClip>(), effect.ObjectId, CommandSequence, prop.ID, usage, SourceCategories.SC_Video, name, true, true, false, false, null, false);
+                _fxPanorama[0].Update(_fxPanorama, _source, _seq, _track, _source.As<IBaseClip>(), effect.ObjectId, CommandSequence, prop.ID, usage, SourceCategories.Video, name, true, true, false, false, null, false);
                 _fxPanorama[0].NotifyPropertyChanged("IsActive");
                 EffectEditor.PanoramaUpdate = true;
             }
             else
             {
                 _fxPanorama.Clear();
-                var item2 = new TimelineFxItem(_fxColor, _source, _seq, _track, _source.As<IBaseClip>(), effect.ObjectId, CommandSequence, prop.ID, usage, SourceCategories.SC_Video, name, true, true, false, false, null, false);
+                var item2 = new TimelineFxItem(_fxColor, _source, _seq, _track, _source.As<IBaseClip>(), effect.ObjectId, CommandSequence, prop.ID, usage, SourceCategories.Video, name, true, true, false, false, null, false);
                 item2.IsKeyframeExpand = IsKeyframeExpand;
                 item2.IsExpandEnable = IsExpandEnable;
                 _fxPanorama.Add(item2);

@@ -314,7 +314,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             DelayLoadedMrThumbnail holder = new DelayLoadedMrThumbnail();
             ICacheRequest request = ImageSource.GetImage(holder, ip, ThumbnailRequestOptions.None, null);
 
-            if (request.State == CacheRequestState.Valid)
+            if (request.State == CacheRequestState.Loaded)
             {
                 return holder.BitmapSource;
             }
@@ -620,7 +620,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (FxColor.Count == 0 || _notChangeColor)
                 return;
-            foreach (var item in e.ChangedObjectIds)
+            foreach (var item in e.ChangedInfos)
             {
                 if (item.ObjectId == FxColor[0].ObjectID)
                 {

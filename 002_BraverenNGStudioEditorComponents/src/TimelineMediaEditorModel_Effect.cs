@@ -57,7 +57,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // A transition is flagged seamless only when its video operator ID matches
             // m_SeamlessTransitionID; every other path clears the flag, so the flag never survives
             // from a previous transition.
-            if (operatorProperty != null && this.m_SeamlessTransitionID == operatorProperty.ID)
+            if (operatorProperty != null && m_SeamlessTransitionID == operatorProperty.ID)
             {
                 this.IsEditSeamlessTransition = true;
                 return;
@@ -181,11 +181,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             TransitionType typeIn;
             if (this.IsEditTransIn)
             {
-                typeIn = TransitionType.In;
+                typeIn = TransitionType.FadeIn;
             }
             else
             {
-                typeIn = TransitionType.Out;
+                typeIn = TransitionType.FadeOut;
             }
             MorphingTransitionEditArgs morphingTransitionEditArgs = new MorphingTransitionEditArgs(this.TrackIndex, this.ClipIndex, typeIn);
             if (this.delegateEvent != null)
@@ -456,9 +456,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 WhiteBalanceValueProperty whiteBalanceValueProperty = e.ValueProperty as WhiteBalanceValueProperty;
                 e.ValuesList = new List<ParameterValue>();
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.DOUBLE, ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.CB));
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.DOUBLE, ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.CR));
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.DOUBLE, ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.Rotation));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.eParmType_Double, ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.CB));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.eParmType_Double, ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.CR));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.eParmType_Double, ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.Rotation));
                 e.Handled = true;
                 return;
             }
@@ -466,8 +466,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 WhiteBalanceSelectorValueProperty whiteBalanceSelectorValueProperty = e.ValueProperty as WhiteBalanceSelectorValueProperty;
                 e.ValuesList = new List<ParameterValue>();
-                e.ValuesList.Add(new TypedParameterValue<int>(ParameterType.INT32, ((ValueProperty<WhiteBalanceSelectorValue>)whiteBalanceSelectorValueProperty).Value.CB));
-                e.ValuesList.Add(new TypedParameterValue<int>(ParameterType.INT32, ((ValueProperty<WhiteBalanceSelectorValue>)whiteBalanceSelectorValueProperty).Value.CR));
+                e.ValuesList.Add(new TypedParameterValue<int>(ParameterType.eParmType_Int32, ((ValueProperty<WhiteBalanceSelectorValue>)whiteBalanceSelectorValueProperty).Value.CB));
+                e.ValuesList.Add(new TypedParameterValue<int>(ParameterType.eParmType_Int32, ((ValueProperty<WhiteBalanceSelectorValue>)whiteBalanceSelectorValueProperty).Value.CR));
                 e.Handled = true;
             }
         }

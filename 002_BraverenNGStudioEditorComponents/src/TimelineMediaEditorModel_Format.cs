@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using Braveren.AppFramework;
+using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.Commands.ClipFunctions;
 using Braveren.PinnacleServices.Commands.CommandHelpers;
@@ -310,7 +311,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // The output width is stretched by pixel aspect. For example, 720 px at aspect 1.2
             // gives 864 px, and proportions are kept.
-            iCFS.Init(vf.PixelX.Value, vf.PixelY.Value, vf.PixelAspect.Value, vf.PixelX.Value * vf.PixelAspect.Value, vf.PixelY.Value, FormatterScalerModes.KEEP_PROPORTION);
+            iCFS.Init(vf.PixelX.Value, vf.PixelY.Value, vf.PixelAspect.Value, vf.PixelX.Value * vf.PixelAspect.Value, vf.PixelY.Value, FormatterScalerModes.Fit);
         }
 
         /// <summary>

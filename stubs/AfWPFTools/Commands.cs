@@ -49,6 +49,11 @@ namespace Braveren.AppFramework.WPF
     /// <summary>A model command with an on/off state, as for toggle buttons.</summary>
     public class StateModelCommand : ModelCommand
     {
+        public StateModelCommand(ModelCommandExecute execute)
+            : this(execute, null, false)
+        {
+        }
+
         public StateModelCommand(ModelCommandExecute execute, ModelCommandCanExecute canExecute, bool state)
             : base(execute, canExecute)
         {

@@ -273,10 +273,4 @@ namespace Braveren.AppFramework
     {
         public ValuePropertyInt(string name) : base(name) { }
     }
-
-    /// <summary>An effect parameter shown as a value property, with its keyframes.</summary>
-    public class ExtendedParameterValueProperty : ValuePropertyBase
-    {
-        public ExtendedParameterValueProperty(string name) : base(name) { }
-    }
 }

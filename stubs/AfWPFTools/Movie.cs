@@ -20,6 +20,19 @@ namespace Braveren.AppFramework
 
         public string Hint { get; set; }
 
+        /// <summary>The unit shown after the value.</summary>
+        public string Unit { get; set; }
+
+        /// <summary>True while the user is still changing the value (a slider being dragged).</summary>
+        public bool Changing { get; set; }
+
+        /// <summary>The name of the control that shows the value instead of the default one.</summary>
+        public string CustomizedControlType { get; set; }
+
+        public bool NameVisible { get; set; }
+
+        public bool Visible { get; set; }
+
         public event Action<ValuePropertyBase, string> ChangeEvent;
 
         protected void OnChanged(string propertyName)
@@ -30,7 +43,7 @@ namespace Braveren.AppFramework
     }
 
     /// <summary>A named bag of value properties.</summary>
-    public class ValuePropertyBag : ValuePropertyBase
+    public class ValuePropertyBag : ValuePropertyBase, IEnumerable<ValuePropertyBag>
     {
         readonly List<ValuePropertyBase> _list = new List<ValuePropertyBase>();
 
@@ -43,6 +56,18 @@ namespace Braveren.AppFramework
         }
 
         public IList<ValuePropertyBase> ValuePropertyList { get { return _list; } }
+
+        public int Count { get { return _list.Count; } }
+
+        public ValuePropertyBase this[int index] { get { return _list[index]; } }
+
+        /// <summary>Whether the group the bag is shown as is expanded.</summary>
+        public bool IsExpanded { get; set; }
+
+        /// <summary>The groups (nested bags) the bag holds.</summary>
+        public IEnumerator<ValuePropertyBag> GetEnumerator() { return _list.OfType<ValuePropertyBag>().GetEnumerator(); }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
         public ValuePropertyBase this[string name]
         {
@@ -82,30 +107,56 @@ namespace Braveren.AppFramework
         public void XMLMerge(string xml) { }
     }
 
-    public class ValuePropertyDouble : ValuePropertyBase
+    /// <summary>A value property holding one value of type T.</summary>
+    public class ValueProperty<T> : ValuePropertyBase
     {
-        double _value;
+        T _value;
 
-        public ValuePropertyDouble(string name, string hint, double min, double max, double value) : base(name)
+        public ValueProperty(string name, T value) : base(name)
         {
-            Min = min;
-            Max = max;
             _value = value;
         }
 
-        public double Min { get; private set; }
-        public double Max { get; private set; }
-
-        public double Value
+        public T Value
         {
             get { return _value; }
             set
             {
-                if (_value == value)
+                if (EqualityComparer<T>.Default.Equals(_value, value))
                     return;
                 _value = value;
                 OnChanged("Value");
             }
+        }
+    }
+
+    /// <summary>A value property whose value keeps within a range, changed in steps.</summary>
+    public class ValuePropertyRange<T, TStep> : ValueProperty<T>
+    {
+        public ValuePropertyRange(string name, T min, T max, T value, TStep step) : base(name, value)
+        {
+            MinRange = min;
+            MaxRange = max;
+            Step = step;
+        }
+
+        public T MinRange { get; private set; }
+        public T MaxRange { get; private set; }
+        public TStep Step { get; private set; }
+    }
+
+    public class ValuePropertyDouble : ValuePropertyRange<double, double>
+    {
+        public ValuePropertyDouble(string name, string hint, double min, double max, double value) : base(name, min, max, value, 0)
+        {
+            Hint = hint;
+        }
+
+        /// <summary>The flags and the two trailing arguments say how the host shows the value; the stand-in keeps none.</summary>
+        public ValuePropertyDouble(string name, string hint, double min, double max, double value, double step, bool flag1, bool flag2, bool flag3, object arg1, object arg2)
+            : base(name, min, max, value, step)
+        {
+            Hint = hint;
         }
     }
 
@@ -297,6 +348,16 @@ namespace Braveren.AppFramework
         public static void SetDataObject(object data)
         {
             System.Windows.Clipboard.SetDataObject(data);
+        }
+
+        public static string GetText()
+        {
+            return System.Windows.Clipboard.GetText();
+        }
+
+        public static void SetText(string text)
+        {
+            System.Windows.Clipboard.SetText(text);
         }
     }
 

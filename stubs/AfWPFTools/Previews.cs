@@ -13,26 +13,34 @@ namespace Braveren.AppFramework.WPF
     }
 
     /// <summary>The value property of a white-balance picker.</summary>
-    public class WhiteBalanceSelectorValueProperty : ValuePropertyBase
+    public class WhiteBalanceSelectorValueProperty : ValueProperty<WhiteBalanceSelectorValue>
     {
-        public WhiteBalanceSelectorValueProperty(string name) : base(name) { }
+        public WhiteBalanceSelectorValueProperty(string name) : base(name, null) { }
+
+        public WhiteBalanceSelectorValueProperty(int controlId, string name, string hint, WhiteBalanceSelectorValue value) : base(name, value)
+        {
+            Hint = hint;
+        }
     }
 
     /// <summary>An effect editor asks for a colour area to be picked in the preview.</summary>
     public class EffectColorSelectAreaEventArgs : System.EventArgs
     {
+        public string PropertyName { get; set; }
         public ValuePropertyBinary Value { get; set; }
     }
 
     /// <summary>An effect editor asks for a white-balance point to be picked in the preview.</summary>
     public class EffectColorBasicWhiteBalanceEventArgs : System.EventArgs
     {
+        public string PropertyName { get; set; }
         public WhiteBalanceSelectorValueProperty Value { get; set; }
     }
 
     /// <summary>An effect editor asks for an HSL adjustment in the preview.</summary>
     public class ColorHSLAdjustEventArgs : System.EventArgs
     {
+        public string PropertyName { get; set; }
         public ValuePropertyBinary Value { get; set; }
     }
 }

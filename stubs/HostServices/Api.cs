@@ -56,6 +56,8 @@ namespace Braveren.PinnacleServices
         double Volume { get; }
         T As<T>() where T : class;
         bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info);
+        /// <summary>The audio format of the source at the position; false when it has no audio.</summary>
+        bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info);
     }
 }
 
@@ -73,6 +75,8 @@ namespace Braveren.PinnacleServices.AssetDb
         public int AssetType { get; set; }
         public string DisplayName { get; set; }
         public string PurchasedID { get; set; }
+        public string Comment { get; set; }
+        public DateTime ModificationTime { get; set; }
     }
 
     public class DbSubRecord : DbRecord

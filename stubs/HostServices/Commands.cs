@@ -55,9 +55,9 @@ namespace Braveren.PinnacleServices
         event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
         void CancelSimulation();
-        bool TryLockContext(System.Windows.Input.ICommand command, int timeout);
+        bool TryLockContext(System.Windows.Input.ICommand command, int timeout = 0);
         bool Execute(System.Windows.Input.ICommand command);
-        void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state);
+        void ExecuteAsync(System.Windows.Input.ICommand command, object callback = null, object state = null);
         bool CanExecute(System.Windows.Input.ICommand command);
     }
 

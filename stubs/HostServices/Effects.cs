@@ -23,6 +23,9 @@ namespace Braveren.PinnacleServices
         public Guid Operator { get; private set; }
         public Guid UI { get; private set; }
 
+        /// <summary>The id of no operator.</summary>
+        public static readonly OperatorId Empty = new OperatorId(Guid.Empty, Guid.Empty, Guid.Empty);
+
         public bool Equals(OperatorId other)
         {
             return Engine == other.Engine && Operator == other.Operator && UI == other.UI;
@@ -111,6 +114,9 @@ namespace Braveren.PinnacleServices
         public Keyframe(ParameterPoint key, ParameterPoint[] handles)
             : this(key, handles, InterpolationTypes.Default, TimeInterpolation.Default) { }
 
+        public Keyframe(ParameterPoint key, ParameterPoint[] handles, InterpolationTypes interpolation)
+            : this(key, handles, interpolation, TimeInterpolation.Default) { }
+
         public Keyframe(ParameterPoint key, ParameterPoint[] handles, InterpolationTypes interpolation, TimeInterpolation timeInterpolation)
         {
             this.key = key;
@@ -124,10 +130,11 @@ namespace Braveren.PinnacleServices
         public TimeInterpolation TimeInterpolation { get; private set; }
     }
 
-    public enum OperatorParameterAction { None, Error, eUserPropActn_Enable_Keyframe, eUserPropActn_Disable_Keyframe }
+    public enum OperatorParameterAction { None, Error, eUserPropActn_Enable_Keyframe, eUserPropActn_Disable_Keyframe, ADD_KEY, DELETE, TimeLock, TimeUnlock }
 
     public interface IOperatorEditorDescription
     {
+        string name { get; }
         IList<IOperatorEditorElement> Elements { get; }
     }
 
@@ -152,7 +159,7 @@ namespace Braveren.PinnacleServices
         bool IsActive(int index);
     }
 
-    public enum EffectUsage { Correction, PropertyOverride, EFFECT_TYPE_EDIT }
+    public enum EffectUsage { Correction, PropertyOverride, EFFECT_TYPE_EDIT, Default, AdditionalEffect, All, EU_MovieEditorEffectList, ProperyEffect, Unknown }
 
     public interface IOperatorManager
     {
@@ -186,6 +193,7 @@ namespace Braveren.PinnacleServices
         void SetAction(OperatorParameterAction action);
         void SetParameterIDs(int[] parameterIds);
         void SetPosition(MTime position);
+        bool SubCommand { get; set; }
     }
 
     public interface IEffectPropertyPresetCommand : ICommand
@@ -212,6 +220,8 @@ namespace Braveren.PinnacleServices
         public const string UIDesc_Preset_Keyframe_Value = "UIDesc_Preset_Keyframe_Value";
         public const string UIDesc_Preset_Keyframe_Position = "UIDesc_Preset_Keyframe_Position";
         public const string UIDesc_Preset_Keyframe_Interpolation = "UIDesc_Preset_Keyframe_Interpolation";
+        public const string UIDesc_Editor_Control_Type = "UIDesc_Editor_Control_Type";
+        public const string UIDesc_Editor_Control_Description = "UIDesc_Editor_Control_Description";
     }
 }
 
@@ -229,9 +239,11 @@ namespace Braveren.NGStudio.Api
     }
 
     /// <summary>The editor's effect service: how the editor lays out an operator's parameters.</summary>
-    public interface IEffectManager
+    public interface IEffectManager : IOperatorBaseManager
     {
         IOperatorEditorDescription GetEditorDescription(OperatorId id);
+        /// <summary>An effect whose licence is not bought stays locked.</summary>
+        bool IsLocked(OperatorId id);
     }
 }
 
@@ -259,6 +271,113 @@ namespace Braveren.AppFramework.WPF
         public MTime CurrentPos { get; set; }
 
         public IOperatorProperty Property { get; private set; }
+
+        /// <summary>The value properties the property is laid out as; empty in the stand-in.</summary>
+        public ValuePropertyBag TheBag { get; private set; }
+
+        /// <summary>Raised with the value property the user changed and the name of what changed.</summary>
+        public event Action<ValuePropertyBase, string> BagChanged;
+
+        /// <summary>Raised for each control of the editor description before the bag makes its own value property.</summary>
+        public event PropertyCreatedHandler DefaultPropertyCreated;
+        /// <summary>Raised when a value property is filled from the operator property.</summary>
+        public event PropertySettedHandler PropertySetted;
+        /// <summary>Raised when the parameter values of a value property are asked for.</summary>
+        public event PropertyQueriedHander PropertyQueried;
+        public event EffectColorSelectAreaEventHandler EffectColorSelectArea;
+        public event EffectColorBasicWhiteBalanceEventHandler EffectColorBasicWhiteBalance;
+        public event ColorHSLAdjustEventHandler ColorHSLAdjust;
+        public event EffectSelectiveColorEventHandler EffectSelectiveColor;
+        /// <summary>The morphing transition's edit button was pressed.</summary>
+        public event EventHandler MorphingTransitionEdit;
+
+        /// <summary>The conditions the editor description is read under.</summary>
+        public ConditionEnvironment Environment { get; set; }
+
+        /// <summary>Parameters the bag lays out no control for.</summary>
+        public int[] IgnoreParameterIDs { get; set; }
+
+        /// <summary>The operator's presets; the stand-in has none.</summary>
+        public IList<IOperatorPreset> Presets { get; private set; } = new List<IOperatorPreset>();
+
+        /// <summary>The ids of the presets offered; null offers them all.</summary>
+        public List<int> PresetsFilter { get; set; }
+
+        /// <summary>Lays a property out without an editor description (a formatter).</summary>
+        public void Init(IOperatorProperty property, int editorDescriptorID, bool extendedKeyframes)
+        {
+            Property = property;
+            TheBag = new ValuePropertyBag(string.Empty);
+        }
+
+        /// <summary>The ids of the parameters a value property shows.</summary>
+        public int[] GetPropertyIDs(ValuePropertyBase property)
+        {
+            return new int[0];
+        }
+
+        /// <summary>The id of the parameter a value property shows; -1 for none.</summary>
+        public int GetParameterIDForValueProperty(ValuePropertyBase property)
+        {
+            return -1;
+        }
+
+        /// <summary>The keyframe actions that toggle the keyframe at the current position; the stand-in makes none.</summary>
+        public void GetToggleKeyframeAction(ValuePropertyBase property, out object actions, out object action)
+        {
+            actions = null;
+            action = null;
+        }
+
+        public void DealDragKeyframe(string propertyName, ValuePropertyBase property, out object actions)
+        {
+            actions = null;
+        }
+
+        public void CopyKeyframe(ValuePropertyBase property) { }
+
+        public void PasteKeyframe(ValuePropertyBase property, out object actions)
+        {
+            actions = null;
+        }
+
+        public bool CanPasteKeyframe(ValuePropertyBase property)
+        {
+            return false;
+        }
+
+        /// <summary>The keyframe actions (OperatorInterpolationAction[]) or the parameter action a changed value property asks for.</summary>
+        public void GetActionsForModifiedProperty(ValuePropertyBase property, out object actions, out object parameterIds)
+        {
+            actions = null;
+            parameterIds = null;
+        }
+
+        /// <summary>The interpolation actions, the ids of the keys to add and of the parameters to delete when a colour is added to or deleted from a selective-colour property.</summary>
+        public void GetActionsForAddAnotherColorAndDelete(ValuePropertyBase property, string propertyName, out object interpolationActions, out object addKeyIds, out object deleteIds)
+        {
+            interpolationActions = null;
+            addKeyIds = null;
+            deleteIds = null;
+        }
+
+        /// <summary>A value property for one numeric parameter of a control.</summary>
+        public static ValuePropertyBase CreateNumericProperty(IOperatorProperty property, IOperatorEditorControlDescription control, string name, int parameterIndex, bool extended, string hint)
+        {
+            double min, max, value, step;
+            property.GetNumericParameterInfo(control.ParameterIDs[parameterIndex], out min, out max, out value, out step);
+            ValuePropertyDouble result = new ValuePropertyDouble(name, hint, min, max, value);
+            return result;
+        }
+
+        /// <summary>Writes a numeric value property's value into the parameter at the position; the stand-in keeps the property unchanged.</summary>
+        public static void SetNumericProperty(IOperatorProperty property, int parameterId, MTime position, ValuePropertyBase valueProperty) { }
+
+        public static ParameterValue NumericValuePropertyToParameterValue(ValuePropertyBase valueProperty)
+        {
+            ValuePropertyDouble property = valueProperty as ValuePropertyDouble;
+            return new TypedParameterValue<double>(ParameterType.eParmType_Double, property == null ? 0 : property.Value);
+        }
 
         /// <summary>Expanded (true) or collapsed state of each group, in layout order.</summary>
         public IList<bool> ExpandedStates { get; set; }

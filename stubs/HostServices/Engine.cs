@@ -212,6 +212,10 @@ namespace Braveren.PinnacleServices
         public SourceCategories GetClipRouting(uint clipIndex) { return _clips[(int)clipIndex].Routing; }
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return _clips[(int)clipIndex].AlphaMode; }
         public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return _clips[(int)clipIndex].ScalerMode; }
+        /// <summary>The stand-in's clips keep no pan-and-zoom formatter.</summary>
+        public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { return null; }
+        public ID GetFormatterEffectID(uint clipIndex) { return null; }
+        public byte[] GetVectorColorBrushMask(uint clipIndex) { return null; }
     }
 
     /// <summary>A sequence: its tracks, main track, focus, marks and video format.</summary>
@@ -239,6 +243,25 @@ namespace Braveren.PinnacleServices
 
         /// <summary>The sequence's master volume.</summary>
         public double Volume { get; set; }
+
+        /// <summary>The engine stand-in has no audio.</summary>
+        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info)
+        {
+            info = null;
+            return false;
+        }
+
+        /// <summary>The engine stand-in has no audio: an empty waveform.</summary>
+        public void GetWavInfo(float pointsPerSecond, out Wavform info)
+        {
+            info = new Wavform();
+        }
+
+        /// <summary>No samples are read, so no request is made.</summary>
+        public Braveren.AppFramework.ICacheRequest GetWav(Braveren.AppFramework.ICacheDataTarget target, Wavform info, ThumbnailRequestOptions options, object state)
+        {
+            return null;
+        }
 
         public ID ObjectId { get; private set; }
         public IList<EngineTrack> Tracks { get { return _tracks; } }

@@ -43,6 +43,12 @@ namespace Braveren.PinnacleServices
             return frameLength > 0 && !IsInfinity && IsAssigned ? new MTime(Math.Round(_seconds / frameLength) * frameLength) : this;
         }
 
+        /// <summary>A copy of the time rounded to whole frames of the given length.</summary>
+        public MTime Aligned(double frameLength)
+        {
+            return Align(frameLength);
+        }
+
         /// <summary>The time cut down to whole frames of the given length.</summary>
         public MTime Trunc(double frameLength)
         {

@@ -108,11 +108,6 @@ namespace Braveren.NGStudio.Api
     using Braveren.AppFramework.WPF;
 
     /// <summary>The model of a preview: a player with a transport.</summary>
-    /// <summary>An editor whose keyframes the media editor's keyframe tracks show.</summary>
-    public interface IMediaEditorKeyframeContentModel
-    {
-    }
-
     /// <summary>The control that holds the media editor's keyframe tracks.</summary>
     public interface IMediaEditorKeyframeParentControl
     {
@@ -126,15 +121,12 @@ namespace Braveren.NGStudio.Api
 
     public class BrowserItemTappedEventArgs : System.EventArgs
     {
+        public Braveren.PinnacleServices.AssetDb.IDbObject TappedDbObject { get; set; }
     }
 
     public class BrowserItemExecuteEventArgs : System.EventArgs
     {
-    }
-
-    /// <summary>What a keyframe drag hands back: the limits the dragged keyframes keep within.</summary>
-    public class DragKeyframeParameter
-    {
+        public System.Collections.Generic.IList<Braveren.PinnacleServices.AssetDb.IDbObject> ExecutedDbObjects { get; set; }
     }
 }
 
@@ -162,7 +154,7 @@ namespace Braveren.NGStudio.JohanssonTools
 namespace Braveren.NGStudio.EditorComponents.Common
 {
     /// <summary>Adds, removes and orders the effects of a clip.</summary>
-    public class EffectsOperationsHandler
+    public partial class EffectsOperationsHandler
     {
     }
 }

@@ -58,6 +58,9 @@ namespace Braveren.PinnacleServices
     {
         ControlType Type { get; }
         IList<int> ParameterIDs { get; }
+        string name { get; }
+        /// <summary>An attribute of the control's description; null when it has none.</summary>
+        string GetAttribute(string attributeName);
     }
 }
 
@@ -107,7 +110,7 @@ namespace Braveren.PinnacleServices
     /// <summary>An object that tells the video format of its source at a time.</summary>
     public interface IResolution
     {
-        void GetVideoSourceInfo(MTime time, out VideoSourceInfo info);
+        bool GetVideoSourceInfo(MTime time, out VideoSourceInfo info);
     }
 
     /// <summary>The inputs (drop zones) of a montage clip, by index.</summary>
@@ -140,6 +143,13 @@ namespace Braveren.PinnacleServices
         bool Stretch { get; }
         bool Reverse { get; }
         SpeedOption SpeedOption { get; }
+        bool Valid { get; }
+        Braveren.PinnacleServices.Commands.Sequence.SpeedTypes SpeedType { get; }
+        double Anchor { get; }
+        /// <summary>The keyframes of a variable speed, by timeline position.</summary>
+        IList<ISpeedKeyframe> Keyframes { get; }
+        double SourceTimeToTimelineTime(double sourceTime, double offset);
+        bool GetOffsetAndDuration(double offset, double duration, ref double speedOffset, ref double speedDuration);
     }
 }
 
@@ -154,7 +164,7 @@ namespace UEIPCS
 
 namespace Braveren.NGStudio.Api
 {
-    public enum ItemDisplayStyle { List }
+    public enum ItemDisplayStyle { List, NameTop }
 
     public class BrowserSelectionChangedEventArgs : EventArgs { }
 
@@ -172,6 +182,9 @@ namespace Braveren.NGStudio.Api
     public class MediaLibraryViewFilter
     {
         public AssetTypeSet MediaTypeMask { get; set; }
+        public Braveren.PinnacleServices.AssetDb.DbRecordStatusFlags RequiredStatusFlags { get; set; }
+        public Braveren.PinnacleServices.AssetDb.DbEffectTypeFlags EffectFlags { get; set; }
+        public string SearchPattern { get; set; }
     }
 
     /// <summary>The media browser's model: how it shows its items and what it lists.</summary>
@@ -182,5 +195,15 @@ namespace Braveren.NGStudio.Api
         bool IsItemPlayEnabled { get; set; }
         MediaLibraryViewFilter CurrentViewFilter { get; }
         event EventHandler<BrowserSelectionChangedEventArgs> BrowserSelectionChanged;
+        bool UseStoredSettings { get; set; }
+        BrowserSortKey GroupKey { get; set; }
+        /// <summary>The records the browser lists.</summary>
+        System.Collections.ICollection AssetRecordView { get; }
+        /// <summary>The record under the pointer; uint.MaxValue for none.</summary>
+        uint HoverRecord { get; }
+        Braveren.AppFramework.WPF.SelectionModel<uint> SelectionModel { get; }
+        Braveren.PinnacleServices.AssetDb.IDbObject GetDbObject(uint record);
+        event EventHandler<BrowserItemTappedEventArgs> BrowserItemTapped;
+        event EventHandler<BrowserItemExecuteEventArgs> BrowserItemExecute;
     }
 }

@@ -15,6 +15,7 @@ namespace Braveren.NGStudio.Api
 
     public enum EditActions
     {
+        ActionSetVideoFormat,
         ADD_ROTATION, ADD_ROTATION_EXTERN, CLEAR_CLIP_SELECTION, CLIP_APPLY_SPEED_EFFECT, CLIP_DELETE, CLIP_DISBAND,
         CLIP_FADE_ADJUST, CLIP_GAIN_ADJUST, CLIP_INSERT, CLIP_MASK_INSERT, CLIP_MOVE, CLIP_REPLACE, CLIP_ROLLING,
         CLIP_ROUTING, CLIP_SELECT, CLIP_SET_DURATION, CLIP_SET_FORMATTER, CLIP_SET_SPEED, CLIP_SET_SPEED_MODE,
@@ -48,6 +49,17 @@ namespace Braveren.NGStudio.Api
 
     /// <summary>Base of the parameters an edit action carries.</summary>
     public class EditActionParameterBase { }
+
+    /// <summary>The video format an edit action sets.</summary>
+    public class EditActionParameterVideoFormat : EditActionParameterBase
+    {
+        public EditActionParameterVideoFormat(VideoFormat videoFormat)
+        {
+            VideoFormat = videoFormat;
+        }
+
+        public VideoFormat VideoFormat { get; private set; }
+    }
 
     /// <summary>Does and tests the edit actions of a model.</summary>
     public interface IEditActions
@@ -182,7 +194,8 @@ namespace Braveren.NGStudio
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
         FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
         KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
-        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum
+        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum,
+        AVX_9220101, AVX_9220301, NORMALIZE, cColorManager, cFeature_MSPZASM_EditorTimeline, cPanorama
     }
 
     /// <summary>
@@ -199,7 +212,13 @@ namespace Braveren.NGStudio
     public interface IPixieHandler
     {
         bool IsFeatureEnabled(PixieFeatureenum feature);
+        /// <summary>The edition (SKU) the licence is for.</summary>
+        PixieSKUCode SKU { get; }
+        /// <summary>Buys (unlocks) the creative element of the operator; false when it stays locked.</summary>
+        bool UnlockCreativeElement(Guid engine, Guid effect, Guid ui);
     }
+
+    public enum PixieSKUCode { None, A, B, C }
 
     /// <summary>Answers both licence checks from one set of enabled features, empty at first.</summary>
     public class PixieFeatures : IPixieHelper, IPixieHandler
@@ -213,6 +232,15 @@ namespace Braveren.NGStudio
         public bool IsFeatureEnabled(PixieFeatureenum feature)
         {
             return _enabled.Contains(feature.ToString());
+        }
+
+        /// <summary>No edition until a test's own call sets one.</summary>
+        public PixieSKUCode SKU { get; set; }
+
+        /// <summary>Nothing is bought: the element stays locked.</summary>
+        public bool UnlockCreativeElement(Guid engine, Guid effect, Guid ui)
+        {
+            return false;
         }
 
         public void Enable(PixieFeatureenum feature)

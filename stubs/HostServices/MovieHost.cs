@@ -430,7 +430,7 @@ namespace Braveren.PinnacleServices
     }
 
     [Flags]
-    public enum ThumbnailRequestOptions { WaitForMediaRecorder = 1, Display = 2, Full = 4, IgnoreCache = 8 }
+    public enum ThumbnailRequestOptions { None = 0, WaitForMediaRecorder = 1, Display = 2, Full = 4, IgnoreCache = 8, WaveDiskClear = 16 }
 
     /// <summary>What frame of a sequence to render.</summary>
     public class ImageParameters
@@ -438,6 +438,7 @@ namespace Braveren.PinnacleServices
         public uint TrackIndex { get; set; }
         public MTime Position { get; set; }
         public bool IgnoreTrackEffect { get; set; }
+        public uint ClipIndex { get; set; }
     }
 }
 
@@ -465,7 +466,12 @@ namespace Braveren.AppFramework
     }
 
     /// <summary>The application's main window and desktop services.</summary>
-    public interface IDesktop { }
+    public interface IDesktop
+    {
+        /// <summary>Keeps the user from the application while a modal tool runs.</summary>
+        void DisableStudio();
+        void EnableStudio();
+    }
 
     public interface IFolderSettingsInspectorControlPanelModel
     {

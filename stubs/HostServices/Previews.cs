@@ -34,7 +34,13 @@ namespace Braveren.NGStudio.Api
     /// <summary>A model that answers the edition's licence check for its views.</summary>
     public enum LoopMode { None }
     public interface IPlaybackSwitcherModel { }
-    public interface ICustomFormatterSupport { }
+    /// <summary>Builds pan-and-zoom formatter properties for a source of the given size.</summary>
+    public interface ICustomFormatterSupport
+    {
+        void Init(int sourceWidth, int sourceHeight, double pixelAspect, double displayWidth, int displayHeight, FormatterScalerModes scalerMode);
+        IOperatorProperty SetStartEndFrame(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation);
+        IOperatorProperty SetStartEndFrameOnTheFly(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation);
+    }
 
     public delegate void ExecuteJumpDelegate(object parameter);
     public delegate void TransPortGetStartEndEventHandler(object sender, EventArgs e);
@@ -87,7 +93,7 @@ namespace Braveren.PinnacleServices
         public double r;
     }
 
-    public enum PanAndZoomEditMode { NONE, StayInTheArea, Animated, OnTheFly }
+    public enum PanAndZoomEditMode { NONE, StayInTheArea, Animated, OnTheFly, Static }
 
     /// <summary>The pan-and-zoom keyframe helper the movie editor publishes for the host.</summary>
     public interface IPAZHelper

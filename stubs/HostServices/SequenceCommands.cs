@@ -121,6 +121,7 @@ namespace Braveren.PinnacleServices.Commands.Sequence
         OperatorId EffectOperatorId { get; set; }
         uint TrackIndex { get; set; }
         uint ClipIndex { get; set; }
+        bool Simulate { get; set; }
     }
 
     public interface IPanoramaDelectEffectCommand : ICommand
@@ -621,6 +622,7 @@ namespace Braveren.PinnacleServices.Commands.Sequence
         MTime Duration { get; set; }
         void SetEditMode(SequenceEditMode mode);
         void SetSequence(ID sequence);
+        bool Simulate { get; set; }
     }
 
     public interface ISequenceSetTrimPointCommand : ICommand
@@ -651,7 +653,8 @@ namespace Braveren.PinnacleServices.Commands.Sequence
     {
         uint TrackIndex { get; set; }
         uint ClipIndex { get; set; }
-        List<SpeedSetCommandBase> CommandList { get; set; }
+        IList<SpeedSetCommandBase> CommandList { get; set; }
+        bool Simulate { get; set; }
         MTime Duration { get; set; }
         MTime Position { get; set; }
         void SetSequence(ID sequence);
@@ -770,6 +773,9 @@ namespace Braveren.PinnacleServices.Commands.Sequence
         IList<uint> TrackIndices { get; set; }
         IList<uint> ClipIndices { get; set; }
         bool ResetParam { get; set; }
+        uint TrackIndex { get; set; }
+        uint ClipIndex { get; set; }
+        bool Simulate { get; set; }
     }
 
     public interface ISetVideoFormatCommand : ICommand

@@ -12,20 +12,22 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit,
+        EM_MultiTrackMovie, FORMATTER_INTERPOLATION_EDIT, Insert, SingleFrame, Track, eEmExecute, kTransition
     }
 
     public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }
     public enum TrimSelectType { Unknown, Default, Closest, InnerRight, AddPoint, Toggle, Lock }
     public enum SpeedMode { Normal, kConstant, kStretch }
-    public enum FormatterScalerModes { Fit, Fill, REMOVE_PARAMETERS }
+    public enum FormatterScalerModes { Fit, Fill, REMOVE_PARAMETERS, TopModule }
     public enum FormatterAlphaModes { AlwaysKeep, NeverKeep, AutoGenerate, LEAVE_UNCHANGED }
 
     public enum ObjectType
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
         Clip, VividTrack, Scorefitter, Title, Photo, MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
-        MotionEndFreezeFrame, EffectMask
+        MotionEndFreezeFrame, EffectMask, kVideoWithEffect, kNestedVideo, kNestedVideoWithEffect, kNestedAudioMixing,
+        kStreaming, GT_Video, GT_MotionVideo
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -124,8 +126,8 @@ namespace Braveren.PinnacleServices
         public IList<ObjectChangedInfo> ChangedInfos { get; private set; }
         public bool IsSimulating { get; private set; }
     }
-    public enum TimeInterpolation { Default }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables }
+    public enum TimeInterpolation { Default, CONSTANT, INSTANT, LINEAR, POSITIONAL_ACCEL, SMOOTH }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables, INVALID }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -160,7 +162,7 @@ namespace Braveren.PinnacleServices
 namespace Braveren.PinnacleServices.AssetDb
 {
     [Flags]
-    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4 }
+    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4, Public = 8 }
 
     public class DbFileRecord : DbRecord
     {
@@ -278,8 +280,8 @@ namespace Braveren.PinnacleServices.Commands.Sequence
 
     public enum SequenceVolumeKeyframeAction { Add, Copy, Fade, Move, Paste, Ramp, Remove, RemoveSingleKeyFrame, Set, Trim, TrimTo }
 
-    public enum SpeedTypes { SlowMotion, LeftHandle }
-    public enum SpeedDoubleSetType { SourceOutRelative, LeftHandleOffsetEdited, RightHandleOffsetEdited }
+    public enum SpeedTypes { SlowMotion, LeftHandle, Keyframe, Stretch, Uniform }
+    public enum SpeedDoubleSetType { SourceOutRelative, LeftHandleOffsetEdited, RightHandleOffsetEdited, Anchor, Speed }
 
     /// <summary>One setting a speed command applies to a clip.</summary>
     public abstract class SpeedSetCommandBase { }

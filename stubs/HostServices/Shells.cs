@@ -8,7 +8,7 @@ using Braveren.PinnacleServices;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = 32, TimelineMarks = 64 }
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = 32, TimelineMarks = 64, Master = 128, Media = 256, ChannelMixer = 512 }
     public enum PlaybackDisplayMode { None, Software, Hardware, FrameForward }
     public enum MarkerTypes { Normal, Chapter }
     public class AudioType { }
@@ -18,6 +18,10 @@ namespace Braveren.PinnacleServices
     }
     public interface IOperatorProperty
     {
+        /// <summary>The range, default and step of a numeric parameter.</summary>
+        void GetNumericParameterInfo(int parameterId, out double min, out double max, out double defaultValue, out double step);
+        /// <summary>The time the keyframes are locked to; Unassigned when they are not.</summary>
+        MTime LockTime { get; }
         OperatorId ID { get; }
         System.Xml.XmlDocument XML { get; }
         MTime Duration { get; set; }
@@ -26,6 +30,8 @@ namespace Braveren.PinnacleServices
     }
     public interface IEffect
     {
+        /// <summary>Whether the effect is applied from outside the clip (by its track or a group).</summary>
+        bool IsExternEffect { get; }
         ID ObjectId { get; }
         string Name { get; }
         SourceCategories Categories { get; }
@@ -83,6 +89,11 @@ namespace Braveren.PinnacleServices
         SourceCategories GetClipRouting(uint clipIndex);
         FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex);
         FormatterScalerModes GetFormatterScalerMode(uint clipIndex);
+        /// <summary>The clip's pan-and-zoom formatter; null when it has none of its own.</summary>
+        IOperatorProperty GetFormatterCustomProperty(uint clipIndex);
+        ID GetFormatterEffectID(uint clipIndex);
+        /// <summary>The mask the colour editor's brush painted on the clip; null for none.</summary>
+        byte[] GetVectorColorBrushMask(uint clipIndex);
     }
     public interface IBaseClip
     {
@@ -148,7 +159,21 @@ namespace Braveren.PinnacleServices
         MTime Duration { get; }
     }
     public interface IWaveData { }
-    public interface IWavform { }
+    public interface IWavform
+    {
+        /// <summary>The waveform's format for the given number of points a second.</summary>
+        void GetWavInfo(float pointsPerSecond, out Wavform info);
+        /// <summary>Asks for the samples described by info; they are handed to the target when read.</summary>
+        Braveren.AppFramework.ICacheRequest GetWav(Braveren.AppFramework.ICacheDataTarget target, Wavform info, ThumbnailRequestOptions options, object state);
+    }
+
+    /// <summary>A waveform's format and the range of its samples asked for.</summary>
+    public class Wavform
+    {
+        public int SamplesPerSec { get; set; }
+        public int FirstSample { get; set; }
+        public int SampleCount { get; set; }
+    }
     public class AudioSourceInfo
     {
         public uint Channels { get; set; }
@@ -247,6 +272,10 @@ namespace Braveren.NGStudio.Api
         void ResetPreset();
         System.Xml.XmlDocument GetCurrentPropAsPreset(bool bOnlyInTimeZero, bool bKeepF);
         void SetEffectLockTime(OperatorParameterAction action, MTime cur_pos);
+        ConditionEnvironment Environment { get; set; }
+        Braveren.AppFramework.ValuePropertyBag TheBag { get; }
+        IList<IOperatorPreset> GetRealPresets();
+        void SetRealPresetsFilter(List<int> presetIds);
     }
     public interface IEditorCanvasContentControlModel : INotifyPropertyChanged
     {

@@ -11,7 +11,16 @@ namespace Braveren.PinnacleServices
             Waveform = waveform;
         }
 
+        /// <summary>The wave data of the stretch from inPoint to outPoint of the waveform.</summary>
+        public Wavform2Wavedata(IWavform waveform, MTime inPoint, MTime outPoint) : this(waveform)
+        {
+            InPoint = inPoint;
+            OutPoint = outPoint;
+        }
+
         public IWavform Waveform { get; private set; }
+        public MTime InPoint { get; private set; }
+        public MTime OutPoint { get; private set; }
 
         /// <summary>The samples read last, one array per channel.</summary>
         public WaveSamples m_pSamples = new WaveSamples();

@@ -15,6 +15,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public string Name { get; private set; }
         public Braveren.PinnacleServices.IEffectCollection Effects { get; private set; }
 
+        /// <summary>The names of the effects of the composition stored under the record; the stand-in database holds none.</summary>
+        public static System.Collections.Generic.List<string> EffectNamesFromDBItem(System.Guid recordGuid)
+        {
+            return null;
+        }
+
         /// <summary>Lays the effects of the category out as the composition's property bag.</summary>
         public void BagFromEffects(Braveren.PinnacleServices.SourceCategories category) { }
     }

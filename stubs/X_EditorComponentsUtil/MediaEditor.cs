@@ -6,17 +6,38 @@ using System.Windows.Controls;
 
 namespace Braveren.NGStudio.EditorComponents.Util
 {
+    public enum DurationTypeEnum { Time, MediaFrames }
+
     public delegate void DurationChangedEventHandler(TimelineItem Element, double TimeChange, double NewDuration, bool SimulateOn);
     public delegate void StartAndDurationChangedEventHandler(TimelineItem Element, double TimeChange, double NewStart, double NewDuration, bool SimulateOn);
 
-    /// <summary>Lays out its items along a time span; tells when one is retimed.</summary>
+    /// <summary>Lays out its items along a visible time span.</summary>
     public class TimelinePanel : Panel
     {
+        public static readonly DependencyProperty StartTimeProperty = DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationProperty = DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationTypeProperty = DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new PropertyMetadata(DurationTypeEnum.MediaFrames));
+
+        public double VisibleStartTime { get; set; }
+        public double VisibleTimespan { get; set; }
+
         public event DurationChangedEventHandler DurationChangedEvent;
         public event StartAndDurationChangedEventHandler StartAndDurationChangedEvent;
+
+        /// <summary>The time at x on a panel of the given width.</summary>
+        public double GetTimeFromX(double x, double width)
+        {
+            return VisibleStartTime + x / width * VisibleTimespan;
+        }
     }
 
-    public class TimelineItem : ContentControl { }
+    public class TimelineItem : ContentControl
+    {
+        public bool IsLeftThumbVisible { get; set; }
+        public bool IsRightThumbVisible { get; set; }
+        public bool AllowMove { get; set; }
+        public bool IsHighlighted { get; set; }
+    }
 }
 
 namespace Braveren.NGStudio.EditorComponents.Util.DrawCanvas

@@ -22,6 +22,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 		{
 			Duration = MTime.Unassigned;
 			FrameLength = MTime.Zero;
+			_EffectPropertyBag.QueryCustomUI += OnQueryCustomUI;
+			_EffectPropertyBag.MorphingTransitionEdit += OnMorphingTransitionEdit;
 		}
 
 		public ICommandSequence CommandSequence { get; set; }
@@ -40,6 +42,22 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 		public event EventHandler ChangingProperties;
 
 		public event EventHandler<EffectPresetApplyingEventArgs> EffectPresetApplying;
+
+		/// <summary>The transition's custom user interface is asked for; the sender is this model.</summary>
+		public event EventHandler QueryCustomUI;
+		void OnQueryCustomUI(object sender, EventArgs e)
+		{
+			if (QueryCustomUI != null)
+				QueryCustomUI(this, new EventArgs());
+		}
+
+		/// <summary>The morphing transition's points are to be edited; the sender is this model.</summary>
+		public event EventHandler MorphingTransitionEdit;
+		void OnMorphingTransitionEdit(object sender, EventArgs e)
+		{
+			if (MorphingTransitionEdit != null)
+				MorphingTransitionEdit(this, new EventArgs());
+		}
 
 		/// <summary>
 		/// Setting a transition lays its property out for editing; a transition whose property
