@@ -78,6 +78,8 @@ namespace Braveren.AppFramework.WPF
         public string Context { get; set; }
         public Key Key { get; set; }
         public ModifierKeys Modifiers { get; set; }
+        /// <summary>Whether a held key runs the command again.</summary>
+        public bool ProcessRepeat { get; set; }
     }
 
     /// <summary>A named command of a view: its text and the path of the model command it runs.</summary>
@@ -97,6 +99,8 @@ namespace Braveren.AppFramework.WPF
         public string Text { get; set; }
         public string Path { get; set; }
         public ContextGesture Gesture { get; set; }
+        /// <summary>The command the gesture runs, with the path as its parameter.</summary>
+        public System.Windows.Input.ICommand Command { get; set; }
     }
 
     public class ViewCommandList : Collection<ViewCommand> { }

@@ -533,3 +533,5 @@ namespace Braveren.NGStudio.EditorComponents.Common
         }
     }
 }
+namespace Braveren.AppFramework.WPF.Animation { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.BiosHost { public class MediaEditorPlaceholder { } }
