@@ -242,12 +242,9 @@ public class TimelineTests
         register.Register(low);
         register.Register(alsoGood);
 
-        Assert.Same(alsoGood, ((Control)register.CreateControl("TimelineView")).Maker);
-    }
+        register.CreateControl("TimelineView");
 
-    class Control : ITimelineClipControl
-    {
-        public Factory Maker;
+        Assert.Same(alsoGood, Factory.LastCreator);
     }
 
     class Factory : IClipControlFactory
@@ -261,6 +258,12 @@ public class TimelineTests
 
         public Braveren.AppFramework.WPF.MvRanking GetRanking(string viewId) { return _ranking; }
         public bool IsControlMatchViewId(object control, string viewId) { return false; }
-        public ITimelineClipControl Create() { return new Control { Maker = this }; }
+        /// <summary>
+        /// A clip control implements rendering members over WPF types, which cannot load here, so
+        /// the factory notes that it was asked to create one and hands back none.
+        /// </summary>
+        public static Factory LastCreator;
+
+        public ITimelineClipControl Create() { LastCreator = this; return null; }
     }
 }

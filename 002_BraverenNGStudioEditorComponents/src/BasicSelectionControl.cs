@@ -54,7 +54,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		protected SelectionType KeyboardSelectionType
 		{
 			// The test is for exact equality, so Ctrl and Shift held together, or either one
-			// combined with Alt, falls through to Normal selection.
+			// combined with Alt, falls through to a Replace selection.
 			get
 			{
 				// Ctrl alone adds to the current selection.
@@ -65,7 +65,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				if( Keyboard.Modifiers == ModifierKeys.Shift )
 					return SelectionType.Extend;
 
-				return SelectionType.Normal;
+				return SelectionType.Replace;
 			}
 		}
 

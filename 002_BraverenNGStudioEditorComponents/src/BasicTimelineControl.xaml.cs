@@ -15,6 +15,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.AppFramework.WPF;
 using Braveren.LocalizationTools;
+using Braveren.NGStudio.Service;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -521,26 +522,26 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         void OnCut(object sender, ClipboardEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.Cut);
+            SequenceModel.DoEditAction(EditActions.SELECTION_CUT);
 
             ClipboardManager clipboardMgr = sender as ClipboardManager;
             // After a cut, the model decides whether paste is enabled, not the clipboard contents.
-            EditActionReply reply = SequenceModel.CanDoEditAction(EditActions.Paste);
+            EditActionReply reply = SequenceModel.CanDoEditAction(EditActions.SELECTION_PASTE);
             clipboardMgr.CanPaste = reply.CanDo;
 
         }
         void OnCopy(object sender, ClipboardEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.Copy);
+            SequenceModel.DoEditAction(EditActions.SELECTION_COPY);
 
             ClipboardManager clipboardMgr = sender as ClipboardManager;
-            EditActionReply reply = SequenceModel.CanDoEditAction(EditActions.Paste);
+            EditActionReply reply = SequenceModel.CanDoEditAction(EditActions.SELECTION_PASTE);
             clipboardMgr.CanPaste = reply.CanDo;
 
         }
         void OnPaste(object sender, ClipboardEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.Paste);
+            SequenceModel.DoEditAction(EditActions.SELECTION_PASTE);
         }
         #endregion
 
@@ -779,7 +780,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // if all are locked => means all tracks are locked, the action will be UnLockTrack
             EditActionParameterBool param = new EditActionParameterBool(!AllTracksLocked);
-            SequenceModel.DoEditAction(EditActions.MasterLockTrack, EditActionType.DoIt, param);
+            SequenceModel.DoEditAction(EditActions.TRACK_PROTECT_ALL, EditActionType.DoIt, param);
 
         }
 
@@ -791,7 +792,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                                                     Sequence.GetTrackCount(),
                                                                     AllTracksVideoOffMonitoring);
 
-            SequenceModel.DoEditAction(EditActions.MasterMonitorTrack, EditActionType.DoIt, param);
+            SequenceModel.DoEditAction(EditActions.TRACK_SOURCE_SET, EditActionType.DoIt, param);
 
         }
 
@@ -804,7 +805,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                                                     Sequence.GetTrackCount(),
                                                                     AllTracksAudioOffMonitoring);
 
-            SequenceModel.DoEditAction(EditActions.MasterMonitorTrack, EditActionType.DoIt, param);
+            SequenceModel.DoEditAction(EditActions.TRACK_SOURCE_SET, EditActionType.DoIt, param);
 
         }
 
@@ -1003,7 +1004,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     EditActionParameterSelect param = new EditActionParameterSelect(
                         (UInt32)_minTrackIndex, (UInt32)_maxTrackIndex, start, end, KeyboardSelectionType, true);
 
-                    SequenceModel.DoEditAction(EditActions.Select, EditActionType.DoIt, param);
+                    SequenceModel.DoEditAction(EditActions.CLIP_SELECT, EditActionType.DoIt, param);
                 }
 
             }
@@ -1011,7 +1012,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // Do a clear instead -- selection rectangle with no height indicates a single time
                 // click. Clear all selected clips
-                SequenceModel.DoEditAction(EditActions.ClearSelection, EditActionType.DoIt);
+                SequenceModel.DoEditAction(EditActions.CLEAR_CLIP_SELECTION, EditActionType.DoIt);
             }
         }
 
@@ -1203,7 +1204,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             EditActionParameterTrim param = new EditActionParameterTrim(
                                NewDeltaTime, fadeArea, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex);
 
-                            SequenceModel.DoEditAction(EditActions.Trim, EditActionType.Simulate, param);
+                            SequenceModel.DoEditAction(EditActions.CLIP_TRIM, EditActionType.Simulate, param);
                             return;
                         }
                     case EditStates.clipAdjustAreaLeftTrans:
@@ -1222,7 +1223,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 _editStateMachine.MouseDownTrackIndex,
                                 _editStateMachine.EditState == EditStates.clipAdjustBothing);
 
-                            SequenceModel.DoEditAction(EditActions.ClipAdjust, EditActionType.Simulate, param);
+                            SequenceModel.DoEditAction(EditActions.CLIP_GAIN_ADJUST, EditActionType.Simulate, param);
                             return;
                         }
                     case EditStates.clipAdjustFadeing:
@@ -1234,7 +1235,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 _editStateMachine.MouseDownTrackIndex,
                                 false);
 
-                            SequenceModel.DoEditAction(EditActions.ClipAdjustFade, EditActionType.Simulate, param);
+                            SequenceModel.DoEditAction(EditActions.CLIP_FADE_ADJUST, EditActionType.Simulate, param);
                             return;
                         }
                     case EditStates.clipAdjustBothing:
@@ -1246,7 +1247,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 _editStateMachine.MouseDownTrackIndex,
                                 _editStateMachine.EditState == EditStates.clipAdjustBothing);
 
-                            SequenceModel.DoEditAction(EditActions.ClipAdjust, EditActionType.Simulate, param);
+                            SequenceModel.DoEditAction(EditActions.CLIP_GAIN_ADJUST, EditActionType.Simulate, param);
                             return;
                         }
                     case EditStates.clipMoving:
@@ -1259,7 +1260,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 _editStateMachine.MouseToTime,
                                 false);
 
-                            SequenceModel.DoEditAction(EditActions.ClipMove, EditActionType.Simulate, param);
+                            SequenceModel.DoEditAction(EditActions.CLIP_MOVE, EditActionType.Simulate, param);
                             return;
                         }
                     case EditStates.selectionRectSelecting:
@@ -2451,7 +2452,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     _editStateMachine.MouseDownTime,
                     time);
 
-                SequenceModel.DoEditAction(EditActions.TrackMaskInsert, editActionType, param);
+                SequenceModel.DoEditAction(EditActions.CLIP_MASK_INSERT, editActionType, param);
             }
 
         }
@@ -2466,7 +2467,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _stretchType,
                 deltaTime);
 
-            SequenceModel.DoEditAction(EditActions.ClipStretch, editActionType, param);
+            SequenceModel.DoEditAction(EditActions.CLIP_STRETCH, editActionType, param);
         }
 
 
@@ -2480,7 +2481,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _rollingType,
                 deltaTime);
 
-            SequenceModel.DoEditAction(EditActions.ClipRolling, editActionType, param);
+            SequenceModel.DoEditAction(EditActions.CLIP_ROLLING, editActionType, param);
         }
 
         /// <summary>
@@ -2511,14 +2512,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     EditActionParameterTrim param = new EditActionParameterTrim(
                    deltaTime, fadeArea, mouseDownTime, mouseDownTrackIndex, false, isAdjustTran);
 
-                    SequenceModel.DoEditAction(EditActions.Trim, editActionType, param);
+                    SequenceModel.DoEditAction(EditActions.CLIP_TRIM, editActionType, param);
                 }
                 else
                 {
                     EditActionParameterTrim param = new EditActionParameterTrim(
                         deltaTime, fadeArea, mouseDownTime, mouseDownTrackIndex);
 
-                    SequenceModel.DoEditAction(EditActions.Trim, editActionType, param);
+                    SequenceModel.DoEditAction(EditActions.CLIP_TRIM, editActionType, param);
                 }
             }
         }
@@ -2540,7 +2541,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _editStateMachine.MouseToTime,
                 false);
 
-                SequenceModel.DoEditAction(EditActions.ClipMove, EditActionType.Simulate, param);
+                SequenceModel.DoEditAction(EditActions.CLIP_MOVE, EditActionType.Simulate, param);
 
             _moveTimer.Stop();
 
@@ -2585,7 +2586,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         _editStateMachine.MouseToTime,
                         noMove);
 
-                    SequenceModel.DoEditAction(EditActions.ClipMove, editActionType, param);
+                    SequenceModel.DoEditAction(EditActions.CLIP_MOVE, editActionType, param);
 
                     // Fast moves send only the cheap noMove simulation and arm the timer for a
                     // full one. Any slow simulation or a commit stops the timer, so a pending
@@ -2621,7 +2622,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     _editStateMachine.MouseDownTrackIndex,
                     both);
 
-                SequenceModel.DoEditAction(EditActions.ClipAdjust, editActionType, param);
+                SequenceModel.DoEditAction(EditActions.CLIP_GAIN_ADJUST, editActionType, param);
             }
         }
 
@@ -2647,7 +2648,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     _editStateMachine.MouseDownTrackIndex,
                     false);
 
-                SequenceModel.DoEditAction(EditActions.ClipAdjustFade, editActionType, param);
+                SequenceModel.DoEditAction(EditActions.CLIP_FADE_ADJUST, editActionType, param);
             }
         }
 
@@ -2770,7 +2771,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 fadeArea,
                                 false);
 
-                            SequenceModel.DoEditAction(EditActions.SetTrimPoint, EditActionType.DoIt, param);
+                            SequenceModel.DoEditAction(EditActions.TRIM_POINT_SET, EditActionType.DoIt, param);
                             _skipMouseUp = true;
                         }
 
@@ -3052,7 +3053,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                     KeyboardSelectionType,
                                     true);
 
-                                SequenceModel.DoEditAction(EditActions.Select, EditActionType.DoIt, param);
+                                SequenceModel.DoEditAction(EditActions.CLIP_SELECT, EditActionType.DoIt, param);
                             }
                         }
 
@@ -3077,7 +3078,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         if (_editStateMachine.EditState == EditStates.clipMoving)
                         {
                             _moveTimer.Stop();
-                            SequenceModel.DoEditAction(EditActions.ClipMove, EditActionType.Cancel);
+                            SequenceModel.DoEditAction(EditActions.CLIP_MOVE, EditActionType.Cancel);
                         }
 
                         _editStateMachine.EditState = EditStates.clipMovingCancel;
@@ -3225,7 +3226,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _editStateMachine.MouseToTime,
                 false);
 
-            SequenceModel.DoEditAction(EditActions.TransitionMove, editActionType, param);
+            SequenceModel.DoEditAction(EditActions.MOVE_TRANSITION, editActionType, param);
         }
 
         private void OnTimelineMouseUp(object sender, MouseButtonEventArgs e)
@@ -3425,7 +3426,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 KeyboardSelectionType,
                                 e.ChangedButton == MouseButton.Left);
 
-                            SequenceModel.DoEditAction(EditActions.Select, EditActionType.DoIt, param);
+                            SequenceModel.DoEditAction(EditActions.CLIP_SELECT, EditActionType.DoIt, param);
                         }
 
                         if (e.ChangedButton != MouseButton.Right)
@@ -3451,7 +3452,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 fadeArea,
                 both);
 
-            SequenceModel.DoEditAction(EditActions.SetTrimPoint, EditActionType.DoIt, param);
+            SequenceModel.DoEditAction(EditActions.TRIM_POINT_SET, EditActionType.DoIt, param);
         }
 
         private void SelectTransitionUnderMouseDown(MouseButtonEventArgs e)
@@ -3464,7 +3465,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 KeyboardSelectionType,
                 e.ChangedButton == MouseButton.Left);
 
-            SequenceModel.DoEditAction(EditActions.SelectTransition, EditActionType.DoIt, param);
+            SequenceModel.DoEditAction(EditActions.SELECT_TRANSITION, EditActionType.DoIt, param);
         }
 
         /// <summary>
@@ -3583,7 +3584,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             EditActionParameterTrackMove param = new EditActionParameterTrackMove(sourceIndex, targetIndex, isCopy);
-            SequenceModel.DoEditAction(EditActions.TrackMove, EditActionType.DoIt, param);
+            SequenceModel.DoEditAction(EditActions.TRACK_MOVE, EditActionType.DoIt, param);
             e.DragEventArgs.Handled = true;
         }
 
@@ -3797,7 +3798,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             uint trackIndex = trackDropTargetControl.TrackStructure.TrackIndex;
 
-            _insertAction = EditActions.EffectAdd;
+            _insertAction = EditActions.EFFECT_ADD;
 
             EditActionParameterEffectAdd param = new EditActionParameterEffectAdd(trackIndex, time, e.Data, false, 0);
             SequenceModel.DoEditActionHandleErrors(_insertAction, actionType, param);
@@ -3805,7 +3806,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Relies on _insertAction already being ThreeFourPointInsert, set by the caller. The
+        /// Relies on _insertAction already being MARK_CLIP_INSERT, set by the caller. The
         /// insert flags are cleared before committing.
         /// </summary>
         private void DoDragInsertDoIt(DragEventArgs e, EditActionType actionType, double time)
@@ -3836,7 +3837,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             bool magneticMode = MyModel.IsMagneticMode;
             bool keyboardModeShift = SequenceModel.KeyboardModeShift;
 
-            _insertAction = EditActions.ClipInsert;
+            _insertAction = EditActions.CLIP_INSERT;
 
             EditActionParameterClipInsert param = new EditActionParameterClipInsert(
                 trackIndex, e.Data, time, false, true, shiftMode, magneticMode, keyboardModeShift, false);
@@ -3878,7 +3879,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (MyModel.IsThreeOrFourPointsMode)
             {
                 MyModel.SkipRefreshMarkInOut = true;
-                _insertAction = EditActions.ThreeFourPointInsert;
+                _insertAction = EditActions.MARK_CLIP_INSERT;
 
                 // on the first simulate without mark in/out, the mark in follows the drop position
                 if (actionType == EditActionType.Simulate &&
@@ -3901,12 +3902,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 else if (actionType == EditActionType.Simulate)
                 {
-                    SequenceModel.DoEditActionHandleErrors(EditActions.ThreeFourPointTrackSelect, EditActionType.Simulate, new EditActionParameterTrackIndex(trackIndex));
+                    SequenceModel.DoEditActionHandleErrors(EditActions.SET_MAIN_TRACK, EditActionType.Simulate, new EditActionParameterTrackIndex(trackIndex));
                 }
             }
             else
             {
-                _insertAction = EditActions.ClipInsert;
+                _insertAction = EditActions.CLIP_INSERT;
 
                 EditActionParameterClipInsert param = new EditActionParameterClipInsert(
                     trackIndex, e.Data, time, false, true, shiftMode, magneticMode, keyboardModeShift, false);
@@ -3962,7 +3963,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsInDragSimulateMode = true;
 
                 double time = GetMouseTime(null);
-                _insertAction = EditActions.ClipInsert;
+                _insertAction = EditActions.CLIP_INSERT;
 
                 EditActionParameterClipInsert param = new EditActionParameterClipInsert(trackIndex, e.Data, time, true, true, false);
                 SequenceModel.DoEditAction(_insertAction, actionType, param);

@@ -8,7 +8,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 using System;
 
@@ -519,7 +519,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
 
                 // Full-control refresh only runs when the render logic includes the full-control
                 // flag.
-                if (((int) RenderLogic & ((int) GenericPanelRenderLogic.RenderFullControl)) > 0) {
+                if (((int) RenderLogic & ((int) GenericPanelRenderLogic.FullControl)) > 0) {
                     // Every child is freed and the ones in use are remembered, so the update pass
                     // can give each clip its previous control back.
                     foreach (ITimelineClipControl child in InternalChildren) {

@@ -670,7 +670,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             try
             {
                 base.OnRender(dc);
-                if ((RenderLogic & RenderLogic.RenderClips) > 0)
+                if ((RenderLogic & GenericPanelRenderLogic.RenderBlocking) > 0)
                 {
                     // Below 2 px in either dimension there is nothing useful to draw.
                     if (ActualWidth < 2 || ActualHeight < 2 || Track == null || !Track.Valid)

@@ -149,6 +149,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
+        /// The clip at the track and clip index of the sequence; null without a sequence or when
+        /// nothing sits there.
+        /// </summary>
+        public static IBaseClip GetRelatedClip(ISequence sequence, uint trackIndex, uint clipIndex)
+        {
+            ITrack track = sequence == null || trackIndex >= sequence.GetTrackCount() ? null : sequence.GetTrack(trackIndex);
+            return track == null || clipIndex >= track.GetClipCount() ? null : track.GetClip(clipIndex);
+        }
+
+        /// <summary>
         /// A time of the timeline as a time within the clip, counted from the clip's start on the
         /// timeline.
         /// </summary>
@@ -168,7 +178,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ITrack track = sequence.GetTrack(trackIndex);
             IEffectCollection effects = track == null ? null : track.GetClipEffects(clipIndex);
             if (effects == null)
-                return ViewKeyFrameListAction.AddKeyFrame;
+                return ViewKeyFrameListAction.Add;
 
             double tolerance = sequence.VideoFormat == null ? 0 : (double)sequence.VideoFormat.FrameLength / 2;
             foreach (IEffect effect in effects)
@@ -182,10 +192,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 foreach (Keyframe keyframe in parameter.Keyframes)
                 {
                     if (Math.Abs((double)(keyframe.key.Time - position)) <= tolerance)
-                        return ViewKeyFrameListAction.ChangeKeyFrame;
+                        return ViewKeyFrameListAction.Adjust;
                 }
             }
-            return ViewKeyFrameListAction.AddKeyFrame;
+            return ViewKeyFrameListAction.Add;
         }
     }
 }

@@ -44,6 +44,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _keyboardModeAlt;
         private bool _keyboardModeIns;
         private IPixieHelper _isFeatureEnabled;
+        private ITrackViewStructure _viewKeyframesTrackStructure;
         private readonly List<Action> _documentChangedActions = new List<Action>();
 
         /// <summary>The markers of the sequence.</summary>
@@ -193,6 +194,50 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public IPixieHelper IsFeatureEnabled
         {
             get { return _isFeatureEnabled ?? (_isFeatureEnabled = PublicInterface.Get<IPixieHelper>()); }
+        }
+
+        #endregion
+
+        #region Keyframe view
+
+        /// <summary>
+        /// Raised with the ids of the objects whose items (clips, keyframes) changed.
+        /// </summary>
+        public event Action<IList<uint>> RefreshItems;
+
+        /// <summary>
+        /// The track whose keyframes the keyframe view shows; null while it is hidden.
+        /// </summary>
+        public ITrackViewStructure ViewKeyframesTrackStructure
+        {
+            get { return _viewKeyframesTrackStructure; }
+            private set
+            {
+                if (_viewKeyframesTrackStructure != value)
+                {
+                    _viewKeyframesTrackStructure = value;
+                    OnPropertyChanged("ViewKeyframesTrackStructure");
+                    OnPropertyChanged("IsShowViewkeyframes");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the keyframe view shows a track.
+        /// </summary>
+        public bool IsShowViewkeyframes
+        {
+            get { return _viewKeyframesTrackStructure != null; }
+        }
+
+        public void ShowViewKeyframes(uint trackIndex)
+        {
+            ViewKeyframesTrackStructure = trackIndex < TrackStructure.Count ? TrackStructure[(int)trackIndex] : null;
+        }
+
+        public void HideViewkeyframes()
+        {
+            ViewKeyframesTrackStructure = null;
         }
 
         #endregion

@@ -289,7 +289,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             ViewKeyFrame frame = GetSpeedKeyframeByTime(position);
             value = panelValueToKeyValue(value);
-            if (action == ViewKeyFrameListAction.Set)
+            if (action == ViewKeyFrameListAction.Add)
             {
                 OnVolumeKeyFrameListAction_Set(position, frame, value);
                 return;
@@ -299,9 +299,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 OnVolumeKeyFrameListAction_Move(position, shift, value, actionType);
                 return;
             }
-            else if (action == ViewKeyFrameListAction.Modify)
+            else if (action == ViewKeyFrameListAction.Adjust)
             {
-                // Modify only changes the constant speed; in keyframe mode a Modify is ignored
+                // Adjust only changes the constant speed; in keyframe mode an Adjust is ignored
                 // here.
                 if (SpeedKeyframesEnabled == false)
                 {
@@ -315,7 +315,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// In constant-speed mode the first Set does not create a keyframe; it only moves
+        /// In constant-speed mode the first Add does not create a keyframe; it only moves
         /// SpeedPosition and turns keyframe mode on.
         /// </summary>
         private void OnVolumeKeyFrameListAction_Set(MTime position, ViewKeyFrame key, double value)
@@ -383,7 +383,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // With no speed data or a non-variable speed type, the panel may always modify.
             if (null == _speed || _speed.SpeedType != SpeedTypes.Variable)
             {
-                return ViewKeyFrameListAction.Modify;
+                return ViewKeyFrameListAction.Add;
             }
             int before = -1;
             int after = -1;
@@ -403,9 +403,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // keyframe, or on one, are still allowed.
             if (before != -1 && after != -1 && Math.Abs(SpeedKeyframeList[before].Time - SpeedKeyframeList[after].Time) >= 0.01)
             {
-                return ViewKeyFrameListAction.Refuse;
+                return ViewKeyFrameListAction.Move;
             }
-            return ViewKeyFrameListAction.Modify;
+            return ViewKeyFrameListAction.Add;
         }
 
         /// <summary>

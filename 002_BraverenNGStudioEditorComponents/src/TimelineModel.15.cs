@@ -31,7 +31,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private readonly IPixieHandler _pixie = PublicInterface.Get<IPixieHandler>();
         private TimelineEditTools _timelineEditTool;
         private bool _isTFPMode;
-        private ITrackViewStructure _viewKeyframesTrackStructure;
         private bool _isAudioMixerExpanded;
         private bool _isTransparencyExpanded;
         private bool _isRefreshMode;
@@ -234,32 +233,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     OnPropertyChanged("IsTFPMode");
                 }
             }
-        }
-
-        /// <summary>
-        /// The track whose keyframes the keyframe view shows; null while it is hidden.
-        /// </summary>
-        public ITrackViewStructure ViewKeyframesTrackStructure
-        {
-            get { return _viewKeyframesTrackStructure; }
-            private set
-            {
-                if (_viewKeyframesTrackStructure != value)
-                {
-                    _viewKeyframesTrackStructure = value;
-                    OnPropertyChanged("ViewKeyframesTrackStructure");
-                }
-            }
-        }
-
-        public void ShowViewKeyframes(uint trackIndex)
-        {
-            ViewKeyframesTrackStructure = trackIndex < TrackStructure.Count ? TrackStructure[(int)trackIndex] : null;
-        }
-
-        public void HideViewkeyframes()
-        {
-            ViewKeyframesTrackStructure = null;
         }
 
         public bool IsAudioMixerExpanded

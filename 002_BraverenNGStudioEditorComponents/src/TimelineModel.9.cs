@@ -295,19 +295,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             if (property == null) return EditActionResultBase.ErrorResult;
 
             switch (rightParameter.Action) {
-                case ViewKeyFrameListAction.NewKeyFrame:
+                case ViewKeyFrameListAction.Add:
                     {
-                        // NewKeyFrame is resolved here into either adding a keyframe or changing
+                        // Add is resolved here into either adding a keyframe or changing
                         // the one already at this position, so a second click at an existing
                         // keyframe edits it instead of duplicating it.
                         ViewKeyFrameListAction action = Braveren.NGStudio.EditorComponents.MovieEditorComponents.SequenceHelper.GetTransparencyEffectKey(Sequence,
                                            rightParameter.TrackIndex, rightParameter.ClipIndex, rightParameter.Position);
                         switch (action) {
-                            case ViewKeyFrameListAction.AddKeyFrame:
+                            case ViewKeyFrameListAction.Add:
                                 EffectKeyframeAction_Level(property, track.GetDuration(rightParameter.ClipIndex),
                                     actionType, rightParameter, testOnly);
                                 break;
-                            case ViewKeyFrameListAction.ChangeKeyFrame:
+                            case ViewKeyFrameListAction.Adjust:
                                 OperatorInterpolationAction[] actions = new OperatorInterpolationAction[1];
                                 // The incoming value is a 0..1 fraction and the effect parameter
                                 // works in 0..100. For example, 0.25 is stored as 25.
@@ -318,11 +318,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                         }
                     }
                     break;
-                case ViewKeyFrameListAction.AddKeyFrame:
+                case ViewKeyFrameListAction.Adjust:
                     EffectKeyframeAction_Level(property, track.GetDuration(rightParameter.ClipIndex),
                                     actionType, rightParameter, testOnly);
                     break;
-                case ViewKeyFrameListAction.MoveKeyFrame:
+                case ViewKeyFrameListAction.Move:
                     EffectKeyframeAction_Move(property, track.GetDuration(rightParameter.ClipIndex),
                                    actionType, rightParameter, testOnly);
                         break;
@@ -335,7 +335,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                     EffectKeyframeAction_Add(property, track.GetDuration(rightParameter.ClipIndex),
                                     actionType, rightParameter, testOnly);
                     break;
-                case ViewKeyFrameListAction.DeleteKeyFrame:
+                case ViewKeyFrameListAction.RemoveSingleKeyFrame:
                         IOperatorProperty prop = property.GetProperty(property.Categories);
                         if (prop == null) {
                             return EditActionResultBase.ErrorResult;
@@ -366,7 +366,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                                                      PropertyType.Transparency);
                         }
                     break;
-                case ViewKeyFrameListAction.DeleteAllKeyFrames:
+                case ViewKeyFrameListAction.Remove:
                         EffectKeyframeAction_DeleteAllKey(property, track.GetDuration(rightParameter.ClipIndex),
                                     actionType, rightParameter, testOnly);
                     break;               

@@ -65,7 +65,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         protected TimelineModel TimelineModel
         {
-            get { return SequenceModel; }
+            get { return SequenceModel as TimelineModel; }
         }
 
         /// <summary>

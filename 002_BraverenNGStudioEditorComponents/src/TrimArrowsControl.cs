@@ -4,7 +4,7 @@ using System.Windows.Media;
 using Braveren.PinnacleServices;
 using Braveren.AFFExtend;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.AppFramework;
+using Braveren.AppFramework;
 using Braveren.AFFExtend.Utility;
 using DL = Braveren.NGStudio.EditorComponents.MovieEditorComponents.DL;
 using RD = Braveren.NGStudio.EditorComponents.MovieEditorComponents.RD;

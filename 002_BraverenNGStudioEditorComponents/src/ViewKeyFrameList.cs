@@ -55,7 +55,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         return handler(ref position, snap);
       }
       // default answer is normal key frame
-      return ViewKeyFrameListAction.SelectKeyframeWithCurrentMode;
+      return ViewKeyFrameListAction.Add;
     }
     
     /// <summary>

@@ -170,7 +170,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 		private void OnVolumeKeyFrameListAction(ViewKeyFrameListAction action, MTime position, MTime shift, double value, EditActionType actionType)
 		{
-            this.SequenceModel.DoEditAction(EditActions.SetViewKeyFrame, actionType, new EditActionParameterVolumeKeyFrame(action, position, shift, value, this.TrackStructure.TrackIndex, this.ClipIndex, new MTime(0.0)));
+            this.SequenceModel.DoEditAction(EditActions.VOLUME_KEYFRAME, actionType, new EditActionParameterVolumeKeyFrame(action, position, shift, value, this.TrackStructure.TrackIndex, this.ClipIndex, new MTime(0.0)));
         }
 
 		/// <summary>
@@ -181,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		private ViewKeyFrameListAction OnAskForFaderKeyCallback(ref MTime position, MTime snap)
 		{
 			if (this.Track == null)
-				return ViewKeyFrameListAction.CreateNew;
+				return ViewKeyFrameListAction.Add;
 
 			IFaderKeyFrameList faderKeys = this.Track.GetFaderKeys(this.ClipIndex);
 			if (faderKeys != null)
@@ -189,14 +189,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				switch (faderKeys.GetType(ref position, snap))
 				{
 					case FaderKeyType.FadeOut:
-						return ViewKeyFrameListAction.DeleteExisting;
+						return ViewKeyFrameListAction.RemoveSingleKeyFrame;
 					case FaderKeyType.None:
-						return ViewKeyFrameListAction.CreateNew;
+						return ViewKeyFrameListAction.Add;
 					case FaderKeyType.Value: 
-						return ViewKeyFrameListAction.DeleteExisting;
+						return ViewKeyFrameListAction.RemoveSingleKeyFrame;
 				}
 			}
-			return ViewKeyFrameListAction.CreateNew;
+			return ViewKeyFrameListAction.Add;
 		}
 
 
@@ -265,7 +265,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// Transparency keys are stored relative to the clip's mark-in, so the timeline
 			// position has the mark-in subtracted before it goes out. Example: mark-in 2.0 and a
 			// click at 5.5 store a key at 3.5.
-			this.SequenceModel.DoEditAction(EditActions.SetTransparencyKeyFrame, actionType, new EditActionParameterVolumeKeyFrame(action, position - this.GetMarkIn(), shift, value, this.TrackStructure.TrackIndex, this.ClipIndex, new MTime(0.0)));
+			this.SequenceModel.DoEditAction(EditActions.TRANSPARENCY_KEYFRAMES, actionType, new EditActionParameterVolumeKeyFrame(action, position - this.GetMarkIn(), shift, value, this.TrackStructure.TrackIndex, this.ClipIndex, new MTime(0.0)));
         }
         
 		private ViewKeyFrameListAction OnAskForEffectKeyCallback(ref MTime position, MTime snap)

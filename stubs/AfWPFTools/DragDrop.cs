@@ -38,6 +38,21 @@ namespace Braveren.AppFramework.WPF
             return element as T;
         }
 
+        /// <summary>The nearest visual ancestor assignable to T, starting with the element itself.</summary>
+        public static T FindAssignableParent<T>(DependencyObject element) where T : class
+        {
+            return FindAssignableParent(element, typeof(T)) as T;
+        }
+
+        /// <summary>The nearest visual ancestor assignable to the type, starting with the element itself.</summary>
+        public static DependencyObject FindAssignableParent(DependencyObject element, Type type)
+        {
+            while (element != null && !type.IsInstanceOfType(element))
+                element = element is Visual || element is System.Windows.Media.Media3D.Visual3D
+                    ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            return element;
+        }
+
         /// <summary>The first visual descendant (depth first) assignable to T.</summary>
         public static T FindAssignableChild<T>(DependencyObject element) where T : class
         {

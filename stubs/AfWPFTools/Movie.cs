@@ -262,10 +262,20 @@ namespace Braveren.AppFramework
     public static class DebugLog
     {
         public static void Trace(string user, string text) { }
+
+        public static void Traceln(uint user, uint level, string format, params object[] args) { }
     }
 
     public static class DebugUser
     {
+        public static class Perf
+        {
+            public static class Misc
+            {
+                public const string OpenEditor = "Perf.Misc.OpenEditor";
+            }
+        }
+
         public static class Af
         {
             public static class TimelineModel

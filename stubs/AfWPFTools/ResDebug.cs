@@ -13,5 +13,13 @@ namespace Braveren.AppFramework
     public static class ResDebug
     {
         public static void wPrintf(uint channel, uint level, string message) { }
+
+        /// <summary>Whether a user's debug level is switched on; the stand-in switches none on.</summary>
+        public static bool Is_wPrintf_User_Level_Active(uint user, uint level)
+        {
+            return false;
+        }
+
+        public static void Set_wPrintf_Level(uint user, uint level, bool active) { }
     }
 }

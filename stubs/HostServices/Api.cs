@@ -11,7 +11,7 @@ using Braveren.PinnacleServices.AssetDb;
 namespace Braveren.PinnacleServices
 {
     /// <summary>The engine's player of a loaded document or clip.</summary>
-    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing }
+    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, Record }
 
     public class PlayerOptions
     {
@@ -37,6 +37,7 @@ namespace Braveren.PinnacleServices
         void Play();
         void Pause();
         void Seek(MTime position, bool exact);
+        IEnumerable<SliceInfo> GetSliceInfo(MTime start, MTime end);
     }
 
     public interface ICategories { SourceCategories Categories { get; } }

@@ -120,6 +120,9 @@ namespace Braveren.PinnacleServices
         }
 
         public InterpolationTypes Interpolation { get; set; }
+
+        /// <summary>The points anchored to the keyframe, drawn with it; null when it has none.</summary>
+        public ParameterPoint[] AnchorPoints { get; set; }
     }
 
     public enum OperatorParameterAction { None, Error, eUserPropActn_Enable_Keyframe, eUserPropActn_Disable_Keyframe }

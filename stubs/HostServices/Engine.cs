@@ -39,6 +39,7 @@ namespace Braveren.PinnacleServices
         public bool Valid { get { return true; } }
         public ObjectType ObjectType { get { return ObjectType.Clip; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
+        public IFaderKeyFrameList FaderKeys { get; set; }
 
         public IDbObject GetClipDbObject()
         {
@@ -149,6 +150,13 @@ namespace Braveren.PinnacleServices
         public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
         public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return new TimeFreezeItem[0]; }
+        /// <summary>The stand-in's clips do not overlap: they have no transitions.</summary>
+        public MTime GetOverlapIn(uint clipIndex) { return MTime.Zero; }
+        public MTime GetOverlapOut(uint clipIndex) { return MTime.Zero; }
+        public int GetZOrder(uint clipIndex) { return (int)clipIndex; }
+        public MTime GetPhysIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
+        public MTime GetPhysOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
+        public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { return _clips[(int)clipIndex].FaderKeys; }
     }
 
     /// <summary>A sequence: its tracks, main track, focus, marks and video format.</summary>
@@ -462,6 +470,12 @@ namespace Braveren.PinnacleServices
         public void Pause()
         {
             SetPlaying(false);
+        }
+
+        /// <summary>The stand-in renders nothing, so it reports no slices.</summary>
+        public IEnumerable<SliceInfo> GetSliceInfo(MTime start, MTime end)
+        {
+            return new SliceInfo[0];
         }
 
         public void Seek(MTime position, bool exact)

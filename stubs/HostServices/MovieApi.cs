@@ -33,7 +33,7 @@ namespace Braveren.NGStudio.Api
         TRACK_IS_EXPANDED_TOGGLE, TRACK_IS_PROTECTED_TOGGLE, TRACK_LEVEL, TRACK_METADATA_STORE, TRACK_MOVE,
         TRACK_PROTECT_ALL, TRACK_SOURCE_SET, TRANSPARENCY_KEYFRAMES, TRANSPARENCY_TRACK, TRIM_NEXT_MONITOR_POSITION,
         TRIM_POINT_CLEAR, TRIM_POINT_SET, VOLUME_KEYFRAME, VOLUME_KEYFRAME_ADJUST,
-        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff
+        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, None
     }
 
     public interface IEditActionErrorProcessor { void ProcessError(); }
@@ -77,13 +77,25 @@ namespace Braveren.NGStudio.Api
     }
 
     [Flags]
-    public enum ViewChangeStates { None = 0, Visible = 1, Begin = 2, End = 4, Horizontal = 8, Zoom = 16 }
+    public enum ViewChangeStates
+    {
+        None = 0, Visible = 1, Begin = 2, End = 4, Horizontal = 8, Zoom = 16, Time = 32, Manual = 64,
+        TRACK_STRUCTURE = 128, DetectAutomaticChanges = 256, HappyNow = 512, UpdateAnyway = 1024, Pending = 2048,
+        Dragging = 4096, Modified = 8192, Inserted = 16384, Removed = 32768, Replaced = 65536,
+        LineLevelUp = 131072, LineLevelDown = 262144, PageLevelUp = 524288, PageLevelDown = 1048576,
+        TopLevel = 2097152, BottomLevel = 4194304,
+        ALL_VISUAL = Visible | Begin | End | Horizontal | Zoom | Time
+    }
 
+    /// <summary>
+    /// What a keyframe panel asks of its keyframe list, in the vocabulary of the sequence's volume
+    /// keyframe command; a click's answer from AskForFaderKeyType is the action the click takes
+    /// (Move: only dragging is allowed there).
+    /// </summary>
     public enum ViewKeyFrameListAction
     {
-        Add, AddKeyFrame, Adjust, ChangeKeyFrame, Copy, DeleteAllKeyFrames, DeleteKeyFrame, Fade, InsertKeyFrame,
-        Move, MoveKeyFrame, NewKeyFrame, Paste, Ramp, Remove, RemoveSingleKeyFrame, SetFocus, SlipKeyFrame,
-        ToggleKeyFrame, Trim, TrimTo
+        Add, Adjust, Copy, Fade, InsertKeyFrame, Move, Paste, Ramp, Remove, RemoveSingleKeyFrame, SetFocus,
+        SlipKeyFrame, ToggleKeyFrame, Trim, TrimTo
     }
 
     public enum DocumentChangeType { }

@@ -382,6 +382,9 @@ namespace Braveren.PinnacleServices
     {
         void PauseBR(bool pause);
         void Recompile();
+        /// <summary>Above 0 when the engine reports the slices that still need rendering.</summary>
+        int RenderYellow { get; }
+        bool FloatingPreviewThumbnail { get; }
     }
 
     /// <summary>A source whose effects make a mask.</summary>
@@ -424,12 +427,14 @@ namespace Braveren.PinnacleServices
         public double Duration;
     }
 
-    public enum ThumbnailRequestOptions { WaitForMediaRecorder }
+    [Flags]
+    public enum ThumbnailRequestOptions { WaitForMediaRecorder = 1, TileNumbering = 2, Scaled = 4 }
 
     /// <summary>What frame of a sequence to render.</summary>
     public class ImageParameters
     {
         public uint TrackIndex { get; set; }
+        public uint ClipIndex { get; set; }
         public MTime Position { get; set; }
         public bool IgnoreTrackEffect { get; set; }
     }

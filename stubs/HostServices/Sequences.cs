@@ -15,7 +15,7 @@ namespace Braveren.PinnacleServices
         SequenceEditModeStaticTrimFocus, SequenceEditModeTrim
     }
 
-    public enum SelectionType { Single, Select, Replace, Add, Cursor }
+    public enum SelectionType { Single, Select, Replace, Add, Cursor, Extend }
     public enum TrimSelectType { Unknown, Default, Closest, InnerRight, AddPoint, Toggle, Lock }
     public enum SpeedMode { Normal }
     public enum FormatterScalerModes { }

@@ -72,6 +72,12 @@ namespace Braveren.PinnacleServices
         IEffectCollection Effects { get; }
         SpeedMode GetSpeedMode(uint clipIndex);
         TimeFreezeItem[] GetTimeFreezes(uint clipIndex);
+        MTime GetOverlapIn(uint clipIndex);
+        MTime GetOverlapOut(uint clipIndex);
+        int GetZOrder(uint clipIndex);
+        MTime GetPhysIn(uint clipIndex);
+        MTime GetPhysOut(uint clipIndex);
+        IFaderKeyFrameList GetFaderKeys(uint clipIndex);
     }
     public interface IBaseClip
     {
@@ -269,8 +275,10 @@ namespace Braveren.NGStudio.Service
         public System.Windows.UIElement Element { get; private set; }
 
         public void Deactivate() { }
-        public event EventHandler<ClipboardEventArgs> Copy;
-        public event EventHandler<ClipboardEventArgs> Paste;
+        public event ClipboardEventHandler Activated;
+        public event ClipboardEventHandler Copy;
+        public event ClipboardEventHandler Paste;
+        public event ClipboardEventHandler Cut;
 
         public void OnCopy() { if (Copy != null) Copy(Element, new ClipboardEventArgs()); }
         public void OnPaste() { if (Paste != null) Paste(Element, new ClipboardEventArgs()); }

@@ -1,0 +1,113 @@
+// Stand-in for the host application's services as the timeline views call them: the editor API's
+// feature service and surround panel base, statistics, and the namespaces the views import and
+// take nothing from (each holds a marker type so that its using directive resolves).
+using System;
+using System.Collections.Generic;
+using Braveren.AppFramework.WPF;
+using Braveren.PinnacleServices;
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>Answers which licensed features are enabled.</summary>
+    public interface IFeatureService
+    {
+        IPixieHelper IsFeatureEnabled { get; }
+    }
+
+    /// <summary>A panel model of items placed on a canvas (the surround panner's).</summary>
+    public interface ICanvasItemPanelModel : IModel { }
+
+    /// <summary>A keyframe of another track's parameter, as a keyframe strip marks it.</summary>
+    public class MediaEditorKeyframeParameter
+    {
+        public IOperatorProperty IEP { get; set; }
+        public uint TrackIndex { get; set; }
+        public MTime Duration { get; set; }
+        public MTime RecIn { get; set; }
+        public int PID { get; set; }
+        public bool IsEffect { get; set; }
+    }
+
+    /// <summary>
+    /// The media editor's clip as its keyframe strips see it: the clip's place on the timeline and
+    /// the keyframe drags that span several strips.
+    /// </summary>
+    public interface IMediaEditorKeyframeContentModel
+    {
+        uint TrackIndex { get; }
+        double RecIn { get; }
+        double Duration { get; }
+        double FrameLength { get; }
+        bool IsKeyFrameLocked();
+        MediaEditorKeyframeParameter[] GetKeyframes(object property);
+        object GetSelectProperties();
+        object GetDragParameter(double keyframeTime, double panelTime, object panel);
+        void Thumb_DragDelta(object panel, double delta, System.Windows.Point point, double newTime);
+        void SyncDisplayKeyframe(double shift, object dragParameter, double lockTimeShift);
+        void ClearKeyframeSelect();
+    }
+}
+
+namespace Braveren.PinnacleServices
+{
+    public enum FaderKeyType { None, FadeOut, Value }
+
+    /// <summary>A keyframe of a clip's volume (fader).</summary>
+    public interface IKeyFrame
+    {
+        MTime Position { get; }
+        string Property { get; }
+    }
+
+    /// <summary>The volume keyframes of a clip and the volume they give at each time.</summary>
+    public interface IFaderKeyFrameList : IEnumerable<IKeyFrame>
+    {
+        /// <summary>What lies at the position, within snap; may move position onto the key found.</summary>
+        FaderKeyType GetType(ref MTime position, MTime snap);
+        double GetValue(MTime position);
+    }
+
+    /// <summary>A stretch of the sequence and how far the engine has rendered it.</summary>
+    public class SliceInfo
+    {
+        public MTime Start { get; set; }
+        public MTime End { get; set; }
+        public bool RenderFailed { get; set; }
+        public bool MissingMedia { get; set; }
+        public bool InProcess { get; set; }
+        public double Progress { get; set; }
+        public bool Yellow { get; set; }
+        public bool RedRendered { get; set; }
+        public bool YellowRendered { get; set; }
+    }
+
+    /// <summary>A split-screen placeholder clip.</summary>
+    public interface IPlaceholder
+    {
+        int GetSplitScreenAreaNumber();
+    }
+}
+
+namespace Braveren.AppFramework
+{
+    /// <summary>The host's input statistics.</summary>
+    public interface IStatistics
+    {
+        void GetMouseStatistics(out double distance, out int movesPerSecond);
+    }
+}
+
+namespace Braveren.NGStudio.Service
+{
+    public delegate void ClipboardEventHandler(object sender, ClipboardEventArgs e);
+}
+
+namespace Braveren.NGStudio.Api.MovieEditor { public class MovieEditorPlaceholder { } }
+namespace Braveren.NGStudio.Api.Shell { public class ShellPlaceholder { } }
+namespace Braveren.NGStudio.Interfaces { public class InterfacesPlaceholder { } }
+namespace Braveren.NGStudio.CommandManagement { public class CommandManagementPlaceholder { } }
+namespace Braveren.NGStudio.MediaManagementServices { public class MediaManagementServicesPlaceholder { } }
+namespace Braveren.PinnacleServices.Types { public class TypesPlaceholder { } }
+namespace Braveren.ServiceManagement { public class ServiceManagementPlaceholder { } }
+namespace Johansson.WpfTools.VirtualPanel { public class VirtualPanelPlaceholder { } }
+namespace Braveren.WPF.Controls { public class ControlsPlaceholder { } }

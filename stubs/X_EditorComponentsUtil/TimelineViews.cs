@@ -1,0 +1,151 @@
+// Stand-in for the host application's editor-components utility assembly (X_EditorComponentsUtil):
+// the timeline panel that places its items by time, the reloadable thumbnail and the effect
+// parameter property of the keyframe strips, with only the members the timeline views call.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Braveren.AppFramework;
+using Braveren.PinnacleServices;
+
+namespace Braveren.NGStudio.EditorComponents.Util
+{
+    public enum DurationTypeEnum { Time, MediaFrames }
+
+    /// <summary>A panel that places each child by its attached start time and duration.</summary>
+    public class TimelinePanel : Panel
+    {
+        public static readonly DependencyProperty StartTimeProperty =
+            DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationProperty =
+            DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationTypeProperty =
+            DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new FrameworkPropertyMetadata(DurationTypeEnum.Time));
+
+        public double VisibleStartTime { get; set; }
+
+        public double VisibleTimespan { get; set; }
+
+        /// <summary>The time shown at x when the panel is width wide.</summary>
+        public double GetTimeFromX(double x, double width)
+        {
+            return width > 0 ? VisibleStartTime + x * VisibleTimespan / width : VisibleStartTime;
+        }
+    }
+
+    /// <summary>An item of a TimelinePanel.</summary>
+    public class TimelineItem : ContentControl
+    {
+        public bool IsLeftThumbVisible { get; set; }
+        public bool IsRightThumbVisible { get; set; }
+        public bool AllowMove { get; set; }
+        public bool IsHighlighted { get; set; }
+    }
+
+    public enum DelayImageLoadOptions { None, Delayed }
+
+    /// <summary>
+    /// A thumbnail image that reloads when asked; the stand-in renders nothing and hands back the
+    /// image source it is given.
+    /// </summary>
+    public class BaseReloadableThumbnail : FrameworkElement
+    {
+        public int ThumbnailWidth { get; set; }
+        public int ThumbnailHeight { get; set; }
+
+        public void PushReloadRequest() { }
+
+        protected virtual void SetImageParametersOverride(ref ImageParameters imgParam, ref ThumbnailRequestOptions requestOptions) { }
+
+        protected virtual ImageSource CreateImageSource(object imgSrc, DelayImageLoadOptions loadOptions, ImageSource delayLoadDefault)
+        {
+            return imgSrc as ImageSource ?? delayLoadDefault;
+        }
+
+        protected virtual void UpdateThumbnailSize(Size renderSize) { }
+
+        protected virtual bool UseLowQualityThumb()
+        {
+            return true;
+        }
+    }
+
+    /// <summary>Properties whose keyframes move together.</summary>
+    public class PropertyLocking
+    {
+        public bool IsLocked { get; set; }
+        public IList<ValuePropertyBase> LockedProperties { get; set; }
+    }
+
+    /// <summary>What a keyframe drag carries: the dragged property, the selected ones and the selected span.</summary>
+    public class DragKeyframeParameter
+    {
+        public double DragTime { get; set; }
+        public double SelectFromTime { get; set; }
+        public double SelectToTime { get; set; }
+        public ExtendedParameterValueProperty DragProperty { get; set; }
+        public List<ExtendedParameterValueProperty> SelectProperty { get; set; }
+    }
+
+    /// <summary>
+    /// An effect parameter with its keyframes as a keyframe strip shows it; the stand-in keeps the
+    /// keyframes and the drag it is given.
+    /// </summary>
+    public class ExtendedParameterValueProperty : ValuePropertyBase, INotifyPropertyChanged
+    {
+        readonly List<Keyframe> _keyframes = new List<Keyframe>();
+
+        public ExtendedParameterValueProperty(string name) : base(name)
+        {
+            LockTime = double.NaN;
+            CurTime = double.NaN;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public IList<Keyframe> Keyframes { get { return _keyframes; } }
+        public bool KeyframesEnabled { get; set; }
+        public double LockTime { get; set; }
+        public double CurTime { get; set; }
+        public Keyframe DragKey { get; set; }
+        public double CurDragKeyframeTime { get; set; }
+        public PropertyLocking PropertyLocking { get; set; }
+        public ICommand ToggleKeyframeCommand { get; set; }
+        public DragKeyframeParameter DragParameter { get; private set; }
+
+        public bool GetCanPasteKeyframe()
+        {
+            return false;
+        }
+
+        public void CopyKeyframe(bool cut) { }
+
+        public void PasteKeyframe() { }
+
+        public void SetDragFrameLength(double frameLength) { }
+
+        public void StartDragKeyframe(DragKeyframeParameter parameter)
+        {
+            DragParameter = parameter;
+        }
+
+        public void DragKeyframeDelta(double shift) { }
+
+        public void EndDragKeyframe(double shift)
+        {
+            DragParameter = null;
+        }
+
+        public void Notify(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
+
+namespace Braveren.NGStudio.EditorComponents.EditorComponentsUtil { public class EditorComponentsUtilPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.DataTypes { public class DataTypesPlaceholder { } }
