@@ -98,6 +98,7 @@ public class EffectModelTests : IDisposable
         public ID ObjectId { get; } = new ID();
         public SourceCategories Categories { get; set; } = SourceCategories.Video;
         public ChangeCount ObjectVersion { get; } = new ChangeCount();
+        public bool IsSelect { get { return false; } }
         public IOperatorProperty GetProperty(SourceCategories category) { return Prop; }
         public T As<T>() where T : class { return this as T; }
         public IOperatorEditorDescription GetEditorDescription(SourceCategories category) { return Own; }

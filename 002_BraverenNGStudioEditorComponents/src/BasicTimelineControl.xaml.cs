@@ -526,7 +526,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             ClipboardManager clipboardMgr = sender as ClipboardManager;
             // After a cut, the model decides whether paste is enabled, not the clipboard contents.
-            EditActionReply reply = SequenceModel.CanDoEditAction(EditActions.SELECTION_PASTE);
+            IEditActionResult reply = SequenceModel.CanDoEditAction(EditActions.SELECTION_PASTE);
             clipboardMgr.CanPaste = reply.CanDo;
 
         }
@@ -535,7 +535,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             SequenceModel.DoEditAction(EditActions.SELECTION_COPY);
 
             ClipboardManager clipboardMgr = sender as ClipboardManager;
-            EditActionReply reply = SequenceModel.CanDoEditAction(EditActions.SELECTION_PASTE);
+            IEditActionResult reply = SequenceModel.CanDoEditAction(EditActions.SELECTION_PASTE);
             clipboardMgr.CanPaste = reply.CanDo;
 
         }
@@ -2247,7 +2247,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // determine EditState based on a), b), and c)
                 IBasicClipInternalAreaInfo clipArea = e.OriginalSource as DependencyObject != null ? VisualTree.FindAssignableParent(e.OriginalSource as DependencyObject, typeof(IBasicClipInternalAreaInfo)) as IBasicClipInternalAreaInfo : null;
 
-                if (MyModel.TimelineEditTool == TimelineEditTools.Roll &&
+                if (MyModel.TimelineEditTool == TimelineEditTools.RollTool &&
                     MyModel.IsTrimMode == false &&
                     clipArea != null &&
                     clipArea.IsMouseOverRollingArea(e, ref _rollingClipIndex, ref _rollingType))
@@ -3039,8 +3039,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         // A drag from an unselected clip, or with the slip or slide tool, first
                         // selects the clip at the mouse-down point.
                         if (!_editStateMachine.Selected ||
-                            SequenceModel.TimelineEditTool == TimelineEditTools.Slip ||
-                            SequenceModel.TimelineEditTool == TimelineEditTools.Slide)
+                            MyModel.TimelineEditTool == TimelineEditTools.Slip ||
+                            MyModel.TimelineEditTool == TimelineEditTools.Slide)
                         {
                             UInt32 clipIndex;
                             if (GetClipIndexUnderMouse(e, out clipIndex, moveTrackIndex))
@@ -4232,16 +4232,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                     if (isOverLeftPoint || isOverRightPoint)
                     {
-                        MyModel.ToolTipTrackInfo = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimModeOverPoint");
+                        MyModel.ToolTipTrackInfo = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimModeOverPoint");
                     }
                     else
                     {
-                        MyModel.ToolTipTrackInfo = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimModeCurrentTrack");
+                        MyModel.ToolTipTrackInfo = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimModeCurrentTrack");
                     }
                 }
                 else
                 {
-                    MyModel.ToolTipTrackInfo = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimModeOtherTrack");
+                    MyModel.ToolTipTrackInfo = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimModeOtherTrack");
                 }
 
                 return;
@@ -4253,11 +4253,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (!projectSettings.IsDynamicTrimMode)
             {
-                MyModel.ToolTipTrackInfo = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.AdjustCut");
+                MyModel.ToolTipTrackInfo = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.AdjustCut");
             }
             else
             {
-                MyModel.ToolTipTrackInfo = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.StartTrimMode");
+                MyModel.ToolTipTrackInfo = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.StartTrimMode");
             }
         }
 
@@ -4942,7 +4942,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                     IEffectSource effectSourceItem = clipModel.BaseClip == null ? null : clipModel.BaseClip.As<IEffectSource>();
                     string hint = effectSourceItem != null ? "Mask" : string.Empty;
-                    IModelView modelView = ModelViewManager.GetView(contextMenuModel, new MvViewHint(MvExpertLevel.Expert, hint));
+                    IView modelView = ModelViewManager.GetView(contextMenuModel, new MvViewHint(MvExpertLevel.Expert, hint));
 
                     BaseContextMenuView contextMenuView = modelView as BaseContextMenuView;
                     if (contextMenuView != null)
@@ -5016,8 +5016,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         if (trackStart > 0)
                         {
-                            double mod = track.GetClipTime(trackStart, (int)ClipTimeType.CLIPRECIN);
-                            double prior = track.GetClipTime(trackStart - 1, (int)ClipTimeType.CLIPRECOUT);
+                            double mod = track.GetClipTime(trackStart, (int)e_HILO_AB_TAG.TT_MARK_IN);
+                            double prior = track.GetClipTime(trackStart - 1, (int)e_HILO_AB_TAG.TT_MARK_OUT);
 
                             if (mod - prior < MyModel.FrameLength)
                                 return true;
@@ -5055,8 +5055,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         if (trackStart+1 < track.GetClipCount())
                         {
-                            double mod = track.GetClipTime(trackStart, (int)ClipTimeType.CLIPRECOUT);
-                            double post = track.GetClipTime(trackStart + 1, (int)ClipTimeType.CLIPRECIN);
+                            double mod = track.GetClipTime(trackStart, (int)e_HILO_AB_TAG.TT_MARK_OUT);
+                            double post = track.GetClipTime(trackStart + 1, (int)e_HILO_AB_TAG.TT_MARK_IN);
 
                             if (post - mod < MyModel.FrameLength)
                                 return true;

@@ -7,6 +7,8 @@ using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.Commands;
+using Braveren.PinnacleServices.AssetDb;
+using Braveren.NGStudio.JohanssonTools;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -23,7 +25,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// (OnSequenceChanged, OnTrackStructureUpdate, EndDocumentChangesProcessingOverride) and then
     /// to the views (ViewRefreshEvent), and routes edit actions to the derived model.
     /// </summary>
-    public abstract class SequenceModel : Model
+    public abstract class SequenceModel : Model, IFeatureService
     {
         /// <summary>
         /// The most tracks a sequence may hold; adding a track is refused at this count.
@@ -45,6 +47,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _keyboardModeIns;
         private IPixieHelper _isFeatureEnabled;
         private ITrackViewStructure _viewKeyframesTrackStructure;
+        private bool _isShowEntireTrackHead = true;
+        private object _keyframesValueConvert;
+        private object _keyframesTextConvert;
         private readonly List<Action> _documentChangedActions = new List<Action>();
 
         /// <summary>The markers of the sequence.</summary>
@@ -68,6 +73,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// Raised, after ViewRefreshEvent, for a round of changes that only simulates an edit.
         /// </summary>
         public event ViewRefreshEventHandler SimulateViewRefreshEvent;
+
+        /// <summary>
+        /// Raised with ViewRefreshEvent for every round of changes, for views of the whole
+        /// sequence rather than of one track.
+        /// </summary>
+        public event ViewRefreshEventHandler GlobalRefreshEvent;
+
+        /// <summary>
+        /// Raised when a clip is to be opened in the media editor, which the view's host shows.
+        /// </summary>
+        public event EventHandler OpenMediaClip;
 
         protected SequenceModel()
         {
@@ -240,6 +256,40 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ViewKeyframesTrackStructure = null;
         }
 
+        /// <summary>
+        /// The converters of the keyframe view's value scale, which whoever shows the scale sets:
+        /// the first turns a level (0..1) into the value shown, the second that value into its
+        /// label. They are kept as objects, so the model loads without the WPF presentation
+        /// assemblies.
+        /// </summary>
+        public System.Windows.Data.IValueConverter KeyframesValueConvert
+        {
+            get { return (System.Windows.Data.IValueConverter)_keyframesValueConvert; }
+            set { _keyframesValueConvert = value; }
+        }
+
+        public System.Windows.Data.IValueConverter KeyframesTextConvert
+        {
+            get { return (System.Windows.Data.IValueConverter)_keyframesTextConvert; }
+            set { _keyframesTextConvert = value; }
+        }
+
+        /// <summary>
+        /// Whether the track headers, and with them the keyframe view's value scale, are shown.
+        /// </summary>
+        public bool IsShowEntireTrackHead
+        {
+            get { return _isShowEntireTrackHead; }
+            set
+            {
+                if (_isShowEntireTrackHead != value)
+                {
+                    _isShowEntireTrackHead = value;
+                    OnPropertyChanged("IsShowEntireTrackHead");
+                }
+            }
+        }
+
         #endregion
 
         #region Document changes
@@ -312,6 +362,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (ViewRefreshEvent != null)
                 ViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
+            if (GlobalRefreshEvent != null)
+                GlobalRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
             if (e.IsSimulating && SimulateViewRefreshEvent != null)
                 SimulateViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
 
@@ -345,6 +397,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (ViewRefreshEvent != null)
                 ViewRefreshEvent(new List<ObjectChangedInfo>(), ScrollState, true);
+            if (GlobalRefreshEvent != null)
+                GlobalRefreshEvent(new List<ObjectChangedInfo>(), ScrollState, true);
         }
 
         public ViewChangeStates ScrollState
@@ -414,6 +468,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Edit actions
 
+        public IEditActionResult DoEditAction(EditActions action)
+        {
+            return DoEditAction(action, EditActionType.DoIt, null);
+        }
+
         public IEditActionResult DoEditAction(EditActions action, EditActionType actionType)
         {
             return DoEditAction(action, actionType, null);
@@ -427,6 +486,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
         /// Asks whether the action could be done, changing nothing.
         /// </summary>
+        public IEditActionResult CanDoEditAction(EditActions action)
+        {
+            return CanDoEditAction(action, EditActionType.DoIt, null);
+        }
+
         public IEditActionResult CanDoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
         {
             return OnCanEditAction(action, actionType, parameter);
@@ -616,6 +680,61 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (factories == null || factories.Count == 0)
                 return;
             manager.OpenEditor(factories[0].Create(objects, hint, CommandSequence));
+        }
+
+        /// <summary>
+        /// Opens a media clip (video, audio, picture, title or transition of one) in the media
+        /// editor: tells the view's host through OpenMediaClip and answers true. Groups, nested
+        /// sequences and montages answer false; the caller opens them in an editor of their own.
+        /// </summary>
+        public bool IsOpenMediaEditor(uint trackIndex, uint clipIndex, ID effectId, string hint)
+        {
+            ITrack track = Sequence == null ? null : Sequence.GetTrack(trackIndex);
+            IBaseClip clip = track == null || clipIndex >= track.GetClipCount() ? null : track.GetClip(clipIndex);
+            if (clip == null || clip.ObjectType == ObjectType.Group || clip.ObjectType == ObjectType.Sequence || clip.ObjectType == ObjectType.Montage)
+                return false;
+            if (OpenMediaClip != null)
+                OpenMediaClip(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>
+        /// Tells the user that the track is locked, so its clip cannot be edited.
+        /// </summary>
+        public void ShowTrackLockErrorMessage()
+        {
+            IErrorHandler errorHandler = PublicInterface.Get<IErrorHandler>();
+            if (errorHandler == null)
+                throw (new InvalidOperationException("IErrorHandler implementation is not found"));
+            string caption = StringTranslator.GetString("MECNS.BasicTimelineControl.ErrorCaption");
+            string text = StringTranslator.GetString("MECNS.LockedTrackError");
+            errorHandler.ReportModalError(System.Windows.Application.Current.MainWindow, "MovieEditor", text, caption);
+        }
+
+        /// <summary>
+        /// Whether the data carries assets dragged from the library.
+        /// </summary>
+        public bool IsBrowserDragData(System.Windows.IDataObject data)
+        {
+            return data != null && data.GetDataPresent(DragDropFormats.DbObjectList);
+        }
+
+        /// <summary>
+        /// Whether the first asset dragged from the library is an effect (a filter).
+        /// </summary>
+        public bool IsFilterDragData(System.Windows.IDataObject data)
+        {
+            IList<IDbObject> assets = DataObjectHelper.GetData(data, DragDropFormats.DbObjectList) as IList<IDbObject>;
+            return assets != null && assets.Count > 0 && AssetDbHelper.AssetTypeRegistry.IsFxAsset(assets[0].Record.AssetType);
+        }
+
+        /// <summary>
+        /// Whether the first asset dragged from the library is a transition.
+        /// </summary>
+        public bool IsTransitionDragData(System.Windows.IDataObject data)
+        {
+            IList<IDbObject> assets = DataObjectHelper.GetData(data, DragDropFormats.DbObjectList) as IList<IDbObject>;
+            return assets != null && assets.Count > 0 && assets[0].Record.AssetType == _transitionAssetType;
         }
 
         /// <summary>

@@ -31,6 +31,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private readonly IPixieHandler _pixie = PublicInterface.Get<IPixieHandler>();
         private TimelineEditTools _timelineEditTool;
         private bool _isTFPMode;
+        private SoloContextMode _soloMode;
         private bool _isAudioMixerExpanded;
         private bool _isTransparencyExpanded;
         private bool _isRefreshMode;
@@ -334,6 +335,50 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
         /// NaN means no out mark.
         /// </summary>
+        /// <summary>
+        /// Sets the marks the mark in/out control reports and puts them into the sequence; a NaN
+        /// mark is left as it is. While the marks are dragged (simulation) the sequence only
+        /// previews them.
+        /// </summary>
+        public void SetMarkInOut(double markIn, double markOut, bool simulation)
+        {
+            if (!double.IsNaN(markIn))
+            {
+                MarkIn = markIn;
+                MarkInState = true;
+            }
+            if (!double.IsNaN(markOut))
+            {
+                MarkOut = markOut;
+                MarkOutState = true;
+            }
+            SetMarkInOutToSequence(simulation);
+        }
+
+        /// <summary>
+        /// Moves the scrubber by the step (negative: to the left).
+        /// </summary>
+        public void Scrub(MTime step)
+        {
+            ScrubberTime = ScrubberTime + step;
+        }
+
+        /// <summary>
+        /// What the solo button solos while solo mode is on.
+        /// </summary>
+        public SoloContextMode SoloMode
+        {
+            get { return _soloMode; }
+            set
+            {
+                if (_soloMode != value)
+                {
+                    _soloMode = value;
+                    OnPropertyChanged("SoloMode");
+                }
+            }
+        }
+
         public double MarkOut
         {
             get { return _markOut; }

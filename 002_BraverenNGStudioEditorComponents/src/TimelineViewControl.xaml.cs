@@ -98,7 +98,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 					{
 						// The format is applied as an edit action only when the dialog reports a
 						// change.
-						SequenceModel.DoEditAction(Api.EditActions.SET_VIDEO_FORMAT, Api.EditActionType.Apply,
+						SequenceModel.DoEditAction(Api.EditActions.SET_VIDEO_FORMAT, Api.EditActionType.DoIt,
 											new EditActionParameterVideoFormat(newVideoFormat, true));
 					}
 					// Clearing the model flag flows back through the binding, so the control is

@@ -19,9 +19,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// factory is not chosen for it.
 			if (!(typeof(TimelineModel).IsAssignableFrom(model.GetType())))
 			{
-				return MvRanking.none;
+				return MvRanking.None;
 			}
-			return MvRanking.normal;
+			return MvRanking.Normal;
 		}
 		#endregion
 	}

@@ -148,7 +148,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Braveren.PinnacleServices.TrimType trimType;
                 Braveren.PinnacleServices.TrimPosition trimPosition;
                 this.Sequence.GetTrimFocus(out trkIndex, out seqIndex, out trimType, out trimPosition);
-                // The types are bit flags, so a combined focus such as TRIM|FADE highlights both
+                // The types are bit flags, so a combined focus such as TrimTypeTrim|TrimTypeFade highlights both
                 // the trim handle and the fade handle.
                 if ((trkIndex == this.TrackStructure.TrackIndex) && (trimPosition == Braveren.PinnacleServices.TrimPosition.TP_OUT) && (((int)trimType & (int)typ) > 0))
                 {
@@ -173,7 +173,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 case TimelineEditModes.Roll:
                     return _trimHandleAdjustBrushLeft;
 
-                case TimelineEditModes.Trim:
+                case TimelineEditModes.Trimming:
                 // Trim and any unlisted mode share the trim colour.
                 default:
                     {
@@ -219,7 +219,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 case TimelineEditModes.Roll:
                     return _trimHandleAdjustBrushRight;
 
-                case TimelineEditModes.Trim:
+                case TimelineEditModes.Trimming:
                 default:
                     {
                         return _trimHandleTrimBrushRight;
@@ -233,31 +233,31 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public Brush TrimhandleBrushLeft
         {
-            get { return this.GetLeftBrush(TrimType.TRIM); }
+            get { return this.GetLeftBrush(TrimType.TrimTypeTrim); }
         }
 
         public Brush TrimhandleFadeBrushLeft
         {
-            get { return this.GetLeftBrush(TrimType.FADE); }
+            get { return this.GetLeftBrush(TrimType.TrimTypeFade); }
         }
 
         public Brush TrimhandleGapBrushLeft
         {
-            get { return this.GetLeftBrush(TrimType.GAP); }
+            get { return this.GetLeftBrush(TrimType.TrimTypeGap); }
         }
 
         public Brush TrimhandleBrushRight
         {
-            get { return this.GetRightBrush(TrimType.TRIM); }
+            get { return this.GetRightBrush(TrimType.TrimTypeTrim); }
         }
 
         public Brush TrimhandleFadeBrushRight
         {
-            get { return this.GetRightBrush(TrimType.FADE); }
+            get { return this.GetRightBrush(TrimType.TrimTypeFade); }
         }
         public Brush TrimhandleGapBrushRight
         {
-            get { return this.GetRightBrush(TrimType.GAP); }
+            get { return this.GetRightBrush(TrimType.TrimTypeGap); }
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if ((beginIndex <= leftIndex) && (leftIndex < endIndex))
                 {
                     // between first and last, check if we got something out of our boundaries
-                    if (((int)leftTrimType & (int)Braveren.PinnacleServices.TrimType.FADE) > 0)
+                    if (((int)leftTrimType & (int)Braveren.PinnacleServices.TrimType.TrimTypeFade) > 0)
                     {
                         longFadeLeft = true;
                         double posInFade = Track.GetRecFadeIn(leftIndex);
@@ -320,16 +320,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             leftFade = posInFade;
                         }
                     }
-                    // GAP is tested before TRIM, so a selection carrying both flags shows only the
+                    // TrimTypeGap is tested before TrimTypeTrim, so a selection carrying both flags shows only the
                     // gap handle.
-                    if (((int)leftTrimType & (int)Braveren.PinnacleServices.TrimType.GAP) > 0)
+                    if (((int)leftTrimType & (int)Braveren.PinnacleServices.TrimType.TrimTypeGap) > 0)
                     {
                         rightGap = true;
                         // The gap handle sits at this clip's end: record-in plus duration.
                         rightArrow = Track.GetRecIn(leftIndex) + Track.GetDuration(leftIndex);
                         _ignoreTrimIn = Track.IsIgnoreTrimOut(leftIndex);
                     }
-                    else if (((int)leftTrimType & (int)Braveren.PinnacleServices.TrimType.TRIM) > 0)
+                    else if (((int)leftTrimType & (int)Braveren.PinnacleServices.TrimType.TrimTypeTrim) > 0)
                     {
                         rightArrowValid = true;
                         rightArrow = Track.GetRecIn(leftIndex);
@@ -341,7 +341,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if ((beginIndex <= rightIndex) && (rightIndex < endIndex))
                 {
                     // between first and last, check if we got something out of our boundaries
-                    if (((int)rightTrimType & (int)Braveren.PinnacleServices.TrimType.FADE) > 0)
+                    if (((int)rightTrimType & (int)Braveren.PinnacleServices.TrimType.TrimTypeFade) > 0)
                     {
                         longFadeRight = true;
                         // The transition lengths are summed onto the fade-out time, the same way
@@ -356,7 +356,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             rightFade = Track.GetRecFadeOut(rightIndex);
                         }
                     }
-                    if (((int)rightTrimType & (int)Braveren.PinnacleServices.TrimType.GAP) > 0)
+                    if (((int)rightTrimType & (int)Braveren.PinnacleServices.TrimType.TrimTypeGap) > 0)
                     {
                         leftFadeValid = true;
                         // The gap handle sits at this clip's start. The trim handle below sits at
@@ -364,7 +364,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         leftArrow = Track.GetRecIn(rightIndex);
                         _ignoreTrimOut = Track.IsIgnoreTrimIn(rightIndex);
                     }
-                    else if (((int)rightTrimType & (int)Braveren.PinnacleServices.TrimType.TRIM) > 0)
+                    else if (((int)rightTrimType & (int)Braveren.PinnacleServices.TrimType.TrimTypeTrim) > 0)
                     {
                         leftArrowValid = true;
                         leftArrow = Track.GetRecIn(rightIndex) + Track.GetDuration(rightIndex);

@@ -14,6 +14,12 @@ namespace Braveren.AppFramework.WPF
 
     public class DragManager
     {
+        /// <summary>Replaces the drag feedback of every drag while set.</summary>
+        public static FrameworkElement DragFeedbackOverride { get; set; }
+
+        /// <summary>Raised while any drag goes on, to ask whether it continues.</summary>
+        public static event QueryContinueDragEventHandler QueryContinueDrag;
+
         public const double DefaultDragFeedbackOpacity = 0.7;
 
         public event EventHandler<CanDragEventArgs> CanDrag;
@@ -32,6 +38,7 @@ namespace Braveren.AppFramework.WPF
     public class CanDragEventArgs : EventArgs
     {
         public bool CanDrag { get; set; }
+        public bool Handled { get; set; }
     }
 
     public class DraggingEventArgs : EventArgs
@@ -47,6 +54,11 @@ namespace Braveren.AppFramework.WPF
     public class DropEventArgs : EventArgs
     {
         public DragEventArgs DragEventArgs { get; set; }
+        /// <summary>Whether the data was dragged from the same control.</summary>
+        public bool IsSelfDrop { get; set; }
+        /// <summary>Where the data goes relative to RelatedTarget, the item it was dropped on.</summary>
+        public DropFlags DropFlags { get; set; }
+        public object RelatedTarget { get; set; }
     }
 }
 

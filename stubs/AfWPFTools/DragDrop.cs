@@ -7,9 +7,10 @@ using System.Windows.Media;
 
 namespace Braveren.AppFramework.WPF
 {
-    public enum DropFlags { None = 0 }
+    public enum DropFlags { None = 0, InsertBefore = 1, InsertAfter = 2 }
 
-    public enum DragFlags { None = 0 }
+    [Flags]
+    public enum DragFlags { None = 0, AllowCopy = 1, AllowMove = 2 }
 
     /// <summary>Reads and writes the formats of drag-and-drop and clipboard data.</summary>
     public static class DataObjectHelper

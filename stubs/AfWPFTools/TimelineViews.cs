@@ -10,6 +10,25 @@ namespace Braveren.AppFramework.WPF
 {
     public class BraverenTreeView : TreeView
     {
+        /// <summary>What a drag of the tree's items may take, as DragFlags bits.</summary>
+        public int AllowDragFlags { get; set; } = (int)(DragFlags.AllowCopy | DragFlags.AllowMove);
+
+        /// <summary>What a drag of the tree's items carries: the item and the list it is in.</summary>
+        public class BraverenTreeViewDragData
+        {
+            public object Item { get; set; }
+            public System.Collections.IList NodeItemsSource { get; set; }
+        }
+
+        /// <summary>The tree or tree item whose items hold the element's container.</summary>
+        public ItemsControl GetParentNode(DependencyObject element)
+        {
+            DependencyObject parent = element == null ? null : System.Windows.Media.VisualTreeHelper.GetParent(element);
+            while (parent != null && !(parent is ItemsControl))
+                parent = System.Windows.Media.VisualTreeHelper.GetParent(parent);
+            return parent as ItemsControl ?? this;
+        }
+
         public event EventHandler<CanDragEventArgs> CanDrag;
         public event EventHandler<DraggingEventArgs> BeginDrag;
         public event EventHandler<DropEventArgs> CanDrop;
@@ -22,6 +41,15 @@ namespace Braveren.AppFramework.WPF
     }
 
     public class InspectorItemComboSlider : Control { }
+
+    public static class MouseUtil
+    {
+        /// <summary>The mouse position relative to the element.</summary>
+        public static Point GetPosition(System.Windows.Media.Visual visual)
+        {
+            return System.Windows.Input.Mouse.GetPosition(visual as IInputElement);
+        }
+    }
 
     public enum AudioComboKnobClickedArea { Knob }
 

@@ -195,6 +195,8 @@ namespace Braveren.NGStudio.Api
     public interface ITimelineModel : IModel
     {
         bool IsThreeOrFourPointsMode { get; }
+        bool IsTrimMode { get; }
+        TimelineEditModes TimelineEditModes { get; }
     }
 
     public interface IMovieEditorModel : IModel

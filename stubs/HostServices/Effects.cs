@@ -139,6 +139,7 @@ namespace Braveren.PinnacleServices
     public interface ITransition
     {
         ID ObjectId { get; }
+        bool IsSelect { get; }
         IOperatorProperty GetProperty(SourceCategories category);
     }
 

@@ -157,6 +157,10 @@ namespace Braveren.PinnacleServices
         public MTime GetPhysIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
         public MTime GetPhysOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
         public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { return _clips[(int)clipIndex].FaderKeys; }
+        public bool GetClipTransitionIn(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link) { return false; }
+        public bool GetClipTransitionOut(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link) { return false; }
+        public bool IsIgnoreTrimIn(uint clipIndex) { return false; }
+        public bool IsIgnoreTrimOut(uint clipIndex) { return false; }
     }
 
     /// <summary>A sequence: its tracks, main track, focus, marks and video format.</summary>
@@ -279,6 +283,16 @@ namespace Braveren.PinnacleServices
         public MTime SnapToGap(MTime time, TrackSelector tracks, bool forward) { return time; }
         public MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward) { return time; }
         public double SnapToMagnetic(double time, int frames) { return time; }
+
+        /// <summary>The stand-in trims nothing.</summary>
+        public TrimCode GetTrimCode(uint trackIndex) { return TrimCode.None; }
+
+        public void GetTrimFocus(out uint trackIndex, out uint sequenceIndex, out TrimType trimType, out TrimPosition trimPosition)
+        {
+            trackIndex = sequenceIndex = uint.MaxValue;
+            trimType = TrimType.TrimTypeNone;
+            trimPosition = TrimPosition.TP_IN;
+        }
 
         public uint GetNumberOfMarkers() { return 0; }
         public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }

@@ -62,6 +62,12 @@ namespace Braveren.NGStudio.Api
         uint TrackIndex { get; }
         bool IsActive { get; set; }
         bool IsNode { get; }
+        /// <summary>The child tracks of this one.</summary>
+        ITrackViewStructure this[int index] { get; }
+        int Count { get; }
+        /// <summary>The span of a mask being drawn on the track; unassigned while none is.</summary>
+        MTime MaskCreateStartTime { get; set; }
+        MTime MaskCreateEndTime { get; set; }
         ValuePropertyBag PropertyBag { get; set; }
         void OnChange(ITrackViewStructure sender, string propertyName);
     }
@@ -73,7 +79,7 @@ namespace Braveren.NGStudio.Api
     public enum TimelineEditModes
     {
         None, Normal, AdjustingFade, BrowserDrag, DoingEditAction, DrapTimeLine, SelectingClip,
-        SelectingRippleInTrimPoint, Trimming
+        SelectingRippleInTrimPoint, Trimming, Segment, Roll
     }
 
     [Flags]
@@ -113,7 +119,7 @@ namespace Braveren.NGStudio.Api
         public uint ClipIndex { get; private set; }
     }
 
-    public enum TimelineEditTools { Scrub, Overwrite, SlipOverwrite, RippleTool, RollTool, SlipSlideTool }
+    public enum TimelineEditTools { Scrub, Overwrite, SlipOverwrite, RippleTool, RollTool, SlipSlideTool, Slip, Slide, Stretch }
 
     public interface IDVDButtonInfo { }
     public interface ISurroundTrackData : INotifyPropertyChanged
@@ -166,7 +172,8 @@ namespace Braveren.NGStudio.Api
         public bool Handled { get; set; }
     }
 
-    public class TimelineFeatures { }
+    [Flags]
+    public enum TimelineFeatures { None = 0, DisableTrackHeaders = 1, AllowInfoPalette = 2 }
 }
 
 namespace Braveren.NGStudio
@@ -177,7 +184,7 @@ namespace Braveren.NGStudio
         icmFeatureNLE, icmFeatureMovieEditor, PixieFeatureLockTrack, PixieFeatureMarkerList,
         PixieFeatureVolumeKeyframeTool, PixieFeatureDynamicTransitionTool, PixieFeature_Enable_Disband_Selected,
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
-        FEATURE_RANGE, kFeature_AnimKey
+        FEATURE_RANGE, kFeature_AnimKey, TrackDuplicate, TrackReorder, MultiCamEditor
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ namespace Braveren.PinnacleServices
     public enum ObjectType
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
-        Clip, VividTrack, Scorefitter, Title, Photo
+        Clip, VividTrack, Scorefitter, Title, Photo, MultiCamClip
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -56,7 +56,8 @@ namespace Braveren.PinnacleServices
     /// <summary>What the engine put on the clipboard (clips, effects, a transition).</summary>
     public interface IClipboardObject { }
     public enum TrackType { Normal, Audio, Effect, Mask }
-    public enum TrimType { TrimTypeNone, TrimTypeGap, TrimTypeFade }
+    [Flags]
+    public enum TrimType { TrimTypeNone = 0, TrimTypeTrim = 1, TrimTypeGap = 2, TrimTypeFade = 4 }
     public enum TrackSelector { TS_AllVideo }
     public enum GroupState { NewGroup, removeGroup }
 

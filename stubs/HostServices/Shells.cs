@@ -8,7 +8,7 @@ using Braveren.PinnacleServices;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16 }
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Effect = 32 }
     public enum PlaybackDisplayMode { None, Software, Hardware }
     public enum MarkerTypes { Normal, Chapter }
     public class AudioType { }
@@ -78,6 +78,11 @@ namespace Braveren.PinnacleServices
         MTime GetPhysIn(uint clipIndex);
         MTime GetPhysOut(uint clipIndex);
         IFaderKeyFrameList GetFaderKeys(uint clipIndex);
+        /// <summary>The clip's incoming (outgoing) transition: its preroll, the room before and after it, and whether it is linked; false without one.</summary>
+        bool GetClipTransitionIn(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link);
+        bool GetClipTransitionOut(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link);
+        bool IsIgnoreTrimIn(uint clipIndex);
+        bool IsIgnoreTrimOut(uint clipIndex);
     }
     public interface IBaseClip
     {
@@ -122,6 +127,8 @@ namespace Braveren.PinnacleServices
         MTime SnapToGap(MTime time, TrackSelector tracks, bool forward);
         MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward);
         double SnapToMagnetic(double time, int frames);
+        TrimCode GetTrimCode(uint trackIndex);
+        void GetTrimFocus(out uint trackIndex, out uint sequenceIndex, out TrimType trimType, out TrimPosition trimPosition);
     }
     public interface IMarkersListItem
     {
@@ -260,7 +267,10 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.NGStudio.Service
 {
-    public class ClipboardEventArgs : EventArgs { }
+    public class ClipboardEventArgs : EventArgs
+    {
+        public System.Windows.IDataObject DataObject { get; set; }
+    }
 
     /// <summary>Routes the clipboard commands of an element to its Copy and Paste handlers.</summary>
     public class ClipboardManager
@@ -273,6 +283,9 @@ namespace Braveren.NGStudio.Service
         }
 
         public System.Windows.UIElement Element { get; private set; }
+        public bool CanCopy { get; set; }
+        public bool CanCut { get; set; }
+        public bool CanPaste { get; set; }
 
         public void Deactivate() { }
         public event ClipboardEventHandler Activated;

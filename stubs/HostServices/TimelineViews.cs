@@ -14,6 +14,9 @@ namespace Braveren.NGStudio.Api
         IPixieHelper IsFeatureEnabled { get; }
     }
 
+    /// <summary>What the solo button solos: the composite picture or the canvas.</summary>
+    public enum SoloContextMode { Composite, Canvas }
+
     /// <summary>A panel model of items placed on a canvas (the surround panner's).</summary>
     public interface ICanvasItemPanelModel : IModel { }
 
@@ -51,6 +54,12 @@ namespace Braveren.NGStudio.Api
 namespace Braveren.PinnacleServices
 {
     public enum FaderKeyType { None, FadeOut, Value }
+
+    /// <summary>Which trim point of a track is set.</summary>
+    public enum TrimCode { None, TrimIn, TrimOut, TrimInRight, TrimOutLeft }
+
+    /// <summary>The side of a cut the trim focus is on.</summary>
+    public enum TrimPosition { TP_IN, TP_OUT }
 
     /// <summary>A keyframe of a clip's volume (fader).</summary>
     public interface IKeyFrame
