@@ -42,7 +42,9 @@ public class EffectModelTests : IDisposable
         public readonly List<ICommand> Done = new List<ICommand>();
         public OperatorId Described;
         public Prop Original;
+        public event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        public void CancelSimulation() { }
         public T CreateCommand<T>() where T : class, Braveren.PinnacleServices.Commands.ICommand { return new Cmd() as T; }
         public bool TryLockContext(ICommand command, int timeout) { return true; }
         public bool CanExecute(ICommand command) { return true; }
@@ -52,7 +54,7 @@ public class EffectModelTests : IDisposable
         public IOperatorProperty GetOperatorProperties(OperatorId id) { return Original; }
     }
 
-    class Desc : IOperatorEditorDescription { }
+    class Desc : IOperatorEditorDescription { public IList<IOperatorEditorElement> Elements { get { return null; } } }
 
     class Gate : IPixieHelper
     {
@@ -96,6 +98,7 @@ public class EffectModelTests : IDisposable
         public Prop Prop;
         public IOperatorEditorDescription Own;
         public ID ObjectId { get; } = new ID();
+        public string Name { get { return null; } }
         public SourceCategories Categories { get; set; } = SourceCategories.Video;
         public ChangeCount ObjectVersion { get; } = new ChangeCount();
         public bool IsSelect { get { return false; } }

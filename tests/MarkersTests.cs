@@ -18,6 +18,7 @@ public class MarkersTests
         public string GetMarkerProperty(uint i, string name) { return Markers[(int)i].Item3; }
         public string GetMetadata(string name) { return null; }
         public bool Is<T>() where T : class { return this is T; }
+        public T As<T>() where T : class { return this as T; }
     }
 
     class ModifyCommand : IObjectModifyMarkerCommand
@@ -38,7 +39,9 @@ public class MarkersTests
     {
         public bool Lock = true;
         public List<System.Windows.Input.ICommand> Executed = new List<System.Windows.Input.ICommand>();
+        public event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        public void CancelSimulation() { }
         public T CreateCommand<T>() where T : class, ICommand { return new ModifyCommand() as T; }
         public bool TryLockContext(System.Windows.Input.ICommand command, int timeout) { return Lock; }
         public bool CanExecute(System.Windows.Input.ICommand command) { return true; }

@@ -132,7 +132,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         /// <summary>
         /// Brush for the handles on the left side. In trim mode it gets the focus colour only when
-        /// the focus is on this track, at TP_OUT, and shares a bit with the given type. Otherwise
+        /// the focus is on this track, at TrimPositionLeft, and shares a bit with the given type. Otherwise
         /// the colour follows the edit mode.
         /// </summary>
         private Brush GetLeftBrush(Braveren.PinnacleServices.TrimType typ)
@@ -150,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 this.Sequence.GetTrimFocus(out trkIndex, out seqIndex, out trimType, out trimPosition);
                 // The types are bit flags, so a combined focus such as TrimTypeTrim|TrimTypeFade highlights both
                 // the trim handle and the fade handle.
-                if ((trkIndex == this.TrackStructure.TrackIndex) && (trimPosition == Braveren.PinnacleServices.TrimPosition.TP_OUT) && (((int)trimType & (int)typ) > 0))
+                if ((trkIndex == this.TrackStructure.TrackIndex) && (trimPosition == Braveren.PinnacleServices.TrimPosition.TrimPositionLeft) && (((int)trimType & (int)typ) > 0))
                 {
                     return _trimHandleTrimFocusBrushLeft;
                 }
@@ -183,7 +183,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Mirror of GetLeftBrush for the right side. The focus is matched at TP_IN, and Segment
+        /// Mirror of GetLeftBrush for the right side. The focus is matched at TrimPositionRight, and Segment
         /// mode reads _ignoreTrimIn.
         /// </summary>
         private Brush GetRightBrush(Braveren.PinnacleServices.TrimType typ)
@@ -197,7 +197,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Braveren.PinnacleServices.TrimType trimType;
                 Braveren.PinnacleServices.TrimPosition trimPosition;
                 this.Sequence.GetTrimFocus(out trkIndex, out seqIndex, out trimType, out trimPosition);
-                if ((trkIndex == this.TrackStructure.TrackIndex) && (trimPosition == Braveren.PinnacleServices.TrimPosition.TP_IN) && (((int)trimType & (int)typ) > 0))
+                if ((trkIndex == this.TrackStructure.TrackIndex) && (trimPosition == Braveren.PinnacleServices.TrimPosition.TrimPositionRight) && (((int)trimType & (int)typ) > 0))
                 {
                     return _trimHandleTrimFocusBrushRight;
                 }

@@ -7,7 +7,8 @@ using System.Windows.Media;
 
 namespace Braveren.AppFramework.WPF
 {
-    public enum DropFlags { None = 0, InsertBefore = 1, InsertAfter = 2 }
+    [Flags]
+    public enum DropFlags { None = 0, Copy = 1, Media = 2, File = 4, Text = 8, Storyline = 16, InsertBefore = 32, InsertAfter = 64 }
 
     [Flags]
     public enum DragFlags { None = 0, AllowCopy = 1, AllowMove = 2 }
@@ -20,6 +21,12 @@ namespace Braveren.AppFramework.WPF
         {
             IDataObject dataObject = data as IDataObject;
             return dataObject != null && dataObject.GetDataPresent(format) ? dataObject.GetData(format) : null;
+        }
+
+        /// <summary>Puts the value in the data in the format.</summary>
+        public static void SetData(DataObject data, string format, object value)
+        {
+            data.SetData(format, value);
         }
 
         /// <summary>Puts the value in the data without making it serializable.</summary>
@@ -40,7 +47,7 @@ namespace Braveren.AppFramework.WPF
         }
 
         /// <summary>The nearest visual ancestor assignable to T, starting with the element itself.</summary>
-        public static T FindAssignableParent<T>(DependencyObject element) where T : class
+        public static T FindAssignableParent<T>(this DependencyObject element) where T : class
         {
             return FindAssignableParent(element, typeof(T)) as T;
         }
@@ -73,16 +80,38 @@ namespace Braveren.AppFramework.WPF
             return FindAssignableChild<T>(element);
         }
 
+        /// <summary>
+        /// The element or its nearest ancestor of the type (the visual parent, else the logical one,
+        /// as for a popup's content), looked for below the nearest element of the stop type only;
+        /// null when there is none.
+        /// </summary>
+        public static DependencyObject FindAncestorOrSelf(DependencyObject element, Type type, Type stopType)
+        {
+            while (element != null && !type.IsInstanceOfType(element))
+            {
+                if (stopType.IsInstanceOfType(element))
+                    return null;
+                DependencyObject parent = element is Visual ? VisualTreeHelper.GetParent(element) : null;
+                element = parent ?? LogicalTreeHelper.GetParent(element);
+            }
+            return element;
+        }
+
+        public static T FindAncestorOrSelf<T, TStop>(DependencyObject element) where T : DependencyObject
+        {
+            return FindAncestorOrSelf(element, typeof(T), typeof(TStop)) as T;
+        }
+
         /// <summary>The first visual descendant (depth first) with the given name.</summary>
-        public static DependencyObject FindChild(DependencyObject element, string name)
+        public static FrameworkElement FindChild(this DependencyObject element, string name)
         {
             for (int i = 0; element != null && i < VisualTreeHelper.GetChildrenCount(element); i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(element, i);
                 FrameworkElement named = child as FrameworkElement;
                 if (named != null && named.Name == name)
-                    return child;
-                DependencyObject found = FindChild(child, name);
+                    return named;
+                FrameworkElement found = FindChild(child, name);
                 if (found != null)
                     return found;
             }
@@ -95,6 +124,14 @@ namespace Braveren.AppFramework.WPF
     /// <summary>The picture of the dragged element that follows the mouse.</summary>
     public class DragFeedbackControl : FrameworkElement
     {
+        /// <summary>The most elements a feedback of several elements shows.</summary>
+        public const int PreferredMaximumNumberOfUIElements = 5;
+
         public DragFeedbackControl(UIElement element) { }
+
+        /// <summary>A picture of several dragged elements, in the given number of rows.</summary>
+        public DragFeedbackControl(System.Collections.Generic.IList<UIElement> elements, int rows) { }
+
+        public DragFeedbackControl(System.Collections.Generic.IList<UIElement> elements, int rows, bool showCount) { }
     }
 }

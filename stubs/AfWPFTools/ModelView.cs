@@ -79,12 +79,29 @@ namespace Braveren.AppFramework.WPF
                 nested.ParentModel = this;
         }
 
-        public IModel FindRootModel()
+        public Model FindRootModel()
         {
             Model root = this;
             while (root.ParentModel != null)
                 root = root.ParentModel;
             return root;
+        }
+
+        /// <summary>This model or the first nested one, depth first, that is of the type; null when none is.</summary>
+        public IModel FindModel(Type type, bool includeSelf)
+        {
+            if (includeSelf && type.IsInstanceOfType(this))
+                return this;
+            foreach (IModel nested in _nested)
+            {
+                if (type.IsInstanceOfType(nested))
+                    return nested;
+                Model model = nested as Model;
+                IModel found = model == null ? null : model.FindModel(type, false);
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
 
         public void RemoveNestedModel(IModel model)
@@ -136,10 +153,55 @@ namespace Braveren.AppFramework.WPF
         }
     }
 
-    public abstract class View : IView
+    /// <summary>A view that can be undocked into a window of its own.</summary>
+    public interface IFloatView
+    {
+        bool IsFloat { get; set; }
+        string FloatTitle { get; }
+    }
+
+    public abstract class View : IView, INotifyPropertyChanged, INotifyPropertyChanging, IFloatView
     {
         readonly List<IView> _nestedViews = new List<IView>();
         IModel _model;
+        IView _parentView;
+        protected bool _isFloatMode;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangingEventHandler PropertyChanging;
+
+        protected virtual void OnPropertyChanging(string propertyName)
+        {
+            PropertyChangingEventHandler handler = PropertyChanging;
+            if (handler != null)
+                handler(this, new PropertyChangingEventArgs(propertyName));
+        }
+
+        /// <summary>The hint the view was made for.</summary>
+        public MvViewHint MvViewHint { get; set; }
+
+        /// <summary>Whether the view is undocked into a window of its own.</summary>
+        public virtual bool IsFloat
+        {
+            get { return _isFloatMode; }
+            set
+            {
+                if (_isFloatMode == value)
+                    return;
+                OnPropertyChanging("IsFloat");
+                _isFloatMode = value;
+                OnPropertyChanged("IsFloat");
+            }
+        }
+
+        public virtual string FloatTitle { get { return ViewName; } }
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         public abstract string ViewName { get; }
 
@@ -165,10 +227,35 @@ namespace Braveren.AppFramework.WPF
 
         public virtual void Initialize(MVCInfo info)
         {
+            _parentView = info == null ? null : info.ParentView;
             CreateChildViews();
         }
 
         public virtual void CreateChildViews() { }
+
+        /// <summary>The outermost view above this one, through the parents the views were initialized with.</summary>
+        public View FindRootView()
+        {
+            View view = this;
+            while (view._parentView is View)
+                view = (View)view._parentView;
+            return view;
+        }
+
+        /// <summary>The nested view of the name; with recursive, also among the nested views' own.</summary>
+        public IView FindView(string viewName, bool recursive)
+        {
+            foreach (IView view in _nestedViews)
+            {
+                if (view.ViewName == viewName)
+                    return view;
+                View nested = view as View;
+                IView found = recursive && nested != null ? nested.FindView(viewName, true) : null;
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
 
         public void AddNestedView(IView view)
         {
@@ -228,6 +315,12 @@ namespace Braveren.AppFramework.WPF
             return best;
         }
 
+        /// <summary>The view for the default hint.</summary>
+        public static IView GetView(IModel model)
+        {
+            return GetView(model, new MvViewHint(MvExpertLevel.Default));
+        }
+
         /// <summary>Creates, binds and initialises the view; null when no factory can show the model.</summary>
         public static IView GetView(IModel model, MvViewHint hint)
         {
@@ -239,6 +332,9 @@ namespace Braveren.AppFramework.WPF
             IView view = factory.Create(model, hint);
             if (view == null)
                 return null;
+            View withHint = view as View;
+            if (withHint != null)
+                withHint.MvViewHint = hint;
             view.Model = model;
             view.Initialize(new MVCInfo());
             return view;

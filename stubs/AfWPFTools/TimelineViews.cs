@@ -35,21 +35,7 @@ namespace Braveren.AppFramework.WPF
         public event EventHandler<DropEventArgs> Dropped;
     }
 
-    public class ScrubberControl : Control
-    {
-        public bool IsDragging { get; set; }
-    }
-
     public class InspectorItemComboSlider : Control { }
-
-    public static class MouseUtil
-    {
-        /// <summary>The mouse position relative to the element.</summary>
-        public static Point GetPosition(System.Windows.Media.Visual visual)
-        {
-            return System.Windows.Input.Mouse.GetPosition(visual as IInputElement);
-        }
-    }
 
     public enum AudioComboKnobClickedArea { Knob }
 
@@ -81,31 +67,6 @@ namespace Braveren.AppFramework.WPF
 
 namespace Braveren.AppFramework.WPF
 {
-    /// <summary>Compares doubles within the rounding error of double arithmetic.</summary>
-    public static class DoubleUtil
-    {
-        const double Epsilon = 2.2204460492503131e-016;
-
-        public static bool AreClose(this double value1, double value2)
-        {
-            if (value1 == value2)
-                return true;
-            double eps = (Math.Abs(value1) + Math.Abs(value2) + 10.0) * Epsilon;
-            double delta = value1 - value2;
-            return -eps < delta && eps > delta;
-        }
-
-        public static bool IsOne(this double value)
-        {
-            return Math.Abs(value - 1.0) < 10.0 * Epsilon;
-        }
-
-        public static bool IsZero(this double value)
-        {
-            return Math.Abs(value) < 10.0 * Epsilon;
-        }
-    }
-
     /// <summary>How a scroll bar moves.</summary>
     public enum ScrollState { None, SmallIncrease, SmallDecrease, ViewportIncrease, ViewportDecrease, SetToMinimum, SetToMaximum }
 }
@@ -133,14 +94,6 @@ namespace Braveren.AppFramework
                 _handlers[typeof(T)] = Delegate.Remove(current, handler as Delegate);
         }
     }
-
-    /// <summary>Measures a scope for the host's performance log; the stand-in measures nothing.</summary>
-    public class GBMess : IDisposable
-    {
-        public GBMess(string user, string scope) { }
-
-        public void Dispose() { }
-    }
 }
 
 namespace Braveren.AppFramework.WPF.Controls.AudioControls
@@ -158,5 +111,3 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
 
 namespace Braveren.AppFramework.Mwf { public class MwfPlaceholder { } }
 namespace Braveren.AppFramework.Mwf.Command { public class CommandPlaceholder { } }
-namespace Braveren.AFFExtend { public class AFFExtendPlaceholder { } }
-namespace Braveren.AFFExtend.Utility { public class UtilityPlaceholder { } }

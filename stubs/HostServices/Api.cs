@@ -11,7 +11,7 @@ using Braveren.PinnacleServices.AssetDb;
 namespace Braveren.PinnacleServices
 {
     /// <summary>The engine's player of a loaded document or clip.</summary>
-    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, Record }
+    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, Record, TimelinePlaying }
 
     public class PlayerOptions
     {
@@ -38,6 +38,9 @@ namespace Braveren.PinnacleServices
         void Pause();
         void Seek(MTime position, bool exact);
         IEnumerable<SliceInfo> GetSliceInfo(MTime start, MTime end);
+        eSeekMonitor SeekMonitor { get; set; }
+        eSimulateMode SimulateMode { get; set; }
+        float[] Peaks { get; }
     }
 
     public interface ICategories { SourceCategories Categories { get; } }
@@ -53,6 +56,7 @@ namespace Braveren.PinnacleServices
         ID ObjectId { get; }
         double Volume { get; }
         T As<T>() where T : class;
+        bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info);
     }
 }
 
@@ -96,21 +100,29 @@ namespace Braveren.NGStudio.Api
         IPlayer Player { get; }
         IBaseClip Clip { get; }
         MTime Position { get; set; }
-        MTime StartPos { get; }
-        MTime EndPos { get; }
+        MTime StartPos { get; set; }
+        MTime EndPos { get; set; }
         MTime FrameLength { get; }
         Size OriginalSize { get; }
         PlaybackDisplayMode PlaybackDisplayMode { get; set; }
+        PlaybackQuality PlaybackQualityMode { get; set; }
+        bool ForceCPUDisplay { get; set; }
         bool ForceRescaleForPreview { get; set; }
         bool IgnoreFirstMenu { get; set; }
         bool IsPlayable { get; set; }
         bool IsPlaying { get; }
+        bool Mute { get; set; }
         bool IsAssetLoaded { get; }
         bool IsFullScreen { get; set; }
         bool IsVideo { get; }
         bool HasAudio { get; }
-        bool VideoMode { get; }
+        bool VideoMode { get; set; }
+        bool EnableDoubleClick { get; set; }
         void Play();
+        void Suspend();
+        void SuspendClose();
+        void Resume();
+        void Unload();
         void SetClip(IBaseClip clip);
         void SetClip(IBaseClip clip, MTime initialPosition);
         void SetClip(ITrack track, IBaseClip clip, bool entireTrack);
@@ -143,11 +155,22 @@ namespace Braveren.NGStudio.Api
         void SetPlayer(IPlayer player, bool playable);
         void SetPlayer(IPlayer player, bool playable, MTime initialPosition);
         void Seek(MTime position, int seekId, bool firstSeek);
+        double JogShuttleSpeed { get; }
+        bool IsTrimMode { get; set; }
+        bool IsNeedMarkDuration { get; set; }
+        int LoopState { get; set; }
+        MTime WantSeekPosition { get; }
+        VideoFormat VideoFormat { get; set; }
+        ExecuteJumpDelegate OnExecuteJump { set; }
+        event TransPortGetStartEndEventHandler GetStartEnd;
     }
 
     public interface IDocument
     {
         uint DocumentId { get; }
+        ID RootObjectId { get; }
+
+        /// <summary>The object the document was made for (its sequence).</summary>
 
         /// <summary>The version of the document's content; each change counts it up.</summary>
         uint DocumentVersion { get; }
@@ -156,7 +179,7 @@ namespace Braveren.NGStudio.Api
         event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
         IObjectSnapshot GetObject(ID objectId);
-        void Refresh();
+        IList<ObjectChangedInfo> Refresh();
         void SetVersionProtection(uint version, bool protect);
         void PurgeBetween(uint fromVersion, uint toVersion);
     }
@@ -197,6 +220,27 @@ namespace Braveren.NGStudio.Api
         bool IsThreeOrFourPointsMode { get; }
         bool IsTrimMode { get; }
         TimelineEditModes TimelineEditModes { get; }
+        bool DoFocusOnTimeline { set; }
+        event Action<uint, uint> FocusChanged;
+        event DocumentChangedHandler DocumentChanged;
+        IDocument Document { get; }
+        ISequence Sequence { get; }
+        VideoFormat VideoFormat { get; }
+        System.Windows.Threading.Dispatcher UIDispatcher { get; }
+        IObjectsInDocument ObjectsToEdit { get; set; }
+        double TimelineStart { get; }
+        double TimelineEnd { get; }
+        double TimelineLength { get; }
+        double SequenceEnd { get; }
+        double VisibleStartTime { get; set; }
+        double VisibleTimespan { get; set; }
+        double NavigatorVisibleStartTime { get; set; }
+        double NavigatorVisibleDuration { get; set; }
+        double ScrubberTime { get; set; }
+        bool IsScrubbing { get; }
+        int MagneticFrames { get; }
+        void Zoom(double fact, MTime anchorPosition, bool bForceKeepAnchor);
+        void RefreshView();
     }
 
     public interface IMovieEditorModel : IModel
@@ -206,7 +250,7 @@ namespace Braveren.NGStudio.Api
         bool IsDualMode { get; set; }
     }
 
-    public enum EditorModelRanking { NotApplicable }
+    public enum EditorModelRanking { NotApplicable, ERank_NoSpecific, ERank_Editor, OpenFromServerWithMultipleMedia, MatchColorStandardEditor }
 
     /// <summary>The model of an editor opened for some objects.</summary>
     public interface IEditorModel : IModel { }
@@ -215,6 +259,11 @@ namespace Braveren.NGStudio.Api
     public interface IEditorModelFactory
     {
         IEditorModel Create(object objData, string hint, ICommandSequence parentCommandSequence);
+        string DataName { get; }
+        bool CanOpenFromContextMenu(object objData, string hint);
+
+        /// <summary>How well the factory's editor suits the objects; the manager opens the best.</summary>
+        EditorModelRanking GetRanking(object objData, string hint);
     }
 
     /// <summary>Keeps the editor factories and opens editors.</summary>
@@ -246,6 +295,8 @@ namespace Braveren.NGStudio.Api
         public const string InsertClipHint = "Braveren.NGStudio.InsertClipHint";
         public const string Braveren_PinnacleServices_IClipboardObject = "Braveren.PinnacleServices.IClipboardObject";
         public const string DVDMarker = "Braveren.DVDMarker";
+        public const string DVDButton = "Braveren.DVDButton";
+        public const string Storyline = "Braveren.NGStudio.Storyline";
     }
 
     public static class ProjectFileTypes

@@ -34,6 +34,7 @@ namespace Braveren.PinnacleServices
         string GetMarkerProperty(uint index, string name);
         string GetMetadata(string name);
         bool Is<T>() where T : class;
+        T As<T>() where T : class;
     }
 
     public interface ICommandNotificationDispatcher { }
@@ -51,7 +52,9 @@ namespace Braveren.PinnacleServices
 
     public interface ICommandSequence
     {
+        event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         event EventHandler<CommandExecutedEventArgs> CommandExecuted;
+        void CancelSimulation();
         bool TryLockContext(System.Windows.Input.ICommand command, int timeout);
         bool Execute(System.Windows.Input.ICommand command);
         void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state);

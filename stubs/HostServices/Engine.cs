@@ -38,8 +38,14 @@ namespace Braveren.PinnacleServices
         public string Name { get; set; }
         public bool Valid { get { return true; } }
         public ObjectType ObjectType { get { return ObjectType.Clip; } }
+        public MTime ClipIn { get { return MarkIn; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
         public IFaderKeyFrameList FaderKeys { get; set; }
+        public SourceCategories Routing { get; set; }
+        public FormatterAlphaModes AlphaMode { get; set; }
+        public FormatterScalerModes ScalerMode { get; set; }
+        public MTime ClipDuration { get { return Duration; } }
+        public TimeFreezeItem[] TimeFreezes { get; set; }
 
         public IDbObject GetClipDbObject()
         {
@@ -50,6 +56,32 @@ namespace Braveren.PinnacleServices
         {
             return this as T;
         }
+    }
+
+    /// <summary>An item of the storyline.</summary>
+    public class EngineStoryItem : IStoryItem
+    {
+        public EngineStoryItem(uint id, uint clipIndex, MTime start, MTime duration)
+        {
+            Id = id;
+            ClipIndex = clipIndex;
+            Start = start;
+            Duration = duration;
+        }
+
+        public uint Id { get; private set; }
+        public uint ClipIndex { get; private set; }
+        public MTime Start { get; private set; }
+        public MTime Duration { get; private set; }
+    }
+
+    /// <summary>A chapter of a sequence.</summary>
+    public class EngineChapter : IChapterInfo
+    {
+        public uint ChapterUID { get; set; }
+        public string ChapterName { get; set; }
+        public MTime Position { get; set; }
+        public bool IsSelected { get; set; }
     }
 
     /// <summary>A track: its clips in time order and its settings.</summary>
@@ -69,6 +101,7 @@ namespace Braveren.PinnacleServices
         public TrackType TrackType { get; set; }
         public string Name { get; set; }
         public bool IsProtected { get; set; }
+        public bool IsNarrator { get; set; }
         public bool IsCollapsed { get; set; }
         public bool IsExpanded { get; set; }
         public uint SubLevel { get; set; }
@@ -89,6 +122,20 @@ namespace Braveren.PinnacleServices
         public MTime GetMarkOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
         public MTime GetRecFadeIn(uint clipIndex) { return GetRecIn(clipIndex); }
         public MTime GetRecFadeOut(uint clipIndex) { return GetRecIn(clipIndex) + GetDuration(clipIndex); }
+        public MTime GetOverlapIn(uint clipIndex) { return MTime.Zero; }
+        public MTime GetOverlapOut(uint clipIndex) { return MTime.Zero; }
+
+        /// <summary>A clip has no transitions here: cut time, out and duration are 0.</summary>
+        public void GetClipTransitionIn(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn)
+        {
+            ct = outPos = duration = 0;
+            hemidemisemiOn = false;
+        }
+
+        public void GetClipTransitionOut(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn)
+        {
+            GetClipTransitionIn(clipIndex, out ct, out outPos, out duration, out hemidemisemiOn);
+        }
 
         /// <summary>The clip's in (basis 0) or out (basis 1) point on the timeline.</summary>
         public MTime GetClipTime(uint clipIndex, int basis)
@@ -124,6 +171,17 @@ namespace Braveren.PinnacleServices
             return true;
         }
 
+        /// <summary>From the start of the first clip to the end of the last; false when the track is empty.</summary>
+        public bool GetMinMax(out MTime start, out MTime end)
+        {
+            start = end = MTime.Zero;
+            if (_clips.Count == 0)
+                return false;
+            start = _clips[0].RecIn;
+            end = _clips[_clips.Count - 1].RecIn + _clips[_clips.Count - 1].Duration;
+            return true;
+        }
+
         public bool IsSelected(uint clipIndex) { return _clips[(int)clipIndex].IsSelected; }
         public uint GetSelectClipCount() { return (uint)_clips.Count(c => c.IsSelected); }
         public MTime GetMinSelect() { return _clips.Where(c => c.IsSelected).Select(c => c.RecIn).DefaultIfEmpty(MTime.Unassigned).Min(); }
@@ -149,18 +207,18 @@ namespace Braveren.PinnacleServices
         public IEffectCollection GetClipExternEffects(uint clipIndex) { return null; }
         public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
-        public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return new TimeFreezeItem[0]; }
-        /// <summary>The stand-in's clips do not overlap: they have no transitions.</summary>
-        public MTime GetOverlapIn(uint clipIndex) { return MTime.Zero; }
-        public MTime GetOverlapOut(uint clipIndex) { return MTime.Zero; }
         public int GetZOrder(uint clipIndex) { return (int)clipIndex; }
         public MTime GetPhysIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
         public MTime GetPhysOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
         public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { return _clips[(int)clipIndex].FaderKeys; }
-        public bool GetClipTransitionIn(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link) { return false; }
-        public bool GetClipTransitionOut(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link) { return false; }
         public bool IsIgnoreTrimIn(uint clipIndex) { return false; }
         public bool IsIgnoreTrimOut(uint clipIndex) { return false; }
+        public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return _clips[(int)clipIndex].TimeFreezes ?? new TimeFreezeItem[0]; }
+        public IEffect GetClipPanoramaEffect(uint clipIndex) { return null; }
+        public ISpeed GetClipSpeed(uint clipIndex) { return null; }
+        public SourceCategories GetClipRouting(uint clipIndex) { return _clips[(int)clipIndex].Routing; }
+        public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return _clips[(int)clipIndex].AlphaMode; }
+        public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return _clips[(int)clipIndex].ScalerMode; }
     }
 
     /// <summary>A sequence: its tracks, main track, focus, marks and video format.</summary>
@@ -177,6 +235,13 @@ namespace Braveren.PinnacleServices
             FocusTrackIndex = uint.MaxValue;
             FocusClipIndex = uint.MaxValue;
             Volume = 1;
+        }
+
+        /// <summary>The video format of the sequence, at any position.</summary>
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
+        {
+            info = new VideoSourceInfo { VideoFormat = VideoFormat };
+            return true;
         }
 
         /// <summary>The sequence's master volume.</summary>
@@ -200,6 +265,13 @@ namespace Braveren.PinnacleServices
         public T As<T>() where T : class { return this as T; }
         public bool Is<T>() where T : class { return this is T; }
 
+        public string Name { get; set; }
+        public bool Valid { get { return true; } }
+        public ObjectType ObjectType { get { return ObjectType.Sequence; } }
+        public MTime ClipIn { get { return MTime.Zero; } }
+        public MTime ClipOut { get { return GetDuration(); } }
+        public IDbObject GetClipDbObject() { return null; }
+
         /// <summary>The end of the last clip on any track.</summary>
         public MTime GetDuration()
         {
@@ -219,11 +291,35 @@ namespace Braveren.PinnacleServices
         public string GetTrackName(uint trackIndex) { return _tracks[(int)trackIndex].Name; }
         public SourceCategories GetTrackSourceCategories(uint trackIndex) { return _tracks[(int)trackIndex].SourceCategories; }
         public uint GetTrackSubLevel(uint trackIndex) { return _tracks[(int)trackIndex].SubLevel; }
+        public bool IsTrackNarrator(uint trackIndex) { return _tracks[(int)trackIndex].IsNarrator; }
         public bool IsTrackProtected(uint trackIndex) { return _tracks[(int)trackIndex].IsProtected; }
         public bool IsTrackCollapsed(uint trackIndex) { return _tracks[(int)trackIndex].IsCollapsed; }
         public bool IsTrackExpanded(uint trackIndex) { return _tracks[(int)trackIndex].IsExpanded; }
         public uint GetMainTrackIndex() { return MainTrackIndex; }
         public uint GetStoryTrackIndex() { return StoryTrackIndex; }
+
+        /// <summary>The chapters of the sequence.</summary>
+        public IList<IChapterInfo> Chapters { get; } = new List<IChapterInfo>();
+
+        public void GetChapterList(ref List<IChapterInfo> chapters)
+        {
+            chapters = new List<IChapterInfo>(Chapters);
+        }
+
+        public IClipboardObject StorylineClipboard { get; set; }
+
+        /// <summary>The clips of the story track, one item each, in their order.</summary>
+        public IList<IStoryItem> GetStorylineItems(bool withDropIndication)
+        {
+            List<IStoryItem> items = new List<IStoryItem>();
+            if (StoryTrackIndex < _tracks.Count)
+            {
+                IList<EngineClip> clips = _tracks[(int)StoryTrackIndex].Clips;
+                for (int i = 0; i < clips.Count; i++)
+                    items.Add(new EngineStoryItem(clips[i].ObjectId.Number, (uint)i, clips[i].RecIn, clips[i].Duration));
+            }
+            return items;
+        }
         public bool IsTrimMode() { return TrimMode; }
 
         public bool GetFocus(out uint trackIndex, out uint clipIndex)
@@ -283,6 +379,8 @@ namespace Braveren.PinnacleServices
         public MTime SnapToGap(MTime time, TrackSelector tracks, bool forward) { return time; }
         public MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward) { return time; }
         public double SnapToMagnetic(double time, int frames) { return time; }
+        public bool IsSubVirtualTrack(uint trackIndex) { return GetTrackSubLevel(trackIndex) > 0; }
+        public bool IsCopyedEffects(IClipboardObject clipboardObject) { return false; }
 
         /// <summary>The stand-in trims nothing.</summary>
         public TrimCode GetTrimCode(uint trackIndex) { return TrimCode.None; }
@@ -291,7 +389,7 @@ namespace Braveren.PinnacleServices
         {
             trackIndex = sequenceIndex = uint.MaxValue;
             trimType = TrimType.TrimTypeNone;
-            trimPosition = TrimPosition.TP_IN;
+            trimPosition = TrimPosition.TrimPositionRight;
         }
 
         public uint GetNumberOfMarkers() { return 0; }
@@ -311,6 +409,7 @@ namespace Braveren.PinnacleServices
 
         public EngineSequence Sequence { get; private set; }
         public uint DocumentId { get { return 1; } }
+        public ID RootObjectId { get { return Sequence.ObjectId; } }
         public uint DocumentVersion { get; set; }
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
@@ -320,7 +419,16 @@ namespace Braveren.PinnacleServices
             return objectId == Sequence.ObjectId ? Sequence : null;
         }
 
-        public void Refresh() { }
+        readonly List<ObjectChangedInfo> _unrefreshed = new List<ObjectChangedInfo>();
+
+        /// <summary>The changes told since the last refresh.</summary>
+        public IList<ObjectChangedInfo> Refresh()
+        {
+            List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>(_unrefreshed);
+            _unrefreshed.Clear();
+            return changes;
+        }
+
         public void SetVersionProtection(uint version, bool protect) { }
         public void PurgeBetween(uint fromVersion, uint toVersion) { }
 
@@ -328,8 +436,10 @@ namespace Braveren.PinnacleServices
         public void RaiseSequenceChanged(ObjectChangeType changeType, bool isSimulating)
         {
             DocumentVersion++;
+            ObjectChangedInfo change = new ObjectChangedInfo(Sequence.ObjectId, changeType);
+            _unrefreshed.Add(change);
             if (DocumentChanged != null)
-                DocumentChanged(this, new DocumentChangedEventArgs(default(DocumentChangeType), new List<ObjectChangedInfo> { new ObjectChangedInfo(Sequence.ObjectId, changeType) }, isSimulating));
+                DocumentChanged(this, new DocumentChangedEventArgs(default(DocumentChangeType), new List<ObjectChangedInfo> { change }, isSimulating));
         }
     }
 
@@ -339,6 +449,7 @@ namespace Braveren.PinnacleServices
         readonly List<System.Windows.Input.ICommand> _executed = new List<System.Windows.Input.ICommand>();
         readonly List<System.Windows.Input.ICommand> _previewed = new List<System.Windows.Input.ICommand>();
 
+        public event EventHandler<CommandExecutingEventArgs> CommandExecuting;
         public event EventHandler<CommandExecutedEventArgs> CommandExecuted;
 
         /// <summary>The commands run for real.</summary>
@@ -353,13 +464,23 @@ namespace Braveren.PinnacleServices
 
         public bool Execute(System.Windows.Input.ICommand command)
         {
+            if (CommandExecuting != null)
+                CommandExecuting(this, new CommandExecutingEventArgs(new CommandExecutingInfo { Simulate = false }));
             _executed.Add(command);
             return true;
         }
 
         public void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state)
         {
+            if (CommandExecuting != null)
+                CommandExecuting(this, new CommandExecutingEventArgs(new CommandExecutingInfo { Simulate = true }));
             _previewed.Add(command);
+        }
+
+        /// <summary>Drops the previews.</summary>
+        public void CancelSimulation()
+        {
+            _previewed.Clear();
         }
     }
 
@@ -454,6 +575,9 @@ namespace Braveren.PinnacleServices
         public bool HasVideo { get; set; }
         public bool HasAudio { get; set; }
         public bool Mute { get; set; }
+        public eSeekMonitor SeekMonitor { get; set; }
+        public eSimulateMode SimulateMode { get; set; }
+        public float[] Peaks { get; set; }
         public bool IsPlaying { get { return _isPlaying; } }
         public PlayerStates State { get { return _isPlaying ? PlayerStates.PS_Playing : PlayerStates.PS_Paused; } }
         public PlayerOptions Options { get; private set; }

@@ -33,7 +33,9 @@ namespace Braveren.NGStudio.Api
         TRACK_IS_EXPANDED_TOGGLE, TRACK_IS_PROTECTED_TOGGLE, TRACK_LEVEL, TRACK_METADATA_STORE, TRACK_MOVE,
         TRACK_PROTECT_ALL, TRACK_SOURCE_SET, TRANSPARENCY_KEYFRAMES, TRANSPARENCY_TRACK, TRIM_NEXT_MONITOR_POSITION,
         TRIM_POINT_CLEAR, TRIM_POINT_SET, VOLUME_KEYFRAME, VOLUME_KEYFRAME_ADJUST,
-        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, None
+        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, DetachAudio, AddPanoramaEffect, DeletePanoramaEffect, None, StorylineSetFocus, StorylineAddFilter,
+        StorylineSelectionSet, StorylineSelectionMove, StorylineSourceInsert, StorylineClearSelection, StorylineCut,
+        StorylineCopy, StorylinePaste
     }
 
     public interface IEditActionErrorProcessor { void ProcessError(); }
@@ -47,7 +49,14 @@ namespace Braveren.NGStudio.Api
     /// <summary>Base of the parameters an edit action carries.</summary>
     public class EditActionParameterBase { }
 
-    public interface IEditActions { }
+    /// <summary>Does and tests the edit actions of a model.</summary>
+    public interface IEditActions
+    {
+        IEditActionResult DoEditAction(EditActions action);
+        IEditActionResult DoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
+        IEditActionResult CanDoEditAction(EditActions action);
+        IEditActionResult CanDoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
+    }
     public interface IStuffInsert { }
     public interface INestedObjectEditorHost { }
     public interface ICommandSequenceHolder { }
@@ -73,8 +82,8 @@ namespace Braveren.NGStudio.Api
     }
 
     public enum MarkType { Off, Point, Range }
-    public enum PipEditMode { EditModeNone }
-    public enum SmartButtonModes { Undefined, FocusMode, FrontFillMode, BackFillMode, ThreeOrFourPointsMode, TrimMode }
+    public enum PipEditMode { PMM_NONE, PMM_SCALE, PMM_CROP, Edl }
+    public enum SmartButtonModes { Undefined, FocusMode, FrontFillMode, BackFillMode, ThreeOrFourPointsMode, TrimMode, Smart, SmartLargest, AppendMode, ReplaceMode }
 
     public enum TimelineEditModes
     {
@@ -83,13 +92,16 @@ namespace Braveren.NGStudio.Api
     }
 
     [Flags]
-    public enum ViewChangeStates
+    public enum ViewChangeStates : long
     {
         None = 0, Visible = 1, Begin = 2, End = 4, Horizontal = 8, Zoom = 16, Time = 32, Manual = 64,
         TRACK_STRUCTURE = 128, DetectAutomaticChanges = 256, HappyNow = 512, UpdateAnyway = 1024, Pending = 2048,
         Dragging = 4096, Modified = 8192, Inserted = 16384, Removed = 32768, Replaced = 65536,
         LineLevelUp = 131072, LineLevelDown = 262144, PageLevelUp = 524288, PageLevelDown = 1048576,
-        TopLevel = 2097152, BottomLevel = 4194304,
+        TopLevel = 2097152, BottomLevel = 4194304, Width = 1L << 23, Height = 1L << 24,
+        ItemsOnly = 1L << 25, ItemsSize = 1L << 26, ItemsIndex = 1L << 27, ItemsForceUpdate = 1L << 28, Invalid = 1L << 29,
+        MouseStartNavRangeScroll = 1L << 30, MouseScrollNavRange = 1L << 31, MouseEndNavRangeScroll = 1L << 32,
+        MouseStartNavEqualScroll = 1L << 33, MouseEqualNavScroll = 1L << 34, MouseEndNavEqualScroll = 1L << 35,
         ALL_VISUAL = Visible | Begin | End | Horizontal | Zoom | Time
     }
 
@@ -104,7 +116,7 @@ namespace Braveren.NGStudio.Api
         SlipKeyFrame, ToggleKeyFrame, Trim, TrimTo
     }
 
-    public enum DocumentChangeType { }
+    public enum DocumentChangeType { Update, Undo, PropertyChange, MarkPointChange, PreStageChange, PreUpdate, Undone }
 
     /// <summary>A clip, by track and clip index, chosen for picture-in-picture editing.</summary>
     public class PipInfo
@@ -145,7 +157,7 @@ namespace Braveren.NGStudio.Api
     public delegate void TimelineInsertMenuItemHandler(IDbObject obj);
     public delegate void OnMultiCamStartWindowButtonClick();
     public delegate bool GetFirstProjectBinHandler(ref string projectBin);
-    public delegate void SelectionChangedHandler(object sender, SelectionChangedEventArgs e);
+    public delegate void SelectionChangedHandler(SelectionType selectionType, uint trackIndex, MTime position);
     public delegate bool OpenSubProjectHandler(IObjectsInDocument objects);
     public delegate void QuerySaveProjectPathHandler();
     public delegate void MaskClipSelectedHandler(SelectionType selectionType, uint trackIndex, MTime time);
@@ -181,10 +193,13 @@ namespace Braveren.NGStudio
     /// <summary>The edition's features that a licence may enable.</summary>
     public enum PixieFeatureenum
     {
-        icmFeatureNLE, icmFeatureMovieEditor, PixieFeatureLockTrack, PixieFeatureMarkerList,
+        icmFeatureNLE, icmFeatureMovieEditor, Stereo, PixieFeatureLockTrack, PixieFeatureMarkerList,
         PixieFeatureVolumeKeyframeTool, PixieFeatureDynamicTransitionTool, PixieFeature_Enable_Disband_Selected,
         InstantRouter, R_3D_Editing, HeroThreeD, BIN_MUTI_SELECT_CLIP, TrimMode, MusicPurchaseEnabled, TrimTool3D,
-        FEATURE_RANGE, kFeature_AnimKey, TrackDuplicate, TrackReorder, MultiCamEditor
+        FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
+        KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
+        EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum,
+        TrackDuplicate, TrackReorder, MultiCamEditor
     }
 
     /// <summary>

@@ -372,6 +372,11 @@ namespace Braveren.PinnacleServices.AssetDb
         {
             return null;
         }
+
+        public IDbObject GetDbObject(uint id)
+        {
+            return null;
+        }
     }
 }
 
@@ -428,7 +433,7 @@ namespace Braveren.PinnacleServices
     }
 
     [Flags]
-    public enum ThumbnailRequestOptions { WaitForMediaRecorder = 1, TileNumbering = 2, Scaled = 4 }
+    public enum ThumbnailRequestOptions { WaitForMediaRecorder = 1, TileNumbering = 2, Scaled = 4, Display = 8, Full = 16, IgnoreCache = 32 }
 
     /// <summary>What frame of a sequence to render.</summary>
     public class ImageParameters
@@ -460,6 +465,7 @@ namespace Braveren.AppFramework
     public interface IErrorHandler
     {
         void ReportModalError(System.Windows.Window owner, string context, string text, string caption);
+        void ReportWarning(string context, string text, string caption);
     }
 
     /// <summary>The application's main window and desktop services.</summary>
@@ -481,8 +487,14 @@ namespace Braveren.AppFramework
         public SystemTagsClass SystemTagsClassType { get; set; }
     }
 
+    public class MediaImportFileMetaData
+    {
+        public long FileSize { get; set; }
+    }
+
     public class MediaImportFilePostMetaData
     {
+        public IList<string> Tags { get; } = new List<string>();
         public IList<string> Collections { get; set; }
         public SystemTagsClass SystemTagsClassType { get; set; }
     }
@@ -494,7 +506,8 @@ namespace Braveren.AppFramework
     {
         void BeginJob(MediaImportJobSummary summary);
         void PrepareFileImport(string path, object options);
-        void ImportFile(MediaImportFilePostMetaData metaData);
+        void ReportProgress(long progress);
+        DbFileRecord ImportFile(MediaImportFilePostMetaData metaData);
         void EndJob(bool cancelled, object result, bool showSummary);
     }
 
@@ -507,7 +520,7 @@ namespace Braveren.AppFramework
 
 namespace Braveren.NGStudio
 {
-    public enum MaskType { Object }
+    public enum MaskType { Object, None }
 }
 
 namespace Braveren.NGStudio.JohanssonTools
@@ -521,10 +534,22 @@ namespace Braveren.NGStudio.JohanssonTools
         }
 
         /// <summary>The id of the asset type with the name; 0 without a registry.</summary>
-        public static int GetTypeId(string name)
+        public static uint GetTypeId(string name)
         {
             IAssetTypeRegistry registry = Braveren.AppFramework.PublicInterface.Get<IAssetTypeRegistry>();
-            return registry == null ? 0 : registry.GetTypeIdByName(name);
+            return registry == null ? 0 : (uint)registry.GetTypeIdByName(name);
+        }
+
+        /// <summary>The ids of the dissolve transitions the menus offer first; the stand-in has none.</summary>
+        public static IList<uint> GetStandardDissolveTransitions()
+        {
+            return new List<uint>();
+        }
+
+        /// <summary>The ids of the best-rated transitions; the stand-in has none.</summary>
+        public static IList<uint> GetTopRatedTransitions()
+        {
+            return new List<uint>();
         }
     }
 

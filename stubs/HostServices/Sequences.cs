@@ -12,19 +12,21 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit
     }
 
-    public enum SelectionType { Single, Select, Replace, Add, Cursor, Extend }
+    public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }
     public enum TrimSelectType { Unknown, Default, Closest, InnerRight, AddPoint, Toggle, Lock }
-    public enum SpeedMode { Normal }
-    public enum FormatterScalerModes { }
-    public enum FormatterAlphaModes { }
+    public enum SpeedMode { Normal, kConstant, kStretch }
+    public enum FormatterScalerModes { Fit, Fill, REMOVE_PARAMETERS }
+    public enum FormatterAlphaModes { AlwaysKeep, NeverKeep, AutoGenerate, LEAVE_UNCHANGED }
 
     public enum ObjectType
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
-        Clip, VividTrack, Scorefitter, Title, Photo, MultiCamClip
+        Clip, VividTrack, Scorefitter, Title, Photo, MultiCamClip,
+        MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
+        MotionEndFreezeFrame, EffectMask
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -46,6 +48,11 @@ namespace Braveren.PinnacleServices
 
         /// <summary>The number of the object in its document.</summary>
         public uint Number { get; private set; }
+
+        public bool IsInvalid()
+        {
+            return this == InvalidId;
+        }
 
         public static implicit operator uint(ID id)
         {
@@ -120,7 +127,7 @@ namespace Braveren.PinnacleServices
         public bool IsSimulating { get; private set; }
     }
     public enum TimeInterpolation { Default }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -128,18 +135,27 @@ namespace Braveren.PinnacleServices
         public OperatorInterpolationActionType type;
         public int ParameterID;
         public Keyframe key;
+        public Keyframe ModifiedKey;
     }
 
 
     /// <summary>A video format; the edits align times to its frames.</summary>
     public class VideoFormat
     {
+        public VideoFormat() { }
+
         public VideoFormat(MTime frameLength)
         {
             FrameLength = frameLength;
         }
 
-        public MTime FrameLength { get; private set; }
+        public MTime FrameLength { get; set; }
+        public int? PixelX { get; set; }
+        public int? PixelY { get; set; }
+        public double? PixelAspect { get; set; }
+        public InterlacedType InterlacedType { get; set; }
+        public StereoscopicType? StereoscopicType { get; set; }
+        public uint Bitrate { get; set; }
     }
 }
 
@@ -176,6 +192,7 @@ namespace Braveren.PinnacleServices.AssetDb
         DbFileRecord GetFileNoContainerExt(string mediaPath, string name, string type, string a, string b, string c);
         bool FindRecord(DbFileRecordKeyPattern pattern, out Guid guid);
         IDbObject GetDbObject(Guid guid);
+        IDbObject GetDbObject(uint id);
     }
 
     public interface IAssetMessageTransceiver : System.ComponentModel.INotifyPropertyChanged
@@ -194,6 +211,8 @@ namespace Braveren.PinnacleServices.Commands.Sequence
     /// <summary>An asset of the database from an in point for a duration.</summary>
     public class RecordInsertInfo : InsertInfo
     {
+        public RecordInsertInfo(Guid recordGuid) : this(recordGuid, MTime.Unassigned, MTime.Unassigned) { }
+
         public RecordInsertInfo(Guid recordGuid, MTime markIn, MTime duration)
         {
             RecordGuid = recordGuid;
@@ -323,6 +342,8 @@ namespace Braveren.NGStudio
         }
 
         public static readonly Guid TransparencyPropertyEffectGUID = new Guid("2c1d9a51-7c8e-4b0f-9f3e-0d3a6c1e3605");
+        /// <summary>The operator id of the property (transparency) effect every clip carries.</summary>
+        public static readonly Braveren.PinnacleServices.OperatorId PropertyEffectID = new Braveren.PinnacleServices.OperatorId(Guid.Empty, TransparencyPropertyEffectGUID, Guid.Empty);
     }
 }
 

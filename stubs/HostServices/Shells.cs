@@ -8,8 +8,8 @@ using Braveren.PinnacleServices;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Effect = 32 }
-    public enum PlaybackDisplayMode { None, Software, Hardware }
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = 32, TimelineMarks = 64, Effect = 128 }
+    public enum PlaybackDisplayMode { None, Software, Hardware, FrameForward }
     public enum MarkerTypes { Normal, Chapter }
     public class AudioType { }
     public interface IImageSource
@@ -27,6 +27,7 @@ namespace Braveren.PinnacleServices
     public interface IEffect
     {
         ID ObjectId { get; }
+        string Name { get; }
         SourceCategories Categories { get; }
         ChangeCount ObjectVersion { get; }
         IOperatorProperty GetProperty(SourceCategories category);
@@ -49,10 +50,15 @@ namespace Braveren.PinnacleServices
         MTime GetRecIn(uint clipIndex);
         MTime GetRecFadeIn(uint clipIndex);
         MTime GetRecFadeOut(uint clipIndex);
+        MTime GetOverlapIn(uint clipIndex);
+        MTime GetOverlapOut(uint clipIndex);
+        void GetClipTransitionIn(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn);
+        void GetClipTransitionOut(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn);
         MTime GetDuration(uint clipIndex);
         MTime GetMarkIn(uint clipIndex);
         MTime GetMarkOut(uint clipIndex);
         bool GetRange(MTime start, MTime end, out uint startClipIndex, out uint endClipIndex);
+        bool GetMinMax(out MTime start, out MTime end);
         bool IsSelected(uint clipIndex);
         uint GetSelectClipCount();
         MTime GetMinSelect();
@@ -72,17 +78,17 @@ namespace Braveren.PinnacleServices
         IEffectCollection Effects { get; }
         SpeedMode GetSpeedMode(uint clipIndex);
         TimeFreezeItem[] GetTimeFreezes(uint clipIndex);
-        MTime GetOverlapIn(uint clipIndex);
-        MTime GetOverlapOut(uint clipIndex);
         int GetZOrder(uint clipIndex);
         MTime GetPhysIn(uint clipIndex);
         MTime GetPhysOut(uint clipIndex);
         IFaderKeyFrameList GetFaderKeys(uint clipIndex);
-        /// <summary>The clip's incoming (outgoing) transition: its preroll, the room before and after it, and whether it is linked; false without one.</summary>
-        bool GetClipTransitionIn(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link);
-        bool GetClipTransitionOut(uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link);
         bool IsIgnoreTrimIn(uint clipIndex);
         bool IsIgnoreTrimOut(uint clipIndex);
+        IEffect GetClipPanoramaEffect(uint clipIndex);
+        ISpeed GetClipSpeed(uint clipIndex);
+        SourceCategories GetClipRouting(uint clipIndex);
+        FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex);
+        FormatterScalerModes GetFormatterScalerMode(uint clipIndex);
     }
     public interface IBaseClip
     {
@@ -91,11 +97,16 @@ namespace Braveren.PinnacleServices
         string Name { get; }
         bool Valid { get; }
         ObjectType ObjectType { get; }
+        MTime ClipIn { get; }
         MTime ClipOut { get; }
+        MTime ClipDuration { get; }
         T As<T>() where T : class;
     }
-    public interface ISequence : IObjectSnapshot
+    public interface ISequence : IObjectSnapshot, IBaseClip
     {
+        new ID ObjectId { get; }
+        bool Valid { get; }
+        bool IsTrackNarrator(uint trackIndex);
         VideoFormat VideoFormat { get; }
         MTime ClipDuration { get; }
         IClipboardObject Clipboard { get; }
@@ -116,6 +127,9 @@ namespace Braveren.PinnacleServices
         bool IsTrackExpanded(uint trackIndex);
         uint GetMainTrackIndex();
         uint GetStoryTrackIndex();
+        IList<IStoryItem> GetStorylineItems(bool withDropIndication);
+        IClipboardObject StorylineClipboard { get; }
+        void GetChapterList(ref List<IChapterInfo> chapters);
         bool IsTrimMode();
         bool GetFocus(out uint trackIndex, out uint clipIndex);
         bool GetTrackAndIndex(ID objectId, out uint trackIndex, out uint clipIndex);
@@ -129,6 +143,8 @@ namespace Braveren.PinnacleServices
         double SnapToMagnetic(double time, int frames);
         TrimCode GetTrimCode(uint trackIndex);
         void GetTrimFocus(out uint trackIndex, out uint sequenceIndex, out TrimType trimType, out TrimPosition trimPosition);
+        bool IsSubVirtualTrack(uint trackIndex);
+        bool IsCopyedEffects(IClipboardObject clipboardObject);
     }
     public interface IMarkersListItem
     {
@@ -146,7 +162,6 @@ namespace Braveren.PinnacleServices
         public uint Channels { get; set; }
         public AudioType SampleType { get; set; }
     }
-    public class AudioMeterLevels { }
     public class ChangeCount { }
 }
 
@@ -174,13 +189,42 @@ namespace Braveren.NGStudio.Api
         Splice = 1L << 13,
         TimecodeDisplay = 1L << 14,
         ViewToggle = 1L << 15,
+        AV = 1L << 16,
+        JumpToNext = 1L << 17,
+        JumpToPrevious = 1L << 18,
+        JumpToLast = 1L << 19,
+        Loop = 1L << 20,
         StepFrame = SingleStepBackward | SingleStepForward,
         Repositions = GoFirst | GoLast | FastBackward | FastForward,
-        All = (1L << 16) - 1
+        EditButtons = 1L << 21,
+        NextAndPrev = 1L << 22,
+        PlayButtons = 1L << 23,
+        JumpToCuts = 1L << 24,
+        All = (1L << 25) - 1
+    }
+
+    public static class TransportElementsExtensions
+    {
+        /// <summary>Every element but the given ones.</summary>
+        public static TransportElements Inverse(this TransportElements elements)
+        {
+            return ~elements;
+        }
     }
 
     public interface ITransportView : Braveren.AppFramework.WPF.IView { TransportElements Elements { get; set; } }
-    public interface IPreviewMediaPlayerModel : Braveren.AppFramework.WPF.IModel { }
+    public interface IPreviewMediaPlayerModel : Braveren.AppFramework.WPF.IModel
+    {
+        IBasePlayerModel M_Player { get; }
+        ITransportModel M_Transport { get; }
+        System.Windows.Size OriginalSize { get; }
+        bool IsAssetLoaded { get; }
+        MTime Position { get; set; }
+        void SetClip(IBaseClip clip);
+        void SetClip(IBaseClip clip, MTime initialPosition);
+        void SetClip(Braveren.PinnacleServices.AssetDb.IDbObject dbObject);
+        void SetDocument(IDocument document);
+    }
     public interface IPreviewEWPInputPlayerModel { }
     public interface IPreviewMediaPlayerTimelineView { }
     public interface IPreviewMediaPlayerTransportView { }
@@ -267,15 +311,29 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.NGStudio.Service
 {
+    public class ServicePlaceholder { }
+}
+
+namespace Braveren.AppFramework.WPF
+{
     public class ClipboardEventArgs : EventArgs
     {
+        /// <summary>What the clipboard holds.</summary>
         public System.Windows.IDataObject DataObject { get; set; }
     }
+
+    public delegate void ClipboardEventHandler(object sender, ClipboardEventArgs e);
 
     /// <summary>Routes the clipboard commands of an element to its Copy and Paste handlers.</summary>
     public class ClipboardManager
     {
-        public enum Activation { DirectConnect, Focus }
+        public enum Activation { DirectConnect, Focus, Global, WhenFocus }
+
+        public event ClipboardEventHandler Activated;
+        public event ClipboardEventHandler Cut;
+        public bool CanCopy { get; set; }
+        public bool CanCut { get; set; }
+        public bool CanPaste { get; set; }
 
         public ClipboardManager(System.Windows.UIElement element, Activation activation)
         {
@@ -283,15 +341,10 @@ namespace Braveren.NGStudio.Service
         }
 
         public System.Windows.UIElement Element { get; private set; }
-        public bool CanCopy { get; set; }
-        public bool CanCut { get; set; }
-        public bool CanPaste { get; set; }
 
         public void Deactivate() { }
-        public event ClipboardEventHandler Activated;
         public event ClipboardEventHandler Copy;
         public event ClipboardEventHandler Paste;
-        public event ClipboardEventHandler Cut;
 
         public void OnCopy() { if (Copy != null) Copy(Element, new ClipboardEventArgs()); }
         public void OnPaste() { if (Paste != null) Paste(Element, new ClipboardEventArgs()); }
@@ -325,6 +378,12 @@ namespace Braveren.NGStudio.Localization
 
 namespace Braveren.AppFramework.WPF
 {
+    /// <summary>The levels an audio meter shows, one a channel.</summary>
+    public class AudioMeterLevels
+    {
+        public AudioMeterLevels(double[] levels) { }
+    }
+
     /// <summary>The host's string table is not here: a key translates to itself.</summary>
     public static class StringTranslator
     {

@@ -8,12 +8,6 @@ using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.Api
 {
-    /// <summary>Answers which licensed features are enabled.</summary>
-    public interface IFeatureService
-    {
-        IPixieHelper IsFeatureEnabled { get; }
-    }
-
     /// <summary>What the solo button solos: the composite picture or the canvas.</summary>
     public enum SoloContextMode { Composite, Canvas }
 
@@ -58,8 +52,23 @@ namespace Braveren.PinnacleServices
     /// <summary>Which trim point of a track is set.</summary>
     public enum TrimCode { None, TrimIn, TrimOut, TrimInRight, TrimOutLeft }
 
-    /// <summary>The side of a cut the trim focus is on.</summary>
-    public enum TrimPosition { TP_IN, TP_OUT }
+    /// <summary>
+    /// The track's call for a clip's incoming (outgoing) transition as the timeline controls make it,
+    /// with ref arguments: its preroll, the room before and after it, and whether it is linked;
+    /// false without one. (ITrack holds the call with out arguments that the media editor makes.)
+    /// </summary>
+    public static class TrackTransitionCalls
+    {
+        public static bool GetClipTransitionIn(this ITrack track, uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link)
+        {
+            return false;
+        }
+
+        public static bool GetClipTransitionOut(this ITrack track, uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link)
+        {
+            return false;
+        }
+    }
 
     /// <summary>A keyframe of a clip's volume (fader).</summary>
     public interface IKeyFrame
@@ -106,17 +115,11 @@ namespace Braveren.AppFramework
     }
 }
 
-namespace Braveren.NGStudio.Service
-{
-    public delegate void ClipboardEventHandler(object sender, ClipboardEventArgs e);
-}
-
 namespace Braveren.NGStudio.Api.MovieEditor { public class MovieEditorPlaceholder { } }
 namespace Braveren.NGStudio.Api.Shell { public class ShellPlaceholder { } }
 namespace Braveren.NGStudio.Interfaces { public class InterfacesPlaceholder { } }
 namespace Braveren.NGStudio.CommandManagement { public class CommandManagementPlaceholder { } }
 namespace Braveren.NGStudio.MediaManagementServices { public class MediaManagementServicesPlaceholder { } }
-namespace Braveren.PinnacleServices.Types { public class TypesPlaceholder { } }
 namespace Braveren.ServiceManagement { public class ServiceManagementPlaceholder { } }
 namespace Johansson.WpfTools.VirtualPanel { public class VirtualPanelPlaceholder { } }
 namespace Braveren.WPF.Controls { public class ControlsPlaceholder { } }

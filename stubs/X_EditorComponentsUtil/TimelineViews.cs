@@ -13,38 +13,6 @@ using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.Util
 {
-    public enum DurationTypeEnum { Time, MediaFrames }
-
-    /// <summary>A panel that places each child by its attached start time and duration.</summary>
-    public class TimelinePanel : Panel
-    {
-        public static readonly DependencyProperty StartTimeProperty =
-            DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0));
-        public static readonly DependencyProperty DurationProperty =
-            DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0));
-        public static readonly DependencyProperty DurationTypeProperty =
-            DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new FrameworkPropertyMetadata(DurationTypeEnum.Time));
-
-        public double VisibleStartTime { get; set; }
-
-        public double VisibleTimespan { get; set; }
-
-        /// <summary>The time shown at x when the panel is width wide.</summary>
-        public double GetTimeFromX(double x, double width)
-        {
-            return width > 0 ? VisibleStartTime + x * VisibleTimespan / width : VisibleStartTime;
-        }
-    }
-
-    /// <summary>An item of a TimelinePanel.</summary>
-    public class TimelineItem : ContentControl
-    {
-        public bool IsLeftThumbVisible { get; set; }
-        public bool IsRightThumbVisible { get; set; }
-        public bool AllowMove { get; set; }
-        public bool IsHighlighted { get; set; }
-    }
-
     public enum DelayImageLoadOptions { None, Delayed }
 
     /// <summary>
@@ -148,4 +116,3 @@ namespace Braveren.NGStudio.EditorComponents.Util
 }
 
 namespace Braveren.NGStudio.EditorComponents.EditorComponentsUtil { public class EditorComponentsUtilPlaceholder { } }
-namespace Braveren.NGStudio.EditorComponents.DataTypes { public class DataTypesPlaceholder { } }
