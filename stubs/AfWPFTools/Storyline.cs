@@ -88,21 +88,7 @@ namespace Braveren.AppFramework.WPF
     }
 }
 
-namespace Braveren.AppFramework.WPF.Converters
-{
-    /// <summary>The sender and arguments of an event that a command was bound to.</summary>
-    public class EventCommandParameter<TSender, TArgs> where TArgs : EventArgs
-    {
-        public TSender Sender { get; set; }
-        public TArgs EventArgs { get; set; }
-
-        /// <summary>The parameter as one of these; null when it is none.</summary>
-        public static EventCommandParameter<TSender, TArgs> Cast(object parameter)
-        {
-            return parameter as EventCommandParameter<TSender, TArgs>;
-        }
-    }
-}
+namespace Braveren.AppFramework.WPF.Converters { public class ConvertersPlaceholder { } }
 
 namespace Braveren.AppFramework.WPF
 {

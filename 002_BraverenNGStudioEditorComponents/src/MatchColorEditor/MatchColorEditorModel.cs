@@ -4,6 +4,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.JohanssonTools;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 
