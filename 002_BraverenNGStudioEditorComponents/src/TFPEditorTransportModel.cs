@@ -75,8 +75,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // Each player gets its own event tagged with its JobID, so listeners can tell
                     // which player changed.
-                    eventAggregator.GetEvent<AggregatorEvents.OnPlayerModeChanged>().Publish( new OnPlayerModeChangedArgs( value, _leftPlayer.JobID ) );
-                    eventAggregator.GetEvent<AggregatorEvents.OnPlayerModeChanged>().Publish( new OnPlayerModeChangedArgs( value, _rightPlayer.JobID ) );
+                    eventAggregator.GetEvent<Util.AggregatorEvents.OnPlayerModeChanged>().Publish( new OnPlayerModeChangedArgs( value, _leftPlayer.JobID ) );
+                    eventAggregator.GetEvent<Util.AggregatorEvents.OnPlayerModeChanged>().Publish( new OnPlayerModeChangedArgs( value, _rightPlayer.JobID ) );
                 }
 
                 // Both players always receive the same value, keeping the side-by-side views in

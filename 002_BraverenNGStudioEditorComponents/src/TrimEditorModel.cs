@@ -1027,7 +1027,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (_document != null)
             {
-                _document.Changed -= OnDocumentChanged;
+                _document.DocumentChanged -= OnDocumentChanged;
             }
 
             _document = document;
@@ -1038,7 +1038,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (_document != null)
             {
-                _document.Changed += OnDocumentChanged;
+                _document.DocumentChanged += OnDocumentChanged;
             }
         }
 
@@ -1465,7 +1465,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // External display mode means hardware playback; transport changes to this mode are
             // forwarded as IsHardwareModeActive.
-            get { return _trimEditorTransportModel.PlaybackDisplayMode == PlaybackDisplayMode.PlaybackDisplayModeExternal; }
+            get { return _trimEditorTransportModel.PlaybackDisplayMode == PlaybackDisplayMode.Hardware; }
         }
 
         /// <summary>

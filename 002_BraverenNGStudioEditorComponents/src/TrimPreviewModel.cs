@@ -20,7 +20,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public TrimPreviewModel() :
             base()
         {
-            this.TrimType = TrimType.kTrimNone;
+            this.TrimType = TrimType.TrimTypeNone;
         }
 
         protected override void OnPropertyChanged(string PropName)
@@ -94,7 +94,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     OnPropertyChanged("TrimType");
                     OnPropertyChanged("IsOverTrimPoint");
                     // The frame flag follows IsOverTrimPoint, so the frame is shown whenever
-                    // TrimType is anything but kTrimNone.
+                    // TrimType is anything but TrimTypeNone.
                     this.SetShowTrimModeFrame(this.IsOverTrimPoint);
                 }
             }
@@ -102,7 +102,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public bool IsOverTrimPoint
         {
-            get { return (this.TrimType != TrimType.kTrimNone); }
+            get { return (this.TrimType != TrimType.TrimTypeNone); }
         }
 
         public ID TrimObjectId

@@ -40,6 +40,12 @@ namespace Braveren.PinnacleServices
         eSeekMonitor SeekMonitor { get; set; }
         eSimulateMode SimulateMode { get; set; }
         float[] Peaks { get; }
+        uint JobID { get; }
+        PlaybackDisplayMode Playback_DisplayMode { get; set; }
+        /// <summary>Time shown beyond the ends of a trimmed clip (the trim monitors' overhang).</summary>
+        MTime FakeOverhang { get; set; }
+        /// <summary>Solos the objects from the first to the last id (InvalidId: none).</summary>
+        void SetSolo(ID firstId, ID lastId, Braveren.NGStudio.Api.SoloContextMode context, bool refresh);
     }
 
     public interface ICategories { SourceCategories Categories { get; } }
@@ -117,6 +123,8 @@ namespace Braveren.NGStudio.Api
         bool HasAudio { get; }
         bool VideoMode { get; set; }
         bool EnableDoubleClick { get; set; }
+        IntPtr hWnd { get; }
+        IntPtr SyncMasterHWnd { set; }
         void Play();
         void Suspend();
         void SuspendClose();

@@ -114,6 +114,7 @@ namespace Braveren.PinnacleServices
         public uint GetTrackLength() { return (uint)_clips.Count; }
         public IBaseClip GetClip(uint clipIndex) { return clipIndex < _clips.Count ? _clips[(int)clipIndex] : null; }
         public ID GetClipId(uint clipIndex) { return _clips[(int)clipIndex].ObjectId; }
+        public ID GetClipEntryId(uint clipIndex) { return _clips[(int)clipIndex].ObjectId; }
         public uint GetClipIndex(ID clipId) { return (uint)_clips.FindIndex(c => c.ObjectId == clipId); }
         public MTime GetRecIn(uint clipIndex) { return _clips[(int)clipIndex].RecIn; }
         public MTime GetDuration(uint clipIndex) { return _clips[(int)clipIndex].Duration; }
@@ -314,6 +315,28 @@ namespace Braveren.PinnacleServices
             return items;
         }
         public bool IsTrimMode() { return TrimMode; }
+
+        /// <summary>The stand-in engine opens no trim points: no monitors, no focus, no amounts.</summary>
+        public bool GetTrimMonitorPositions(out MTime time1, out ID id1, out MTime time2, out ID id2)
+        {
+            time1 = time2 = MTime.Unassigned;
+            id1 = id2 = ID.InvalidId;
+            return false;
+        }
+
+        public bool GetTrimFocusInfo(out uint trackIndex, out uint clipIndex, out uint clipIndex2, out TrimType trimType, out TrimType trimType2, out TrimPosition trimPosition, out TrimPosition trimPosition2)
+        {
+            trackIndex = clipIndex = clipIndex2 = uint.MaxValue;
+            trimType = trimType2 = TrimType.TrimTypeNone;
+            trimPosition = trimPosition2 = TrimPosition.TrimPositionLeft;
+            return false;
+        }
+
+        public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectId, out MTime a, out MTime b, out MTime l, out MTime r, out MTime t, out MTime lTo)
+        {
+            a = b = l = r = t = lTo = MTime.Zero;
+            return false;
+        }
 
         public bool GetFocus(out uint trackIndex, out uint clipIndex)
         {
@@ -565,6 +588,14 @@ namespace Braveren.PinnacleServices
         public PlayerStates State { get { return _isPlaying ? PlayerStates.PS_Playing : PlayerStates.PS_Paused; } }
         public PlayerOptions Options { get; private set; }
         public UEIPCS.MessageDispatcher MessageDispatcher { get; set; }
+        public uint JobID { get; set; }
+        public PlaybackDisplayMode Playback_DisplayMode { get; set; }
+        public MTime FakeOverhang { get; set; }
+
+        /// <summary>The stand-in plays nothing, so it has nothing to solo.</summary>
+        public void SetSolo(ID firstId, ID lastId, SoloContextMode context, bool refresh)
+        {
+        }
 
         /// <summary>The engine's project for the frame rate; the stand-in engine has none.</summary>
         public object FromJohanssonType(double frameRate)

@@ -14,6 +14,51 @@ namespace Braveren.NGStudio.Api
         ITransportModel M_Transport { get; }
         bool IsAssetLoaded { get; }
         bool IsDualMode { get; set; }
+        IPlayer Player { get; }
+        IBaseClip Clip { get; }
+        Guid ClipGuid { get; }
+        string Name { get; set; }
+        string SettingsSection { get; set; }
+        VideoFormat VideoFormat { get; set; }
+        SourceCategories SourceCategoryMode { get; set; }
+        PlaybackQuality PlaybackQualityMode { get; set; }
+        MTime Duration { get; }
+        MTime StartPos { get; set; }
+        MTime EndPos { get; set; }
+        MTime MarkIn { get; }
+        MTime MarkOut { get; }
+        double WantSeekPosition { get; }
+        float[] Peaks { get; }
+        bool IsVideo { get; }
+        bool HasAudio { get; }
+        bool VideoMode { get; set; }
+        bool IsPlaying { get; }
+        bool IsPlayerAtStartPos { get; }
+        bool IsPlayerAtEndPos { get; }
+        bool IsScrubbing { get; set; }
+        bool IsAudioScrubbing { get; set; }
+        bool IsFullScreen { get; set; }
+        bool IsClipDirty { get; set; }
+        bool IsTrimMode { get; set; }
+        bool IsFocusedTrimPoint { get; set; }
+        bool ShowDuration { get; set; }
+        bool EnableDoubleClick { get; set; }
+        bool EnableMarkInOut { set; }
+        bool EnableWavePreviewScrubZoom { get; set; }
+        bool IsJumpToStartAllowed { get; set; }
+        ExecuteJumpDelegate OnExecuteJump { set; }
+        event TransPortGetStartEndEventHandler GetStartEnd;
+        void Play();
+        void Stop();
+        void Seek(MTime position, int seekId, bool firstSeek);
+        void SetPlayerStart(MTime startPos);
+        void SetPlayerEnd(MTime endPos);
+        void SetSimulateMode(eSimulateMode simulateMode);
+        void SetDocument(IDocument document, object customPlayerInfo, bool closeDocument, MTime initialPosition);
+        void CloseDocument();
+        void SuspendClose();
+        void Resume();
+        void Unload();
     }
     public interface IGenericPreviewView : IView { }
 
@@ -24,7 +69,8 @@ namespace Braveren.NGStudio.Api
     }
     public interface ISourcePreviewView : IGenericPreviewView { }
     public interface ISourceTransportView : IView { }
-    public interface ITrimEditorModel : IModel { }
+    /// <summary>The trim editor: one preview over the left and right trim monitors.</summary>
+    public interface ITrimEditorModel : IGenericPreviewModel { }
     public interface ITFPEditorModel : IModel { }
     public interface IPAZPreviewModel : IModel { }
     public interface IPAZPreviewView : IView { }
@@ -33,6 +79,8 @@ namespace Braveren.NGStudio.Api
     public interface IPanoPreviewModel : IModel { }
     /// <summary>A model that answers the edition's licence check for its views.</summary>
     public enum LoopMode { None }
+    /// <summary>How a player shows the soloed objects.</summary>
+    public enum SoloContextMode { SOLO_CONTEXT_UNITY, SOLO_CONTEXT_FULL_PREVIEW }
     public interface IPlaybackSwitcherModel { }
     public interface ICustomFormatterSupport { }
 

@@ -62,7 +62,7 @@ namespace Braveren.PinnacleServices
     /// <summary>What the engine put on the clipboard (clips, effects, a transition).</summary>
     public interface IClipboardObject { }
     public enum TrackType { Normal, Audio, Effect, Mask }
-    public enum TrimType { TrimTypeNone, TrimTypeGap, TrimTypeFade }
+    public enum TrimType { TrimTypeNone, TrimTypeGap, TrimTypeFade, TrimTypeLeft, TrimTypeRight, TrimTypeRoll, TrimTypeGripInOut }
     public enum TrackSelector { TS_AllVideo }
     public enum GroupState { NewGroup, removeGroup }
 
@@ -327,6 +327,10 @@ namespace Braveren.NGStudio
         }
 
         public static bool IsMultiCameraView;
+        /// <summary>The side of the last trim entered (true: left) and the frames trimmed on each side.</summary>
+        public static bool leftOrRight;
+        public static int trimLeftIndex;
+        public static int trimRightIndex;
         public static readonly List<VirtualTrackInfo> VirtualTrackList = new List<VirtualTrackInfo>();
         public static readonly List<uint> VirtualTrackNum = new List<uint>();
         public static readonly Guid InsertAs360ID = new Guid("2c1d9a51-7c8e-4b0f-9f3e-0d3a6c1e3601");

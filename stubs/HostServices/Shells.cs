@@ -45,6 +45,7 @@ namespace Braveren.PinnacleServices
         uint GetClipIndex(ID clipId);
         IBaseClip GetClip(uint clipIndex);
         ID GetClipId(uint clipIndex);
+        ID GetClipEntryId(uint clipIndex);
         MTime GetClipTime(uint clipIndex, int basis);
         MTime GetClipTime(uint clipIndex, uint basis);
         MTime GetRecIn(uint clipIndex);
@@ -126,6 +127,9 @@ namespace Braveren.PinnacleServices
         void GetChapterList(ref List<IChapterInfo> chapters);
         bool IsTrimMode();
         bool GetFocus(out uint trackIndex, out uint clipIndex);
+        bool GetTrimMonitorPositions(out MTime time1, out ID id1, out MTime time2, out ID id2);
+        bool GetTrimFocusInfo(out uint trackIndex, out uint clipIndex, out uint clipIndex2, out TrimType trimType, out TrimType trimType2, out TrimPosition trimPosition, out TrimPosition trimPosition2);
+        bool GetTrimmedAmounts(uint referenceDocVersion, ID objectId, out MTime a, out MTime b, out MTime l, out MTime r, out MTime t, out MTime lTo);
         bool GetTrackAndIndex(ID objectId, out uint trackIndex, out uint clipIndex);
         bool GetRange(uint trackIndex, MTime start, MTime end, out uint startClipIndex, out uint endClipIndex);
         bool GetSelectedRange(out MTime start, out MTime end);

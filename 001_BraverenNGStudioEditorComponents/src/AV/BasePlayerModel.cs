@@ -98,6 +98,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public bool EnableDoubleClick { get; set; }
 
+        /// <summary>The window the player shows its frames in; the player's view hands it over.</summary>
+        public IntPtr hWnd { get; set; }
+
+        /// <summary>The window of the player this one keeps in step with (the trim editor's other monitor).</summary>
+        public IntPtr SyncMasterHWnd { get; set; }
+
         public bool ForceRescaleForPreview { get; set; }
 
         public bool IgnoreFirstMenu { get; set; }
