@@ -29,7 +29,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		public SourcePreviewView()
 		{
 			_userControl = new GenericPreviewControl();
-            _cannotPreviewGenericString = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble");
+            _cannotPreviewGenericString = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble");
 		}
 		public override void Shutdown()
 		{
@@ -206,7 +206,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				if (string.IsNullOrEmpty(_nothingString))
 				{
 					_nothingString =
-				LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewNothingSelected");
+				StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewNothingSelected");
 				}
 				return _nothingString;
 			}
@@ -229,8 +229,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// looks up the key ending in "_Foo".
 			string resultString = _cannotPreviewGenericString;
 			string langKey = "Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName;
-			if (LocalizationHelper.ContainsString(langKey))
-				resultString = LocalizationHelper.GetString(langKey);
+			if (StringTranslator.ContainsString(langKey))
+				resultString = StringTranslator.GetString(langKey);
 
 			_cannotPreviewStringsMap[DBAssetTypeName] = resultString;
 			return _cannotPreviewStringsMap[DBAssetTypeName];

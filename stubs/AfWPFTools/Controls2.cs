@@ -43,7 +43,7 @@ namespace Braveren.AppFramework.WPF
         public static Point? DragFeedbackOverrideOffset { get; set; }
 
         public event EventHandler<CanDragEventArgs> CanDrag;
-        public event EventHandler<DraggingEventArgs> BeginDrag;
+        public event DraggingEventHandler BeginDrag;
         public event EventHandler<DraggingEventArgs> EndDrag;
         public double DragFeedbackOpacity { get; set; }
     }

@@ -194,7 +194,7 @@ namespace Braveren.AppFramework.WPF
             }
         }
 
-        public virtual string FloatTitle { get { return ViewName; } }
+        public virtual string FloatTitle { get { return ViewName; } set { } }
 
         protected virtual void OnPropertyChanged(string propertyName)
         {

@@ -6,6 +6,9 @@ namespace Braveren.AppFramework.WPF
 {
     public class UpDownControl : Control { }
 
+    /// <summary>Handles the start of a drag from a DragManager's element.</summary>
+    public delegate void DraggingEventHandler(object sender, DraggingEventArgs e);
+
     /// <summary>A value property whose value is a block of bytes (a colour area, an HSL curve).</summary>
     public class ValuePropertyBinary : ValuePropertyBase
     {

@@ -44,7 +44,6 @@ namespace Braveren.NGStudio.Api
         bool ShowDuration { get; set; }
         bool EnableDoubleClick { get; set; }
         bool EnableMarkInOut { set; }
-        bool EnableWavePreviewScrubZoom { get; set; }
         bool IsJumpToStartAllowed { get; set; }
         ExecuteJumpDelegate OnExecuteJump { set; }
         event TransPortGetStartEndEventHandler GetStartEnd;
@@ -68,7 +67,15 @@ namespace Braveren.NGStudio.Api
         IView OverlayControlView { get; set; }
     }
     public interface ISourcePreviewView : IGenericPreviewView { }
-    public interface ISourceTransportView : IView { }
+    /// <summary>The source preview's transport, with its insert-to-timeline button.</summary>
+    public interface ISourceTransportView : IView
+    {
+        System.Windows.Input.ICommand InsertToTimelineCommand { set; }
+    }
+    /// <summary>The view that shows a player's frames.</summary>
+    public interface IInlayView : IView { }
+    /// <summary>The ruler under a preview that shows and scrubs its position.</summary>
+    public interface ITransportRulerView : IView { }
     /// <summary>The trim editor: one preview over the left and right trim monitors.</summary>
     public interface ITrimEditorModel : IGenericPreviewModel { }
     public interface ITFPEditorModel : IModel { }

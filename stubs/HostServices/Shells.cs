@@ -216,6 +216,7 @@ namespace Braveren.NGStudio.Api
         System.Windows.Size OriginalSize { get; }
         bool IsAssetLoaded { get; }
         MTime Position { get; set; }
+        bool EnableWavePreviewScrubZoom { get; set; }
         void SetClip(IBaseClip clip, MTime initialPosition);
         void SetClip(Braveren.PinnacleServices.AssetDb.IDbObject dbObject);
         void SetDocument(IDocument document);
@@ -383,6 +384,11 @@ namespace Braveren.AppFramework.WPF
         public static string GetString(string key)
         {
             return key;
+        }
+
+        public static bool ContainsString(string key)
+        {
+            return key != null;
         }
 
         public static bool TryGetString(string key, out string value)

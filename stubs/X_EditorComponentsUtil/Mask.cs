@@ -8,7 +8,7 @@ namespace Braveren.NGStudio.EditorComponents.Util.FloatWindow
     /// <summary>The window a view floats in when it is undocked.</summary>
     public static class FloatWindow
     {
-        public static void OpenUndockWindow(Braveren.AppFramework.WPF.View view)
+        public static void OpenUndockWindow(Braveren.AppFramework.WPF.View view, object placement = null)
         {
         }
     }
