@@ -76,8 +76,11 @@ namespace Braveren.NGStudio.Api
     public interface IInlayView : IView { }
     /// <summary>The ruler under a preview that shows and scrubs its position.</summary>
     public interface ITransportRulerView : IView { }
-    /// <summary>The trim editor: one preview over the left and right trim monitors.</summary>
-    public interface ITrimEditorModel : IGenericPreviewModel { }
+    /// <summary>A trim editor (trim or roll): previews on both sides of the edit and one transport.</summary>
+    public interface ITrimEditorModel : IModel
+    {
+        ITransportModel M_Transport { get; }
+    }
     public interface ITFPEditorModel : IModel { }
     public interface IPAZPreviewModel : IModel { }
     public interface IPAZPreviewView : IView { }
