@@ -64,7 +64,7 @@ namespace Braveren.PinnacleServices
     public interface IClipboardObject { }
     public enum TrackType { Normal, Audio, Effect, Mask }
     [Flags]
-    public enum TrimType { TrimTypeNone = 0, TrimTypeTrim = 1, TrimTypeGap = 2, TrimTypeFade = 4 }
+    public enum TrimType { TrimTypeNone = 0, TrimTypeTrim = 1, TrimTypeGap = 2, TrimTypeFade = 4, TrimTypeLeft = 8, TrimTypeRight = 16, TrimTypeRoll = 32, TrimTypeGripInOut = 64 }
     public enum TrackSelector { TS_AllVideo }
     public enum GroupState { NewGroup, removeGroup }
 
@@ -329,6 +329,10 @@ namespace Braveren.NGStudio
         }
 
         public static bool IsMultiCameraView;
+        /// <summary>The side of the last trim entered (true: left) and the frames trimmed on each side.</summary>
+        public static bool leftOrRight;
+        public static int trimLeftIndex;
+        public static int trimRightIndex;
         public static readonly List<VirtualTrackInfo> VirtualTrackList = new List<VirtualTrackInfo>();
         public static readonly List<uint> VirtualTrackNum = new List<uint>();
         public static readonly Guid InsertAs360ID = new Guid("2c1d9a51-7c8e-4b0f-9f3e-0d3a6c1e3601");
