@@ -279,6 +279,7 @@ namespace Braveren.NGStudio.Api
     {
         IList<IEditorModelFactory> GetMatchingEditors(object objData, string hint);
         void OpenEditor(IEditorModel editor);
+        void RegisterEditorModel(IEditorModelFactory factory);
     }
 
     /// <summary>Objects of a document, the first being the one to edit.</summary>
