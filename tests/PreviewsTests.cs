@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.PinnacleServices;
 using Xunit;
@@ -88,5 +91,50 @@ public class PreviewsTests
         Assert.Null(atStart[0].ModifiedKey);
         Assert.Equal(OperatorInterpolationActionType.ModifyAction, actions[0].type);
         Assert.Equal(new[] { 1.0, 2, 3 }, actions[0].ModifiedKey.AnchorPoints.Select(p => (double)p.Time));
+    }
+
+    [Fact]
+    public void TrimTransportPlaysOnlyWhenTheEditorAllowsAndGivesBothPlayersItsMode()
+    {
+        Type type = typeof(SeamlessTransitionModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimEditorTransportModel");
+        var transport = (TransportModel)Activator.CreateInstance(type, true);
+        bool allow = false;
+        type.GetEvent("OnStartPlayback").AddEventHandler(transport, (Func<bool>)(() => allow));
+        var left = new EnginePlayer("left", null) { End = new MTime(10) };
+        var right = new EnginePlayer("right", null) { End = new MTime(10) };
+        transport.SetPlayer(left, true);
+
+        transport.TogglePlayCommand.Execute(null);
+        Assert.False(left.IsPlaying);
+        allow = true;
+        transport.TogglePlayCommand.Execute(null);
+        Assert.True(left.IsPlaying);
+
+        // The mode waits for both players; then each gets it.
+        transport.PlaybackDisplayMode = PlaybackDisplayMode.Hardware;
+        Assert.Equal(PlaybackDisplayMode.None, left.Playback_DisplayMode);
+        type.GetMethod("SetNestedPlayers").Invoke(transport, new object[] { left, right });
+        transport.PlaybackDisplayMode = PlaybackDisplayMode.Hardware;
+        Assert.Equal(PlaybackDisplayMode.Hardware, left.Playback_DisplayMode);
+        Assert.Equal(PlaybackDisplayMode.Hardware, right.Playback_DisplayMode);
+    }
+
+    [Fact]
+    public void SeamlessThumbsMoveAndSizeOnlyTheirAreaWithinThePreview()
+    {
+        var model = new SeamlessTransitionModel();
+
+        model.SetPosition("Src", 120, -3, true);
+        model.SetSize("Dst", -5);
+        Assert.Equal(new[] { 100.0, 0, 50 }, new[] { model.SrcX, model.SrcY, model.SrcSize });
+        Assert.Equal(new[] { 50.0, 50, 45 }, new[] { model.DstX, model.DstY, model.DstSize });
+
+        for (int i = 0; i < 20; i++)
+        {
+            model.SetSize("Dst", -5);
+            model.SetSize("Src", 5);
+        }
+        Assert.Equal(5, model.DstSize);
+        Assert.Equal(100, model.SrcSize);
     }
 }

@@ -514,7 +514,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region commands
 
         private ModelCommand _playCmd;
-        public ICommand PlayCommand
+        public System.Windows.Input.ICommand PlayCommand
         {
             get
             {
@@ -540,7 +540,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         private ModelCommand _seekCmd;
-        public ICommand SeekCommand
+        public System.Windows.Input.ICommand SeekCommand
         {
             get
             {
@@ -581,7 +581,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         private ModelCommand _scrubbeCmd;
-        public ICommand ScrubbeCommand
+        public System.Windows.Input.ICommand ScrubbeCommand
         {
             get
             {

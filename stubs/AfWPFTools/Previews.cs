@@ -6,6 +6,31 @@ namespace Braveren.AppFramework.WPF
 {
     public class UpDownControl : Control { }
 
+    /// <summary>
+    /// A 32-bit bitmap over a block of memory: the engine writes frames into RawData and IoBitmap
+    /// shows them. The host makes IoBitmap over shared memory; the stand-in keeps the block only.
+    /// </summary>
+    public class IopBitmap : System.IDisposable
+    {
+        public IopBitmap(int width, int height, bool option)
+        {
+            Width = width;
+            Height = height;
+            RawData = System.Runtime.InteropServices.Marshal.AllocHGlobal(width * height * 4);
+        }
+
+        public int Width { get; private set; }
+        public int Height { get; private set; }
+        public System.IntPtr RawData { get; private set; }
+        public System.Windows.Interop.InteropBitmap IoBitmap { get; private set; }
+
+        public void Dispose()
+        {
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(RawData);
+            RawData = System.IntPtr.Zero;
+        }
+    }
+
     /// <summary>Handles the start of a drag from a DragManager's element.</summary>
     public delegate void DraggingEventHandler(object sender, DraggingEventArgs e);
 

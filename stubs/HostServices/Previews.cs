@@ -166,7 +166,11 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.NGStudio.Api.MovieEditor
 {
-    public interface IVideo360Model : IModel { }
+    /// <summary>A 360 video editor: its preview's pan and zoom place the eye frames.</summary>
+    public interface IVideo360Model : IModel
+    {
+        IPanZoomModel M_PanZoomModel { get; }
+    }
 }
 
 // Namespaces that the preview files import and take nothing from.
@@ -175,6 +179,7 @@ namespace Braveren.NGStudio.Api.AssetDB { public class AssetDBPlaceholder { } }
 namespace Braveren.NGStudio.Api.AssetMediaEngine { public class AssetMediaEnginePlaceholder { } }
 namespace Braveren.NGStudio.Api.MediaManager { public class MediaManagerPlaceholder { } }
 namespace Braveren.NGStudio.Api.Player { public class PlayerPlaceholder { } }
+namespace Braveren.NGStudio.Api.Player.Events { public class EventsPlaceholder { } }
 namespace Braveren.NGStudio.Api.Settings { public class SettingsPlaceholder { } }
 namespace Braveren.NGStudio.AppComponent { public class AppComponentPlaceholder { } }
 namespace Braveren.NGStudio.AudioService.Services { public class ServicesPlaceholder { } }
@@ -182,6 +187,7 @@ namespace Braveren.NGStudio.BaseTools { public class BaseToolsPlaceholder { } }
 namespace Braveren.NGStudio.BraverenServicesWrapper { public class BraverenServicesWrapperPlaceholder { } }
 namespace Braveren.NGStudio.CoreServices { public class CoreServicesPlaceholder { } }
 namespace Braveren.NGStudio.EditUIServices { public class EditUIServicesPlaceholder { } }
+namespace Braveren.NGStudio.EditUIServices.EventArguments { public class EventArgumentsPlaceholder { } }
 namespace Braveren.NGStudio.ElrenoTypes { public class ElrenoTypesPlaceholder { } }
 namespace Braveren.NGStudio.IEditCommands { public class IEditCommandsPlaceholder { } }
 namespace Braveren.NGStudio.IMediaManager { public class IMediaManagerPlaceholder { } }
