@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
 using Braveren.AppFramework;
 using Braveren.PinnacleServices;
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
@@ -17,14 +19,48 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             ParameterName = parameterName;
         }
 
+        public KeyframeListItem(Keyframe key)
+            : this(key, (string)null)
+        {
+        }
+
+        /// <summary>
+        /// An item for one of the key's anchor points; it stands at the point's time.
+        /// </summary>
+        public KeyframeListItem(Keyframe key, ParameterPoint anchorPoint)
+            : this(key, (string)null)
+        {
+            AnchorPoint = anchorPoint;
+        }
+
         public Keyframe Key { get; private set; }
 
         public string ParameterName { get; private set; }
 
+        public ParameterPoint AnchorPoint { get; private set; }
+
         public MTime Time
         {
-            get { return Key.key.Time; }
+            get { return AnchorPoint != null ? AnchorPoint.Time : Key.key.Time; }
         }
+    }
+
+    /// <summary>
+    /// A keyframe line's colour and its keyframe at the player's position.
+    /// </summary>
+    public class KeyframeListProperties
+    {
+        public Color ParameterColor { get; set; }
+
+        public KeyframeListItem SelectedKeyframe { get; set; }
+    }
+
+    /// <summary>
+    /// The selected line of a KeyframedParametersList.
+    /// </summary>
+    public class KeyframedParametersListProperties
+    {
+        public KeyframeList SelectedKeyframeList { get; set; }
     }
 
     /// <summary>
@@ -32,6 +68,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class KeyframeList : ObservableCollection<KeyframeListItem>
     {
+        public KeyframeList()
+        {
+            Properties = new KeyframeListProperties();
+        }
+
+        public KeyframeListProperties Properties { get; private set; }
+
         public int ParameterID { get; set; }
 
         /// <summary>
@@ -65,7 +108,122 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class KeyframedParametersList : ObservableCollection<KeyframeList>
     {
+        private double _playerPos;
+
+        public KeyframedParametersList()
+        {
+            Properties = new KeyframedParametersListProperties();
+        }
+
+        public KeyframedParametersListProperties Properties { get; private set; }
+
         public ICommand SeekCommand { get; set; }
+
+        /// <summary>
+        /// The commands of the add and delete buttons beside the lines.
+        /// </summary>
+        public ICommand CreateKeyCommand { get; set; }
+
+        public ICommand DeleteKeyCommand { get; set; }
+
+        public Visibility IsDeleteVisible { get; set; }
+
+        /// <summary>
+        /// Whether a keyframe set on one line is set on all of them.
+        /// </summary>
+        public bool IsSyncKeyframes { get; set; }
+
+        /// <summary>
+        /// The effect property the keyframes belong to; with QueryParameterIdFromProperty the lines
+        /// take their parameter ids from it.
+        /// </summary>
+        public IOperatorProperty Property { get; set; }
+
+        public bool QueryParameterIdFromProperty { get; set; }
+
+        /// <summary>
+        /// True while a keyframe of the lines is dragged.
+        /// </summary>
+        public bool IsDraging { get; set; }
+
+        /// <summary>
+        /// The player's position on the lines. The keyframe of each line within half a frame of it
+        /// is that line's selected keyframe.
+        /// </summary>
+        public double PlayerPos
+        {
+            get { return _playerPos; }
+            set
+            {
+                _playerPos = value;
+                SelectAtPlayerPos();
+            }
+        }
+
+        /// <summary>
+        /// Takes the lines of the other list in place of its own; the first line becomes the
+        /// selected one.
+        /// </summary>
+        public void LoadNewList(KeyframedParametersList lists)
+        {
+            Clear();
+            foreach (KeyframeList list in lists)
+                Add(list);
+            Properties.SelectedKeyframeList = Count > 0 ? this[0] : null;
+            SelectAtPlayerPos();
+        }
+
+        /// <summary>
+        /// Seeks to the nearest keyframe of any line after the player's position.
+        /// </summary>
+        public void NextNearestKeyframe()
+        {
+            SeekToNearestKeyframe(true);
+        }
+
+        /// <summary>
+        /// Seeks to the nearest keyframe of any line before the player's position.
+        /// </summary>
+        public void PrevNearestKeyframe()
+        {
+            SeekToNearestKeyframe(false);
+        }
+
+        private void SelectAtPlayerPos()
+        {
+            foreach (KeyframeList list in this)
+            {
+                list.Properties.SelectedKeyframe = null;
+                foreach (KeyframeListItem item in list)
+                {
+                    if (Math.Abs((double)item.Time - _playerPos) <= FrameLength / 2)
+                    {
+                        list.Properties.SelectedKeyframe = item;
+                        break;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keyframes within half a frame of the player's position count as at it, not beside it.
+        /// </summary>
+        private void SeekToNearestKeyframe(bool forward)
+        {
+            MTime? nearest = null;
+            foreach (KeyframeList list in this)
+            {
+                foreach (KeyframeListItem item in list)
+                {
+                    double offset = (double)item.Time - _playerPos;
+                    bool beside = forward ? offset > FrameLength / 2 : offset < -FrameLength / 2;
+                    if (beside && (nearest == null || (forward ? item.Time < nearest.Value : item.Time > nearest.Value)))
+                        nearest = item.Time;
+                }
+            }
+            if (nearest != null && SeekCommand != null)
+                SeekCommand.Execute((SeekOffset + nearest.Value).Seconds.ToString());
+        }
 
         /// <summary>
         /// Added to a time on a line to give the time to seek to.

@@ -268,7 +268,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The native player works in milliseconds and returns the adjusted freeze start.
                 // That start is converted back to seconds for the timeline edit.
                 startTime = CDC2Player.TimeFreeze(id, startTime, (double) duration*1000);
-                TimelineModel.DoEditActionHandleErrors(EditActions.TimeFreeze, EditActionType.Single,
+                TimelineModel.DoEditActionHandleErrors(EditActions.TIME_FREEZE, EditActionType.DoIt,
                     new EditActionParameterTimeFreezeTime(startTime/1000, duration, uint.MaxValue, uint.MaxValue));
 
                 // Count query first (null arrays, 0), then a second call fills arrays of that

@@ -97,9 +97,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // fallback is cached as well.
             string dbSpecificCannotPlayString = _cannotPreviewGenericString;
 
-            if (LocalizationHelper.ContainsString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName))
+            if (StringTranslator.ContainsString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName))
             {
-                dbSpecificCannotPlayString = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName);
+                dbSpecificCannotPlayString = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName);
             }
 
             _cannotPreviewStringsMap[DBAssetTypeName] = dbSpecificCannotPlayString; 

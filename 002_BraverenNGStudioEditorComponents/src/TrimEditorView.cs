@@ -315,7 +315,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				{
 					// The commit is sent, and the event marked handled, only when the drag passed
 					// the threshold; a plain click sends no commit and stays unhandled.
-					if (DoTrimCore(param.EventArgs.GetPosition(Mouse.Captured), EditActionType.Commit))
+					if (DoTrimCore(param.EventArgs.GetPosition(Mouse.Captured), EditActionType.DoIt))
 						param.EventArgs.Handled = true;
 				}
 
@@ -356,7 +356,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				MouseEventArgs e = param.EventArgs;
 				// Each move sends a Preview trim with the full offset since the drag start; the
 				// final offset is sent as Commit on leave.
-				DoTrimCore(e.GetPosition(Mouse.Captured), EditActionType.Preview);
+				DoTrimCore(e.GetPosition(Mouse.Captured), EditActionType.Simulate);
 			}
 		}
 		#endregion //DoTrim Command

@@ -11,6 +11,7 @@ namespace Braveren.AppFramework.WPF
     public interface IModel : INotifyPropertyChanged
     {
         IList<IModel> NestedModels { get; }
+        Model FindRootModel();
         void Initialize(MVCInfo info);
         bool Shutdown();
     }

@@ -226,6 +226,7 @@ namespace Braveren.NGStudio.Api
     {
         bool IsThreeOrFourPointsMode { get; }
         bool DoFocusOnTimeline { set; }
+        IEditActionResult DoEditActionHandleErrors(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
         event Action<uint, uint> FocusChanged;
         event DocumentChangedHandler DocumentChanged;
         IDocument Document { get; }
@@ -253,6 +254,8 @@ namespace Braveren.NGStudio.Api
         ITimelineModel TimelineModel { get; }
         IModel TFPEditorModel { get; }
         bool IsDualMode { get; set; }
+        IPanoramaSubModel PanoramaSubModel { get; }
+        ICommandSequence CommandSequence { get; }
     }
 
     public enum EditorModelRanking { NotApplicable, ERank_NoSpecific, ERank_Editor, OpenFromServerWithMultipleMedia, MatchColorStandardEditor }

@@ -92,7 +92,18 @@ namespace Braveren.NGStudio.Api
     /// <summary>How a player shows the soloed objects.</summary>
     public enum SoloContextMode { SOLO_CONTEXT_UNITY, SOLO_CONTEXT_FULL_PREVIEW }
     public interface IPlaybackSwitcherModel { }
-    public interface ICustomFormatterSupport { }
+    public interface ICustomFormatterSupport
+    {
+        /// <summary>Gives the 360 effect's property the video format the other property asks for.</summary>
+        void Update360EffectVideoFormat(IOperatorProperty property, IOperatorProperty format);
+    }
+    /// <summary>The panorama effect of the clip open in the movie editor, and its range.</summary>
+    public interface IPanoramaSubModel
+    {
+        ID EffectId { get; }
+        MTime StartPos { get; }
+        MTime EndPos { get; }
+    }
 
     public delegate void ExecuteJumpDelegate(object parameter);
     public delegate void TransPortGetStartEndEventHandler(object sender, EventArgs e);
@@ -158,11 +169,28 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.PinnacleServices
 {
+    /// <summary>Sets the panorama effect's property, as the effect property command does.</summary>
+    public interface IPanoramaPropertySetCommand : IEffectPropertySetCommand { }
+
+    /// <summary>
+    /// The engine's panorama renderer: the property and keyframes of the panorama effect being
+    /// edited. The stand-in engine renders no panorama and keeps nothing.
+    /// </summary>
+    public static class PanoramaWrapper
+    {
+        public static void SetFrameLength(double frameLength) { }
+        public static void SetPanoramaProperty(IOperatorProperty property) { }
+        public static void EnableKeyframes(bool enable) { }
+        public static void AddKeyframe(MTime position) { }
+        public static void RemoveKeyframe(MTime position) { }
+    }
+
     public enum eSeekMonitor { SEEK_MONITOR_UNMODIFIED, SEEK_MONITOR_LEFT_IN, SEEK_MONITOR_RIGHT_IN }
     public enum eSimulateMode { }
     public enum PlaybackQuality { Maximum, PlaybackHighQuality, PlaybackHighRes }
     public enum TrimPosition { TrimPositionLeft, TrimPositionRight }
 }
+
 
 namespace Braveren.NGStudio.Api.MovieEditor
 {

@@ -12,6 +12,7 @@ namespace Braveren.AppFramework
         int ReadSettingInt(string section, string key, int defaultValue);
         string ReadSettingString(string section, string key, string defaultValue);
         void WriteSettingBool(string section, string key, bool value);
+        void WriteSettingInt(string section, string key, int value);
         void WriteSettingString(string section, string key, string value);
     }
 }

@@ -11,6 +11,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public enum CountdownView { AllView, RED }
 
         public void CountdownStart(CountdownView view) { }
+
+        /// <summary>Told when a panorama countdown has run out.</summary>
+        public static event System.Action PanoramaCountdownCallBackEvent;
     }
 
     public class EditorCanvasPanAndZoomItem : Control { }
