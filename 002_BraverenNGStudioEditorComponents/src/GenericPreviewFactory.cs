@@ -100,7 +100,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            // A supported name still ranks Impossible unless the model is one of these preview
+            // A supported name still ranks None unless the model is one of these preview
             // kinds, so the same name can be served by another factory for other models.
             if (model is IGenericPreviewModel || model is IPanoramaPreviewModel ||
                 model is IPanoPreviewModel || model is IPAZPreviewModel || model is SeamlessTransitionModel)
@@ -111,7 +111,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
             }
 
-            return MvRanking.Impossible;
+            return MvRanking.None;
         }
 
         #endregion
@@ -181,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // Replaces the element set with exactly play/pause, time display and the two
                 // marks.
-                estTransportView.Elements = TransportElements.PlayPause | TransportElements.TimeDisplay | TransportElements.MarkIn | TransportElements.MarkOut;
+                estTransportView.Elements = TransportElements.Play | TransportElements.TimecodeDisplay | TransportElements.InOutMob;
 
                 // hide nudge trim controls
                 if ((estTransportView.Elements & TransportElements.NudgeTrim) != 0)

@@ -11,7 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private readonly FrameworkElement _userControl;
         TimelinePreviewView _leftPreviewView;
         TimelinePreviewView _rightPreviewView;
-        TFPEditorTransportView _uniTransportView;
+        TrimEditorTransportView _uniTransportView;
 
         #region Constructors
 
@@ -124,7 +124,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // The transport view is built from the editor model itself, not from a preview
                 // model, so it serves both previews.
-                _uniTransportView = value as TFPEditorTransportView;
+                _uniTransportView = value as TrimEditorTransportView;
                 OnPropertyChanged("UniTransportView");
             }
         }

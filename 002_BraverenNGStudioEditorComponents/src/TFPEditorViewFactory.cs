@@ -20,7 +20,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             switch (hintAsString)
             {
                 case "TFPEditorTransport":
-                    return new TFPEditorTransportView();
+                    return new TrimEditorTransportView();
             }
             #endregion
 
@@ -40,11 +40,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (model is TFPEditorModel)
             {
-                return MvRanking.Excellent;
+                return MvRanking.Perfect;
 
             }
             else
-                return MvRanking.NotSupported;
+                return MvRanking.None;
         }
 
         #endregion

@@ -35,7 +35,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // only where Create can return a view.
             if (model is IGenericPreviewModel && SupportedViews.Contains(hint.config as string))
             {
-                return MvRanking.Most;
+                return MvRanking.Perfect;
             }
 
             return MvRanking.None;

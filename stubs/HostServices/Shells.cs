@@ -196,7 +196,8 @@ namespace Braveren.NGStudio.Api
         NextAndPrev = 1L << 22,
         PlayButtons = 1L << 23,
         JumpToCuts = 1L << 24,
-        All = (1L << 25) - 1
+        NudgeTrim = 1L << 25,
+        All = (1L << 26) - 1
     }
 
     public static class TransportElementsExtensions
