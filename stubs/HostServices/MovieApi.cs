@@ -199,7 +199,7 @@ namespace Braveren.NGStudio
         FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
         KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
         EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum,
-        TrackDuplicate, TrackReorder, MultiCamEditor
+        TrackDuplicate, TrackReorder, MultiCamEditor, SQ_LOCAL_4ZONE_PREVIEW
     }
 
     /// <summary>

@@ -92,7 +92,18 @@ namespace Braveren.NGStudio.Api
     /// <summary>How a player shows the soloed objects.</summary>
     public enum SoloContextMode { SOLO_CONTEXT_UNITY, SOLO_CONTEXT_FULL_PREVIEW, Composite, Canvas }
     public interface IPlaybackSwitcherModel { }
-    public interface ICustomFormatterSupport { }
+    public interface ICustomFormatterSupport
+    {
+        /// <summary>Gives the 360 effect's property the video format the other property asks for.</summary>
+        void Update360EffectVideoFormat(IOperatorProperty property, IOperatorProperty format);
+    }
+    /// <summary>The panorama effect of the clip open in the movie editor, and its range.</summary>
+    public interface IPanoramaSubModel
+    {
+        ID EffectId { get; }
+        MTime StartPos { get; }
+        MTime EndPos { get; }
+    }
 
     public delegate void ExecuteJumpDelegate(object parameter);
     public delegate void TransPortGetStartEndEventHandler(object sender, EventArgs e);
@@ -158,15 +169,36 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.PinnacleServices
 {
+    /// <summary>Sets the panorama effect's property, as the effect property command does.</summary>
+    public interface IPanoramaPropertySetCommand : IEffectPropertySetCommand { }
+
+    /// <summary>
+    /// The engine's panorama renderer: the property and keyframes of the panorama effect being
+    /// edited. The stand-in engine renders no panorama and keeps nothing.
+    /// </summary>
+    public static class PanoramaWrapper
+    {
+        public static void SetFrameLength(double frameLength) { }
+        public static void SetPanoramaProperty(IOperatorProperty property) { }
+        public static void EnableKeyframes(bool enable) { }
+        public static void AddKeyframe(MTime position) { }
+        public static void RemoveKeyframe(MTime position) { }
+    }
+
     public enum eSeekMonitor { SEEK_MONITOR_UNMODIFIED, SEEK_MONITOR_LEFT_IN, SEEK_MONITOR_RIGHT_IN }
     public enum eSimulateMode { }
     public enum PlaybackQuality { Maximum, PlaybackHighQuality, PlaybackHighRes }
     public enum TrimPosition { TrimPositionLeft, TrimPositionRight }
 }
 
+
 namespace Braveren.NGStudio.Api.MovieEditor
 {
-    public interface IVideo360Model : IModel { }
+    /// <summary>A 360 video editor: its preview's pan and zoom place the eye frames.</summary>
+    public interface IVideo360Model : IModel
+    {
+        IPanZoomModel M_PanZoomModel { get; }
+    }
 }
 
 // Namespaces that the preview files import and take nothing from.
@@ -175,6 +207,7 @@ namespace Braveren.NGStudio.Api.AssetDB { public class AssetDBPlaceholder { } }
 namespace Braveren.NGStudio.Api.AssetMediaEngine { public class AssetMediaEnginePlaceholder { } }
 namespace Braveren.NGStudio.Api.MediaManager { public class MediaManagerPlaceholder { } }
 namespace Braveren.NGStudio.Api.Player { public class PlayerPlaceholder { } }
+namespace Braveren.NGStudio.Api.Player.Events { public class EventsPlaceholder { } }
 namespace Braveren.NGStudio.Api.Settings { public class SettingsPlaceholder { } }
 namespace Braveren.NGStudio.AppComponent { public class AppComponentPlaceholder { } }
 namespace Braveren.NGStudio.AudioService.Services { public class ServicesPlaceholder { } }
@@ -182,6 +215,7 @@ namespace Braveren.NGStudio.BaseTools { public class BaseToolsPlaceholder { } }
 namespace Braveren.NGStudio.BraverenServicesWrapper { public class BraverenServicesWrapperPlaceholder { } }
 namespace Braveren.NGStudio.CoreServices { public class CoreServicesPlaceholder { } }
 namespace Braveren.NGStudio.EditUIServices { public class EditUIServicesPlaceholder { } }
+namespace Braveren.NGStudio.EditUIServices.EventArguments { public class EventArgumentsPlaceholder { } }
 namespace Braveren.NGStudio.ElrenoTypes { public class ElrenoTypesPlaceholder { } }
 namespace Braveren.NGStudio.IEditCommands { public class IEditCommandsPlaceholder { } }
 namespace Braveren.NGStudio.IMediaManager { public class IMediaManagerPlaceholder { } }
