@@ -105,6 +105,7 @@ public class EffectModelTests : IDisposable
         public string Name { get; set; }
         public SourceCategories Categories { get; set; } = SourceCategories.Video;
         public ChangeCount ObjectVersion { get; } = new ChangeCount();
+        public bool IsSelect { get { return false; } }
         public IOperatorProperty GetProperty(SourceCategories category) { return Prop; }
         public T As<T>() where T : class { return this as T; }
         public IOperatorEditorDescription GetEditorDescription(SourceCategories category) { return Own; }

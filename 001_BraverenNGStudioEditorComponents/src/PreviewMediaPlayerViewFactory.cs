@@ -4,7 +4,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
     /// <summary>
     /// Builds the views of a preview media player named by the hint's config: "Slider",
-    /// "Timeline" and "Transport" (also asked for as "SourceTransport").
+    /// "Timeline" and "Transport".
     /// </summary>
     public class PreviewMediaPlayerViewFactory : IViewFactory
     {
@@ -17,7 +17,6 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 case "Timeline":
                     return new PreviewMediaPlayerTimelineView();
                 case "Transport":
-                case "SourceTransport":
                     return new PreviewMediaPlayerTransportView();
             }
             return null;
@@ -32,7 +31,6 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 case "Slider":
                 case "Timeline":
                 case "Transport":
-                case "SourceTransport":
                     return MvRanking.Good;
             }
             return MvRanking.None;

@@ -11,6 +11,7 @@ using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands;
+using Braveren.NGStudio.JohanssonTools;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -48,6 +49,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _keyboardModeAlt;
         private bool _keyboardModeIns;
         private IPixieHelper _isFeatureEnabled;
+        private ITrackViewStructure _viewKeyframesTrackStructure;
+        private bool _isShowEntireTrackHead = true;
+        private object _keyframesValueConvert;
+        private object _keyframesTextConvert;
         private VideoFormat _videoFormat;
         private IObjectsInDocument _objectsToEdit;
         private readonly List<Action> _documentChangedActions = new List<Action>();
@@ -83,6 +88,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// Raised, after ViewRefreshEvent, for a round of changes that only simulates an edit.
         /// </summary>
         public event ViewRefreshEventHandler SimulateViewRefreshEvent;
+
+        /// <summary>
+        /// Raised with ViewRefreshEvent for every round of changes, for views of the whole
+        /// sequence rather than of one track.
+        /// </summary>
+        public event ViewRefreshEventHandler GlobalRefreshEvent;
+
+        /// <summary>
+        /// Raised when a clip is to be opened in the media editor, which the view's host shows.
+        /// </summary>
+        public event EventHandler OpenMediaClip;
 
         protected SequenceModel()
         {
@@ -239,6 +255,79 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #endregion
 
+        #region Keyframe view
+
+        /// <summary>
+        /// The track whose keyframes the keyframe view shows; null while it is hidden.
+        /// </summary>
+        public ITrackViewStructure ViewKeyframesTrackStructure
+        {
+            get { return _viewKeyframesTrackStructure; }
+            private set
+            {
+                if (_viewKeyframesTrackStructure != value)
+                {
+                    _viewKeyframesTrackStructure = value;
+                    OnPropertyChanged("ViewKeyframesTrackStructure");
+                    OnPropertyChanged("IsShowViewkeyframes");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the keyframe view shows a track.
+        /// </summary>
+        public bool IsShowViewkeyframes
+        {
+            get { return _viewKeyframesTrackStructure != null; }
+        }
+
+        public void ShowViewKeyframes(uint trackIndex)
+        {
+            ViewKeyframesTrackStructure = trackIndex < TrackStructure.Count ? TrackStructure[(int)trackIndex] : null;
+        }
+
+        public void HideViewkeyframes()
+        {
+            ViewKeyframesTrackStructure = null;
+        }
+
+        /// <summary>
+        /// The converters of the keyframe view's value scale, which whoever shows the scale sets:
+        /// the first turns a level (0..1) into the value shown, the second that value into its
+        /// label. They are kept as objects, so the model loads without the WPF presentation
+        /// assemblies.
+        /// </summary>
+        public System.Windows.Data.IValueConverter KeyframesValueConvert
+        {
+            get { return (System.Windows.Data.IValueConverter)_keyframesValueConvert; }
+            set { _keyframesValueConvert = value; }
+        }
+
+        public System.Windows.Data.IValueConverter KeyframesTextConvert
+        {
+            get { return (System.Windows.Data.IValueConverter)_keyframesTextConvert; }
+            set { _keyframesTextConvert = value; }
+        }
+
+        /// <summary>
+        /// Whether the track headers, and with them the keyframe view's value scale, are shown.
+        /// </summary>
+        public bool IsShowEntireTrackHead
+        {
+            get { return _isShowEntireTrackHead; }
+            set
+            {
+                if (_isShowEntireTrackHead != value)
+                {
+                    _isShowEntireTrackHead = value;
+                    OnPropertyChanged("IsShowEntireTrackHead");
+                }
+            }
+        }
+
+        #endregion
+
         #region Document changes
 
         /// <summary>
@@ -309,6 +398,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (ViewRefreshEvent != null)
                 ViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
+            if (GlobalRefreshEvent != null)
+                GlobalRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
             if (e.IsSimulating && SimulateViewRefreshEvent != null)
                 SimulateViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
             if (DocumentChanged != null)
@@ -344,6 +435,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (ViewRefreshEvent != null)
                 ViewRefreshEvent(new List<ObjectChangedInfo>(), ScrollState, true);
+            if (GlobalRefreshEvent != null)
+                GlobalRefreshEvent(new List<ObjectChangedInfo>(), ScrollState, true);
         }
 
         public ViewChangeStates ScrollState
@@ -671,6 +764,35 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (factories == null || factories.Count == 0)
                 return;
             manager.OpenEditor(factories[0].Create(objects, hint, CommandSequence));
+        }
+
+        /// <summary>
+        /// Opens a media clip (video, audio, picture, title or transition of one) in the media
+        /// editor: tells the view's host through OpenMediaClip and answers true. Groups, nested
+        /// sequences and montages answer false; the caller opens them in an editor of their own.
+        /// </summary>
+        public bool IsOpenMediaEditor(uint trackIndex, uint clipIndex, ID effectId, string hint)
+        {
+            ITrack track = Sequence == null ? null : Sequence.GetTrack(trackIndex);
+            IBaseClip clip = track == null || clipIndex >= track.GetClipCount() ? null : track.GetClip(clipIndex);
+            if (clip == null || clip.ObjectType == ObjectType.Group || clip.ObjectType == ObjectType.Sequence || clip.ObjectType == ObjectType.Montage)
+                return false;
+            if (OpenMediaClip != null)
+                OpenMediaClip(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>
+        /// Tells the user that the track is locked, so its clip cannot be edited.
+        /// </summary>
+        public void ShowTrackLockErrorMessage()
+        {
+            IErrorHandler errorHandler = PublicInterface.Get<IErrorHandler>();
+            if (errorHandler == null)
+                throw (new InvalidOperationException("IErrorHandler implementation is not found"));
+            string caption = StringTranslator.GetString("MECNS.BasicTimelineControl.ErrorCaption");
+            string text = StringTranslator.GetString("MECNS.LockedTrackError");
+            errorHandler.ReportModalError(System.Windows.Application.Current.MainWindow, "MovieEditor", text, caption);
         }
 
         /// <summary>

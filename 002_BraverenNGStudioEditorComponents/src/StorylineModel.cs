@@ -958,7 +958,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
       DebugLog.Traceln(DL.StorylineUser, DL.StorylineModel, "DoDragDrop. DropZoneInfo: ActionType={0}, InsertIndex={1}, IsReplaceMode={2}", actionType, dropInfo.StorylineClipIndex, dropInfo.IsTryToReplace);
 
-      EditActions action = EditActions.Unknown;
+      EditActions action = EditActions.None;
       EditActionParameterBase parameter;
       bool isReplace = false;
       switch (_dragDropAction)

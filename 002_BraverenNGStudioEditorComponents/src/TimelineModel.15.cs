@@ -31,7 +31,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private readonly IPixieHandler _pixie = PublicInterface.Get<IPixieHandler>();
         private TimelineEditTools _timelineEditTool;
         private bool _isTFPMode;
-        private ITrackViewStructure _viewKeyframesTrackStructure;
+        private SoloContextMode _soloMode;
         private bool _isAudioMixerExpanded;
         private bool _isTransparencyExpanded;
         private bool _isRefreshMode;
@@ -236,32 +236,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        /// <summary>
-        /// The track whose keyframes the keyframe view shows; null while it is hidden.
-        /// </summary>
-        public ITrackViewStructure ViewKeyframesTrackStructure
-        {
-            get { return _viewKeyframesTrackStructure; }
-            private set
-            {
-                if (_viewKeyframesTrackStructure != value)
-                {
-                    _viewKeyframesTrackStructure = value;
-                    OnPropertyChanged("ViewKeyframesTrackStructure");
-                }
-            }
-        }
-
-        public void ShowViewKeyframes(uint trackIndex)
-        {
-            ViewKeyframesTrackStructure = trackIndex < TrackStructure.Count ? TrackStructure[(int)trackIndex] : null;
-        }
-
-        public void HideViewkeyframes()
-        {
-            ViewKeyframesTrackStructure = null;
-        }
-
         public bool IsAudioMixerExpanded
         {
             get { return _isAudioMixerExpanded; }
@@ -361,6 +335,50 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
         /// NaN means no out mark.
         /// </summary>
+        /// <summary>
+        /// Sets the marks the mark in/out control reports and puts them into the sequence; a NaN
+        /// mark is left as it is. While the marks are dragged (simulation) the sequence only
+        /// previews them.
+        /// </summary>
+        public void SetMarkInOut(double markIn, double markOut, bool simulation)
+        {
+            if (!double.IsNaN(markIn))
+            {
+                MarkIn = markIn;
+                MarkInState = true;
+            }
+            if (!double.IsNaN(markOut))
+            {
+                MarkOut = markOut;
+                MarkOutState = true;
+            }
+            SetMarkInOutToSequence(simulation);
+        }
+
+        /// <summary>
+        /// Moves the scrubber by the step (negative: to the left).
+        /// </summary>
+        public void Scrub(MTime step)
+        {
+            ScrubberTime = ScrubberTime + step;
+        }
+
+        /// <summary>
+        /// What the solo button solos while solo mode is on.
+        /// </summary>
+        public SoloContextMode SoloMode
+        {
+            get { return _soloMode; }
+            set
+            {
+                if (_soloMode != value)
+                {
+                    _soloMode = value;
+                    OnPropertyChanged("SoloMode");
+                }
+            }
+        }
+
         public double MarkOut
         {
             get { return _markOut; }

@@ -43,7 +43,7 @@ namespace Braveren.AppFramework.WPF
         public static Point? DragFeedbackOverrideOffset { get; set; }
 
         public event EventHandler<CanDragEventArgs> CanDrag;
-        public event EventHandler<DraggingEventArgs> BeginDrag;
+        public event DraggingEventHandler BeginDrag;
         public event EventHandler<DraggingEventArgs> EndDrag;
         public double DragFeedbackOpacity { get; set; }
     }
@@ -90,6 +90,9 @@ namespace Braveren.AppFramework.WPF
 
         /// <summary>Whether the data was dragged from the element it is dropped on.</summary>
         public bool IsSelfDrop { get; set; }
+        /// <summary>Where the data goes relative to RelatedTarget, the item it was dropped on.</summary>
+        public DropFlags DropFlags { get; set; }
+        public object RelatedTarget { get; set; }
     }
 }
 

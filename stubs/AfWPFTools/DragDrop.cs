@@ -8,9 +8,10 @@ using System.Windows.Media;
 namespace Braveren.AppFramework.WPF
 {
     [Flags]
-    public enum DropFlags { None = 0, Copy = 1, Media = 2, File = 4, Text = 8, Storyline = 16 }
+    public enum DropFlags { None = 0, Copy = 1, Media = 2, File = 4, Text = 8, Storyline = 16, InsertBefore = 32, InsertAfter = 64 }
 
-    public enum DragFlags { None = 0 }
+    [Flags]
+    public enum DragFlags { None = 0, AllowCopy = 1, AllowMove = 2 }
 
     /// <summary>Reads and writes the formats of drag-and-drop and clipboard data.</summary>
     public static class DataObjectHelper
@@ -43,6 +44,21 @@ namespace Braveren.AppFramework.WPF
             while (element != null && !(element is T))
                 element = VisualTreeHelper.GetParent(element);
             return element as T;
+        }
+
+        /// <summary>The nearest visual ancestor assignable to T, starting with the element itself.</summary>
+        public static T FindAssignableParent<T>(this DependencyObject element) where T : class
+        {
+            return FindAssignableParent(element, typeof(T)) as T;
+        }
+
+        /// <summary>The nearest visual ancestor assignable to the type, starting with the element itself.</summary>
+        public static DependencyObject FindAssignableParent(DependencyObject element, Type type)
+        {
+            while (element != null && !type.IsInstanceOfType(element))
+                element = element is Visual || element is System.Windows.Media.Media3D.Visual3D
+                    ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            return element;
         }
 
         /// <summary>The first visual descendant (depth first) assignable to T.</summary>
@@ -84,14 +100,6 @@ namespace Braveren.AppFramework.WPF
         public static T FindAncestorOrSelf<T, TStop>(DependencyObject element) where T : DependencyObject
         {
             return FindAncestorOrSelf(element, typeof(T), typeof(TStop)) as T;
-        }
-
-        /// <summary>The nearest visual ancestor assignable to T, starting with the element itself.</summary>
-        public static T FindAssignableParent<T>(this DependencyObject element) where T : class
-        {
-            while (element != null && !(element is T))
-                element = VisualTreeHelper.GetParent(element);
-            return element as T;
         }
 
         /// <summary>The first visual descendant (depth first) with the given name.</summary>

@@ -11,6 +11,7 @@ namespace Braveren.AppFramework.WPF
     public interface IModel : INotifyPropertyChanged
     {
         IList<IModel> NestedModels { get; }
+        Model FindRootModel();
         void Initialize(MVCInfo info);
         bool Shutdown();
     }
@@ -194,7 +195,7 @@ namespace Braveren.AppFramework.WPF
             }
         }
 
-        public virtual string FloatTitle { get { return ViewName; } }
+        public virtual string FloatTitle { get { return ViewName; } set { } }
 
         protected virtual void OnPropertyChanged(string propertyName)
         {

@@ -381,19 +381,19 @@ namespace Braveren.AppFramework
 
     public static class DebugUser
     {
-        public static class Af
-        {
-            public static class TimelineModel
-            {
-                public const string SmartInsertParam = "Af.TimelineModel.SmartInsertParam";
-            }
-        }
-
         public static class Perf
         {
             public static class Misc
             {
                 public const string OpenEditor = "Perf.Misc.OpenEditor";
+            }
+        }
+
+        public static class Af
+        {
+            public static class TimelineModel
+            {
+                public const string SmartInsertParam = "Af.TimelineModel.SmartInsertParam";
             }
         }
     }

@@ -88,21 +88,7 @@ namespace Braveren.AppFramework.WPF
     }
 }
 
-namespace Braveren.AppFramework.WPF.Converters
-{
-    /// <summary>The sender and arguments of an event that a command was bound to.</summary>
-    public class EventCommandParameter<TSender, TArgs> where TArgs : EventArgs
-    {
-        public TSender Sender { get; set; }
-        public TArgs EventArgs { get; set; }
-
-        /// <summary>The parameter as one of these; null when it is none.</summary>
-        public static EventCommandParameter<TSender, TArgs> Cast(object parameter)
-        {
-            return parameter as EventCommandParameter<TSender, TArgs>;
-        }
-    }
-}
+namespace Braveren.AppFramework.WPF.Converters { public class ConvertersPlaceholder { } }
 
 namespace Braveren.AppFramework.WPF
 {
@@ -111,7 +97,7 @@ namespace Braveren.AppFramework.WPF
     {
         const double Epsilon = 2.2204460492503131e-016;
 
-        public static bool AreClose(double value1, double value2)
+        public static bool AreClose(this double value1, double value2)
         {
             if (value1 == value2)
                 return true;
@@ -120,7 +106,12 @@ namespace Braveren.AppFramework.WPF
             return -tolerance < delta && tolerance > delta;
         }
 
-        public static bool IsZero(double value)
+        public static bool IsOne(this double value)
+        {
+            return Math.Abs(value - 1.0) < 10.0 * Epsilon;
+        }
+
+        public static bool IsZero(this double value)
         {
             return Math.Abs(value) < 10.0 * Epsilon;
         }

@@ -11,7 +11,7 @@ using Braveren.PinnacleServices.AssetDb;
 namespace Braveren.PinnacleServices
 {
     /// <summary>The engine's player of a loaded document or clip.</summary>
-    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, TimelinePlaying }
+    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, Record, TimelinePlaying }
 
     public class PlayerOptions
     {
@@ -37,9 +37,16 @@ namespace Braveren.PinnacleServices
         void Play();
         void Pause();
         void Seek(MTime position, bool exact);
+        IEnumerable<SliceInfo> GetSliceInfo(MTime start, MTime end);
         eSeekMonitor SeekMonitor { get; set; }
         eSimulateMode SimulateMode { get; set; }
         float[] Peaks { get; }
+        uint JobID { get; }
+        PlaybackDisplayMode Playback_DisplayMode { get; set; }
+        /// <summary>Time shown beyond the ends of a trimmed clip (the trim monitors' overhang).</summary>
+        MTime FakeOverhang { get; set; }
+        /// <summary>Solos the objects from the first to the last id (InvalidId: none).</summary>
+        void SetSolo(ID firstId, ID lastId, Braveren.NGStudio.Api.SoloContextMode context, bool refresh);
     }
 
     public interface ICategories { SourceCategories Categories { get; } }
@@ -121,6 +128,8 @@ namespace Braveren.NGStudio.Api
         bool HasAudio { get; }
         bool VideoMode { get; set; }
         bool EnableDoubleClick { get; set; }
+        IntPtr hWnd { get; }
+        IntPtr SyncMasterHWnd { set; }
         void Play();
         void Suspend();
         void SuspendClose();
@@ -221,7 +230,10 @@ namespace Braveren.NGStudio.Api
     public interface ITimelineModel : IModel
     {
         bool IsThreeOrFourPointsMode { get; }
+        bool IsTrimMode { get; }
+        TimelineEditModes TimelineEditModes { get; }
         bool DoFocusOnTimeline { set; }
+        IEditActionResult DoEditActionHandleErrors(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
         event Action<uint, uint> FocusChanged;
         event DocumentChangedHandler DocumentChanged;
         IDocument Document { get; }
@@ -249,6 +261,8 @@ namespace Braveren.NGStudio.Api
         ITimelineModel TimelineModel { get; }
         IModel TFPEditorModel { get; }
         bool IsDualMode { get; set; }
+        IPanoramaSubModel PanoramaSubModel { get; }
+        ICommandSequence CommandSequence { get; }
     }
 
     public enum EditorModelRanking { NotApplicable, ERank_NoSpecific, ERank_Editor, OpenFromServerWithMultipleMedia, MatchColorStandardEditor }
@@ -272,6 +286,7 @@ namespace Braveren.NGStudio.Api
     {
         IList<IEditorModelFactory> GetMatchingEditors(object objData, string hint);
         void OpenEditor(IEditorModel editor);
+        void RegisterEditorModel(IEditorModelFactory factory);
     }
 
     /// <summary>Objects of a document, the first being the one to edit.</summary>

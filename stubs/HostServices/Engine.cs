@@ -40,6 +40,7 @@ namespace Braveren.PinnacleServices
         public ObjectType ObjectType { get { return ObjectType.Clip; } }
         public MTime ClipIn { get { return MarkIn; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
+        public IFaderKeyFrameList FaderKeys { get; set; }
         public SourceCategories Routing { get; set; }
         public FormatterAlphaModes AlphaMode { get; set; }
         public FormatterScalerModes ScalerMode { get; set; }
@@ -114,6 +115,7 @@ namespace Braveren.PinnacleServices
         public uint GetTrackLength() { return (uint)_clips.Count; }
         public IBaseClip GetClip(uint clipIndex) { return clipIndex < _clips.Count ? _clips[(int)clipIndex] : null; }
         public ID GetClipId(uint clipIndex) { return _clips[(int)clipIndex].ObjectId; }
+        public ID GetClipEntryId(uint clipIndex) { return _clips[(int)clipIndex].ObjectId; }
         public uint GetClipIndex(ID clipId) { return (uint)_clips.FindIndex(c => c.ObjectId == clipId); }
         public MTime GetRecIn(uint clipIndex) { return _clips[(int)clipIndex].RecIn; }
         public MTime GetDuration(uint clipIndex) { return _clips[(int)clipIndex].Duration; }
@@ -206,6 +208,12 @@ namespace Braveren.PinnacleServices
         public IEffectCollection GetClipExternEffects(uint clipIndex) { return null; }
         public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
+        public int GetZOrder(uint clipIndex) { return (int)clipIndex; }
+        public MTime GetPhysIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
+        public MTime GetPhysOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
+        public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { return _clips[(int)clipIndex].FaderKeys; }
+        public bool IsIgnoreTrimIn(uint clipIndex) { return false; }
+        public bool IsIgnoreTrimOut(uint clipIndex) { return false; }
         public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return _clips[(int)clipIndex].TimeFreezes ?? new TimeFreezeItem[0]; }
         public IEffect GetClipPanoramaEffect(uint clipIndex) { return null; }
         public ISpeed GetClipSpeed(uint clipIndex) { return null; }
@@ -338,6 +346,28 @@ namespace Braveren.PinnacleServices
         }
         public bool IsTrimMode() { return TrimMode; }
 
+        /// <summary>The stand-in engine opens no trim points: no monitors, no focus, no amounts.</summary>
+        public bool GetTrimMonitorPositions(out MTime time1, out ID id1, out MTime time2, out ID id2)
+        {
+            time1 = time2 = MTime.Unassigned;
+            id1 = id2 = ID.InvalidId;
+            return false;
+        }
+
+        public bool GetTrimFocusInfo(out uint trackIndex, out uint clipIndex, out uint clipIndex2, out TrimType trimType, out TrimType trimType2, out TrimPosition trimPosition, out TrimPosition trimPosition2)
+        {
+            trackIndex = clipIndex = clipIndex2 = uint.MaxValue;
+            trimType = trimType2 = TrimType.TrimTypeNone;
+            trimPosition = trimPosition2 = TrimPosition.TrimPositionLeft;
+            return false;
+        }
+
+        public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectId, out MTime a, out MTime b, out MTime l, out MTime r, out MTime t, out MTime lTo)
+        {
+            a = b = l = r = t = lTo = MTime.Zero;
+            return false;
+        }
+
         public bool GetFocus(out uint trackIndex, out uint clipIndex)
         {
             trackIndex = FocusTrackIndex;
@@ -397,6 +427,16 @@ namespace Braveren.PinnacleServices
         public double SnapToMagnetic(double time, int frames) { return time; }
         public bool IsSubVirtualTrack(uint trackIndex) { return GetTrackSubLevel(trackIndex) > 0; }
         public bool IsCopyedEffects(IClipboardObject clipboardObject) { return false; }
+
+        /// <summary>The stand-in trims nothing.</summary>
+        public TrimCode GetTrimCode(uint trackIndex) { return TrimCode.None; }
+
+        public void GetTrimFocus(out uint trackIndex, out uint sequenceIndex, out TrimType trimType, out TrimPosition trimPosition)
+        {
+            trackIndex = sequenceIndex = uint.MaxValue;
+            trimType = TrimType.TrimTypeNone;
+            trimPosition = TrimPosition.TrimPositionRight;
+        }
 
         public uint GetNumberOfMarkers() { return 0; }
         public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }
@@ -588,6 +628,14 @@ namespace Braveren.PinnacleServices
         public PlayerStates State { get { return _isPlaying ? PlayerStates.PS_Playing : PlayerStates.PS_Paused; } }
         public PlayerOptions Options { get; private set; }
         public UEIPCS.MessageDispatcher MessageDispatcher { get; set; }
+        public uint JobID { get; set; }
+        public PlaybackDisplayMode Playback_DisplayMode { get; set; }
+        public MTime FakeOverhang { get; set; }
+
+        /// <summary>The stand-in plays nothing, so it has nothing to solo.</summary>
+        public void SetSolo(ID firstId, ID lastId, SoloContextMode context, bool refresh)
+        {
+        }
 
         /// <summary>The engine's project for the frame rate; the stand-in engine has none.</summary>
         public object FromJohanssonType(double frameRate)
@@ -614,6 +662,12 @@ namespace Braveren.PinnacleServices
         public void Pause()
         {
             SetPlaying(false);
+        }
+
+        /// <summary>The stand-in renders nothing, so it reports no slices.</summary>
+        public IEnumerable<SliceInfo> GetSliceInfo(MTime start, MTime end)
+        {
+            return new SliceInfo[0];
         }
 
         public void Seek(MTime position, bool exact)

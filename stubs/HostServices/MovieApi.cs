@@ -34,7 +34,7 @@ namespace Braveren.NGStudio.Api
         TRACK_IS_EXPANDED_TOGGLE, TRACK_IS_PROTECTED_TOGGLE, TRACK_LEVEL, TRACK_METADATA_STORE, TRACK_MOVE,
         TRACK_PROTECT_ALL, TRACK_SOURCE_SET, TRANSPARENCY_KEYFRAMES, TRANSPARENCY_TRACK, TRIM_NEXT_MONITOR_POSITION,
         TRIM_POINT_CLEAR, TRIM_POINT_SET, VOLUME_KEYFRAME, VOLUME_KEYFRAME_ADJUST,
-        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, DetachAudio, AddPanoramaEffect, DeletePanoramaEffect, Unknown, StorylineSetFocus, StorylineAddFilter,
+        ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, DetachAudio, AddPanoramaEffect, DeletePanoramaEffect, None, StorylineSetFocus, StorylineAddFilter,
         StorylineSelectionSet, StorylineSelectionMove, StorylineSourceInsert, StorylineClearSelection, StorylineCut,
         StorylineCopy, StorylinePaste
     }
@@ -83,6 +83,12 @@ namespace Braveren.NGStudio.Api
         uint TrackIndex { get; }
         bool IsActive { get; set; }
         bool IsNode { get; }
+        /// <summary>The child tracks of this one.</summary>
+        ITrackViewStructure this[int index] { get; }
+        int Count { get; }
+        /// <summary>The span of a mask being drawn on the track; unassigned while none is.</summary>
+        MTime MaskCreateStartTime { get; set; }
+        MTime MaskCreateEndTime { get; set; }
         ValuePropertyBag PropertyBag { get; set; }
         void OnChange(ITrackViewStructure sender, string propertyName);
     }
@@ -94,23 +100,32 @@ namespace Braveren.NGStudio.Api
     public enum TimelineEditModes
     {
         None, Normal, AdjustingFade, BrowserDrag, DoingEditAction, DrapTimeLine, SelectingClip,
-        SelectingRippleInTrimPoint, Trimming
+        SelectingRippleInTrimPoint, Trimming, Segment, Roll
     }
 
     [Flags]
-    public enum ViewChangeStates
+    public enum ViewChangeStates : long
     {
-        None = 0, Visible = 1, Begin = 2, End = 4, Horizontal = 8, Zoom = 16, Width = 32, Height = 64,
-        ItemsOnly = 128, ItemsSize = 256, ItemsIndex = 512, ItemsForceUpdate = 1024, Invalid = 2048,
-        MouseStartNavRangeScroll = 4096, MouseScrollNavRange = 8192, MouseEndNavRangeScroll = 16384,
-        MouseStartNavEqualScroll = 32768, MouseEqualNavScroll = 65536, MouseEndNavEqualScroll = 131072
+        None = 0, Visible = 1, Begin = 2, End = 4, Horizontal = 8, Zoom = 16, Time = 32, Manual = 64,
+        TRACK_STRUCTURE = 128, DetectAutomaticChanges = 256, HappyNow = 512, UpdateAnyway = 1024, Pending = 2048,
+        Dragging = 4096, Modified = 8192, Inserted = 16384, Removed = 32768, Replaced = 65536,
+        LineLevelUp = 131072, LineLevelDown = 262144, PageLevelUp = 524288, PageLevelDown = 1048576,
+        TopLevel = 2097152, BottomLevel = 4194304, Width = 1L << 23, Height = 1L << 24,
+        ItemsOnly = 1L << 25, ItemsSize = 1L << 26, ItemsIndex = 1L << 27, ItemsForceUpdate = 1L << 28, Invalid = 1L << 29,
+        MouseStartNavRangeScroll = 1L << 30, MouseScrollNavRange = 1L << 31, MouseEndNavRangeScroll = 1L << 32,
+        MouseStartNavEqualScroll = 1L << 33, MouseEqualNavScroll = 1L << 34, MouseEndNavEqualScroll = 1L << 35,
+        ALL_VISUAL = Visible | Begin | End | Horizontal | Zoom | Time
     }
 
+    /// <summary>
+    /// What a keyframe panel asks of its keyframe list, in the vocabulary of the sequence's volume
+    /// keyframe command; a click's answer from AskForFaderKeyType is the action the click takes
+    /// (Move: only dragging is allowed there).
+    /// </summary>
     public enum ViewKeyFrameListAction
     {
-        Add, AddKeyFrame, Adjust, ChangeKeyFrame, Copy, DeleteAllKeyFrames, DeleteKeyFrame, Fade, InsertKeyFrame,
-        Move, MoveKeyFrame, NewKeyFrame, Paste, Ramp, Remove, RemoveSingleKeyFrame, SetFocus, SlipKeyFrame,
-        ToggleKeyFrame, Trim, TrimTo
+        Add, Adjust, Copy, Fade, InsertKeyFrame, Move, Paste, Ramp, Remove, RemoveSingleKeyFrame, SetFocus,
+        SlipKeyFrame, ToggleKeyFrame, Trim, TrimTo
     }
 
     public enum DocumentChangeType { Update, Undo, PropertyChange, MarkPointChange, PreStageChange, PreUpdate, Undone }
@@ -128,7 +143,7 @@ namespace Braveren.NGStudio.Api
         public uint ClipIndex { get; private set; }
     }
 
-    public enum TimelineEditTools { Scrub, Overwrite, SlipOverwrite, RippleTool, RollTool, SlipSlideTool }
+    public enum TimelineEditTools { Scrub, Overwrite, SlipOverwrite, RippleTool, RollTool, SlipSlideTool, Slip, Slide, Stretch }
 
     public interface IDVDButtonInfo { }
     public interface ISurroundTrackData : INotifyPropertyChanged
@@ -181,7 +196,8 @@ namespace Braveren.NGStudio.Api
         public bool Handled { get; set; }
     }
 
-    public class TimelineFeatures { }
+    [Flags]
+    public enum TimelineFeatures { None = 0, DisableTrackHeaders = 1, AllowInfoPalette = 2 }
 }
 
 namespace Braveren.NGStudio
@@ -195,7 +211,8 @@ namespace Braveren.NGStudio
         FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
         KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
         EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum,
-        AVX_9220101, AVX_9220301, NORMALIZE, cColorManager, cFeature_MSPZASM_EditorTimeline, cPanorama
+        AVX_9220101, AVX_9220301, NORMALIZE, cColorManager, cFeature_MSPZASM_EditorTimeline, cPanorama,
+        TrackDuplicate, TrackReorder, MultiCamEditor, SQ_LOCAL_4ZONE_PREVIEW
     }
 
     /// <summary>

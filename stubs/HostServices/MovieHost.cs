@@ -387,6 +387,9 @@ namespace Braveren.PinnacleServices
     {
         void PauseBR(bool pause);
         void Recompile();
+        /// <summary>Above 0 when the engine reports the slices that still need rendering.</summary>
+        int RenderYellow { get; }
+        bool FloatingPreviewThumbnail { get; }
     }
 
     /// <summary>A source whose effects make a mask.</summary>
@@ -430,15 +433,15 @@ namespace Braveren.PinnacleServices
     }
 
     [Flags]
-    public enum ThumbnailRequestOptions { None = 0, WaitForMediaRecorder = 1, Display = 2, Full = 4, IgnoreCache = 8, WaveDiskClear = 16 }
+    public enum ThumbnailRequestOptions { None = 0, WaitForMediaRecorder = 1, TileNumbering = 2, Scaled = 4, Display = 8, Full = 16, IgnoreCache = 32, WaveDiskClear = 64 }
 
     /// <summary>What frame of a sequence to render.</summary>
     public class ImageParameters
     {
         public uint TrackIndex { get; set; }
+        public uint ClipIndex { get; set; }
         public MTime Position { get; set; }
         public bool IgnoreTrackEffect { get; set; }
-        public uint ClipIndex { get; set; }
     }
 }
 

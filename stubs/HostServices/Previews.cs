@@ -14,6 +14,50 @@ namespace Braveren.NGStudio.Api
         ITransportModel M_Transport { get; }
         bool IsAssetLoaded { get; }
         bool IsDualMode { get; set; }
+        IPlayer Player { get; }
+        IBaseClip Clip { get; }
+        Guid ClipGuid { get; }
+        string Name { get; set; }
+        string SettingsSection { get; set; }
+        VideoFormat VideoFormat { get; set; }
+        SourceCategories SourceCategoryMode { get; set; }
+        PlaybackQuality PlaybackQualityMode { get; set; }
+        MTime Duration { get; }
+        MTime StartPos { get; set; }
+        MTime EndPos { get; set; }
+        MTime MarkIn { get; }
+        MTime MarkOut { get; }
+        double WantSeekPosition { get; }
+        float[] Peaks { get; }
+        bool IsVideo { get; }
+        bool HasAudio { get; }
+        bool VideoMode { get; set; }
+        bool IsPlaying { get; }
+        bool IsPlayerAtStartPos { get; }
+        bool IsPlayerAtEndPos { get; }
+        bool IsScrubbing { get; set; }
+        bool IsAudioScrubbing { get; set; }
+        bool IsFullScreen { get; set; }
+        bool IsClipDirty { get; set; }
+        bool IsTrimMode { get; set; }
+        bool IsFocusedTrimPoint { get; set; }
+        bool ShowDuration { get; set; }
+        bool EnableDoubleClick { get; set; }
+        bool EnableMarkInOut { set; }
+        bool IsJumpToStartAllowed { get; set; }
+        ExecuteJumpDelegate OnExecuteJump { set; }
+        event TransPortGetStartEndEventHandler GetStartEnd;
+        void Play();
+        void Stop();
+        void Seek(MTime position, int seekId, bool firstSeek);
+        void SetPlayerStart(MTime startPos);
+        void SetPlayerEnd(MTime endPos);
+        void SetSimulateMode(eSimulateMode simulateMode);
+        void SetDocument(IDocument document, object customPlayerInfo, bool closeDocument, MTime initialPosition);
+        void CloseDocument();
+        void SuspendClose();
+        void Resume();
+        void Unload();
     }
     public interface IGenericPreviewView : IView { }
 
@@ -23,8 +67,20 @@ namespace Braveren.NGStudio.Api
         IView OverlayControlView { get; set; }
     }
     public interface ISourcePreviewView : IGenericPreviewView { }
-    public interface ISourceTransportView : IView { }
-    public interface ITrimEditorModel : IModel { }
+    /// <summary>The source preview's transport, with its insert-to-timeline button.</summary>
+    public interface ISourceTransportView : IView
+    {
+        System.Windows.Input.ICommand InsertToTimelineCommand { set; }
+    }
+    /// <summary>The view that shows a player's frames.</summary>
+    public interface IInlayView : IView { }
+    /// <summary>The ruler under a preview that shows and scrubs its position.</summary>
+    public interface ITransportRulerView : IView { }
+    /// <summary>A trim editor (trim or roll): previews on both sides of the edit and one transport.</summary>
+    public interface ITrimEditorModel : IModel
+    {
+        ITransportModel M_Transport { get; }
+    }
     public interface ITFPEditorModel : IModel { }
     public interface IPAZPreviewModel : IModel { }
     public interface IPAZPreviewView : IView { }
@@ -33,6 +89,8 @@ namespace Braveren.NGStudio.Api
     public interface IPanoPreviewModel : IModel { }
     /// <summary>A model that answers the edition's licence check for its views.</summary>
     public enum LoopMode { None }
+    /// <summary>How a player shows the soloed objects.</summary>
+    public enum SoloContextMode { SOLO_CONTEXT_UNITY, SOLO_CONTEXT_FULL_PREVIEW, Composite, Canvas }
     public interface IPlaybackSwitcherModel { }
     /// <summary>Builds pan-and-zoom formatter properties for a source of the given size.</summary>
     public interface ICustomFormatterSupport
@@ -40,6 +98,15 @@ namespace Braveren.NGStudio.Api
         void Init(int sourceWidth, int sourceHeight, double pixelAspect, double displayWidth, int displayHeight, FormatterScalerModes scalerMode);
         IOperatorProperty SetStartEndFrame(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation);
         IOperatorProperty SetStartEndFrameOnTheFly(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation);
+        /// <summary>Gives the 360 effect's property the video format the other property asks for.</summary>
+        void Update360EffectVideoFormat(IOperatorProperty property, IOperatorProperty format);
+    }
+    /// <summary>The panorama effect of the clip open in the movie editor, and its range.</summary>
+    public interface IPanoramaSubModel
+    {
+        ID EffectId { get; }
+        MTime StartPos { get; }
+        MTime EndPos { get; }
     }
 
     public delegate void ExecuteJumpDelegate(object parameter);
@@ -106,15 +173,36 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.PinnacleServices
 {
+    /// <summary>Sets the panorama effect's property, as the effect property command does.</summary>
+    public interface IPanoramaPropertySetCommand : IEffectPropertySetCommand { }
+
+    /// <summary>
+    /// The engine's panorama renderer: the property and keyframes of the panorama effect being
+    /// edited. The stand-in engine renders no panorama and keeps nothing.
+    /// </summary>
+    public static class PanoramaWrapper
+    {
+        public static void SetFrameLength(double frameLength) { }
+        public static void SetPanoramaProperty(IOperatorProperty property) { }
+        public static void EnableKeyframes(bool enable) { }
+        public static void AddKeyframe(MTime position) { }
+        public static void RemoveKeyframe(MTime position) { }
+    }
+
     public enum eSeekMonitor { SEEK_MONITOR_UNMODIFIED, SEEK_MONITOR_LEFT_IN, SEEK_MONITOR_RIGHT_IN }
     public enum eSimulateMode { }
     public enum PlaybackQuality { Maximum, PlaybackHighQuality, PlaybackHighRes }
     public enum TrimPosition { TrimPositionLeft, TrimPositionRight }
 }
 
+
 namespace Braveren.NGStudio.Api.MovieEditor
 {
-    public interface IVideo360Model : IModel { }
+    /// <summary>A 360 video editor: its preview's pan and zoom place the eye frames.</summary>
+    public interface IVideo360Model : IModel
+    {
+        IPanZoomModel M_PanZoomModel { get; }
+    }
 }
 
 // Namespaces that the preview files import and take nothing from.
@@ -123,6 +211,7 @@ namespace Braveren.NGStudio.Api.AssetDB { public class AssetDBPlaceholder { } }
 namespace Braveren.NGStudio.Api.AssetMediaEngine { public class AssetMediaEnginePlaceholder { } }
 namespace Braveren.NGStudio.Api.MediaManager { public class MediaManagerPlaceholder { } }
 namespace Braveren.NGStudio.Api.Player { public class PlayerPlaceholder { } }
+namespace Braveren.NGStudio.Api.Player.Events { public class EventsPlaceholder { } }
 namespace Braveren.NGStudio.Api.Settings { public class SettingsPlaceholder { } }
 namespace Braveren.NGStudio.AppComponent { public class AppComponentPlaceholder { } }
 namespace Braveren.NGStudio.AudioService.Services { public class ServicesPlaceholder { } }
@@ -130,6 +219,7 @@ namespace Braveren.NGStudio.BaseTools { public class BaseToolsPlaceholder { } }
 namespace Braveren.NGStudio.BraverenServicesWrapper { public class BraverenServicesWrapperPlaceholder { } }
 namespace Braveren.NGStudio.CoreServices { public class CoreServicesPlaceholder { } }
 namespace Braveren.NGStudio.EditUIServices { public class EditUIServicesPlaceholder { } }
+namespace Braveren.NGStudio.EditUIServices.EventArguments { public class EventArgumentsPlaceholder { } }
 namespace Braveren.NGStudio.ElrenoTypes { public class ElrenoTypesPlaceholder { } }
 namespace Braveren.NGStudio.IEditCommands { public class IEditCommandsPlaceholder { } }
 namespace Braveren.NGStudio.IMediaManager { public class IMediaManagerPlaceholder { } }

@@ -25,7 +25,7 @@ namespace Braveren.PinnacleServices
     public enum ObjectType
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
-        Clip, VividTrack, Scorefitter, Title, Photo, MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
+        Clip, VividTrack, Scorefitter, Title, Photo, MultiCamClip, MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
         MotionEndFreezeFrame, EffectMask, kVideoWithEffect, kNestedVideo, kNestedVideoWithEffect, kNestedAudioMixing,
         kStreaming, GT_Video, GT_MotionVideo
     }
@@ -64,7 +64,8 @@ namespace Braveren.PinnacleServices
     /// <summary>What the engine put on the clipboard (clips, effects, a transition).</summary>
     public interface IClipboardObject { }
     public enum TrackType { Normal, Audio, Effect, Mask }
-    public enum TrimType { TrimTypeNone, TrimTypeGap, TrimTypeFade }
+    [Flags]
+    public enum TrimType { TrimTypeNone = 0, TrimTypeTrim = 1, TrimTypeGap = 2, TrimTypeFade = 4, TrimTypeLeft = 8, TrimTypeRight = 16, TrimTypeRoll = 32, TrimTypeGripInOut = 64 }
     public enum TrackSelector { TS_AllVideo }
     public enum GroupState { NewGroup, removeGroup }
 
@@ -329,6 +330,10 @@ namespace Braveren.NGStudio
         }
 
         public static bool IsMultiCameraView;
+        /// <summary>The side of the last trim entered (true: left) and the frames trimmed on each side.</summary>
+        public static bool leftOrRight;
+        public static int trimLeftIndex;
+        public static int trimRightIndex;
         public static readonly List<VirtualTrackInfo> VirtualTrackList = new List<VirtualTrackInfo>();
         public static readonly List<uint> VirtualTrackNum = new List<uint>();
         public static readonly Guid InsertAs360ID = new Guid("2c1d9a51-7c8e-4b0f-9f3e-0d3a6c1e3601");

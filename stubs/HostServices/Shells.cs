@@ -8,7 +8,7 @@ using Braveren.PinnacleServices;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = 32, TimelineMarks = 64, Master = 128, Media = 256, ChannelMixer = 512 }
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = 32, TimelineMarks = 64, Master = 128, Media = 256, ChannelMixer = 512, Effect = 1024 }
     public enum PlaybackDisplayMode { None, Software, Hardware, FrameForward }
     public enum MarkerTypes { Normal, Chapter }
     public class AudioType { }
@@ -51,6 +51,7 @@ namespace Braveren.PinnacleServices
         uint GetClipIndex(ID clipId);
         IBaseClip GetClip(uint clipIndex);
         ID GetClipId(uint clipIndex);
+        ID GetClipEntryId(uint clipIndex);
         MTime GetClipTime(uint clipIndex, int basis);
         MTime GetClipTime(uint clipIndex, uint basis);
         MTime GetRecIn(uint clipIndex);
@@ -84,6 +85,12 @@ namespace Braveren.PinnacleServices
         IEffectCollection Effects { get; }
         SpeedMode GetSpeedMode(uint clipIndex);
         TimeFreezeItem[] GetTimeFreezes(uint clipIndex);
+        int GetZOrder(uint clipIndex);
+        MTime GetPhysIn(uint clipIndex);
+        MTime GetPhysOut(uint clipIndex);
+        IFaderKeyFrameList GetFaderKeys(uint clipIndex);
+        bool IsIgnoreTrimIn(uint clipIndex);
+        bool IsIgnoreTrimOut(uint clipIndex);
         IEffect GetClipPanoramaEffect(uint clipIndex);
         ISpeed GetClipSpeed(uint clipIndex);
         SourceCategories GetClipRouting(uint clipIndex);
@@ -137,6 +144,9 @@ namespace Braveren.PinnacleServices
         void GetChapterList(ref List<IChapterInfo> chapters);
         bool IsTrimMode();
         bool GetFocus(out uint trackIndex, out uint clipIndex);
+        bool GetTrimMonitorPositions(out MTime time1, out ID id1, out MTime time2, out ID id2);
+        bool GetTrimFocusInfo(out uint trackIndex, out uint clipIndex, out uint clipIndex2, out TrimType trimType, out TrimType trimType2, out TrimPosition trimPosition, out TrimPosition trimPosition2);
+        bool GetTrimmedAmounts(uint referenceDocVersion, ID objectId, out MTime a, out MTime b, out MTime l, out MTime r, out MTime t, out MTime lTo);
         bool GetTrackAndIndex(ID objectId, out uint trackIndex, out uint clipIndex);
         bool GetRange(uint trackIndex, MTime start, MTime end, out uint startClipIndex, out uint endClipIndex);
         bool GetSelectedRange(out MTime start, out MTime end);
@@ -146,6 +156,8 @@ namespace Braveren.PinnacleServices
         MTime SnapToGap(MTime time, TrackSelector tracks, bool forward);
         MTime SnapToNonGap(MTime time, TrackSelector tracks, bool forward);
         double SnapToMagnetic(double time, int frames);
+        TrimCode GetTrimCode(uint trackIndex);
+        void GetTrimFocus(out uint trackIndex, out uint sequenceIndex, out TrimType trimType, out TrimPosition trimPosition);
         bool IsSubVirtualTrack(uint trackIndex);
         bool IsCopyedEffects(IClipboardObject clipboardObject);
     }
@@ -217,7 +229,8 @@ namespace Braveren.NGStudio.Api
         NextAndPrev = 1L << 22,
         PlayButtons = 1L << 23,
         JumpToCuts = 1L << 24,
-        All = (1L << 25) - 1
+        NudgeTrim = 1L << 25,
+        All = (1L << 26) - 1
     }
 
     public static class TransportElementsExtensions
@@ -237,6 +250,7 @@ namespace Braveren.NGStudio.Api
         System.Windows.Size OriginalSize { get; }
         bool IsAssetLoaded { get; }
         MTime Position { get; set; }
+        bool EnableWavePreviewScrubZoom { get; set; }
         void SetClip(IBaseClip clip, MTime initialPosition);
         void SetClip(Braveren.PinnacleServices.AssetDb.IDbObject dbObject);
         void SetDocument(IDocument document);
@@ -342,13 +356,15 @@ namespace Braveren.AppFramework.WPF
         public System.Windows.IDataObject DataObject { get; set; }
     }
 
+    public delegate void ClipboardEventHandler(object sender, ClipboardEventArgs e);
+
     /// <summary>Routes the clipboard commands of an element to its Copy and Paste handlers.</summary>
     public class ClipboardManager
     {
         public enum Activation { DirectConnect, Focus, Global, WhenFocus }
 
-        public event EventHandler<ClipboardEventArgs> Activated;
-        public event EventHandler<ClipboardEventArgs> Cut;
+        public event ClipboardEventHandler Activated;
+        public event ClipboardEventHandler Cut;
         public bool CanCopy { get; set; }
         public bool CanCut { get; set; }
         public bool CanPaste { get; set; }
@@ -361,8 +377,8 @@ namespace Braveren.AppFramework.WPF
         public System.Windows.UIElement Element { get; private set; }
 
         public void Deactivate() { }
-        public event EventHandler<ClipboardEventArgs> Copy;
-        public event EventHandler<ClipboardEventArgs> Paste;
+        public event ClipboardEventHandler Copy;
+        public event ClipboardEventHandler Paste;
 
         public void OnCopy() { if (Copy != null) Copy(Element, new ClipboardEventArgs()); }
         public void OnPaste() { if (Paste != null) Paste(Element, new ClipboardEventArgs()); }
@@ -408,6 +424,11 @@ namespace Braveren.AppFramework.WPF
         public static string GetString(string key)
         {
             return key;
+        }
+
+        public static bool ContainsString(string key)
+        {
+            return key != null;
         }
 
         public static bool TryGetString(string key, out string value)

@@ -292,4 +292,3 @@ namespace Braveren.NGStudio.Api.Playback { public class PlaybackChapterPlacehold
 namespace Braveren.NGStudio.Api.PinUnitxx { public class PinUnitxxChapterPlaceholder { } }
 namespace Braveren.NGStudio.Api.AudioHW { public class AudioHWChapterPlaceholder { } }
 namespace Braveren.NGStudio.Api.VideoHW { public class VideoHWChapterPlaceholder { } }
-namespace Braveren.NGStudio.Api.AssetMediaEngine { public class AssetMediaEngineChapterPlaceholder { } }

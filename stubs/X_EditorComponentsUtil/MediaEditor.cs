@@ -11,12 +11,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
     public delegate void DurationChangedEventHandler(TimelineItem Element, double TimeChange, double NewDuration, bool SimulateOn);
     public delegate void StartAndDurationChangedEventHandler(TimelineItem Element, double TimeChange, double NewStart, double NewDuration, bool SimulateOn);
 
-    /// <summary>Lays out its items along a visible time span.</summary>
+    /// <summary>Lays out its items along a time span; tells when one is retimed.</summary>
     public class TimelinePanel : Panel
     {
         public static readonly DependencyProperty StartTimeProperty = DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
         public static readonly DependencyProperty DurationProperty = DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty DurationTypeProperty = DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new PropertyMetadata(DurationTypeEnum.MediaFrames));
+        public static readonly DependencyProperty DurationTypeProperty = DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new PropertyMetadata(DurationTypeEnum.Time));
 
         public double VisibleStartTime { get; set; }
         public double VisibleTimespan { get; set; }
