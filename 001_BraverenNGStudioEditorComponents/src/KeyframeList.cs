@@ -322,6 +322,33 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             Execute(actions, commit);
         }
 
+        /// <summary>
+        /// Sets a keyframe at the position on every line, with the value the property's parameter
+        /// of that line has there. Simulate true previews it.
+        /// </summary>
+        public void AddKeyframeAtPosForAll(MTime position, IOperatorProperty property, bool simulate)
+        {
+            List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
+            foreach (KeyframeList list in this)
+            {
+                IParameter parameter = property == null ? null : property.GetParameter(list.ParameterID);
+                TypedParameterValue<double> value = parameter == null ? null : parameter.InterpolatedValue(position) as TypedParameterValue<double>;
+                actions.Add(SetAction(list.ParameterID, position, value == null ? 0 : value.Value));
+            }
+            Execute(actions, !simulate);
+        }
+
+        /// <summary>
+        /// Deletes the keyframe at the position from every line. Simulate true previews it.
+        /// </summary>
+        public void DeleteKeyframeAtPosForAll(MTime position, bool simulate)
+        {
+            List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
+            foreach (KeyframeList list in this)
+                actions.Add(DeleteAction(list.ParameterID, position));
+            Execute(actions, !simulate);
+        }
+
         private static double ValueOf(KeyframeListItem item)
         {
             TypedParameterValue<double> value = item.Key.key.Value as TypedParameterValue<double>;

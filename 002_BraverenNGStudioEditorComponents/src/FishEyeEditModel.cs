@@ -568,14 +568,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // Unsubscribes from the old document before switching, so a replaced target
                     // stops raising OnDocChanged here.
-                    _doc.Changed -= OnDocChanged;
+                    _doc.DocumentChanged -= OnDocChanged;
                 }
                 if (doc != null)
                 {
                     // Subscribes to the document manager's instance for this id, not the object
                     // passed in.
                     _doc = docManager.GetDocument(doc.DocumentId);
-                    if (_doc != null) _doc.Changed += OnDocChanged;
+                    if (_doc != null) _doc.DocumentChanged += OnDocChanged;
                 }
                 else
                 {
@@ -713,12 +713,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        protected bool DoCommandExecute(Braveren.AppFramework.ICommand cmd)
+        protected bool DoCommandExecute(Braveren.PinnacleServices.Commands.ICommand cmd)
         {
             return DoCommandExecute(cmd, false);
         }
 
-        protected bool DoCommandExecute(Braveren.AppFramework.ICommand cmd, bool bAsync)
+        protected bool DoCommandExecute(Braveren.PinnacleServices.Commands.ICommand cmd, bool bAsync)
         {
             if (bAsync)
             {
@@ -949,10 +949,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             return new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.SetKeyframeValue,
+                type = OperatorInterpolationActionType.Set,
                 ParameterID = paramID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), new MTime(CurPosition - VisibleStart).Align(TimelineModel.FrameLength)),
-                    null, InterpolationTypes.Linear,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, value), new MTime(CurPosition - VisibleStart).Align(TimelineModel.FrameLength)),
+                    null, InterpolationTypes.eInterp_Linear,
                     ti)
             };
         }

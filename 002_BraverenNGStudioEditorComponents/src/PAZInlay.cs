@@ -504,7 +504,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (mLastWPFRender == time)
                 return;
 
-            Braveren.NGStudio.Api.AssetMediaEngine.PAZSample sample = PAZConnector.GetCurrentMediaSample(mPlayer.ID, mViewMode);            
+            PAZSample sample = PAZConnector.GetCurrentMediaSample(mPlayer.ID, mViewMode);            
             if (null == sample)
             {
                 return;
@@ -515,7 +515,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // here, since no one else will take it.
                 if ((Parent != null) && (!Parent.IsLoaded))
                 {
-                    Braveren.NGStudio.Api.AssetMediaEngine.PAZSample sample2 = PAZConnector.GetCurrentMediaSample(mPlayer.ID, !mViewMode);
+                    PAZSample sample2 = PAZConnector.GetCurrentMediaSample(mPlayer.ID, !mViewMode);
                     if (sample2 != null)
                     {
                         sample2.Release();
@@ -524,7 +524,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             else if ((Child != null) && (!Child.IsLoaded))
             {
-                Braveren.NGStudio.Api.AssetMediaEngine.PAZSample sample2 = PAZConnector.GetCurrentMediaSample(mPlayer.ID, !mViewMode);
+                PAZSample sample2 = PAZConnector.GetCurrentMediaSample(mPlayer.ID, !mViewMode);
                 if (sample2 != null)
                 {
                     sample2.Release();                    

@@ -824,7 +824,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         private void NextKeyframeCommandExecute(Object Parameter)
         {
-            _keyframes.NextKeyframe();
+            _keyframes.NextNearestKeyframe();
         }
         ModelCommand _PrevKeyframeCommand;
         public ICommand PrevKeyframeCommand
@@ -833,7 +833,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         private void PrevKeyframeCommandExecute(Object Parameter)
         {
-            _keyframes.PrevKeyframe();
+            _keyframes.PrevNearestKeyframe();
         }
 
         ModelCommand _ToggleKeyframeCommand;

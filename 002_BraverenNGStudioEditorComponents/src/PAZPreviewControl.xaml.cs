@@ -88,7 +88,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 curFrame.PAZ = model.Player.GetParameter(model.VisiblePosition);
                 staticFrame.PAZ = model.Player.GetParameter(model.VisiblePosition);
                 staticFrame.InnerGrabRect = staticFrame.ScreenRect;
-                if (model.State != PAZViewerState.Key)
+                if (model.State != PAZStates.Key)
                 {
                     CalculateInnerGrabRects();
                 }
@@ -185,7 +185,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
             // Letterboxes the canvas to 640:480 for standard formats, otherwise 16:9. E.g. content
             // 800x450, standard: min(1.25, 0.9375) = 0.9375 gives a 600x450 canvas.
-            bool isStandard = Braveren.NGStudio.ElromexTools.VideoFormatPresets.IsStandard(model.VideoFormat);
+            bool isStandard = Braveren.NGStudio.JohanssonTools.VideoFormatPresets.IsStandard(model.VideoFormat);
             double width = isStandard ? 640 : 16;
             double height = isStandard ? 480 : 9;
             double ratio1 = content.ActualWidth / width;

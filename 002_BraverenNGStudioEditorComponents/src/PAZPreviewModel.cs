@@ -211,13 +211,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // only if OperatorInterpolationAction is a value type, so changing this to reuse
             // across adds depends on that.
             OperatorInterpolationAction opi = new OperatorInterpolationAction();
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<Double>(ParameterType.Number,x), (MTime)_curTime));
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<Double>(ParameterType.eParmType_Double,x), (MTime)_curTime));
             opi.ParameterID = (int)PAZIDS.ID_POSITIONX;
-            opi.type = OperatorInterpolationActionType.New;
+            opi.type = OperatorInterpolationActionType.Set;
             olist.Add(opi);
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<Double>(ParameterType.Number,y), (MTime)_curTime));
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<Double>(ParameterType.eParmType_Double,y), (MTime)_curTime));
             opi.ParameterID = (int)PAZIDS.ID_POSITIONY;
-            opi.type = OperatorInterpolationActionType.New;
+            opi.type = OperatorInterpolationActionType.Set;
             olist.Add(opi);
             // Only POSITIONX and POSITIONY keyframes are produced. Zoom and rotation are left to
             // whatever already exists on the property.
@@ -718,7 +718,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     _record = dbo.Record;
                 }
                 IAssetTypeRegistry regsitry = AppFramework.PublicInterface.Get<IAssetTypeRegistry>();
-                uint id = regsitry.GetTypeIdByName("Video");
+                uint id = (uint)regsitry.GetTypeIdByName("Video");
                 IsVideo = _record != null && _record.AssetType == id;
                 IResolution r = (_Sequence == null) ? null : _Sequence.As<IResolution>();
                 VideoSourceInfo vsi;
@@ -738,7 +738,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         vsi.VideoFormat.PixelAspect.Value,
                         vsi.VideoFormat.PixelX.Value * vsi.VideoFormat.PixelAspect.Value,
                         (double)vsi.VideoFormat.PixelY.Value,
-                        FormatterScalerModes.PreserveAspectRatio
+                        FormatterScalerModes.Fit
                         );
                 }
                 // In edit mode the clip is always stored. The video-source path is not reopened
@@ -1704,7 +1704,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 return;
             }
-            if (NoVideoSourcePlayerModel.Player.State == PlayerStates.Playing)
+            if (NoVideoSourcePlayerModel.Player.State == PlayerStates.PS_Playing)
             {
                 _player.IsClickPlay = false;
                 NoVideoSourcePlayerModel.Player.Pause();

@@ -89,8 +89,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // is null unless assigned elsewhere.
             string message = _cannotPreviewGenericString;
 
-            if ( LocalizationHelper.ContainsString( "Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName ) )
-                message = LocalizationHelper.GetString( "Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName );
+            if ( StringTranslator.ContainsString( "Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName ) )
+                message = StringTranslator.GetString( "Braveren.NGStudio.EditorComponents.MovieEditorComponents.SourcePreviewItemNotPreviewble_" + DBAssetTypeName );
 
             // Indexer assignment both adds and overwrites, so a repeated name never throws.
             _cannotPreviewStringsMap[DBAssetTypeName] = message;

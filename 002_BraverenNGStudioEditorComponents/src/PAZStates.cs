@@ -9,6 +9,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         Paused,
         Seeking,
         Stopped,
-        Closed
+        Closed,
+        // The viewer edits a keyframe (the pan-and-zoom control lets the current frame take the whole grab area then).
+        Key
     }
 }

@@ -217,7 +217,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             int interval = 0;
 
-            if (_player.State == PAZStates.Running)
+            if (_player.State == PAZStates.Playing)
             {
                 _player.StartPan();
                 // One frame period plus 1 ms, e.g. 25 fps gives 41 ms.
@@ -268,7 +268,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (!_isDragging)
                 return;
 
-            if (_player.State == PAZStates.Running)
+            if (_player.State == PAZStates.Playing)
             {
                 var pos = Mouse.GetPosition(this.MainCanvas);
                 Pan2PAZ(pos.X - _position.X, pos.Y - _position.Y);
@@ -293,7 +293,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             _panTimer.Stop();
-            if (_player.State == PAZStates.Running)
+            if (_player.State == PAZStates.Playing)
             {
                 _player.EndPan();
             }
@@ -304,7 +304,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         void Canvas_MouseMove(object sender, MouseEventArgs e)
         {
             // While playing, panning is driven by PanTimer_Tick instead.
-            if (!_isDragging || _player.State == PAZStates.Running ||
+            if (!_isDragging || _player.State == PAZStates.Playing ||
                 _player.State == PAZStates.Closed ||
                 _inlay == null)
                 return;

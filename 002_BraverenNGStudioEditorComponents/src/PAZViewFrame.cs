@@ -384,7 +384,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // While playing, changes are pushed at most once per frame. FrameLength is scaled from
             // seconds to ms and 1 is added, so 0.04 gives 41 ms. Otherwise the push interval is 51
             // ms.
-            if (Model.State == SpecialEffectState.Playing)
+            if (Model.State == PAZStates.Playing)
             {
                 Model.StartChange();
                 time = (int)(Model.FrameLength * 1000) + 1;
@@ -409,7 +409,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // changed the zoom during this drag.
             if (_isOnTheFly && _setCustom)
                 PAZSetCustomEvent();
-            if (Model.State == SpecialEffectState.Playing)
+            if (Model.State == PAZStates.Playing)
             {
                 Model.EndChange();
             }
@@ -788,7 +788,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Resize cursors are rebuilt to match the current rotation. This is skipped while the
             // left button is held or while playing. Diagonal handles share an angle, e.g. LT and
             // RB at 45.
-            if (Mouse.LeftButton != MouseButtonState.Pressed && Model.State != SpecialEffectState.Playing)
+            if (Mouse.LeftButton != MouseButtonState.Pressed && Model.State != PAZStates.Playing)
             {
                 _lastGetCursorTime = DateTime.Now;
                 ReGetCursor(Lthumb, -_paz.Rotation);

@@ -213,7 +213,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 PipItem item = child as PipItem;
                 if (null == item) continue;
                 PipItem.ButtonType btnType = PipItem.ButtonType.None;
-                if (item.TestOverButton(e, out btnType))
+                if (item.TestOverButton(e, ref btnType))
                 {
                     // The old cursor is deleted before it is replaced, except for the
                     // application's shared rotate cursor resource, which is kept.

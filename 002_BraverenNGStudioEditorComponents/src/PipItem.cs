@@ -29,7 +29,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private uint _trackIndex = uint.MaxValue;
         private uint _clipIndex = uint.MaxValue;
         private MTime _position = 0.0;
-        private PipEditMode _mode = PipEditMode.Move;
+        private PipEditMode _mode = PipEditMode.PMM_SCALE;
         private bool _isInSplitScreenProject = false;
         private ImageSource _thumbnailSource = null;
         private double px;
@@ -435,7 +435,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             get
             {
-                return _mode == PipEditMode.Crop;
+                return _mode == PipEditMode.PMM_CROP;
             }
         }
 
@@ -444,7 +444,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get
             {
                 // A null dash array gives a solid frame outside crop mode.
-                if (_mode == PipEditMode.Crop)
+                if (_mode == PipEditMode.PMM_CROP)
                 {
                     return new DoubleCollection() { 2.0 };
                 }
@@ -860,11 +860,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IgnoreTrackEffect = true, 
             };
 
-            var del = new Braveren.NGStudio.EditorComponents.Util.DelayLoadedMrThumbnail();
+            var del = new Braveren.AppFramework.DelayLoadedMrThumbnail();
             // The thumbnail is taken only if the cache already has data at this point. Otherwise
             // the previous image stays.
-            Braveren.AppFramework.ICacheRequest request = imgSource.GetImage(del, iParam, ThumbnailRequestOptions.ThumbnailRequestOptionNone, null);
-            if (request.State == Braveren.AppFramework.CacheRequestState.HaveData)
+            Braveren.AppFramework.ICacheRequest request = imgSource.GetImage(del, iParam, ThumbnailRequestOptions.None, null);
+            if (request.State == Braveren.AppFramework.CacheRequestState.Loaded)
                 _thumbnailSource = del.BitmapSource;
         }
 
@@ -949,43 +949,43 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Elements are set in place, which works because the action type is a struct.
                 for (int i = 0; i < 9; i++)
                 {
-                    actions[i].type = OperatorInterpolationActionType.TransactionSet;
+                    actions[i].type = OperatorInterpolationActionType.Set;
                 }
                 actions[0].ParameterID = 1;
-                actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.PositionX), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.PositionX), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[1].ParameterID = 2;
-                actions[1].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.PositionY), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[1].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.PositionY), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[2].ParameterID = 3;
-                actions[2].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.SizeX), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[2].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.SizeX), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[3].ParameterID = 4;
-                actions[3].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.SizeY), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[3].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.SizeY), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[4].ParameterID = 5;
-                actions[4].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.Rotation), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[4].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.Rotation), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[5].ParameterID = 16;
-                actions[5].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.CorpLeft), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[5].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.CorpLeft), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[6].ParameterID = 17;
-                actions[6].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.CorpTop), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[6].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.CorpTop), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[7].ParameterID = 18;
-                actions[7].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.CorpRight), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[7].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.CorpRight), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
                 actions[8].ParameterID = 19;
-                actions[8].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Real64, _propertyParam.CorpBottom), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[8].key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _propertyParam.CorpBottom), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
             }
             else
             {
                 actions = new OperatorInterpolationAction[1];
-                actions[0].type = OperatorInterpolationActionType.TransactionSet;
+                actions[0].type = OperatorInterpolationActionType.Set;
                 actions[0].ParameterID = 29;
-                actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Bool, Convert.ToInt32(isPIPEnabled)), pos),
-                    null, InterpolationTypes.Step, TimeInterpolation.Clip);
+                actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Bool, Convert.ToInt32(isPIPEnabled)), pos),
+                    null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Clip);
             }
             return actions;
         }
@@ -1077,7 +1077,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch (EditMode)
             {
-                case PipEditMode.Move:
+                case PipEditMode.PMM_SCALE:
                     {
                         switch (type)
                         {
@@ -1111,7 +1111,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         }
                     }
                     break;
-                case PipEditMode.Crop:
+                case PipEditMode.PMM_CROP:
                     {
                         switch (type)
                         {

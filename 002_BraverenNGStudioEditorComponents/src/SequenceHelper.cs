@@ -407,5 +407,88 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             double sin = Math.Sin(angle);
             return new System.Windows.Point(point.X * cos - point.Y * sin, point.X * sin + point.Y * cos);
         }
+
+        /// <summary>
+        /// The double value of the parameter at the position; the value is left as it is when the
+        /// parameter holds no double there.
+        /// </summary>
+        public static void GetPropertyValue(IParameter parameter, MTime position, int parameterId, ref double value)
+        {
+            TypedParameterValue<double> typed = parameter.InterpolatedValue(position) as TypedParameterValue<double>;
+            if (typed != null)
+                value = typed.Value;
+        }
+
+        /// <summary>
+        /// The picture-in-picture values of the clip's properties effect (the transparency
+        /// effect's operator) at the position within the clip: position, size, rotation and the
+        /// crop of each side (parameters 1-5 and 16-19). False when the clip has no such effect.
+        /// </summary>
+        public static bool GetProperty(ITrack track, uint clipIndex, MTime position, ref PropertyParam param)
+        {
+            IEffectCollection effects = track == null ? null : track.GetClipEffects(clipIndex);
+            if (effects == null)
+                return false;
+            foreach (IEffect effect in effects)
+            {
+                IOperatorProperty property = effect.GetProperty(effect.Categories);
+                if (property == null || property.ID.Operator != TransparencyEffectGuid)
+                    continue;
+                property.Duration = track.GetClipTime(clipIndex, (uint)TimeEdge.Stop) - track.GetClipTime(clipIndex, (uint)TimeEdge.Start);
+                if (param == null)
+                    param = new PropertyParam();
+                param.PositionX = property.InterpolatePositions<double>(1, position, 0);
+                param.PositionY = property.InterpolatePositions<double>(2, position, 0);
+                param.SizeX = property.InterpolatePositions<double>(3, position, 100);
+                param.SizeY = property.InterpolatePositions<double>(4, position, 100);
+                param.Rotation = property.InterpolatePositions<double>(5, position, 0);
+                param.CorpLeft = property.InterpolatePositions<double>(16, position, 0);
+                param.CorpTop = property.InterpolatePositions<double>(17, position, 0);
+                param.CorpRight = property.InterpolatePositions<double>(18, position, 0);
+                param.CorpBottom = property.InterpolatePositions<double>(19, position, 0);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The frame a clip's picture-in-picture values give on a preview whose picture lies at
+        /// x, y with the width and height: the whole picture (letterboxed to 16:9 for a
+        /// wide-screen clip) is 100 percent, the size and crop shrink it, the position moves its
+        /// centre by percent of the picture. The rotation is left to the caller. False for an
+        /// empty frame.
+        /// </summary>
+        public static bool CalcuFrame(IBaseClip clip, double x, double y, double width, double height, PropertyParam param, ref PipRectParam rect, bool wideScreen)
+        {
+            if (clip == null || param == null || width <= 0 || height <= 0)
+                return false;
+            double origionHeight = wideScreen ? Math.Min(height, width * 9 / 16) : height;
+            rect.OrigionWidth = width;
+            rect.OrigionHeight = origionHeight;
+            rect.Width = width * param.SizeX / 100 * (100 - param.CorpLeft - param.CorpRight) / 100;
+            rect.Height = origionHeight * param.SizeY / 100 * (100 - param.CorpTop - param.CorpBottom) / 100;
+            rect.CenterPoint = new System.Windows.Point(
+                x + width / 2 + param.PositionX * width / 100 + (param.CorpLeft - param.CorpRight) * param.SizeX * width / 20000,
+                y + height / 2 + param.PositionY * height / 100 + (param.CorpTop - param.CorpBottom) * param.SizeY * origionHeight / 20000);
+            return rect.Width > 0 && rect.Height > 0;
+        }
+
+        /// <summary>
+        /// The two-headed resize cursor closest to an edge at the angle in degrees (0 left-right,
+        /// 90 up-down, 45 and 135 the diagonals, clockwise on the screen).
+        /// </summary>
+        public static System.Windows.Input.Cursor GetResizeCursor(double angle)
+        {
+            int step = (int)Math.Round(angle / 45) % 4;
+            if (step < 0)
+                step += 4;
+            switch (step)
+            {
+                case 1: return System.Windows.Input.Cursors.SizeNWSE;
+                case 2: return System.Windows.Input.Cursors.SizeNS;
+                case 3: return System.Windows.Input.Cursors.SizeNESW;
+                default: return System.Windows.Input.Cursors.SizeWE;
+            }
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		private TimelineEditorPreviewControl _userControl;
 		private double _fitZoom = 1;
 		private Visibility _pipVis = Visibility.Collapsed;
-		private PipEditMode _curEditMode = PipEditMode.PipEditMode_None; 
+		private PipEditMode _curEditMode = PipEditMode.PMM_NONE; 
 		private double _pivotRadius = 9;
 		private bool _pivotVis = false;
 		//pivot在Previeiw Control中的坐标值
@@ -396,7 +396,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				{
 					// Leaving None raises the PIP turn-on notification before the new mode is
 					// stored.
-					if (_curEditMode == PipEditMode.PipEditMode_None)
+					if (_curEditMode == PipEditMode.PMM_NONE)
 					{
 						NotifyTurnOnPip();
 					}
@@ -609,7 +609,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			get
 			{
 				IFeatureService fs = this.GenericPreviewModel as IFeatureService;
-				if (fs == null || !fs.IsFeatureEnabled[PixieFeatureenum.Dual.ToString()])
+				if (fs == null || !fs.IsFeatureEnabled[PixieFeatureenum.PixieFeature_DualViewMode.ToString()])
                     return false;
 
                 return _isDualModeButtonVisible;
@@ -720,7 +720,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (PipModeSwitchControl != null)
 					{
 						// When floating, the switch gets a right margin of 15.
-						PipModeSwitchControl.SetValue(MarginProperty,
+						PipModeSwitchControl.SetValue(FrameworkElement.MarginProperty,
 						                               _isFloatMode ? new Thickness (0,0,15,0) : new Thickness(0));
 					}
                 }
@@ -1073,18 +1073,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 			var actions = new List<OperatorInterpolationAction>();
 			var action = new OperatorInterpolationAction();
-			action.type = OperatorInterpolationActionType.Create;
+			action.type = OperatorInterpolationActionType.Set;
 			action.ParameterID = OperatorIDs.PropertyID_PivotX;
 			// Both keyframes sit at the current playhead time relative to the clip's RecIn, so
 			// they land on the frame being shown.
-			action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, pivotXInt), curPos),
-			                          null, InterpolationTypes.Linear, TimeInterpolation.Discrete);
+			action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, pivotXInt), curPos),
+			                          null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Discrete);
             actions.Add(action);
 			// The same action object is reused and re-added, so both list entries are one instance
 			// and end up holding the PivotY values; the PivotX values do not survive in the list.
 			action.ParameterID = OperatorIDs.PropertyID_PivotY;
-			action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, pivotYInt), curPos),
-			                          null, InterpolationTypes.Linear, TimeInterpolation.Discrete);
+			action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, pivotYInt), curPos),
+			                          null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Discrete);
 			actions.Add(action);
 
 			return actions;

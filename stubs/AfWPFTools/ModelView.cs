@@ -18,6 +18,7 @@ namespace Braveren.AppFramework.WPF
 
     public interface IView
     {
+        event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         string ViewName { get; }
         IModel Model { get; set; }
         FrameworkElement UIElement { get; }

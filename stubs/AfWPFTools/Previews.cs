@@ -109,4 +109,5 @@ namespace Braveren.AppFramework.Framework.Settings { public class SettingsPlaceh
 namespace Braveren.AppFramework.Log { public class LogPlaceholder { } }
 namespace Braveren.AppFramework.ResourceResolver { public class ResourceResolverPlaceholder { } }
 namespace Braveren.AppFramework.Serialization { public class SerializationPlaceholder { } }
+namespace Braveren.AppFramework.Serialization.Transfer { public class TransferPlaceholder { } }
 namespace Braveren.AppFramework.WpfSampleComponents { public class WpfSampleComponentsPlaceholder { } }

@@ -73,6 +73,9 @@ namespace Braveren.AppFramework.WPF
     public class CursorHelper
     {
         public Cursor Cursor { get; set; }
+
+        /// <summary>Frees a cursor made from a file; the stand-in makes none, so it frees nothing.</summary>
+        public static void DeleteCursor(Cursor cursor) { }
     }
 }
 

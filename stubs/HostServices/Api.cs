@@ -11,7 +11,7 @@ using Braveren.PinnacleServices.AssetDb;
 namespace Braveren.PinnacleServices
 {
     /// <summary>The engine's player of a loaded document or clip.</summary>
-    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, Record, TimelinePlaying }
+    public enum PlayerStates { PS_Stopped, PS_Paused, PS_Playing, Record, TimelinePlaying, Cue }
 
     public class PlayerOptions
     {
@@ -36,7 +36,9 @@ namespace Braveren.PinnacleServices
         bool Mute { get; set; }
         void Play();
         void Pause();
-        void Seek(MTime position, bool exact);
+        void Seek(MTime position, bool exact = false);
+        /// <summary>Renders the current frame again.</summary>
+        void Refresh(bool force);
         IEnumerable<SliceInfo> GetSliceInfo(MTime start, MTime end);
         eSeekMonitor SeekMonitor { get; set; }
         eSimulateMode SimulateMode { get; set; }
@@ -107,6 +109,8 @@ namespace Braveren.NGStudio.Api
 {
     public interface IBasePlayerModel : IModel
     {
+        /// <summary>Plays the whole clip, not only between its in and out points.</summary>
+        bool IgnoreClipInOut { get; set; }
         IPlayer Player { get; }
         IBaseClip Clip { get; }
         MTime Position { get; set; }
@@ -148,6 +152,8 @@ namespace Braveren.NGStudio.Api
 
     public interface ITransportModel : IModel
     {
+        /// <summary>Seeks to the time it is given (seconds, as a string, int or double).</summary>
+        System.Windows.Input.ICommand SeekCommand { get; }
         IPlayer Player { get; }
         MTime Position { get; set; }
         MTime FrameLength { get; }
@@ -258,6 +264,7 @@ namespace Braveren.NGStudio.Api
 
     public interface IMovieEditorModel : IModel
     {
+        ISequence Sequence { get; }
         ITimelineModel TimelineModel { get; }
         IModel TFPEditorModel { get; }
         bool IsDualMode { get; set; }

@@ -399,3 +399,59 @@ namespace Braveren.AppFramework.WPF
         }
     }
 }
+
+namespace Braveren.PinnacleServices
+{
+    /// <summary>The ids of the parameters of the engine's operators that the editors set by id.</summary>
+    public static partial class OperatorIDs
+    {
+        public const int PropertyID_PositionX = 1;
+        public const int PropertyID_PositionY = 2;
+        public const int PropertyID_PivotX = 20;
+        public const int PropertyID_PivotY = 21;
+        public const int PropertyID_PivotZ = 22;
+    }
+
+    /// <summary>
+    /// The values of an effect's parameters over time, read through the parameters'
+    /// InterpolatedValue.
+    /// </summary>
+    public static class ParameterInterpolation
+    {
+        /// <summary>The parameter's value at the position; the default when it has none of type T.</summary>
+        public static T InterpolatePositions<T>(this IOperatorProperty property, int parameterId, MTime position, T defaultValue)
+        {
+            IParameter parameter = property.GetParameter(parameterId);
+            TypedParameterValue<T> value = parameter == null ? null : parameter.InterpolatedValue(position) as TypedParameterValue<T>;
+            return value == null ? defaultValue : value.Value;
+        }
+
+        /// <summary>count values from begin on, step apart; null when one is not a number.</summary>
+        public static double[] InterpolatedValues(this IParameter parameter, MTime begin, MTime step, int count)
+        {
+            double[] values = new double[count];
+            for (int i = 0; i < count; i++)
+            {
+                TypedParameterValue<double> value = parameter.InterpolatedValue(begin + step * i) as TypedParameterValue<double>;
+                if (value == null)
+                    return null;
+                values[i] = value.Value;
+            }
+            return values;
+        }
+
+        /// <summary>The x and y parameters' values from begin on, step apart, into xs and ys.</summary>
+        public static bool InterpolatePositions(this IOperatorProperty property, int xId, int yId, MTime begin, MTime step, int count, double[] xs, double[] ys)
+        {
+            IParameter x = property.GetParameter(xId);
+            IParameter y = property.GetParameter(yId);
+            double[] xValues = x == null ? null : x.InterpolatedValues(begin, step, count);
+            double[] yValues = y == null ? null : y.InterpolatedValues(begin, step, count);
+            if (xValues == null || yValues == null)
+                return false;
+            xValues.CopyTo(xs, 0);
+            yValues.CopyTo(ys, 0);
+            return true;
+        }
+    }
+}

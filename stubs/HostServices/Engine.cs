@@ -274,6 +274,11 @@ namespace Braveren.PinnacleServices
         public ID ObjectId { get; private set; }
         public IList<EngineTrack> Tracks { get { return _tracks; } }
         public VideoFormat VideoFormat { get; private set; }
+
+        public void GetVideoFormat(ref VideoFormat format)
+        {
+            format = VideoFormat;
+        }
         public uint MainTrackIndex { get; set; }
         public uint StoryTrackIndex { get; set; }
         public bool TrimMode { get; set; }
@@ -677,6 +682,8 @@ namespace Braveren.PinnacleServices
             _position = position;
             Notify("Position");
         }
+
+        public void Refresh(bool force) { }
 
         void SetPlaying(bool playing)
         {

@@ -69,5 +69,5 @@ namespace Braveren.PinnacleServices
 
 namespace Braveren.NGStudio.Api
 {
-    public enum ZoomModes { ZoomToFit }
+    public enum ZoomModes { ZoomToFit, FitNoGrow }
 }

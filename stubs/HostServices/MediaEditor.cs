@@ -41,6 +41,7 @@ namespace Braveren.NGStudio.Api
     public interface IPanAndZoomCalculator
     {
         Thickness FitMargin { get; set; }
+        ZoomModes ZoomMode { get; set; }
     }
 
     [Flags]
@@ -535,3 +536,12 @@ namespace Braveren.NGStudio.EditorComponents.Common
 }
 namespace Braveren.AppFramework.WPF.Animation { public class MediaEditorPlaceholder { } }
 namespace Braveren.NGStudio.BiosHost { public class MediaEditorPlaceholder { } }
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>A clip editor's work area that takes a clip's property changes from a picture-in-picture frame.</summary>
+    public interface IClipEditorAVModel
+    {
+        void OnClipPropertyChanged(uint trackIndex, uint clipIndex, Braveren.PinnacleServices.OperatorInterpolationAction[] actions, bool commit);
+    }
+}

@@ -128,7 +128,7 @@ namespace Braveren.NGStudio.Api
         SlipKeyFrame, ToggleKeyFrame, Trim, TrimTo
     }
 
-    public enum DocumentChangeType { Update, Undo, PropertyChange, MarkPointChange, PreStageChange, PreUpdate, Undone }
+    public enum DocumentChangeType { Update, Undo, PropertyChange, MarkPointChange, PreStageChange, PreUpdate, Undone, Unknown, DetailsChanged, ReplaceDoc, Save }
 
     /// <summary>A clip, by track and clip index, chosen for picture-in-picture editing.</summary>
     public class PipInfo
@@ -141,6 +141,10 @@ namespace Braveren.NGStudio.Api
 
         public uint TrackIndex { get; private set; }
         public uint ClipIndex { get; private set; }
+        /// <summary>The time shown, in clip time.</summary>
+        public double Position { get; set; }
+        public PipEditMode Mode { get; set; }
+        public bool IsInSplitScreenProject { get; set; }
     }
 
     public enum TimelineEditTools { Scrub, Overwrite, SlipOverwrite, RippleTool, RollTool, SlipSlideTool, Slip, Slide, Stretch }
@@ -211,7 +215,7 @@ namespace Braveren.NGStudio
         FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
         KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
         EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum,
-        AVX_9220101, AVX_9220301, NORMALIZE, cColorManager, cFeature_MSPZASM_EditorTimeline, cPanorama,
+        AVX_9220101, AVX_9220301, NORMALIZE, cColorManager, cFeature_MSPZASM_EditorTimeline, cPanorama, ePixTriggerDualModeiAmFeatureEnum,
         TrackDuplicate, TrackReorder, MultiCamEditor, SQ_LOCAL_4ZONE_PREVIEW
     }
 

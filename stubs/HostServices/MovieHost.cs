@@ -440,6 +440,8 @@ namespace Braveren.PinnacleServices
     {
         public uint TrackIndex { get; set; }
         public uint ClipIndex { get; set; }
+        public uint Width { get; set; }
+        public uint Height { get; set; }
         public MTime Position { get; set; }
         public bool IgnoreTrackEffect { get; set; }
     }

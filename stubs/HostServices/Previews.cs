@@ -95,7 +95,13 @@ namespace Braveren.NGStudio.Api
     /// <summary>Builds pan-and-zoom formatter properties for a source of the given size.</summary>
     public interface ICustomFormatterSupport
     {
-        void Init(int sourceWidth, int sourceHeight, double pixelAspect, double displayWidth, int displayHeight, FormatterScalerModes scalerMode);
+        void Init(double sourceWidth, double sourceHeight, double pixelAspect, double displayWidth, double displayHeight, FormatterScalerModes scalerMode);
+        /// <summary>The size of the visible frame at a zoom, and the zoom that gives a width.</summary>
+        System.Windows.Size ZoomToSize(double zoom);
+        double WidthToZoom(double width);
+        /// <summary>The frame's shift from the centre for a position, and back.</summary>
+        System.Windows.Vector XYToShift(double x, double y);
+        void ShiftToXY(System.Windows.Vector shift, out double x, out double y);
         IOperatorProperty SetStartEndFrame(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation);
         IOperatorProperty SetStartEndFrameOnTheFly(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation);
         /// <summary>Gives the 360 effect's property the video format the other property asks for.</summary>
@@ -191,7 +197,7 @@ namespace Braveren.PinnacleServices
 
     public enum eSeekMonitor { SEEK_MONITOR_UNMODIFIED, SEEK_MONITOR_LEFT_IN, SEEK_MONITOR_RIGHT_IN }
     public enum eSimulateMode { }
-    public enum PlaybackQuality { Maximum, PlaybackHighQuality, PlaybackHighRes }
+    public enum PlaybackQuality { Maximum, PlaybackHighQuality, PlaybackHighRes, HighCompressed }
     public enum TrimPosition { TrimPositionLeft, TrimPositionRight }
 }
 
@@ -224,6 +230,7 @@ namespace Braveren.NGStudio.ElrenoTypes { public class ElrenoTypesPlaceholder { 
 namespace Braveren.NGStudio.IEditCommands { public class IEditCommandsPlaceholder { } }
 namespace Braveren.NGStudio.IMediaManager { public class IMediaManagerPlaceholder { } }
 namespace Braveren.NGStudio.MonitorEngine { public class MonitorEnginePlaceholder { } }
+namespace Braveren.NGStudio.MonitorEngine.Api { public class ApiPlaceholder { } }
 namespace Braveren.NGStudio.NetSrvCommLib { public class NetSrvCommLibPlaceholder { } }
 namespace Braveren.NGStudio.NgsIPC { public class NgsIPCPlaceholder { } }
 namespace Braveren.NGStudio.PersistentStorage { public class PersistentStoragePlaceholder { } }
@@ -236,4 +243,35 @@ namespace Braveren.PinnacleServices.Commands.Core { public class CorePlaceholder
 namespace Braveren.PinnacleServices.DataTypes { public class DataTypesPlaceholder { } }
 namespace Braveren.PinnacleServices.Interfaces { public class InterfacesPlaceholder { } }
 namespace Braveren.SSDFramework { public class SSDFrameworkPlaceholder { } }
+namespace Braveren.SSDFramework.Wrappers { public class WrappersPlaceholder { } }
 namespace Braveren.AFFExtend.Utility { public class UtilityPlaceholder { } }
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>
+    /// The engine's pan-and-zoom keyframe wrapper: the property and frame length it is given, the
+    /// values set on it; it tells Changed when asked to.
+    /// </summary>
+    public static class PAZWrapper
+    {
+        public static event EventHandler Changed;
+
+        public static IOperatorProperty Property { get; private set; }
+        public static double FrameLength { get; private set; }
+
+        public static void SetProperty(IOperatorProperty property) { Property = property; }
+        public static void SetFrameLenth(double frameLength) { FrameLength = frameLength; }
+        public static void AddKeyframe(double time) { }
+        public static void RemoveKeyframe(double time) { }
+        public static void MoveKeyframe(MTime time, MTime offset, bool simulate) { }
+        public static void BeginSetValue() { }
+        public static void SetDoubleValue(double time, int index, double value) { }
+        public static void EndSetValue() { }
+
+        public static void NotifyChanged()
+        {
+            if (Changed != null)
+                Changed(null, EventArgs.Empty);
+        }
+    }
+}

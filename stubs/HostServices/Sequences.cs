@@ -19,7 +19,7 @@ namespace Braveren.PinnacleServices
     public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }
     public enum TrimSelectType { Unknown, Default, Closest, InnerRight, AddPoint, Toggle, Lock }
     public enum SpeedMode { Normal, kConstant, kStretch }
-    public enum FormatterScalerModes { Fit, Fill, REMOVE_PARAMETERS, TopModule }
+    public enum FormatterScalerModes { Fit, Fill, REMOVE_PARAMETERS, TopModule, FormatterScalerModeAnamorphic }
     public enum FormatterAlphaModes { AlwaysKeep, NeverKeep, AutoGenerate, LEAVE_UNCHANGED }
 
     public enum ObjectType
@@ -127,7 +127,9 @@ namespace Braveren.PinnacleServices
         public IList<ObjectChangedInfo> ChangedInfos { get; private set; }
         public bool IsSimulating { get; private set; }
     }
-    public enum TimeInterpolation { Default, CONSTANT, INSTANT, LINEAR, POSITIONAL_ACCEL, SMOOTH }
+    public enum TimeInterpolation { Default, CONSTANT, INSTANT, LINEAR, POSITIONAL_ACCEL, SMOOTH, CurrentFrame, Discrete, Clip }
+    /// <summary>Which end of a clip a time is asked for.</summary>
+    public enum TimeEdge { Start, Stop }
     public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables, INVALID }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>

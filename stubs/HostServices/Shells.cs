@@ -116,6 +116,7 @@ namespace Braveren.PinnacleServices
     }
     public interface ISequence : IObjectSnapshot, IBaseClip
     {
+        void GetVideoFormat(ref VideoFormat format);
         new ID ObjectId { get; }
         bool Valid { get; }
         bool IsTrackNarrator(uint trackIndex);

@@ -14,6 +14,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         /// <summary>Told when a panorama countdown has run out.</summary>
         public static event System.Action PanoramaCountdownCallBackEvent;
+
+        /// <summary>Told when a pan-and-zoom countdown has run out.</summary>
+        public static event System.Action PAZCountdownCallBackEvent;
     }
 
     public class EditorCanvasPanAndZoomItem : Control { }

@@ -56,6 +56,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// <summary>The quality the player renders in; the engine reads it when it plays.</summary>
         public PlaybackQuality PlaybackQualityMode { get; set; }
 
+        /// <summary>Whether the whole clip plays, not only between its in and out points.</summary>
+        public bool IgnoreClipInOut { get; set; }
+
         /// <summary>Shows the frames through the CPU rather than the graphics card.</summary>
         public bool ForceCPUDisplay { get; set; }
 

@@ -33,6 +33,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             GoLastCommand = new ModelCommand(p => Seek(RangeEnd, 0, true), HasPlayer);
             StepForwardCommand = new ModelCommand(p => Step(1), HasPlayer);
             StepBackwardCommand = new ModelCommand(p => Step(-1), HasPlayer);
+            SeekCommand = new ModelCommand(ExecuteSeek, HasPlayer);
             SetMarkInCommand = new ModelCommand(ExecuteSetMarkInCommand, CanMark);
             SetMarkOutCommand = new ModelCommand(ExecuteSetMarkOutCommand, CanMark);
             ResetMarkInCommand = new ModelCommand(ExecuteResetMarkInCommand, CanMark);
@@ -45,6 +46,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public ICommand GoLastCommand { get; private set; }
         public ICommand StepForwardCommand { get; private set; }
         public ICommand StepBackwardCommand { get; private set; }
+        public ICommand SeekCommand { get; private set; }
         public ICommand SetMarkInCommand { get; private set; }
         public ICommand SetMarkOutCommand { get; private set; }
         public ICommand ResetMarkInCommand { get; private set; }
@@ -275,6 +277,18 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
             ExecuteResetMarkInCommand(parameter);
             ExecuteResetMarkOutCommand(parameter);
+        }
+
+        /// <summary>
+        /// Seeks to the seconds the parameter gives: a string, an int or a double; any other
+        /// value is ignored.
+        /// </summary>
+        private void ExecuteSeek(object parameter)
+        {
+            if (parameter is string)
+                Seek(new MTime(System.Convert.ToDouble(parameter as string, System.Globalization.CultureInfo.InvariantCulture)), 0, false);
+            else if (parameter is int || parameter is double)
+                Seek(new MTime(System.Convert.ToDouble(parameter)), 0, false);
         }
 
         private void Step(int frames)
