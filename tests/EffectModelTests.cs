@@ -94,6 +94,7 @@ public class EffectModelTests : IDisposable
         public IList<IParameter> Parameters { get; private set; }
         public IParameter GetParameter(int id) { return Parameters.FirstOrDefault(p => p.ID == id); }
         public MTime LockTime { get { return MTime.Unassigned; } }
+        public bool IsActive { get { return true; } }
         public void GetNumericParameterInfo(int parameterId, out double min, out double max, out double defaultValue, out double step) { min = max = defaultValue = step = 0; }
     }
 

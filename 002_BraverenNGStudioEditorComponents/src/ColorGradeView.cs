@@ -255,7 +255,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (fileRecord.AssetType == typeRegistry.GetTypeIdByName("Video"))
             {
-                return MultiPlayer.IsMultiPlayerSupported(fileRecord.FullPath) == 0;
+                return MultiPlayer.IsMultiPlayerSupported(fileRecord.FullLocation) == 0;
             }
 
             return false;
@@ -384,7 +384,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             // timeline time is what gets scaled.
                             position = clip_timeline_mark_out + clip_timeline_mark_in - position;
                         }
-                        if (clip_speed.SpeedType == SpeedTypes.SpeedTypeConst)
+                        if (clip_speed.SpeedType == Braveren.PinnacleServices.Commands.Sequence.SpeedTypes.Uniform)
                         {
                             // Constant speed scales the distance from the anchor and keeps the
                             // anchor fixed: anchor + (position - anchor) * speed. For example,
@@ -392,7 +392,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             position = position * clip_speed.ConstSpeed - clip_speed.Anchor * clip_speed.ConstSpeed + clip_speed.Anchor;
 
                         }
-                        else if (clip_speed.SpeedType == SpeedTypes.SpeedTypeFloating)
+                        else if (clip_speed.SpeedType == Braveren.PinnacleServices.Commands.Sequence.SpeedTypes.Keyframe)
                         {
                             // The offset between the anchor in source time and in timeline time.
                             // Positions before it clamp to 0 before the keyframe integration.
@@ -470,11 +470,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // 0.04, position 1.02 gives 25.5, which becomes 26 through banker's rounding
                 // toward the even number.
                 int frameidx = System.Convert.ToInt32(position / model.FrameLength);
-                RefreshImageFromVideo(fileRecord.FullPath, position, frameidx, model.FrameRate);
+                RefreshImageFromVideo(fileRecord.FullLocation, position, frameidx, model.FrameRate);
             }
             else if (dbObj.Record.AssetType == typeRegistry.GetTypeIdByName("Picture"))
             {
-                RefreshImageFromPicture(fileRecord.FullPath, model.Clip);
+                RefreshImageFromPicture(fileRecord.FullLocation, model.Clip);
             }
         }
         private void ClosePlayer(ulong id)
@@ -504,7 +504,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     var parameters = new ImageParameters() { GrabOptions = GrabOptions.Fill, DontKeepAspect = true };
                     var grabImage = new GrabImage();
                     ICacheRequest request = imageSource.GetImage(grabImage, parameters, ThumbnailRequestOptions.LowLatency, null);
-                    if (request.State == CacheRequestState.Completed)
+                    if (request.State == CacheRequestState.Loaded)
                     {
                         _pictureSource = new FormatConvertedBitmap();
                         _pictureSource.BeginInit();
@@ -694,7 +694,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 switch (para.ValueType)
                 {
-                    case ParameterType.ptDouble:
+                    case ParameterType.eParmType_Double:
                         {
                             xmlParameter.SetAttribute("type", "Double");
                             ParameterValue parameterValue = para.InterpolatedValue(((EffectPropertyModel)model.EffectEditor).CurrentPos);
@@ -711,7 +711,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             xmlParameter.SetAttribute("value", value.Value.ToString());
                             break;
                         }
-                    case ParameterType.ptLong:
+                    case ParameterType.eParmType_Int32:
                         {
                             xmlParameter.SetAttribute("type", "Long");
                             ParameterValue parameterValue = para.InterpolatedValue(((EffectPropertyModel)model.EffectEditor).CurrentPos);
@@ -727,11 +727,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             xmlParameter.SetAttribute("value", value.Value.ToString());
                             break;
                         }
-                    case ParameterType.ptCurve:
+                    case ParameterType.eParmType_Curve:
                         {
                             continue;
                         }
-                    case ParameterType.ptBinary:
+                    case ParameterType.eParmType_Binary:
                         {
                             xmlParameter.SetAttribute("type", "Binary");
                             ParameterValue parameterValue = para.InterpolatedValue(((EffectPropertyModel)model.EffectEditor).CurrentPos);
@@ -747,11 +747,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             xmlParameter.SetAttribute("value", ConvertHelper.ByteArrayToHexString(value.Value));
                             break;
                         }
-                    case ParameterType.ptString:
+                    case ParameterType.eParmType_String:
                         {
                             continue;
                         }
-                    case ParameterType.ptPoint:
+                    case ParameterType.eParmType_Point:
                         {
                             continue;
                         }

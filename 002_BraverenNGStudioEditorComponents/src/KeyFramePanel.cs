@@ -142,6 +142,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			}
 		}
 
+		/// <summary>
+		/// The keyframe of the list within snap distance of the point; null for none.
+		/// </summary>
+		public ViewKeyFrame GetKeyFrameFromMousePosition(Point p)
+		{
+			ViewKeyFrameList list = KeyFrameList;
+			if (list == null)
+				return null;
+
+			double snapValue = ActualHeight > 0 ? SNAP_PIXELS / ActualHeight : 0;
+			return list.GetKeyFrameFromTimeAndValue(GetTime(p.X), SnapTime, GetLevel(p.Y), snapValue);
+		}
+
 		protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
 		{
 			ViewKeyFrameList list = KeyFrameList;

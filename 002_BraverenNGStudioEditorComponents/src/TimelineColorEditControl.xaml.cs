@@ -118,7 +118,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 pNode.SetAttribute("id", parameter.ID.ToString());
                 switch (parameter.ValueType)
                 {
-                    case ParameterType.Double:
+                    case ParameterType.eParmType_Double:
                         pNode.SetAttribute("type", "Double");
                         ParameterValue pv = parameter.InterpolatedValue(model.EffectEditor.CurrentPos);
                         if (pv == null)
@@ -128,7 +128,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             return false;
                         pNode.SetAttribute("value", pd.Value.ToString());
                         break;
-                    case ParameterType.Long:
+                    case ParameterType.eParmType_Int32:
                         pNode.SetAttribute("type", "Long");
                         ParameterValue pvlong = parameter.InterpolatedValue(model.EffectEditor.CurrentPos);
                         if (pvlong == null)
@@ -138,7 +138,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             return false;
                         pNode.SetAttribute("value", pdlong.Value.ToString());
                         break;
-                    case ParameterType.Binary:
+                    case ParameterType.eParmType_Binary:
                         pNode.SetAttribute("type", "Binary");
                         ParameterValue pvb = parameter.InterpolatedValue(model.EffectEditor.CurrentPos);
                         if (pvb == null)
@@ -146,12 +146,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         TypedParameterValue<byte[]> pdb = pvb as TypedParameterValue<byte[]>;
                         if (pdb == null)
                             return false;
-                        pNode.SetAttribute("value", JohanssonTools.ConvertHelper.ByteArrayToHexString(pdb.Value));
+                        pNode.SetAttribute("value", Braveren.NGStudio.JohanssonTools.ConvertHelper.ByteArrayToHexString(pdb.Value));
                         break;
-                    case ParameterType.Integer:
-                    case ParameterType.Rational:
-                    case ParameterType.String:
-                    case ParameterType.Boolean:
+                    case ParameterType.eParmType_Integer:
+                    case ParameterType.eParmType_Rational:
+                    case ParameterType.eParmType_String:
+                    case ParameterType.eParmType_Bool:
                         // Skips these types entirely; continue also bypasses the AppendChild
                         // below.
                         continue;

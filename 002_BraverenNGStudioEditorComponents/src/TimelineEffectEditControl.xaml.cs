@@ -51,7 +51,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                 }
                 
-                if (e.DropFlags == Braveren.AppFramework.WPF.DropFlags.Above)
+                if (e.DropFlags == Braveren.AppFramework.WPF.DropFlags.InsertBefore)
                 {
                     // Dropping above itself, or above the item just below it, would leave the
                     // order unchanged. For source 3, targets 3 and 4 are refused.
@@ -80,7 +80,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     destination++;
                 }
-                else if ((e.DropFlags == Braveren.AppFramework.WPF.DropFlags.Above) && (destination > source))
+                else if ((e.DropFlags == Braveren.AppFramework.WPF.DropFlags.InsertBefore) && (destination > source))
                 {
                     destination--;
                 }

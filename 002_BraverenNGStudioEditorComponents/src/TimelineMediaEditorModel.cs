@@ -48,11 +48,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private bool _isVectorColorCanvas = false;
 
-        public event RefreshVectorColorHandler RefreshVectorColorEvent;
+        public RefreshVectorColorHandler RefreshVectorColorEvent;
 
         public event InitVectorColorHandler InitVectorColorEvent;
 
-        public event ExitDrawingModeHandler ExitDrawingModeEvent;
+        public ExitDrawingModeHandler ExitDrawingModeEvent;
 
         private ModelCommand _colorCommand;
 

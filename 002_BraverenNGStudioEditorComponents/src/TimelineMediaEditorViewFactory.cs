@@ -34,9 +34,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The match is on the exact type, so subclasses of TimelineMediaEditorModel rank
             // DontUse.
             if (typeof(TimelineMediaEditorModel) != model.GetType())
-                return MvRanking.DontUse;
+                return MvRanking.None;
 
-            return MvRanking.DefaultView;
+            return MvRanking.Good;
         }
     }
 }

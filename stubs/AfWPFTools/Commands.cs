@@ -103,7 +103,18 @@ namespace Braveren.AppFramework.WPF
         public System.Windows.Input.ICommand Command { get; set; }
     }
 
-    public class ViewCommandList : Collection<ViewCommand> { }
+    public class ViewCommandList : Collection<ViewCommand>
+    {
+        /// <summary>Gives the named command of the list the model command it runs.</summary>
+        public void SetModelCommand(string name, System.Windows.Input.ICommand command)
+        {
+            foreach (ViewCommand viewCommand in this)
+            {
+                if (viewCommand.Name == name)
+                    viewCommand.Command = command;
+            }
+        }
+    }
 
     /// <summary>Keeps the registered command lists, the contexts and the commands set on elements.</summary>
     public static class CommandRegistry

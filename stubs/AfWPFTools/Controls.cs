@@ -4,7 +4,11 @@ using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
-    public class StateButton : Button { }
+    public class StateButton : Button
+    {
+        /// <summary>The state shown: 0 off, 1 on.</summary>
+        public int State { get; set; }
+    }
     public class ScrubSlider : Slider { }
     public class SettingsExpandersList : ItemsControl { }
     public class TimelineRulerControl : Control { }

@@ -75,6 +75,8 @@ namespace Braveren.AppFramework.WPF
     public class DraggingEventArgs : EventArgs
     {
         public MouseEventArgs MouseEventArgs { get; set; }
+        /// <summary>The item the drag started on.</summary>
+        public object RelatedSource { get; set; }
         public Point StartPoint { get; set; }
         public IDataObject DataObject { get; set; }
         public UIElement DragFeedback { get; set; }

@@ -8,7 +8,7 @@ using System.Windows.Media;
 namespace Braveren.AppFramework.WPF
 {
     [Flags]
-    public enum DropFlags { None = 0, Copy = 1, Media = 2, File = 4, Text = 8, Storyline = 16, InsertBefore = 32, InsertAfter = 64 }
+    public enum DropFlags { None = 0, Copy = 1, Media = 2, File = 4, Text = 8, Storyline = 16, InsertBefore = 32, InsertAfter = 64, DropOnTarget = 128 }
 
     [Flags]
     public enum DragFlags { None = 0, AllowCopy = 1, AllowMove = 2 }

@@ -125,7 +125,11 @@ namespace Braveren.AppFramework.WPF
     /// <summary>What a graph answers to a hit test: which graph and which of its handles is hit.</summary>
     public struct BraverenDrawHitResultStruct
     {
+        public HitResult Result;
+        public int HitHandleNumber;
     }
+
+    public enum HitResult { NotHit, ObjectHit, HandleHit }
 
     /// <summary>A shape drawn on a drawing canvas, with handles to move and resize it.</summary>
     public abstract class GraphBase
@@ -141,6 +145,16 @@ namespace Braveren.AppFramework.WPF
         public virtual BraverenDrawHitResultStruct MakeHitTest(Point point) { return new BraverenDrawHitResultStruct(); }
 
         public virtual Point GetHandle(int handleNumber) { return new Point(); }
+
+        /// <summary>The square around a handle that a click hits.</summary>
+        public virtual Rect GetHandleRectangle(int handleNumber)
+        {
+            Point point = GetHandle(handleNumber);
+            return new Rect(point.X - 3, point.Y - 3, 7, 7);
+        }
+
+        /// <summary>Asks the canvas to draw the graph again.</summary>
+        public virtual void RefreshDrawing() { }
 
         public virtual Cursor GetHandleCursor(int handleNumber) { return Cursors.Arrow; }
 
@@ -173,6 +187,25 @@ namespace Braveren.AppFramework.WPF
             MouseDown += OnMouseDown;
             MouseMove += OnMouseMove;
             MouseUp += OnMouseUp;
+        }
+
+        public int GraphCount { get { return _graphicsList.Count; } }
+
+        public GraphBase GetGraph(int index)
+        {
+            return index >= 0 && index < _graphicsList.Count ? _graphicsList[index] : null;
+        }
+
+        public void AddGraph(GraphBase graph)
+        {
+            _graphicsList.Add(graph);
+        }
+
+        /// <summary>Selects the graph at the index and no other.</summary>
+        public void SelectGraph(int index)
+        {
+            for (int i = 0; i < _graphicsList.Count; i++)
+                _graphicsList[i].IsSelected = i == index;
         }
 
         protected virtual void OnMouseDown(object sender, MouseButtonEventArgs e) { }

@@ -8,9 +8,37 @@ using System.Windows.Controls;
 namespace Braveren.AppFramework.WPF
 {
     /// <summary>The accordion of settings groups.</summary>
-    public class SettingsAccordion : ItemsControl { }
+    public class SettingsAccordion : ItemsControl
+    {
+        public int SelectedIndex { get; set; }
+        /// <summary>The template of the open item's content.</summary>
+        public DataTemplate ContentTemplate { get; set; }
+
+        public event DraggingEventHandler BeginDrag;
+        public event EventHandler<DropEventArgs> CanDrop;
+        public event EventHandler<DropEventArgs> Dropped;
+    }
 
     public class SmartStackPanel : StackPanel { }
+
+    /// <summary>A slider of a value range; IsValueChanging is true while its thumb is dragged.</summary>
+    public class SliderRangeBase : System.Windows.Controls.Primitives.RangeBase
+    {
+        public bool IsValueChanging { get; set; }
+    }
+
+    /// <summary>The list of look-up-table profiles of the colour panel.</summary>
+    public class InspectorItemLUTProfile : Control
+    {
+        readonly System.Collections.Generic.List<string> _items = new System.Collections.Generic.List<string>();
+
+        public System.Collections.Generic.IList<string> Items { get { return _items; } }
+
+        public void AddItem(string path)
+        {
+            _items.Add(path);
+        }
+    }
 
     public class ScrubberControl : Control
     {

@@ -20,6 +20,9 @@ namespace Braveren.AppFramework
 
         public string Hint { get; set; }
 
+        /// <summary>The id of the effect parameter the value shows.</summary>
+        public int ID { get; set; }
+
         /// <summary>The unit shown after the value.</summary>
         public string Unit { get; set; }
 
@@ -150,6 +153,15 @@ namespace Braveren.AppFramework
         public ValuePropertyDouble(string name, string hint, double min, double max, double value) : base(name, min, max, value, 0)
         {
             Hint = hint;
+            DefaultValue = value;
+        }
+
+        /// <summary>The value it was made with.</summary>
+        public double DefaultValue { get; private set; }
+
+        public void ResetValueToDefault()
+        {
+            Value = DefaultValue;
         }
 
         /// <summary>The flags and the two trailing arguments say how the host shows the value; the stand-in keeps none.</summary>
@@ -157,6 +169,7 @@ namespace Braveren.AppFramework
             : base(name, min, max, value, step)
         {
             Hint = hint;
+            DefaultValue = value;
         }
     }
 

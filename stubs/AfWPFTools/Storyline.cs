@@ -76,6 +76,12 @@ namespace Braveren.AppFramework.WPF
 
         /// <summary>Frees a cursor made from a file; the stand-in makes none, so it frees nothing.</summary>
         public static void DeleteCursor(Cursor cursor) { }
+
+        /// <summary>A cursor drawn from the element with its hot spot; the stand-in draws none and hands back the cross.</summary>
+        public static Cursor CreateCursor(UIElement element, double hotSpotX, double hotSpotY, bool dispose)
+        {
+            return Cursors.Cross;
+        }
     }
 }
 

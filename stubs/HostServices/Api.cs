@@ -185,6 +185,7 @@ namespace Braveren.NGStudio.Api
 
     public interface IDocument
     {
+        bool IsValid { get; }
         uint DocumentId { get; }
         ID RootObjectId { get; }
 
@@ -265,6 +266,9 @@ namespace Braveren.NGStudio.Api
     public interface IMovieEditorModel : IModel
     {
         ISequence Sequence { get; }
+        /// <summary>The viewers the player bar shows now, and the ones to show.</summary>
+        ICollection<PlayerBarViewModes> ActiveViewers { get; }
+        PlayerBarViewModes ViewerMode { get; set; }
         ITimelineModel TimelineModel { get; }
         IModel TFPEditorModel { get; }
         bool IsDualMode { get; set; }

@@ -48,7 +48,7 @@ namespace Braveren.PinnacleServices
     public enum ParameterType
     {
         eParmType_Null, eParmType_Bool, eParmType_Byte, eParmType_Int32, eParmType_Double, eParmType_MTime,
-        eParmType_String, eParmType_TextTable
+        eParmType_String, eParmType_TextTable, eParmType_Integer, eParmType_Rational, eParmType_Binary, eParmType_Curve, eParmType_Point
     }
 
     public enum InterpolationTypes { eInterp_None, eInterp_Hold, eInterp_Linear, eInterp_TCB, BEZIER, Default }
@@ -410,6 +410,8 @@ namespace Braveren.PinnacleServices
         public const int PropertyID_PivotX = 20;
         public const int PropertyID_PivotY = 21;
         public const int PropertyID_PivotZ = 22;
+        public const int ColorID_Clarity = 40;
+        public const int ColorID_Haze = 41;
     }
 
     /// <summary>

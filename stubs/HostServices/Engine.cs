@@ -279,6 +279,11 @@ namespace Braveren.PinnacleServices
         {
             format = VideoFormat;
         }
+
+        public double GetClipIn(int trackIndex, int clipIndex)
+        {
+            return (double)_tracks[trackIndex].GetClipTime((uint)clipIndex, 0);
+        }
         public uint MainTrackIndex { get; set; }
         public uint StoryTrackIndex { get; set; }
         public bool TrimMode { get; set; }
@@ -462,6 +467,7 @@ namespace Braveren.PinnacleServices
         public uint DocumentId { get { return 1; } }
         public ID RootObjectId { get { return Sequence.ObjectId; } }
         public uint DocumentVersion { get; set; }
+        public bool IsValid { get { return true; } }
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 

@@ -23,11 +23,32 @@ namespace Braveren.NGStudio.JohanssonTools
             base.Initialize(info);
         }
     }
+
+    /// <summary>Conversions of the values that effect properties save.</summary>
+    public static class ConvertHelper
+    {
+        /// <summary>The bytes as upper-case hex digits, two to a byte.</summary>
+        public static string ByteArrayToHexString(byte[] bytes)
+        {
+            return bytes == null ? string.Empty : BitConverter.ToString(bytes).Replace("-", string.Empty);
+        }
+    }
 }
 
 namespace Braveren.NGStudio.Api
 {
     public enum PanZoomStates { VideoFitToFrame }
+
+    /// <summary>The viewers of the player bar: the effect preview (iop) and the video scopes (sy).</summary>
+    [Flags]
+    public enum PlayerBarViewModes { None = 0, iopView = 1, syView = 2 }
+
+    /// <summary>A library view that shows its items in one row.</summary>
+    public interface IHorizontalNavigatorView : Braveren.AppFramework.WPF.IView
+    {
+        bool IsCenteringSelectedItem { set; }
+        bool SupportDragAndDrop { set; }
+    }
 
     /// <summary>Pan and zoom of a preview.</summary>
     public interface IPanZoomModel : Braveren.AppFramework.WPF.IModel
@@ -116,6 +137,12 @@ namespace Braveren.AppFramework.Utilities { public class MediaEditorPlaceholder 
 namespace Braveren.AppFramework.WPF.Commands { public class MediaEditorPlaceholder { } }
 namespace Braveren.AppFramework.WPF.Native { public class MediaEditorPlaceholder { } }
 namespace AppFramework.WPF.Windows.Layout { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.Components.Utilities { public class MediaEditorPlaceholder { } }
+namespace Braveren.PinnacleServices.Metadata { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents.DynamicFxWindows { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.EventManagement { public class MediaEditorPlaceholder { } }
+namespace Braveren.NGStudio.Layout { public class MediaEditorPlaceholder { } }
+namespace Braveren.X_ClipEditorComponents { public class MediaEditorPlaceholder { } }
 namespace Braveren.PinnacleServices.Msg.Common { public class MediaEditorPlaceholder { } }
 namespace Braveren.PinnacleServices.Msg.AssetWatcher { public class MediaEditorPlaceholder { } }
 namespace Braveren.PinnacleServices.Client { public class MediaEditorPlaceholder { } }

@@ -140,6 +140,9 @@ namespace Braveren.PinnacleServices
     public interface ISpeed
     {
         double ConstSpeed { get; }
+        /// <summary>The source span the speed plays.</summary>
+        double OMarkIn { get; }
+        double OMarkOut { get; }
         bool Stretch { get; }
         bool Reverse { get; }
         SpeedOption SpeedOption { get; }

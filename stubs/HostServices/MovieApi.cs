@@ -215,7 +215,7 @@ namespace Braveren.NGStudio
         FEATURE_RANGE, kFeature_AnimKey, AudioDucking, Video360, EFFECT_CUT, ActiveRollList, EFFECT_COMPOSITION_EXPORT,
         KEYFRAME, G3D, ACES_COLOR, FX_MotionTracking, FX_Motion3D, EnableGroupAsProject, EffectPresets, EFFECT_COPY_PASTE,
         EFFECT_COMPOSITION_SAVE, ASYMMETRICAL_RESOLUTION, TIMELINE_TRIM_MODE, FulfillerDualViews, PixieFeature_DualViewMode, ePixMatchColorEditFeatureEnum,
-        AVX_9220101, AVX_9220301, NORMALIZE, cColorManager, cFeature_MSPZASM_EditorTimeline, cPanorama, ePixTriggerDualModeiAmFeatureEnum,
+        AVX_9220101, AVX_9220301, NORMALIZE, cColorManager, cFeature_MSPZASM_EditorTimeline, cPanorama, ePixTriggerDualModeiAmFeatureEnum, pfeature_DualVideoMonitors,
         TrackDuplicate, TrackReorder, MultiCamEditor, SQ_LOCAL_4ZONE_PREVIEW
     }
 

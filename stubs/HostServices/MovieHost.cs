@@ -433,7 +433,10 @@ namespace Braveren.PinnacleServices
     }
 
     [Flags]
-    public enum ThumbnailRequestOptions { None = 0, WaitForMediaRecorder = 1, TileNumbering = 2, Scaled = 4, Display = 8, Full = 16, IgnoreCache = 32, WaveDiskClear = 64 }
+    public enum ThumbnailRequestOptions { None = 0, WaitForMediaRecorder = 1, TileNumbering = 2, Scaled = 4, Display = 8, Full = 16, IgnoreCache = 32, WaveDiskClear = 64, LowLatency = 128 }
+
+    /// <summary>How a grabbed frame fills the size asked for.</summary>
+    public enum GrabOptions { Fit, Fill }
 
     /// <summary>What frame of a sequence to render.</summary>
     public class ImageParameters
@@ -442,6 +445,8 @@ namespace Braveren.PinnacleServices
         public uint ClipIndex { get; set; }
         public uint Width { get; set; }
         public uint Height { get; set; }
+        public GrabOptions GrabOptions { get; set; }
+        public bool DontKeepAspect { get; set; }
         public MTime Position { get; set; }
         public bool IgnoreTrackEffect { get; set; }
     }
@@ -461,6 +466,12 @@ namespace Braveren.AppFramework
     public class DelayLoadedMrThumbnail
     {
         public System.Windows.Media.Imaging.BitmapSource BitmapSource { get; set; }
+    }
+
+    /// <summary>A frame grabbed at full size; filled once the image is rendered.</summary>
+    public class GrabImage : DelayLoadedMrThumbnail
+    {
+        public System.Windows.Media.Imaging.BitmapSource _bitmapSource;
     }
 
     /// <summary>Reports errors to the user.</summary>

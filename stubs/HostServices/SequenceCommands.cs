@@ -7,6 +7,16 @@ using Braveren.PinnacleServices.Commands;
 
 namespace Braveren.PinnacleServices.Commands.Sequence
 {
+    /// <summary>Gives a clip the brush mask that limits its vector colour grading.</summary>
+    public interface ISequenceSetClipVectorColorBrushMaskCommand : ICommand
+    {
+        uint TrackIndex { get; set; }
+        uint ClipIndex { get; set; }
+        byte[] BrushMask { get; set; }
+        void SetSequence(ID sequence);
+        void SetEditMode(SequenceEditMode mode);
+    }
+
     public interface IAddTrackEffectCommand : ICommand
     {
         void AddClipIndex(uint clipIndex);

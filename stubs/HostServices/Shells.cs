@@ -27,6 +27,8 @@ namespace Braveren.PinnacleServices
         MTime Duration { get; set; }
         IList<IParameter> Parameters { get; }
         IParameter GetParameter(int parameterId);
+        /// <summary>Whether the effect is switched on.</summary>
+        bool IsActive { get; }
     }
     public interface IEffect
     {
@@ -117,6 +119,8 @@ namespace Braveren.PinnacleServices
     public interface ISequence : IObjectSnapshot, IBaseClip
     {
         void GetVideoFormat(ref VideoFormat format);
+        /// <summary>Where the clip starts on the timeline, in seconds.</summary>
+        double GetClipIn(int trackIndex, int clipIndex);
         new ID ObjectId { get; }
         bool Valid { get; }
         bool IsTrackNarrator(uint trackIndex);
@@ -263,7 +267,7 @@ namespace Braveren.NGStudio.Api
     public interface IProjectSettingsInspectorControlPanelModel
     {
         bool IsUseFirstClipSettings { get; }
-        bool IsOverLapOrMaintainTimeline { get; }
+        bool IsOverLapOrMaintainTimeline { get; set; }
         bool IsDynamicTrimMode { get; }
         Braveren.PinnacleServices.VideoFormat DefaultVideoFormat { get; }
         double DefaultStillsDuration { get; }

@@ -3,6 +3,7 @@ using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Windows;
 using System.Windows.Input;
+using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 
 
 

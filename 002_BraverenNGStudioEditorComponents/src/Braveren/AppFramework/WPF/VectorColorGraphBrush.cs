@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows;
 using System.Windows.Input;
+using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 
 
 namespace Braveren.AppFramework.WPF
