@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             // The match is on the exact type, so subclasses of TimelineMediaEditorModel rank
-            // DontUse.
+            // None.
             if (typeof(TimelineMediaEditorModel) != model.GetType())
                 return MvRanking.None;
 

@@ -12,5 +12,9 @@ namespace Braveren.AppFramework.WPF
     public class ScrubSlider : Slider { }
     public class SettingsExpandersList : ItemsControl { }
     public class TimelineRulerControl : Control { }
-    public class DragZoomTimeControl : Control { }
+    public class DragZoomTimeControl : Control
+    {
+        /// <summary>Zooms the time span in (positive steps) or out (negative steps).</summary>
+        public void DoZoom(int steps) { }
+    }
 }

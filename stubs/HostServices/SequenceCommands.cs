@@ -7,6 +7,17 @@ using Braveren.PinnacleServices.Commands;
 
 namespace Braveren.PinnacleServices.Commands.Sequence
 {
+    /// <summary>Moves an effect of a clip to another place among the clip's effects.</summary>
+    public interface ISequenceMoveTrackEffectCommand : ICommand
+    {
+        uint TrackIndex { get; set; }
+        uint ClipIndex { get; set; }
+        ID EffectId { get; set; }
+        int NewIndex { get; set; }
+        void SetSequence(ID sequence);
+        void SetEditMode(SequenceEditMode mode);
+    }
+
     /// <summary>Gives a clip the brush mask that limits its vector colour grading.</summary>
     public interface ISequenceSetClipVectorColorBrushMaskCommand : ICommand
     {
