@@ -44,6 +44,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             get { return _EffectPropertyBag; }
         }
 
+        /// <summary>The index of the nested bag selected under the parameter; -1 when none is.</summary>
+        public int GetSubPropSelectIndex(int parameterId)
+        {
+            return _EffectPropertyBag.GetSubPropSelectIndex(parameterId);
+        }
+
         /// <summary>
         /// Position in the edited property, relative to its start; the bag shows the values there.
         /// </summary>

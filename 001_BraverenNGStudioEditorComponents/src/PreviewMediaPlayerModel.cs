@@ -1073,7 +1073,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             }
         }
         
-        public void SetMarkInOut(double MarkIn, double MarkOut, bool Simulation)
+        public virtual void SetMarkInOut(double MarkIn, double MarkOut, bool Simulation)
         {
             if (!double.IsNaN(MarkIn))
             {
@@ -1522,7 +1522,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             get { return _M_Player; }
         }
 
-        private ITransportModel _M_Transport;
+        protected ITransportModel _M_Transport;
         public ITransportModel M_Transport
         {
             get { return _M_Transport; }

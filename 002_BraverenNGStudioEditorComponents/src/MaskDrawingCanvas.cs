@@ -672,7 +672,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public BraverenDrawHitResultStruct MakeCurShapeHitTest(Point point)
         {
             // CurShapeIndex is -1 when no shape is current. Any index outside the list yields
-            // HitResult.NONE.
+            // HitResult.Nothing.
             if (CurShapeIndex >= 0 && CurShapeIndex < _graphicsList.Count)
             {
                 if (_graphicsList[CurShapeIndex] is GraphBase)
@@ -687,7 +687,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                 }
             }
-            return new BraverenDrawHitResultStruct() { Result = HitResult.NONE };
+            return new BraverenDrawHitResultStruct() { Result = HitResult.Nothing };
         }
 
         /// <summary>
@@ -710,9 +710,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IOperatorPropertyHelper iopHelper = PublicInterface.Get<IOperatorPropertyHelper>();
             OperatorInterpolationAction action = new OperatorInterpolationAction();
             List<OperatorInterpolationAction> actionList = new List<OperatorInterpolationAction>();
-            action.type = OperatorInterpolationActionType.TypedValue;
+            action.type = OperatorInterpolationActionType.Set;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_NameID;
-            action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<string>(ParameterType.String, name), new MTime(0.0)), null, InterpolationTypes.Constant, TimeInterpolation.None);
+            action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<string>(ParameterType.eParmType_String, name), new MTime(0.0)), null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             actionList.Add(action);
             iop = iopHelper.ModifyOperator(iop, actionList.ToArray(), MTime.Zero);
             return iop;

@@ -204,14 +204,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return;
             }
 
-            // A single Step key at time 0 with TimeInterpolation.Ignore makes the function choice
+            // A single Step key at time 0 with TimeInterpolation.Default makes the function choice
             // one constant value for the whole effect rather than an animated one.
             var act = new OperatorInterpolationAction
                 {
                     type = OperatorInterpolationActionType.Set,
                     ParameterID = 0,
-                    key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int, funstruct.Index),
-                        new MTime(0)), null, InterpolationTypes.Step, TimeInterpolation.Ignore)
+                    key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, funstruct.Index),
+                        new MTime(0)), null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default)
                 };
             var actions = new OperatorInterpolationAction[] { act };
             var commandRegistry = PublicInterface.Get<ICommandRegistry>();
@@ -311,8 +311,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 type = OperatorInterpolationActionType.Set,
                 ParameterID = OperatorIDs.MaskParameterID_Shapes,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<IOperatorProperty[]>(ParameterType.OperatorBagList, proplist.ToArray()), 0),
-                                                        null, InterpolationTypes.Step, TimeInterpolation.Ignore)
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<IOperatorProperty[]>(ParameterType.eParmType_OperatorBagList, proplist.ToArray()), 0),
+                                                        null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default)
             };
             return true;
         }
@@ -341,7 +341,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void SetMaskClipDuration(double duration)
         {
-            this.TimelineModel.DoEditAction(EditActions.SetClipDuration, EditActionType.MainBayOnly, new EditActionParameterTime(duration));
+            this.TimelineModel.DoEditAction(EditActions.CLIP_SET_DURATION, EditActionType.DoIt, new EditActionParameterTime(duration));
         }
 
 #region Description and Time
@@ -622,7 +622,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void AddShapePanelSourceImpl(IDbObject dbo)
         {
             if (dbo == null)  return;
-            uint assetType = dbo.Record.AssetType;
+            uint assetType = (uint)dbo.Record.AssetType;
 
             // An open library takes precedence over the Shape tab, and each asset type is added
             // only when its matching library is shown.
@@ -708,9 +708,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                         
                                         var clipObject = track.GetClip(i);
                                         ObjectType thetpe = clipObject.ObjectType;
-                                        if (thetpe == ObjectType.MovieClip || thetpe == ObjectType.AudioClip
+                                        if (thetpe == ObjectType.Video || thetpe == ObjectType.Audio
                                             || thetpe == ObjectType.OpaqueClip || thetpe == ObjectType.BufferedMovieClip
-                                            || thetpe == ObjectType.ImageClip || thetpe == ObjectType.TitleClip)
+                                            || thetpe == ObjectType.Image || thetpe == ObjectType.Title)
                                         {
                                             CheckFollowObject = false;
                                         }

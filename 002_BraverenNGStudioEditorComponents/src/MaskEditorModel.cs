@@ -284,7 +284,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (propertyName == "KeyframesEnabled" && sender is ExtendedParameterValueProperty)
             {
                 var epv = (sender as ExtendedParameterValueProperty).ValueProperty;
-                OperatorParameterAction action = (sender as ExtendedParameterValueProperty).KeyframesEnabled ? OperatorParameterAction.KEYFRAMES_ON : OperatorParameterAction.KEYFRAMES_OFF;
+                OperatorParameterAction action = (sender as ExtendedParameterValueProperty).KeyframesEnabled ? OperatorParameterAction.eUserPropActn_Enable_Keyframe : OperatorParameterAction.eUserPropActn_Disable_Keyframe;
                 var ids = operatorProperty.GetLocksIDS(sender as ExtendedParameterValueProperty);
                 // A keyframe toggle applies to every parameter locked with the sender, not only to
                 // the sender itself.
@@ -361,7 +361,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // SizeX..Rotate range is shifted by delta onto its Shape counterpart, and a
                     // Shape ID is shifted back. This relies on both ID ranges having the same
                     // order and spacing.
-                    if (IsMaskObjectAndAssetSame && opAction != null && CurMaskType == MaskType.Rect)
+                    if (IsMaskObjectAndAssetSame && opAction != null && CurMaskType == MaskType.Panel)
                     {
                         List<OperatorInterpolationAction> lstInterpolationActions = new List<OperatorInterpolationAction>();
                         for (int i = 0; i < opAction.Length; i++)
@@ -462,12 +462,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public void Set3DProperty(IOperatorProperty iop, bool commit)
         {
-            var tpv = new TypedParameterValue<IOperatorProperty[]>(Braveren.PinnacleServices.ParameterType.ParameterType_KeyframeArray
+            OnEffectParametersChanged(new OperatorInterpolationAction[]{Get3DPropertyAction(iop)}, commit);
+        }
+
+        private static OperatorInterpolationAction Get3DPropertyAction(IOperatorProperty iop)
+        {
+            var tpv = new TypedParameterValue<IOperatorProperty[]>(Braveren.PinnacleServices.ParameterType.eParmType_OperatorBagList
                                                                    , new IOperatorProperty[] { iop } );
             var paraPoint = new ParameterPoint(tpv, (MTime)0);
             // Linear interpolation has no effect here, since the parameter only ever holds this
             // single point.
-            var keyframe = new Keyframe(paraPoint, null, InterpolationTypes.InterpolationType_Linear, default(TimeInterpolation));
+            var keyframe = new Keyframe(paraPoint, null, InterpolationTypes.eInterp_Linear, default(TimeInterpolation));
             OperatorInterpolationAction opAction = new OperatorInterpolationAction
                                                        {
                                                            type = OperatorInterpolationActionType.kInterpolationTypeAnimateAllFromPoint,
@@ -475,8 +480,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                                                OperatorIDs.MaskParameterID_3DProperty,
                                                            key = keyframe
                                                        };
-
-            OnEffectParametersChanged(new OperatorInterpolationAction[]{opAction}, commit);
+            return opAction;
         }
 
         /// <summary>

@@ -146,11 +146,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       if (pv == null) return defaultV;
       switch (pv.ValueType)
       {
-        case ParameterType.Integer:
+        case ParameterType.eParmType_Int32:
           return (T)System.Convert.ChangeType((pv as TypedParameterValue<int>).Value, typeof(T));
-        case ParameterType.Double:
+        case ParameterType.eParmType_Double:
           return (T)System.Convert.ChangeType((pv as TypedParameterValue<double>).Value, typeof(T));
-        case ParameterType.Blob:
+        case ParameterType.eParmType_Binary:
           return (T)System.Convert.ChangeType((pv as TypedParameterValue<byte[]>).Value, typeof(T));
         default:
 
@@ -165,22 +165,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     protected OperatorInterpolationAction GetSetAction(int pid, ParameterType type, object value)
     {
       OperatorInterpolationAction p = new OperatorInterpolationAction();
-      p.type = OperatorInterpolationActionType.SetOperatorParameterInterpolationInformation;
+      p.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
       p.ParameterID = pid;
       ParameterValue pv = null;
       switch (type)
       {
-        case ParameterType.Double:
+        case ParameterType.eParmType_Double:
           pv = new TypedParameterValue<double>(type, System.Convert.ToDouble(value));
           break;
-        case ParameterType.Integer:
+        case ParameterType.eParmType_Int32:
           pv = new TypedParameterValue<int>(type, System.Convert.ToInt32(value));
           break;
       }
       // The position is rebuilt through a double cast, so the keyframe gets its own MTime.
       ParameterPoint pp = new ParameterPoint(pv, new MTime((double)_position));
-      pp.ParameterPointTimeType = ParameterPointTimeTypes.OutTime;
-      p.key = new Keyframe(pp, null, InterpolationTypes.InterpolateToHere, TimeInterpolation.Linear);
+      pp.ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition;
+      p.key = new Keyframe(pp, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Linear);
       return p;
     }
     #endregion

@@ -294,7 +294,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (Contains(point))
             {
-                result.Result = HitResult.Object;
+                result.Result = HitResult.Shape;
                 return result;
             }
 
@@ -612,48 +612,48 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Stored values are percentages: a canvas-relative 0.125 is written as 12.5. Y is
             // negated on write and negated again in GetParameterFromIOP.
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionXID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, _positionX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionYID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, -_positionY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeXID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, _sizeX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeYID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, _sizeY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_RotateID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, _rotate), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_FeatherID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, Convert.ToInt32(_feather)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_IsInvertMaskEnableID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, Convert.ToInt32(_isInvertEnable)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_PathID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.ByteArray, PathToArray(_pathPointList, _brushAxisXPercentList, _brushAxisYPercentList, true)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = EffectGuidParameterIDs.MaskParameterID_CompleteID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, Convert.ToInt32(IsCompleteGraph)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionXID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _positionX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionYID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, -_positionY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeXID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeYID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_RotateID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _rotate), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_FeatherID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(_feather)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_IsInvertMaskEnableID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(_isInvertEnable)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_PathID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary, PathToArray(_pathPointList, _brushAxisXPercentList, _brushAxisYPercentList, true)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = EffectGuidParameterIDs.MaskParameterID_CompleteID,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsCompleteGraph)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
 
             //把属性参数和编辑区相关属性分开
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, Convert.ToInt32(IsDisplayEffect)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = OperatorIDs.MaskGraphCommonID_EraserPath,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.ByteArray, PathToArray(_pathEraserPointList, _eraserAxisXPercentList, _eraserAxisYPercentList, false)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Auto) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsDisplayEffect)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = OperatorIDs.MaskGraphCommonID_EraserPath,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary, PathToArray(_pathEraserPointList, _eraserAxisXPercentList, _eraserAxisYPercentList, false)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.Default) });
             // The group coordinates use Value interpolation while the mask geometry uses Auto.
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = OperatorIDs.MaskGraphCommonID_DropperGroupX,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, _groupX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Value) });
-            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetParameterKeyframe, ParameterID = OperatorIDs.MaskGraphCommonID_DropperGroupY,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float, _groupY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Offset },
-                null, InterpolationTypes.Value) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = OperatorIDs.MaskGraphCommonID_DropperGroupX,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _groupX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.eInterp_Linear) });
+            actions.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, ParameterID = OperatorIDs.MaskGraphCommonID_DropperGroupY,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _groupY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition },
+                null, InterpolationTypes.eInterp_Linear) });
             // All mask parameters are written in one ModifyOperator call so position, size, paths
             // and flags stay consistent in a single keyframe at the current position.
             _iop = opHelp.ModifyOperator(IOP, actions.ToArray(),MTime.Zero);

@@ -110,83 +110,83 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             OperatorInterpolationAction action;
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionXID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _positionX * 100)
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _positionX * 100)
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionYID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, -_positionY * 100)
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, -_positionY * 100)
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeXID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _sizeX * 100)
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeX * 100)
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeYID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _sizeY * 100)
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeY * 100)
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_RotateID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _rotate)
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _rotate)
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_FeatherID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int, Convert.ToInt32(_feather))
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(_feather))
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_PathID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.Binary, PathToArray())
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary, PathToArray())
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = EffectGuidParameterIDs.MaskParameterID_CompleteID,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int, Convert.ToInt32(IsCompleteGraph))
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsCompleteGraph))
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             action = new OperatorInterpolationAction()
             {
-                type = OperatorInterpolationActionType.RawValueAdd,
+                type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
                 ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect,
-                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int, Convert.ToInt32(IsDisplayEffect))
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsDisplayEffect))
                     , _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }
-                    , null, InterpolationTypes.None)
+                    , null, InterpolationTypes.eInterp_None)
             };
             acions.Add(action);
             // The operator helper returns the updated operator, and later reads go through the
@@ -513,18 +513,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetHandleRectangle(i).Contains(point))
                 {
-                    struc.Result = HitResult.Standard;
+                    struc.Result = HitResult.Handle;
                     struc.HitHandleNumber = i;
                     return struc;
                 }
             }
             if (Contains(point))
             {
-                struc.Result = HitResult.Interior;
+                struc.Result = HitResult.Shape;
                 return struc;
             }
             else
-                return new BraverenDrawHitResultStruct() { Result = HitResult.None };
+                return new BraverenDrawHitResultStruct() { Result = HitResult.Nothing };
         }
         #endregion
 

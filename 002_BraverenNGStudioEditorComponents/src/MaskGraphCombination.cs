@@ -93,7 +93,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public override BraverenDrawHitResultStruct MakeHitTest(Point point)
         {
-            return new BraverenDrawHitResultStruct() { Result = HitResult.hNone };
+            return new BraverenDrawHitResultStruct() { Result = HitResult.Nothing };
         }
 
         public override void Move(double deltaX, double deltaY)

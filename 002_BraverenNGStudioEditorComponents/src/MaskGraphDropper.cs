@@ -269,81 +269,81 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             //Set Tolerance parameter
             Braveren.PinnacleServices.OperatorInterpolationAction modifyAction = new Braveren.PinnacleServices.OperatorInterpolationAction();
-            modifyAction.type = Braveren.PinnacleServices.OperatorInterpolationActionType.ModifyKeyframe;
+            modifyAction.type = Braveren.PinnacleServices.OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             modifyAction.ParameterID = Braveren.NGStudio.JohanssonTools.EffectGuidParameterIDs.MaskParameterID_ToleranceID;
             modifyAction.key = new Braveren.PinnacleServices.Keyframe(
                 new Braveren.PinnacleServices.ParameterPoint(
-                    new Braveren.PinnacleServices.TypedParameterValue<int>(Braveren.PinnacleServices.ParameterType.Int, Convert.ToInt32(_tolerance)),
+                    new Braveren.PinnacleServices.TypedParameterValue<int>(Braveren.PinnacleServices.ParameterType.eParmType_Int32, Convert.ToInt32(_tolerance)),
                     new Braveren.PinnacleServices.MTime(_position))
-                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.Absolute },
+                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.RelativeOperatorPosition },
                 null,
-                Braveren.PinnacleServices.InterpolationTypes.Hold,
-                Braveren.PinnacleServices.TimeInterpolation.None);
+                Braveren.PinnacleServices.InterpolationTypes.eInterp_Hold,
+                Braveren.PinnacleServices.TimeInterpolation.Default);
             modifyActions.Add(modifyAction);
 
             //Set Path parameter
             modifyAction = new OperatorInterpolationAction();
-            modifyAction.type = OperatorInterpolationActionType.ModifyKeyframe;
+            modifyAction.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             modifyAction.ParameterID = Braveren.NGStudio.JohanssonTools.EffectGuidParameterIDs.MaskParameterID_PathID;
             modifyAction.key = new Keyframe(new ParameterPoint(
-                new TypedParameterValue<byte[]>(ParameterType.ByteArrayData, PathToArray()),
+                new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary, PathToArray()),
                 new MTime(_position))
-                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.Absolute },
+                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.RelativeOperatorPosition },
                 null,
-                InterpolationTypes.Hold,
-                TimeInterpolation.None);
+                InterpolationTypes.eInterp_Hold,
+                TimeInterpolation.Default);
             modifyActions.Add(modifyAction);
 
             //Set IsCompleteGraph parameter
             modifyAction = new OperatorInterpolationAction();
-            modifyAction.type = OperatorInterpolationActionType.ModifyKeyframe;
+            modifyAction.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             modifyAction.ParameterID = Braveren.NGStudio.JohanssonTools.EffectGuidParameterIDs.MaskParameterID_CompleteID;
             modifyAction.key = new Keyframe(new ParameterPoint(
-                new TypedParameterValue<int>(ParameterType.Int, Convert.ToInt32(IsCompleteGraph)),
+                new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsCompleteGraph)),
                 new MTime(_position))
-                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.Absolute },
+                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.RelativeOperatorPosition },
                 null,
-                InterpolationTypes.Hold,
-                TimeInterpolation.None);
+                InterpolationTypes.eInterp_Hold,
+                TimeInterpolation.Default);
             modifyActions.Add(modifyAction);
 
             //Set IsDisplayEffect
             modifyAction = new OperatorInterpolationAction();
-            modifyAction.type = OperatorInterpolationActionType.ModifyKeyframe;
+            modifyAction.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             modifyAction.ParameterID = Braveren.PinnacleServices.OperatorIDs.MaskGraphCommonID_IsDisplayEffect;
             modifyAction.key = new Keyframe(new ParameterPoint(
-                new TypedParameterValue<int>(ParameterType.Int, Convert.ToInt32(IsDisplayEffect)),
+                new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsDisplayEffect)),
                 new MTime(_position))
-                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.Absolute },
+                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.RelativeOperatorPosition },
                 null,
-                InterpolationTypes.Hold,
-                TimeInterpolation.None);
+                InterpolationTypes.eInterp_Hold,
+                TimeInterpolation.Default);
             modifyActions.Add(modifyAction);
 
             //Set ImageGroupX
             modifyAction = new OperatorInterpolationAction();
-            modifyAction.type = OperatorInterpolationActionType.ModifyKeyframe;
+            modifyAction.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             modifyAction.ParameterID = Braveren.PinnacleServices.OperatorIDs.MaskGraphCommonID_ImageGroupX;
             modifyAction.key = new Keyframe(new ParameterPoint(
-                new TypedParameterValue<double>(ParameterType.Double, _imageGroupX * 100),
+                new TypedParameterValue<double>(ParameterType.eParmType_Double, _imageGroupX * 100),
                 new MTime(_position))
-                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.Absolute },
+                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.RelativeOperatorPosition },
                 null,
-                InterpolationTypes.Linear,
-                TimeInterpolation.None);
+                InterpolationTypes.eInterp_Linear,
+                TimeInterpolation.Default);
             modifyActions.Add(modifyAction);
 
             //Set ImageGroupY
             modifyAction = new OperatorInterpolationAction();
-            modifyAction.type = OperatorInterpolationActionType.ModifyKeyframe;
+            modifyAction.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             modifyAction.ParameterID = Braveren.PinnacleServices.OperatorIDs.MaskGraphCommonID_ImageGroupY;
             modifyAction.key = new Keyframe(new ParameterPoint(
-                new TypedParameterValue<double>(ParameterType.Double, _imageGroupY * 100),
+                new TypedParameterValue<double>(ParameterType.eParmType_Double, _imageGroupY * 100),
                 new MTime(_position))
-                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.Absolute },
+                { ParameterPointTimeType = Braveren.PinnacleServices.ParameterPointTimeTypes.RelativeOperatorPosition },
                 null,
-                InterpolationTypes.Linear,
-                TimeInterpolation.None);
+                InterpolationTypes.eInterp_Linear,
+                TimeInterpolation.Default);
             modifyActions.Add(modifyAction);
 
             // All six parameters go into one ModifyOperator call at the mask position, and the

@@ -96,54 +96,54 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             List<OperatorInterpolationAction> opis = new List<OperatorInterpolationAction>();
             OperatorInterpolationAction opi;
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionXID;
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double_floatOrDouble, _positionX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _positionX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionYID;
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double_floatOrDouble, -_positionY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, -_positionY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeXID;
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double_floatOrDouble, _sizeX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeX * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeYID;
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double_floatOrDouble, _sizeY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeY * 100), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = EffectGuidParameterIDs.MaskParameterID_RotateID;
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double_floatOrDouble, _rotate), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _rotate), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = EffectGuidParameterIDs.MaskParameterID_PathID;
             // PathToArray calls CalcPathPoint, so the blob is computed from the current
             // _positionX/_sizeX values. Those must already be updated by CalcPosAndSize before
             // this method runs.
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.Blob, PathToArray()), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary, PathToArray()), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = EffectGuidParameterIDs.MaskParameterID_CompleteID;
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer_fourByteInt, Convert.ToInt32(IsCompleteGraph)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsCompleteGraph)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             opi = new OperatorInterpolationAction();
-            opi.type = OperatorInterpolationActionType.Add;
+            opi.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             opi.ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect;
-            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer_fourByteInt, Convert.ToInt32(IsDisplayEffect)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.Invariant }, null, InterpolationTypes.Linear, TimeInterpolation.Match);
+            opi.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsDisplayEffect)), _position) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Linear, TimeInterpolation.Default);
             opis.Add(opi);
 
             // The operator returned by ModifyOperator replaces _iop, so later reads see the new
@@ -466,7 +466,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (this.GetHandleRectangle(i).Contains(point))
                 {
-                    retHitResult.Result = HitResult.HitHandle;
+                    retHitResult.Result = HitResult.Handle;
                     retHitResult.HitHandleNumber = i;
                     return retHitResult;
                 }
@@ -474,11 +474,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (this.Contains(point))
             {
-                retHitResult.Result = HitResult.Hit;
+                retHitResult.Result = HitResult.Shape;
                 return retHitResult;
             }
 
-            return new BraverenDrawHitResultStruct() { Result = HitResult.Miss };
+            return new BraverenDrawHitResultStruct() { Result = HitResult.Nothing };
 
         }
         protected override void GetParameterFromIOP()

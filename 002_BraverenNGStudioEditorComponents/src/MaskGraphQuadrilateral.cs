@@ -57,12 +57,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
       IOperatorPropertyHelper pgh = Braveren.AppFramework.PublicInterface.Get<IOperatorPropertyHelper>();
       List<OperatorInterpolationAction> opa = new List<OperatorInterpolationAction>();
-      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_RotateX, ParameterType.Double, _rx));
-      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_RotateY, ParameterType.Double, _ry));
-      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_RotateZ, ParameterType.Double, _rz));
-      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_X, ParameterType.Double, _px));
-      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_Y, ParameterType.Double, _py));
-      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_Z, ParameterType.Double, _pz));
+      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_RotateX, ParameterType.eParmType_Double, _rx));
+      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_RotateY, ParameterType.eParmType_Double, _ry));
+      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_RotateZ, ParameterType.eParmType_Double, _rz));
+      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_X, ParameterType.eParmType_Double, _px));
+      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_Y, ParameterType.eParmType_Double, _py));
+      opa.Add(GetSetAction(OperatorIDs.Mask3DParameterID_Z, ParameterType.eParmType_Double, _pz));
       _iop = pgh.ModifyOperator(IOP, opa.ToArray(), MTime.Zero);
     }
 
@@ -123,7 +123,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         if (GetHandleRectangle(i).Contains(point))
         {
-          hitResult.Result = HitResult.HitHandle;
+          hitResult.Result = HitResult.Handle;
           hitResult.HitHandleNumber = i;
           return hitResult;
         }
@@ -131,10 +131,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
       if (Contains(point))
       {
-        hitResult.Result = HitResult.HitGraph;
+        hitResult.Result = HitResult.Shape;
         return hitResult;
       }
-      return new BraverenDrawHitResultStruct() { Result = HitResult.HitNothing };
+      return new BraverenDrawHitResultStruct() { Result = HitResult.Nothing };
     }
 
     public override void Move(double deltaX, double deltaY)

@@ -148,104 +148,104 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             OperatorInterpolationAction action = new OperatorInterpolationAction();
             Keyframe kf;
             // X
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionXID;
             // Position and size are stored in percent. For example, a _positionX of 0.052 is saved
             // as 5.2.
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float64,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                 _positionX * 100), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
             // Y
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionYID;
             // Y is stored negated. Canvas Y grows downward, while the stored value grows upward.
             // GetParameterFromIOP negates it back.
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float64,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                 -_positionY * 100), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
             // SizeX
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeXID;
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float64,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                 _sizeX * 100), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
             // SizeY
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeYID;
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float64,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                 _sizeY * 100), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
             // Rotate
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_RotateID;
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Float64,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                 _rotate), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
 
             // Feather
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_FeatherID;
             // Feather is stored as a whole number, so a fractional value is rounded by
             // Convert.ToInt32.
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int32,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32,
                 Convert.ToInt32(_feather)), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
             // Path
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_PathID;
             // The path is rebuilt from the current canvas points on every sync. See PathToArray
             // for the byte layout.
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.Binary,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary,
                 PathToArray()), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
 
             // IsComplete
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = EffectGuidParameterIDs.MaskParameterID_CompleteID;
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int32,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32,
                 Convert.ToInt32(IsCompleteGraph)), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
 
             // IsDisplayEffect
-            action.type = OperatorInterpolationActionType.SetKeyframe;
+            action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             action.ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect;
-            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int32,
+            kf = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32,
                 Convert.ToInt32(IsDisplayEffect)), new MTime((double)_position))
             {
-                ParameterPointTimeType = ParameterPointTimeTypes.PlaybackTime
-            }, null, InterpolationTypes.Step, default(TimeInterpolation));
+                ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
+            }, null, InterpolationTypes.eInterp_Hold, default(TimeInterpolation));
             action.key = kf;
             list.Add(action);
 
@@ -577,17 +577,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetHandleRectangle(handleIndex).Contains(point))
                 {
-                    result.Result = HitResult.HitHandle;
+                    result.Result = HitResult.Handle;
                     result.HitHandleNumber = handleIndex;
                     return result;
                 }
             }
             if (Contains(point))
             {
-                result.Result = HitResult.HitCentre;
+                result.Result = HitResult.Shape;
                 return result;
             }
-            return new BraverenDrawHitResultStruct { Result = HitResult.HitNil };
+            return new BraverenDrawHitResultStruct { Result = HitResult.Nothing };
         }
 
         /// <summary>

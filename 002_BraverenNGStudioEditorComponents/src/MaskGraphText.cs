@@ -178,11 +178,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (this.Contains(point))
             {
-                hit.Result = HitResult.Child;
+                hit.Result = HitResult.Shape;
                 return hit;
             }
 
-            return new BraverenDrawHitResultStruct() { Result = HitResult.NoHit };
+            return new BraverenDrawHitResultStruct() { Result = HitResult.Nothing };
         }
 
         //计算围绕矩形中心的缩放
@@ -434,73 +434,73 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IOperatorPropertyHelper iopHelper = PublicInterface.Get<IOperatorPropertyHelper>();
             List<OperatorInterpolationAction> arrayAction = new List<OperatorInterpolationAction>();
             OperatorInterpolationAction actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionXID;
             // Every key is set at this shape's edit position with Jump interpolation, so values
             // change in steps rather than blending between keyframes.
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _positionX * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _positionX * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionYID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, -_positionY * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, -_positionY * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeXID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _sizeX * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeX * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeYID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _sizeY * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _sizeY * 100), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _size), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _size), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_RotateID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, _rotate), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, _rotate), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_PathID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.Binary, PathToArray()), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary, PathToArray()), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_ViewWidthID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, (int)previewSize.Width), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, (int)previewSize.Width), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_ViewHeightID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, (int)previewSize.Height), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, (int)previewSize.Height), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = EffectGuidParameterIDs.MaskParameterID_CompleteID;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, Convert.ToInt32(IsCompleteGraph)), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsCompleteGraph)), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
 
             actionTemp = new OperatorInterpolationAction();
-            actionTemp.type = OperatorInterpolationActionType.SetKeys;
+            actionTemp.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             actionTemp.ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect;
-            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, Convert.ToInt32(IsDisplayEffect)), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.EditPosition }, null, InterpolationTypes.Jump, TimeInterpolation.Original);
+            actionTemp.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, Convert.ToInt32(IsDisplayEffect)), new MTime(this._position)) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null, InterpolationTypes.eInterp_Hold, TimeInterpolation.Default);
             arrayAction.Add(actionTemp);
             // ModifyOperator returns the updated operator, and _iop is replaced with it. Later
             // writes must start from this returned instance.

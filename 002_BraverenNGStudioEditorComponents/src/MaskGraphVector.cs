@@ -124,115 +124,115 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
 
             OperatorInterpolationAction positionX = new OperatorInterpolationAction();
-            positionX.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            positionX.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             positionX.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionXID;
             positionX.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(MParameterTypes.DOUBLE,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                     _positionX * 100), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(positionX);
 
             OperatorInterpolationAction positionY = new OperatorInterpolationAction();
-            positionY.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            positionY.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             positionY.ParameterID = EffectGuidParameterIDs.MaskParameterID_PositionYID;
             // Y is negated so the stored value grows upward. GetParameterFromIOP negates it again
             // on read.
             positionY.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(MParameterTypes.DOUBLE,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                     -_positionY * 100), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(positionY);
 
             OperatorInterpolationAction sizeX = new OperatorInterpolationAction();
-            sizeX.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            sizeX.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             sizeX.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeXID;
             sizeX.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(MParameterTypes.DOUBLE,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                     _sizeX * 100), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(sizeX);
 
             OperatorInterpolationAction sizeY = new OperatorInterpolationAction();
-            sizeY.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            sizeY.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             sizeY.ParameterID = EffectGuidParameterIDs.MaskParameterID_SizeYID;
             sizeY.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(MParameterTypes.DOUBLE,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                     _sizeY * 100), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(sizeY);
 
             OperatorInterpolationAction rotate = new OperatorInterpolationAction();
-            rotate.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            rotate.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             rotate.ParameterID = EffectGuidParameterIDs.MaskParameterID_RotateID;
             rotate.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(MParameterTypes.DOUBLE,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                     _rotate), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(rotate);
 
             OperatorInterpolationAction feather = new OperatorInterpolationAction();
-            feather.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            feather.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             feather.ParameterID = EffectGuidParameterIDs.MaskParameterID_FeatherID;
             // Feather is stored as an int, so fractional feather values are rounded by
             // Convert.ToInt32.
             feather.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<int>(MParameterTypes.INT,
+                new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32,
                     Convert.ToInt32(_feather)), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(feather);
 
             OperatorInterpolationAction path = new OperatorInterpolationAction();
-            path.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            path.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             path.ParameterID = EffectGuidParameterIDs.MaskParameterID_PathID;
             path.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<byte[]>(MParameterTypes.BINARY_BLOB,
+                new ParameterPoint(new TypedParameterValue<byte[]>(ParameterType.eParmType_Binary,
                     PathToArray()), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(path);
 
             OperatorInterpolationAction complete = new OperatorInterpolationAction();
-            complete.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            complete.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             complete.ParameterID = EffectGuidParameterIDs.MaskParameterID_CompleteID;
             complete.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<int>(MParameterTypes.INT,
+                new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32,
                     Convert.ToInt32(IsCompleteGraph)), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(complete);
 
             OperatorInterpolationAction isDisplayEffect = new OperatorInterpolationAction();
-            isDisplayEffect.type = OperatorInterpolationActionType.ModifyOrAddKeyframe;
+            isDisplayEffect.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
             isDisplayEffect.ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect;
             isDisplayEffect.key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<int>(MParameterTypes.INT,
+                new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32,
                     Convert.ToInt32(IsDisplayEffect)), new MTime((double)_position))
                 {
-                    ParameterPointTimeType = ParameterPointTimeTypes.Relative
+                    ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition
                 },
-                null, InterpolationTypes.None, TimeInterpolation.Constant);
+                null, InterpolationTypes.eInterp_None, TimeInterpolation.Constant);
             actions.Add(isDisplayEffect);
             // The operator returned by ModifyOperator replaces _iop, so later edits build on the
             // updated keyframes.
@@ -617,7 +617,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetHandleRectangle(i).Contains(point))
                 {
-                    drawHitResult.Result = HitResult.HIT_CONTROL_POINT;
+                    drawHitResult.Result = HitResult.Handle;
                     drawHitResult.HitHandleNumber = i;
                     return drawHitResult;
                 }
@@ -626,12 +626,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // test to see if we're inside
             if (Contains(point))
             {
-                drawHitResult.Result = HitResult.HIT_INSIDE_GRAPH;
+                drawHitResult.Result = HitResult.Shape;
                 return drawHitResult;
             }
 
             // if we get all the way here, we didn't hit anything
-            return new BraverenDrawHitResultStruct { Result = HitResult.HIT_NOTHING };
+            return new BraverenDrawHitResultStruct { Result = HitResult.Nothing };
         }
         #region mousetool
         /// <summary>

@@ -207,16 +207,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                     List<OperatorInterpolationAction> actList = new List<OperatorInterpolationAction>();
 					OperatorInterpolationAction action = new OperatorInterpolationAction();
-					action.type = OperatorInterpolationActionType.Keyframe;
+					action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
                     action.ParameterID = OperatorIDs.Mask3DParameterID_PivotX;
-					action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, ax), model.EffectPosition), null);
+					action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, ax), model.EffectPosition), null);
 					actList.Add(action);
 
                     // The same action object is changed and added again, so both list entries
                     // point to one instance holding the PivotY values; the X keyframe is not kept
                     // separately.
                     action.ParameterID = OperatorIDs.Mask3DParameterID_PivotY;
-                    action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, ay), model.EffectPosition), null);                   
+                    action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, ay), model.EffectPosition), null);                   
 					actList.Add(action);
 
 					IOperatorPropertyHelper helper = PublicInterface.Get<IOperatorPropertyHelper>();
@@ -280,15 +280,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 List<OperatorInterpolationAction> actList = new List<OperatorInterpolationAction>();
                 OperatorInterpolationAction action = new OperatorInterpolationAction();
-                action.type = OperatorInterpolationActionType.Keyframe;
+                action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
                 action.ParameterID = idX;
                 // These keyframes use Relative time, unlike the pivot keyframes, which keep the
                 // default time type.
-                action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, valueX), model.EffectPosition) { ParameterPointTimeType = ParameterPointTimeTypes.Relative }, null);
+                action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, valueX), model.EffectPosition) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null);
                 actList.Add(action);
 
                 action.ParameterID = idY;
-                action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, valueY), model.EffectPosition) { ParameterPointTimeType = ParameterPointTimeTypes.Relative }, null);
+                action.key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, valueY), model.EffectPosition) { ParameterPointTimeType = ParameterPointTimeTypes.RelativeOperatorPosition }, null);
                 actList.Add(action);
 
                 IOperatorPropertyHelper helper = PublicInterface.Get<IOperatorPropertyHelper>();

@@ -718,11 +718,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             OperatorInterpolationAction modifyShapeList = new OperatorInterpolationAction();
-            modifyShapeList.type = OperatorInterpolationActionType.SetValue;
+            modifyShapeList.type = OperatorInterpolationActionType.Set;
             modifyShapeList.ParameterID = OperatorIDs.MaskShapeGroupID_Shapes;
             // The shape list is written as a single key at time 0, replacing the whole stored
             // list.
-            modifyShapeList.key = new Keyframe(new ParameterPoint(new TypedParameterValue<IOperatorProperty[]>(ParameterType.IOP, listIOP.ToArray()), 0));
+            modifyShapeList.key = new Keyframe(new ParameterPoint(new TypedParameterValue<IOperatorProperty[]>(ParameterType.eParmType_OperatorBagList, listIOP.ToArray()), 0));
 
             List<OperatorInterpolationAction> iopInterpolationActions = new List<OperatorInterpolationAction>() { modifyShapeList };
 
@@ -738,9 +738,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (isShow != isDisplayEffect)
                     {
                         OperatorInterpolationAction isDisplayAction = new OperatorInterpolationAction();
-                        isDisplayAction.type = OperatorInterpolationActionType.SetValue;
+                        isDisplayAction.type = OperatorInterpolationActionType.Set;
                         isDisplayAction.ParameterID = OperatorIDs.MaskGraphCommonID_IsDisplayEffect;
-                        isDisplayAction.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Boolean, Convert.ToInt32(isDisplayEffect)), 0));
+                        isDisplayAction.key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Bool, Convert.ToInt32(isDisplayEffect)), 0));
                         iopInterpolationActions.Add(isDisplayAction);
                     }
                 }
@@ -1090,7 +1090,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return defaultV;
 
             // Only double-typed values are read; anything else returns the default.
-            if (value.ValueType == ParameterType.Double)
+            if (value.ValueType == ParameterType.eParmType_Double)
                 return (value as TypedParameterValue<double>).Value;
 
             return defaultV;

@@ -254,14 +254,62 @@ namespace Braveren.AppFramework.WPF
 {
     using System.Collections.ObjectModel;
 
+    /// <summary>Which effects the effect browser's categories take in.</summary>
+    [Flags]
+    public enum DbEffectTypeFlags { Allowed = 1 }
+
     /// <summary>An effect category of the effect browser, with its sub-categories.</summary>
     public class EffectCategory
     {
+        public string Name { get; set; }
+
+        /// <summary>The category's path, its parents' names joined with '/'.</summary>
+        public string Path { get; set; }
+
+        /// <summary>The id of the asset type the category lists.</summary>
+        public uint AssetType { get; set; }
+
+        public Collection<EffectCategory> SubCategories { get; } = new Collection<EffectCategory>();
+
+        public EffectCategory SelectedSubCategory { get; set; }
+
+        public bool IsSubCategorySelected
+        {
+            get { return SelectedSubCategory != null; }
+        }
     }
 
-    /// <summary>The effect browser's categories.</summary>
+    /// <summary>
+    /// The effect browser's categories, one of which is selected. The stand-in knows no effect
+    /// database, so the categories it builds are the ones it is given.
+    /// </summary>
     public class FxCategoriesCollection : Collection<EffectCategory>
     {
+        public EffectCategory SelectedSubCategory { get; set; }
+
+        /// <summary>The categories of the effects of the asset type; the stand-in has none.</summary>
+        public static FxCategoriesCollection GetCategories(DbEffectTypeFlags flags, uint assetType, System.Windows.Input.ICommand selectCommand,
+                                                           System.Collections.ArrayList categories, System.Collections.ArrayList addons)
+        {
+            return new FxCategoriesCollection();
+        }
+
+        /// <summary>Adds the category of the user's own effect compositions.</summary>
+        public void AddMyEffectCompositionsCategory(System.Collections.ArrayList compositions)
+        {
+        }
+
+        /// <summary>Selects the category of the name, or unselects it when it is the selected one.</summary>
+        public void ToggleSubCategory(string name)
+        {
+            EffectCategory category = null;
+            foreach (EffectCategory item in this)
+            {
+                if (item.Name == name)
+                    category = item;
+            }
+            SelectedSubCategory = SelectedSubCategory == category ? null : category;
+        }
     }
 
     /// <summary>The selected items of a list, by key.</summary>
@@ -272,11 +320,5 @@ namespace Braveren.AppFramework
     public class ValuePropertyInt : ValuePropertyBase
     {
         public ValuePropertyInt(string name) : base(name) { }
-    }
-
-    /// <summary>An effect parameter shown as a value property, with its keyframes.</summary>
-    public class ExtendedParameterValueProperty : ValuePropertyBase
-    {
-        public ExtendedParameterValueProperty(string name) : base(name) { }
     }
 }

@@ -20,6 +20,12 @@ namespace Braveren.AppFramework
 
         public string Hint { get; set; }
 
+        /// <summary>True while the user is still changing the value (a drag); false once it is committed.</summary>
+        public bool Changing { get; set; }
+
+        /// <summary>The properties whose values and keyframes move together with this one.</summary>
+        public PropertyLocking PropertyLocking { get; set; }
+
         public event Action<ValuePropertyBase, string> ChangeEvent;
 
         protected void OnChanged(string propertyName)
@@ -27,6 +33,14 @@ namespace Braveren.AppFramework
             if (ChangeEvent != null)
                 ChangeEvent(this, propertyName);
         }
+    }
+
+    /// <summary>Properties whose keyframes move together, and the ratio their sizes keep.</summary>
+    public class PropertyLocking
+    {
+        public bool IsLocked { get; set; }
+        public IList<ValuePropertyBase> LockedProperties { get; set; }
+        public double lockRatio { get; set; }
     }
 
     /// <summary>A named bag of value properties.</summary>

@@ -45,7 +45,7 @@ namespace Braveren.PinnacleServices
     public enum ParameterType
     {
         eParmType_Null, eParmType_Bool, eParmType_Byte, eParmType_Int32, eParmType_Double, eParmType_MTime,
-        eParmType_String, eParmType_TextTable
+        eParmType_String, eParmType_TextTable, eParmType_Binary, eParmType_OperatorBagList
     }
 
     public enum InterpolationTypes { eInterp_None, eInterp_Hold, eInterp_Linear, eInterp_TCB, BEZIER, Default }
@@ -99,6 +99,9 @@ namespace Braveren.PinnacleServices
 
         public ParameterValue Value { get; private set; }
         public MTime Time { get; private set; }
+
+        /// <summary>What the point's time is measured from.</summary>
+        public ParameterPointTimeTypes ParameterPointTimeType { get; set; }
     }
 
     /// <summary>A keyframe: its point, the points of its handles and its interpolation.</summary>
@@ -277,5 +280,80 @@ namespace Braveren.AppFramework.WPF
         {
             Property = null;
         }
+
+        // What follows is what the mask editor calls: a bag over a nested (sub) operator, its
+        // keyframe gestures and the selection among its nested bags. The stand-in keeps the
+        // property and the values it is given; it turns no gesture into an action.
+
+        /// <summary>Raised with the value property that changed and the name of what changed in it.</summary>
+        public event Action<Braveren.AppFramework.ValuePropertyBase, string> BagChanged;
+
+        /// <summary>The value properties of the bag; the stand-in's holds none.</summary>
+        public Braveren.AppFramework.ValuePropertyBag TheBag { get; private set; }
+
+        /// <summary>The bags of the nested operators, by the id of the parameter that holds them.</summary>
+        public Dictionary<int, List<OperatorPropertyBag>> TheSubProps { get; } = new Dictionary<int, List<OperatorPropertyBag>>();
+
+        public ParameterPointTimeTypes ParameterPointTimeType { get; set; }
+
+        public void InitBySubProp(IOperatorProperty property, int index, bool extendedParameters, bool extendedKeyframes)
+        {
+            Property = property;
+            TheBag = new Braveren.AppFramework.ValuePropertyBag(property == null ? string.Empty : property.ID.ToString());
+        }
+
+        public void UpdateValues(IOperatorProperty property, bool keepKeyframes)
+        {
+            Property = property;
+        }
+
+        /// <summary>The index of the nested bag selected under the parameter; -1 when none is.</summary>
+        public int GetSubPropSelectIndex(int parameterId)
+        {
+            return -1;
+        }
+
+        /// <summary>The id of the value property that shows the parameter.</summary>
+        public string GetBagValueID(int parameterId)
+        {
+            return parameterId.ToString();
+        }
+
+        /// <summary>The ids of the parameters locked together with the property, itself included.</summary>
+        public IList<int> GetLocksIDS(Braveren.AppFramework.ValuePropertyBase property)
+        {
+            return new List<int>();
+        }
+
+        public void GetActionsForModifiedProperty(Braveren.AppFramework.ValuePropertyBase property, out object action, out object parameterIds)
+        {
+            action = null;
+            parameterIds = null;
+        }
+
+        public void GetToggleKeyframeAction(Braveren.AppFramework.ValuePropertyBase property, out object action, out object parameterIds, bool withLocked)
+        {
+            action = null;
+            parameterIds = null;
+        }
+
+        public void DealDragKeyframe(string gesture, Braveren.AppFramework.ValuePropertyBase property, out object action, bool withLocked)
+        {
+            action = null;
+        }
+
+        public void CopyKeyframe(Braveren.AppFramework.ValuePropertyBase property) { }
+
+        public void PasteKeyframe(Braveren.AppFramework.ValuePropertyBase property, out object action, bool withLocked)
+        {
+            action = null;
+        }
+
+        public bool CanPasteKeyframe(Braveren.AppFramework.ValuePropertyBase property)
+        {
+            return false;
+        }
+
+        public void SetBoolPropertyValue(int parameterId, bool value) { }
     }
 }

@@ -42,6 +42,30 @@ namespace Braveren.PinnacleServices.Commands.Sequence
 {
     using Braveren.PinnacleServices.Commands;
 
+    /// <summary>Sets the mask type of a mask clip's source (MaskType as a number; None removes the mask).</summary>
+    public interface ISequencePanelSourceCommand_SetType : ICommand
+    {
+        void SetFilterSourceID(ID sourceId);
+        uint MaskType { get; set; }
+    }
+
+    /// <summary>Sets the marks of a mask clip's panel source: the part of its picture or video it plays.</summary>
+    public interface ISequencePanelSourceCommand_SetMarkInOut : ICommand
+    {
+        void SetFilterSourceID(ID sourceId);
+        uint SourceIndex { get; set; }
+        MTime MarkIn { get; set; }
+        MTime MarkOut { get; set; }
+    }
+
+    /// <summary>Sets whether the mask (or, IsToMat, the matte) takes a function or a filter.</summary>
+    public interface ISequencePanelSourceCommand_SetFunctionType : ICommand
+    {
+        void SetFilterSourceID(ID sourceId);
+        int FunctionType { get; set; }
+        bool IsToMat { get; set; }
+    }
+
     public interface ISequenceInsertNarrationCommand : ICommand
     {
         MTime Position { get; set; }
@@ -107,10 +131,34 @@ namespace Braveren.NGStudio.Api
 {
     using Braveren.AppFramework.WPF;
 
-    /// <summary>The model of a preview: a player with a transport.</summary>
-    /// <summary>An editor whose keyframes the media editor's keyframe tracks show.</summary>
+    /// <summary>A keyframe of another track's parameter, as a keyframe strip marks it.</summary>
+    public class MediaEditorKeyframeParameter
+    {
+        public Braveren.PinnacleServices.IOperatorProperty IEP { get; set; }
+        public uint TrackIndex { get; set; }
+        public Braveren.PinnacleServices.MTime Duration { get; set; }
+        public Braveren.PinnacleServices.MTime RecIn { get; set; }
+        public int PID { get; set; }
+        public bool IsEffect { get; set; }
+    }
+
+    /// <summary>
+    /// The media editor's clip as its keyframe strips see it: the clip's place on the timeline and
+    /// the keyframe drags that span several strips.
+    /// </summary>
     public interface IMediaEditorKeyframeContentModel
     {
+        uint TrackIndex { get; }
+        double RecIn { get; }
+        double Duration { get; }
+        double FrameLength { get; }
+        bool IsKeyFrameLocked();
+        MediaEditorKeyframeParameter[] GetKeyframes(object property);
+        object GetSelectProperties();
+        object GetDragParameter(double keyframeTime, double panelTime, object panel);
+        void Thumb_DragDelta(object panel, double delta, System.Windows.Point point, double newTime);
+        void SyncDisplayKeyframe(double shift, object dragParameter, double lockTimeShift);
+        void ClearKeyframeSelect();
     }
 
     /// <summary>The control that holds the media editor's keyframe tracks.</summary>
@@ -130,12 +178,9 @@ namespace Braveren.NGStudio.Api
 
     public class BrowserItemExecuteEventArgs : System.EventArgs
     {
+        public System.Collections.Generic.IList<Braveren.PinnacleServices.AssetDb.IDbObject> ExecutedDbObjects { get; set; }
     }
 
-    /// <summary>What a keyframe drag hands back: the limits the dragged keyframes keep within.</summary>
-    public class DragKeyframeParameter
-    {
-    }
 }
 
 namespace Braveren.NGStudio.JohanssonTools
@@ -161,9 +206,17 @@ namespace Braveren.NGStudio.JohanssonTools
 
 namespace Braveren.NGStudio.EditorComponents.Common
 {
-    /// <summary>Adds, removes and orders the effects of a clip.</summary>
+    using Braveren.PinnacleServices;
+
+    /// <summary>Adds, removes and orders the effects of a clip; the stand-in keeps the clip it is given.</summary>
     public class EffectsOperationsHandler
     {
+        public ISequence _ParentSequence;
+        public ITrack _ParentTrack;
+        public ISource _Source;
+
+        /// <summary>Adds the effect with the preset to the clip; bCommit false only previews it.</summary>
+        public void Add_Effect(OperatorId effectId, int presetId, bool bCommit) { }
     }
 }
 
@@ -195,5 +248,81 @@ namespace Braveren.NGStudio.JohanssonTools
         {
             height = width / aspect;
         }
+    }
+}
+
+namespace Braveren.PinnacleServices
+{
+    using System.Collections.Generic;
+
+    /// <summary>What a keyframe point's time is measured from.</summary>
+    public enum ParameterPointTimeTypes
+    {
+        /// <summary>From the start of the operator (the effect).</summary>
+        RelativeOperatorPosition,
+        /// <summary>The bag's current position: values are shown and set at CurrentPos.</summary>
+        ParameterPointTimeType_Current
+    }
+
+    /// <summary>
+    /// The parameter ids of the mask effect, its shape groups, its shapes and its 3D property. The
+    /// shape's size, position and rotation ids (ShapeSizeX..ShapeRotate) lie in the same order and
+    /// spacing as the asset's (SizeX..Rotate).
+    /// </summary>
+    public static class OperatorIDs
+    {
+        public const int MaskParameterID_Shapes = 1;
+        public const int MaskParameterID_3DProperty = 2;
+        public const int MaskShapeGroupID_Shapes = 3;
+
+        public const int Mask3DParameterID_SizeX = 10;
+        public const int Mask3DParameterID_sizeY = 11;
+        public const int Mask3DParameterID_PositionX = 12;
+        public const int Mask3DParameterID_PositionY = 13;
+        public const int Mask3DParameterID_Rotate = 14;
+        public const int Mask3DParameterID_ShapeSizeX = 20;
+        public const int Mask3DParameterID_ShapeRotate = 24;
+        /// <summary>How the asset follows the shapes (the index of the link list).</summary>
+        public const int Mask3DParameterID_LinkAssetMode = 30;
+
+        public const int MaskGraphCommonID_SizeX = 40;
+        public const int MaskGraphCommonID_SizeY = 41;
+
+        public static readonly OperatorId MaskShapeGroupOperatorID = new OperatorId(new System.Guid("6d0a4b1e-7c1f-4e8e-9a52-3d3f0e1a0002"), System.Guid.Empty, System.Guid.Empty);
+
+        public static readonly OperatorId Mask3DPropertyOperatorID = new OperatorId(new System.Guid("6d0a4b1e-7c1f-4e8e-9a52-3d3f0e1a0001"), System.Guid.Empty, System.Guid.Empty);
+    }
+
+    /// <summary>The name and description of an effect type.</summary>
+    public class OperatorTypeDescription
+    {
+        public string name;
+        public string description;
+    }
+
+    /// <summary>What the mask editor asks the effect manager and an operator property.</summary>
+    public static class MaskEngineCalls
+    {
+        /// <summary>The description of the effect type; the stand-in knows none.</summary>
+        public static OperatorTypeDescription GetOperatorTypeDescription(this Braveren.NGStudio.Api.IEffectManager manager, OperatorId id)
+        {
+            return null;
+        }
+
+        /// <summary>The parameter's value at the position, or the default when it has none of type T.</summary>
+        public static T InterpolatePositions<T>(this IOperatorProperty property, int parameterId, MTime position, T defaultValue)
+        {
+            IParameter parameter = property == null ? null : property.GetParameter(parameterId);
+            TypedParameterValue<T> value = parameter == null ? null : parameter.InterpolatedValue(position) as TypedParameterValue<T>;
+            return value == null ? defaultValue : value.Value;
+        }
+    }
+
+    /// <summary>The engine's operations on operator properties: a fresh operator of an id, and edits of its keyframes.</summary>
+    public interface IOperatorPropertyHelper
+    {
+        IOperatorProperty GetOperatorByID(OperatorId id);
+        IOperatorProperty ModifyOperator(IOperatorProperty property, OperatorInterpolationAction[] actions, MTime position);
+        IOperatorProperty ModifyOperator(IOperatorProperty property, OperatorParameterAction action, int[] parameterIds, MTime position, ParameterPointTimeTypes timeType);
     }
 }

@@ -172,7 +172,19 @@ namespace Braveren.NGStudio.Api
     public class MediaLibraryViewFilter
     {
         public AssetTypeSet MediaTypeMask { get; set; }
+
+        /// <summary>The search the browser lists by; null lists nothing of a category.</summary>
+        public string SearchPattern { get; set; }
+
+        /// <summary>The status flags a record must carry to be listed.</summary>
+        public Braveren.PinnacleServices.AssetDb.DbRecordStatusFlags RequiredStatusFlags { get; set; }
     }
+
+    /// <summary>How the browser lays out its items.</summary>
+    public enum ItemDisplayOptions { LineItems, LargeThum }
+
+    /// <summary>What the browser sorts its items by.</summary>
+    public enum BrowserSortKey { AssetType, Alphabetical }
 
     /// <summary>The media browser's model: how it shows its items and what it lists.</summary>
     public interface IMediaLibraryModel : Braveren.AppFramework.WPF.IModel
@@ -182,5 +194,17 @@ namespace Braveren.NGStudio.Api
         bool IsItemPlayEnabled { get; set; }
         MediaLibraryViewFilter CurrentViewFilter { get; }
         event EventHandler<BrowserSelectionChangedEventArgs> BrowserSelectionChanged;
+        ItemDisplayOptions ItemDisplayOptions { get; set; }
+        BrowserSortKey SortKey { get; set; }
+        /// <summary>The records the current filter lists.</summary>
+        IList<uint> AssetRecordView { get; }
+        /// <summary>The record under the mouse; uint.MaxValue when there is none.</summary>
+        uint HoverRecord { get; }
+        bool IsUpdateViewEnabled { get; set; }
+        Braveren.PinnacleServices.AssetDb.IDbObject GetDbObject(uint record);
+        void UpdateDbViewImmediate();
+        event EventHandler<BrowserItemExecuteEventArgs> BrowserItemExecute;
+        /// <summary>The records picked in the browser.</summary>
+        Braveren.AppFramework.WPF.SelectionModel<uint> SelectionModel { get; }
     }
 }

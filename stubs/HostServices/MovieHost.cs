@@ -397,11 +397,22 @@ namespace Braveren.PinnacleServices
         IMaskPanelSource GetMaskPanel(uint index);
         IEffectCollection Effects { get; }
         IEffectCollection MaskBackgroundEffects { get; }
+        /// <summary>0: the mask takes a function, 1: a filter (the same for the matte with MatFunctionType).</summary>
+        uint FunctionType { get; }
+        uint MatFunctionType { get; }
+        IEffect GetMaskFunction();
+        IEffect GetMaskFilter();
+        IEffect GetMaskMatFunction();
+        IEffect GetBgMaskFilter();
     }
 
     public interface IMaskPanelSource
     {
         ID ObjectId { get; }
+        /// <summary>The record the panel shows.</summary>
+        Braveren.PinnacleServices.AssetDb.IDbObject GetDbObject();
+        MTime MarkIn { get; }
+        MTime MarkOut { get; }
     }
 
     public interface IQueryInterface
@@ -516,7 +527,7 @@ namespace Braveren.AppFramework
 
 namespace Braveren.NGStudio
 {
-    public enum MaskType { Object, None }
+    public enum MaskType { Object, None, Shape, Panel }
 }
 
 namespace Braveren.NGStudio.JohanssonTools
@@ -578,5 +589,6 @@ namespace Braveren.NGStudio.JohanssonTools
     public static class EffectGuidParameterIDs
     {
         public const int MaskPanelPropertyID = 1;
+        public const int MaskParameterID_NameID = 2;
     }
 }

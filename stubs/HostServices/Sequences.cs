@@ -25,7 +25,7 @@ namespace Braveren.PinnacleServices
     {
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
         Clip, VividTrack, Scorefitter, Title, Photo, MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
-        MotionEndFreezeFrame, EffectMask
+        MotionEndFreezeFrame, EffectMask, OpaqueClip, BufferedMovieClip
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -124,8 +124,9 @@ namespace Braveren.PinnacleServices
         public IList<ObjectChangedInfo> ChangedInfos { get; private set; }
         public bool IsSimulating { get; private set; }
     }
-    public enum TimeInterpolation { Default }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables }
+    public enum TimeInterpolation { Default, Constant, Linear }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables,
+        kInterpolationTypeAnimateAll, kInterpolationTypeAnimateAllFromPoint }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -160,7 +161,7 @@ namespace Braveren.PinnacleServices
 namespace Braveren.PinnacleServices.AssetDb
 {
     [Flags]
-    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4 }
+    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4, Privileged = 8 }
 
     public class DbFileRecord : DbRecord
     {

@@ -18,7 +18,7 @@ namespace Braveren.PinnacleServices
     }
     public interface IOperatorProperty
     {
-        OperatorId ID { get; }
+        OperatorId ID { get; set; }
         System.Xml.XmlDocument XML { get; }
         MTime Duration { get; set; }
         IList<IParameter> Parameters { get; }

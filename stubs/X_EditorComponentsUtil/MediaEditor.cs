@@ -12,11 +12,37 @@ namespace Braveren.NGStudio.EditorComponents.Util
     /// <summary>Lays out its items along a time span; tells when one is retimed.</summary>
     public class TimelinePanel : Panel
     {
+        public static readonly DependencyProperty StartTimeProperty =
+            DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationProperty =
+            DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0));
+        public static readonly DependencyProperty DurationTypeProperty =
+            DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new FrameworkPropertyMetadata(DurationTypeEnum.Time));
+
         public event DurationChangedEventHandler DurationChangedEvent;
         public event StartAndDurationChangedEventHandler StartAndDurationChangedEvent;
+
+        public double VisibleStartTime { get; set; }
+
+        public double VisibleTimespan { get; set; }
+
+        /// <summary>The time shown at x when the panel is width wide.</summary>
+        public double GetTimeFromX(double x, double width)
+        {
+            return width > 0 ? VisibleStartTime + x * VisibleTimespan / width : VisibleStartTime;
+        }
     }
 
-    public class TimelineItem : ContentControl { }
+    public enum DurationTypeEnum { Time, MediaFrames }
+
+    /// <summary>An item of a TimelinePanel.</summary>
+    public class TimelineItem : ContentControl
+    {
+        public bool IsLeftThumbVisible { get; set; }
+        public bool IsRightThumbVisible { get; set; }
+        public bool AllowMove { get; set; }
+        public bool IsHighlighted { get; set; }
+    }
 }
 
 namespace Braveren.NGStudio.EditorComponents.Util.DrawCanvas
