@@ -48,7 +48,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         void CreateStandardMask()
         {
-            AddMask(MaskType.MASK_TYPE_STANDARD);
+            AddMask(MaskType.None);
         }
   
         void AddMask(MaskType type)
@@ -124,7 +124,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             for (i = (int)mainTrackIndex - 1; i >= 0; i--)
             {
                 ITrack track = sequence.GetTrack((uint)i);
-                if (track.GetTrackType() == PinnacleServices.TrackType.TRACK_TYPE_AUDIO) continue;
+                if (track.GetTrackType() == PinnacleServices.TrackType.Audio) continue;
                 isNewTrack = true;
                 trackIndex = (uint)i + 1;
                 break;
@@ -152,7 +152,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // Seeks to the middle of the mask's first clip, halfway between the two times
                     // returned for clip 0.
                     double center = (track.GetClipTime(0, 0) + track.GetClipTime(0, 1))*0.5;
-                    maskEditorModel.TimelineModel.SelectSingle((uint)maskEffect.Index, new MTime(center), SelectionType.UNSELECTED);
+                    maskEditorModel.TimelineModel.SelectSingle((uint)maskEffect.Index, new MTime(center), SelectionType.Single);
                 }
             }
         }
@@ -176,7 +176,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             for (int i = (int)cnt-1; i >= 0; i--)
             {
                 ITrack track = sequence.GetTrack((uint)i);
-                if (track.GetTrackType() == TrackType.TRACK_TYPE_AUDIO) continue;
+                if (track.GetTrackType() == TrackType.Audio) continue;
                 MaskTrackInfo info = new MaskTrackInfo();
                 if (GetMaskInfoFromTrack(i, ref info))
                 {
@@ -220,7 +220,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint cnt = track.GetClipCount();
             for (uint j = 0; j < cnt; j++)
             {
-                ISafeDeleteClip clip = track.GetClip(j);
+                IBaseClip clip = track.GetClip(j);
                 if (!track.IsSelected(j)) continue;
                 MTime clipRecIn = track.GetRecIn(j);
                 MTime clipRecOut = clipRecIn + track.GetDuration(j);

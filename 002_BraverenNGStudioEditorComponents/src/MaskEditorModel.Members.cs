@@ -124,20 +124,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set { _uiDispatcher = value; }
         }
 
-        /// <summary>
-        /// The record that new mask clips are inserted from: the asset database's mask, looked up
-        /// once.
-        /// </summary>
+        /// <summary>The record that new mask clips are inserted from: the timeline's placeholder image.</summary>
         public DbFileRecord MaskRecord
         {
             get
             {
-                if (_maskRecord == null)
-                {
-                    IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
-                    if (query != null)
-                        _maskRecord = query.GetFileNoContainerExt(null, null, "Mask", null, null, null);
-                }
+                if (_maskRecord == null && TimelineModel != null)
+                    _maskRecord = TimelineModel.PlaceHolderRecord;
                 return _maskRecord;
             }
         }

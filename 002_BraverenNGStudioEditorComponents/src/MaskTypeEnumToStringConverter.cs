@@ -28,14 +28,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             switch (MaskType)
             {
-                case MaskType.kMaskType_UnderObjectMatte:
+                case MaskType.Shape:
                     return StringTranslator.GetString("MaskEditor.Shape");
-                case MaskType.kMaskType_OverPanelMatte:
+                case MaskType.Panel:
                     return StringTranslator.GetString("MaskEditor.Panel");
-                case MaskType.kMaskType_OverObjectMatte:
+                case MaskType.Object:
                     return StringTranslator.GetString("MaskEditor.Object");
                 default:
-                    // Mask types without a label, such as kMaskType_None, show as empty text
+                    // Mask types without a label, such as None, show as empty text
                     // instead of failing.
                     return string.Empty;
             }

@@ -20,6 +20,7 @@ namespace Braveren.AppFramework.WPF
         string ViewName { get; }
         IModel Model { get; set; }
         FrameworkElement UIElement { get; }
+        IList<IView> NestedViews { get; }
         void Initialize(MVCInfo info);
         void Shutdown();
     }

@@ -211,9 +211,11 @@ namespace Braveren.PinnacleServices.Commands.Sequence
         string NewTrackName { get; set; }
         uint TrackIndex { get; set; }
         bool NewTrack { get; set; }
-        int MaskType { get; set; }
+        uint MaskType { get; set; }
         MTime RecIn { get; set; }
         bool IsDragAndCreate { get; set; }
+        /// <summary>Whether the command is part of a sequence of commands that undoes as one.</summary>
+        bool IsSubCommand { get; set; }
         MTime DragTime { get; set; }
     }
 

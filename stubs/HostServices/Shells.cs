@@ -192,7 +192,11 @@ namespace Braveren.NGStudio.Api
         NextAndPrev = 1L << 22,
         PlayButtons = 1L << 23,
         JumpToCuts = 1L << 24,
-        All = (1L << 25) - 1
+        Scrub = 1L << 25,
+        PlaybackControl = 1L << 26,
+        InOutIndicator = 1L << 27,
+        ToolView = 1L << 28,
+        All = (1L << 29) - 1
     }
 
     public static class TransportElementsExtensions
@@ -215,6 +219,7 @@ namespace Braveren.NGStudio.Api
         void SetClip(IBaseClip clip, MTime initialPosition);
         void SetClip(Braveren.PinnacleServices.AssetDb.IDbObject dbObject);
         void SetDocument(IDocument document);
+        bool EnableWavePreviewScrubZoom { get; set; }
     }
     public interface IPreviewEWPInputPlayerModel { }
     public interface IPreviewMediaPlayerTimelineView { }
@@ -230,6 +235,7 @@ namespace Braveren.NGStudio.Api
         double DefaultTitleDuration { get; }
         double Default3DTitleDuration { get; }
         double DefaultTransitionsDuration { get; }
+        double DefaultMasksDuration { get; }
     }
     public interface IEffectModel : Braveren.AppFramework.WPF.IModel
     {
