@@ -213,4 +213,22 @@ public class MaskVoiceOverTests
         MaskGraphicsHelper.GetLimitPoint(ref dragged, new Point(100, 50), new Point(50, 25), 0, 20, 20, GraphHandleNumber.Graph_BottomLeft);
         Assert.Equal(new Point(10, 90), dragged);
     }
+
+    [Fact]
+    public void APointAddedOnTheClosingEdgeOfAPolygonFollowsItsLastPoint()
+    {
+        var square = new System.Collections.Generic.List<Point> { new Point(0, 0), new Point(10, 0), new Point(10, 10), new Point(0, 10) };
+
+        var points = MaskGraphicsHelper.InsertPointOnEdge(square, 0.25, 3);
+
+        Assert.Equal(new[] { new Point(0, 0), new Point(10, 0), new Point(10, 10), new Point(0, 10), new Point(0, 7.5) }, points);
+    }
+
+    [Fact]
+    public void APolygonsBoxBoundsItsPointsAndGrowsAboutItsCentreToTheMinimumSize()
+    {
+        Rect box = MaskGraphicsHelper.GetBounds(new[] { new Point(10, 20), new Point(30, 20), new Point(20, 20) }, new Size(4, 4));
+
+        Assert.Equal(new Rect(10, 18, 20, 4), box);
+    }
 }

@@ -1,7 +1,8 @@
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
     /// <summary>
-    /// None is zero; the four corners run clockwise from top left, then the rotate handle.
+    /// None is zero; the four corners run clockwise from top left, then the rotate handle. A
+    /// vector shape's point handles follow Graph_VectorAdd, the last of these.
     /// </summary>
     public enum GraphHandleNumber : int
     {
@@ -10,6 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         Graph_TopRight,
         Graph_BottomRight,
         Graph_BottomLeft,
-        Graph_Rotate
+        Graph_Rotate,
+        Graph_VectorAdd = Graph_Rotate
     }
 }

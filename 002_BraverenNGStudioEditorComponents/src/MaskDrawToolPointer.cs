@@ -201,7 +201,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 OperatorPropertyBag bag = (OperatorPropertyBag)view.MaskModel.GetCurShapePropertyBag();
                 if (bag == null || bag.TheBag == null)
                     return;
-                string sizeXID = bag.GetBagValueID(OperatorIDs.MaskGraphCommonID_SizeX);
+                string sizeXID = bag.GetBagValueID(Braveren.NGStudio.JohanssonTools.EffectGuidParameterIDs.MaskParameterID_SizeXID);
                 ValuePropertyBase valProperty = GetBagProperty(bag.TheBag, sizeXID);
                 // The lock is read from the parent of the SizeX property, not from SizeX itself.
                 ValuePropertyBase source = valProperty != null ? valProperty.Parent : null;

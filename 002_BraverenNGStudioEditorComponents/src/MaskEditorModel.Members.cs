@@ -805,7 +805,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IEffectSource effectSource = _source == null ? null : _source.As<IEffectSource>();
             IMaskPanelSource panel = effectSource == null ? null : effectSource.GetMaskPanel(index);
-            IDbObject dbo = panel == null ? null : panel.GetDbObject();
+            IBaseClip clip = panel == null ? null : panel.GetClip();
+            IDbObject dbo = clip == null ? null : clip.GetClipDbObject();
             return dbo == null || dbo.Record == null ? Guid.Empty : dbo.Record.Guid;
         }
 
@@ -924,10 +925,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IEffectSource effectSource = _source == null ? null : _source.As<IEffectSource>();
             IMaskPanelSource panel = effectSource == null ? null : effectSource.GetMaskPanel(PanelAssetIndex);
-            if (panel == null)
+            IBaseClip clip = panel == null ? null : panel.GetClip();
+            if (clip == null)
                 return;
-            markIn = panel.MarkIn;
-            markOut = panel.MarkOut;
+            markIn = clip.ClipIn;
+            markOut = clip.ClipOut;
         }
 
         public void SetAssetMarkInOut(MTime markIn, MTime markOut)
@@ -1055,9 +1057,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (CurLinkAssetMode != (int)LinkAssetMode.Shape || shape == null || before == null || asset == null || helper == null)
                 return false;
             var actions = new List<OperatorInterpolationAction>();
-            if (ids.Contains(OperatorIDs.MaskGraphCommonID_SizeX) && before.ScaleX != 0 && shape.ScaleX != before.ScaleX)
+            if (ids.Contains(EffectGuidParameterIDs.MaskParameterID_SizeXID) && before.ScaleX != 0 && shape.ScaleX != before.ScaleX)
                 actions.Add(GetMask3DKey(OperatorIDs.Mask3DParameterID_SizeX, asset.ScaleX * shape.ScaleX / before.ScaleX));
-            if (ids.Contains(OperatorIDs.MaskGraphCommonID_SizeY) && before.ScaleY != 0 && shape.ScaleY != before.ScaleY)
+            if (ids.Contains(EffectGuidParameterIDs.MaskParameterID_SizeYID) && before.ScaleY != 0 && shape.ScaleY != before.ScaleY)
                 actions.Add(GetMask3DKey(OperatorIDs.Mask3DParameterID_sizeY, asset.ScaleY * shape.ScaleY / before.ScaleY));
             if (actions.Count == 0)
                 return false;

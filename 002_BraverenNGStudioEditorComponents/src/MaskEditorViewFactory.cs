@@ -17,8 +17,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
       // Needs an exact MaskEditorModel type, so subclasses are not supported.
       if(typeof(MaskEditorModel)!=model.GetType())
-        return MvRanking.NotSupported;
-      return MvRanking.VeryWell;
+        return MvRanking.None;
+      return MvRanking.High;
     }
   }
 }

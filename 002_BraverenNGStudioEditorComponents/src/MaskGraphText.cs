@@ -226,9 +226,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public override GraphBase MoveHandleTo(Point point, ref int handleNumber)
         {
 
-            // Graph_Random means the whole shape is being dragged. In that case point carries a
+            // No handle (None) means the whole shape is being dragged. In that case point carries a
             // delta, not a position.
-            if (handleNumber == (int)GraphHandleNumber.Graph_Random)
+            if (handleNumber == (int)GraphHandleNumber.None)
             {
                 Move((point.X), (point.Y));
                 return null;

@@ -1,6 +1,7 @@
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
   using System;
+  using System.Collections.Generic;
   using System.Windows;
   using Braveren.NGStudio.JohanssonTools;
 
@@ -245,6 +246,30 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
           break;
       }
       p1 = GraphicsHelper.RotatePoint(p1, -rotate, center);
+    }
+
+    /// <summary>
+    /// The points with a new one on the edge from the point of the index to the next (to the
+    /// first from the last), at the proportion of the edge from its start.
+    /// </summary>
+    public static List<Point> InsertPointOnEdge(List<Point> points, double proportion, int index)
+    {
+      Point start = points[index], end = points[(index + 1) % points.Count];
+      List<Point> result = new List<Point>(points);
+      result.Insert(index + 1, start + (end - start) * proportion);
+      return result;
+    }
+
+    /// <summary>
+    /// The box that bounds the points, grown about its centre to at least the minimum size.
+    /// </summary>
+    public static Rect GetBounds(IList<Point> points, Size minSize)
+    {
+      Rect bounds = new Rect(points[0], points[0]);
+      foreach (Point point in points)
+        bounds.Union(point);
+      double width = Math.Max(bounds.Width, minSize.Width), height = Math.Max(bounds.Height, minSize.Height);
+      return new Rect(bounds.X - (width - bounds.Width) / 2, bounds.Y - (height - bounds.Height) / 2, width, height);
     }
   }
 }

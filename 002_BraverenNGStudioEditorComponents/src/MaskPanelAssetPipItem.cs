@@ -243,8 +243,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             else if (linkMode == 0 && _linkGroupIOP != null)
             {//link to mask
-                double gposX = _linkGroupIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_PositionX, _position, 0);
-                double gposY = -_linkGroupIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_PositionY, _position, 0);
+                double gposX = _linkGroupIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_PositionXID, _position, 0);
+                double gposY = -_linkGroupIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_PositionYID, _position, 0);
                 double offsetX = 0;
                 double offsetY = 0;
                 offsetX += cWidth * gposX / 100;
@@ -259,17 +259,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {//link to shape
                 double offsetX = 0;
                 double offsetY = 0;
-                double gposX = _linkGroupIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_PositionX, _position, 0) / 100;
-                double gposY = -_linkGroupIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_PositionY, _position, 0) / 100;
+                double gposX = _linkGroupIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_PositionXID, _position, 0) / 100;
+                double gposY = -_linkGroupIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_PositionYID, _position, 0) / 100;
                 offsetX += cWidth * gposX;
                 offsetY += cHeight * gposY;
-                double sposX = _linkShapeIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_PositionX, _position, 0) / 100;
-                double sposY = -_linkShapeIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_PositionY, _position, 0) / 100;
+                double sposX = _linkShapeIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_PositionXID, _position, 0) / 100;
+                double sposY = -_linkShapeIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_PositionYID, _position, 0) / 100;
                 offsetX += cWidth * sposX;
                 offsetY += cHeight * sposY;
-                double linkWidth = cWidth * _linkShapeIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_SizeX, _position, 100) / 100;
-                double linkHeight = cHeight * _linkShapeIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_SizeY, _position, 100) / 100;
-                double linkRotate = _linkShapeIOP.InterpolatePositions<double>(OperatorIDs.MaskGraphCommonID_Rotate, _position, 0);
+                double linkWidth = cWidth * _linkShapeIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_SizeXID, _position, 100) / 100;
+                double linkHeight = cHeight * _linkShapeIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_SizeYID, _position, 100) / 100;
+                double linkRotate = _linkShapeIOP.InterpolatePositions<double>(EffectGuidParameterIDs.MaskParameterID_RotateID, _position, 0);
                 _linkData.Add(linkWidth);
                 _linkData.Add(linkHeight);
                 _linkData.Add(offsetX);

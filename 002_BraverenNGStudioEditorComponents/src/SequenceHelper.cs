@@ -385,5 +385,35 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             double sin = Math.Sin(angle);
             return new System.Windows.Point(point.X * cos - point.Y * sin, point.X * sin + point.Y * cos);
         }
+        /// <summary>
+        /// The resize cursor whose arrows lie nearest the angle in degrees: 0 is left-right, 45
+        /// top-left to bottom-right, 90 up-down, 135 top-right to bottom-left.
+        /// </summary>
+        public static System.Windows.Input.Cursor GetResizeCursor(double angle)
+        {
+            double a = ((angle % 180) + 180) % 180;
+            int sector = (int)Math.Round(a / 45) % 4;
+            switch (sector)
+            {
+                case 1: return System.Windows.Input.Cursors.SizeNWSE;
+                case 2: return System.Windows.Input.Cursors.SizeNS;
+                case 3: return System.Windows.Input.Cursors.SizeNESW;
+                default: return System.Windows.Input.Cursors.SizeWE;
+            }
+        }
+
+        /// <summary>The pixel width and height of what the resolution tells; false without one.</summary>
+        public static bool GetResolutionWidthAndHeight(IResolution resolution, ref double width, ref double height)
+        {
+            if (resolution == null)
+                return false;
+            VideoSourceInfo info;
+            resolution.GetVideoSourceInfo(MTime.Zero, out info);
+            if (info == null || info.VideoFormat == null || info.VideoFormat.PixelX == null || info.VideoFormat.PixelY == null)
+                return false;
+            width = info.VideoFormat.PixelX.Value;
+            height = info.VideoFormat.PixelY.Value;
+            return true;
+        }
     }
 }

@@ -761,7 +761,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             MaskDrawingCanvas maskDrawingCanvas = DrawCanvas as MaskDrawingCanvas;
 
-            List<int> ids = new List<int>() { OperatorIDs.MaskGraphCommonID_SizeX, OperatorIDs.MaskGraphCommonID_SizeY };
+            List<int> ids = new List<int>() { EffectGuidParameterIDs.MaskParameterID_SizeXID, EffectGuidParameterIDs.MaskParameterID_SizeYID };
             OperatorInterpolationAction linkAssetAction = new OperatorInterpolationAction();
             if (maskModel.GetModifyLinkAssetAction_Shape(maskDrawingCanvas.CurrentGraphProeprty, ref linkAssetAction, ids))
             {

@@ -4,7 +4,13 @@ using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
-    public class StateButton : Button { }
+    /// <summary>A button that stays pressed (Active) after a click until clicked again.</summary>
+    public class StateButton : Button
+    {
+        public enum States { Normal, Active }
+
+        public States State { get; set; }
+    }
     public class ScrubSlider : Slider { }
     public class SettingsExpandersList : ItemsControl { }
     public class TimelineRulerControl : Control { }

@@ -122,15 +122,53 @@ namespace Braveren.AppFramework.WPF
         event MouseButtonEventHandler MouseUp;
     }
 
+    /// <summary>What a hit test hits: nothing, a shape's inside or one of its handles.</summary>
+    public enum HitResult { Nothing, Shape, Handle }
+
     /// <summary>What a graph answers to a hit test: which graph and which of its handles is hit.</summary>
     public struct BraverenDrawHitResultStruct
     {
+        public HitResult Result;
+        public int HitHandleNumber;
+        public int GraphIndex;
+    }
+
+    public delegate void GraphDataChangedHandler(object sender, int handleNumber);
+
+    /// <summary>The points a graph is drawn from.</summary>
+    public class GraphData_GeneralPolygon
+    {
+        public GraphData_GeneralPolygon(List<Point> points)
+        {
+            List = points;
+        }
+
+        public List<Point> List { get; private set; }
+
+        /// <summary>Raised with the handle whose point changed.</summary>
+        public event GraphDataChangedHandler GraphDataChanged;
     }
 
     /// <summary>A shape drawn on a drawing canvas, with handles to move and resize it.</summary>
-    public abstract class GraphBase
+    public abstract class GraphBase : System.Windows.Threading.DispatcherObject
     {
+        /// <summary>The brush of the handles.</summary>
+        public static readonly SolidColorBrush _internalBrush = Brushes.White;
+
         public bool IsSelected { get; set; }
+
+        /// <summary>The points the graph is drawn from, when it keeps them as graph data.</summary>
+        public GraphData_GeneralPolygon GraphData { get; set; }
+
+        /// <summary>Asks the canvas to draw the graph again; the stand-in draws nothing.</summary>
+        public void RefreshDrawing() { }
+
+        /// <summary>The square a handle is grabbed in, 7 wide around the handle's point.</summary>
+        public Rect GetHandleRectangle(int handleNumber)
+        {
+            Point point = GetHandle(handleNumber);
+            return new Rect(point.X - 3.5, point.Y - 3.5, 7, 7);
+        }
 
         public virtual int HandleCount { get { return 0; } }
 
@@ -167,6 +205,28 @@ namespace Braveren.AppFramework.WPF
     public class DrawingCanvasBase : Canvas, IDrawSource
     {
         protected List<GraphBase> _graphicsList = new List<GraphBase>();
+
+        public int GraphCount
+        {
+            get { return _graphicsList.Count; }
+        }
+
+        public GraphBase GetGraph(int index)
+        {
+            return index >= 0 && index < _graphicsList.Count ? _graphicsList[index] : null;
+        }
+
+        public void AddGraph(GraphBase graph)
+        {
+            _graphicsList.Add(graph);
+        }
+
+        /// <summary>Selects the graph at the index and unselects the others; -1 unselects all.</summary>
+        public void SelectGraph(int index)
+        {
+            for (int i = 0; i < _graphicsList.Count; i++)
+                _graphicsList[i].IsSelected = i == index;
+        }
 
         public DrawingCanvasBase()
         {

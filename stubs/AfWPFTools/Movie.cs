@@ -20,6 +20,12 @@ namespace Braveren.AppFramework
 
         public string Hint { get; set; }
 
+        /// <summary>The id that tells the property from the others of its bag.</summary>
+        public string ID { get; set; }
+
+        /// <summary>The property (a bag or a group) that holds this one.</summary>
+        public ValuePropertyBase Parent { get; set; }
+
         /// <summary>True while the user is still changing the value (a drag); false once it is committed.</summary>
         public bool Changing { get; set; }
 

@@ -73,6 +73,15 @@ namespace Braveren.AppFramework.WPF
     public class CursorHelper
     {
         public Cursor Cursor { get; set; }
+
+        /// <summary>
+        /// A cursor drawn from the element, its hot spot at x, y; the host renders it, the
+        /// stand-in hands back the cross.
+        /// </summary>
+        public static Cursor CreateCursor(FrameworkElement element, int hotSpotX, int hotSpotY, bool disposeBitmap)
+        {
+            return Cursors.Cross;
+        }
     }
 }
 

@@ -114,6 +114,9 @@ namespace Braveren.PinnacleServices
         public Keyframe(ParameterPoint key, ParameterPoint[] handles)
             : this(key, handles, InterpolationTypes.Default, TimeInterpolation.Default) { }
 
+        public Keyframe(ParameterPoint key, ParameterPoint[] handles, InterpolationTypes interpolation)
+            : this(key, handles, interpolation, TimeInterpolation.Default) { }
+
         public Keyframe(ParameterPoint key, ParameterPoint[] handles, InterpolationTypes interpolation, TimeInterpolation timeInterpolation)
         {
             this.key = key;

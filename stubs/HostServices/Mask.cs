@@ -12,7 +12,24 @@ namespace Braveren.NGStudio.Api.ApiView { public class ApiViewPlaceholder { } }
 namespace Braveren.NGStudio.Asset { public class AssetPlaceholder { } }
 namespace Braveren.NGStudio.JohanssonTools.Waveforms { public class WaveformsPlaceholder { } }
 namespace Braveren.NGStudio.LocalizeResources { public class LocalizeResourcesPlaceholder { } }
-namespace Braveren.NGStudio.MediaManager { public class MediaManagerPlaceholder { } }
+namespace Braveren.NGStudio.MediaManager
+{
+    /// <summary>The media manager's helpers: its skin's resources and the mask shapes it renders.</summary>
+    public static class UtilityHelpers
+    {
+        /// <summary>The application's resource of the key; null when there is none.</summary>
+        public static object FindResource(object key)
+        {
+            return System.Windows.Application.Current == null ? null : System.Windows.Application.Current.TryFindResource(key);
+        }
+    }
+
+    public static class MaskGraphService
+    {
+        /// <summary>The kind of shape the native feather draws.</summary>
+        public enum MaskGraphType { Ellipse = 1 }
+    }
+}
 namespace Braveren.NGStudio.PinnacleUI.ServicesWPF.Controls { public class ControlsPlaceholder { } }
 namespace Braveren.NGStudio.PinnacleUI.ServicesWPF.Controls.VectorPathGeometryLib { public class VectorPathGeometryLibPlaceholder { } }
 namespace Braveren.NGStudio.Player { public class PlayerPlaceholder { } }
@@ -47,6 +64,18 @@ namespace Braveren.PinnacleServices.Commands.Sequence
     {
         void SetFilterSourceID(ID sourceId);
         uint MaskType { get; set; }
+    }
+
+    /// <summary>Stores data a mask shape keeps outside its parameters (hex text), under the id, with the clip.</summary>
+    public interface ISequenceAddStaticSource : ICommand
+    {
+        System.Guid ID { get; set; }
+        string Data { get; set; }
+        uint TrackIndex { get; set; }
+        uint ClipIndex { get; set; }
+        bool SubCommand { get; set; }
+        void SetSequence(ID sequence);
+        void SetEditMode(SequenceEditMode mode);
     }
 
     /// <summary>Sets the marks of a mask clip's panel source: the part of its picture or video it plays.</summary>
@@ -172,6 +201,22 @@ namespace Braveren.NGStudio.Api
     {
     }
 
+    /// <summary>A media library shown as a horizontal strip.</summary>
+    public interface IHorizontalNavigatorView : IView
+    {
+        bool IsCenteringSelectedItem { get; set; }
+        bool SupportDragAndDrop { get; set; }
+    }
+
+    /// <summary>What the media library shows above its items.</summary>
+    public enum MediaEditor_TopControlType { ShowRecentLibabryControl }
+
+    /// <summary>A media library shown as the editors' vertical asset list.</summary>
+    public interface IMediaEditorView : IView
+    {
+        MediaEditor_TopControlType TopControlType { get; set; }
+    }
+
     public class BrowserItemTappedEventArgs : System.EventArgs
     {
     }
@@ -235,12 +280,80 @@ namespace Braveren.NGStudio.JohanssonTools
     /// <summary>The geometry helpers the editors' shapes are drawn with.</summary>
     public static class GraphicsHelper
     {
-        /// <summary>The point turned by the angle in degrees about the center, as a RotateTransform turns it.</summary>
+        /// <summary>The point turned by the angle in radians about the center, as a RotateTransform turns it.</summary>
         public static Point RotatePoint(Point point, double angle, Point center)
         {
             Matrix matrix = Matrix.Identity;
-            matrix.RotateAt(angle, center.X, center.Y);
+            matrix.RotateAt(angle * 180 / System.Math.PI, center.X, center.Y);
             return matrix.Transform(point);
+        }
+
+        /// <summary>The point turned by the angle in radians about the origin.</summary>
+        public static Point TransPoint(Point point, double angle)
+        {
+            return RotatePoint(point, angle, new Point());
+        }
+
+        /// <summary>The four corners of a shape rotated by the degrees about their center, as the shapes show them.</summary>
+        public static void GetPointAfterRotation(double rotate, ref Point tl, ref Point tr, ref Point br, ref Point bl)
+        {
+            Point center = new Point((tl.X + br.X) / 2, (tl.Y + br.Y) / 2);
+            double radian = -rotate / 180 * System.Math.PI;
+            tl = RotatePoint(tl, radian, center);
+            tr = RotatePoint(tr, radian, center);
+            br = RotatePoint(br, radian, center);
+            bl = RotatePoint(bl, radian, center);
+        }
+
+        /// <summary>
+        /// The rotation in degrees that turns a shape's rotate handle (above its center) toward the
+        /// point; the shape shows its rotation turned back, so a point left of the center is 90.
+        /// </summary>
+        public static double GetGraphRotate(Point point, Point center, double rotate)
+        {
+            Vector v = point - center;
+            if (v.Length == 0)
+                return rotate;
+            return System.Math.Atan2(-v.X, -v.Y) * 180 / System.Math.PI;
+        }
+
+        /// <summary>The handle (as a GraphHandleNumber) that a drag from the start toward the point moves.</summary>
+        public static int GetDrawingHandleNumber(Point start, Point point)
+        {
+            if (point.X >= start.X)
+                return point.Y >= start.Y ? 3 : 2;
+            return point.Y >= start.Y ? 4 : 1;
+        }
+
+        /// <summary>Whether the point lies in the polygon (even-odd rule).</summary>
+        public static bool Containsfunc(System.Collections.Generic.IList<Point> polygon, Point point)
+        {
+            bool inside = false;
+            for (int s = 0, e = polygon.Count - 1; s < polygon.Count; e = s++)
+            {
+                if ((polygon[s].Y > point.Y) != (polygon[e].Y > point.Y) &&
+                    point.X < polygon[s].X + (point.Y - polygon[s].Y) * (polygon[e].X - polygon[s].X) / (polygon[e].Y - polygon[s].Y))
+                    inside = !inside;
+            }
+            return inside;
+        }
+
+        /// <summary>
+        /// The point as percent of a shape's box (0 to 100 across it). The box stands in content of
+        /// width by height, centered posX and posY of the content from its middle, sizeX and sizeY
+        /// of it in size.
+        /// </summary>
+        public static Point ConvertToPercentPoint(Point point, double posX, double posY, double sizeX, double sizeY, double width, double height)
+        {
+            double left = width * (0.5 + posX - sizeX / 2), top = height * (0.5 + posY - sizeY / 2);
+            return new Point((point.X - left) / (sizeX * width) * 100, (point.Y - top) / (sizeY * height) * 100);
+        }
+
+        /// <summary>The point of the content that a percent point of the shape's box stands for.</summary>
+        public static Point ConvertToAxisPoint(Point percent, double posX, double posY, double sizeX, double sizeY, double width, double height)
+        {
+            double left = width * (0.5 + posX - sizeX / 2), top = height * (0.5 + posY - sizeY / 2);
+            return new Point(left + percent.X / 100 * sizeX * width, top + percent.Y / 100 * sizeY * height);
         }
 
         /// <summary>Makes the box hold the aspect (width over height): the width stays, the height follows.</summary>
@@ -284,13 +397,58 @@ namespace Braveren.PinnacleServices
         public const int Mask3DParameterID_ShapeRotate = 24;
         /// <summary>How the asset follows the shapes (the index of the link list).</summary>
         public const int Mask3DParameterID_LinkAssetMode = 30;
+        public const int Mask3DParameterID_RotateX = 31;
+        public const int Mask3DParameterID_RotateY = 32;
+        public const int Mask3DParameterID_RotateZ = 33;
+        public const int Mask3DParameterID_X = 34;
+        public const int Mask3DParameterID_Y = 35;
+        public const int Mask3DParameterID_Z = 36;
+        public const int Mask3DParameterID_PivotX = 37;
+        public const int Mask3DParameterID_PivotY = 38;
+        public const int Mask3DParameterID_PivotZ = 39;
+        /// <summary>The 3D tool's move and turn buttons (their on states).</summary>
+        public const int Mask3DParameterID_PositionButton = 40;
+        public const int Mask3DParameterID_OrientationButton = 41;
 
-        public const int MaskGraphCommonID_SizeX = 40;
-        public const int MaskGraphCommonID_SizeY = 41;
+        // Parameters every mask shape has besides its place (EffectGuidParameterIDs).
+        public const int MaskGraphCommonID_IsDisplayEffect = 50;
+        public const int MaskGraphCommonID_MixType = 51;
+        public const int MaskGraphCommonID_EraserPath = 52;
+        public const int MaskGraphCommonID_DropperGroupX = 53;
+        public const int MaskGraphCommonID_DropperGroupY = 54;
+        public const int MaskGraphCommonID_ImageGroupX = 55;
+        public const int MaskGraphCommonID_ImageGroupY = 56;
 
         public static readonly OperatorId MaskShapeGroupOperatorID = new OperatorId(new System.Guid("6d0a4b1e-7c1f-4e8e-9a52-3d3f0e1a0002"), System.Guid.Empty, System.Guid.Empty);
 
         public static readonly OperatorId Mask3DPropertyOperatorID = new OperatorId(new System.Guid("6d0a4b1e-7c1f-4e8e-9a52-3d3f0e1a0001"), System.Guid.Empty, System.Guid.Empty);
+    }
+
+    /// <summary>The operators of the mask shapes, one for each kind.</summary>
+    public static class MaskShapeGuid
+    {
+        public static readonly OperatorId MaskShapeOperatorID_Rectangle = Shape(1);
+        public static readonly OperatorId MaskShapeOperatorID_Circle = Shape(2);
+        public static readonly OperatorId MaskShapeOperatorID_Vector = Shape(3);
+        public static readonly OperatorId MaskShapeOperatorID_Gradient = Shape(4);
+        public static readonly OperatorId MaskShapeOperatorID_Brush = Shape(5);
+        public static readonly OperatorId MaskShapeOperatorID_Dropper = Shape(6);
+        public static readonly OperatorId MaskShapeOperatorID_MultiPolygon = Shape(7);
+        public static readonly OperatorId MaskShapeOperatorID_Text = Shape(8);
+
+        static OperatorId Shape(int kind)
+        {
+            return new OperatorId(new System.Guid(kind, 0x7c1f, 0x4e8e, 0x9a, 0x52, 0x3d, 0x3f, 0x0e, 0x1a, 0x01, 0x00), System.Guid.Empty, System.Guid.Empty);
+        }
+    }
+
+    /// <summary>The order the native 3D calls turn about the axes in.</summary>
+    public enum RotateOrder { TDROTATEORDER_XYZ }
+
+    /// <summary>The data a mask shape keeps outside its parameters (a dropper's picked area), by id.</summary>
+    public interface IStaticSourceHelper
+    {
+        byte[] GetStaticSource(System.Guid id);
     }
 
     /// <summary>The name and description of an effect type.</summary>

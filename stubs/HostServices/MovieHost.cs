@@ -409,10 +409,8 @@ namespace Braveren.PinnacleServices
     public interface IMaskPanelSource
     {
         ID ObjectId { get; }
-        /// <summary>The record the panel shows.</summary>
-        Braveren.PinnacleServices.AssetDb.IDbObject GetDbObject();
-        MTime MarkIn { get; }
-        MTime MarkOut { get; }
+        /// <summary>The clip the panel plays: its record and its marks.</summary>
+        IBaseClip GetClip();
     }
 
     public interface IQueryInterface
@@ -590,5 +588,20 @@ namespace Braveren.NGStudio.JohanssonTools
     {
         public const int MaskPanelPropertyID = 1;
         public const int MaskParameterID_NameID = 2;
+
+        // A mask shape's place (percent of the preview, Y up), its edge and its drawing.
+        public const int MaskParameterID_PositionXID = 10;
+        public const int MaskParameterID_PositionYID = 11;
+        public const int MaskParameterID_SizeXID = 12;
+        public const int MaskParameterID_SizeYID = 13;
+        public const int MaskParameterID_RotateID = 14;
+        public const int MaskParameterID_FeatherID = 15;
+        public const int MaskParameterID_PathID = 16;
+        public const int MaskParameterID_CompleteID = 17;
+        public const int MaskParameterID_ToleranceID = 18;
+        public const int MaskParameterID_SizeID = 19;
+        public const int MaskParameterID_ViewWidthID = 20;
+        public const int MaskParameterID_ViewHeightID = 21;
+        public const int MaskParameterID_IsInvertMaskEnableID = 22;
     }
 }

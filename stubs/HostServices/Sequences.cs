@@ -12,7 +12,8 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit,
+        SequenceEditReadOnly
     }
 
     public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }

@@ -95,3 +95,19 @@ namespace Braveren.NGStudio.EditorComponents.Util
         }
     }
 }
+
+namespace Braveren.NGStudio.EditorComponents.Util
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    /// <summary>The editable name of an effect or shape in the editors' lists; it raises EffectNameChangedEvent when edited.</summary>
+    public class EffectNameControl : Control
+    {
+        public static readonly RoutedEvent EffectNameChangedEvent =
+            EventManager.RegisterRoutedEvent("EffectNameChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(EffectNameControl));
+
+        /// <summary>The name as the user typed it.</summary>
+        public string EditText { get; set; }
+    }
+}
