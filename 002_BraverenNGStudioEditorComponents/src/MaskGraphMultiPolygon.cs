@@ -358,42 +358,30 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             double radian = _rotate / 180 * Math.PI;
             Point center = GetCenter();
-            List<Point> box = GetRectPointAfterRotate();
-            Point tl = box[0], tr = box[1], br = box[2], bl = box[3];
-            Size minSize = GetMinSize();
             GraphHandleNumber handle = (GraphHandleNumber)handleNumber;
-            switch (handle)
-            {
-                case GraphHandleNumber.Graph_TopLeft:
-                    tl = point;
-                    MaskGraphicsHelper.GetLimitPoint(ref tl, br, center, radian, minSize.Width, minSize.Height, handle);
-                    break;
-                case GraphHandleNumber.Graph_TopRight:
-                    tr = point;
-                    MaskGraphicsHelper.GetLimitPoint(ref tr, bl, center, radian, minSize.Width, minSize.Height, handle);
-                    break;
-                case GraphHandleNumber.Graph_BottomRight:
-                    br = point;
-                    MaskGraphicsHelper.GetLimitPoint(ref br, tl, center, radian, minSize.Width, minSize.Height, handle);
-                    break;
-                case GraphHandleNumber.Graph_BottomLeft:
-                    bl = point;
-                    MaskGraphicsHelper.GetLimitPoint(ref bl, tr, center, radian, minSize.Width, minSize.Height, handle);
-                    break;
-                case GraphHandleNumber.Graph_Rotate:
-                    _rotate = GraphicsHelper.GetGraphRotate(point, center, _rotate);
-                    break;
-                default:
-                    List<Point> points = GetActualPoints();
-                    points[handleNumber - (int)GraphHandleNumber.Graph_VectorAdd - 1] = GraphicsHelper.RotatePoint(point, radian, center);
-                    SetActualPoints(points);
-                    break;
-            }
             if (handle >= GraphHandleNumber.Graph_TopLeft && handle <= GraphHandleNumber.Graph_BottomLeft)
             {
+                // The corner is held the minimum size away from the opposite one.
+                List<Point> box = GetRectPointAfterRotate();
+                int corner = handleNumber - 1;
+                Point dragged = point;
+                Size minSize = GetMinSize();
+                MaskGraphicsHelper.GetLimitPoint(ref dragged, box[(corner + 2) % 4], center, radian, minSize.Width, minSize.Height, handle);
+                box[corner] = dragged;
+                Point tl = box[0], tr = box[1], br = box[2], bl = box[3];
                 MaskGraphicsHelper.GetResizeRectFrame(handle, radian, ref tl, ref tr, ref br, ref bl);
                 MaskGraphicsHelper.GetAspectPoint(handle, AspectRatio, radian, ref tl, ref tr, ref br, ref bl);
                 SetBox(tl, tr, br);
+            }
+            else if (handle == GraphHandleNumber.Graph_Rotate)
+            {
+                _rotate = GraphicsHelper.GetGraphRotate(point, center, _rotate);
+            }
+            else
+            {
+                List<Point> points = GetActualPoints();
+                points[handleNumber - (int)GraphHandleNumber.Graph_VectorAdd - 1] = GraphicsHelper.RotatePoint(point, radian, center);
+                SetActualPoints(points);
             }
             AsynToProperty();
             RefreshDrawing();
