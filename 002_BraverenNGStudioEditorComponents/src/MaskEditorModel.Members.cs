@@ -231,11 +231,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return _recIn; }
         }
 
-        public double RecOut
-        {
-            get { return _recOut; }
-        }
-
         public double Duration
         {
             get { return _duration; }
