@@ -122,15 +122,53 @@ namespace Braveren.AppFramework.WPF
         event MouseButtonEventHandler MouseUp;
     }
 
+    /// <summary>What a hit test hits: nothing, a shape's inside or one of its handles.</summary>
+    public enum HitResult { Nothing, Shape, Handle }
+
     /// <summary>What a graph answers to a hit test: which graph and which of its handles is hit.</summary>
     public struct BraverenDrawHitResultStruct
     {
+        public HitResult Result;
+        public int HitHandleNumber;
+        public int GraphIndex;
+    }
+
+    public delegate void GraphDataChangedHandler(object sender, int handleNumber);
+
+    /// <summary>The points a graph is drawn from.</summary>
+    public class GraphData_GeneralPolygon
+    {
+        public GraphData_GeneralPolygon(List<Point> points)
+        {
+            List = points;
+        }
+
+        public List<Point> List { get; private set; }
+
+        /// <summary>Raised with the handle whose point changed.</summary>
+        public event GraphDataChangedHandler GraphDataChanged;
     }
 
     /// <summary>A shape drawn on a drawing canvas, with handles to move and resize it.</summary>
-    public abstract class GraphBase
+    public abstract class GraphBase : System.Windows.Threading.DispatcherObject
     {
+        /// <summary>The brush of the handles.</summary>
+        public static readonly SolidColorBrush _internalBrush = Brushes.White;
+
         public bool IsSelected { get; set; }
+
+        /// <summary>The points the graph is drawn from, when it keeps them as graph data.</summary>
+        public GraphData_GeneralPolygon GraphData { get; set; }
+
+        /// <summary>Asks the canvas to draw the graph again; the stand-in draws nothing.</summary>
+        public void RefreshDrawing() { }
+
+        /// <summary>The square a handle is grabbed in, 7 wide around the handle's point.</summary>
+        public Rect GetHandleRectangle(int handleNumber)
+        {
+            Point point = GetHandle(handleNumber);
+            return new Rect(point.X - 3.5, point.Y - 3.5, 7, 7);
+        }
 
         public virtual int HandleCount { get { return 0; } }
 
@@ -167,6 +205,28 @@ namespace Braveren.AppFramework.WPF
     public class DrawingCanvasBase : Canvas, IDrawSource
     {
         protected List<GraphBase> _graphicsList = new List<GraphBase>();
+
+        public int GraphCount
+        {
+            get { return _graphicsList.Count; }
+        }
+
+        public GraphBase GetGraph(int index)
+        {
+            return index >= 0 && index < _graphicsList.Count ? _graphicsList[index] : null;
+        }
+
+        public void AddGraph(GraphBase graph)
+        {
+            _graphicsList.Add(graph);
+        }
+
+        /// <summary>Selects the graph at the index and unselects the others; -1 unselects all.</summary>
+        public void SelectGraph(int index)
+        {
+            for (int i = 0; i < _graphicsList.Count; i++)
+                _graphicsList[i].IsSelected = i == index;
+        }
 
         public DrawingCanvasBase()
         {
@@ -254,14 +314,62 @@ namespace Braveren.AppFramework.WPF
 {
     using System.Collections.ObjectModel;
 
+    /// <summary>Which effects the effect browser's categories take in.</summary>
+    [Flags]
+    public enum DbEffectTypeFlags { Allowed = 1 }
+
     /// <summary>An effect category of the effect browser, with its sub-categories.</summary>
     public class EffectCategory
     {
+        public string Name { get; set; }
+
+        /// <summary>The category's path, its parents' names joined with '/'.</summary>
+        public string Path { get; set; }
+
+        /// <summary>The id of the asset type the category lists.</summary>
+        public uint AssetType { get; set; }
+
+        public Collection<EffectCategory> SubCategories { get; } = new Collection<EffectCategory>();
+
+        public EffectCategory SelectedSubCategory { get; set; }
+
+        public bool IsSubCategorySelected
+        {
+            get { return SelectedSubCategory != null; }
+        }
     }
 
-    /// <summary>The effect browser's categories.</summary>
+    /// <summary>
+    /// The effect browser's categories, one of which is selected. The stand-in knows no effect
+    /// database, so the categories it builds are the ones it is given.
+    /// </summary>
     public class FxCategoriesCollection : Collection<EffectCategory>
     {
+        public EffectCategory SelectedSubCategory { get; set; }
+
+        /// <summary>The categories of the effects of the asset type; the stand-in has none.</summary>
+        public static FxCategoriesCollection GetCategories(DbEffectTypeFlags flags, uint assetType, System.Windows.Input.ICommand selectCommand,
+                                                           System.Collections.ArrayList categories, System.Collections.ArrayList addons)
+        {
+            return new FxCategoriesCollection();
+        }
+
+        /// <summary>Adds the category of the user's own effect compositions.</summary>
+        public void AddMyEffectCompositionsCategory(System.Collections.ArrayList compositions)
+        {
+        }
+
+        /// <summary>Selects the category of the name, or unselects it when it is the selected one.</summary>
+        public void ToggleSubCategory(string name)
+        {
+            EffectCategory category = null;
+            foreach (EffectCategory item in this)
+            {
+                if (item.Name == name)
+                    category = item;
+            }
+            SelectedSubCategory = SelectedSubCategory == category ? null : category;
+        }
     }
 
     /// <summary>The selected items of a list, by key.</summary>

@@ -12,7 +12,8 @@ namespace Braveren.PinnacleServices
         Normal, Overwrite, Ripple, Slide, Slip, SpeedAdjust, Trim, EditLine, NoSlipSlide, TIMELINE, TimelineClip,
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
-        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit
+        SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit,
+        SequenceEditReadOnly
     }
 
     public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }
@@ -26,7 +27,7 @@ namespace Braveren.PinnacleServices
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
         Clip, VividTrack, Scorefitter, Title, Photo, MultiCamClip,
         MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
-        MotionEndFreezeFrame, EffectMask
+        MotionEndFreezeFrame, EffectMask, OpaqueClip, BufferedMovieClip
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -126,8 +127,9 @@ namespace Braveren.PinnacleServices
         public IList<ObjectChangedInfo> ChangedInfos { get; private set; }
         public bool IsSimulating { get; private set; }
     }
-    public enum TimeInterpolation { Default }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables }
+    public enum TimeInterpolation { Default, Constant, Linear }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables,
+        kInterpolationTypeAnimateAll, kInterpolationTypeAnimateAllFromPoint }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -162,7 +164,7 @@ namespace Braveren.PinnacleServices
 namespace Braveren.PinnacleServices.AssetDb
 {
     [Flags]
-    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4 }
+    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4, Privileged = 8 }
 
     public class DbFileRecord : DbRecord
     {

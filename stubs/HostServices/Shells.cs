@@ -18,7 +18,7 @@ namespace Braveren.PinnacleServices
     }
     public interface IOperatorProperty
     {
-        OperatorId ID { get; }
+        OperatorId ID { get; set; }
         System.Xml.XmlDocument XML { get; }
         MTime Duration { get; set; }
         IList<IParameter> Parameters { get; }
@@ -205,7 +205,11 @@ namespace Braveren.NGStudio.Api
         PlayButtons = 1L << 23,
         JumpToCuts = 1L << 24,
         NudgeTrim = 1L << 25,
-        All = (1L << 26) - 1
+        Scrub = 1L << 26,
+        PlaybackControl = 1L << 27,
+        InOutIndicator = 1L << 28,
+        ToolView = 1L << 29,
+        All = (1L << 30) - 1
     }
 
     public static class TransportElementsExtensions
@@ -244,6 +248,7 @@ namespace Braveren.NGStudio.Api
         double DefaultTitleDuration { get; }
         double Default3DTitleDuration { get; }
         double DefaultTransitionsDuration { get; }
+        double DefaultMasksDuration { get; }
     }
     public interface IEffectModel : Braveren.AppFramework.WPF.IModel
     {

@@ -74,8 +74,15 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>The value property the parameter's value is edited through.</summary>
+        public ValuePropertyBase ValueProperty { get; set; }
         public IList<Keyframe> Keyframes { get { return _keyframes; } }
         public bool KeyframesEnabled { get; set; }
+        /// <summary>Whether the parameter's keyframe strip is open.</summary>
+        public bool IsKeyframeExpand { get; set; }
+        /// <summary>The position within the effect that the strip's playhead marks.</summary>
+        public double Position { get; set; }
+        public bool CanPasteKeyframe { get; set; }
         public double LockTime { get; set; }
         public double CurTime { get; set; }
         public Keyframe DragKey { get; set; }
@@ -86,7 +93,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         public bool GetCanPasteKeyframe()
         {
-            return false;
+            return CanPasteKeyframe;
         }
 
         public void CopyKeyframe(bool cut) { }
