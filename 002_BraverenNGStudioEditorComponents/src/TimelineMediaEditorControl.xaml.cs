@@ -804,7 +804,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 StateButton sButton = tagList.Children[i] as StateButton;
                 // State 1 marks the button of the current editor. Only the first such button
                 // counts.
-                if (sButton != null && sButton.State == 1 )
+                if (sButton != null && sButton.State == StateButton.States.Active)
                 {
                     nCur = i;
                     break;
@@ -846,7 +846,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 StateButton sButton = tagList.Children[i] as StateButton;
 
-                if (sButton != null && sButton.State == 1)
+                if (sButton != null && sButton.State == StateButton.States.Active)
                 {
                     nCur = i;
                     break;

@@ -167,15 +167,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             switch (_motionSelectIndex)
             {
                 case 0:
-                    return TimeInterpolation.LINEAR;
+                    return TimeInterpolation.Linear;
                 case 1:
                     return TimeInterpolation.SMOOTH;
                 case 2:
                     return _editMode == PanAndZoomEditMode.OnTheFly ? TimeInterpolation.INSTANT : TimeInterpolation.POSITIONAL_ACCEL;
                 case 3:
-                    return TimeInterpolation.CONSTANT;
+                    return TimeInterpolation.Constant;
                 default:
-                    return TimeInterpolation.CONSTANT;
+                    return TimeInterpolation.Constant;
             }
         }
 

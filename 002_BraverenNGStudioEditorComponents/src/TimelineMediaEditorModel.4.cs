@@ -66,7 +66,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Stored settings are turned off so the fixed grouping, display style and size set
                 // below are the ones that apply.
                 M_EffectLib.UseStoredSettings = false;
-                M_EffectLib.GroupKey = BrowserSortKey.name;
+                M_EffectLib.GroupKey = BrowserSortKey.Alphabetical;
                 M_EffectLib.ItemDisplay = ItemDisplayStyle.NameTop;
                 M_EffectLib.ItemDisplaySize = 64;
                 M_EffectLib.IsItemPlayEnabled = false;

@@ -4,10 +4,12 @@ using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
+    /// <summary>A button that stays pressed (Active) after a click until clicked again.</summary>
     public class StateButton : Button
     {
-        /// <summary>The state shown: 0 off, 1 on.</summary>
-        public int State { get; set; }
+        public enum States { Normal, Active }
+
+        public States State { get; set; }
     }
     public class ScrubSlider : Slider { }
     public class SettingsExpandersList : ItemsControl { }

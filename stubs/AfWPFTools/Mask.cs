@@ -122,19 +122,53 @@ namespace Braveren.AppFramework.WPF
         event MouseButtonEventHandler MouseUp;
     }
 
+    /// <summary>What a hit test hits: nothing, a shape's inside or one of its handles.</summary>
+    public enum HitResult { Nothing, Shape, Handle }
+
     /// <summary>What a graph answers to a hit test: which graph and which of its handles is hit.</summary>
     public struct BraverenDrawHitResultStruct
     {
         public HitResult Result;
         public int HitHandleNumber;
+        public int GraphIndex;
     }
 
-    public enum HitResult { NotHit, ObjectHit, HandleHit }
+    public delegate void GraphDataChangedHandler(object sender, int handleNumber);
+
+    /// <summary>The points a graph is drawn from.</summary>
+    public class GraphData_GeneralPolygon
+    {
+        public GraphData_GeneralPolygon(List<Point> points)
+        {
+            List = points;
+        }
+
+        public List<Point> List { get; private set; }
+
+        /// <summary>Raised with the handle whose point changed.</summary>
+        public event GraphDataChangedHandler GraphDataChanged;
+    }
 
     /// <summary>A shape drawn on a drawing canvas, with handles to move and resize it.</summary>
-    public abstract class GraphBase
+    public abstract class GraphBase : System.Windows.Threading.DispatcherObject
     {
+        /// <summary>The brush of the handles.</summary>
+        public static readonly SolidColorBrush _internalBrush = Brushes.White;
+
         public bool IsSelected { get; set; }
+
+        /// <summary>The points the graph is drawn from, when it keeps them as graph data.</summary>
+        public GraphData_GeneralPolygon GraphData { get; set; }
+
+        /// <summary>Asks the canvas to draw the graph again; the stand-in draws nothing.</summary>
+        public void RefreshDrawing() { }
+
+        /// <summary>The square a handle is grabbed in, 7 wide around the handle's point.</summary>
+        public Rect GetHandleRectangle(int handleNumber)
+        {
+            Point point = GetHandle(handleNumber);
+            return new Rect(point.X - 3.5, point.Y - 3.5, 7, 7);
+        }
 
         public virtual int HandleCount { get { return 0; } }
 
@@ -145,16 +179,6 @@ namespace Braveren.AppFramework.WPF
         public virtual BraverenDrawHitResultStruct MakeHitTest(Point point) { return new BraverenDrawHitResultStruct(); }
 
         public virtual Point GetHandle(int handleNumber) { return new Point(); }
-
-        /// <summary>The square around a handle that a click hits.</summary>
-        public virtual Rect GetHandleRectangle(int handleNumber)
-        {
-            Point point = GetHandle(handleNumber);
-            return new Rect(point.X - 3, point.Y - 3, 7, 7);
-        }
-
-        /// <summary>Asks the canvas to draw the graph again.</summary>
-        public virtual void RefreshDrawing() { }
 
         public virtual Cursor GetHandleCursor(int handleNumber) { return Cursors.Arrow; }
 
@@ -182,14 +206,10 @@ namespace Braveren.AppFramework.WPF
     {
         protected List<GraphBase> _graphicsList = new List<GraphBase>();
 
-        public DrawingCanvasBase()
+        public int GraphCount
         {
-            MouseDown += OnMouseDown;
-            MouseMove += OnMouseMove;
-            MouseUp += OnMouseUp;
+            get { return _graphicsList.Count; }
         }
-
-        public int GraphCount { get { return _graphicsList.Count; } }
 
         public GraphBase GetGraph(int index)
         {
@@ -201,11 +221,18 @@ namespace Braveren.AppFramework.WPF
             _graphicsList.Add(graph);
         }
 
-        /// <summary>Selects the graph at the index and no other.</summary>
+        /// <summary>Selects the graph at the index and unselects the others; -1 unselects all.</summary>
         public void SelectGraph(int index)
         {
             for (int i = 0; i < _graphicsList.Count; i++)
                 _graphicsList[i].IsSelected = i == index;
+        }
+
+        public DrawingCanvasBase()
+        {
+            MouseDown += OnMouseDown;
+            MouseMove += OnMouseMove;
+            MouseUp += OnMouseUp;
         }
 
         protected virtual void OnMouseDown(object sender, MouseButtonEventArgs e) { }
@@ -281,23 +308,6 @@ namespace Braveren.AppFramework.WPF
                 CurTool.OnMouseUp(DrawCanvas, e);
         }
     }
-}
-
-namespace Braveren.AppFramework.WPF
-{
-    using System.Collections.ObjectModel;
-
-    /// <summary>An effect category of the effect browser, with its sub-categories.</summary>
-    public class EffectCategory
-    {
-    }
-
-    /// <summary>The effect browser's categories.</summary>
-    public class FxCategoriesCollection : Collection<EffectCategory>
-    {
-    }
-
-    /// <summary>The selected items of a list, by key.</summary>
 }
 
 namespace Braveren.AppFramework

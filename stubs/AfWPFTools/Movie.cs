@@ -20,14 +20,20 @@ namespace Braveren.AppFramework
 
         public string Hint { get; set; }
 
-        /// <summary>The id of the effect parameter the value shows.</summary>
-        public int ID { get; set; }
+        /// <summary>The id that tells the property from the others of its bag.</summary>
+        public string ID { get; set; }
+
+        /// <summary>The property (a bag or a group) that holds this one.</summary>
+        public ValuePropertyBase Parent { get; set; }
 
         /// <summary>The unit shown after the value.</summary>
         public string Unit { get; set; }
 
-        /// <summary>True while the user is still changing the value (a slider being dragged).</summary>
+        /// <summary>True while the user is still changing the value (a drag); false once it is committed.</summary>
         public bool Changing { get; set; }
+
+        /// <summary>The properties whose values and keyframes move together with this one.</summary>
+        public PropertyLocking PropertyLocking { get; set; }
 
         /// <summary>The name of the control that shows the value instead of the default one.</summary>
         public string CustomizedControlType { get; set; }
@@ -43,6 +49,14 @@ namespace Braveren.AppFramework
             if (ChangeEvent != null)
                 ChangeEvent(this, propertyName);
         }
+    }
+
+    /// <summary>Properties whose keyframes move together, and the ratio their sizes keep.</summary>
+    public class PropertyLocking
+    {
+        public bool IsLocked { get; set; }
+        public IList<ValuePropertyBase> LockedProperties { get; set; }
+        public double lockRatio { get; set; }
     }
 
     /// <summary>A named bag of value properties.</summary>

@@ -77,8 +77,11 @@ namespace Braveren.AppFramework.WPF
         /// <summary>Frees a cursor made from a file; the stand-in makes none, so it frees nothing.</summary>
         public static void DeleteCursor(Cursor cursor) { }
 
-        /// <summary>A cursor drawn from the element with its hot spot; the stand-in draws none and hands back the cross.</summary>
-        public static Cursor CreateCursor(UIElement element, double hotSpotX, double hotSpotY, bool dispose)
+        /// <summary>
+        /// A cursor drawn from the element, its hot spot at x, y; the host renders it, the
+        /// stand-in hands back the cross.
+        /// </summary>
+        public static Cursor CreateCursor(FrameworkElement element, double hotSpotX, double hotSpotY, bool disposeBitmap)
         {
             return Cursors.Cross;
         }

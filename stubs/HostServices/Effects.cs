@@ -48,7 +48,7 @@ namespace Braveren.PinnacleServices
     public enum ParameterType
     {
         eParmType_Null, eParmType_Bool, eParmType_Byte, eParmType_Int32, eParmType_Double, eParmType_MTime,
-        eParmType_String, eParmType_TextTable, eParmType_Integer, eParmType_Rational, eParmType_Binary, eParmType_Curve, eParmType_Point
+        eParmType_String, eParmType_TextTable, eParmType_Integer, eParmType_Rational, eParmType_Binary, eParmType_Curve, eParmType_Point, eParmType_OperatorBagList
     }
 
     public enum InterpolationTypes { eInterp_None, eInterp_Hold, eInterp_Linear, eInterp_TCB, BEZIER, Default }
@@ -102,6 +102,9 @@ namespace Braveren.PinnacleServices
 
         public ParameterValue Value { get; private set; }
         public MTime Time { get; private set; }
+
+        /// <summary>What the point's time is measured from.</summary>
+        public ParameterPointTimeTypes ParameterPointTimeType { get; set; }
     }
 
     /// <summary>A keyframe: its point, the points of its handles and its interpolation.</summary>
@@ -397,37 +400,73 @@ namespace Braveren.AppFramework.WPF
         {
             Property = null;
         }
+
+        // What follows is what the mask editor calls: a bag over a nested (sub) operator, its
+        // keyframe gestures and the selection among its nested bags. The stand-in keeps the
+        // property and the values it is given; it turns no gesture into an action.
+
+        /// <summary>The bags of the nested operators, by the id of the parameter that holds them.</summary>
+        public Dictionary<int, List<OperatorPropertyBag>> TheSubProps { get; } = new Dictionary<int, List<OperatorPropertyBag>>();
+
+        public ParameterPointTimeTypes ParameterPointTimeType { get; set; }
+
+        public void InitBySubProp(IOperatorProperty property, int index, bool extendedParameters, bool extendedKeyframes)
+        {
+            Property = property;
+            TheBag = new Braveren.AppFramework.ValuePropertyBag(property == null ? string.Empty : property.ID.ToString());
+        }
+
+        public void UpdateValues(IOperatorProperty property, bool keepKeyframes)
+        {
+            Property = property;
+        }
+
+        /// <summary>The index of the nested bag selected under the parameter; -1 when none is.</summary>
+        public int GetSubPropSelectIndex(int parameterId)
+        {
+            return -1;
+        }
+
+        /// <summary>The id of the value property that shows the parameter.</summary>
+        public string GetBagValueID(int parameterId)
+        {
+            return parameterId.ToString();
+        }
+
+        /// <summary>The ids of the parameters locked together with the property, itself included.</summary>
+        public IList<int> GetLocksIDS(Braveren.AppFramework.ValuePropertyBase property)
+        {
+            return new List<int>();
+        }
+
+        public void GetToggleKeyframeAction(Braveren.AppFramework.ValuePropertyBase property, out object action, out object parameterIds, bool withLocked)
+        {
+            action = null;
+            parameterIds = null;
+        }
+
+        public void DealDragKeyframe(string gesture, Braveren.AppFramework.ValuePropertyBase property, out object action, bool withLocked)
+        {
+            action = null;
+        }
+
+        public void PasteKeyframe(Braveren.AppFramework.ValuePropertyBase property, out object action, bool withLocked)
+        {
+            action = null;
+        }
+
+        public void SetBoolPropertyValue(int parameterId, bool value) { }
     }
 }
 
 namespace Braveren.PinnacleServices
 {
-    /// <summary>The ids of the parameters of the engine's operators that the editors set by id.</summary>
-    public static partial class OperatorIDs
-    {
-        public const int PropertyID_PositionX = 1;
-        public const int PropertyID_PositionY = 2;
-        public const int PropertyID_PivotX = 20;
-        public const int PropertyID_PivotY = 21;
-        public const int PropertyID_PivotZ = 22;
-        public const int ColorID_Clarity = 40;
-        public const int ColorID_Haze = 41;
-    }
-
     /// <summary>
-    /// The values of an effect's parameters over time, read through the parameters'
+    /// The values of an effect's parameters over stretches of time, read through the parameters'
     /// InterpolatedValue.
     /// </summary>
     public static class ParameterInterpolation
     {
-        /// <summary>The parameter's value at the position; the default when it has none of type T.</summary>
-        public static T InterpolatePositions<T>(this IOperatorProperty property, int parameterId, MTime position, T defaultValue)
-        {
-            IParameter parameter = property.GetParameter(parameterId);
-            TypedParameterValue<T> value = parameter == null ? null : parameter.InterpolatedValue(position) as TypedParameterValue<T>;
-            return value == null ? defaultValue : value.Value;
-        }
-
         /// <summary>count values from begin on, step apart; null when one is not a number.</summary>
         public static double[] InterpolatedValues(this IParameter parameter, MTime begin, MTime step, int count)
         {

@@ -43,13 +43,6 @@ namespace Braveren.NGStudio.Api
     [Flags]
     public enum PlayerBarViewModes { None = 0, iopView = 1, syView = 2 }
 
-    /// <summary>A library view that shows its items in one row.</summary>
-    public interface IHorizontalNavigatorView : Braveren.AppFramework.WPF.IView
-    {
-        bool IsCenteringSelectedItem { set; }
-        bool SupportDragAndDrop { set; }
-    }
-
     /// <summary>Pan and zoom of a preview.</summary>
     public interface IPanZoomModel : Braveren.AppFramework.WPF.IModel
     {
@@ -379,12 +372,7 @@ namespace Braveren.PinnacleServices.AssetDb
 {
     /// <summary>The kinds of effect an effect record is, as flags.</summary>
     [Flags]
-    public enum DbEffectTypeFlags { None = 0, eVideoEffect = 1, eVideoAndAudioEffect = 2, eMasterEffect = 4, eSourceEffect = 8 }
-}
-
-namespace Braveren.NGStudio.Api
-{
-    public enum BrowserSortKey { name }
+    public enum DbEffectTypeFlags { None = 0, eVideoEffect = 1, eVideoAndAudioEffect = 2, eMasterEffect = 4, eSourceEffect = 8, Allowed = 16 }
 }
 
 namespace Braveren.AppFramework

@@ -185,10 +185,20 @@ namespace Braveren.NGStudio.Api
     public class MediaLibraryViewFilter
     {
         public AssetTypeSet MediaTypeMask { get; set; }
+
+        /// <summary>The search the browser lists by; null lists nothing of a category.</summary>
+        public string SearchPattern { get; set; }
+
+        /// <summary>The status flags a record must carry to be listed.</summary>
         public Braveren.PinnacleServices.AssetDb.DbRecordStatusFlags RequiredStatusFlags { get; set; }
         public Braveren.PinnacleServices.AssetDb.DbEffectTypeFlags EffectFlags { get; set; }
-        public string SearchPattern { get; set; }
     }
+
+    /// <summary>How the browser lays out its items.</summary>
+    public enum ItemDisplayOptions { LineItems, LargeThum }
+
+    /// <summary>What the browser sorts its items by.</summary>
+    public enum BrowserSortKey { AssetType, Alphabetical }
 
     /// <summary>The media browser's model: how it shows its items and what it lists.</summary>
     public interface IMediaLibraryModel : Braveren.AppFramework.WPF.IModel
@@ -200,13 +210,18 @@ namespace Braveren.NGStudio.Api
         event EventHandler<BrowserSelectionChangedEventArgs> BrowserSelectionChanged;
         bool UseStoredSettings { get; set; }
         BrowserSortKey GroupKey { get; set; }
-        /// <summary>The records the browser lists.</summary>
-        System.Collections.ICollection AssetRecordView { get; }
-        /// <summary>The record under the pointer; uint.MaxValue for none.</summary>
+        ItemDisplayOptions ItemDisplayOptions { get; set; }
+        BrowserSortKey SortKey { get; set; }
+        /// <summary>The records the current filter lists.</summary>
+        IList<uint> AssetRecordView { get; }
+        /// <summary>The record under the mouse; uint.MaxValue when there is none.</summary>
         uint HoverRecord { get; }
-        Braveren.AppFramework.WPF.SelectionModel<uint> SelectionModel { get; }
+        bool IsUpdateViewEnabled { get; set; }
         Braveren.PinnacleServices.AssetDb.IDbObject GetDbObject(uint record);
+        void UpdateDbViewImmediate();
         event EventHandler<BrowserItemTappedEventArgs> BrowserItemTapped;
         event EventHandler<BrowserItemExecuteEventArgs> BrowserItemExecute;
+        /// <summary>The records picked in the browser.</summary>
+        Braveren.AppFramework.WPF.SelectionModel<uint> SelectionModel { get; }
     }
 }

@@ -400,11 +400,20 @@ namespace Braveren.PinnacleServices
         IMaskPanelSource GetMaskPanel(uint index);
         IEffectCollection Effects { get; }
         IEffectCollection MaskBackgroundEffects { get; }
+        /// <summary>0: the mask takes a function, 1: a filter (the same for the matte with MatFunctionType).</summary>
+        uint FunctionType { get; }
+        uint MatFunctionType { get; }
+        IEffect GetMaskFunction();
+        IEffect GetMaskFilter();
+        IEffect GetMaskMatFunction();
+        IEffect GetBgMaskFilter();
     }
 
     public interface IMaskPanelSource
     {
         ID ObjectId { get; }
+        /// <summary>The clip the panel plays: its record and its marks.</summary>
+        IBaseClip GetClip();
     }
 
     public interface IQueryInterface
@@ -538,7 +547,7 @@ namespace Braveren.AppFramework
 
 namespace Braveren.NGStudio
 {
-    public enum MaskType { Object, None }
+    public enum MaskType { Object, None, Shape, Panel }
 }
 
 namespace Braveren.NGStudio.JohanssonTools
@@ -600,5 +609,21 @@ namespace Braveren.NGStudio.JohanssonTools
     public static class EffectGuidParameterIDs
     {
         public const int MaskPanelPropertyID = 1;
+        public const int MaskParameterID_NameID = 2;
+
+        // A mask shape's place (percent of the preview, Y up), its edge and its drawing.
+        public const int MaskParameterID_PositionXID = 10;
+        public const int MaskParameterID_PositionYID = 11;
+        public const int MaskParameterID_SizeXID = 12;
+        public const int MaskParameterID_SizeYID = 13;
+        public const int MaskParameterID_RotateID = 14;
+        public const int MaskParameterID_FeatherID = 15;
+        public const int MaskParameterID_PathID = 16;
+        public const int MaskParameterID_CompleteID = 17;
+        public const int MaskParameterID_ToleranceID = 18;
+        public const int MaskParameterID_SizeID = 19;
+        public const int MaskParameterID_ViewWidthID = 20;
+        public const int MaskParameterID_ViewHeightID = 21;
+        public const int MaskParameterID_IsInvertMaskEnableID = 22;
     }
 }

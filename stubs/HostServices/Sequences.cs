@@ -13,7 +13,7 @@ namespace Braveren.PinnacleServices
         SequenceEditModeBackFill, SequenceEditModeBackFillFocus, SequenceEditModeFocus, SequenceEditModeFrontFill,
         SequenceEditModeFrontFillFocus, SequenceEditModeSmartTrim, SequenceEditModeSmartTrimFocus,
         SequenceEditModeStaticTrimFocus, SequenceEditModeTrim, SlipTailHead, NoSync, StaticTrim, Append, AppendTrim, Replace, Fit,
-        EM_MultiTrackMovie, FORMATTER_INTERPOLATION_EDIT, Insert, SingleFrame, Track, eEmExecute, kTransition
+        EM_MultiTrackMovie, FORMATTER_INTERPOLATION_EDIT, Insert, SingleFrame, Track, eEmExecute, kTransition, SequenceEditReadOnly
     }
 
     public enum SelectionType { Single, Select, Replace, Add, Cursor, None, ClipClick, Normal, Extend, Toggle, ToggleStart, SelectionSetWholeItem }
@@ -27,7 +27,7 @@ namespace Braveren.PinnacleServices
         Unknown, Any, Transition, MediaRef, MediaSubClip, Video, Audio, Group, Sequence, Image, Montage, BaseAvClip,
         Clip, VividTrack, Scorefitter, Title, Photo, MultiCamClip, MovieSource, Picture, LinearFreezeFrame, MotionStartFreezeFrame,
         MotionEndFreezeFrame, EffectMask, kVideoWithEffect, kNestedVideo, kNestedVideoWithEffect, kNestedAudioMixing,
-        kStreaming, GT_Video, GT_MotionVideo
+        kStreaming, GT_Video, GT_MotionVideo, OpaqueClip, BufferedMovieClip
     }
 
     /// <summary>The engine's id of an object in a document.</summary>
@@ -127,10 +127,11 @@ namespace Braveren.PinnacleServices
         public IList<ObjectChangedInfo> ChangedInfos { get; private set; }
         public bool IsSimulating { get; private set; }
     }
-    public enum TimeInterpolation { Default, CONSTANT, INSTANT, LINEAR, POSITIONAL_ACCEL, SMOOTH, CurrentFrame, Discrete, Clip }
+    public enum TimeInterpolation { Default, Constant, Linear, INSTANT, POSITIONAL_ACCEL, SMOOTH, CurrentFrame, Discrete, Clip }
     /// <summary>Which end of a clip a time is asked for.</summary>
     public enum TimeEdge { Start, Stop }
-    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables, INVALID }
+    public enum OperatorInterpolationActionType { Set, DeleteKeyframePoint, OperatorInterpolationActionType_DropInterpolation, AddNodeAction, EditNodeAction, ModifyAction, AddOrModifyKeyAndAnchorables, INVALID,
+        kInterpolationTypeAnimateAll, kInterpolationTypeAnimateAllFromPoint }
 
     /// <summary>One change of an effect parameter's keyframes.</summary>
     public struct OperatorInterpolationAction
@@ -165,7 +166,7 @@ namespace Braveren.PinnacleServices
 namespace Braveren.PinnacleServices.AssetDb
 {
     [Flags]
-    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4, Public = 8 }
+    public enum DbRecordStatusFlags { None = 0, IsSubRecord = 1, DBS_Scene = 2, OfflineSubclip = 4, Privileged = 8, Public = 16 }
 
     public class DbFileRecord : DbRecord
     {

@@ -41,13 +41,6 @@ namespace Braveren.NGStudio.EditorComponents.Util
         }
     }
 
-    /// <summary>Properties whose keyframes move together.</summary>
-    public class PropertyLocking
-    {
-        public bool IsLocked { get; set; }
-        public IList<ValuePropertyBase> LockedProperties { get; set; }
-    }
-
     /// <summary>What a keyframe drag carries: the dragged property, the selected ones and the selected span.</summary>
     public class DragKeyframeParameter
     {
@@ -74,19 +67,25 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>The value property the parameter's value is edited through.</summary>
+        public ValuePropertyBase ValueProperty { get; set; }
         public IList<Keyframe> Keyframes { get { return _keyframes; } }
         public bool KeyframesEnabled { get; set; }
+        /// <summary>Whether the parameter's keyframe strip is open.</summary>
+        public bool IsKeyframeExpand { get; set; }
+        /// <summary>The position within the effect that the strip's playhead marks.</summary>
+        public double Position { get; set; }
+        public bool CanPasteKeyframe { get; set; }
         public double LockTime { get; set; }
         public double CurTime { get; set; }
         public Keyframe DragKey { get; set; }
         public double CurDragKeyframeTime { get; set; }
-        public PropertyLocking PropertyLocking { get; set; }
         public ICommand ToggleKeyframeCommand { get; set; }
         public DragKeyframeParameter DragParameter { get; private set; }
 
         public bool GetCanPasteKeyframe()
         {
-            return false;
+            return CanPasteKeyframe;
         }
 
         public void CopyKeyframe(bool cut) { }
@@ -113,15 +112,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        /// <summary>The value property of the parameter the keyframes belong to.</summary>
-        public ValuePropertyBase ValueProperty { get; set; }
-        /// <summary>The position shown, in clip time.</summary>
-        public MTime Position { get; set; }
         /// <summary>Whether keyframes may be switched on for the parameter (the plus button shows).</summary>
         public bool IsKeyframesEnabled { get; set; }
-        public bool CanPasteKeyframe { get; set; }
-        /// <summary>Whether the parameter's keyframe strip is open.</summary>
-        public bool IsKeyframeExpand { get; set; }
 
         /// <summary>Tells the strips that the keyframes changed.</summary>
         public void RefreshKeyframes()

@@ -148,7 +148,7 @@ namespace Braveren.AppFramework.WPF
             {
                 if (this.GetHandleRectangle(i).Contains(point))
                 {
-                    hitResult.Result = HitResult.HandleHit;
+                    hitResult.Result = HitResult.Handle;
                     hitResult.HitHandleNumber = i;
                     return hitResult;
                 }
@@ -157,12 +157,12 @@ namespace Braveren.AppFramework.WPF
             // Next check if point hit the object itself.
             if (this.Contains(point))
             {
-                hitResult.Result = HitResult.ObjectHit;
+                hitResult.Result = HitResult.Shape;
                 return hitResult;
             }
 
             // No hit, so return the default hit result structure.
-            hitResult.Result = HitResult.NotHit;
+            hitResult.Result = HitResult.Nothing;
             return hitResult;
         }
 
