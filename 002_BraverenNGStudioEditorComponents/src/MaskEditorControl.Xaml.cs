@@ -618,7 +618,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (e.Source is FxCategoriesControl)
             {
                 var listBoxItem = Braveren.AppFramework.WPF.VisualTree.FindParent<ListBoxItem>(e.OriginalSource as DependencyObject);
-                if (null != listBoxItem && listBoxItem.DataContext is Braveren.AppFramework.WPF.EffectCategory)
+                if (null != listBoxItem && listBoxItem.DataContext is EffectCategory)
                 {
                     return;
                 }

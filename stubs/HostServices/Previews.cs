@@ -244,6 +244,7 @@ namespace Braveren.PinnacleServices.DataTypes { public class DataTypesPlaceholde
 namespace Braveren.PinnacleServices.Interfaces { public class InterfacesPlaceholder { } }
 namespace Braveren.SSDFramework { public class SSDFrameworkPlaceholder { } }
 namespace Braveren.SSDFramework.Wrappers { public class WrappersPlaceholder { } }
+namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineEditorPreview { public class TimelineEditorPreviewPlaceholder { } }
 namespace Braveren.AFFExtend.Utility { public class UtilityPlaceholder { } }
 
 namespace Braveren.NGStudio.Api
