@@ -15,6 +15,18 @@ public class MediaEditorViewsTests
     }
 
     [Fact]
+    public void ThePreviewFactoryServesItsNamedViewsOnlyForPreviewModels()
+    {
+        var factory = new GenericPreviewFactory();
+        var seamless = new SeamlessTransitionModel();
+
+        Assert.Equal(MvRanking.Normal, factory.GetRanking(seamless, new MvViewHint(MvExpertLevel.Novice, "PAZPreview")));
+        Assert.Equal(MvRanking.Normal, factory.GetRanking(seamless, new MvViewHint(MvExpertLevel.Novice, "MaskPreviewView")));
+        Assert.Equal(MvRanking.None, factory.GetRanking(seamless, new MvViewHint(MvExpertLevel.Novice, "TrimEditor")));
+        Assert.Equal(MvRanking.None, factory.GetRanking(new NavigatorModel(), new MvViewHint(MvExpertLevel.Novice, "PAZPreview")));
+    }
+
+    [Fact]
     public void APictureInPictureFrameIsThePictureSizedCroppedAndMoved()
     {
         var clip = new EngineClip(0, 4);
