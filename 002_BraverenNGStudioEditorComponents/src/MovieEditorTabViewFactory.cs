@@ -17,7 +17,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // receive no ranking from this factory. Also, a null model would throw here.
             if (typeof(MovieEditorTabModel) == model.GetType()) // exact match only
             {
-                return MvRanking.Medium;
+                return MvRanking.Normal;
             }
             else
             {

@@ -16,7 +16,7 @@ namespace Braveren.AppFramework.WPF
         bool Shutdown();
     }
 
-    public interface IView
+    public interface IView : INotifyPropertyChanged
     {
         event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         string ViewName { get; }
@@ -157,7 +157,7 @@ namespace Braveren.AppFramework.WPF
     }
 
     /// <summary>A view that can be undocked into a window of its own.</summary>
-    public interface IFloatView
+    public interface IFloatView : INotifyPropertyChanging
     {
         bool IsFloat { get; set; }
         string FloatTitle { get; }

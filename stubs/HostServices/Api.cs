@@ -279,7 +279,11 @@ namespace Braveren.NGStudio.Api
     public enum EditorModelRanking { NotApplicable, ERank_NoSpecific, ERank_Editor, OpenFromServerWithMultipleMedia, MatchColorStandardEditor }
 
     /// <summary>The model of an editor opened for some objects.</summary>
-    public interface IEditorModel : IModel { }
+    public interface IEditorModel : IModel
+    {
+        bool IsActive { get; set; }
+        bool IsShuttingDown { get; }
+    }
 
     /// <summary>Makes editors for the objects it can edit.</summary>
     public interface IEditorModelFactory

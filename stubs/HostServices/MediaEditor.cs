@@ -37,6 +37,11 @@ namespace Braveren.NGStudio.JohanssonTools
 
 namespace Braveren.NGStudio.Api
 {
+    /// <summary>The host's media library beside the movie editor, and its view.</summary>
+    public interface IRichLibraryModel : Braveren.AppFramework.WPF.IModel { }
+
+    public interface IRichLibraryView : Braveren.AppFramework.WPF.IView { }
+
     public enum PanZoomStates { VideoFitToFrame }
 
     /// <summary>The viewers of the player bar: the effect preview (iop) and the video scopes (sy).</summary>

@@ -14,7 +14,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
 	/// </summary>
 	public class MovieEditorComponentsRegistration : ExtenderRegistration
 	{
-		static private string[] dependon = new string[] { "ISettings, IPixieHandler" };
+		static private string[] dependon = new string[] { "ISettings", "IPixieHandler" };
 		static private string[] publish = new string[] { "ITimelineModel", "INavigatorModel", "IStorylineModel", "IStorylineNavigationModel", "ITrimEditorModel", "IPAZHelper" };
 
 		/// <summary>
