@@ -50,13 +50,15 @@ public class EffectModelTests : IDisposable
         public bool CanExecute(ICommand command) { return true; }
         public bool Execute(ICommand command) { Done.Add(command); return true; }
         public void ExecuteAsync(ICommand command, object callback, object state) { }
+        public uint UndoCount { get { return 0; } }
+        public void Wind(int steps) { }
         public IOperatorEditorDescription GetEditorDescription(OperatorId id) { return id == Described ? new Desc() : null; }
         public IOperatorProperty GetOperatorProperties(OperatorId id) { return Original; }
         public bool IsLocked(OperatorId id) { return false; }
         public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId id) { return null; }
     }
 
-    class Desc : IOperatorEditorDescription { public string name { get { return null; } } public IList<IOperatorEditorElement> Elements { get { return null; } } }
+    class Desc : IOperatorEditorDescription { public CustomEditorType CustomEditor { get { return CustomEditorType.None; } } public string name { get { return null; } } public IList<IOperatorEditorElement> Elements { get { return null; } } }
 
     class Gate : IPixieHelper
     {
@@ -111,6 +113,13 @@ public class EffectModelTests : IDisposable
         public T As<T>() where T : class { return this as T; }
         public IOperatorEditorDescription GetEditorDescription(SourceCategories category) { return Own; }
         public bool IsExternEffect { get { return false; } }
+        public Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail t, ImageParameters p, ThumbnailRequestOptions o, object c) { return null; }
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint i) { return MTime.Zero; }
+        public MTime GetMarkerDuration(uint i) { return MTime.Zero; }
+        public string GetMarkerProperty(uint i, string name) { return null; }
+        public string GetMetadata(string name) { return null; }
+        public bool Is<T>() where T : class { return this is T; }
     }
 
     static readonly OperatorId Blur = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());

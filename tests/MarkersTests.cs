@@ -47,6 +47,8 @@ public class MarkersTests
         public bool CanExecute(System.Windows.Input.ICommand command) { return true; }
         public bool Execute(System.Windows.Input.ICommand command) { Executed.Add(command); return true; }
         public void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state) { }
+        public uint UndoCount { get { return 0; } }
+        public void Wind(int steps) { }
     }
 
     static MarkerList Fill(params Tuple<double, double, string>[] markers)

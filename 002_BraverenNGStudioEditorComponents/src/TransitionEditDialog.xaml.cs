@@ -150,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // The effect ID depends on the side: fade-in uses the clip's fade-in effect, and
             // anything else uses its fade-out.
-            ID effectId = (_transitionType == TransitionType.kFadeInType) ? _track.GetFadeInId(_clipIndex) : _track.GetFadeOutId(_clipIndex);
+            ID effectId = (_transitionType == TransitionType.FadeIn) ? _track.GetFadeInId(_clipIndex) : _track.GetFadeOutId(_clipIndex);
 
             IOperatorProperty newProp = _player.EditModal(effectId, _property.ID, winHelper.Handle);
             // When EditModal returns null, nothing is recorded in the command sequence.
@@ -206,15 +206,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             bool revert = RevertTransition;
 
             command.EffectDuration = TransitionDuration;
-            command.EffectId = (_transitionType == TransitionType.kFadeInType) ? _track.GetFadeInId(_clipIndex) : _track.GetFadeOutId(_clipIndex);
+            command.EffectId = (_transitionType == TransitionType.FadeIn) ? _track.GetFadeInId(_clipIndex) : _track.GetFadeOutId(_clipIndex);
 
             OperatorInterpolationAction[] actions = new OperatorInterpolationAction[1];
 
             // A single integer key at position 0.0 with no interpolation, 1 for reversed and 0 for
             // normal. UpdateProperty reads it back with InterpolatedValue(0.0).
-            actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Integer, revert ? 1 : 0), 0.0), null, InterpolationTypes.None, TimeInterpolation.LinearRate);
+            actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.eParmType_Int32, revert ? 1 : 0), 0.0), null, InterpolationTypes.eInterp_None, TimeInterpolation.Linear);
             actions[0].ParameterID = _InvertParameterID;
-            actions[0].type = OperatorInterpolationActionType.kOperSetNewKeys;
+            actions[0].type = OperatorInterpolationActionType.Set;
 
             command.SetActions(actions);
 
@@ -250,7 +250,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // With RecIn 100 and RecFadeIn 130, the current fade-in is 30. A new duration of 50
             // gives trimDelta 50 - 30 = 20.
-            if (_transitionType == TransitionType.kFadeInType)
+            if (_transitionType == TransitionType.FadeIn)
             {
                 edgeFade = _track.GetRecFadeIn(_clipIndex);
                 trimDelta = edgeFade - _track.GetRecIn(_clipIndex);
@@ -265,7 +265,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 			// Both transition types send a left trim pivoting on the fade edge. Only the value and
 			// sign of trimDelta differ between them.
-			_editingHandler.DoEditActionHandleErrors(EditActions.eProcess, EditActionType.eTrimLeft, new EditActionParameterClipAdjust(trimDelta,
+			_editingHandler.DoEditAction(EditActions.CLIP_FADE_ADJUST, EditActionType.DoIt, new EditActionParameterClipAdjust(trimDelta,
                                                                                                                                       edgeFade,
                                                                                                                                       _trackIndex,
                                                                                                                                       false));
@@ -327,12 +327,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     if (_document != null)
                     {
-                        _document.Changed -= OnDocumentChanged;
+                        _document.DocumentChanged -= OnDocumentChanged;
                     }
                     _document = value;
                     if (_document != null)
                     {
-                        _document.Changed += OnDocumentChanged;
+                        _document.DocumentChanged += OnDocumentChanged;
                     }
                 }
             }
@@ -368,10 +368,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
             Document.Refresh();
 
-            ID transitionId = (_transitionType == TransitionType.kFadeInType) ? _track.GetFadeInId(_clipIndex) : _track.GetFadeOutId(_clipIndex);
+            ID transitionId = (_transitionType == TransitionType.FadeIn) ? _track.GetFadeInId(_clipIndex) : _track.GetFadeOutId(_clipIndex);
             ID trackId = _track.ObjectId;
 
-            foreach (ObjectChangedInfo info in changedArgs.ChangedObjectIds)
+            foreach (ObjectChangedInfo info in changedArgs.ChangedInfos)
             {
                 IObjectSnapshot snapshot = Document.GetObject(info.ObjectId);
                 if (snapshot == null)
@@ -413,7 +413,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             // Can the Transition always be reversed ?
-            CanRevertTransition = (category == SourceCategories.Effect) && (_invertParameter != null && _invertParameter.ValueType == ParameterType.Integer);
+            CanRevertTransition = (category == SourceCategories.Effect) && (_invertParameter != null && _invertParameter.ValueType == ParameterType.eParmType_Int32);
 
             // Is the Transition reversed ?
             RevertTransition = (CanRevertTransition) && ((_invertParameter.InterpolatedValue(0.0) as TypedParameterValue<int>).Value != 0);
@@ -421,7 +421,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void UpdateDuration()
         {
-            if (_transitionType == TransitionType.kFadeInType)
+            if (_transitionType == TransitionType.FadeIn)
             {
                 MTime FadeIn = _track.GetRecFadeIn(_clipIndex);
                 MTime In = _track.GetRecIn(_clipIndex);
@@ -429,7 +429,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // point: RecIn 100 and RecFadeIn 130 give 30.
                 TransitionDuration = FadeIn - In;
             }
-            else if (_transitionType == TransitionType.kFadeOutType)
+            else if (_transitionType == TransitionType.FadeOut)
             {
                 MTime FadeOut = _track.GetRecFadeOut(_clipIndex);
                 MTime In = _track.GetRecIn(_clipIndex);
@@ -444,11 +444,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void UpdateSource()
         {
-            if (_transitionType == TransitionType.kFadeInType)
+            if (_transitionType == TransitionType.FadeIn)
             {
                 TransitionSource = _track.GetFadeIn(_clipIndex);
             }
-            else if (_transitionType == TransitionType.kFadeOutType)
+            else if (_transitionType == TransitionType.FadeOut)
             {
                 TransitionSource = _track.GetFadeOut(_clipIndex);
             }
@@ -515,7 +515,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return commandSucceeded;
 
             // Key transitions are not handled by this dialog.
-            if (transitionType == TransitionType.kKeyType)
+            if (transitionType == TransitionType.Key)
                 return commandSucceeded;
 
             dialog._transitionType = transitionType;
@@ -524,7 +524,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (! dialog._sequence.GetTrackAndIndex(transitionClip.ObjectId, out dialog._trackIndex, out dialog._clipIndex))
                 return commandSucceeded;
 
-            ITransition Transition = (transitionType == TransitionType.kFadeInType) ? dialog._track.GetFadeIn(dialog._clipIndex) : dialog._track.GetFadeOut(dialog._clipIndex);
+            ITransition Transition = (transitionType == TransitionType.FadeIn) ? dialog._track.GetFadeIn(dialog._clipIndex) : dialog._track.GetFadeOut(dialog._clipIndex);
             if (Transition == null)
                 return commandSucceeded;
 

@@ -20,6 +20,8 @@ namespace Braveren.PinnacleServices
 
     public interface IPlayer : System.ComponentModel.INotifyPropertyChanged
     {
+        /// <summary>Opens the effect's own editor over the owner window; the property it ends with, null when cancelled.</summary>
+        IOperatorProperty EditModal(ID effectId, OperatorId propertyId, IntPtr owner);
         UEIPCS.MessageDispatcher MessageDispatcher { get; }
         PlayerStates State { get; }
         PlayerOptions Options { get; }

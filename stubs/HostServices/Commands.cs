@@ -59,6 +59,10 @@ namespace Braveren.PinnacleServices
         bool Execute(System.Windows.Input.ICommand command);
         void ExecuteAsync(System.Windows.Input.ICommand command, object callback = null, object state = null);
         bool CanExecute(System.Windows.Input.ICommand command);
+        /// <summary>How many commands can be undone.</summary>
+        uint UndoCount { get; }
+        /// <summary>Undoes (negative steps) or redoes (positive steps) commands.</summary>
+        void Wind(int steps);
     }
 
     public interface ICommandSequenceManager

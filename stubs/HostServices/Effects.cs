@@ -135,8 +135,12 @@ namespace Braveren.PinnacleServices
 
     public enum OperatorParameterAction { None, Error, eUserPropActn_Enable_Keyframe, eUserPropActn_Disable_Keyframe, ADD_KEY, DELETE, TimeLock, TimeUnlock }
 
+    /// <summary>Which editor of its own an effect brings.</summary>
+    public enum CustomEditorType { None, kOEClipCustomEditor }
+
     public interface IOperatorEditorDescription
     {
+        CustomEditorType CustomEditor { get; }
         string name { get; }
         IList<IOperatorEditorElement> Elements { get; }
     }
@@ -148,8 +152,9 @@ namespace Braveren.PinnacleServices
         IOperatorProperty GetProperty(SourceCategories categories);
     }
 
-    public interface ITransition
+    public interface ITransition : IImageSource, IObjectSnapshot
     {
+        string Name { get; }
         ID ObjectId { get; }
         bool IsSelect { get; }
         IOperatorProperty GetProperty(SourceCategories category);
@@ -167,6 +172,7 @@ namespace Braveren.PinnacleServices
 
     public interface IOperatorManager
     {
+        IOperatorEditorDescription GetEditorDescription(OperatorId id);
         IOperatorProperty GetOperatorProperties(OperatorId id);
     }
 

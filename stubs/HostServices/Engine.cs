@@ -199,6 +199,8 @@ namespace Braveren.PinnacleServices
         }
 
         public ITransition GetFadeIn(uint clipIndex) { return null; }
+        public ID GetFadeInId(uint clipIndex) { return null; }
+        public ID GetFadeOutId(uint clipIndex) { return null; }
         public ITransition GetFadeOut(uint clipIndex) { return null; }
         public IClipboardObject GetFadeInClipboard(uint clipIndex) { return null; }
         public IClipboardObject GetFadeOutClipboard(uint clipIndex) { return null; }
@@ -517,6 +519,15 @@ namespace Braveren.PinnacleServices
 
         public bool TryLockContext(System.Windows.Input.ICommand command, int timeout) { return true; }
 
+        public uint UndoCount { get { return (uint)_executed.Count; } }
+
+        /// <summary>Undoing drops the last commands run; there is nothing to redo.</summary>
+        public void Wind(int steps)
+        {
+            for (; steps < 0 && _executed.Count > 0; steps++)
+                _executed.RemoveAt(_executed.Count - 1);
+        }
+
         public bool CanExecute(System.Windows.Input.ICommand command) { return ((ICommand)command).CanDo(); }
 
         public bool Execute(System.Windows.Input.ICommand command)
@@ -668,6 +679,12 @@ namespace Braveren.PinnacleServices
         public void Play()
         {
             SetPlaying(true);
+        }
+
+        /// <summary>The stand-in has no effect editors: nothing is edited.</summary>
+        public IOperatorProperty EditModal(ID effectId, OperatorId propertyId, IntPtr owner)
+        {
+            return null;
         }
 
         public void Pause()

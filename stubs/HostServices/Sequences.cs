@@ -207,7 +207,7 @@ namespace Braveren.PinnacleServices.AssetDb
 
 namespace Braveren.PinnacleServices.Commands.Sequence
 {
-    public enum TransitionType { None, FadeIn, FadeOut }
+    public enum TransitionType { None, FadeIn, FadeOut, Key }
 
     /// <summary>What an insert command inserts.</summary>
     public abstract class InsertInfo { }

@@ -77,6 +77,8 @@ namespace Braveren.PinnacleServices
         void ModifyGroup(uint clipIndex, int groupState, uint group);
         bool Trim_GetSelection(out uint startClipIndex, out TrimType startTrimType, out uint endClipIndex, out TrimType endTrimType);
         ITransition GetFadeIn(uint clipIndex);
+        ID GetFadeInId(uint clipIndex);
+        ID GetFadeOutId(uint clipIndex);
         ITransition GetFadeOut(uint clipIndex);
         IClipboardObject GetFadeInClipboard(uint clipIndex);
         IClipboardObject GetFadeOutClipboard(uint clipIndex);
