@@ -92,6 +92,22 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             // This is null if the template has no such part, and OnMarkerBeginDrag then refuses to
             // start a drag.
             _itemsPresenter = Template.FindName("PART_ItemsPresenter", this) as ItemsPresenter;
+
+            // Markers are dropped on the drag rectangle, which is shown over the track while a
+            // marker is dragged; without it the template offers no marker drag.
+            _dragRect = Template.FindName("PART_DragRect", this) as Rectangle;
+            if (_dragRect != null)
+            {
+                _dragRect.DragLeave += OnDragLeaveRect;
+                _dropManager = new DropManager(_dragRect);
+                _dropManager.CanDrop += OnMarkerCanDrop;
+                _dropManager.CanDropRepeated += OnMarkerCanDrop;
+                _dropManager.Dropped += OnMarkerDropped;
+                _dragManager = new DragManager(this);
+                _dragManager.CanDrag += OnMarkerCanDrag;
+                _dragManager.BeginDrag += OnMarkerBeginDrag;
+                _dragManager.EndDrag += OnMarkerEndDrag;
+            }
         }
 
         private void OnMarkerCanDrag(object sender, CanDragEventArgs e)
