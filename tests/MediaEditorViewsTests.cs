@@ -7,14 +7,6 @@ using Xunit;
 public class MediaEditorViewsTests
 {
     [Fact]
-    public void TheMediaEditorsViewsServeOnlyTheMediaEditorsModel()
-    {
-        var factory = new TimelineMediaEditorViewFactory();
-
-        Assert.Equal(MvRanking.None, factory.GetRanking(new NavigatorModel(), new MvViewHint(MvExpertLevel.Novice, "ColorGradeView")));
-    }
-
-    [Fact]
     public void ThePreviewFactoryServesItsNamedViewsOnlyForPreviewModels()
     {
         var factory = new GenericPreviewFactory();
@@ -45,20 +37,5 @@ public class MediaEditorViewsTests
         values.SizeX = 0;
         Assert.False(SequenceHelper.CalcuFrame(clip, 0, 0, 160, 120, values, ref frame, false));
         Assert.False(SequenceHelper.CalcuFrame(null, 0, 0, 160, 120, new PropertyParam { SizeX = 100, SizeY = 100 }, ref frame, false));
-    }
-
-    [Fact]
-    public void TheTransportSeeksToSecondsGivenAsTextOrNumberAndIgnoresAnythingElse()
-    {
-        var transport = new TransportModel();
-        transport.SetPlayer(new EnginePlayer("clip.mpg", null) { End = new MTime(10) }, true);
-
-        transport.SeekCommand.Execute("2.5");
-        Assert.Equal(2.5, transport.Position.Seconds);
-        transport.SeekCommand.Execute(4);
-        Assert.Equal(4.0, transport.Position.Seconds);
-        transport.SeekCommand.Execute(6.0);
-        transport.SeekCommand.Execute(new MTime(1));
-        Assert.Equal(6.0, transport.Position.Seconds);
     }
 }

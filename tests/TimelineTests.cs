@@ -9,11 +9,20 @@ using Braveren.PinnacleServices.Commands;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Xunit;
 
-public class TimelineTests
+public class TimelineTests : IDisposable
 {
     readonly EngineCommandSequence _commands = new EngineCommandSequence();
     readonly PixieFeatures _features = new PixieFeatures();
     readonly EngineSequence _sequence = new EngineSequence(new VideoFormat(0.04));
+
+    /// <summary>
+    /// The edition's features that a test enabled are not left for the next test class.
+    /// </summary>
+    public void Dispose()
+    {
+        PublicInterface.Unpublish<IPixieHelper>();
+        PublicInterface.Unpublish<IPixieHandler>();
+    }
 
     /// <summary>
     /// The timeline as the movie editor's registration publishes it, showing a sequence whose

@@ -13,12 +13,18 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class KeyframeListItem
     {
+        /// <summary>
+        /// An item for the key on the line of the named parameter.
+        /// </summary>
         public KeyframeListItem(Keyframe key, string parameterName)
         {
             Key = key;
             ParameterName = parameterName;
         }
 
+        /// <summary>
+        /// An item for the key on a line that names no parameter.
+        /// </summary>
         public KeyframeListItem(Keyframe key)
             : this(key, (string)null)
         {
@@ -33,12 +39,24 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             AnchorPoint = anchorPoint;
         }
 
+        /// <summary>
+        /// The keyframe the item shows.
+        /// </summary>
         public Keyframe Key { get; private set; }
 
+        /// <summary>
+        /// The name of the parameter whose line holds the item; null when the line names none.
+        /// </summary>
         public string ParameterName { get; private set; }
 
+        /// <summary>
+        /// The anchor point the item stands for; null for the key itself.
+        /// </summary>
         public ParameterPoint AnchorPoint { get; private set; }
 
+        /// <summary>
+        /// Where the item stands: at its anchor point, or else at its key.
+        /// </summary>
         public MTime Time
         {
             get { return AnchorPoint != null ? AnchorPoint.Time : Key.key.Time; }
@@ -50,8 +68,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class KeyframeListProperties
     {
+        /// <summary>
+        /// The colour the line is drawn in.
+        /// </summary>
         public Color ParameterColor { get; set; }
 
+        /// <summary>
+        /// The line's keyframe at the player's position; null when none is there.
+        /// </summary>
         public KeyframeListItem SelectedKeyframe { get; set; }
     }
 
@@ -60,6 +84,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class KeyframedParametersListProperties
     {
+        /// <summary>
+        /// The selected line; null when the list holds none.
+        /// </summary>
         public KeyframeList SelectedKeyframeList { get; set; }
     }
 
@@ -68,13 +95,22 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class KeyframeList : ObservableCollection<KeyframeListItem>
     {
+        /// <summary>
+        /// An empty line with its own properties.
+        /// </summary>
         public KeyframeList()
         {
             Properties = new KeyframeListProperties();
         }
 
+        /// <summary>
+        /// The line's colour and selected keyframe.
+        /// </summary>
         public KeyframeListProperties Properties { get; private set; }
 
+        /// <summary>
+        /// The id of the effect parameter whose keyframes the line holds.
+        /// </summary>
         public int ParameterID { get; set; }
 
         /// <summary>
@@ -89,6 +125,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class KeyframedParametersListChangeRequestArgs : EventArgs
     {
+        /// <summary>
+        /// The request to move the items by the offset; commit false for a step of a drag.
+        /// </summary>
         public KeyframedParametersListChangeRequestArgs(IList<KeyframeListItem> items, MTime moveOffset, bool commit)
         {
             Items = items;
@@ -96,9 +135,21 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             Commit = commit;
         }
 
+        /// <summary>
+        /// The keyframes to move.
+        /// </summary>
         public IList<KeyframeListItem> Items { get; private set; }
+        /// <summary>
+        /// How far to move them.
+        /// </summary>
         public MTime MoveOffset { get; private set; }
+        /// <summary>
+        /// False for the intermediate steps of a drag.
+        /// </summary>
         public bool Commit { get; private set; }
+        /// <summary>
+        /// Set by the owner when it moved the keyframes.
+        /// </summary>
         public bool Handled { get; set; }
     }
 
@@ -110,13 +161,22 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     {
         private double _playerPos;
 
+        /// <summary>
+        /// An empty list of lines with its own properties.
+        /// </summary>
         public KeyframedParametersList()
         {
             Properties = new KeyframedParametersListProperties();
         }
 
+        /// <summary>
+        /// The selected line of the list.
+        /// </summary>
         public KeyframedParametersListProperties Properties { get; private set; }
 
+        /// <summary>
+        /// Seeks the player to a time given as seconds in text; the nearest-keyframe buttons run it.
+        /// </summary>
         public ICommand SeekCommand { get; set; }
 
         /// <summary>
@@ -124,8 +184,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// </summary>
         public ICommand CreateKeyCommand { get; set; }
 
+        /// <summary>
+        /// The command of the delete button.
+        /// </summary>
         public ICommand DeleteKeyCommand { get; set; }
 
+        /// <summary>
+        /// Whether the delete button shows.
+        /// </summary>
         public Visibility IsDeleteVisible { get; set; }
 
         /// <summary>
@@ -139,6 +205,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// </summary>
         public IOperatorProperty Property { get; set; }
 
+        /// <summary>
+        /// Whether the lines take their parameter ids from Property.
+        /// </summary>
         public bool QueryParameterIdFromProperty { get; set; }
 
         /// <summary>
@@ -230,18 +299,33 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// </summary>
         public MTime SeekOffset { get; set; }
 
+        /// <summary>
+        /// Copies the selected keyframes; the lines' context menu runs it.
+        /// </summary>
         public ICommand CopyKeyCommand { get; set; }
 
+        /// <summary>
+        /// Pastes the copied keyframes; the lines' context menu runs it.
+        /// </summary>
         public ICommand PasteKeyCommand { get; set; }
 
+        /// <summary>
+        /// Raised by RequestChange for the owner of the keyframes to move them.
+        /// </summary>
         public event EventHandler<KeyframedParametersListChangeRequestArgs> ChangeRequest;
 
+        /// <summary>
+        /// A line added to the list knows the list as its parent.
+        /// </summary>
         protected override void InsertItem(int index, KeyframeList item)
         {
             item.Parent = this;
             base.InsertItem(index, item);
         }
 
+        /// <summary>
+        /// Asks the owner of the keyframes, through ChangeRequest, to move the items by the offset.
+        /// </summary>
         public void RequestChange(IList<KeyframeListItem> items, MTime moveOffset, bool commit)
         {
             if (ChangeRequest != null)
@@ -254,8 +338,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// </summary>
         public ID EffectID { get; set; }
 
+        /// <summary>
+        /// The length of the effect the keyframes belong to.
+        /// </summary>
         public MTime EffectDuration { get; set; }
 
+        /// <summary>
+        /// The command sequence the changes of the keyframes run through.
+        /// </summary>
         public ICommandSequence CommandSequence { get; set; }
 
         /// <summary>

@@ -144,11 +144,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return (track.GetClipRouting(clipIndex) & SourceCategories.Audio) != 0;
         }
 
+        /// <summary>
+        /// How the clip's formatter treats the alpha channel.
+        /// </summary>
         public static FormatterAlphaModes GetClipCurrentFormatterAlphaMode(ITrack track, uint clipIndex)
         {
             return track.GetFormatterAlphaMode(clipIndex);
         }
 
+        /// <summary>
+        /// How the clip's formatter scales the picture to the frame.
+        /// </summary>
         public static FormatterScalerModes GetClipCurrentFormatterScalerModes(ITrack track, uint clipIndex)
         {
             return track.GetFormatterScalerMode(clipIndex);
@@ -170,51 +176,81 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return GetClipCurrentFormatterScalerModes(track, clipIndex) == FormatterScalerModes.Fill;
         }
 
+        /// <summary>
+        /// Whether the clip always keeps its alpha channel.
+        /// </summary>
         public static bool IsClipAlphaKeepChecked(ITrack track, uint clipIndex)
         {
             return GetClipCurrentFormatterAlphaMode(track, clipIndex) == FormatterAlphaModes.AlwaysKeep;
         }
 
+        /// <summary>
+        /// Whether the clip never keeps its alpha channel.
+        /// </summary>
         public static bool IsClipAlphaRemoveChecked(ITrack track, uint clipIndex)
         {
             return GetClipCurrentFormatterAlphaMode(track, clipIndex) == FormatterAlphaModes.NeverKeep;
         }
 
+        /// <summary>
+        /// Whether the clip's alpha channel is generated.
+        /// </summary>
         public static bool IsClipAlphaGenerateChecked(ITrack track, uint clipIndex)
         {
             return GetClipCurrentFormatterAlphaMode(track, clipIndex) == FormatterAlphaModes.AutoGenerate;
         }
 
+        /// <summary>
+        /// Whether the clip's 360-degree effect is the panorama conversion.
+        /// </summary>
         public static bool IsPanoramaConvertEffect(ITrack track, uint clipIndex)
         {
             return IsClipPanoramaEffect(track, clipIndex, PanoramaConvertOperator);
         }
 
+        /// <summary>
+        /// Whether the clip's 360-degree effect is the panorama view.
+        /// </summary>
         public static bool IsPanoramaViewEffect(ITrack track, uint clipIndex)
         {
             return IsClipPanoramaEffect(track, clipIndex, PanoramaViewOperator);
         }
 
+        /// <summary>
+        /// Whether the clip's 360-degree effect turns a single fish-eye picture into a standard one.
+        /// </summary>
         public static bool IsSingleFisheyeToStandardEffect(ITrack track, uint clipIndex)
         {
             return IsClipPanoramaEffect(track, clipIndex, SingleFisheyeToStandardOperator);
         }
 
+        /// <summary>
+        /// Whether the clip's 360-degree effect turns a dual fish-eye picture into a standard one.
+        /// </summary>
         public static bool IsDualFisheyeToStandardEffect(ITrack track, uint clipIndex)
         {
             return IsClipPanoramaEffect(track, clipIndex, DualFisheyeToStandardOperator);
         }
 
+        /// <summary>
+        /// Whether the clip's 360-degree effect turns a single fish-eye picture into an equirectangular one.
+        /// </summary>
         public static bool IsSingleFisheyeToEquirectangularEffect(ITrack track, uint clipIndex)
         {
             return IsClipPanoramaEffect(track, clipIndex, SingleFisheyeToEquirectangularOperator);
         }
 
+        /// <summary>
+        /// Whether the clip's 360-degree effect turns a dual fish-eye picture into an equirectangular one.
+        /// </summary>
         public static bool IsDualFisheyeToEquirectangularEffect(ITrack track, uint clipIndex)
         {
             return IsClipPanoramaEffect(track, clipIndex, DualFisheyeToEquirectangularOperator);
         }
 
+        /// <summary>
+        /// Whether the clip's 360-degree effect turns an equirectangular picture into a spherical panorama.
+        /// </summary>
         public static bool IsEquirectangularToSphericalPanoramaEffect(ITrack track, uint clipIndex)
         {
             return IsClipPanoramaEffect(track, clipIndex, EquirectangularToSphericalPanoramaOperator);
@@ -271,6 +307,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return source != null && source.Effects != null && source.Effects.Count > 0;
         }
 
+        /// <summary>
+        /// Whether the clip has corrections applied.
+        /// </summary>
         public static bool IsClipCorrectionsAssigned(IBaseClip clip)
         {
             ICorrections corrections = clip == null ? null : clip.As<ICorrections>();

@@ -72,6 +72,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         protected readonly int _movieBundleType;
         protected readonly int _dvdBundleType;
 
+        /// <summary>
+        /// Raised at the end of each round of document changes for the views of the tracks to refresh.
+        /// </summary>
         public event ViewRefreshEventHandler ViewRefreshEvent;
 
         /// <summary>
@@ -100,6 +103,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public event EventHandler OpenMediaClip;
 
+        /// <summary>
+        /// Reads the asset types from the host's asset type registry, where one is published, and allows the default number of tracks.
+        /// </summary>
         protected SequenceModel()
         {
             IAssetTypeRegistry registry = PublicInterface.Get<IAssetTypeRegistry>();
@@ -119,14 +125,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             MaxAllowedTracks = DefaultMaxAllowedTracks;
         }
 
+        /// <summary>
+        /// A model whose edits of compositions run through the commands.
+        /// </summary>
         protected SequenceModel(ICompositionCommands compositionCommands)
             : this()
         {
             CompositionCommands = compositionCommands;
         }
 
+        /// <summary>
+        /// The commands that edit the compositions of the sequence; null when the model has none.
+        /// </summary>
         public ICompositionCommands CompositionCommands { get; private set; }
 
+        /// <summary>
+        /// The name the model is known by in traces.
+        /// </summary>
         public virtual string Description
         {
             get { return "SequenceModel"; }
@@ -227,6 +242,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>
+        /// Called when a track's view settings were restored from the sequence.
+        /// </summary>
         public virtual void OnTrackMetaDataRestore(ITrackViewStructure track, uint trackIndex)
         {
         }
@@ -238,6 +256,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
         }
 
+        /// <summary>
+        /// How many tracks the sequence may hold at most.
+        /// </summary>
         public uint MaxAllowedTracks { get; protected set; }
 
         /// <summary>
@@ -248,6 +269,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return PublicInterface.Get<IProjectSettingsInspectorControlPanelModel>(); }
         }
 
+        /// <summary>
+        /// The edition's features, as the host publishes them.
+        /// </summary>
         public IPixieHelper IsFeatureEnabled
         {
             get { return _isFeatureEnabled ?? (_isFeatureEnabled = PublicInterface.Get<IPixieHelper>()); }
@@ -282,11 +306,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return _viewKeyframesTrackStructure != null; }
         }
 
+        /// <summary>
+        /// Shows the keyframes of the track in the keyframe view; none for an index past the tracks.
+        /// </summary>
         public void ShowViewKeyframes(uint trackIndex)
         {
             ViewKeyframesTrackStructure = trackIndex < TrackStructure.Count ? TrackStructure[(int)trackIndex] : null;
         }
 
+        /// <summary>
+        /// Hides the keyframe view.
+        /// </summary>
         public void HideViewkeyframes()
         {
             ViewKeyframesTrackStructure = null;
@@ -304,6 +334,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set { _keyframesValueConvert = value; }
         }
 
+        /// <summary>
+        /// Turns a value of the keyframe view's scale into its label.
+        /// </summary>
         public System.Windows.Data.IValueConverter KeyframesTextConvert
         {
             get { return (System.Windows.Data.IValueConverter)_keyframesTextConvert; }
@@ -439,6 +472,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 GlobalRefreshEvent(new List<ObjectChangedInfo>(), ScrollState, true);
         }
 
+        /// <summary>
+        /// How the views scroll on the next refresh.
+        /// </summary>
         public ViewChangeStates ScrollState
         {
             get { return _scrollState; }
@@ -506,26 +542,41 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Edit actions
 
+        /// <summary>
+        /// Does the action, with no parameter.
+        /// </summary>
         public IEditActionResult DoEditAction(EditActions action)
         {
             return DoEditAction(action, EditActionType.DoIt, null);
         }
 
+        /// <summary>
+        /// Asks whether the action could be done, with no parameter, changing nothing.
+        /// </summary>
         public IEditActionResult CanDoEditAction(EditActions action)
         {
             return CanDoEditAction(action, EditActionType.DoIt, null);
         }
 
+        /// <summary>
+        /// Does the action with the parameter.
+        /// </summary>
         public IEditActionResult DoEditAction(EditActions action, EditActionParameterBase parameter)
         {
             return DoEditAction(action, EditActionType.DoIt, parameter);
         }
 
+        /// <summary>
+        /// Does, simulates or cancels the action, with no parameter.
+        /// </summary>
         public IEditActionResult DoEditAction(EditActions action, EditActionType actionType)
         {
             return DoEditAction(action, actionType, null);
         }
 
+        /// <summary>
+        /// Does, simulates or cancels the action with the parameter, as the derived model implements it.
+        /// </summary>
         public IEditActionResult DoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
         {
             return OnEditAction(action, actionType, parameter);
@@ -559,12 +610,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         protected abstract IEditActionResult OnCanEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter);
 
+        /// <summary>
+        /// How an edit moves the clips beside it.
+        /// </summary>
         public abstract SequenceEditMode EditMode { get; }
 
         #endregion
 
         #region Scrubber and trim
 
+        /// <summary>
+        /// Where the scrubber stands, in seconds.
+        /// </summary>
         public double ScrubberTime
         {
             get { return _scrubberTime; }
@@ -590,6 +647,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return ScrubberTime >= recIn && ScrubberTime < recIn + track.GetDuration(clipIndex);
         }
 
+        /// <summary>
+        /// Whether the scrubber is being dragged.
+        /// </summary>
         public bool IsScrubbing
         {
             get { return _isScrubbing; }
@@ -608,6 +668,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
         }
 
+        /// <summary>
+        /// Whether the sequence is in trim mode.
+        /// </summary>
         public bool IsTrimMode
         {
             get { return _isTrimMode; }
@@ -638,6 +701,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Time line extent
 
+        /// <summary>
+        /// The video format of the sequence; null while there is no sequence.
+        /// </summary>
         public VideoFormat VideoFormat
         {
             get { return Sequence == null ? null : Sequence.VideoFormat; }
@@ -649,6 +715,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return VideoFormat == null ? 0 : (double)VideoFormat.FrameLength; }
         }
 
+        /// <summary>
+        /// The frames per second of the sequence's video format; 0 while it has none.
+        /// </summary>
         public double FrameRate
         {
             get { return FrameLength > 0 ? 1 / FrameLength : 0; }
@@ -708,24 +777,36 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Keyboard modes
 
+        /// <summary>
+        /// Whether the Ctrl key is down.
+        /// </summary>
         public bool KeyboardModeControl
         {
             get { return _keyboardModeControl; }
             set { if (_keyboardModeControl != value) { _keyboardModeControl = value; OnKeyboardCtrlModeChanged(); } }
         }
 
+        /// <summary>
+        /// Whether the Shift key is down.
+        /// </summary>
         public bool KeyboardModeShift
         {
             get { return _keyboardModeShift; }
             set { if (_keyboardModeShift != value) { _keyboardModeShift = value; OnKeyboardShiftModeChanged(); } }
         }
 
+        /// <summary>
+        /// Whether the Alt key is down.
+        /// </summary>
         public bool KeyboardModeAlt
         {
             get { return _keyboardModeAlt; }
             set { if (_keyboardModeAlt != value) { _keyboardModeAlt = value; OnKeyboardAltModeChanged(); } }
         }
 
+        /// <summary>
+        /// Whether the Insert mode of the keyboard is on.
+        /// </summary>
         public bool KeyboardModeIns
         {
             get { return _keyboardModeIns; }
@@ -824,6 +905,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public event Action<Guid, MTime> NavigateToDbGuid;
 
+        /// <summary>
+        /// Raises NavigateToDbGuid.
+        /// </summary>
         public void OnNavigateToDbGuid(Guid dbGuid, MTime offset)
         {
             if (NavigateToDbGuid != null)
@@ -835,6 +919,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public event Action<Guid, MTime> NavigateShowDbGuidInfo;
 
+        /// <summary>
+        /// Raises NavigateShowDbGuidInfo.
+        /// </summary>
         public void OnNavigateShowDbGuidInfo(Guid dbGuid, MTime offset)
         {
             if (NavigateShowDbGuidInfo != null)
@@ -846,6 +933,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public event Action<IObjectsInDocument, Braveren.PinnacleServices.Commands.Sequence.TransitionType> TransitionEdit;
 
+        /// <summary>
+        /// Raises TransitionEdit.
+        /// </summary>
         public void OnTransitionEdit(IObjectsInDocument objects, Braveren.PinnacleServices.Commands.Sequence.TransitionType transitionType)
         {
             if (TransitionEdit != null)
@@ -857,6 +947,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public event Func<IList<uint>> GetRecentTransitionCollection;
 
+        /// <summary>
+        /// Asks GetRecentTransitionCollection for the transitions used last.
+        /// </summary>
         public IList<uint> OnGetRecentTransitionCollection()
         {
             return GetRecentTransitionCollection != null ? GetRecentTransitionCollection() : new List<uint>();
@@ -961,6 +1054,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #endregion
 
+        /// <summary>
+        /// Stops following the document's changes.
+        /// </summary>
         public override bool Shutdown()
         {
             UnhookDocumentChanges();

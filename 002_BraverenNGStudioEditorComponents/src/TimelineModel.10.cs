@@ -171,8 +171,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return result;
             }
 
-            // The command is really performed only for Do. Other action types, and testOnly, only
-            // ask whether it could run.
+            // Simulate runs the command asynchronously, as a preview; the other action types run
+            // it at once. testOnly only asks whether it could run.
             result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
 
             return result;

@@ -18,7 +18,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// </summary>
     public partial class TimelineModel
     {
-        private bool isGainCurClip;
         private SmartButtonModes _smartEditingMode;
         private bool _magneticMode;
         private bool _isMagneticToolMode;
@@ -41,14 +40,26 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _liftEnabled;
         private bool _rippleEnabled;
         private int _maskTransparency;
+
+        // The other pieces name these fields without the prefix.
+        private bool isGainCurClip;
         private object maskInsertMode;
         private bool isMaskClipInsert;
         private bool isUseMarkInInsert;
 
+        /// <summary>
+        /// The project's commands (the document level), created with the timeline's commands.
+        /// </summary>
         public IProjectCommands ProjectCommands { get; private set; }
 
+        /// <summary>
+        /// The commands of the compositions the timeline holds, created with the timeline's commands.
+        /// </summary>
         public IMultiCompositionCommands MultiCompositionCommands { get; private set; }
 
+        /// <summary>
+        /// The properties of the sequence the timeline shows.
+        /// </summary>
         public ISequenceProperties SequenceProperties { get; set; }
 
         /// <summary>
@@ -62,6 +73,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public ModelCommand SelectionChangedCommand { get; } = new ModelCommand(null);
 
+        /// <summary>
+        /// Tell that another parameter track was selected.
+        /// </summary>
         public ModelCommand SelectedParameterTrackChangedCommand { get; } = new ModelCommand(null);
 
         /// <summary>
@@ -77,6 +91,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public bool CanRefreshSolo { get; set; }
 
+        /// <summary>
+        /// Whether the lift tool is on: a deleted clip leaves its gap.
+        /// </summary>
         public bool LiftEnabled
         {
             get { return _liftEnabled; }
@@ -90,6 +107,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>
+        /// Whether the ripple tool is on: a deleted clip's gap closes.
+        /// </summary>
         public bool RippleEnabled
         {
             get { return _rippleEnabled; }
@@ -236,6 +256,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>
+        /// Whether the track headers show the audio mixer.
+        /// </summary>
         public bool IsAudioMixerExpanded
         {
             get { return _isAudioMixerExpanded; }
@@ -249,6 +272,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>
+        /// Whether the track headers show the transparency controls.
+        /// </summary>
         public bool IsTransparencyExpanded
         {
             get { return _isTransparencyExpanded; }
@@ -262,6 +288,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>
+        /// Whether the timeline is being refreshed as a whole.
+        /// </summary>
         public bool IsRefreshMode
         {
             get { return _isRefreshMode; }
@@ -306,6 +335,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return FrameLength; }
         }
 
+        /// <summary>
+        /// The time the timeline keeps in view when it zooms.
+        /// </summary>
         public double FocusTime
         {
             get { return _focusTime; }
@@ -319,6 +351,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>
+        /// The in mark of the timeline, in seconds.
+        /// </summary>
         public double MarkIn
         {
             get { return _markIn; }
@@ -332,9 +367,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        /// <summary>
-        /// NaN means no out mark.
-        /// </summary>
         /// <summary>
         /// Sets the marks the mark in/out control reports and puts them into the sequence; a NaN
         /// mark is left as it is. While the marks are dragged (simulation) the sequence only
@@ -379,6 +411,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>
+        /// The out mark of the timeline, in seconds; NaN means no out mark.
+        /// </summary>
         public double MarkOut
         {
             get { return _markOut; }
@@ -426,6 +461,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 VisibleStartTime = time - VisibleTimespan;
         }
 
+        /// <summary>
+        /// Brings the time into view, at the edge it lies beyond.
+        /// </summary>
         public void MoveView(MTime position)
         {
             MoveView(position, false);

@@ -87,7 +87,7 @@ namespace Braveren.NGStudio.Api
     public interface IPanoramaPreviewModel : IModel { }
     public interface IPanoramaPreviewView : IView { }
     public interface IPanoPreviewModel : IModel { }
-    /// <summary>A model that answers the edition's licence check for its views.</summary>
+    /// <summary>How a transport repeats its playback; the timeline transport starts with no loop.</summary>
     public enum LoopMode { None }
     /// <summary>How a player shows the soloed objects.</summary>
     public enum SoloContextMode { SOLO_CONTEXT_UNITY, SOLO_CONTEXT_FULL_PREVIEW, Composite, Canvas }
