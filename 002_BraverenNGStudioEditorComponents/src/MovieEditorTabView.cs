@@ -55,9 +55,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // null checks.
             IView viewLib = ModelViewManager.GetView(model.BrowserModel, new MvViewHint(MvExpertLevel.Default, "compact"));
             _libView = viewLib as IRichLibraryView;
-            // Each pane is initialized before its UIElement is placed into a content slot and
-            // registered as a nested view.
-            viewLib.Initialize(new MVCInfo());
+            // Each pane comes initialized from GetView before its UIElement is placed into a
+            // content slot and registered as a nested view.
             userControl.libContent.Content = viewLib.UIElement;
             AddNestedView(viewLib);
             (_libView as IFloatView).PropertyChanging += OnViewPropertyChanging;
@@ -68,7 +67,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             //
             IView viewMediaEditor = ModelViewManager.GetView(model.MediaEditorModel, new MvViewHint(MvExpertLevel.Default));
             _timelineMediaEditorView = viewMediaEditor;
-            viewMediaEditor.Initialize(new MVCInfo());
             userControl.editorContent.Content = viewMediaEditor.UIElement;
             AddNestedView(viewMediaEditor);
             (_timelineMediaEditorView as IFloatView).PropertyChanging += OnViewPropertyChanging;
@@ -79,7 +77,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             //
             IView viewMaskEditor = ModelViewManager.GetView(model.MaskEditorModel, new MvViewHint(MvExpertLevel.Default));
             _maskEditorView = viewMaskEditor;
-            viewMaskEditor.Initialize(new MVCInfo());
             userControl.maskContent.Content = viewMaskEditor.UIElement;
             AddNestedView(viewMaskEditor);
             (_maskEditorView as IFloatView).PropertyChanging += OnViewPropertyChanging;

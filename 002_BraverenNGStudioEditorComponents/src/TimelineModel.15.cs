@@ -472,12 +472,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Opens the match colour editor for the first of the clips.
+        /// Opens the match colour editor for the clips: the sequence first, then each clip, as its
+        /// factory takes them.
         /// </summary>
         private void OpenMatchColorEditor(List<PipInfo> clips)
         {
-            if (clips != null && clips.Count > 0)
-                OpenEditor(clips[0].TrackIndex, clips[0].ClipIndex, ID.InvalidId, "MatchColor");
+            IEditorModelManager manager = PublicInterface.Get<IEditorModelManager>();
+            if (manager == null || clips == null || Sequence == null)
+                return;
+            List<ID> ids = new List<ID> { Sequence.ObjectId };
+            foreach (PipInfo info in clips)
+                ids.Add(Sequence.GetTrack(info.TrackIndex).GetClip(info.ClipIndex).ObjectId);
+            ObjectsInDocument objects = new ObjectsInDocument(Document, ids.ToArray());
+            IList<IEditorModelFactory> factories = manager.GetMatchingEditors(objects, "MatchColor");
+            if (factories != null && factories.Count > 0)
+                manager.OpenEditor(factories[0].Create(objects, "MatchColor", CommandSequence));
         }
     }
 }

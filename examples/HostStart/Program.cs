@@ -19,6 +19,14 @@ static class Program
         var app = new Application();
         // The engine the host brings along.
         PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+        // The pan-and-zoom formatter maths, asked for through both registries.
+        ClassTypeImplementingInterface.Publish<ICustomFormatterSupport>(typeof(CustomFormatterSupport));
+        PublicInterface.Publish<ICustomFormatterSupport>(new CustomFormatterSupport());
+        // The editor manager, which R3 registers its editor-model factories with.
+        PublicInterface.Publish<IEditorModelManager>(new EditorModelManager());
+        // The editors' bottom bar and the host's view of it.
+        ClassTypeImplementingInterface.Publish<IEditorBottomBarModel>(typeof(EditorBottomBarModel));
+        ModelViewManager.RegisterView(new EditorBottomBarViewFactory());
 
         var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
         var extenders = libraries.SelectMany(a => a.GetTypes())

@@ -212,7 +212,7 @@ namespace Braveren.AppFramework.WPF
 
         public IList<IView> NestedViews { get { return _nestedViews; } }
 
-        /// <summary>The shown model; the view follows its PropertyChanged through OnModelPropertyChanged.</summary>
+        /// <summary>The shown model; the view follows its PropertyChanged through OnModelPropertyChanged and raises "Model" when it changes.</summary>
         public virtual IModel Model
         {
             get { return _model; }
@@ -223,6 +223,7 @@ namespace Braveren.AppFramework.WPF
                 _model = value;
                 if (_model != null)
                     _model.PropertyChanged += OnModelPropertyChanged;
+                OnPropertyChanged("Model");
             }
         }
 
@@ -236,7 +237,7 @@ namespace Braveren.AppFramework.WPF
 
         public virtual void CreateChildViews() { }
 
-        /// <summary>The outermost view above this one, through the parents the views were initialized with.</summary>
+        /// <summary>The outermost view above this one, through the parents the views were nested in or initialized with.</summary>
         public View FindRootView()
         {
             View view = this;
@@ -260,10 +261,14 @@ namespace Braveren.AppFramework.WPF
             return null;
         }
 
+        /// <summary>Nests the view under this one, which becomes the parent FindRootView climbs to.</summary>
         public void AddNestedView(IView view)
         {
             if (view != null && !_nestedViews.Contains(view))
                 _nestedViews.Add(view);
+            View nested = view as View;
+            if (nested != null)
+                nested._parentView = this;
         }
 
         /// <summary>Places an element of another view into this one at target; false when it has no such place.</summary>

@@ -2,6 +2,7 @@
 // type registry, as the editor components call them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
@@ -304,6 +305,36 @@ namespace Braveren.NGStudio.Api
         IList<IEditorModelFactory> GetMatchingEditors(object objData, string hint);
         void OpenEditor(IEditorModel editor);
         void RegisterEditorModel(IEditorModelFactory factory);
+    }
+
+    /// <summary>
+    /// The host's editor manager: keeps the factories registered with it, answers those that can
+    /// edit the objects, best ranked first, and keeps the editor it is asked to open.
+    /// </summary>
+    public class EditorModelManager : IEditorModelManager
+    {
+        readonly List<IEditorModelFactory> _factories = new List<IEditorModelFactory>();
+
+        /// <summary>The editor opened last; null before any.</summary>
+        public IEditorModel OpenedEditor { get; private set; }
+
+        public IList<IEditorModelFactory> GetMatchingEditors(object objData, string hint)
+        {
+            return _factories.Select(f => new { Factory = f, Ranking = f.GetRanking(objData, hint) })
+                .Where(m => m.Ranking != EditorModelRanking.NotApplicable)
+                .OrderByDescending(m => m.Ranking).Select(m => m.Factory).ToList();
+        }
+
+        public void OpenEditor(IEditorModel editor)
+        {
+            OpenedEditor = editor;
+        }
+
+        public void RegisterEditorModel(IEditorModelFactory factory)
+        {
+            if (factory != null && !_factories.Contains(factory))
+                _factories.Add(factory);
+        }
     }
 
     /// <summary>Objects of a document, the first being the one to edit.</summary>

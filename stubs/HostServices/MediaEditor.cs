@@ -74,6 +74,45 @@ namespace Braveren.NGStudio.Api
         void Initialize(Braveren.AppFramework.WPF.IModel editorModel);
     }
 
+    /// <summary>The host's bottom bar: the pan-and-zoom model and elements it is given, and the editor it serves.</summary>
+    public class EditorBottomBarModel : Braveren.AppFramework.WPF.Model, IEditorBottomBarModel
+    {
+        public IPanZoomModel PanZoomModel { get; set; }
+        public EditorBottomBarElements Elements { get; set; }
+
+        /// <summary>The editor model the bar was initialized for.</summary>
+        public Braveren.AppFramework.WPF.IModel EditorModel { get; private set; }
+
+        public void Initialize(Braveren.AppFramework.WPF.IModel editorModel)
+        {
+            EditorModel = editorModel;
+        }
+    }
+
+    /// <summary>Builds the host's view of a bottom bar, an empty strip, for any hint.</summary>
+    public class EditorBottomBarViewFactory : Braveren.AppFramework.WPF.IViewFactory
+    {
+        public Braveren.AppFramework.WPF.IView Create(Braveren.AppFramework.WPF.IModel model, Braveren.AppFramework.WPF.MvViewHint hint)
+        {
+            return new EditorBottomBarView();
+        }
+
+        public Braveren.AppFramework.WPF.MvRanking GetRanking(Braveren.AppFramework.WPF.IModel model, Braveren.AppFramework.WPF.MvViewHint hint)
+        {
+            return model is IEditorBottomBarModel ? Braveren.AppFramework.WPF.MvRanking.Normal : Braveren.AppFramework.WPF.MvRanking.None;
+        }
+
+        /// <summary>The bottom bar's view: an empty strip (the host's skin stand-in shows nothing).</summary>
+        class EditorBottomBarView : Braveren.AppFramework.WPF.View
+        {
+            readonly FrameworkElement _element = new System.Windows.Controls.Border();
+
+            public override string ViewName { get { return "EditorBottomBarView"; } }
+
+            public override FrameworkElement UIElement { get { return _element; } }
+        }
+    }
+
     /// <summary>A keyframe of another track's parameter, as a keyframe strip marks it.</summary>
     public class MediaEditorKeyframeParameter
     {

@@ -1,6 +1,7 @@
 // Stand-in for the host application's editor API and services as the movie editor's previews,
 // transports, trim and TFP editors, pan-and-zoom and panorama parts call them.
 using System;
+using System.Collections.Generic;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.PinnacleServices;
@@ -251,7 +252,7 @@ namespace Braveren.NGStudio.Api
 {
     /// <summary>
     /// The engine's pan-and-zoom keyframe wrapper: the property and frame length it is given, the
-    /// values set on it; it tells Changed when asked to.
+    /// keyframes added, removed, moved and set on it; it tells Changed when asked to.
     /// </summary>
     public static class PAZWrapper
     {
@@ -260,13 +261,40 @@ namespace Braveren.NGStudio.Api
         public static IOperatorProperty Property { get; private set; }
         public static double FrameLength { get; private set; }
 
+        /// <summary>The keyframes by time, each with its zoom, x, y and rotation (indices 0 to 3).</summary>
+        public static SortedDictionary<double, double[]> Keyframes { get; } = new SortedDictionary<double, double[]>();
+
         public static void SetProperty(IOperatorProperty property) { Property = property; }
         public static void SetFrameLenth(double frameLength) { FrameLength = frameLength; }
-        public static void AddKeyframe(double time) { }
-        public static void RemoveKeyframe(double time) { }
-        public static void MoveKeyframe(MTime time, MTime offset, bool simulate) { }
+
+        /// <summary>A keyframe at the time, unless one is there already.</summary>
+        public static void AddKeyframe(double time)
+        {
+            if (!Keyframes.ContainsKey(time))
+                Keyframes[time] = new double[4];
+        }
+
+        public static void RemoveKeyframe(double time) { Keyframes.Remove(time); }
+
+        /// <summary>Moves the keyframe at the time by the offset; a simulated (uncommitted) move is not kept.</summary>
+        public static void MoveKeyframe(MTime time, MTime offset, bool simulate)
+        {
+            double[] values;
+            if (simulate || !Keyframes.TryGetValue(time, out values))
+                return;
+            Keyframes.Remove(time);
+            Keyframes[time + offset] = values;
+        }
+
         public static void BeginSetValue() { }
-        public static void SetDoubleValue(double time, int index, double value) { }
+
+        /// <summary>Sets one value of the keyframe at the time, adding the keyframe when there is none.</summary>
+        public static void SetDoubleValue(double time, int index, double value)
+        {
+            AddKeyframe(time);
+            Keyframes[time][index] = value;
+        }
+
         public static void EndSetValue() { }
 
         public static void NotifyChanged()
@@ -274,5 +302,60 @@ namespace Braveren.NGStudio.Api
             if (Changed != null)
                 Changed(null, EventArgs.Empty);
         }
+    }
+
+    /// <summary>
+    /// The host's pan-and-zoom formatter maths over the display size Init gives: a zoom of -100 to
+    /// 100 frames the display scaled by 100 / (100 - zoom * 0.91), or 100 / (100 - zoom * 1.1)
+    /// below 0 (as the view finder draws it), and x, y are a shift in percent of the display.
+    /// </summary>
+    public class CustomFormatterSupport : ICustomFormatterSupport
+    {
+        double _displayWidth;
+        double _displayHeight;
+
+        public void Init(double sourceWidth, double sourceHeight, double pixelAspect, double displayWidth, double displayHeight, FormatterScalerModes scalerMode)
+        {
+            _displayWidth = displayWidth;
+            _displayHeight = displayHeight;
+        }
+
+        public System.Windows.Size ZoomToSize(double zoom)
+        {
+            double scale = zoom >= 0 ? 100 / (100 - zoom * 0.91) : 100 / (100 - zoom * 1.1);
+            return new System.Windows.Size(_displayWidth / scale, _displayHeight / scale);
+        }
+
+        public double WidthToZoom(double width)
+        {
+            double scale = _displayWidth / width;
+            return (100 - 100 / scale) / (scale >= 1 ? 0.91 : 1.1);
+        }
+
+        public System.Windows.Vector XYToShift(double x, double y)
+        {
+            return new System.Windows.Vector(x * _displayWidth / 100, y * _displayHeight / 100);
+        }
+
+        public void ShiftToXY(System.Windows.Vector shift, out double x, out double y)
+        {
+            x = shift.X * 100 / _displayWidth;
+            y = shift.Y * 100 / _displayHeight;
+        }
+
+        /// <summary>Hands the property back: the engine stand-in keeps no frames in a property.</summary>
+        public IOperatorProperty SetStartEndFrame(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation)
+        {
+            return property;
+        }
+
+        /// <summary>Hands the property back, as SetStartEndFrame does.</summary>
+        public IOperatorProperty SetStartEndFrameOnTheFly(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation)
+        {
+            return property;
+        }
+
+        /// <summary>Nothing to give: the engine stand-in's properties hold no video format.</summary>
+        public void Update360EffectVideoFormat(IOperatorProperty property, IOperatorProperty format) { }
     }
 }
