@@ -27,6 +27,8 @@ static class Program
         // The editors' bottom bar and the host's view of it.
         ClassTypeImplementingInterface.Publish<IEditorBottomBarModel>(typeof(EditorBottomBarModel));
         ModelViewManager.RegisterView(new EditorBottomBarViewFactory());
+        // The host's skin (its stand-in), merged into the application's resources before the registrations start.
+        app.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/AfWPFTools;component/Skin.xaml") });
 
         var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
         var extenders = libraries.SelectMany(a => a.GetTypes())
