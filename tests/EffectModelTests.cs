@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Xml;
 using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
 using Braveren.NGStudio;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
@@ -25,8 +26,9 @@ public class EffectModelTests : IDisposable
         public int[] Ids;
         public MTime? Position;
         public string Preset = "none set";
+        public OperatorInterpolationAction[] Actions;
         public void SetNewProp(IOperatorProperty property) { NewProp = property; }
-        public void SetActions(OperatorInterpolationAction[] actions) { }
+        public void SetActions(OperatorInterpolationAction[] actions) { Actions = actions; }
         public void SetAction(OperatorParameterAction action) { Action = action; }
         public void SetParameterIDs(int[] parameterIds) { Ids = parameterIds; }
         public void SetPosition(MTime position) { Position = position; }
@@ -173,6 +175,27 @@ public class EffectModelTests : IDisposable
         model.CurrentPos = 30;
         model.NextKeyframe();
         Assert.Equal(30.0, model.CurrentPos.Seconds);
+    }
+
+    [Fact]
+    public void AnEffectIsLaidOutByParameterAndAnEditRunsAsAnActionThroughTheCommandSequence()
+    {
+        Fx effect;
+        var model = Editor(new Prop(new Param(1, 0.5), new Param(7, 2, 3)), out effect);
+        model.Initialize(new MVCInfo());
+        var bag = model.EffectPropertyBag;
+        Assert.Equal(new[] { 1, 7 }, model.TheBag.ValuePropertyList.Select(bag.GetParameterIDForValueProperty));
+
+        // A plain parameter is set throughout; a keyframed one gets a key at the position.
+        model.CurrentPos = 3;
+        ((ValuePropertyDouble)model.TheBag[0]).Value = 0.8;
+        ((ValuePropertyDouble)model.TheBag[1]).Value = 4;
+        var set = ((Cmd)_engine.Done[0]).Actions.Single();
+        var key = ((Cmd)_engine.Done[1]).Actions.Single();
+        Assert.Equal(new object[] { 1, OperatorInterpolationActionType.Set, 0.8, 0.0 }, new object[] { set.ParameterID, set.type, ((TypedParameterValue<double>)set.key.key.Value).Value, set.key.key.Time.Seconds });
+        Assert.Equal(new object[] { 7, OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, 4.0, 3.0 }, new object[] { key.ParameterID, key.type, ((TypedParameterValue<double>)key.key.key.Value).Value, key.key.key.Time.Seconds });
+        Assert.Same(effect.ObjectId, ((Cmd)_engine.Done[1]).EffectId);
+        Assert.Equal("Effect_NoPreset", model.CurrentPreset);
     }
 
     [Fact]

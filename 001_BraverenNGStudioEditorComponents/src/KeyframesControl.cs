@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using Braveren.AppFramework.WPF;
 using Braveren.PinnacleServices;
@@ -21,6 +22,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         KeyframeListItem _dragItem;
         KeyframesLineControlBase _dragLine;
         Point _dragStart;
+
+        /// <summary>Each line of the list is a KeyframesLineControl over that line's keyframes.</summary>
+        public KeyframesControl()
+        {
+            FrameworkElementFactory line = new FrameworkElementFactory(typeof(KeyframesLineControl));
+            line.SetBinding(ItemsSourceProperty, new Binding());
+            ItemTemplate = new DataTemplate { VisualTree = line };
+        }
 
         protected override DependencyObject GetContainerForItemOverride()
         {

@@ -53,8 +53,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public ScenesViewCustomPanel()
         {
-            // The timer is created stopped and is started elsewhere; OnTimerChange stops it again,
-            // so each start produces at most one tick.
+            // The timer is created stopped and is started by a press beside the flags (OnMouseDown);
+            // OnTimerChange stops it again, so each start produces at most one tick.
             _Timer = new DispatcherTimer(TimeSpan.FromSeconds(0.2), DispatcherPriority.Normal, new EventHandler(OnTimerChange), Dispatcher);
             _Timer.Stop();
         }
@@ -505,6 +505,15 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             }
             else
             {
+                // A press elsewhere seeks to its time once the timer ticks, unless a second press
+                // of a double click came first.
+                gotdouble = e.ClickCount > 1;
+                if (!timerset)
+                {
+                    dtimeclick = GetTimeFromX(e.GetPosition(this).X, this.ActualWidth);
+                    timerset = true;
+                    _Timer.Start();
+                }
                 e.Handled = false;
             }
         }

@@ -199,6 +199,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _effectDuration = new MTime(_duration);
             _effectPosition = new MTime(_position - _recIn);
             IEffectSource effectSource = _source == null ? null : _source.As<IEffectSource>();
+            // The effect editor runs its edits where the mask editor runs its own: on the timeline's sequence.
+            EffectEditor.CommandSequence = TimelineModel == null ? null : TimelineModel.CommandSequence;
             EffectEditor.Duration = _effectDuration;
             EffectEditor.CurrentPos = _effectPosition;
             EffectEditor.TheEffect = effectSource == null ? null : effectSource.GetSourceEffect();

@@ -156,6 +156,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Remapping is initialised last, after every nested model exists.
             InitRemapping();
         }
+
+        /// <summary>
+        /// The editor's command sequence; the effect, transition and channel-mixer editors made
+        /// above run their edits on it, so it is handed to them as it arrives.
+        /// </summary>
+        public override ICommandSequence CommandSequence
+        {
+            get { return base.CommandSequence; }
+            set
+            {
+                base.CommandSequence = value;
+                EffectEditor.CommandSequence = value;
+                M_TransitionEditor.CommandSequence = value;
+                M_ChannelMixer.CommandSequence = value;
+            }
+        }
         #endregion  Constructor
 
         #region Properties

@@ -4,6 +4,8 @@
 // members the components call; the engine keeps what it is given and hands it back.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.Commands;
 
@@ -265,8 +267,9 @@ namespace Braveren.AppFramework.WPF
 
     /// <summary>
     /// The value properties through which an editor shows an operator property, laid out by its
-    /// editor description; it reports the user's edits as keyframe actions. The stand-in keeps the
-    /// property and the group states it is given and builds no value properties.
+    /// editor description; it reports the user's edits as keyframe actions. The stand-in lays out
+    /// one value property per parameter, whose ID is the parameter's bag value id, and keeps the
+    /// group states it is given.
     /// </summary>
     public class OperatorPropertyBag
     {
@@ -282,7 +285,7 @@ namespace Braveren.AppFramework.WPF
 
         public IOperatorProperty Property { get; private set; }
 
-        /// <summary>The value properties the property is laid out as; empty in the stand-in.</summary>
+        /// <summary>The value properties the property is laid out as, one per parameter.</summary>
         public ValuePropertyBag TheBag { get; private set; }
 
         /// <summary>Raised with the value property the user changed and the name of what changed.</summary>
@@ -307,7 +310,7 @@ namespace Braveren.AppFramework.WPF
         /// <summary>Parameters the bag lays out no control for.</summary>
         public int[] IgnoreParameterIDs { get; set; }
 
-        /// <summary>The operator's presets; the stand-in has none.</summary>
+        /// <summary>The operator's presets, read from its XML description.</summary>
         public IList<IOperatorPreset> Presets { get; private set; } = new List<IOperatorPreset>();
 
         /// <summary>The ids of the presets offered; null offers them all.</summary>
@@ -316,27 +319,141 @@ namespace Braveren.AppFramework.WPF
         /// <summary>Lays a property out without an editor description (a formatter).</summary>
         public void Init(IOperatorProperty property, int editorDescriptorID, bool extendedKeyframes)
         {
+            Layout(property);
+        }
+
+        /// <summary>
+        /// Lays the property out: per parameter not ignored, a ValuePropertyDouble over its range
+        /// for a number, a ValueProperty of its value otherwise, showing the value at CurrentPos.
+        /// </summary>
+        void Layout(IOperatorProperty property)
+        {
             Property = property;
             TheBag = new ValuePropertyBag(string.Empty);
+            Presets = new List<IOperatorPreset>();
+            // A formatter may be laid out before it has a property.
+            if (property == null)
+                return;
+            foreach (IParameter parameter in property.Parameters)
+            {
+                if (IgnoreParameterIDs != null && IgnoreParameterIDs.Contains(parameter.ID))
+                    continue;
+                string id = GetBagValueID(parameter.ID);
+                ParameterValue value = parameter.InterpolatedValue(CurrentPos);
+                ValuePropertyBase valueProperty = new ValueProperty<ParameterValue>(id, value);
+                if (value is TypedParameterValue<double>)
+                {
+                    double min, max, defaultValue, step;
+                    property.GetNumericParameterInfo(parameter.ID, out min, out max, out defaultValue, out step);
+                    valueProperty = new ValuePropertyDouble(id, string.Empty, min, max, ((TypedParameterValue<double>)value).Value);
+                }
+                valueProperty.ID = id;
+                valueProperty.Parent = TheBag;
+                valueProperty.ChangeEvent += OnValueChanged;
+                TheBag.Add(valueProperty);
+            }
+            XmlDocument xml = property.XML;
+            if (xml != null)
+                foreach (XmlElement preset in xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName))
+                    Presets.Add(new OperatorPreset(Presets.Count, preset));
+        }
+
+        // True while the bag writes the values itself: that is no edit.
+        bool _updating;
+
+        /// <summary>
+        /// A value property changed: BagChanged tells the owner; a keyframe switch becomes the
+        /// parameter action for the parameter and those locked to it, any other change the keyframe
+        /// actions of GetActionsForModifiedProperty, committed once the value stops changing.
+        /// </summary>
+        void OnValueChanged(ValuePropertyBase sender, string propertyName)
+        {
+            if (_updating)
+                return;
+            if (BagChanged != null)
+                BagChanged(sender, propertyName);
+
+            if (propertyName == "KeyframesEnabled")
+            {
+                IParameter parameter = Property.GetParameter(GetParameterIDForValueProperty(sender));
+                if (parameter != null && ParameterAction != null)
+                    ParameterAction(parameter.KeyframesEnabled ? OperatorParameterAction.eUserPropActn_Disable_Keyframe : OperatorParameterAction.eUserPropActn_Enable_Keyframe,
+                                    CurrentPos, GetLocksIDS(sender).ToArray());
+                return;
+            }
+            object actions, parameterIds;
+            GetActionsForModifiedProperty(sender, out actions, out parameterIds);
+            if (actions != null && ParametersChanged != null)
+                ParametersChanged((OperatorInterpolationAction[])actions, !sender.Changing);
+        }
+
+        /// <summary>A preset element of the operator's XML description.</summary>
+        class OperatorPreset : IOperatorPreset
+        {
+            readonly XmlElement _element;
+
+            public OperatorPreset(int presetId, XmlElement element)
+            {
+                PresetID = presetId;
+                _element = element;
+            }
+
+            public int PresetID { get; private set; }
+
+            public string PresetName
+            {
+                get { return _element.GetAttribute(OperatorXMLTags.UIDesc_Preset_Name); }
+            }
+
+            /// <summary>The value of the preset's parameter element with the id; null when it has none.</summary>
+            public string GetParameterValue(int parameterId)
+            {
+                foreach (XmlElement parameter in _element.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName))
+                    if (parameter.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID) == parameterId.ToString())
+                        return parameter.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value);
+                return null;
+            }
         }
 
         /// <summary>The ids of the parameters a value property shows.</summary>
         public int[] GetPropertyIDs(ValuePropertyBase property)
         {
-            return new int[0];
+            int id = GetParameterIDForValueProperty(property);
+            return id < 0 ? new int[0] : new[] { id };
         }
 
-        /// <summary>The id of the parameter a value property shows; -1 for none.</summary>
+        /// <summary>The id of the parameter a value property of the bag shows; -1 for any other.</summary>
         public int GetParameterIDForValueProperty(ValuePropertyBase property)
         {
-            return -1;
+            return TheBag != null && TheBag.ValuePropertyList.Contains(property) ? int.Parse(property.ID) : -1;
         }
 
-        /// <summary>The keyframe actions that toggle the keyframe at the current position; the stand-in makes none.</summary>
+        /// <summary>The keyframe actions that toggle the keyframe at the current position.</summary>
         public void GetToggleKeyframeAction(ValuePropertyBase property, out object actions, out object action)
         {
-            actions = null;
+            actions = ToggleKeyframeActions(GetPropertyIDs(property));
             action = null;
+        }
+
+        /// <summary>
+        /// Per parameter: a keyframe at the current position is deleted, else one is added there
+        /// with the parameter's value; null for no parameter.
+        /// </summary>
+        object ToggleKeyframeActions(IList<int> parameterIds)
+        {
+            if (parameterIds.Count == 0)
+                return null;
+            return parameterIds.Select(id =>
+            {
+                IParameter parameter = Property.GetParameter(id);
+                bool atKey = parameter.Keyframes != null && parameter.Keyframes.Any(k => k.key.Time == CurrentPos);
+                return new OperatorInterpolationAction
+                {
+                    type = atKey ? OperatorInterpolationActionType.DeleteKeyframePoint : OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
+                    ParameterID = id,
+                    key = new Keyframe(new ParameterPoint(atKey ? null : parameter.InterpolatedValue(CurrentPos), CurrentPos))
+                };
+            }).ToArray();
         }
 
         public void DealDragKeyframe(string propertyName, ValuePropertyBase property, out object actions)
@@ -356,11 +473,31 @@ namespace Braveren.AppFramework.WPF
             return false;
         }
 
-        /// <summary>The keyframe actions (OperatorInterpolationAction[]) or the parameter action a changed value property asks for.</summary>
+        /// <summary>
+        /// The keyframe actions (OperatorInterpolationAction[]) or the parameter action a changed
+        /// value property asks for: its new value as a key at the current position when the
+        /// parameter is keyframed, else set throughout as a key at time zero; null for a value
+        /// property the bag does not hold.
+        /// </summary>
         public void GetActionsForModifiedProperty(ValuePropertyBase property, out object actions, out object parameterIds)
         {
             actions = null;
             parameterIds = null;
+            int id = GetParameterIDForValueProperty(property);
+            IParameter parameter = id < 0 ? null : Property.GetParameter(id);
+            if (parameter == null)
+                return;
+            ParameterValue value = property is ValuePropertyDouble ? NumericValuePropertyToParameterValue(property) : ((ValueProperty<ParameterValue>)property).Value;
+            actions = new[]
+            {
+                new OperatorInterpolationAction
+                {
+                    type = parameter.KeyframesEnabled ? OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables : OperatorInterpolationActionType.Set,
+                    ParameterID = id,
+                    key = new Keyframe(new ParameterPoint(value, parameter.KeyframesEnabled ? CurrentPos : MTime.Zero))
+                }
+            };
+            parameterIds = new[] { id };
         }
 
         /// <summary>The interpolation actions, the ids of the keys to add and of the parameters to delete when a colour is added to or deleted from a selective-colour property.</summary>
@@ -394,22 +531,39 @@ namespace Braveren.AppFramework.WPF
 
         public void Fill(IOperatorProperty property, IOperatorEditorDescription description, int editorDescriptorID, bool extendedParameters, bool extendedKeyframes)
         {
-            Property = property;
+            Layout(property);
         }
 
+        /// <summary>Shows the property's values at the current position in the value properties laid out.</summary>
         public void UpdateValues(IOperatorProperty property)
         {
             Property = property;
+            if (TheBag == null || property == null)
+                return;
+            _updating = true;
+            foreach (ValuePropertyBase valueProperty in TheBag.ValuePropertyList)
+            {
+                IParameter parameter = property.GetParameter(GetParameterIDForValueProperty(valueProperty));
+                ParameterValue value = parameter == null ? null : parameter.InterpolatedValue(CurrentPos);
+                if (valueProperty is ValuePropertyDouble && value is TypedParameterValue<double>)
+                    ((ValuePropertyDouble)valueProperty).Value = ((TypedParameterValue<double>)value).Value;
+                else if (valueProperty is ValueProperty<ParameterValue> && value != null)
+                    ((ValueProperty<ParameterValue>)valueProperty).Value = value;
+            }
+            _updating = false;
         }
 
         public void Clear()
         {
             Property = null;
+            TheBag = null;
+            Presets = new List<IOperatorPreset>();
         }
 
         // What follows is what the mask editor calls: a bag over a nested (sub) operator, its
         // keyframe gestures and the selection among its nested bags. The stand-in keeps the
-        // property and the values it is given; it turns no gesture into an action.
+        // property and the values it is given; of the gestures it turns the keyframe toggle into
+        // actions.
 
         /// <summary>The bags of the nested operators, by the id of the parameter that holds them.</summary>
         public Dictionary<int, List<OperatorPropertyBag>> TheSubProps { get; } = new Dictionary<int, List<OperatorPropertyBag>>();
@@ -424,7 +578,7 @@ namespace Braveren.AppFramework.WPF
 
         public void UpdateValues(IOperatorProperty property, bool keepKeyframes)
         {
-            Property = property;
+            UpdateValues(property);
         }
 
         /// <summary>The index of the nested bag selected under the parameter; -1 when none is.</summary>
@@ -442,13 +596,17 @@ namespace Braveren.AppFramework.WPF
         /// <summary>The ids of the parameters locked together with the property, itself included.</summary>
         public IList<int> GetLocksIDS(Braveren.AppFramework.ValuePropertyBase property)
         {
-            return new List<int>();
+            PropertyLocking locking = property.PropertyLocking;
+            IEnumerable<ValuePropertyBase> locked = locking != null && locking.IsLocked && locking.LockedProperties != null ? locking.LockedProperties : new ValuePropertyBase[0];
+            return new[] { property }.Concat(locked).Select(GetParameterIDForValueProperty).Where(id => id >= 0).Distinct().ToList();
         }
 
+        /// <summary>The keyframe toggle's actions, for the parameters locked with the property too when withLocked.</summary>
         public void GetToggleKeyframeAction(Braveren.AppFramework.ValuePropertyBase property, out object action, out object parameterIds, bool withLocked)
         {
-            action = null;
-            parameterIds = null;
+            IList<int> ids = withLocked ? GetLocksIDS(property) : GetPropertyIDs(property);
+            action = ToggleKeyframeActions(ids);
+            parameterIds = ids.ToArray();
         }
 
         public void DealDragKeyframe(string gesture, Braveren.AppFramework.ValuePropertyBase property, out object action, bool withLocked)
