@@ -57,8 +57,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         /// <summary>
         /// Picks the factory with the highest ranking. Since the comparison is &gt;=, a later
-        /// registration wins ties, including ties at Unknown. Returns null when no factory is
-        /// registered.
+        /// registration wins ties. A factory that ranks None doesn't serve the view id, so returns
+        /// null when no factory serves it.
         /// </summary>
         public ITimelineClipControl CreateControl(string viewId)
         {
@@ -68,7 +68,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             foreach (var factory in _factoryList)
             {
                 var ranking = factory.GetRanking(viewId);
-                if (ranking >= maxRanking)
+                if (ranking > MvRanking.None && ranking >= maxRanking)
                 {
                     maxFactory = factory;
                     maxRanking = ranking;
