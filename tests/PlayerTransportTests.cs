@@ -3,6 +3,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.PinnacleServices;
+using System.Globalization;
 using Xunit;
 
 public class PlayerTransportTests
@@ -50,9 +51,51 @@ public class PlayerTransportTests
         Assert.True(transport.IsPlayerAtStartPos);
         transport.StepForwardCommand.Execute(null);
         Assert.Equal(2.04, transport.Position.Seconds, 6);
-        transport.GoLastCommand.Execute(null);
-        Assert.Equal(10.0, transport.Position.Seconds);
+        // A jump asks its handlers for the range first and runs OnExecuteJump after it.
+        object jumped = null;
+        transport.GetStartEnd += (s, e) => transport.Range_End = new MTime(8);
+        transport.OnExecuteJump = p => jumped = p;
+        transport.GoLastCommand.Execute("last");
+        Assert.Equal(8.0, transport.Position.Seconds);
         Assert.True(transport.IsPlayerAtEndPos);
+        Assert.Equal("last", jumped);
+        // Play runs at speed 1, which the preview's speed label reads.
+        transport.TogglePlayCommand.Execute(null);
+        Assert.Equal(1.0, transport.JogShuttleSpeed);
+    }
+
+    [Fact]
+    public void TransportTellsItsButtonsWhenAPlayerArrivesOrMarksAreSwitched()
+    {
+        var transport = new TransportModel();
+        int changes = 0;
+        transport.SetMarkInCommand.CanExecuteChanged += (s, e) => changes++;
+        transport.SetPlayer(Loaded(10), true);
+        Assert.Equal(1, changes);
+        Assert.True(transport.SetMarkInCommand.CanExecute(null));
+        transport.EnableMarkInOut = false;
+        Assert.Equal(2, changes);
+    }
+
+    [Fact]
+    public void TransportSeeksToSecondsWrittenInTheCurrentCulture()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var transport = new TransportModel();
+            transport.SetPlayer(Loaded(10), true);
+            // As the scenes and keyframe lines send it: "2,5".
+            transport.SeekCommand.Execute(new MTime(2.5).Seconds.ToString());
+            Assert.Equal(2.5, transport.Position.Seconds);
+            transport.SeekCommand.Execute("no time");
+            Assert.Equal(2.5, transport.Position.Seconds);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -91,7 +134,24 @@ public class PlayerTransportTests
         ClassTypeImplementingInterface.Publish<ITransportModel>(typeof(TransportModel));
         var preview = ClassTypeImplementingInterface.CreateInstance<IPreviewMediaPlayerModel>();
         Assert.IsType<PreviewMediaPlayerViewFactory>(ModelViewManager.FindFactory(preview, new MvViewHint(MvExpertLevel.Expert, "Timeline")));
-        Assert.Null(ModelViewManager.FindFactory(preview, new MvViewHint(MvExpertLevel.Expert, "Inlay")));
+        Assert.IsType<PreviewMediaPlayerViewFactory>(ModelViewManager.FindFactory(preview, new MvViewHint(MvExpertLevel.Expert, "Inlay")));
+    }
+
+    [Fact]
+    public void ThePlayersTransportControlsAndFullScreenOverlayComeFromTheTransportsViews()
+    {
+        // The base player's factory answers any hint on the player, so the inlay asks the
+        // transport beside it, and the full-screen previews ask the transport for its "Inlay".
+        IViewFactory players = new BasePlayerViewFactory(), transports = new TransportViewFactory();
+        ModelViewManager.RegisterView(players);
+        ModelViewManager.RegisterView(transports);
+        ClassTypeImplementingInterface.Publish<IBasePlayerModel>(typeof(BasePlayerModel));
+        ClassTypeImplementingInterface.Publish<ITransportModel>(typeof(TransportModel));
+        var preview = new PreviewMediaPlayerModel();
+        Assert.Same(transports, ModelViewManager.FindFactory(preview.M_Transport, new MvViewHint(MvExpertLevel.Novice, "TransportControls")));
+        Assert.Same(transports, ModelViewManager.FindFactory(preview.M_Transport, new MvViewHint(MvExpertLevel.Expert, "Inlay")));
+        ModelViewManager.UnregisterView(players);
+        ModelViewManager.UnregisterView(transports);
     }
 
     [Fact]

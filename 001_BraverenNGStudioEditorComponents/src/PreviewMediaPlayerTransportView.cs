@@ -77,8 +77,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 			PreviewMediaPlayerModel pmp_mdl = Model as PreviewMediaPlayerModel;
 
 			IModel mdl = pmp_mdl.M_Transport;
-			// If no view matches this hint, the slider area stays empty. ButtonsHolder is not
-			// filled here.
+			// If no view matches this hint, the slider area stays empty.
 			IView v = ModelViewManager.GetView(mdl, new MvViewHint(MvExpertLevel.Intermediate, "Preview"));
 			if (v != null)
 			{
@@ -89,6 +88,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 				{
 					_UserControl.SliderHolder.Child = elem;
 				}
+			}
+			// The transport's buttons fill ButtonsHolder the same way.
+			IView buttons = ModelViewManager.GetView(mdl, new MvViewHint(MvExpertLevel.Intermediate, "TransportControls"));
+			if (buttons != null)
+			{
+				AddNestedView(buttons);
+				_UserControl.ButtonsHolder.Child = buttons.UIElement;
 			}
         }
 

@@ -4,7 +4,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
     /// <summary>
     /// Builds the views of a preview media player named by the hint's config: "Slider",
-    /// "Timeline" and "Transport".
+    /// "Timeline", "Transport" and "Inlay" (the player's view).
     /// </summary>
     public class PreviewMediaPlayerViewFactory : IViewFactory
     {
@@ -18,6 +18,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                     return new PreviewMediaPlayerTimelineView();
                 case "Transport":
                     return new PreviewMediaPlayerTransportView();
+                case "Inlay":
+                    return new DVDInlayView();
             }
             return null;
         }
@@ -31,6 +33,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 case "Slider":
                 case "Timeline":
                 case "Transport":
+                case "Inlay":
                     return MvRanking.Good;
             }
             return MvRanking.None;

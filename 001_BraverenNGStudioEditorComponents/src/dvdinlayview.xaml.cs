@@ -20,11 +20,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
     /// <summary>
     /// View that hosts DVDInlayControl. The control is created in the constructor, so UIElement is
-    /// never null.
+    /// never null. It is the player's view: the base player's, and the "Inlay" of a preview.
     /// </summary>
-    public class DVDInlayView : View, IPublicInterface
+    public class DVDInlayView : View, IPublicInterface, IBasePlayerView, IInlayView
     {
         DVDInlayControl _userControl;
+        IView _overlayControlView;
 
         public DVDInlayView()
         {
@@ -63,7 +64,37 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         }
 
         /// <summary>
-        /// Asks for a basic "TransportControls" view of the same model and, for transport views,
+        /// The controls shown with the picture, in ucControls; null leaves that area empty.
+        /// </summary>
+        public IView OverlayControlView
+        {
+            get { return _overlayControlView; }
+            set
+            {
+                _overlayControlView = value;
+                _userControl.ucControls.Child = value != null ? value.UIElement : null;
+            }
+        }
+
+        /// <summary>
+        /// The transport beside the player: the preview's own, or that of the preview the player
+        /// model is nested in; null when there is none.
+        /// </summary>
+        ITransportModel TransportModel
+        {
+            get
+            {
+                IPreviewMediaPlayerModel preview = Model as IPreviewMediaPlayerModel;
+                Braveren.AppFramework.WPF.Model nested = Model as Braveren.AppFramework.WPF.Model;
+                if (preview == null && nested != null)
+                    preview = nested.ParentModel as IPreviewMediaPlayerModel;
+                return preview != null ? preview.M_Transport : null;
+            }
+        }
+
+        /// <summary>
+        /// Asks for a basic "TransportControls" view of the transport beside the player (the
+        /// player's own model would give this view again, without end) and, for transport views,
         /// limits the buttons to stepping, field steps, fast seek and first/last.
         /// </summary>
         public override void Initialize(Braveren.AppFramework.WPF.MVCInfo info)
@@ -72,8 +103,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
             if (_userControl != null)
             {
-                IModel model = Model;
-                IView subview = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Novice, "TransportControls"));
+                IView subview = ModelViewManager.GetView(TransportModel, new MvViewHint(MvExpertLevel.Novice, "TransportControls"));
                 if (subview is ITransportView)
                 {
                     ITransportView transportView = subview as ITransportView;
@@ -92,7 +122,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 if (subview != null)
                 {
                     AddNestedView(subview);
-                    _userControl.ucControls.Child = subview.UIElement;
+                    OverlayControlView = subview;
                 }
             }
         }

@@ -37,16 +37,19 @@ namespace Braveren.PinnacleServices
             return new TimeValue { seconds = _seconds };
         }
 
-        /// <summary>The time rounded to whole frames of the given length.</summary>
+        /// <summary>Rounds the time itself to whole frames of the given length and hands it back.</summary>
         public MTime Align(double frameLength)
         {
-            return frameLength > 0 && !IsInfinity && IsAssigned ? new MTime(Math.Round(_seconds / frameLength) * frameLength) : this;
+            if (frameLength > 0 && !IsInfinity && IsAssigned)
+                _seconds = Math.Round(_seconds / frameLength) * frameLength;
+            return this;
         }
 
-        /// <summary>A copy of the time rounded to whole frames of the given length.</summary>
+        /// <summary>A copy of the time rounded to whole frames of the given length; the time stays as it is.</summary>
         public MTime Aligned(double frameLength)
         {
-            return Align(frameLength);
+            MTime copy = this;
+            return copy.Align(frameLength);
         }
 
         /// <summary>The time cut down to whole frames of the given length.</summary>

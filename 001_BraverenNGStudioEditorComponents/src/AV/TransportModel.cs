@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Input;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
@@ -29,8 +31,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public TransportModel()
         {
             TogglePlayCommand = new ModelCommand(ExecuteTogglePlay, HasPlayer);
-            GoFirstCommand = new ModelCommand(p => Seek(RangeStart, 0, true), HasPlayer);
-            GoLastCommand = new ModelCommand(p => Seek(RangeEnd, 0, true), HasPlayer);
+            GoFirstCommand = new ModelCommand(p => Jump(true, p), HasPlayer);
+            GoLastCommand = new ModelCommand(p => Jump(false, p), HasPlayer);
             StepForwardCommand = new ModelCommand(p => Step(1), HasPlayer);
             StepBackwardCommand = new ModelCommand(p => Step(-1), HasPlayer);
             SeekCommand = new ModelCommand(ExecuteSeek, HasPlayer);
@@ -164,7 +166,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public bool EnableMarkInOut
         {
             get { return _enableMarkInOut; }
-            set { _enableMarkInOut = value; OnPropertyChanged("EnableMarkInOut"); }
+            set { _enableMarkInOut = value; OnPropertyChanged("EnableMarkInOut"); OnCanExecuteChanged(); }
         }
 
         public bool IsPlayable
@@ -215,6 +217,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             IsPlayable = playable && player != null;
             OnPropertyChanged("Player");
             OnPropertyChanged("Position");
+            OnCanExecuteChanged();
         }
 
         /// <summary>Moves the player to pos, kept inside the transport's range.</summary>
@@ -280,15 +283,44 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         }
 
         /// <summary>
-        /// Seeks to the seconds the parameter gives: a string, an int or a double; any other
-        /// value is ignored.
+        /// Seeks to the seconds the parameter gives: a string (in the current culture, as the
+        /// senders format it), an int or a double; text that is no number and any other value
+        /// are ignored.
         /// </summary>
         private void ExecuteSeek(object parameter)
         {
+            double seconds;
             if (parameter is string)
-                Seek(new MTime(System.Convert.ToDouble(parameter as string, System.Globalization.CultureInfo.InvariantCulture)), 0, false);
+            {
+                if (double.TryParse((string)parameter, NumberStyles.Float, CultureInfo.CurrentCulture, out seconds))
+                    Seek(new MTime(seconds), 0, false);
+            }
             else if (parameter is int || parameter is double)
                 Seek(new MTime(System.Convert.ToDouble(parameter)), 0, false);
+        }
+
+        /// <summary>
+        /// Goes to the start or the end of the range: GetStartEnd is raised first so its handlers
+        /// can set the range, and OnExecuteJump runs once the position has moved.
+        /// </summary>
+        private void Jump(bool toStart, object parameter)
+        {
+            if (GetStartEnd != null)
+                GetStartEnd(this, EventArgs.Empty);
+            Seek(toStart ? RangeStart : RangeEnd, 0, true);
+            if (OnExecuteJump != null)
+                OnExecuteJump(parameter);
+        }
+
+        /// <summary>
+        /// Tells the buttons bound to the commands that what they can execute may have changed
+        /// (a player came or went, mark in/out was switched).
+        /// </summary>
+        private void OnCanExecuteChanged()
+        {
+            foreach (ICommand command in new[] { TogglePlayCommand, GoFirstCommand, GoLastCommand, StepForwardCommand, StepBackwardCommand, SeekCommand,
+                                                 SetMarkInCommand, SetMarkOutCommand, ResetMarkInCommand, ResetMarkOutCommand, ResetMarkInOutCommand })
+                ((ModelCommand)command).OnCanExecuteChanged();
         }
 
         private void Step(int frames)
@@ -315,6 +347,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             {
                 OnPropertyChanged("IsPlayerAtStartPos");
                 OnPropertyChanged("IsPlayerAtEndPos");
+            }
+            // Play runs at normal forward speed, 1; a pause stops it, 0.
+            if (e.PropertyName == "IsPlaying")
+            {
+                JogShuttleSpeed = _player.IsPlaying ? 1 : 0;
+                OnPropertyChanged("JogShuttleSpeed");
             }
         }
     }

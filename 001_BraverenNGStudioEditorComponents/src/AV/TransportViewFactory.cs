@@ -5,7 +5,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
     /// <summary>
     /// Builds the views of a transport model named by the hint's config: "Preview", "Slider",
-    /// "TransportRuler" and "TransportControls".
+    /// "TransportRuler", "TransportControls" and "Inlay" (the controls laid over a full-screen player).
     /// </summary>
     public class TransportViewFactory : IViewFactory
     {
@@ -19,6 +19,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 case "TransportRuler":
                     return new TransportViewSlider();
                 case "TransportControls":
+                case "Inlay":
                     return new TransportControlsView();
             }
             return null;
@@ -34,6 +35,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 case "Slider":
                 case "TransportRuler":
                 case "TransportControls":
+                case "Inlay":
                     return MvRanking.Good;
             }
             return MvRanking.None;
