@@ -56,6 +56,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private VideoFormat _videoFormat;
         private IObjectsInDocument _objectsToEdit;
         private readonly List<Action> _documentChangedActions = new List<Action>();
+        private ICommandSequence _commandSequence;
 
         /// <summary>The markers of the sequence.</summary>
         protected readonly MarkerList _markers = new MarkerList();
@@ -192,6 +193,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     HookDocumentChanges(false);
                 }
                 OnPropertyChanged("Sequence");
+                OnPropertyChanged("TimelineLength");
             }
         }
 
@@ -395,6 +397,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             bool forceRefresh = false;
             EndDocumentChangesProcessingOverride(e.ChangeType, e.ChangedInfos, ref forceRefresh);
+            // The sequence's content may have grown or shrunk.
+            OnPropertyChanged("TimelineLength");
 
             if (ViewRefreshEvent != null)
                 ViewRefreshEvent(e.ChangedInfos, ScrollState, forceRefresh);
@@ -457,9 +461,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region Commands
 
         /// <summary>
-        /// The command sequence of the document, through which the edits run and are undone.
+        /// The command sequence of the document, through which the edits run and are undone. The
+        /// model hears of each command it executed (OnCommandExecuted).
         /// </summary>
-        public ICommandSequence CommandSequence { get; set; }
+        public ICommandSequence CommandSequence
+        {
+            get { return _commandSequence; }
+            set
+            {
+                if (_commandSequence != null)
+                    _commandSequence.CommandExecuted -= OnCommandExecuted;
+                _commandSequence = value;
+                if (_commandSequence != null)
+                    _commandSequence.CommandExecuted += OnCommandExecuted;
+            }
+        }
 
         public T CreateCommand<T>() where T : class, ICommand
         {

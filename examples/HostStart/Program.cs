@@ -19,6 +19,12 @@ static class Program
         var app = new Application();
         // The engine the host brings along.
         PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
+        PublicInterface.Publish<ICommandSequenceManager>(new EngineCommandSequenceManager());
+        ClassTypeImplementingInterface.Publish<ISpeedKeyframe>(typeof(EngineSpeedKeyframe));
+        // The asset database (the stand-in holds nothing) and the narration recorder.
+        PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(new Braveren.PinnacleServices.AssetDb.EmptyAssetDbQuery());
+        PublicInterface.Publish<IVoiceRecorder>(new VoiceRecorder());
 
         var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
         var extenders = libraries.SelectMany(a => a.GetTypes())

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 
@@ -25,7 +27,27 @@ namespace Braveren.AppFramework.WPF
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        EventHandler _canExecuteChanged;
+
+        /// <summary>
+        /// Raised on request (OnCanExecuteChanged) and, as for a command of the framework, whenever
+        /// WPF suggests a requery. Where WPF is not loaded there is no requery to follow.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                _canExecuteChanged += value;
+                if (WpfRequery.IsLoaded)
+                    WpfRequery.Add(value);
+            }
+            remove
+            {
+                _canExecuteChanged -= value;
+                if (WpfRequery.IsLoaded)
+                    WpfRequery.Remove(value);
+            }
+        }
 
         public virtual bool CanExecute(object parameter)
         {
@@ -40,9 +62,33 @@ namespace Braveren.AppFramework.WPF
 
         public void OnCanExecuteChanged()
         {
-            EventHandler handler = CanExecuteChanged;
+            EventHandler handler = _canExecuteChanged;
             if (handler != null)
                 handler(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>
+    /// WPF's requery (CommandManager.RequerySuggested, of PresentationCore). Its members that name
+    /// CommandManager are only reached once PresentationCore is loaded, so a command loads without it.
+    /// </summary>
+    static class WpfRequery
+    {
+        public static bool IsLoaded
+        {
+            get { return AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationCore"); }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Add(EventHandler handler)
+        {
+            CommandManager.RequerySuggested += handler;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Remove(EventHandler handler)
+        {
+            CommandManager.RequerySuggested -= handler;
         }
     }
 

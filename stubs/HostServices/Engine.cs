@@ -15,17 +15,26 @@ using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices.AssetDb;
 using Braveren.PinnacleServices.Commands;
+using Braveren.PinnacleServices.Commands.Sequence;
 
 namespace Braveren.PinnacleServices
 {
-    /// <summary>A clip on a track: where it sits on the timeline and what of its media it plays.</summary>
-    public class EngineClip : IBaseClip
+    /// <summary>
+    /// A clip on a track: where it sits on the timeline, what of its media it plays, and what the
+    /// engine's commands gave it (its effects, fades, overlaps and speed). It is its own source.
+    /// </summary>
+    public class EngineClip : IBaseClip, ISource, IObjectSnapshot
     {
         public EngineClip(MTime recIn, MTime duration)
         {
             ObjectId = new ID(ObjectType.Clip);
+            ObjectType = ObjectType.Clip;
             RecIn = recIn;
             Duration = duration;
+            OverlapIn = MTime.Zero;
+            OverlapOut = MTime.Zero;
+            Effects = new EngineEffectCollection();
+            Volume = 1;
         }
 
         public ID ObjectId { get; private set; }
@@ -37,7 +46,8 @@ namespace Braveren.PinnacleServices
         public IDbObject DbObject { get; set; }
         public string Name { get; set; }
         public bool Valid { get { return true; } }
-        public ObjectType ObjectType { get { return ObjectType.Clip; } }
+        /// <summary>The kind of the clip (video, audio, picture...); a plain clip unless set.</summary>
+        public ObjectType ObjectType { get; set; }
         public MTime ClipIn { get { return MarkIn; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
         public IFaderKeyFrameList FaderKeys { get; set; }
@@ -47,6 +57,23 @@ namespace Braveren.PinnacleServices
         public MTime ClipDuration { get { return Duration; } }
         public TimeFreezeItem[] TimeFreezes { get; set; }
 
+        /// <summary>The clip's effects, in their order.</summary>
+        public EngineEffectCollection Effects { get; private set; }
+
+        /// <summary>The clip's incoming and outgoing fades; null where it has none.</summary>
+        public EngineTransition FadeIn { get; set; }
+        public EngineTransition FadeOut { get; set; }
+
+        /// <summary>How far the clip reaches under its neighbours at its start and its end.</summary>
+        public MTime OverlapIn { get; set; }
+        public MTime OverlapOut { get; set; }
+
+        /// <summary>The clip's speed effect; null while it plays at normal speed.</summary>
+        public EngineSpeed Speed { get; set; }
+
+        /// <summary>The clip's volume.</summary>
+        public double Volume { get; set; }
+
         public IDbObject GetClipDbObject()
         {
             return DbObject;
@@ -55,6 +82,174 @@ namespace Braveren.PinnacleServices
         public T As<T>() where T : class
         {
             return this as T;
+        }
+
+        public bool Is<T>() where T : class
+        {
+            return this is T;
+        }
+
+        /// <summary>The stand-in's media carry no format: no video info.</summary>
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
+        {
+            info = null;
+            return false;
+        }
+
+        /// <summary>The engine stand-in has no audio.</summary>
+        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info)
+        {
+            info = null;
+            return false;
+        }
+
+        /// <summary>The engine stand-in has no audio: an empty waveform.</summary>
+        public void GetWavInfo(float pointsPerSecond, out Wavform info)
+        {
+            info = new Wavform();
+        }
+
+        /// <summary>No samples are read, so no request is made.</summary>
+        public Braveren.AppFramework.ICacheRequest GetWav(Braveren.AppFramework.ICacheDataTarget target, Wavform info, ThumbnailRequestOptions options, object state)
+        {
+            return null;
+        }
+
+        /// <summary>A clip holds no markers or metadata of its own here.</summary>
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }
+        public MTime GetMarkerDuration(uint index) { return MTime.Unassigned; }
+        public string GetMarkerProperty(uint index, string name) { return null; }
+        public string GetMetadata(string name) { return null; }
+    }
+
+    /// <summary>
+    /// An effect the engine's add-effect command put on a clip: the operator it runs, with a
+    /// property that names that operator and holds no parameters.
+    /// </summary>
+    public class EngineEffect : IEffect, IOperatorProperty
+    {
+        public EngineEffect(OperatorId operatorId, SourceCategories categories)
+        {
+            ObjectId = new ID(ObjectType.Unknown);
+            ID = operatorId;
+            Categories = categories;
+            ObjectVersion = new ChangeCount();
+            Parameters = new List<IParameter>();
+            LockTime = MTime.Unassigned;
+            IsActive = true;
+        }
+
+        public ID ObjectId { get; private set; }
+        public string Name { get; set; }
+        public SourceCategories Categories { get; private set; }
+        public ChangeCount ObjectVersion { get; private set; }
+        public bool IsExternEffect { get { return false; } }
+        public OperatorId ID { get; set; }
+        public MTime Duration { get; set; }
+        public MTime LockTime { get; private set; }
+        public System.Xml.XmlDocument XML { get { return null; } }
+        public IList<IParameter> Parameters { get; private set; }
+        public bool IsActive { get; set; }
+
+        /// <summary>The effect's property, whatever the category asked.</summary>
+        public IOperatorProperty GetProperty(SourceCategories category) { return this; }
+        public T As<T>() where T : class { return this as T; }
+        public IParameter GetParameter(int parameterId) { return null; }
+
+        /// <summary>The stand-in's operators have no numeric parameters: all of it is 0.</summary>
+        public void GetNumericParameterInfo(int parameterId, out double min, out double max, out double defaultValue, out double step)
+        {
+            min = max = defaultValue = step = 0;
+        }
+    }
+
+    /// <summary>The effects of a clip, in their order; each is switched on unless its property says not.</summary>
+    public class EngineEffectCollection : List<IEffect>, IEffectCollection
+    {
+        public bool IsActive(int index)
+        {
+            IOperatorProperty property = this[index].GetProperty(this[index].Categories);
+            return property == null || property.IsActive;
+        }
+    }
+
+    /// <summary>A fade of a clip: its length, and the transition record it plays.</summary>
+    public class EngineTransition : ITransition
+    {
+        public EngineTransition(MTime duration)
+        {
+            ObjectId = new ID(ObjectType.Transition);
+            Duration = duration;
+        }
+
+        public ID ObjectId { get; private set; }
+        public MTime Duration { get; set; }
+        public Guid RecordGuid { get; set; }
+        public string Name { get; set; }
+        public bool IsSelect { get; set; }
+
+        /// <summary>The stand-in's fades carry no operator property.</summary>
+        public IOperatorProperty GetProperty(SourceCategories category) { return null; }
+
+        /// <summary>The stand-in renders nothing, so no request is made.</summary>
+        public Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail thumbnail, ImageParameters parameters, ThumbnailRequestOptions options, object callback)
+        {
+            return null;
+        }
+
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }
+        public MTime GetMarkerDuration(uint index) { return MTime.Unassigned; }
+        public string GetMarkerProperty(uint index, string name) { return null; }
+        public string GetMetadata(string name) { return null; }
+        public bool Is<T>() where T : class { return this is T; }
+        public T As<T>() where T : class { return this as T; }
+    }
+
+    /// <summary>A keyframe of a clip's variable speed.</summary>
+    public class EngineSpeedKeyframe : ISpeedKeyframe
+    {
+        public double TLPos { get; set; }
+        public double Speed { get; set; }
+    }
+
+    /// <summary>
+    /// The speed effect of a clip as the speed commands set it. A constant speed maps source time
+    /// to timeline time by dividing by the speed.
+    /// </summary>
+    public class EngineSpeed : ISpeed
+    {
+        public EngineSpeed()
+        {
+            ConstSpeed = 1;
+            Keyframes = new List<ISpeedKeyframe>();
+        }
+
+        public double ConstSpeed { get; set; }
+        public double OMarkIn { get; set; }
+        public double OMarkOut { get; set; }
+        public bool Stretch { get; set; }
+        public bool Reverse { get; set; }
+        public SpeedOption SpeedOption { get; set; }
+        public bool Valid { get { return true; } }
+        public Braveren.PinnacleServices.Commands.Sequence.SpeedTypes SpeedType { get; set; }
+        public double Anchor { get; set; }
+        public SpeedMode Mode { get; set; }
+        public IList<ISpeedKeyframe> Keyframes { get; private set; }
+
+        /// <summary>The timeline time, from offset on, at which the source time plays.</summary>
+        public double SourceTimeToTimelineTime(double sourceTime, double offset)
+        {
+            return (sourceTime - offset) / ConstSpeed;
+        }
+
+        /// <summary>Where the source span offset..offset+duration starts and how long it lasts on the timeline.</summary>
+        public bool GetOffsetAndDuration(double offset, double duration, ref double speedOffset, ref double speedDuration)
+        {
+            speedOffset = offset / ConstSpeed;
+            speedDuration = duration / ConstSpeed;
+            return true;
         }
     }
 
@@ -123,19 +318,25 @@ namespace Braveren.PinnacleServices
         public MTime GetMarkOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
         public MTime GetRecFadeIn(uint clipIndex) { return GetRecIn(clipIndex); }
         public MTime GetRecFadeOut(uint clipIndex) { return GetRecIn(clipIndex) + GetDuration(clipIndex); }
-        public MTime GetOverlapIn(uint clipIndex) { return MTime.Zero; }
-        public MTime GetOverlapOut(uint clipIndex) { return MTime.Zero; }
+        public MTime GetOverlapIn(uint clipIndex) { return _clips[(int)clipIndex].OverlapIn; }
+        public MTime GetOverlapOut(uint clipIndex) { return _clips[(int)clipIndex].OverlapOut; }
 
-        /// <summary>A clip has no transitions here: cut time, out and duration are 0.</summary>
+        /// <summary>The clip's incoming fade: its length as duration; cut time and out are 0, and 0 throughout without a fade.</summary>
         public void GetClipTransitionIn(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn)
         {
-            ct = outPos = duration = 0;
-            hemidemisemiOn = false;
+            GetTransition(_clips[(int)clipIndex].FadeIn, out ct, out outPos, out duration, out hemidemisemiOn);
         }
 
         public void GetClipTransitionOut(uint clipIndex, out double ct, out double outPos, out double duration, out bool hemidemisemiOn)
         {
-            GetClipTransitionIn(clipIndex, out ct, out outPos, out duration, out hemidemisemiOn);
+            GetTransition(_clips[(int)clipIndex].FadeOut, out ct, out outPos, out duration, out hemidemisemiOn);
+        }
+
+        static void GetTransition(EngineTransition fade, out double ct, out double outPos, out double duration, out bool hemidemisemiOn)
+        {
+            ct = outPos = 0;
+            duration = fade == null ? 0 : (double)fade.Duration;
+            hemidemisemiOn = false;
         }
 
         /// <summary>The clip's in (basis 0) or out (basis 1) point on the timeline.</summary>
@@ -198,18 +399,19 @@ namespace Braveren.PinnacleServices
             return false;
         }
 
-        public ITransition GetFadeIn(uint clipIndex) { return null; }
-        public ID GetFadeInId(uint clipIndex) { return null; }
-        public ID GetFadeOutId(uint clipIndex) { return null; }
-        public ITransition GetFadeOut(uint clipIndex) { return null; }
+        public ITransition GetFadeIn(uint clipIndex) { return _clips[(int)clipIndex].FadeIn; }
+        public ID GetFadeInId(uint clipIndex) { return _clips[(int)clipIndex].FadeIn == null ? null : _clips[(int)clipIndex].FadeIn.ObjectId; }
+        public ID GetFadeOutId(uint clipIndex) { return _clips[(int)clipIndex].FadeOut == null ? null : _clips[(int)clipIndex].FadeOut.ObjectId; }
+        public ITransition GetFadeOut(uint clipIndex) { return _clips[(int)clipIndex].FadeOut; }
         public IClipboardObject GetFadeInClipboard(uint clipIndex) { return null; }
         public IClipboardObject GetFadeOutClipboard(uint clipIndex) { return null; }
         public IClipboardObject GetPanoramaClipBoard(uint clipIndex) { return null; }
         public IClipboardObject GetEffectsClipboard(uint clipIndex) { return null; }
-        public IEffectCollection GetClipEffects(uint clipIndex) { return null; }
-        public IEffectCollection GetClipExternEffects(uint clipIndex) { return null; }
-        public IEffectCollection GetClipAllEffects(uint clipIndex) { return null; }
-        public SpeedMode GetSpeedMode(uint clipIndex) { return SpeedMode.Normal; }
+        public IEffectCollection GetClipEffects(uint clipIndex) { return _clips[(int)clipIndex].Effects; }
+        /// <summary>The stand-in's tracks and groups apply no effects to their clips.</summary>
+        public IEffectCollection GetClipExternEffects(uint clipIndex) { return new EngineEffectCollection(); }
+        public IEffectCollection GetClipAllEffects(uint clipIndex) { return _clips[(int)clipIndex].Effects; }
+        public SpeedMode GetSpeedMode(uint clipIndex) { return _clips[(int)clipIndex].Speed == null ? SpeedMode.Normal : _clips[(int)clipIndex].Speed.Mode; }
         public int GetZOrder(uint clipIndex) { return (int)clipIndex; }
         public MTime GetPhysIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
         public MTime GetPhysOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
@@ -218,7 +420,7 @@ namespace Braveren.PinnacleServices
         public bool IsIgnoreTrimOut(uint clipIndex) { return false; }
         public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return _clips[(int)clipIndex].TimeFreezes ?? new TimeFreezeItem[0]; }
         public IEffect GetClipPanoramaEffect(uint clipIndex) { return null; }
-        public ISpeed GetClipSpeed(uint clipIndex) { return null; }
+        public ISpeed GetClipSpeed(uint clipIndex) { return _clips[(int)clipIndex].Speed; }
         public SourceCategories GetClipRouting(uint clipIndex) { return _clips[(int)clipIndex].Routing; }
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return _clips[(int)clipIndex].AlphaMode; }
         public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return _clips[(int)clipIndex].ScalerMode; }
@@ -232,10 +434,13 @@ namespace Braveren.PinnacleServices
     public class EngineSequence : ISequence, ISource
     {
         readonly List<EngineTrack> _tracks = new List<EngineTrack>();
+        readonly List<EngineMarker> _markers = new List<EngineMarker>();
+        static readonly Dictionary<uint, EngineSequence> _sequences = new Dictionary<uint, EngineSequence>();
 
         public EngineSequence(VideoFormat videoFormat)
         {
             ObjectId = new ID(ObjectType.Sequence);
+            _sequences[ObjectId.Number] = this;
             VideoFormat = videoFormat;
             MarkIn = MTime.Unassigned;
             MarkOut = MTime.Unassigned;
@@ -450,11 +655,34 @@ namespace Braveren.PinnacleServices
             trimPosition = TrimPosition.TrimPositionRight;
         }
 
-        public uint GetNumberOfMarkers() { return 0; }
-        public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }
-        public MTime GetMarkerDuration(uint index) { return MTime.Unassigned; }
-        public string GetMarkerProperty(uint index, string name) { return null; }
+        /// <summary>The sequence's markers, in the order they were added.</summary>
+        public IList<EngineMarker> Markers { get { return _markers; } }
+
+        /// <summary>The document that holds the sequence and tells its changes; null when none does.</summary>
+        public EngineDocument Document { get; set; }
+
+        /// <summary>The sequence with the id, as the engine's commands name it; null for any other id.</summary>
+        public static EngineSequence Find(ID id)
+        {
+            EngineSequence sequence;
+            return id != null && _sequences.TryGetValue(id.Number, out sequence) ? sequence : null;
+        }
+
+        public uint GetNumberOfMarkers() { return (uint)_markers.Count; }
+        public MTime GetMarkerPosition(uint index) { return _markers[(int)index].Position; }
+        public MTime GetMarkerDuration(uint index) { return _markers[(int)index].Duration; }
+
+        /// <summary>The marker's properties XML, the only property the stand-in keeps; null for another name.</summary>
+        public string GetMarkerProperty(uint index, string name) { return name == "Properties" ? _markers[(int)index].Property : null; }
         public string GetMetadata(string name) { return null; }
+    }
+
+    /// <summary>A marker of a sequence: where it sits, how long it lasts, and its properties XML.</summary>
+    public class EngineMarker
+    {
+        public MTime Position { get; set; }
+        public MTime Duration { get; set; }
+        public string Property { get; set; }
     }
 
     /// <summary>A document with one sequence; it tells the changes it is told of.</summary>
@@ -463,6 +691,7 @@ namespace Braveren.PinnacleServices
         public EngineDocument(EngineSequence sequence)
         {
             Sequence = sequence;
+            sequence.Document = this;
         }
 
         public EngineSequence Sequence { get; private set; }
@@ -473,9 +702,12 @@ namespace Braveren.PinnacleServices
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
+        /// <summary>The sequence or one of its clips, by its id; null for any other id.</summary>
         public IObjectSnapshot GetObject(ID objectId)
         {
-            return objectId == Sequence.ObjectId ? Sequence : null;
+            if (objectId == Sequence.ObjectId)
+                return Sequence;
+            return Sequence.Tracks.SelectMany(t => t.Clips).FirstOrDefault(c => c.ObjectId == objectId);
         }
 
         readonly List<ObjectChangedInfo> _unrefreshed = new List<ObjectChangedInfo>();
@@ -502,7 +734,12 @@ namespace Braveren.PinnacleServices
         }
     }
 
-    /// <summary>Runs a document's commands by recording them, in the order they came.</summary>
+    /// <summary>
+    /// Runs a document's commands by recording them, in the order they came, and tells each one
+    /// executed. A command of the registry that changes what a sequence holds (its markers, a
+    /// clip's effects, fades and speed, inserted clips) is applied to the sequence it names, whose
+    /// document then tells the change; previews are recorded only.
+    /// </summary>
     public class EngineCommandSequence : ICommandSequence
     {
         readonly List<System.Windows.Input.ICommand> _executed = new List<System.Windows.Input.ICommand>();
@@ -535,6 +772,14 @@ namespace Braveren.PinnacleServices
             if (CommandExecuting != null)
                 CommandExecuting(this, new CommandExecutingEventArgs(new CommandExecutingInfo { Simulate = false }));
             _executed.Add(command);
+            EngineCommandInfo info = new EngineCommandInfo(command, CommandExecutionMode.UserUndoable);
+            RecordedCommand recorded = System.Runtime.Remoting.RemotingServices.IsTransparentProxy(command) ? RecordedCommand.Of(command) : null;
+            EngineSequence sequence = recorded == null ? null : EngineSequence.Find(recorded.Target);
+            ObjectChangeType? change = sequence == null ? null : Apply(recorded, sequence, info);
+            if (CommandExecuted != null)
+                CommandExecuted(this, new CommandExecutedEventArgs(info));
+            if (change != null && sequence.Document != null)
+                sequence.Document.RaiseSequenceChanged(change.Value, false);
             return true;
         }
 
@@ -543,12 +788,220 @@ namespace Braveren.PinnacleServices
             if (CommandExecuting != null)
                 CommandExecuting(this, new CommandExecutingEventArgs(new CommandExecutingInfo { Simulate = true }));
             _previewed.Add(command);
+            if (CommandExecuted != null)
+                CommandExecuted(this, new CommandExecutedEventArgs(new EngineCommandInfo(command, CommandExecutionMode.NotUndoable)));
         }
 
         /// <summary>Drops the previews.</summary>
         public void CancelSimulation()
         {
             _previewed.Clear();
+        }
+
+        /// <summary>
+        /// Applies the command to what the sequence holds; the kind of change the sequence's
+        /// document tells (markers are metadata), or null for a command that changes nothing kept.
+        /// </summary>
+        static ObjectChangeType? Apply(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
+        {
+            Type type = command.CommandType;
+            if (type == typeof(IObjectAddMarkerCommand))
+                sequence.Markers.Add(new EngineMarker { Position = command.Get<MTime>("Position"), Duration = command.Get<MTime>("Duration"), Property = command.Get<string>("Property") });
+            else if (type == typeof(IObjectModifyMarkerCommand) && command.Get<uint>("Index") < sequence.Markers.Count)
+            {
+                EngineMarker marker = sequence.Markers[(int)command.Get<uint>("Index")];
+                marker.Position = command.Get<MTime>("NewPosition");
+                marker.Duration = command.Get<MTime>("NewDuration");
+                // The properties change only when the command carries new ones.
+                marker.Property = command.Get<string>("NewProperty") ?? marker.Property;
+            }
+            else if (type == typeof(IObjectRemoveMarkerCommand) && command.Get<uint>("Index") < sequence.Markers.Count)
+                sequence.Markers.RemoveAt((int)command.Get<uint>("Index"));
+            else
+                return ApplyToClips(command, sequence, info);
+            return ObjectChangeType.MetaData;
+        }
+
+        /// <summary>Applies an insert, effect, fade or speed command to the clips it names; null for any other command.</summary>
+        static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
+        {
+            Type type = command.CommandType;
+            uint trackIndex = command.Get<uint>("TrackIndex");
+            EngineTrack track = trackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)trackIndex] : null;
+            EngineClip clip = track != null && command.Get<uint>("ClipIndex") < track.Clips.Count ? track.Clips[(int)command.Get<uint>("ClipIndex")] : null;
+            if (type == typeof(ISequenceInsertCommand) || type == typeof(ISequenceStuffInsertCommand))
+            {
+                if (track == null)
+                    return null;
+                // Each insert with a known length becomes a clip, one after another from the
+                // position; the stand-in has no media to tell the length of the others.
+                MTime position = command.Get<MTime>("Position");
+                List<ID> inserted = new List<ID>();
+                foreach (object[] args in command.CallsOf("AddInsertInfo").Where(a => a.Length == 1))
+                {
+                    RecordInsertInfo record = args[0] as RecordInsertInfo;
+                    SceneInsertInfo scene = args[0] as SceneInsertInfo;
+                    IDInsertInfo id = args[0] as IDInsertInfo;
+                    MTime markIn = record != null ? record.MarkIn : scene != null ? scene.MarkIn : id.MarkIn;
+                    MTime duration = record != null ? record.Duration : scene != null ? scene.Duration : id.Duration;
+                    if (!duration.IsAssigned)
+                        continue;
+                    EngineClip added = new EngineClip(position, duration) { MarkIn = markIn.IsAssigned ? markIn : MTime.Zero };
+                    int index = track.Clips.TakeWhile(c => c.RecIn < position).Count();
+                    track.Clips.Insert(index, added);
+                    inserted.Add(added.ObjectId);
+                    position += duration;
+                }
+                info.InsertedClips = inserted.ToArray();
+            }
+            else if (type == typeof(IAddTrackEffectCommand))
+            {
+                // The effects go to each clip named, at the sub-index (or the position asked), else last.
+                IList<object[]> tracks = command.CallsOf("AddTrackIndex");
+                IList<object[]> clips = command.CallsOf("AddClipIndex");
+                for (int i = 0; i < clips.Count && tracks.Count > 0; i++)
+                {
+                    EngineTrack onTrack = sequence.Tracks[(int)(uint)tracks[Math.Min(i, tracks.Count - 1)][0]];
+                    EngineEffectCollection effects = onTrack.Clips[(int)(uint)clips[i][0]].Effects;
+                    foreach (object[] args in command.CallsOf("AddInsertInfo"))
+                    {
+                        EngineEffect effect = new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, onTrack.SourceCategories);
+                        int at = args.Length == 2 ? (int)args[1] : command.Get<bool>("EnablePosition") ? (int)(double)command.Get<MTime>("Position") : effects.Count;
+                        effects.Insert(Math.Max(0, Math.Min(at, effects.Count)), effect);
+                    }
+                }
+            }
+            else if (type == typeof(IDeleteTrackEffectCommand) && clip != null)
+            {
+                // The position names the effect's place in the clip's list.
+                int at = (int)(double)command.Get<MTime>("Position");
+                if (at < 0 || at >= clip.Effects.Count)
+                    return null;
+                clip.Effects.RemoveAt(at);
+            }
+            else if (type == typeof(ISequenceSetTransitionDurationCommand))
+            {
+                uint clipIndex = command.Get<uint>("ObjectIndex");
+                EngineClip faded = track != null && clipIndex < track.Clips.Count ? track.Clips[(int)clipIndex] : null;
+                EngineTransition fade = faded == null ? null : command.Get<Braveren.PinnacleServices.Commands.Sequence.TransitionType>("Type") == Braveren.PinnacleServices.Commands.Sequence.TransitionType.FadeIn ? faded.FadeIn : faded.FadeOut;
+                if (fade == null)
+                    return null;
+                fade.Duration = command.Get<MTime>("Duration");
+            }
+            else if (type == typeof(ISequenceInsertTransitionCommand))
+            {
+                // The fade goes to the clip under the position: in its first half a fade in, else a fade out.
+                MTime position = command.Get<MTime>("Position");
+                EngineClip faded = track == null ? null : track.Clips.FirstOrDefault(c => c.RecIn <= position && position < c.RecIn + c.Duration);
+                if (faded == null)
+                    return null;
+                EngineTransition fade = new EngineTransition(command.Get<MTime>("DefaultDuration")) { RecordGuid = command.Get<Guid>("DbRecordGuid") };
+                if (position < faded.RecIn + faded.Duration / 2)
+                    faded.FadeIn = fade;
+                else
+                    faded.FadeOut = fade;
+            }
+            else if (type == typeof(ISequenceRemoveTransitionCommand))
+            {
+                // The selected fades go.
+                foreach (EngineClip faded in sequence.Tracks.SelectMany(t => t.Clips))
+                {
+                    if (faded.FadeIn != null && faded.FadeIn.IsSelect)
+                        faded.FadeIn = null;
+                    if (faded.FadeOut != null && faded.FadeOut.IsSelect)
+                        faded.FadeOut = null;
+                }
+            }
+            else if (clip != null && (type == typeof(ISequenceSpeedCommand) || type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand)
+                || type == typeof(IClipSpeedSetModeCommand) || type == typeof(IClipSpeedSetOptionsCommand) || type == typeof(IClipSpeedDeleteCommand)))
+                ApplySpeed(command, clip);
+            else
+                return null;
+            return ObjectChangeType.Modified;
+        }
+
+        /// <summary>Sets what the speed command sets on the clip's speed, made when the clip has none.</summary>
+        static void ApplySpeed(RecordedCommand command, EngineClip clip)
+        {
+            Type type = command.CommandType;
+            EngineSpeed speed = clip.Speed ?? new EngineSpeed();
+            if (type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand))
+            {
+                speed.ConstSpeed = command.Get<double>("Speed");
+                speed.Anchor = command.Get<MTime>("AnchorPosition");
+            }
+            if (type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetModeCommand))
+                speed.Mode = command.Get<SpeedMode>("Mode");
+            if (type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetOptionsCommand))
+            {
+                speed.Reverse = command.Get<bool>("Reverse");
+                speed.SpeedOption = (command.Get<bool>("HoldPitch") ? SpeedOption.kHoldPitch : SpeedOption.None) | (command.Get<bool>("Smooth") ? SpeedOption.kSmoothMotion : SpeedOption.None);
+            }
+            foreach (SpeedSetCommandBase set in command.Get<IList<SpeedSetCommandBase>>("CommandList") ?? new SpeedSetCommandBase[0])
+            {
+                SpeedSetCommandDoubleSet value = set as SpeedSetCommandDoubleSet;
+                SpeedSetCommandKeyframeSet key = set as SpeedSetCommandKeyframeSet;
+                if (set is SpeedSetCommandSpeedTypesSet)
+                    speed.SpeedType = ((SpeedSetCommandSpeedTypesSet)set).value;
+                else if (value != null && value.Type == SpeedDoubleSetType.Speed)
+                    speed.ConstSpeed = value.value;
+                else if (value != null && value.Type == SpeedDoubleSetType.Anchor)
+                    speed.Anchor = value.value;
+                else if (set is SpeedSetCommandOrigionMarkSet)
+                {
+                    speed.OMarkIn = ((SpeedSetCommandOrigionMarkSet)set).MarkIn;
+                    speed.OMarkOut = ((SpeedSetCommandOrigionMarkSet)set).MarkOut;
+                }
+                else if (set is SpeedSetCommandSpeedOptionsSet)
+                    speed.SpeedOption = ((SpeedSetCommandSpeedOptionsSet)set).value;
+                else if (set is SpeedSetCommandBoolSet && ((SpeedSetCommandBoolSet)set).Type == SpeedBoolSetType.Reverse)
+                    speed.Reverse = ((SpeedSetCommandBoolSet)set).value;
+                else if (set is SpeedSetCommandSpeedResetKeyframe)
+                    speed.Keyframes.Clear();
+                else if (key != null)
+                {
+                    // A keyframe is found by its timeline position; a changed one takes the new key's values.
+                    ISpeedKeyframe kept = speed.Keyframes.FirstOrDefault(k => k.TLPos == key.Key.TLPos);
+                    if (key.action == KeyframeSetAction.Add)
+                        speed.Keyframes.Add(key.Key);
+                    else if (kept != null && key.action == KeyframeSetAction.Remove)
+                        speed.Keyframes.Remove(kept);
+                    else if (kept != null)
+                    {
+                        kept.TLPos = key.ModifyKey.TLPos;
+                        kept.Speed = key.ModifyKey.Speed;
+                    }
+                }
+            }
+            // A reset (or deleting the speed) brings the clip back to normal speed.
+            bool reset = type == typeof(IClipSpeedDeleteCommand) || (command.Get<IList<SpeedSetCommandBase>>("CommandList") ?? new SpeedSetCommandBase[0]).Any(c => c is SpeedSetCommandSpeedReset);
+            clip.Speed = reset ? null : speed;
+        }
+    }
+
+    /// <summary>How a command the stand-in ran went: it always succeeds; an insert tells the clips it made.</summary>
+    public class EngineCommandInfo : ISequenceInsertCommandInfo
+    {
+        public EngineCommandInfo(System.Windows.Input.ICommand command, CommandExecutionMode executionMode)
+        {
+            RecordedCommand recorded = System.Runtime.Remoting.RemotingServices.IsTransparentProxy(command) ? RecordedCommand.Of(command) : null;
+            CommandType = recorded == null ? command.GetType() : recorded.CommandType;
+            ExecutionMode = executionMode;
+            InsertedClips = new ID[0];
+        }
+
+        public Type CommandType { get; private set; }
+        public bool Success { get { return true; } }
+        public CommandExecutionMode ExecutionMode { get; private set; }
+        public ID[] InsertedClips { get; set; }
+    }
+
+    /// <summary>Makes the command sequences of the editor's parts.</summary>
+    public class EngineCommandSequenceManager : ICommandSequenceManager
+    {
+        public ICommandSequence CreateCommandSequence(string name, ICommandNotificationDispatcher dispatcher)
+        {
+            return new EngineCommandSequence();
         }
     }
 
@@ -584,6 +1037,19 @@ namespace Braveren.PinnacleServices
                 object value;
                 return _values.TryGetValue(property, out value) ? value : null;
             }
+        }
+
+        /// <summary>The value last set on the property; the type's default when none was.</summary>
+        public T Get<T>(string property)
+        {
+            object value = this[property];
+            return value == null ? default(T) : (T)value;
+        }
+
+        /// <summary>The object the command works on: the id last handed to SetSequence or SetObject.</summary>
+        public ID Target
+        {
+            get { return _calls.Where(c => c.Key == "SetSequence" || c.Key == "SetObject").Select(c => c.Value[0] as ID).LastOrDefault(); }
         }
 
         /// <summary>The arguments of the method's calls, in order.</summary>

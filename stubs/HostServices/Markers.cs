@@ -48,6 +48,28 @@ namespace Braveren.AppFramework.WPF
     /// <summary>Picks the item template of a marker by its type and tells when the type changes.</summary>
     public class MarkerTypeTemplateSelector : DataTemplateSelector
     {
+        MarkerTypes? _selectedType;
+
         public event DataTemplateChangedDelegate DataTemplateChangedEvent;
+
+        /// <summary>The kind of markers the track shows.</summary>
+        public MarkerTypes MarkerType { get; set; }
+
+        /// <summary>The item templates of normal and of chapter markers.</summary>
+        public DataTemplate NormalMarkerTemplate { get; set; }
+        public DataTemplate ChapterMarkerTemplate { get; set; }
+
+        /// <summary>The template of the markers' type; the first pick, and each after the type changed, is told.</summary>
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            DataTemplate template = MarkerType == MarkerTypes.Normal ? NormalMarkerTemplate : ChapterMarkerTemplate;
+            if (_selectedType != MarkerType)
+            {
+                _selectedType = MarkerType;
+                if (DataTemplateChangedEvent != null)
+                    DataTemplateChangedEvent(template, MarkerType);
+            }
+            return template;
+        }
     }
 }

@@ -23,19 +23,31 @@ namespace Braveren.PinnacleServices
 
     /// <summary>
     /// The track's call for a clip's incoming (outgoing) transition as the timeline controls make it,
-    /// with ref arguments: its preroll, the room before and after it, and whether it is linked;
-    /// false without one. (ITrack holds the call with out arguments that the media editor makes.)
+    /// with ref arguments: its preroll (the fade's length), the room before and after it, and
+    /// whether it is linked (the clip overlaps its neighbour there); false without one. (ITrack
+    /// holds the call with out arguments that the media editor makes.)
     /// </summary>
     public static class TrackTransitionCalls
     {
         public static bool GetClipTransitionIn(this ITrack track, uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link)
         {
-            return false;
+            return GetTransition(track.GetFadeIn(clipIndex) as EngineTransition, track.GetOverlapIn(clipIndex), ref preroll, ref possiblePre, ref possiblePost, ref link);
         }
 
         public static bool GetClipTransitionOut(this ITrack track, uint clipIndex, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link)
         {
-            return false;
+            return GetTransition(track.GetFadeOut(clipIndex) as EngineTransition, track.GetOverlapOut(clipIndex), ref preroll, ref possiblePre, ref possiblePost, ref link);
+        }
+
+        /// <summary>The stand-in's fades leave no room before or after them.</summary>
+        static bool GetTransition(EngineTransition fade, MTime overlap, ref double preroll, ref double possiblePre, ref double possiblePost, ref bool link)
+        {
+            if (fade == null)
+                return false;
+            preroll = fade.Duration;
+            possiblePre = possiblePost = 0;
+            link = overlap != MTime.Zero;
+            return true;
         }
     }
 
