@@ -1,6 +1,7 @@
 // Stand-in for the host media engine's objects: a document, its sequence, tracks and clips, the
 // command sequence and the command registry, and its players. A plain stand-in: it keeps what it
-// is given and hands it back; it edits nothing by itself. A command runs by being recorded. A
+// is given and hands it back. A command runs by being recorded; one that changes what a sequence
+// holds (markers, a clip's effects, fades and speed, inserted clips) is also applied to it. A
 // player keeps its range, position and play state and reports changes through the notification
 // dispatcher it is given; it renders nothing.
 using System;
