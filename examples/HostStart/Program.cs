@@ -29,6 +29,12 @@ static class Program
         ModelViewManager.RegisterView(new EditorBottomBarViewFactory());
         // The host's skin (its stand-in), merged into the application's resources before the registrations start.
         app.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/AfWPFTools;component/Skin.xaml") });
+        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
+        PublicInterface.Publish<ICommandSequenceManager>(new EngineCommandSequenceManager());
+        ClassTypeImplementingInterface.Publish<ISpeedKeyframe>(typeof(EngineSpeedKeyframe));
+        // The asset database (the stand-in holds nothing) and the narration recorder.
+        PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(new Braveren.PinnacleServices.AssetDb.EmptyAssetDbQuery());
+        PublicInterface.Publish<IVoiceRecorder>(new VoiceRecorder());
 
         var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
         var extenders = libraries.SelectMany(a => a.GetTypes())
