@@ -210,6 +210,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     break;
             }
 
+            // The tab button whose Tag names the current editor is the Active one.
+            foreach (StateButton sButton in tagList.Children.OfType<StateButton>())
+            {
+                sButton.State = (sButton.Tag as String) == editorModel.CurEditEffect.ToString() ? StateButton.States.Active : StateButton.States.Normal;
+            }
+
             // Time remapping hides the header row, row 3 of the main grid, the scrubber and the
             // ruler. The else branch must restore all four, because the same grids are reused for
             // every editor.

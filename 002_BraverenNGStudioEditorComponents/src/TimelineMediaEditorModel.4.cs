@@ -248,6 +248,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (_curEditEffect != value)
                 {
                     _curEditEffect = value;
+                    // A transition tab edits the clip's fade-in (TransitionIn) or its fade-out
+                    // (TransitionOut); the refresh calls below read which one.
+                    if (_curEditEffect == CurEditEffectType.TransitionIn || _curEditEffect == CurEditEffectType.TransitionOut)
+                    {
+                        IsEditTransIn = _curEditEffect == CurEditEffectType.TransitionIn;
+                    }
                     // Pan-and-zoom state is initialised before the refresh calls below, which
                     // rebuild the editor for the new mode.
                     if (_curEditEffect == CurEditEffectType.PanAndZoom)

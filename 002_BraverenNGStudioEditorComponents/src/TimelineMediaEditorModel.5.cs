@@ -125,7 +125,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IsPropertyVis = t != ObjectType.Transition;
             IsChannelMixerVis = t != ObjectType.Transition;
             IsEffectVis = true;
-            IsTransitionVis = false;
+            // The transition tabs show when the clip has a fade-in or a fade-out.
+            IsTransitionVis = _track.GetFadeIn(_clipIndex) != null || _track.GetFadeOut(_clipIndex) != null;
 
             // The video scope is only shown with the Color editor, so it is turned off whenever
             // another editor is active.
@@ -632,7 +633,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             else
                 return;
-            if (CurEditEffect == CurEditEffectType.TransitionIn)
+            if (CurEditEffect == CurEditEffectType.TransitionIn || CurEditEffect == CurEditEffectType.TransitionOut)
             {
                 if (IsEditTransIn)
                 {

@@ -633,9 +633,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         protected void RebuildTransition()
         {
-            // Only the TransitionIn mode loads a transition. IsEditTransIn then chooses between
-            // the fade-in and the fade-out of the clip.
-            if (CurEditEffect != CurEditEffectType.TransitionIn)
+            // Both transition modes load a transition. IsEditTransIn, set with the mode, chooses
+            // between the fade-in and the fade-out of the clip.
+            if (CurEditEffect != CurEditEffectType.TransitionIn && CurEditEffect != CurEditEffectType.TransitionOut)
                 return; // We don't do any more
 
             ITransition transition = null;

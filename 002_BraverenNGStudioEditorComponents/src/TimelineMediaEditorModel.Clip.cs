@@ -60,6 +60,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 M_Transport = value;
                 if (M_Transport != null)
                     M_Transport.PropertyChanged += TransportChanged;
+                // The colour-grading preview seeks and plays through this transport.
+                ColorGradingSeekCommand = M_Transport == null ? null : M_Transport.SeekCommand;
+                ColorGradingPlayCommand = M_Transport is TransportModel ? ((TransportModel)M_Transport).TogglePlayCommand : null;
             }
         }
 
@@ -155,6 +158,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     InitPanorama();
                 }
                 OnPropertyChanged("Clip");
+                OnPropertyChanged("CurEditID");
                 OnPropertyChanged("AudioSourceInfo");
                 OnPropertyChanged("VideoFormat");
             }

@@ -172,9 +172,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void OnMorphingTransitionEdit(object sender, EventArgs e)
         {
-            // Runs only while editing the incoming transition. The In/Out choice below still
-            // follows IsEditTransIn.
-            if (this.CurEditEffect != CurEditEffectType.TransitionIn)
+            // Runs only while a transition is edited. The In/Out choice below follows
+            // IsEditTransIn.
+            if (this.CurEditEffect != CurEditEffectType.TransitionIn && this.CurEditEffect != CurEditEffectType.TransitionOut)
             {
                 return;
             }

@@ -1,10 +1,15 @@
 // Stand-in for the host application's WPF framework (AfWPFTools): the controls the XAML of the
 // editor components names, as plain WPF controls.
+using System;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
-    /// <summary>A button that stays pressed (Active) after a click until clicked again.</summary>
+    /// <summary>
+    /// A button that shows a state: Active while what it stands for is the current one (the
+    /// owner sets State), Normal otherwise.
+    /// </summary>
     public class StateButton : Button
     {
         public enum States { Normal, Active }
@@ -14,9 +19,35 @@ namespace Braveren.AppFramework.WPF
     public class ScrubSlider : Slider { }
     public class SettingsExpandersList : ItemsControl { }
     public class TimelineRulerControl : Control { }
+    /// <summary>
+    /// Zooms the visible time span (VisibleStartTime, VisibleTimespan, bound two-way) within the
+    /// range RangeStart..RangeEnd.
+    /// </summary>
     public class DragZoomTimeControl : Control
     {
-        /// <summary>Zooms the time span in (positive steps) or out (negative steps).</summary>
-        public void DoZoom(int steps) { }
+        public static readonly DependencyProperty VisibleStartTimeProperty = DependencyProperty.Register("VisibleStartTime", typeof(double), typeof(DragZoomTimeControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty VisibleTimespanProperty = DependencyProperty.Register("VisibleTimespan", typeof(double), typeof(DragZoomTimeControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty RangeStartProperty = DependencyProperty.Register("RangeStart", typeof(double), typeof(DragZoomTimeControl), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty RangeEndProperty = DependencyProperty.Register("RangeEnd", typeof(double), typeof(DragZoomTimeControl), new PropertyMetadata(0.0));
+
+        public double VisibleStartTime { get { return (double)GetValue(VisibleStartTimeProperty); } set { SetValue(VisibleStartTimeProperty, value); } }
+        public double VisibleTimespan { get { return (double)GetValue(VisibleTimespanProperty); } set { SetValue(VisibleTimespanProperty, value); } }
+        public double RangeStart { get { return (double)GetValue(RangeStartProperty); } set { SetValue(RangeStartProperty, value); } }
+        public double RangeEnd { get { return (double)GetValue(RangeEndProperty); } set { SetValue(RangeEndProperty, value); } }
+
+        /// <summary>
+        /// Zooms the time span in (positive steps) or out (negative steps): each step halves or
+        /// doubles it around its centre, kept within the range.
+        /// </summary>
+        public void DoZoom(int steps)
+        {
+            double range = RangeEnd - RangeStart;
+            if (range <= 0 || VisibleTimespan <= 0)
+                return;
+            double centre = VisibleStartTime + VisibleTimespan / 2;
+            double span = Math.Min(range, VisibleTimespan * Math.Pow(2, -steps));
+            VisibleTimespan = span;
+            VisibleStartTime = Math.Max(RangeStart, Math.Min(RangeEnd - span, centre - span / 2));
+        }
     }
 }
