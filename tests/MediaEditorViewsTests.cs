@@ -35,8 +35,8 @@ public class MediaEditorViewsTests
 
         Assert.True(SequenceHelper.CalcuFrame(clip, 10, 20, 200, 100, values, ref frame, false));
         Assert.Equal(new[] { 200.0, 100.0, 60.0, 40.0 }, new[] { frame.OrigionWidth, frame.OrigionHeight, frame.Width, frame.Height });
-        // The centre moves by the position and by half the crop difference of the sized picture.
-        Assert.Equal(new System.Windows.Point(120, 50), frame.CenterPoint);
+        // The centre moves by the position (PositionY up) and by half the crop difference of the sized picture.
+        Assert.Equal(new System.Windows.Point(120, 90), frame.CenterPoint);
 
         // A wide-screen clip on a 4:3 picture is letterboxed to 16:9.
         SequenceHelper.CalcuFrame(clip, 0, 0, 160, 120, values, ref frame, true);

@@ -63,6 +63,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Paired with the removal in Unloaded, so the model's event does not keep this
                 // control reachable after it leaves the tree.
                 maskEditorModel.PropertyChanged += OnModelPropertyChanged;
+                // The effect categories are the media editor's video filter lists, which the
+                // application's resources hold; missing keys leave them null.
+                maskEditorModel.FxCategoriesList = TryFindResource("TimelineMediaEditor_Video_FxCategoriesList") as System.Collections.ArrayList;
+                maskEditorModel.FxCategoriesAddon = TryFindResource("TimelineMediaEditor_FxCategories_Addon") as System.Collections.ArrayList;
+                maskEditorModel.FxCategoriesMyEffectCompositions = TryFindResource("TimelineMediaEditor_FxCategories_MyEffectComposition") as System.Collections.ArrayList;
+                maskEditorModel.RebuildFxCategories();
             }
 
             RefreshEditorContent();

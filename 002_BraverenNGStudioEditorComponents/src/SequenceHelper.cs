@@ -455,7 +455,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// The frame a clip's picture-in-picture values give on a preview whose picture lies at
         /// x, y with the width and height: the whole picture (letterboxed to 16:9 for a
         /// wide-screen clip) is 100 percent, the size and crop shrink it, the position moves its
-        /// centre by percent of the picture. The rotation is left to the caller. False for an
+        /// centre by percent of the picture, PositionY upward as the preview's pivot and the frame's
+        /// drags take it. The rotation is left to the caller. False for an
         /// empty frame.
         /// </summary>
         public static bool CalcuFrame(IBaseClip clip, double x, double y, double width, double height, PropertyParam param, ref PipRectParam rect, bool wideScreen)
@@ -469,7 +470,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             rect.Height = origionHeight * param.SizeY / 100 * (100 - param.CorpTop - param.CorpBottom) / 100;
             rect.CenterPoint = new System.Windows.Point(
                 x + width / 2 + param.PositionX * width / 100 + (param.CorpLeft - param.CorpRight) * param.SizeX * width / 20000,
-                y + height / 2 + param.PositionY * height / 100 + (param.CorpTop - param.CorpBottom) * param.SizeY * origionHeight / 20000);
+                y + height / 2 - param.PositionY * height / 100 + (param.CorpTop - param.CorpBottom) * param.SizeY * origionHeight / 20000);
             return rect.Width > 0 && rect.Height > 0;
         }
 

@@ -15,6 +15,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			_UserControl = new SurroundCustomPanel();
 			_UserControl.View = this;
+			Model = model;
 			_UserControl.DataContext = model;
 		}
 

@@ -145,6 +145,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			{
 				TimelineMediaModel.PropertyChanged += TimelineMediaModel_PropertyChanged;
 			}
+			GenericPreviewModel gpm = this.Model as GenericPreviewModel;
+			if (gpm != null)
+			{
+				gpm.ClipPropertyChanged += OnClipPropertyChanged;
+			}
 
 			_isInitialized = true;
 		}
@@ -196,6 +201,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			if (TimelineMediaModel != null)
 			{
 				TimelineMediaModel.PropertyChanged -= TimelineMediaModel_PropertyChanged;
+			}
+			GenericPreviewModel gpm = this.Model as GenericPreviewModel;
+			if (gpm != null)
+			{
+				gpm.ClipPropertyChanged -= OnClipPropertyChanged;
+			}
+		}
+
+		/// <summary>
+		/// A picture-in-picture frame changed a clip's properties: the timeline applies the
+		/// actions to that clip.
+		/// </summary>
+		private void OnClipPropertyChanged(uint trackIndex, uint clipIndex, OperatorInterpolationAction[] actions, bool commit)
+		{
+			if (TimelineMediaModel != null && TimelineMediaModel.TimelineModel != null)
+			{
+				TimelineMediaModel.TimelineModel.OnClipPropertyChanged(trackIndex, clipIndex, actions, commit);
 			}
 		}
 

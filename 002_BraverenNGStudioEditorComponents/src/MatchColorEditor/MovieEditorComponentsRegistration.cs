@@ -96,6 +96,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
 			ModelViewManager.RegisterView(new ChapterMarkerViewFactory());
 			ModelViewManager.RegisterView(new TFPEditorViewFactory());
 			ModelViewManager.RegisterView(new MaskEditorViewFactory());
+			ClassTypeImplementingInterface.Publish<ISurroundPanelModel>(typeof(SurroundPanelModel));
+			ModelViewManager.RegisterView(new SurroundPanelViewFactory());
             ClassTypeImplementingInterface.Publish<IMorphingTransitionEditorModel>(typeof(Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMediaEditor.MorphingTransitionEditorModel));
 			// The editor model manager may be missing. The morphing transition and match color
 			// model factories are then skipped, but their view factories below are still
