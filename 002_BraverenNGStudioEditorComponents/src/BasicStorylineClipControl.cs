@@ -100,17 +100,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Nothing tells whether a pan-and-zoom or a panorama is assigned; the timeline's clip model
-        /// leaves both false as well.
+        /// Nothing tells whether a pan-and-zoom is assigned; the timeline's clip model leaves it
+        /// false as well.
         /// </summary>
         public bool IsPanAndZoomAssigned
         {
             get { return false; }
         }
 
+        /// <summary>
+        /// Whether the clip holds a 360-degree (panorama) effect.
+        /// </summary>
         public bool IsPanoramaAssigend
         {
-            get { return false; }
+            get { return HasClip && Track.GetClipPanoramaEffect(ClipIndex) != null; }
         }
 
         private bool HasClip

@@ -4430,6 +4430,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 case "DoFocusOnTimeline":
                     DoFocusOnTimeline();
                     break;
+                // The clip menu's speed item asks for the speed dialog of the selected clip.
+                case "EditSpeed":
+                    uint clipIndex = 0;
+                    uint trackIndex = MyModel.GetCurSelecteClipTrackIndex(ref clipIndex);
+                    if (trackIndex != UInt32.MaxValue)
+                    {
+                        SpeedControlDialog.RunDialog(SequenceModel, trackIndex, clipIndex);
+                    }
+                    break;
             }
         }
 
@@ -4442,11 +4451,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (e.OldValue != null)
             {
                 (e.OldValue as SequenceModel).GlobalRefreshEvent -= new ViewRefreshEventHandler(OnViewRefresh);
+                // The shown timeline takes the audio ducking dialog's settings for its sequence.
+                if (e.OldValue is TimelineModel)
+                    AudioDuckingDialog._OnAudioDuckingEvent -= (e.OldValue as TimelineModel).OnAudioDuckingEvent;
             }
 
             if (e.NewValue != null)
             {
                 (e.NewValue as SequenceModel).GlobalRefreshEvent += new ViewRefreshEventHandler(OnViewRefresh);
+                if (e.NewValue is TimelineModel)
+                    AudioDuckingDialog._OnAudioDuckingEvent += (e.NewValue as TimelineModel).OnAudioDuckingEvent;
             }
 
             UpdateFeatures();

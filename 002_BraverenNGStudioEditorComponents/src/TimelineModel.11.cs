@@ -60,6 +60,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			var result = EditActionResultBase.ErrorResult;
 			var epr = parameter as EditActionParameterRolling;
 
+			// The movie editor's TFP editor takes over the edit point being rolled, so its
+			// previews show it in the timeline's format and its arrow keys roll the same point.
+			IMovieEditorModel movieEditorModel = FindParentModel(typeof(IMovieEditorModel)) as IMovieEditorModel;
+			TFPEditorModel tfpEditorModel = movieEditorModel == null ? null : movieEditorModel.TFPEditorModel as TFPEditorModel;
+			if (tfpEditorModel != null)
+			{
+				tfpEditorModel.CurRollingTrackIndex = epr.TrackIndex;
+				tfpEditorModel.CurRollingClipIndex = epr.ClipIndex;
+				tfpEditorModel.CurRollingType = epr.RollingType;
+				tfpEditorModel.VideoFormat = VideoFormat;
+			}
+
 			var editCmd = CreateCommand<ISequenceClipRollingCommand>();
 			editCmd.SetSequence(GetSequence());
 			editCmd.SetEditMode(SequenceEditMode.SpeedAdjust);

@@ -319,12 +319,37 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return DoEditAction_maskSetCreateSign(actionType, parameter, testOnly);
                 case EditActions.GROUP_AS_PROJECT:
                     return DoEditAction_GroupAsProject(actionType, parameter, testOnly);
+
+                // The 360-degree effects take the panorama commands, as the effect add and delete
+                // do for a panorama parameter.
+                case EditActions.AddPanoramaEffect:
+                    return DoEditAction_panoramaEffectAdd(actionType, parameter, testOnly);
+                case EditActions.DeletePanoramaEffect:
+                    return DoEditAction_panoramaEffectDelect(actionType, parameter, testOnly);
+                case EditActions.DetachAudio:
+                    return DoEditAction_detachAudio(actionType, testOnly);
             }
 
 
             // Actions not listed in the switch fall through to success rather than error, so an
             // unknown action is never reported as unavailable.
             return EditActionResultBase.SuccessResult;
+        }
+
+        /// <summary>
+        /// Moves the audio of the selected clips to a clip of its own, as the engine's command
+        /// does for the selection.
+        /// </summary>
+        IEditActionResult DoEditAction_detachAudio(EditActionType actionType, bool testOnly)
+        {
+            if (actionType == EditActionType.Cancel)
+                return EditActionResultBase.SuccessResult;
+            IEditActionResult res = EditActionResultBase.ErrorResult;
+            ISequenceDetachAudioCommand cmd = this.CreateCommand<ISequenceDetachAudioCommand>();
+            cmd.SetSequence(GetSequence());
+            cmd.SetEditMode(EditMode);
+            res.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly);
+            return res;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// master track has sound after noise removal. The call is ignored unless it targets this
         /// model's own sequence.
         /// </summary>
-        private void OnAudioDuckingEvent(int DuckingLevel, int Sensitivity, double Attack, double Decay, double StartShift, double EndShift, uint MainTrackIndex, ISequence ADSequence, bool IsApplyToSelectedClips)
+        internal void OnAudioDuckingEvent(int DuckingLevel, int Sensitivity, double Attack, double Decay, double StartShift, double EndShift, uint MainTrackIndex, ISequence ADSequence, bool IsApplyToSelectedClips)
         {
             if ((Sequence == null) || (ADSequence != Sequence))
             {

@@ -214,7 +214,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         // 获取当前片段
-        private uint GetCurSelecteClipTrackIndex(ref uint clipIndex)
+        internal uint GetCurSelecteClipTrackIndex(ref uint clipIndex)
         {
             uint tracksCount = Sequence.GetTrackCount();
             for(uint i = 0;i < tracksCount;i++)

@@ -19,6 +19,7 @@ static class Program
         var app = new Application();
         // The engine the host brings along.
         PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+        PublicInterface.Publish<IAssetTypeRegistry>(new AssetTypeRegistry());
 
         var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
         var extenders = libraries.SelectMany(a => a.GetTypes())

@@ -80,6 +80,30 @@ namespace Braveren.NGStudio.JohanssonTools
     {
         static readonly List<Preset> _presets = new List<Preset>();
 
+        /// <summary>
+        /// The host's presets: the common square-pixel sizes, each at the PAL and NTSC frame
+        /// rates, the HD sizes also at their double rates.
+        /// </summary>
+        static VideoFormatPresets()
+        {
+            foreach (int[] size in new[] { new[] { 640, 480 }, new[] { 1280, 720 }, new[] { 1920, 1080 }, new[] { 3840, 2160 } })
+            {
+                Add(size[0], size[1], "PAL", "25p", 1 / 25.0);
+                Add(size[0], size[1], "NTSC", "29.97p", 1001 / 30000.0);
+                if (size[1] == 720 || size[1] == 1080)
+                {
+                    Add(size[0], size[1], "PAL", "50p", 1 / 50.0);
+                    Add(size[0], size[1], "NTSC", "59.94p", 1001 / 60000.0);
+                }
+            }
+        }
+
+        static void Add(int pixelX, int pixelY, string standard, string framerate, double frameLength)
+        {
+            var format = new VideoFormat(new MTime(frameLength)) { PixelX = pixelX, PixelY = pixelY, PixelAspect = 1.0, StereoscopicType = StereoscopicType.None };
+            _presets.Add(new Preset { VideoSourceInfo = new VideoSourceInfo { VideoFormat = format }, Standard = standard, Size = pixelX + "x" + pixelY, Framerate = framerate });
+        }
+
         public static IList<Preset> Presets { get { return _presets; } }
 
         public static bool IsStandard(VideoFormat vf) { return vf.PixelX * 3 == vf.PixelY * 4; }

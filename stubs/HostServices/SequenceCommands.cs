@@ -369,6 +369,13 @@ namespace Braveren.PinnacleServices.Commands.Sequence
         void SetEditMode(SequenceEditMode mode);
     }
 
+    /// <summary>Moves the audio of the selected clips to a clip of its own.</summary>
+    public interface ISequenceDetachAudioCommand : ICommand
+    {
+        void SetSequence(ID sequence);
+        void SetEditMode(SequenceEditMode mode);
+    }
+
     public interface ISequenceDisbandSelectedCommand : ICommand
     {
         void SetSequence(ID sequence);
