@@ -35,6 +35,7 @@ static class Program
         // The asset database (the stand-in holds nothing) and the narration recorder.
         PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(new Braveren.PinnacleServices.AssetDb.EmptyAssetDbQuery());
         PublicInterface.Publish<IVoiceRecorder>(new VoiceRecorder());
+        PublicInterface.Publish<IAssetTypeRegistry>(new AssetTypeRegistry());
 
         var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
         var extenders = libraries.SelectMany(a => a.GetTypes())
