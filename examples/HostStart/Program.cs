@@ -19,6 +19,14 @@ static class Program
         var app = new Application();
         // The engine the host brings along.
         PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+        // The effect services: editor descriptions and fresh operators, edits of an operator's keyframes, a new clip's defaults.
+        EngineEffectManager effectManager = new EngineEffectManager();
+        PublicInterface.Publish<IEffectManager>(effectManager);
+        PublicInterface.Publish<IOperatorManager>(effectManager);
+        PublicInterface.Publish<IOperatorPropertyHelper>(new EngineOperatorPropertyHelper());
+        PublicInterface.Publish<IEffectPropertyHelper>(new EngineEffectPropertyHelper());
+        // The editors' pan-and-zoom model, created for each preview.
+        ClassTypeImplementingInterface.Publish<IPanZoomModel>(typeof(Braveren.NGStudio.EditorComponents.Util.PanZoomModel));
         // The pan-and-zoom formatter maths, asked for through both registries.
         ClassTypeImplementingInterface.Publish<ICustomFormatterSupport>(typeof(CustomFormatterSupport));
         PublicInterface.Publish<ICustomFormatterSupport>(new CustomFormatterSupport());

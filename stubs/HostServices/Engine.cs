@@ -126,7 +126,8 @@ namespace Braveren.PinnacleServices
 
     /// <summary>
     /// An effect the engine's add-effect command put on a clip: the operator it runs, with a
-    /// property that names that operator and holds no parameters.
+    /// property that names that operator and holds no parameters. The host's operator helpers
+    /// hand out fresh operators and edited copies as such properties, holding the parameters given.
     /// </summary>
     public class EngineEffect : IEffect, IOperatorProperty
     {
@@ -156,7 +157,7 @@ namespace Braveren.PinnacleServices
         /// <summary>The effect's property, whatever the category asked.</summary>
         public IOperatorProperty GetProperty(SourceCategories category) { return this; }
         public T As<T>() where T : class { return this as T; }
-        public IParameter GetParameter(int parameterId) { return null; }
+        public IParameter GetParameter(int parameterId) { return Parameters.FirstOrDefault(p => p.ID == parameterId); }
 
         /// <summary>The stand-in's operators have no numeric parameters: all of it is 0.</summary>
         public void GetNumericParameterInfo(int parameterId, out double min, out double max, out double defaultValue, out double step)
