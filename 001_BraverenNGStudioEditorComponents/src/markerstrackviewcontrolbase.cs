@@ -401,6 +401,10 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 _source = newValue as MarkerList;
                 _source.MarkersUpdated += MarkersTrackViewControlBase_MarkersUpdated;
                 _markerType = _source.MarkerType;
+                // The template selector picks the thumbs of the list's marker type.
+                MarkerTypeTemplateSelector sel = ItemTemplateSelector as MarkerTypeTemplateSelector;
+                if (sel != null)
+                    sel.MarkerType = _source.MarkerType;
             }
         }
 

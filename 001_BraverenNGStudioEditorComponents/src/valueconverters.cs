@@ -31,6 +31,23 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
 	}
 
 	/// <summary>
+	/// A time as its seconds for a slider, and the slider's seconds back as the time, so that
+	/// dragging a position slider sets the model's Position, which seeks.
+	/// </summary>
+	[ValueConversion(typeof(MTime), typeof(double))]
+	public class TimeToSecondsConverter:IValueConverter {
+		public object Convert(object value, Type targetType, object parameter,
+			System.Globalization.CultureInfo culture) {
+			return ((MTime)value).Seconds;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter,
+			System.Globalization.CultureInfo culture) {
+			return new MTime((double)value);
+		}
+	}
+
+	/// <summary>
 	/// Converter for formatting Script time cuemarkerucs labels.
 	/// </summary>
 	public class SecToFrameConverter:IMultiValueConverter {

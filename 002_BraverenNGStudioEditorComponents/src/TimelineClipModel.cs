@@ -335,6 +335,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IsColorAssigned            = SequenceHelper.IsClipColorAssignedExceptDefaultColor(BaseClip);
             // Any speed mode other than Normal marks the clip as speed-changed.
             IsSpeedAssigned            = Track.GetSpeedMode(ClipIndex) != SpeedMode.Normal;
+            // A clip holds one 360-degree effect at most; SequenceHelper's panorama checks tell which.
+            IsPanoramaAssigend         = Track.GetClipPanoramaEffect(ClipIndex) != null;
 
             // The fade-in and fade-out are the clip's left and right transitions; null means none.
             LeftTransitionSource       = Track.GetFadeIn(ClipIndex);

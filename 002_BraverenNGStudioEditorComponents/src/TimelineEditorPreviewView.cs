@@ -144,6 +144,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			if (TimelineMediaModel != null)
 			{
 				TimelineMediaModel.PropertyChanged += TimelineMediaModel_PropertyChanged;
+				// The media editor's colour grading and audio meters go through this preview's transport.
+				TimelineMediaModel.Transport = tm;
 			}
 			GenericPreviewModel gpm = this.Model as GenericPreviewModel;
 			if (gpm != null)
