@@ -50,7 +50,7 @@ public class TimelineActionsTests
     }
 
     [Fact]
-    public void AddingAPanoramaEffectRunsTheEnginesCommandOnTheClip()
+    public void AddingAPanoramaEffectPutsItOnTheClip()
     {
         var menu = CreateClipMenu(1, new EngineClip(0, 4), new EngineClip(4, 4));
 
@@ -59,5 +59,8 @@ public class TimelineActionsTests
         var add = RecordedCommand.Of(_commands.Executed.OfType<IPanoramaAddEffect>().Single());
         Assert.Equal(1u, add["ClipIndex"]);
         Assert.Equal(0u, add["TrackIndex"]);
+        // The engine keeps the effect on the clip, and the timeline's check reads it back.
+        Assert.True(SequenceHelper.IsSingleFisheyeToStandardEffect(_sequence.Tracks[0], 1));
+        Assert.False(SequenceHelper.IsSingleFisheyeToStandardEffect(_sequence.Tracks[0], 0));
     }
 }

@@ -69,6 +69,9 @@ namespace Braveren.PinnacleServices
         public MTime OverlapIn { get; set; }
         public MTime OverlapOut { get; set; }
 
+        /// <summary>The clip's 360-degree effect; null while it has none.</summary>
+        public IEffect Panorama { get; set; }
+
         /// <summary>The clip's speed effect; null while it plays at normal speed.</summary>
         public EngineSpeed Speed { get; set; }
 
@@ -421,7 +424,7 @@ namespace Braveren.PinnacleServices
         public bool IsIgnoreTrimIn(uint clipIndex) { return false; }
         public bool IsIgnoreTrimOut(uint clipIndex) { return false; }
         public TimeFreezeItem[] GetTimeFreezes(uint clipIndex) { return _clips[(int)clipIndex].TimeFreezes ?? new TimeFreezeItem[0]; }
-        public IEffect GetClipPanoramaEffect(uint clipIndex) { return null; }
+        public IEffect GetClipPanoramaEffect(uint clipIndex) { return _clips[(int)clipIndex].Panorama; }
         public ISpeed GetClipSpeed(uint clipIndex) { return _clips[(int)clipIndex].Speed; }
         public SourceCategories GetClipRouting(uint clipIndex) { return _clips[(int)clipIndex].Routing; }
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return _clips[(int)clipIndex].AlphaMode; }
@@ -824,7 +827,7 @@ namespace Braveren.PinnacleServices
             return ObjectChangeType.MetaData;
         }
 
-        /// <summary>Applies an insert, effect, fade or speed command to the clips it names; null for any other command.</summary>
+        /// <summary>Applies an insert, effect, fade, 360-degree effect or speed command to the clips it names; null for any other command.</summary>
         static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
         {
             Type type = command.CommandType;
@@ -914,6 +917,10 @@ namespace Braveren.PinnacleServices
                         faded.FadeOut = null;
                 }
             }
+            else if (type == typeof(IPanoramaAddEffect) && clip != null)
+                clip.Panorama = new EngineEffect(command.Get<OperatorId>("EffectOperatorId"), SourceCategories.Video);
+            else if (type == typeof(IPanoramaDelectEffectCommand) && clip != null)
+                clip.Panorama = null;
             else if (clip != null && (type == typeof(ISequenceSpeedCommand) || type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand)
                 || type == typeof(IClipSpeedSetModeCommand) || type == typeof(IClipSpeedSetOptionsCommand) || type == typeof(IClipSpeedDeleteCommand)))
                 ApplySpeed(command, clip);
