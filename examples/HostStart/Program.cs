@@ -19,6 +19,23 @@ static class Program
         var app = new Application();
         // The engine the host brings along.
         PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+        // The shell's services (stand-ins): settings, the project's and folders' settings panels,
+        // the runtime, error handler, desktop, input statistics, media import, the document
+        // manager (no document open yet) and the media library's model.
+        PublicInterface.Publish<ISettings>(new HostSettings());
+        PublicInterface.Publish<IProjectSettingsInspectorControlPanelModel>(new HostProjectSettings());
+        PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new HostFolderSettings());
+        PublicInterface.Publish<IRuntime>(new EngineRuntime());
+        PublicInterface.Publish<IErrorHandler>(new HostErrorHandler());
+        PublicInterface.Publish<IDesktop>(new HostDesktop());
+        PublicInterface.Publish<IStatistics>(new HostStatistics());
+        PublicInterface.Publish<IMediaImportAccess>(new HostMediaImport());
+        PublicInterface.Publish<IDocumentManager>(new EngineDocumentManager());
+        ClassTypeImplementingInterface.Publish<IMediaLibraryModel>(typeof(HostMediaLibraryModel));
+        // The edition's licence checks, which the components ask without checking for null: nothing enabled.
+        var features = new Braveren.NGStudio.PixieFeatures();
+        PublicInterface.Publish<Braveren.NGStudio.IPixieHandler>(features);
+        PublicInterface.Publish<Braveren.NGStudio.IPixieHelper>(features);
         // The pan-and-zoom formatter maths, asked for through both registries.
         ClassTypeImplementingInterface.Publish<ICustomFormatterSupport>(typeof(CustomFormatterSupport));
         PublicInterface.Publish<ICustomFormatterSupport>(new CustomFormatterSupport());
