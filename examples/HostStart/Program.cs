@@ -54,12 +54,15 @@ static class Program
         ModelViewManager.RegisterView(new EditorBottomBarViewFactory());
         // The host's skin (its stand-in), merged into the application's resources before the registrations start.
         app.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/AfWPFTools;component/Skin.xaml") });
+        // The engine's commands, the command sequences they run through, and the speed keyframes
+        // of time remapping.
         PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
         PublicInterface.Publish<ICommandSequenceManager>(new EngineCommandSequenceManager());
         ClassTypeImplementingInterface.Publish<ISpeedKeyframe>(typeof(EngineSpeedKeyframe));
         // The asset database (the stand-in holds nothing) and the narration recorder.
         PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(new Braveren.PinnacleServices.AssetDb.EmptyAssetDbQuery());
         PublicInterface.Publish<IVoiceRecorder>(new VoiceRecorder());
+        // The asset types the timeline's inserts and the TFP editor tell apart.
         PublicInterface.Publish<IAssetTypeRegistry>(new AssetTypeRegistry());
 
         var libraries = new[] { "X_ClipEditorComponents", "X_MovieEditorComponents" }.Select(Assembly.Load);
