@@ -11,12 +11,21 @@ using Braveren.PinnacleServices.Commands;
 using Braveren.PinnacleServices.Commands.Sequence;
 using Xunit;
 
-public class MenusTests
+public class MenusTests : IDisposable
 {
     readonly EngineCommandSequence _commands = new EngineCommandSequence();
     readonly PixieFeatures _features = new PixieFeatures();
     readonly EngineSequence _sequence = new EngineSequence(new VideoFormat(0.04));
     TimelineModel _timeline;
+
+    /// <summary>
+    /// The edition's features that a test enabled are not left for the next test class.
+    /// </summary>
+    public void Dispose()
+    {
+        PublicInterface.Unpublish<IPixieHelper>();
+        PublicInterface.Unpublish<IPixieHandler>();
+    }
 
     /// <summary>
     /// The context menu of a clip of a one-track timeline, as the timeline opens it on a right
@@ -131,5 +140,31 @@ public class MenusTests
         menu.DeleteKeyframeCommand.Execute(null);
 
         Assert.Equal(new[] { "delete True", "delete False" }, keyframes.Calls);
+    }
+
+    [Fact]
+    public void DetachingAudioRunsTheEnginesDetachCommand()
+    {
+        var menu = CreateClipMenu(0, new EngineClip(0, 4) { Routing = SourceCategories.Video | SourceCategories.Audio });
+
+        Assert.True(menu.DetachAudioCommand.CanExecute(null));
+        menu.DetachAudioCommand.Execute(null);
+
+        Assert.Single(_commands.Executed.OfType<ISequenceDetachAudioCommand>());
+    }
+
+    [Fact]
+    public void AddingAPanoramaEffectPutsItOnTheClip()
+    {
+        var menu = CreateClipMenu(1, new EngineClip(0, 4), new EngineClip(4, 4));
+
+        menu.SingleFisheyeToStandardCommand.Execute(null);
+
+        var add = RecordedCommand.Of(_commands.Executed.OfType<IPanoramaAddEffect>().Single());
+        Assert.Equal(1u, add["ClipIndex"]);
+        Assert.Equal(0u, add["TrackIndex"]);
+        // The engine keeps the effect on the clip, and the timeline's check reads it back.
+        Assert.True(SequenceHelper.IsSingleFisheyeToStandardEffect(_sequence.Tracks[0], 1));
+        Assert.False(SequenceHelper.IsSingleFisheyeToStandardEffect(_sequence.Tracks[0], 0));
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Braveren.AppFramework;
 using Braveren.NGStudio;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.PinnacleServices;
 using Braveren.PinnacleServices.Commands;
@@ -207,6 +209,11 @@ public class TimelineTests : IDisposable
         var markers = _commands.Executed.Select(RecordedCommand.Of).ToList();
         Assert.Equal(new object[] { new MTime(3), new MTime(3) }, markers.Select(c => c["Position"]));
         Assert.Contains("Title=\"MECNS.MarkerTitle1\"", (string)markers[1]["Property"]);
+        // The sequence keeps the markers and the timeline's list shows them, until one is deleted.
+        Assert.Equal(2u, _sequence.GetNumberOfMarkers());
+        Assert.Equal(new[] { new MTime(3), new MTime(3) }, ((MarkerList)timeline.Markers).Select(m => m.StartTime));
+        MarkersCommandsHandler.DeleteMarker(_commands, _sequence, 0);
+        Assert.Single((MarkerList)timeline.Markers);
     }
 
     [Fact]
@@ -274,5 +281,40 @@ public class TimelineTests : IDisposable
         public static Factory LastCreator;
 
         public ITimelineClipControl Create() { LastCreator = this; return null; }
+    }
+
+    [Fact]
+    public void TheSpeedSetOnAClipIsKeptByItsTrack()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0 });
+
+        timeline.DoEditAction(EditActions.CLIP_SET_SPEED, EditActionType.DoIt, new EditActionParameterSetSpeed(1, 0, 2.0, new MTime(4)));
+
+        ITrack track = _sequence.GetTrack(0);
+        Assert.Null(track.GetClipSpeed(0));
+        Assert.Equal(2.0, track.GetClipSpeed(1).ConstSpeed);
+        Assert.Equal(new MTime(4), new MTime(track.GetClipSpeed(1).Anchor));
+    }
+
+    [Fact]
+    public void AClipInsertedThroughTheTimelinesCommandSequenceIsReportedAndLengthensIt()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+        var inserted = new List<ClipInsertedEventArgs>();
+        var changed = new List<string>();
+        timeline.ClipInserted += (sender, e) => inserted.Add(e);
+        timeline.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+        // As the library's insert does: a picture of 3 s at the end of the first track.
+        var insert = timeline.CreateCommand<ISequenceInsertCommand>();
+        insert.SetSequence(_sequence.ObjectId);
+        insert.TrackIndex = 0;
+        insert.Position = 4;
+        insert.AddInsertInfo(new RecordInsertInfo(Guid.NewGuid(), MTime.Zero, new MTime(3)));
+
+        timeline.CommandSequence.Execute(insert);
+
+        Assert.Equal(new object[] { 0u, 1u }, new object[] { inserted.Single().TrackIndex, inserted.Single().ClipIndex });
+        Assert.Equal(7.0, timeline.TimelineLength);
+        Assert.Contains("TimelineLength", changed);
     }
 }
