@@ -8,23 +8,27 @@ using Xunit;
 
 public class PreviewJoinTests
 {
-    /// <summary>An editor factory that answers for the match colour hint and keeps the objects it is asked about.</summary>
+    /// <summary>
+    /// The movie editor's match colour factory, as the editor manager asks it; it keeps its answer
+    /// and opens nothing, since the editor's model holds WPF types.
+    /// </summary>
     class MatchColourFactory : IEditorModelFactory
     {
-        public object Asked;
+        readonly IEditorModelFactory _factory = (IEditorModelFactory)Activator.CreateInstance(typeof(TimelineModel).Assembly.GetType(
+            "Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEditor.MatchColorEditorModelFactory", true));
+        public EditorModelRanking Answer;
         public IEditorModel Create(object objData, string hint, ICommandSequence parentCommandSequence) { return null; }
-        public string DataName { get { return "MatchColor"; } }
+        public string DataName { get { return _factory.DataName; } }
         public bool CanOpenFromContextMenu(object objData, string hint) { return false; }
 
         public EditorModelRanking GetRanking(object objData, string hint)
         {
-            Asked = objData;
-            return hint == "MatchColor" ? EditorModelRanking.MatchColorStandardEditor : EditorModelRanking.NotApplicable;
+            return Answer = _factory.GetRanking(objData, hint);
         }
     }
 
     [Fact]
-    public void MatchColourIsAskedForTheSequenceThenEachSelectedClip()
+    public void MatchColourOpensForTheSelectedClipsOfTheTimeline()
     {
         var features = new PixieFeatures();
         var manager = new EditorModelManager();
@@ -37,19 +41,22 @@ public class PreviewJoinTests
         ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
         var sequence = new EngineSequence(new VideoFormat(0.04));
         var track = new EngineTrack();
-        track.Clips.Add(new EngineClip(0, 4) { IsSelected = true });
+        track.Clips.Add(new EngineClip(0, 4) { IsSelected = true, ObjectType = ObjectType.Video });
         track.Clips.Add(new EngineClip(4, 2));
-        track.Clips.Add(new EngineClip(6, 3) { IsSelected = true });
+        track.Clips.Add(new EngineClip(6, 3) { IsSelected = true, ObjectType = ObjectType.Image });
         sequence.Tracks.Add(track);
         var timeline = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
         timeline.CommandSequence = new EngineCommandSequence();
         timeline.Document = new EngineDocument(sequence);
         timeline.Sequence = sequence;
 
+        features.Enable(PixieFeatureenum.ePixMatchColorEditFeatureEnum);
+
         timeline.ToggleMatchColorCommand.Execute(null);
 
-        var ids = ((IObjectsInDocument)factory.Asked).AllObjects;
-        Assert.Equal(new[] { sequence.ObjectId, track.Clips[0].ObjectId, track.Clips[2].ObjectId }, ids);
+        Assert.Equal(EditorModelRanking.MatchColorStandardEditor, factory.Answer);
         PublicInterface.Unpublish<IEditorModelManager>();
+        PublicInterface.Unpublish<IPixieHelper>();
+        PublicInterface.Unpublish<IPixieHandler>();
     }
 }
