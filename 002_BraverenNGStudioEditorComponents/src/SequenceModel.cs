@@ -513,6 +513,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
+        /// <summary>A new engine command of the type, from the published command registry; null when none is published.</summary>
         public T CreateCommand<T>() where T : class, ICommand
         {
             ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
@@ -768,6 +769,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return true;
         }
 
+        /// <summary>The start of the timeline: always 0.</summary>
         public double TimelineStart
         {
             get { return 0; }
@@ -779,11 +781,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return Sequence == null ? 0 : (double)Sequence.GetDuration(); }
         }
 
+        /// <summary>The end of the timeline: the end of the sequence's content.</summary>
         public double TimelineEnd
         {
             get { return SequenceEnd; }
         }
 
+        /// <summary>The length of the timeline, from its start to its end.</summary>
         public double TimelineLength
         {
             get { return TimelineEnd - TimelineStart; }

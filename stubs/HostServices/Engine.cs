@@ -827,7 +827,7 @@ namespace Braveren.PinnacleServices
             return ObjectChangeType.MetaData;
         }
 
-        /// <summary>Applies an insert, effect, fade, 360-degree effect or speed command to the clips it names; null for any other command.</summary>
+        /// <summary>Applies an insert, effect (add, move, delete), fade, 360-degree effect or speed command to the clips it names; null for any other command.</summary>
         static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
         {
             Type type = command.CommandType;
@@ -875,6 +875,15 @@ namespace Braveren.PinnacleServices
                         effects.Insert(Math.Max(0, Math.Min(at, effects.Count)), effect);
                     }
                 }
+            }
+            else if (type == typeof(ISequenceMoveTrackEffectCommand) && clip != null)
+            {
+                // The effect with the id goes to the new place in the clip's list.
+                IEffect moved = clip.Effects.FirstOrDefault(e => e.ObjectId == command.Get<ID>("EffectId"));
+                if (moved == null)
+                    return null;
+                clip.Effects.Remove(moved);
+                clip.Effects.Insert(Math.Max(0, Math.Min(command.Get<int>("NewIndex"), clip.Effects.Count)), moved);
             }
             else if (type == typeof(IDeleteTrackEffectCommand) && clip != null)
             {
