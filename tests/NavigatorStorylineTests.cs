@@ -150,6 +150,9 @@ public class NavigatorStorylineTests
         model.TimelineModel = CreateTimeline();
         model.CommandSequence = _commands;
         model.Document = _document;
+        // The model takes the document's changes on the application's dispatcher, which does not
+        // load under Mono: the engine's changes go to another document of the sequence.
+        new EngineDocument(_sequence);
         return model;
     }
 
@@ -183,6 +186,7 @@ public class NavigatorStorylineTests
 
         model.DeleteChapterCommand.Execute(null);
         Assert.Equal(new uint[] { 9 }, Executed<IDeleteChapterMarkerCommand>()["ChapterUIDs"]);
+        Assert.Equal(new uint[] { 7 }, _sequence.Chapters.Select(c => c.ChapterUID));
     }
 
     [Fact]

@@ -822,8 +822,43 @@ namespace Braveren.PinnacleServices
             }
             else if (type == typeof(IObjectRemoveMarkerCommand) && command.Get<uint>("Index") < sequence.Markers.Count)
                 sequence.Markers.RemoveAt((int)command.Get<uint>("Index"));
+            else if (typeof(IChapterMarkerCommand).IsAssignableFrom(type))
+                return ApplyToChapters(command, sequence);
             else
                 return ApplyToClips(command, sequence, info);
+            return ObjectChangeType.MetaData;
+        }
+
+        /// <summary>
+        /// Adds, deletes, moves, renames or selects the sequence's chapters as the chapter command
+        /// says; a new chapter gets the next free id. Null for a command that names no chapter kept.
+        /// </summary>
+        static ObjectChangeType? ApplyToChapters(RecordedCommand command, EngineSequence sequence)
+        {
+            Type type = command.CommandType;
+            IList<uint> uids = command.Get<IList<uint>>("ChapterUIDs") ?? new uint[0];
+            EngineChapter chapter = sequence.Chapters.OfType<EngineChapter>().FirstOrDefault(c => c.ChapterUID == command.Get<uint>("ChapterUID"));
+            if (type == typeof(IAddChapterMarkerCommand))
+            {
+                uint uid = sequence.Chapters.Count == 0 ? 1 : sequence.Chapters.Max(c => c.ChapterUID) + 1;
+                sequence.Chapters.Add(new EngineChapter { ChapterUID = uid, ChapterName = command.Get<string>("ChapterName"), Position = command.Get<MTime>("Position") });
+            }
+            else if (type == typeof(IDeleteChapterMarkerCommand))
+            {
+                foreach (IChapterInfo deleted in sequence.Chapters.Where(c => uids.Contains(c.ChapterUID)).ToList())
+                    sequence.Chapters.Remove(deleted);
+            }
+            else if (type == typeof(ISelectChapterMarkerCommand))
+            {
+                foreach (EngineChapter selected in sequence.Chapters.OfType<EngineChapter>())
+                    selected.IsSelected = uids.Contains(selected.ChapterUID);
+            }
+            else if (type == typeof(IMoveChapterMarkerCommand) && chapter != null)
+                chapter.Position = command.Get<MTime>("Position");
+            else if (type == typeof(IMotifyChapterMarkerNameCommand) && chapter != null)
+                chapter.ChapterName = command.Get<string>("ChapterName");
+            else
+                return null;
             return ObjectChangeType.MetaData;
         }
 
