@@ -54,6 +54,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (_curEditID != null && _clipEditStateDictonary.ContainsKey(_curEditID))
             {
                 _curEditEffect = _clipEditStateDictonary[_curEditID].Item2;
+                // A restored transition tab edits the fade it was left on, as the setter would tell.
+                if (_curEditEffect == CurEditEffectType.TransitionIn || _curEditEffect == CurEditEffectType.TransitionOut)
+                    IsEditTransIn = _curEditEffect == CurEditEffectType.TransitionIn;
                 EffectCategories = _clipEditStateDictonary[_curEditID].Item1;
                 OnPropertyChanged("CurEditEffect");
             }
@@ -105,7 +108,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     else
                         _curEditEffect = CurEditEffectType.Property;
                 }
-                else if (_curEditEffect == CurEditEffectType.TransitionIn)
+                else if (_curEditEffect == CurEditEffectType.TransitionIn || _curEditEffect == CurEditEffectType.TransitionOut)
                 {
                     if (EffectCategories == SourceCategories.Source && isAudio)
                         _curEditEffect = CurEditEffectType.ChannelMixer;
@@ -125,8 +128,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IsPropertyVis = t != ObjectType.Transition;
             IsChannelMixerVis = t != ObjectType.Transition;
             IsEffectVis = true;
-            // The transition tabs show when the clip has a fade-in or a fade-out.
-            IsTransitionVis = _track.GetFadeIn(_clipIndex) != null || _track.GetFadeOut(_clipIndex) != null;
 
             // The video scope is only shown with the Color editor, so it is turned off whenever
             // another editor is active.

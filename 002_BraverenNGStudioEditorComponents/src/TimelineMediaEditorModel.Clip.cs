@@ -145,6 +145,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _dbObj = clip.GetClipDbObject();
             TimeFreezeItem[] freezes = _track.GetTimeFreezes(clipIndex);
             isVideoDisplayFrozen = freezes != null && freezes.Length > 0;
+            // The transition tabs show while the clip has a fade-in or a fade-out, also one added
+            // or removed while the clip stays open.
+            IsTransitionVis = _track.GetFadeIn(clipIndex) != null || _track.GetFadeOut(clipIndex) != null;
 
             ID editId = _source == null ? clip.ObjectId : _source.ObjectId;
             if (editId != _curEditID)
@@ -213,6 +216,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     OnPropertyChanged("IsPropertyVis");
                     OnPropertyChanged("IsChannelMixerVis");
                     OnPropertyChanged("IsColorVis");
+                    OnPropertyChanged("CurCorrectionButtons");
                 }
             }
         }

@@ -884,6 +884,15 @@ namespace Braveren.PinnacleServices
                     return null;
                 clip.Effects.RemoveAt(at);
             }
+            else if (type == typeof(ISequenceMoveTrackEffectCommand) && clip != null)
+            {
+                // The named effect leaves its place and takes the new one among the clip's effects.
+                IEffect moved = clip.Effects.FirstOrDefault(e => e.ObjectId == command.Get<ID>("EffectId"));
+                if (moved == null)
+                    return null;
+                clip.Effects.Remove(moved);
+                clip.Effects.Insert(Math.Max(0, Math.Min(command.Get<int>("NewIndex"), clip.Effects.Count)), moved);
+            }
             else if (type == typeof(ISequenceSetTransitionDurationCommand))
             {
                 uint clipIndex = command.Get<uint>("ObjectIndex");
