@@ -1,9 +1,9 @@
 // Stand-in for the host media engine's objects: a document, its sequence, tracks and clips, the
 // command sequence and the command registry, and its players. A plain stand-in: it keeps what it
 // is given and hands it back. A command runs by being recorded; one that changes what a sequence
-// holds (markers, a clip's effects, fades and speed, inserted clips) is also applied to it. A
-// player keeps its range, position and play state and reports changes through the notification
-// dispatcher it is given; it renders nothing.
+// holds (markers, chapters, inserted clips, a clip's effects, fades, 360-degree effect and speed)
+// is also applied to it. A player keeps its range, position and play state and reports changes
+// through the notification dispatcher it is given; it renders nothing.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -927,15 +927,6 @@ namespace Braveren.PinnacleServices
                 if (at < 0 || at >= clip.Effects.Count)
                     return null;
                 clip.Effects.RemoveAt(at);
-            }
-            else if (type == typeof(ISequenceMoveTrackEffectCommand) && clip != null)
-            {
-                // The named effect leaves its place and takes the new one among the clip's effects.
-                IEffect moved = clip.Effects.FirstOrDefault(e => e.ObjectId == command.Get<ID>("EffectId"));
-                if (moved == null)
-                    return null;
-                clip.Effects.Remove(moved);
-                clip.Effects.Insert(Math.Max(0, Math.Min(command.Get<int>("NewIndex"), clip.Effects.Count)), moved);
             }
             else if (type == typeof(ISequenceSetTransitionDurationCommand))
             {
