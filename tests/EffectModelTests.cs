@@ -93,7 +93,7 @@ public class EffectModelTests : IDisposable
     {
         public Prop(params Param[] parameters) { Parameters = parameters.ToList<IParameter>(); }
         public OperatorId ID { get; set; }
-        public XmlDocument XML { get { return null; } }
+        public XmlDocument XML { get; set; }
         public MTime Duration { get; set; }
         public IList<IParameter> Parameters { get; private set; }
         public IParameter GetParameter(int id) { return Parameters.FirstOrDefault(p => p.ID == id); }
@@ -196,6 +196,19 @@ public class EffectModelTests : IDisposable
         Assert.Equal(new object[] { 7, OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables, 4.0, 3.0 }, new object[] { key.ParameterID, key.type, ((TypedParameterValue<double>)key.key.key.Value).Value, key.key.key.Time.Seconds });
         Assert.Same(effect.ObjectId, ((Cmd)_engine.Done[1]).EffectId);
         Assert.Equal("Effect_NoPreset", model.CurrentPreset);
+    }
+
+    [Fact]
+    public void ThePresetsListBoundBeforeAnEffectShowsThePresetsOfTheEffectLoaded()
+    {
+        Fx effect;
+        var model = Editor(new Prop(), out effect);
+        // As the presets combo binds it, before the next effect comes.
+        var shown = model.EffectPropertyBag.Presets;
+        var xml = new XmlDocument();
+        xml.LoadXml("<Op><" + OperatorXMLTags.UIDesc_Preset_NodeName + " " + OperatorXMLTags.UIDesc_Preset_Name + "=\"Warm\" /></Op>");
+        model.TheEffect = new Fx { Prop = new Prop { ID = Blur, XML = xml } };
+        Assert.Equal(new[] { "Warm" }, shown.Select(p => p.PresetName));
     }
 
     [Fact]

@@ -82,12 +82,16 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             Move(TimeFromX(e.GetPosition(this).X), false);
         }
 
+        /// <summary>
+        /// Moves the dragged mark; SetCurrentValue keeps the marks' bindings to the model, which
+        /// a local value would replace after the first drag.
+        /// </summary>
         private void Move(double time, bool simulation)
         {
             if (_draggingIn)
-                MarkIn = double.IsNaN(MarkOut) ? time : Math.Min(time, MarkOut);
+                SetCurrentValue(MarkInProperty, double.IsNaN(MarkOut) ? time : Math.Min(time, MarkOut));
             else
-                MarkOut = double.IsNaN(MarkIn) ? time : Math.Max(time, MarkIn);
+                SetCurrentValue(MarkOutProperty, double.IsNaN(MarkIn) ? time : Math.Max(time, MarkIn));
             if (SetMarkInOut != null)
                 SetMarkInOut(MarkIn, MarkOut, simulation);
         }

@@ -310,8 +310,11 @@ namespace Braveren.AppFramework.WPF
         /// <summary>Parameters the bag lays out no control for.</summary>
         public int[] IgnoreParameterIDs { get; set; }
 
-        /// <summary>The operator's presets, read from its XML description.</summary>
-        public IList<IOperatorPreset> Presets { get; private set; } = new List<IOperatorPreset>();
+        /// <summary>
+        /// The operator's presets, read from its XML description; one list, refilled for each
+        /// property, so that a presets list bound to it follows the effect laid out.
+        /// </summary>
+        public IList<IOperatorPreset> Presets { get; } = new System.Collections.ObjectModel.ObservableCollection<IOperatorPreset>();
 
         /// <summary>The ids of the presets offered; null offers them all.</summary>
         public List<int> PresetsFilter { get; set; }
@@ -330,7 +333,7 @@ namespace Braveren.AppFramework.WPF
         {
             Property = property;
             TheBag = new ValuePropertyBag(string.Empty);
-            Presets = new List<IOperatorPreset>();
+            Presets.Clear();
             // A formatter may be laid out before it has a property.
             if (property == null)
                 return;
@@ -557,7 +560,7 @@ namespace Braveren.AppFramework.WPF
         {
             Property = null;
             TheBag = null;
-            Presets = new List<IOperatorPreset>();
+            Presets.Clear();
         }
 
         // What follows is what the mask editor calls: a bag over a nested (sub) operator, its
