@@ -573,10 +573,10 @@ namespace Braveren.AppFramework.WPF
 
         public ParameterPointTimeTypes ParameterPointTimeType { get; set; }
 
+        /// <summary>Lays out the nested operator as Init does: the stand-in's operators nest none, so the property itself.</summary>
         public void InitBySubProp(IOperatorProperty property, int index, bool extendedParameters, bool extendedKeyframes)
         {
-            Property = property;
-            TheBag = new Braveren.AppFramework.ValuePropertyBag(property == null ? string.Empty : property.ID.ToString());
+            Layout(property);
         }
 
         public void UpdateValues(IOperatorProperty property, bool keepKeyframes)
