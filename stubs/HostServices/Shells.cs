@@ -8,7 +8,8 @@ using Braveren.PinnacleServices;
 namespace Braveren.PinnacleServices
 {
     [Flags]
-    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = 32, TimelineMarks = 64, Master = 128, Media = 256, ChannelMixer = 512, Effect = 1024 }
+    /// <summary>The kinds of a source's streams; the media editor's master effects are its video's, its source effects its audio's.</summary>
+    public enum SourceCategories { None = 0, Video = 1, Audio = 2, Both = Video | Audio, MultiCam = 4, Virtual = 8, COMPOSITE = 16, Source = Audio, TimelineMarks = 64, Master = Video, Media = 256, ChannelMixer = 512, Effect = 1024 }
     public enum PlaybackDisplayMode { None, Software, Hardware, FrameForward }
     public enum MarkerTypes { Normal, Chapter }
     public class AudioType { }
