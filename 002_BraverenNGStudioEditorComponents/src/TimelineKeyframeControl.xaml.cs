@@ -482,6 +482,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             
         } 
         #region contextmenu
+        /// <summary>
+        /// Serves both the Delete and the Add Keyframe items: opening the menu seeks to the clicked
+        /// keyframe or time, and the toggle there deletes that keyframe or adds one (Add Keyframe
+        /// shows only where no keyframe is).
+        /// </summary>
         private void OnDeleteClick(object sender, RoutedEventArgs e)
         {
             ExtendedParameterValueProperty property = DataContext as ExtendedParameterValueProperty;
