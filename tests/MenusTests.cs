@@ -121,6 +121,19 @@ public class MenusTests : IDisposable
         Assert.True(menu.ClipEffectsModel.EffectCutAllCommand.CanExecute(null));
     }
 
+    [Fact]
+    public void DeletingAllEffectsEmptiesTheClickedClipOnly()
+    {
+        var clips = new[] { new EngineClip(0, 4), new EngineClip(4, 4) };
+        foreach (EngineClip clip in clips)
+            clip.Effects.Add(new EngineEffect(OperatorId.Empty, SourceCategories.Video));
+        var menu = CreateClipMenu(1, clips);
+
+        menu.ClipEffectsModel.EffectDeleteAllCommand.Execute(null);
+
+        Assert.Equal(new[] { 1, 0 }, clips.Select(c => c.Effects.Count));
+    }
+
     class Keyframes : IKeyframeContextMenuImplementation
     {
         public List<string> Calls = new List<string>();

@@ -922,11 +922,16 @@ namespace Braveren.PinnacleServices
             }
             else if (type == typeof(IDeleteTrackEffectCommand) && clip != null)
             {
-                // The position names the effect's place in the clip's list.
+                // The position names the effect's place in the clip's list; -1 names them all, of
+                // the clip or, when no clip is named, of every clip of the track.
                 int at = (int)(double)command.Get<MTime>("Position");
-                if (at < 0 || at >= clip.Effects.Count)
+                if (at < 0)
+                    foreach (EngineClip cleared in command["ClipIndex"] == null ? track.Clips : new List<EngineClip> { clip })
+                        cleared.Effects.Clear();
+                else if (at < clip.Effects.Count)
+                    clip.Effects.RemoveAt(at);
+                else
                     return null;
-                clip.Effects.RemoveAt(at);
             }
             else if (type == typeof(ISequenceSetTransitionDurationCommand))
             {
