@@ -35,6 +35,7 @@ namespace Braveren.PinnacleServices
             OverlapIn = MTime.Zero;
             OverlapOut = MTime.Zero;
             Effects = new EngineEffectCollection();
+            ExternEffects = new EngineEffectCollection();
             Volume = 1;
         }
 
@@ -68,6 +69,9 @@ namespace Braveren.PinnacleServices
         /// <summary>How far the clip reaches under its neighbours at its start and its end.</summary>
         public MTime OverlapIn { get; set; }
         public MTime OverlapOut { get; set; }
+
+        /// <summary>The effects put on the clip from outside it (a mask's, an aspect's), in their order.</summary>
+        public EngineEffectCollection ExternEffects { get; private set; }
 
         /// <summary>The clip's 360-degree effect; null while it has none.</summary>
         public IEffect Panorama { get; set; }
@@ -413,8 +417,7 @@ namespace Braveren.PinnacleServices
         public IClipboardObject GetPanoramaClipBoard(uint clipIndex) { return null; }
         public IClipboardObject GetEffectsClipboard(uint clipIndex) { return null; }
         public IEffectCollection GetClipEffects(uint clipIndex) { return _clips[(int)clipIndex].Effects; }
-        /// <summary>The stand-in's tracks and groups apply no effects to their clips.</summary>
-        public IEffectCollection GetClipExternEffects(uint clipIndex) { return new EngineEffectCollection(); }
+        public IEffectCollection GetClipExternEffects(uint clipIndex) { return _clips[(int)clipIndex].ExternEffects; }
         public IEffectCollection GetClipAllEffects(uint clipIndex) { return _clips[(int)clipIndex].Effects; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return _clips[(int)clipIndex].Speed == null ? SpeedMode.Normal : _clips[(int)clipIndex].Speed.Mode; }
         public int GetZOrder(uint clipIndex) { return (int)clipIndex; }
@@ -862,7 +865,7 @@ namespace Braveren.PinnacleServices
             return ObjectChangeType.MetaData;
         }
 
-        /// <summary>Applies an insert, effect (add, move, delete), fade, 360-degree effect or speed command to the clips it names; null for any other command.</summary>
+        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect or speed command to the clips it names; null for any other command.</summary>
         static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
         {
             Type type = command.CommandType;
@@ -964,6 +967,27 @@ namespace Braveren.PinnacleServices
                         faded.FadeIn = null;
                     if (faded.FadeOut != null && faded.FadeOut.IsSelect)
                         faded.FadeOut = null;
+                }
+            }
+            else if ((type == typeof(IAddTrackExternEffectCommand) || type == typeof(IDeleteTrackExternEffectCommand)) && clip != null)
+            {
+                // The clip named and each track and clip pair added get the effects inserted, or
+                // lose the one at the position (-1: all of them).
+                List<EngineClip> targets = new List<EngineClip> { clip };
+                IList<object[]> tracks = command.CallsOf("AddTrackIndex");
+                IList<object[]> clips = command.CallsOf("AddClipIndex");
+                for (int i = 0; i < Math.Min(tracks.Count, clips.Count); i++)
+                    targets.Add(sequence.Tracks[(int)(uint)tracks[i][0]].Clips[(int)(uint)clips[i][0]]);
+                int at = type == typeof(IDeleteTrackExternEffectCommand) ? (int)(double)command.Get<MTime>("Position") : 0;
+                foreach (EngineClip target in targets)
+                {
+                    if (type == typeof(IAddTrackExternEffectCommand))
+                        foreach (object[] args in command.CallsOf("AddInsertInfo"))
+                            target.ExternEffects.Add(new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, track.SourceCategories));
+                    else if (at < 0)
+                        target.ExternEffects.Clear();
+                    else if (at < target.ExternEffects.Count)
+                        target.ExternEffects.RemoveAt(at);
                 }
             }
             else if (type == typeof(IPanoramaAddEffect) && clip != null)
