@@ -969,22 +969,20 @@ namespace Braveren.PinnacleServices
                         faded.FadeOut = null;
                 }
             }
-            else if ((type == typeof(IAddTrackExternEffectCommand) || type == typeof(IDeleteTrackExternEffectCommand)) && clip != null)
+            else if (type == typeof(IAddTrackExternEffectCommand) && clip != null)
             {
-                // The clip named and each track and clip pair added get the effects inserted, or
-                // lose the one at the position (-1: all of them).
-                List<EngineClip> targets = new List<EngineClip> { clip };
-                IList<object[]> tracks = command.CallsOf("AddTrackIndex");
-                IList<object[]> clips = command.CallsOf("AddClipIndex");
-                for (int i = 0; i < Math.Min(tracks.Count, clips.Count); i++)
-                    targets.Add(sequence.Tracks[(int)(uint)tracks[i][0]].Clips[(int)(uint)clips[i][0]]);
-                int at = type == typeof(IDeleteTrackExternEffectCommand) ? (int)(double)command.Get<MTime>("Position") : 0;
-                foreach (EngineClip target in targets)
+                // Each clip named gets the effects, last.
+                foreach (EngineClip target in NamedClips(command, sequence, clip))
+                    foreach (object[] args in command.CallsOf("AddInsertInfo"))
+                        target.ExternEffects.Add(new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, track.SourceCategories));
+            }
+            else if (type == typeof(IDeleteTrackExternEffectCommand) && clip != null)
+            {
+                // Each clip named loses the effect at the position; -1 names them all.
+                int at = (int)(double)command.Get<MTime>("Position");
+                foreach (EngineClip target in NamedClips(command, sequence, clip))
                 {
-                    if (type == typeof(IAddTrackExternEffectCommand))
-                        foreach (object[] args in command.CallsOf("AddInsertInfo"))
-                            target.ExternEffects.Add(new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, track.SourceCategories));
-                    else if (at < 0)
+                    if (at < 0)
                         target.ExternEffects.Clear();
                     else if (at < target.ExternEffects.Count)
                         target.ExternEffects.RemoveAt(at);
@@ -1000,6 +998,16 @@ namespace Braveren.PinnacleServices
             else
                 return null;
             return ObjectChangeType.Modified;
+        }
+
+        /// <summary>The clip the command names, then the clip of each track and clip pair added to it.</summary>
+        static IEnumerable<EngineClip> NamedClips(RecordedCommand command, EngineSequence sequence, EngineClip clip)
+        {
+            yield return clip;
+            IList<object[]> tracks = command.CallsOf("AddTrackIndex");
+            IList<object[]> clips = command.CallsOf("AddClipIndex");
+            for (int i = 0; i < Math.Min(tracks.Count, clips.Count); i++)
+                yield return sequence.Tracks[(int)(uint)tracks[i][0]].Clips[(int)(uint)clips[i][0]];
         }
 
         /// <summary>Sets what the speed command sets on the clip's speed, made when the clip has none.</summary>
