@@ -18,7 +18,15 @@ namespace Braveren.AppFramework.WPF
     }
     public class ScrubSlider : Slider { }
     public class SettingsExpandersList : ItemsControl { }
-    public class TimelineRulerControl : Control { }
+    /// <summary>A time ruler over the visible span VisibleStartTime..VisibleStartTime + VisibleTimespan.</summary>
+    public class TimelineRulerControl : Control
+    {
+        public static readonly DependencyProperty VisibleStartTimeProperty = DependencyProperty.Register("VisibleStartTime", typeof(double), typeof(TimelineRulerControl), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty VisibleTimespanProperty = DependencyProperty.Register("VisibleTimespan", typeof(double), typeof(TimelineRulerControl), new PropertyMetadata(0.0));
+
+        public double VisibleStartTime { get { return (double)GetValue(VisibleStartTimeProperty); } set { SetValue(VisibleStartTimeProperty, value); } }
+        public double VisibleTimespan { get { return (double)GetValue(VisibleTimespanProperty); } set { SetValue(VisibleTimespanProperty, value); } }
+    }
     /// <summary>
     /// Zooms the visible time span (VisibleStartTime, VisibleTimespan, bound two-way) within the
     /// range RangeStart..RangeEnd.

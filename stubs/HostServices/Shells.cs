@@ -268,7 +268,8 @@ namespace Braveren.NGStudio.Api
         void SetDocument(IDocument document);
     }
     public interface IPreviewEWPInputPlayerModel { }
-    public interface IPreviewMediaPlayerTimelineView { }
+    /// <summary>The preview player's timeline row: the ruler a source preview shows.</summary>
+    public interface IPreviewMediaPlayerTimelineView : ITransportRulerView { }
     public interface IPreviewMediaPlayerTransportView { }
     /// <summary>The editing settings of the project.</summary>
     public interface IProjectSettingsInspectorControlPanelModel
