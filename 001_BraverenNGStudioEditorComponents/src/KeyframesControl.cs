@@ -23,12 +23,37 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         KeyframesLineControlBase _dragLine;
         Point _dragStart;
 
-        /// <summary>Each line of the list is a KeyframesLineControl over that line's keyframes.</summary>
+        public static readonly DependencyProperty VisibleStartTimeProperty =
+            DependencyProperty.Register("VisibleStartTime", typeof(double), typeof(KeyframesControl), new PropertyMetadata(0.0));
+
+        public static readonly DependencyProperty VisibleTimespanProperty =
+            DependencyProperty.Register("VisibleTimespan", typeof(double), typeof(KeyframesControl), new PropertyMetadata(10.0));
+
+        /// <summary>
+        /// Each line of the list is a KeyframesLineControl over that line's keyframes, showing this
+        /// control's visible time span.
+        /// </summary>
         public KeyframesControl()
         {
             FrameworkElementFactory line = new FrameworkElementFactory(typeof(KeyframesLineControl));
             line.SetBinding(ItemsSourceProperty, new Binding());
+            line.SetBinding(KeyframesLineControlBase.VisibleStartTimeProperty, new Binding("VisibleStartTime") { Source = this });
+            line.SetBinding(KeyframesLineControlBase.VisibleTimespanProperty, new Binding("VisibleTimespan") { Source = this });
             ItemTemplate = new DataTemplate { VisualTree = line };
+        }
+
+        /// <summary>Start of the visible time span of the lines, in seconds.</summary>
+        public double VisibleStartTime
+        {
+            get { return (double)GetValue(VisibleStartTimeProperty); }
+            set { SetValue(VisibleStartTimeProperty, value); }
+        }
+
+        /// <summary>Length of the visible time span of the lines, in seconds.</summary>
+        public double VisibleTimespan
+        {
+            get { return (double)GetValue(VisibleTimespanProperty); }
+            set { SetValue(VisibleTimespanProperty, value); }
         }
 
         protected override DependencyObject GetContainerForItemOverride()
