@@ -15,6 +15,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         ITrimPreviewModel RightPreviewModel { get; }
 
         Dispatcher UIDispatcher { set; }
+        bool IsDualMode { get; set; }
 
         /// <summary>
         /// The flag picks the left or right side of the trim point for entering the trim and

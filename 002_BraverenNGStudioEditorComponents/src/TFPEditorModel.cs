@@ -1,8 +1,10 @@
+using System;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
+using Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMediaEditor;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -78,6 +80,70 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     OnPropertyChanged("IsShowQuadView");
                 }
             }
+        }
+
+        /// <summary>
+        /// Taken as every trim editor takes it; the TFP editor's edit point is moved by the
+        /// timeline's roll edit, so it asks for no trim point.
+        /// </summary>
+        public EventHandler<SetTrimPointEventArgs> OnSetTrimPoint { private get; set; }
+
+        /// <summary>Taken as every trim editor takes it; the roll edit, not a trim request, rolls the cut.</summary>
+        public EventHandler<DoTrimEventArgs> OnDoTrim { private get; set; }
+
+        /// <summary>The sequence whose edit point the previews show.</summary>
+        public ISequence Sequence { get; private set; }
+
+        /// <summary>Keeps the sequence of the edit point being rolled.</summary>
+        public void Activate(ISequence sequence, uint referenceDocVersion)
+        {
+            Sequence = sequence;
+        }
+
+        public void SetDocument(IDocument document)
+        {
+            SetDocument(document, null, false, MTime.Unassigned);
+        }
+
+        public void SetDocument(IDocument document, object customPlayerInfo)
+        {
+            SetDocument(document, customPlayerInfo, false, MTime.Unassigned);
+        }
+
+        public void SetDocument(IDocument document, bool bCloseDocument)
+        {
+            SetDocument(document, null, bCloseDocument, MTime.Unassigned);
+        }
+
+        public void SetDocument(IDocument document, object customPlayerInfo, bool bCloseDocument)
+        {
+            SetDocument(document, customPlayerInfo, bCloseDocument, MTime.Unassigned);
+        }
+
+        /// <summary>
+        /// Loads the document into both previews at the edit point: the left one on the last frame
+        /// before it, the right one on the first frame after it.
+        /// </summary>
+        public void SetDocument(IDocument document, object customPlayerInfo, bool bCloseDocument, MTime initialPos)
+        {
+            // Without a position both previews start where their players put them.
+            MTime leftPos = initialPos.IsAssigned ? initialPos - VideoFormat.FrameLength : initialPos;
+            LeftPreviewModel.SetDocument(document, customPlayerInfo, bCloseDocument, leftPos);
+            RightPreviewModel.SetDocument(document, customPlayerInfo, bCloseDocument, initialPos);
+
+            // The same two frames of the track being rolled, for the quad and single frame views.
+            if (Sequence != null && initialPos.IsAssigned)
+            {
+                LeftImage = MorphingTransitionHelper.GetFrameFromSeqence(Sequence, CurRollingTrackIndex, leftPos);
+                RightImage = MorphingTransitionHelper.GetFrameFromSeqence(Sequence, CurRollingTrackIndex, initialPos);
+            }
+        }
+
+        /// <summary>Opens both previews on the clip.</summary>
+        public void SetClip(IBaseClip clip, MTime InitialPosition)
+        {
+            LeftPreviewModel.SetClip(clip, InitialPosition);
+            RightPreviewModel.SetClip(clip, InitialPosition);
         }
 
         /// <summary>The frame left of the edit point; a change is told as "ImageSource".</summary>

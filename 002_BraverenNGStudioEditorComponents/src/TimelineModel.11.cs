@@ -70,6 +70,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				tfpEditorModel.CurRollingClipIndex = epr.ClipIndex;
 				tfpEditorModel.CurRollingType = epr.RollingType;
 				tfpEditorModel.VideoFormat = VideoFormat;
+				// Its previews show the sequence at the cut: the start of the clip right of it.
+				tfpEditorModel.Activate(Sequence, Document.DocumentVersion);
+				tfpEditorModel.SetDocument(Document, null, false, Sequence.GetTrack(epr.TrackIndex).GetRecIn(epr.RollingType == 0 ? epr.ClipIndex : epr.ClipIndex + 1));
 			}
 
 			var editCmd = CreateCommand<ISequenceClipRollingCommand>();

@@ -29,6 +29,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		private readonly ModelCommand _enterTrimRightCommand;
 		private readonly ModelCommand _leaveTrimCommand;
 		private readonly ModelCommand _doTrimCommand;
+		private readonly ModelCommand _dualModeCommand;
 
 		public TrimEditorView()
 		{
@@ -36,6 +37,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			this._enterTrimRightCommand = new ModelCommand(ExecuteEnterTrimRight, null);
 			this._leaveTrimCommand = new ModelCommand(ExecuteLeaveTrim, null);
 			this._doTrimCommand = new ModelCommand(ExecuteDoTrim, null);
+			this._dualModeCommand = new ModelCommand(ExecuteDualMode, null);
 
 			// The control's DataContext is this view, so bindings in the control resolve against
 			// the commands and preview view properties here, not against the model.
@@ -360,6 +362,24 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			}
 		}
 		#endregion //DoTrim Command
+
+
+		#region DualMode Command
+
+		/// <summary>
+		/// Gets the command of the dual-mode button, which switches the model between one and two
+		/// trim monitors.
+		/// </summary>
+		public ICommand DualModeCommand
+		{
+			get { return this._dualModeCommand; }
+		}
+
+		private void ExecuteDualMode(object parameter)
+		{
+			this.TrimEditorModel.IsDualMode = !this.TrimEditorModel.IsDualMode;
+		}
+		#endregion //DualMode Command
 
 	}
 	#endregion //TrimEditorView

@@ -64,9 +64,15 @@ namespace Braveren.AppFramework.WPF
     {
         public TEventArgs EventArgs { get; set; }
 
-        /// <summary>The parameter as one of this kind; null when it is not.</summary>
+        /// <summary>
+        /// The parameter as one of this kind; null when it is not. The parameter an EventCommand
+        /// runs its command with is of this kind when its event's arguments are.
+        /// </summary>
         public static EventCommandParameter<TSender, TEventArgs> Cast(object parameter)
         {
+            var raised = parameter as EventCommandParameter<object, RoutedEventArgs>;
+            if (raised != null && raised.EventArgs is TEventArgs)
+                return new EventCommandParameter<TSender, TEventArgs> { EventArgs = (TEventArgs)(object)raised.EventArgs };
             return parameter as EventCommandParameter<TSender, TEventArgs>;
         }
     }

@@ -81,6 +81,20 @@ namespace Braveren.NGStudio.Api
     public interface ITrimEditorModel : IModel
     {
         ITransportModel M_Transport { get; }
+        /// <summary>Asks the timeline to move the trim point the editor switches to.</summary>
+        EventHandler<SetTrimPointEventArgs> OnSetTrimPoint { set; }
+        /// <summary>Asks the timeline to trim by the amount the editor was dragged.</summary>
+        EventHandler<DoTrimEventArgs> OnDoTrim { set; }
+        /// <summary>Readies the previews for the sequence whose edit points they show, at the document's version.</summary>
+        void Activate(ISequence sequence, uint referenceDocVersion);
+        /// <summary>Loads the document into both previews.</summary>
+        void SetDocument(IDocument document);
+        void SetDocument(IDocument document, object customPlayerInfo);
+        void SetDocument(IDocument document, bool bCloseDocument);
+        void SetDocument(IDocument document, object customPlayerInfo, bool bCloseDocument);
+        void SetDocument(IDocument document, object customPlayerInfo, bool bCloseDocument, MTime initialPos);
+        /// <summary>Opens the editor on a clip.</summary>
+        void SetClip(IBaseClip clip, MTime InitialPosition);
     }
     public interface ITFPEditorModel : IModel { }
     public interface IPAZPreviewModel : IModel { }
