@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -12,6 +16,27 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
         private IStorylineModelInternal _storylineModel;
         private uint _storylineClipIndex = uint.MaxValue;
+
+        public BasicStorylineClipControl()
+        {
+            IsWantRefreshHandler = true;
+        }
+
+        public override void Refresh(IList<ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh)
+        {
+            InvalidateVisual();
+        }
+
+        /// <summary>
+        /// Draws the item's clip as the timeline's clip control does; a gap draws nothing.
+        /// </summary>
+        protected override void OnRender(DrawingContext dc)
+        {
+            if (HasClip)
+            {
+                RenderFull(dc, new Rect(RenderSize), ClipIndex);
+            }
+        }
 
         public IStorylineModelInternal StorylineModel
         {
