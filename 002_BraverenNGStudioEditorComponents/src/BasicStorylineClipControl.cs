@@ -17,11 +17,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IStorylineModelInternal _storylineModel;
         private uint _storylineClipIndex = uint.MaxValue;
 
+        /// <summary>The item is drawn again when its sequence model refreshes its views.</summary>
         public BasicStorylineClipControl()
         {
             IsWantRefreshHandler = true;
         }
 
+        /// <summary>Draws the item again.</summary>
         public override void Refresh(IList<ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh)
         {
             InvalidateVisual();

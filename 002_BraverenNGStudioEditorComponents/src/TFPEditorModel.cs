@@ -100,21 +100,25 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Sequence = sequence;
         }
 
+        /// <summary>Loads the document into both previews, with no position to start at.</summary>
         public void SetDocument(IDocument document)
         {
             SetDocument(document, null, false, MTime.Unassigned);
         }
 
+        /// <summary>Loads the document into both previews, with no position to start at.</summary>
         public void SetDocument(IDocument document, object customPlayerInfo)
         {
             SetDocument(document, customPlayerInfo, false, MTime.Unassigned);
         }
 
+        /// <summary>Loads the document into both previews, with no position to start at.</summary>
         public void SetDocument(IDocument document, bool bCloseDocument)
         {
             SetDocument(document, null, bCloseDocument, MTime.Unassigned);
         }
 
+        /// <summary>Loads the document into both previews, with no position to start at.</summary>
         public void SetDocument(IDocument document, object customPlayerInfo, bool bCloseDocument)
         {
             SetDocument(document, customPlayerInfo, bCloseDocument, MTime.Unassigned);
