@@ -134,7 +134,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _source = null;
                 _speed = null;
                 _dbObj = null;
-                _curEditID = null;
+                // The clip went away: the tabs let go of the one they show.
+                if (_curEditID != null)
+                {
+                    _curEditID = null;
+                    OnPropertyChanged("Clip");
+                    OnPropertyChanged("CurEditID");
+                    OnPropertyChanged("AudioSourceInfo");
+                    OnPropertyChanged("VideoFormat");
+                }
                 return;
             }
 

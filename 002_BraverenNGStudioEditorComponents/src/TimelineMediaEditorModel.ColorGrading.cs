@@ -48,6 +48,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (_toolSelector != value)
                 {
                     _toolSelector = value;
+                    // The brush-mask canvas takes the mouse while a brush or eraser is chosen.
+                    ExcuteShowVectorColorCanvas(value != VectorColorToolType.None);
                     OnPropertyChanged("ToolSelector");
                 }
             }

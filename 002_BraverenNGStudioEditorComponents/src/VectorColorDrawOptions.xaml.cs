@@ -50,6 +50,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 media.InitVectorColorEvent += OnInitVectorColorArea;
                 media.ExitDrawingModeEvent += ExitDrawingMode;
             }
+            // The tools draw on the colour-grading preview's canvas, which lies in the same window.
+            if (DrawTarget == null)
+                DrawTarget = VisualTree.FindChild<VectorColorDrawingCanvas>(Window.GetWindow(this));
 
             // Draws any mask already stored on the model as soon as the panel appears.
             OnRefreshVectorColorArea();

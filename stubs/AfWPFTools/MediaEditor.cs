@@ -7,10 +7,9 @@ using System.Windows.Controls;
 
 namespace Braveren.AppFramework.WPF
 {
-    /// <summary>The accordion of settings groups.</summary>
-    public class SettingsAccordion : ItemsControl
+    /// <summary>The accordion of settings groups; SelectedIndex is the open group.</summary>
+    public class SettingsAccordion : System.Windows.Controls.Primitives.Selector
     {
-        public int SelectedIndex { get; set; }
         /// <summary>The template of the open item's content.</summary>
         public DataTemplate ContentTemplate { get; set; }
 
