@@ -1,26 +1,72 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Windows;
 using System.Windows.Input;
 using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.Api;
+using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
     /// <summary>
-    /// The surround panner panel's model: the keyframe times of the panned track, edited at the
-    /// scrubber of the timeline it is nested in.
+    /// The surround panner panel's model: the pan position, LFE level and panner mode of the
+    /// timeline's surround track (SurroundPanelTrackIndex), sent as pan keyframes of the clip at
+    /// the scrubber of the timeline it is nested in; it keeps the keyframe times it set.
     /// </summary>
     public class SurroundPanelModel : Model, ISurroundPanelModel
     {
         private readonly List<double> _keyFrames = new List<double>();
+        private readonly List<SurroundItem> _surroundModes = SurroundItem.GetSurroundModes().ToList();
+        private SurroundItem _surroundMode;
+        private Point _pannerPosition;
+        private double _lfeValue;
+        private TimelineModel _timeline;
 
         public SurroundPanelModel()
         {
+            // The mode the engine starts a track in.
+            _surroundMode = _surroundModes.First(m => m.PannerMode == default(PannerMode));
             MoveToLeftKeyFrame = new ModelCommand(p => MoveToKeyFrame(false));
             MoveToRightKeyFrame = new ModelCommand(p => MoveToKeyFrame(true));
-            DeleteAllKeyFrames = new ModelCommand(p => { _keyFrames.Clear(); Refresh(); });
+            DeleteAllKeyFrames = new ModelCommand(p => { SendPanKeyFrame(ViewKeyFrameListAction.Remove); _keyFrames.Clear(); Refresh(); });
             SetKeyFrame = new ModelCommand(p => UpdateSurroundTrackData(false));
-            DeleteKeyFrame = new ModelCommand(p => { _keyFrames.Remove(Position); Refresh(); });
+            DeleteKeyFrame = new ModelCommand(p => { SendPanKeyFrame(ViewKeyFrameListAction.RemoveSingleKeyFrame); _keyFrames.Remove(Position); Refresh(); });
             ToggleKeyFrame = new ModelCommand(p => (_keyFrames.Contains(Position) ? DeleteKeyFrame : SetKeyFrame).Execute(p));
+        }
+
+        /// <summary>Nested in a timeline, the panel is its open surround panner.</summary>
+        public override void Initialize(MVCInfo info)
+        {
+            base.Initialize(info);
+            _timeline = FindParentModel(typeof(TimelineModel)) as TimelineModel;
+            if (_timeline == null)
+                return;
+            _timeline.PropertyChanged += OnTimelinePropertyChanged;
+            _timeline.IsSurroundPanelActivated = true;
+        }
+
+        public override bool Shutdown()
+        {
+            if (_timeline != null)
+            {
+                _timeline.PropertyChanged -= OnTimelinePropertyChanged;
+                _timeline.IsSurroundPanelActivated = false;
+                _timeline = null;
+            }
+            return base.Shutdown();
+        }
+
+        /// <summary>
+        /// The buttons follow the scrubber; the keyframes kept are those of the surround track, so
+        /// another track starts with none.
+        /// </summary>
+        private void OnTimelinePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "SurroundPanelTrackIndex")
+                _keyFrames.Clear();
+            if (e.PropertyName == "ScrubberTime" || e.PropertyName == "SurroundPanelTrackIndex")
+                Refresh();
         }
 
         public ICommand MoveToLeftKeyFrame { get; private set; }
@@ -29,6 +75,51 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public ICommand SetKeyFrame { get; private set; }
         public ICommand DeleteKeyFrame { get; private set; }
         public ICommand ToggleKeyFrame { get; private set; }
+
+        /// <summary>The panner modes the panel's list offers.</summary>
+        public IList<SurroundItem> SurroundModes
+        {
+            get { return _surroundModes; }
+        }
+
+        /// <summary>The panner mode; its Focus goes with the pan keyframes.</summary>
+        public SurroundItem SurroundMode
+        {
+            get { return _surroundMode; }
+            set
+            {
+                if (_surroundMode == value || value == null)
+                    return;
+                _surroundMode = value;
+                OnPropertyChanged("SurroundMode");
+            }
+        }
+
+        /// <summary>Where the sound stands between the speakers (x, y).</summary>
+        public Point PannerPosition
+        {
+            get { return _pannerPosition; }
+            set
+            {
+                if (_pannerPosition == value)
+                    return;
+                _pannerPosition = value;
+                OnPropertyChanged("PannerPosition");
+            }
+        }
+
+        /// <summary>The level sent to the low-frequency (LFE) channel.</summary>
+        public double LfeValue
+        {
+            get { return _lfeValue; }
+            set
+            {
+                if (_lfeValue == value)
+                    return;
+                _lfeValue = value;
+                OnPropertyChanged("LfeValue");
+            }
+        }
 
         /// <summary>The keyframe times, in order.</summary>
         public IList<double> KeyFrames
@@ -49,15 +140,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public bool IsSelectionChangeCommitDisabled { get; set; }
 
         /// <summary>
-        /// The panel's values changed at the scrubber: when the change ends, a keyframe stands
-        /// there (the start of a change adds nothing yet).
+        /// The panel's values changed at the scrubber: when the change ends, the pan position,
+        /// LFE and mode go to the track as a keyframe there (the start of a change sends nothing
+        /// yet).
         /// </summary>
         public void UpdateSurroundTrackData(bool isStartAction)
         {
-            if (isStartAction || _keyFrames.Contains(Position))
+            if (isStartAction)
                 return;
-            _keyFrames.Add(Position);
-            _keyFrames.Sort();
+            SendPanKeyFrame(ViewKeyFrameListAction.Add);
+            if (!_keyFrames.Contains(Position))
+            {
+                _keyFrames.Add(Position);
+                _keyFrames.Sort();
+            }
             Refresh();
         }
 
@@ -67,6 +163,28 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             OnPropertyChanged("KeyFrames");
             OnPropertyChanged("IsDeleteKeyFrameButtonVisible");
             OnPropertyChanged("IsAddKeyFrameButtonVisible");
+        }
+
+        /// <summary>
+        /// Has the timeline run the pan keyframe action for the clip of the surround track at the
+        /// scrubber; nothing without a timeline, its sequence or such a clip.
+        /// </summary>
+        private void SendPanKeyFrame(ViewKeyFrameListAction action)
+        {
+            TimelineModel timeline = FindParentModel(typeof(TimelineModel)) as TimelineModel;
+            ISequence sequence = timeline == null ? null : timeline.Sequence;
+            if (sequence == null || timeline.SurroundPanelTrackIndex >= sequence.GetTrackCount())
+                return;
+            uint trackIndex = timeline.SurroundPanelTrackIndex;
+            for (uint clipIndex = 0; clipIndex < sequence.GetTrack(trackIndex).GetClipCount(); clipIndex++)
+            {
+                if (!timeline.IsClipUnderScrubber(trackIndex, clipIndex))
+                    continue;
+                timeline.DoEditAction(EditActions.PAN_KEYFRAME, EditActionType.DoIt,
+                    new EditActionParameterPanKeyFrame(action, (MTime)Position, MTime.Zero, 0, trackIndex, clipIndex,
+                        PannerPosition.X, PannerPosition.Y, LfeValue, SurroundMode.Focus, MTime.Zero, true));
+                return;
+            }
         }
 
         /// <summary>The scrubber of the timeline the panel is nested in; 0 without one.</summary>

@@ -100,8 +100,18 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
 {
     public delegate void SurroundChangingHandler();
 
+    /// <summary>
+    /// The surround panner: the pan position (x, y) and the LFE level, both bound two-way; its
+    /// events tell when a drag of either starts and stops.
+    /// </summary>
     public class SurroundControl : Control
     {
+        public static readonly DependencyProperty PannerPositionProperty = DependencyProperty.Register("PannerPosition", typeof(Point), typeof(SurroundControl), new FrameworkPropertyMetadata(new Point(), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty LfeValueProperty = DependencyProperty.Register("LfeValue", typeof(double), typeof(SurroundControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public Point PannerPosition { get { return (Point)GetValue(PannerPositionProperty); } set { SetValue(PannerPositionProperty, value); } }
+        public double LfeValue { get { return (double)GetValue(LfeValueProperty); } set { SetValue(LfeValueProperty, value); } }
+
         public event SurroundChangingHandler PannerPositionStartChanging;
         public event SurroundChangingHandler PannerPositionStopChanging;
         public event SurroundChangingHandler LfeValueStartChanging;
