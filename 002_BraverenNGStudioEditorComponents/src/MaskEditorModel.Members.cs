@@ -137,10 +137,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public void SetDocumentAndSequence(IDocument document, ISequence sequence)
         {
+            if (_doc != null)
+                _doc.DocumentChanged -= OnDocumentChanged;
             _doc = document;
             _seq = sequence;
+            if (_doc != null)
+                _doc.DocumentChanged += OnDocumentChanged;
             if (IsActive)
                 RefreshCurMaskClip();
+        }
+
+        /// <summary>A change of the document (an edit, undo or redo) is shown while the editor is active.</summary>
+        private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
+        {
+            if (!IsActive || e.IsSimulating)
+                return;
+            RefreshCurMaskClip();
         }
 
         public override bool IsActive
@@ -956,6 +968,24 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public MaskShapeProperty GetMaskObjectProperty()
         {
             return GetMask3DPlace(OperatorIDs.Mask3DParameterID_ShapeSizeX);
+        }
+
+        /// <summary>
+        /// The mask object's frame as the drawing canvas reads it from column 2: the preview's scale
+        /// (rows 0, 1), the selected shape's object's size and position in percent of the content
+        /// (rows 2-5) and its rotation in degrees (row 6), at the effect's time. Without a mask
+        /// clip, an unscaled object that fills the content, centred and unrotated.
+        /// </summary>
+        public double[,] MaskObjectParameter
+        {
+            get
+            {
+                MaskShapeProperty place = GetMaskObjectProperty();
+                if (place == null)
+                    return new double[,] { { 0, 0, 1 }, { 0, 0, 1 }, { 0, 0, 100 }, { 0, 0, 100 }, { 0, 0, 0 }, { 0, 0, 0 }, { 0, 0, 0 } };
+                return new double[,] { { 0, 0, 1 }, { 0, 0, 1 }, { 0, 0, place.ScaleX }, { 0, 0, place.ScaleY },
+                                       { 0, 0, place.OffsetX }, { 0, 0, place.OffsetY }, { 0, 0, place.RotateDegree } };
+            }
         }
 
         /// <summary>

@@ -108,13 +108,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _isMaskObjectSetContent;
         private bool _isObjectPreviewEnable;
         private StateModelCommand _setObjectPreviewEnableCommand;
-        /// <summary>
-        /// The mask object's frame as the drawing canvas reads it from column 2: the preview's scale
-        /// (rows 0, 1), the object's size and position in percent of the content (rows 2-5) and its
-        /// rotation in degrees (row 6). Until the object sets it, an unscaled object that fills the
-        /// content, centred and unrotated.
-        /// </summary>
-        public double[,] MaskObjectParameter = { { 0, 0, 1 }, { 0, 0, 1 }, { 0, 0, 100 }, { 0, 0, 100 }, { 0, 0, 0 }, { 0, 0, 0 }, { 0, 0, 0 } };
         private IOperatorProperty _shapeObjectOperatorBagProperty;
         private OperatorPropertyBag _shapeObjectOperatorProperty;
         private bool _isMaskObjectContentBagAccordionItemExpand;

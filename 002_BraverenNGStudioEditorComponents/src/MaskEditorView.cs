@@ -96,6 +96,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this.userControl.MaskObjectSourceElement = v.UIElement;
           }
         }
+        else if (m is IGenericPreviewModel)
+        {
+          // Any other preview nested in the mask editor shows the mask clip with the drawing
+          // canvas and tools over it.
+          IView v = ModelViewManager.GetView(m, new MvViewHint(MvExpertLevel.Default, "MaskPreviewView"));
+          if (v != null)
+          {
+            this.AddNestedView(v);
+          }
+        }
         else
         {
           IView v = ModelViewManager.GetView(m, this.MvViewHint);

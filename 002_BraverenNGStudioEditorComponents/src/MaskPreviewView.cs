@@ -27,6 +27,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                      _maskPreviewControl = new MaskPreviewControl();
                      // The control's handlers and the canvases find this view as their DataContext.
                      _maskPreviewControl.DataContext = (object)this;
+                     _maskPreviewControl.tools.DrawTarget = _maskPreviewControl._drawCancas;
               }
 
               public override FrameworkElement UIElement
