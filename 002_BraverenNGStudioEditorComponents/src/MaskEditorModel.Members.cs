@@ -63,6 +63,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             AddNestedModel(_sourcePreviewModel);
             _maskObjectSourcePreviewModel = new GenericPreviewModel();
             AddNestedModel(_maskObjectSourcePreviewModel);
+            // The editor's own preview shows the mask clip with the drawing canvas and tools.
+            PreviewModel = new GenericPreviewModel();
+            AddNestedModel(PreviewModel);
         }
 
         public event DrawEndEventHandler DrawEnd
@@ -767,6 +770,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #endregion
 
         #region Panel sources: the asset and the shape's object
+
+        /// <summary>The mask clip's preview, shown as "MaskPreviewView" with the drawing canvas and tools.</summary>
+        public IGenericPreviewModel PreviewModel { get; private set; }
 
         public IGenericPreviewModel SourcePreviewModel
         {

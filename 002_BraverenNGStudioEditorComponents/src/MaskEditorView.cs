@@ -96,11 +96,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this.userControl.MaskObjectSourceElement = v.UIElement;
           }
         }
-        else if (m is IGenericPreviewModel)
+        else if (m == MaskModel.PreviewModel)
         {
-          // Any other preview nested in the mask editor shows the mask clip with the drawing
-          // canvas and tools over it.
-          IView v = ModelViewManager.GetView(m, new MvViewHint(MvExpertLevel.Default, "MaskPreviewView"));
+          // The mask clip with the drawing canvas and tools over it.
+          IView v = ModelViewManager.GetView(MaskModel.PreviewModel, new MvViewHint(MvExpertLevel.Default, "MaskPreviewView"));
           if (v != null)
           {
             this.AddNestedView(v);
