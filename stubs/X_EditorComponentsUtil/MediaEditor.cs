@@ -18,8 +18,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public static readonly DependencyProperty DurationProperty = DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
         public static readonly DependencyProperty DurationTypeProperty = DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new PropertyMetadata(DurationTypeEnum.Time));
 
-        public double VisibleStartTime { get; set; }
-        public double VisibleTimespan { get; set; }
+        public static readonly DependencyProperty VisibleStartTimeProperty = DependencyProperty.Register("VisibleStartTime", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty VisibleTimespanProperty = DependencyProperty.Register("VisibleTimespan", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
+
+        /// <summary>The time span shown, from VisibleStartTime on.</summary>
+        public double VisibleStartTime { get { return (double)GetValue(VisibleStartTimeProperty); } set { SetValue(VisibleStartTimeProperty, value); } }
+        public double VisibleTimespan { get { return (double)GetValue(VisibleTimespanProperty); } set { SetValue(VisibleTimespanProperty, value); } }
 
         public event DurationChangedEventHandler DurationChangedEvent;
         public event StartAndDurationChangedEventHandler StartAndDurationChangedEvent;
