@@ -22,8 +22,8 @@ public class MediaEditorTabsTests
     /// <summary>
     /// The surround panel as R3 publishes it, opened in a timeline whose surround track is the
     /// second: a finished pan sends the pan position, LFE and the mode's focus as a keyframe of
-    /// that track's clip at the scrubber, toggling there deletes it, and closing the panel tells
-    /// the timeline.
+    /// that track's clip at the scrubber, toggling there deletes it, deleting all clears the
+    /// track's clips, and closing the panel tells the timeline.
     /// </summary>
     [Fact]
     public void APanOfTheSurroundPanelIsAKeyframeOfTheSurroundTracksClipAtTheScrubber()
@@ -61,6 +61,11 @@ public class MediaEditorTabsTests
         var delete = RecordedCommand.Of(commands.Executed.OfType<ISequenceTrackPanningDeleteCommand>().Single());
         Assert.Equal(new object[] { 1u, 1u, new MTime(5) }, new[] { delete["TrackIndex"], delete["ObjectIndex"], delete["Position"] });
         Assert.Empty(panel.KeyFrames);
+
+        // Deleting all clears each clip of the surround track.
+        panel.DeleteAllKeyFrames.Execute(null);
+        Assert.Equal(new object[] { 0u, 1u }, commands.Executed.OfType<ISequenceTrackPanningDeleteAllCommand>()
+            .Select(c => RecordedCommand.Of(c)).Where(c => (uint)c["TrackIndex"] == 1).Select(c => c["ObjectIndex"]));
 
         panel.Shutdown();
         Assert.False(timeline.IsSurroundPanelActivated);

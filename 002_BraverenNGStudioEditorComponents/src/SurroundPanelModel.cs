@@ -167,7 +167,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         /// <summary>
         /// Has the timeline run the pan keyframe action for the clip of the surround track at the
-        /// scrubber; nothing without a timeline, its sequence or such a clip.
+        /// scrubber (for deleting all, for each clip of the track); nothing without a timeline, its
+        /// sequence or such a clip.
         /// </summary>
         private void SendPanKeyFrame(ViewKeyFrameListAction action)
         {
@@ -178,12 +179,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint trackIndex = timeline.SurroundPanelTrackIndex;
             for (uint clipIndex = 0; clipIndex < sequence.GetTrack(trackIndex).GetClipCount(); clipIndex++)
             {
-                if (!timeline.IsClipUnderScrubber(trackIndex, clipIndex))
+                // Deleting all keyframes clears every clip of the track.
+                if (action != ViewKeyFrameListAction.Remove && !timeline.IsClipUnderScrubber(trackIndex, clipIndex))
                     continue;
                 timeline.DoEditAction(EditActions.PAN_KEYFRAME, EditActionType.DoIt,
                     new EditActionParameterPanKeyFrame(action, (MTime)Position, MTime.Zero, 0, trackIndex, clipIndex,
                         PannerPosition.X, PannerPosition.Y, LfeValue, SurroundMode.Focus, MTime.Zero, true));
-                return;
             }
         }
 
