@@ -63,6 +63,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             AddNestedModel(_sourcePreviewModel);
             _maskObjectSourcePreviewModel = new GenericPreviewModel();
             AddNestedModel(_maskObjectSourcePreviewModel);
+            // The editor's own preview shows the mask clip with the drawing canvas and tools.
+            PreviewModel = new GenericPreviewModel();
+            AddNestedModel(PreviewModel);
         }
 
         public event DrawEndEventHandler DrawEnd
@@ -137,10 +140,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public void SetDocumentAndSequence(IDocument document, ISequence sequence)
         {
+            if (_doc != null)
+                _doc.DocumentChanged -= OnDocumentChanged;
             _doc = document;
             _seq = sequence;
+            if (_doc != null)
+                _doc.DocumentChanged += OnDocumentChanged;
             if (IsActive)
                 RefreshCurMaskClip();
+        }
+
+        /// <summary>A change of the document (an edit, undo or redo) is shown while the editor is active.</summary>
+        private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
+        {
+            if (!IsActive || e.IsSimulating)
+                return;
+            RefreshCurMaskClip();
         }
 
         public override bool IsActive
@@ -756,6 +771,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Panel sources: the asset and the shape's object
 
+        /// <summary>The mask clip's preview, shown as "MaskPreviewView" with the drawing canvas and tools.</summary>
+        public IGenericPreviewModel PreviewModel { get; private set; }
+
         public IGenericPreviewModel SourcePreviewModel
         {
             get { return _sourcePreviewModel; }
@@ -956,6 +974,24 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public MaskShapeProperty GetMaskObjectProperty()
         {
             return GetMask3DPlace(OperatorIDs.Mask3DParameterID_ShapeSizeX);
+        }
+
+        /// <summary>
+        /// The mask object's frame as the drawing canvas reads it from column 2: the preview's scale
+        /// (rows 0, 1), the selected shape's object's size and position in percent of the content
+        /// (rows 2-5) and its rotation in degrees (row 6), at the effect's time. Without a mask
+        /// clip, an unscaled object that fills the content, centred and unrotated.
+        /// </summary>
+        public double[,] MaskObjectParameter
+        {
+            get
+            {
+                MaskShapeProperty place = GetMaskObjectProperty();
+                if (place == null)
+                    return new double[,] { { 0, 0, 1 }, { 0, 0, 1 }, { 0, 0, 100 }, { 0, 0, 100 }, { 0, 0, 0 }, { 0, 0, 0 }, { 0, 0, 0 } };
+                return new double[,] { { 0, 0, 1 }, { 0, 0, 1 }, { 0, 0, place.ScaleX }, { 0, 0, place.ScaleY },
+                                       { 0, 0, place.OffsetX }, { 0, 0, place.OffsetY }, { 0, 0, place.RotateDegree } };
+            }
         }
 
         /// <summary>

@@ -96,6 +96,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this.userControl.MaskObjectSourceElement = v.UIElement;
           }
         }
+        else if (m == MaskModel.PreviewModel)
+        {
+          // The mask clip with the drawing canvas and tools over it.
+          IView v = ModelViewManager.GetView(MaskModel.PreviewModel, new MvViewHint(MvExpertLevel.Default, "MaskPreviewView"));
+          if (v != null)
+          {
+            this.AddNestedView(v);
+          }
+        }
         else
         {
           IView v = ModelViewManager.GetView(m, this.MvViewHint);
