@@ -59,6 +59,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		private IView _inlayView;
 		private IView _transportRulerView;
 		private IView _transportView;
+		private IView _seamlessView;
 		private bool _isInitialized;
 
 		#region ctor
@@ -76,6 +77,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 		void TimelineMediaModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
+			// The PiP frames follow the clip being edited and the playhead.
+			if (e.PropertyName == "CurEditID" || e.PropertyName == "Position")
+				RefreshPip();
 			if(e.PropertyName == "CurEditEffect" || e.PropertyName == "IsSelectedEditorTab" || e.PropertyName == "IsEditorTabFloat")
 			{
 				// The pivot only shows when the PIP overlay is hidden, the editor tab is selected
@@ -146,6 +150,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				TimelineMediaModel.PropertyChanged += TimelineMediaModel_PropertyChanged;
 				// The media editor's colour grading and audio meters go through this preview's transport.
 				TimelineMediaModel.Transport = tm;
+				// The seamless transition's areas are edited over the picture.
+				SeamlessView = ModelViewManager.GetView(TimelineMediaModel.SeamlessTransition, new MvViewHint(MvExpertLevel.Novice, "SeamlessTransitionView"));
+				if (SeamlessView != null)
+					AddNestedView(SeamlessView);
 			}
 			GenericPreviewModel gpm = this.Model as GenericPreviewModel;
 			if (gpm != null)
@@ -427,6 +435,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 					_curEditMode = value;
 					OnPropertyChanged("CurEditMode");
+					RefreshPip();
 				}
 			}
 		}
@@ -819,6 +828,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			}
 		}
 
+		/// <summary>The view of the media editor's seamless transition; it shows while one is edited.</summary>
+		public IView SeamlessView
+		{
+			get
+			{
+				return _seamlessView;
+			}
+			set
+			{
+				_seamlessView = value;
+				OnPropertyChanged("SeamlessView");
+			}
+		}
+
 		public IView TransportView
 		{
 			get
@@ -836,6 +859,33 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public void ResetPipItem(IList<PipInfo> list, PinnacleServices.ISequence sequence)
 		{
 			_userControl.pipCanvas.ResetPipItem(list, sequence);
+		}
+
+		/// <summary>
+		/// The timeline keeps the PiP mode of the switch. While a mode is on, the canvas shows a
+		/// frame in that mode for each selected clip of the timeline at the playhead (in clip
+		/// time); with none it is hidden.
+		/// </summary>
+		private void RefreshPip()
+		{
+			TimelineModel timeline = TimelineMediaModel == null ? null : TimelineMediaModel.TimelineModel;
+			if (timeline == null)
+				return;
+			timeline.PipEditMode = _curEditMode;
+			if (_curEditMode == PipEditMode.PMM_NONE)
+			{
+				PipVis = Visibility.Collapsed;
+				return;
+			}
+
+			List<PipInfo> list = timeline.SelectedClipList;
+			foreach (PipInfo info in list)
+			{
+				info.Position = timeline.ScrubberTime - timeline.Sequence.GetTrack(info.TrackIndex).GetRecIn(info.ClipIndex);
+				info.Mode = _curEditMode;
+			}
+			ResetPipItem(list, timeline.Sequence);
+			PipVis = Visibility.Visible;
 		}
         public void RefreshPivotPoint()
 		{

@@ -153,6 +153,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this.AddNestedModel(M_ChannelMixer);
             M_ChannelMixer.ChangingProperties += M_ChannelMixer_ChangingProperties;
             M_ChannelMixer.VirtualPropertyChanged += M_ChannelMixer_ChangingVirtualProperties;
+            CreatePreview();
             // Remapping is initialised last, after every nested model exists.
             InitRemapping();
         }

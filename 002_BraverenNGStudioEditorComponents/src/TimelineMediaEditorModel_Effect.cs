@@ -59,6 +59,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // from a previous transition.
             if (operatorProperty != null && m_SeamlessTransitionID == operatorProperty.ID)
             {
+                this.SeamlessTransition.Edit(transition, this.CommandSequence, this.M_TransitionEditor.Duration);
                 this.IsEditSeamlessTransition = true;
                 return;
             }

@@ -14,7 +14,9 @@ namespace Braveren.AppFramework.WPF
     {
         public enum States { Normal, Active }
 
-        public States State { get; set; }
+        public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(States), typeof(StateButton), new PropertyMetadata(States.Normal));
+
+        public States State { get { return (States)GetValue(StateProperty); } set { SetValue(StateProperty, value); } }
     }
     public class ScrubSlider : Slider { }
     public class SettingsExpandersList : ItemsControl { }

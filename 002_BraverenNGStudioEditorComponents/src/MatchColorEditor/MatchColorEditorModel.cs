@@ -100,6 +100,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
         {
             InputValueProperty inputValue = new InputValueProperty();
             inputValue.SetDocument(document, clip, fileRecord);
+            // The thumbnail shows the clip's first frame.
+            if (inputValue.Clip != null)
+                inputValue.SetThumbnail(inputValue.Clip.ClipIn);
             inputValue.refreshReferenceAndTargetSourceEvent = OnRefreshReferenceAndTargetSource;
             _inputValues.Add(inputValue);
         }

@@ -76,12 +76,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
 			ClassTypeImplementingInterface.Publish<ITrimEditorModel>(typeof(TrimEditorModel));
 			ClassTypeImplementingInterface.Publish<Api.MovieEditor.IChapterMarkerModel>(typeof(ChapterMarkerModel));
 			ClassTypeImplementingInterface.Publish<ITFPEditorModel>(typeof(TFPEditorModel));
-			// The previews the host creates by its interfaces and shows through GenericPreviewFactory's
-			// hints ("SourcePreview", "PAZPreview", "PanoramaPreview", "PanoPreview", "FishEyeEditView").
+			// The previews the host creates by their interfaces and shows through GenericPreviewFactory's
+			// hints ("SourcePreview", "FishEyeEditView"). The pan-and-zoom and panorama previews take
+			// their player, so the host creates those itself.
 			ClassTypeImplementingInterface.Publish<IGenericPreviewModel>(typeof(GenericPreviewModel));
-			ClassTypeImplementingInterface.Publish<IPAZPreviewModel>(typeof(PAZPreviewModel));
-			ClassTypeImplementingInterface.Publish<IPanoramaPreviewModel>(typeof(PanoramaPreviewModel));
-			ClassTypeImplementingInterface.Publish<IPanoPreviewModel>(typeof(PanoPreviewModel));
 			ClassTypeImplementingInterface.Publish<Api.MovieEditor.IVideo360Model>(typeof(FishEyeEditModel));
 
 			// Factories are only registered here. Which view gets built is decided per model and
