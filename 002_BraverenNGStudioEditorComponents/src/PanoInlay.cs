@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -11,6 +12,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public PanoInlay(IBasePlayerModel player)
         {
             Player = player;
+            // The picture is the player's own view, as the other previews show it.
+            IView view = player == null ? null : ModelViewManager.GetView(player, new MvViewHint(MvExpertLevel.Novice, "Inlay"));
+            if (view != null)
+                Children.Add(view.UIElement);
         }
 
         public IBasePlayerModel Player { get; private set; }

@@ -9,6 +9,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             InitializeComponent();
         }
 
+        /// <summary>The button shows in single mode only: it switches the preview back to dual mode.</summary>
+        private void DualModeButton_Click(object sender, RoutedEventArgs e)
+        {
+            PanoPreviewModel model = DataContext as PanoPreviewModel;
+            if (model != null)
+                model.IsDualMode = true;
+        }
+
         /// <summary>
         /// Steps the zoom down by 10 and clamps it at 30, so 35 becomes 30 rather than 25.
         /// </summary>

@@ -60,6 +60,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		private IView _transportRulerView;
 		private IView _transportView;
 		private IView _seamlessView;
+		private IView _fishEyeView;
 		private bool _isInitialized;
 
 		#region ctor
@@ -154,6 +155,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				SeamlessView = ModelViewManager.GetView(TimelineMediaModel.SeamlessTransition, new MvViewHint(MvExpertLevel.Novice, "SeamlessTransitionView"));
 				if (SeamlessView != null)
 					AddNestedView(SeamlessView);
+				// So is a fish-eye clip's panorama.
+				FishEyeView = TimelineMediaModel.FishEyeEdit == null ? null : ModelViewManager.GetView(TimelineMediaModel.FishEyeEdit, new MvViewHint(MvExpertLevel.Novice, "FishEyeEditView"));
+				if (FishEyeView != null)
+					AddNestedView(FishEyeView);
 			}
 			GenericPreviewModel gpm = this.Model as GenericPreviewModel;
 			if (gpm != null)
@@ -839,6 +844,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			{
 				_seamlessView = value;
 				OnPropertyChanged("SeamlessView");
+			}
+		}
+
+		/// <summary>The view of the media editor's fish-eye editor; it shows while a fish-eye clip is edited.</summary>
+		public IView FishEyeView
+		{
+			get
+			{
+				return _fishEyeView;
+			}
+			set
+			{
+				_fishEyeView = value;
+				OnPropertyChanged("FishEyeView");
 			}
 		}
 

@@ -601,6 +601,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsPresetVisible = false;
             }
 
+            EditFishEye();
+
             // The editor is cleared first so it reloads even when the same effect object is passed
             // again.
             EditEffect(null, EffectEditor, bDemo, true);    // Clear effect state

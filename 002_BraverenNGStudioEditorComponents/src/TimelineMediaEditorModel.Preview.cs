@@ -1,5 +1,6 @@
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
+using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -22,13 +23,37 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public SeamlessTransitionModel SeamlessTransition { get; private set; }
 
-        /// <summary>Makes the editor's preview, nested under this model, and the seamless transition's model.</summary>
+        /// <summary>
+        /// The fish-eye editor of the clip's panorama effect, shown by its "FishEyeEditView" over
+        /// the editor's preview while IsEditFishEye is set; null when none is published.
+        /// </summary>
+        public FishEyeEditModel FishEyeEdit { get; private set; }
+
+        /// <summary>
+        /// Makes the editor's preview and the fish-eye editor, nested under this model, and the
+        /// seamless transition's model.
+        /// </summary>
         private void CreatePreview()
         {
             PreviewModel = ClassTypeImplementingInterface.CreateInstance<IGenericPreviewModel>();
             if (PreviewModel != null)
                 this.AddNestedModel(PreviewModel);
+            FishEyeEdit = ClassTypeImplementingInterface.CreateInstance<Api.MovieEditor.IVideo360Model>() as FishEyeEditModel;
+            if (FishEyeEdit != null)
+                this.AddNestedModel(FishEyeEdit);
             SeamlessTransition = new SeamlessTransitionModel();
+        }
+
+        /// <summary>
+        /// While a fish-eye clip is edited, the fish-eye editor works on it through this editor's
+        /// command sequence.
+        /// </summary>
+        private void EditFishEye()
+        {
+            if (!IsEditFishEye || FishEyeEdit == null)
+                return;
+            FishEyeEdit.CommandSequence = CommandSequence;
+            FishEyeEdit.SetTarget(_doc, _track, _source.As<IBaseClip>());
         }
     }
 }
