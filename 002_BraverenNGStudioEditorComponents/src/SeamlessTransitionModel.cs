@@ -31,6 +31,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private double _dstX = 50;
         private double _dstY = 50;
         private double _dstSize = 50;
+        private ITransition _transition;
+        private ICommandSequence _commandSequence;
+        private MTime _duration;
 
         /// <summary>True while a thumb is being dragged.</summary>
         public bool Changing
@@ -45,10 +48,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
             }
         }
-
-        private ITransition _transition;
-        private ICommandSequence _commandSequence;
-        private MTime _duration;
 
         /// <summary>
         /// Edits the transition: its areas are read from the parameters of its video property at
