@@ -133,8 +133,10 @@ namespace Braveren.PinnacleServices
 
     /// <summary>
     /// An effect the engine's add-effect command put on a clip: the operator it runs, with a
-    /// property that names that operator and holds no parameters. The host's operator helpers
-    /// hand out fresh operators and edited copies as such properties, holding the parameters given.
+    /// property that names that operator and holds the parameters its description names (the
+    /// effect manager's). The host's operator helpers hand out fresh operators and edited copies
+    /// as such properties, holding the parameters given. An effect command edits it in place and
+    /// gives it a new version.
     /// </summary>
     public class EngineEffect : IEffect, IOperatorProperty
     {
@@ -157,8 +159,43 @@ namespace Braveren.PinnacleServices
         public OperatorId ID { get; set; }
         public MTime Duration { get; set; }
         public MTime LockTime { get; private set; }
-        public System.Xml.XmlDocument XML { get { return null; } }
         public IList<IParameter> Parameters { get; private set; }
+
+        /// <summary>
+        /// The operator's XML description: one preset, "Default", of each parameter its
+        /// description names at its default; null for an operator described with none.
+        /// </summary>
+        public System.Xml.XmlDocument XML
+        {
+            get
+            {
+                IList<EngineParameterDescription> described = EngineEffectManager.ParametersOf(ID);
+                if (described.Count == 0)
+                    return null;
+                System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+                System.Xml.XmlElement preset = xml.CreateElement(OperatorXMLTags.UIDesc_Preset_NodeName);
+                preset.SetAttribute(OperatorXMLTags.UIDesc_Preset_Name, "Default");
+                xml.AppendChild(xml.CreateElement(OperatorXMLTags.OperatorExtension_NodeName)).AppendChild(preset);
+                foreach (EngineParameterDescription parameter in described)
+                {
+                    System.Xml.XmlElement value = xml.CreateElement(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName);
+                    value.SetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID, parameter.ID.ToString());
+                    value.SetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value, parameter.Default.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    preset.AppendChild(value);
+                }
+                return xml;
+            }
+        }
+
+        /// <summary>Takes the parameters (copies of them), length and switch of the property, as a new version.</summary>
+        public void Take(IOperatorProperty property)
+        {
+            EngineEffect copy = EngineOperatorPropertyHelper.Copy(property);
+            Parameters = copy.Parameters;
+            Duration = copy.Duration;
+            IsActive = copy.IsActive;
+            ObjectVersion = new ChangeCount();
+        }
         public bool IsActive { get; set; }
 
         /// <summary>The effect's property, whatever the category asked.</summary>
@@ -166,10 +203,14 @@ namespace Braveren.PinnacleServices
         public T As<T>() where T : class { return this as T; }
         public IParameter GetParameter(int parameterId) { return Parameters.FirstOrDefault(p => p.ID == parameterId); }
 
-        /// <summary>The stand-in's operators have no numeric parameters: all of it is 0.</summary>
+        /// <summary>The range and default of the parameter as the operator's description names it, in steps of 1; all 0 for a parameter it does not name.</summary>
         public void GetNumericParameterInfo(int parameterId, out double min, out double max, out double defaultValue, out double step)
         {
-            min = max = defaultValue = step = 0;
+            EngineParameterDescription described = EngineEffectManager.ParametersOf(ID).FirstOrDefault(p => p.ID == parameterId);
+            min = described == null ? 0 : described.Min;
+            max = described == null ? 0 : described.Max;
+            defaultValue = described == null ? 0 : described.Default;
+            step = described == null ? 0 : 1;
         }
     }
 
@@ -198,8 +239,16 @@ namespace Braveren.PinnacleServices
         public string Name { get; set; }
         public bool IsSelect { get; set; }
 
-        /// <summary>The stand-in's fades carry no operator property.</summary>
-        public IOperatorProperty GetProperty(SourceCategories category) { return null; }
+        EngineEffect _property;
+
+        /// <summary>The fade's operator property: the operator of its record, made when first asked for.</summary>
+        public EngineEffect Property
+        {
+            get { return _property ?? (_property = EngineEffectManager.NewEffect(new OperatorId(RecordGuid, Guid.Empty, Guid.Empty), SourceCategories.Video)); }
+        }
+
+        /// <summary>The fade's operator property, whatever the category asked.</summary>
+        public IOperatorProperty GetProperty(SourceCategories category) { return Property; }
 
         /// <summary>The stand-in renders nothing, so no request is made.</summary>
         public Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail thumbnail, ImageParameters parameters, ThumbnailRequestOptions options, object callback)
@@ -669,6 +718,9 @@ namespace Braveren.PinnacleServices
         /// <summary>The document that holds the sequence and tells its changes; null when none does.</summary>
         public EngineDocument Document { get; set; }
 
+        /// <summary>The sequences made, as the engine's commands find them.</summary>
+        public static IEnumerable<EngineSequence> All { get { return _sequences.Values; } }
+
         /// <summary>The sequence with the id, as the engine's commands name it; null for any other id.</summary>
         public static EngineSequence Find(ID id)
         {
@@ -784,6 +836,8 @@ namespace Braveren.PinnacleServices
             RecordedCommand recorded = System.Runtime.Remoting.RemotingServices.IsTransparentProxy(command) ? RecordedCommand.Of(command) : null;
             EngineSequence sequence = recorded == null ? null : EngineSequence.Find(recorded.Target);
             ObjectChangeType? change = sequence == null ? null : Apply(recorded, sequence, info);
+            if (recorded != null && sequence == null)
+                change = ApplyToEffect(recorded, out sequence);
             if (CommandExecuted != null)
                 CommandExecuted(this, new CommandExecutedEventArgs(info));
             if (change != null && sequence.Document != null)
@@ -908,7 +962,7 @@ namespace Braveren.PinnacleServices
                     EngineEffectCollection effects = onTrack.Clips[(int)(uint)clips[i][0]].Effects;
                     foreach (object[] args in command.CallsOf("AddInsertInfo"))
                     {
-                        EngineEffect effect = new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, onTrack.SourceCategories);
+                        EngineEffect effect = EngineEffectManager.NewEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, onTrack.SourceCategories);
                         int at = args.Length == 2 ? (int)args[1] : command.Get<bool>("EnablePosition") ? (int)(double)command.Get<MTime>("Position") : effects.Count;
                         effects.Insert(Math.Max(0, Math.Min(at, effects.Count)), effect);
                     }
@@ -974,7 +1028,7 @@ namespace Braveren.PinnacleServices
                 // Each clip named gets the effects, last.
                 foreach (EngineClip target in NamedClips(command, sequence, clip))
                     foreach (object[] args in command.CallsOf("AddInsertInfo"))
-                        target.ExternEffects.Add(new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, track.SourceCategories));
+                        target.ExternEffects.Add(EngineEffectManager.NewEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, track.SourceCategories));
             }
             else if (type == typeof(IDeleteTrackExternEffectCommand) && clip != null)
             {
@@ -989,7 +1043,7 @@ namespace Braveren.PinnacleServices
                 }
             }
             else if (type == typeof(IPanoramaAddEffect) && clip != null)
-                clip.Panorama = new EngineEffect(command.Get<OperatorId>("EffectOperatorId"), SourceCategories.Video);
+                clip.Panorama = EngineEffectManager.NewEffect(command.Get<OperatorId>("EffectOperatorId"), SourceCategories.Video);
             else if (type == typeof(IPanoramaDelectEffectCommand) && clip != null)
                 clip.Panorama = null;
             else if (clip != null && (type == typeof(ISequenceSpeedCommand) || type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand)
@@ -998,6 +1052,73 @@ namespace Braveren.PinnacleServices
             else
                 return null;
             return ObjectChangeType.Modified;
+        }
+
+        /// <summary>
+        /// Applies a command that names an effect or fade by its id rather than a sequence (a new
+        /// property, keyframe actions, a keyframe switch, a preset) to its property, found in the
+        /// kept sequences; out the sequence that holds it. Null for a command that changes nothing kept.
+        /// </summary>
+        static ObjectChangeType? ApplyToEffect(RecordedCommand command, out EngineSequence sequence)
+        {
+            EngineEffect effect = FindEffect(command.Get<ID>("EffectId"), out sequence);
+            Type type = command.CommandType;
+            EngineOperatorPropertyHelper helper = new EngineOperatorPropertyHelper();
+            IOperatorProperty edited = null;
+            if (effect == null)
+                return null;
+            if (typeof(IEffectPropertySetCommand).IsAssignableFrom(type))
+                edited = command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).LastOrDefault();
+            else if (type == typeof(IEffectInterpolationCommand))
+                edited = helper.ModifyOperator(effect, command.CallsOf("SetActions").SelectMany(a => (OperatorInterpolationAction[])a[0]).ToArray(), MTime.Zero);
+            else if (type == typeof(IEffectPropertyParameterCommand) && command.CallsOf("SetAction").Count > 0)
+            {
+                // The position is where keyframing starts; without one, at the effect's start.
+                object[] position = command.CallsOf("SetPosition").LastOrDefault();
+                edited = helper.ModifyOperator(effect, (OperatorParameterAction)command.CallsOf("SetAction").Last()[0], (command.CallsOf("SetParameterIDs").LastOrDefault() ?? new object[1])[0] as int[] ?? new int[0],
+                    position == null ? MTime.Zero : (MTime)position[0], ParameterPointTimeTypes.RelativeOperatorPosition);
+            }
+            else if (type == typeof(IEffectPropertyPresetCommand))
+            {
+                // Each parameter the named preset of the operator's description holds is set to its value throughout.
+                string name = command.CallsOf("SetPresetName").Select(a => (string)a[0]).LastOrDefault();
+                System.Xml.XmlDocument xml = effect.XML;
+                System.Xml.XmlElement preset = xml == null || name == null ? null : xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName).OfType<System.Xml.XmlElement>()
+                    .FirstOrDefault(p => p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Name) == name);
+                if (preset != null)
+                    edited = helper.ModifyOperator(effect, preset.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName).OfType<System.Xml.XmlElement>().Select(p => new OperatorInterpolationAction
+                    {
+                        type = OperatorInterpolationActionType.Set,
+                        ParameterID = int.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID)),
+                        key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
+                            double.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value), System.Globalization.CultureInfo.InvariantCulture)), MTime.Zero))
+                    }).ToArray(), MTime.Zero);
+            }
+            if (edited == null)
+                return null;
+            effect.Take(edited);
+            return ObjectChangeType.Modified;
+        }
+
+        /// <summary>
+        /// The property of the effect (a clip's own, extern or 360-degree effect) or fade with the
+        /// id, in any kept sequence; out the sequence that holds it. Null when none has the id.
+        /// </summary>
+        static EngineEffect FindEffect(ID id, out EngineSequence sequence)
+        {
+            foreach (EngineSequence kept in EngineSequence.All)
+            {
+                sequence = kept;
+                foreach (EngineClip clip in kept.Tracks.SelectMany(t => t.Clips))
+                {
+                    EngineEffect effect = clip.Effects.Concat(clip.ExternEffects).Concat(new[] { clip.Panorama }).OfType<EngineEffect>().FirstOrDefault(e => e.ObjectId == id);
+                    EngineTransition fade = new[] { clip.FadeIn, clip.FadeOut }.FirstOrDefault(f => f != null && f.ObjectId == id);
+                    if (effect != null || fade != null)
+                        return effect ?? fade.Property;
+                }
+            }
+            sequence = null;
+            return null;
         }
 
         /// <summary>The clip the command names, then the clip of each track and clip pair added to it.</summary>

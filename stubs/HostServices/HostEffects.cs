@@ -14,21 +14,52 @@ namespace Braveren.PinnacleServices
 {
     /// <summary>
     /// The effect and operator managers: each operator but the empty one is described, with no
-    /// editor of its own and no controls (the property bag lays one out per parameter), named by
-    /// its operator guid, as the stand-in has no operator's XML description to read a name from.
+    /// editor of its own and a slider per parameter, named by its operator guid, as the stand-in
+    /// has no operator's XML description to read a name from.
     /// </summary>
     public class EngineEffectManager : IEffectManager, IOperatorManager
     {
+        /// <summary>
+        /// The parameters of the operator, as the stand-in describes it: the pan-and-zoom
+        /// formatter's zoom, x, y and rotation (ids 0 to 3, as the pan-and-zoom editor names them);
+        /// any other operator, as the stand-in has no operator library to read its parameters
+        /// from, one amount (id 1, 0 to 100); none for the empty id.
+        /// </summary>
+        public static IList<EngineParameterDescription> ParametersOf(OperatorId id)
+        {
+            if (id == OperatorId.Empty)
+                return new EngineParameterDescription[0];
+            if (id == EngineEffectPropertyHelper.FormatterOperatorID)
+                return new[]
+                {
+                    new EngineParameterDescription(0, "Zoom", -100, 100, 0),
+                    new EngineParameterDescription(1, "X", -100, 100, 0),
+                    new EngineParameterDescription(2, "Y", -100, 100, 0),
+                    new EngineParameterDescription(3, "Rotation", -360, 360, 0)
+                };
+            return new[] { new EngineParameterDescription(1, "Amount", 0, 100, 50) };
+        }
+
+        /// <summary>A fresh effect of the operator: each parameter its description names, at its default throughout.</summary>
+        public static EngineEffect NewEffect(OperatorId id, SourceCategories categories)
+        {
+            EngineEffect effect = new EngineEffect(id, categories);
+            foreach (EngineParameterDescription parameter in ParametersOf(id))
+                effect.Parameters.Add(new EngineParameter(parameter.ID, ParameterType.eParmType_Double,
+                    new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, parameter.Default), MTime.Zero))));
+            return effect;
+        }
+
         /// <summary>The description of the operator; null for the empty id, which names no operator.</summary>
         public IOperatorEditorDescription GetEditorDescription(OperatorId id)
         {
-            return id == OperatorId.Empty ? null : new EngineOperatorEditorDescription(id.Operator.ToString());
+            return id == OperatorId.Empty ? null : new EngineOperatorEditorDescription(id.Operator.ToString(), ParametersOf(id));
         }
 
         /// <summary>A fresh property of the operator, of no clip and so of no category.</summary>
         public IOperatorProperty GetOperatorProperties(OperatorId id)
         {
-            return new EngineEffect(id, SourceCategories.None);
+            return NewEffect(id, SourceCategories.None);
         }
 
         /// <summary>Nothing is bought: every effect stays locked, as the pixie handler's unlock leaves it.</summary>
@@ -44,17 +75,40 @@ namespace Braveren.PinnacleServices
         }
     }
 
-    /// <summary>An operator's editor description: its name, no custom editor, no controls.</summary>
+    /// <summary>An operator's editor description: its name, no custom editor, a control per parameter.</summary>
     public class EngineOperatorEditorDescription : IOperatorEditorDescription
     {
-        public EngineOperatorEditorDescription(string name)
+        public EngineOperatorEditorDescription(string name, IEnumerable<EngineParameterDescription> parameters)
         {
             this.name = name;
+            Elements = parameters.ToList<IOperatorEditorElement>();
         }
 
         public CustomEditorType CustomEditor { get { return CustomEditorType.None; } }
         public string name { get; private set; }
-        public IList<IOperatorEditorElement> Elements { get; } = new List<IOperatorEditorElement>();
+        public IList<IOperatorEditorElement> Elements { get; private set; }
+    }
+
+    /// <summary>A numeric parameter of an operator, as its description names it: a slider over its range, with its default.</summary>
+    public class EngineParameterDescription : IOperatorEditorControlDescription
+    {
+        public EngineParameterDescription(int id, string name, double min, double max, double defaultValue)
+        {
+            ID = id;
+            this.name = name;
+            Min = min;
+            Max = max;
+            Default = defaultValue;
+        }
+
+        public int ID { get; private set; }
+        public string name { get; private set; }
+        public double Min { get; private set; }
+        public double Max { get; private set; }
+        public double Default { get; private set; }
+        public ControlType Type { get { return ControlType.TP_SLIDER; } }
+        public IList<int> ParameterIDs { get { return new[] { ID }; } }
+        public string GetAttribute(string attributeName) { return null; }
     }
 
     /// <summary>
@@ -138,7 +192,7 @@ namespace Braveren.PinnacleServices
         }
 
         /// <summary>A new operator of the property's id, category and length, with a copy of each of its parameters.</summary>
-        static EngineEffect Copy(IOperatorProperty property)
+        internal static EngineEffect Copy(IOperatorProperty property)
         {
             IEffect effect = property as IEffect;
             EngineEffect copy = new EngineEffect(property.ID, effect == null ? SourceCategories.None : effect.Categories) { Duration = property.Duration, IsActive = property.IsActive };
@@ -191,17 +245,17 @@ namespace Braveren.NGStudio.Api
 
     /// <summary>
     /// The defaults the engine stand-in gives a new clip: no corrections, and a pan-and-zoom
-    /// formatter that holds no parameters, as the engine's operators hold none until edited.
+    /// formatter that holds the parameters its description names.
     /// </summary>
     public class EngineEffectPropertyHelper : IEffectPropertyHelper
     {
         /// <summary>The pan-and-zoom formatter's operator in the stand-in.</summary>
         public static readonly OperatorId FormatterOperatorID = new OperatorId(new Guid("6d0a4b1e-7c1f-4e8e-9a52-3d3f0e1a0003"), Guid.Empty, Guid.Empty);
 
-        /// <summary>A fresh formatter, of video.</summary>
+        /// <summary>A fresh formatter, of video: its zoom, x, y and rotation at 0 throughout.</summary>
         public IOperatorProperty GetDefaultFormat()
         {
-            return new EngineEffect(FormatterOperatorID, SourceCategories.Video);
+            return EngineEffectManager.NewEffect(FormatterOperatorID, SourceCategories.Video);
         }
 
         /// <summary>None, whatever the asset type: the engine stand-in's clips come without corrections.</summary>

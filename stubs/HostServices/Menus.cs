@@ -52,7 +52,8 @@ namespace Braveren.PinnacleServices
         IList<IOperatorEditorElement> Elements { get; }
     }
 
-    public enum ControlType { TP_VIDEOWALL_MONTAGE }
+    /// <summary>The kind of a control of an editor description: a video wall's montage, or a slider over one number.</summary>
+    public enum ControlType { TP_VIDEOWALL_MONTAGE, TP_SLIDER }
 
     public interface IOperatorEditorControlDescription : IOperatorEditorElement
     {
