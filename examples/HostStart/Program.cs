@@ -52,6 +52,9 @@ static class Program
         // The editors' bottom bar and the host's view of it.
         ClassTypeImplementingInterface.Publish<IEditorBottomBarModel>(typeof(EditorBottomBarModel));
         ModelViewManager.RegisterView(new EditorBottomBarViewFactory());
+        // The movie editor tab's library pane and the host's view of it.
+        ClassTypeImplementingInterface.Publish<IRichLibraryModel>(typeof(RichLibraryModel));
+        ModelViewManager.RegisterView(new RichLibraryViewFactory());
         // The host's skin (its stand-in), merged into the application's resources before the registrations start.
         app.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/AfWPFTools;component/Skin.xaml") });
         // The engine's commands, the command sequences they run through, and the speed keyframes
@@ -62,6 +65,8 @@ static class Program
         // The asset database (the stand-in holds nothing) and the narration recorder.
         PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(new Braveren.PinnacleServices.AssetDb.EmptyAssetDbQuery());
         PublicInterface.Publish<IVoiceRecorder>(new VoiceRecorder());
+        // The application's audio settings, which name the recording input the narration records from.
+        PublicInterface.Publish<IAudioVideoInspectorControlPanelModel>(new HostAudioVideoSettings());
         // The asset types the timeline's inserts and the TFP editor tell apart.
         PublicInterface.Publish<IAssetTypeRegistry>(new AssetTypeRegistry());
 

@@ -73,6 +73,11 @@ namespace Braveren.PinnacleServices
         /// <summary>The effects put on the clip from outside it (a mask's, an aspect's), in their order.</summary>
         public EngineEffectCollection ExternEffects { get; private set; }
 
+        /// <summary>The clip's corrections, property overrides and colour effects, as the media editor adds them, in their order.</summary>
+        public EngineEffectCollection Corrections { get; } = new EngineEffectCollection();
+        public EngineEffectCollection PropertyOverrides { get; } = new EngineEffectCollection();
+        public EngineEffectCollection Colors { get; } = new EngineEffectCollection();
+
         /// <summary>The clip's 360-degree effect; null while it has none.</summary>
         public IEffect Panorama { get; set; }
 
@@ -1101,8 +1106,8 @@ namespace Braveren.PinnacleServices
         }
 
         /// <summary>
-        /// The property of the effect (a clip's own, extern or 360-degree effect) or fade with the
-        /// id, in any kept sequence; out the sequence that holds it. Null when none has the id.
+        /// The property of the effect (a clip's own, extern, correction, override, colour,
+        /// 360-degree or mask source effect) or fade with the id, in any kept sequence; out the sequence that holds it. Null when none has the id.
         /// </summary>
         static EngineEffect FindEffect(ID id, out EngineSequence sequence)
         {
@@ -1111,7 +1116,12 @@ namespace Braveren.PinnacleServices
                 sequence = kept;
                 foreach (EngineClip clip in kept.Tracks.SelectMany(t => t.Clips))
                 {
-                    EngineEffect effect = clip.Effects.Concat(clip.ExternEffects).Concat(new[] { clip.Panorama }).OfType<EngineEffect>().FirstOrDefault(e => e.ObjectId == id);
+                    // A mask clip's source effect and its effect lists count as its effects too.
+                    IEffectSource source = clip as IEffectSource;
+                    IEnumerable<IEffect> effects = clip.Effects.Concat(clip.ExternEffects).Concat(clip.Corrections).Concat(clip.PropertyOverrides).Concat(clip.Colors).Concat(new[] { clip.Panorama });
+                    if (source != null)
+                        effects = effects.Concat(new[] { source.GetSourceEffect() }).Concat(source.Effects ?? new EngineEffectCollection()).Concat(source.MaskBackgroundEffects ?? new EngineEffectCollection());
+                    EngineEffect effect = effects.OfType<EngineEffect>().FirstOrDefault(e => e.ObjectId == id);
                     EngineTransition fade = new[] { clip.FadeIn, clip.FadeOut }.FirstOrDefault(f => f != null && f.ObjectId == id);
                     if (effect != null || fade != null)
                         return effect ?? fade.Property;

@@ -53,6 +53,13 @@ namespace Braveren.NGStudio.Api
         /// <summary>The audio input the voice over records from; null or empty when none is chosen.</summary>
         string VoiceOverInput { get; }
     }
+
+    /// <summary>The application's audio and video settings: the recording device's stand-in has one input, chosen for the voice over.</summary>
+    public class HostAudioVideoSettings : IAudioVideoInspectorControlPanelModel
+    {
+        /// <summary>The recording device's one input.</summary>
+        public string VoiceOverInput { get { return "Microphone"; } }
+    }
 }
 
 namespace Braveren.PinnacleServices.Commands.Sequence

@@ -113,6 +113,33 @@ namespace Braveren.NGStudio.Api
         }
     }
 
+    /// <summary>The host's rich library, the movie editor tab's library pane: it keeps nothing of its own.</summary>
+    public class RichLibraryModel : Braveren.AppFramework.WPF.Model, IRichLibraryModel { }
+
+    /// <summary>Builds the host's view of the rich library, an empty pane that floats and docks, for any hint.</summary>
+    public class RichLibraryViewFactory : Braveren.AppFramework.WPF.IViewFactory
+    {
+        public Braveren.AppFramework.WPF.IView Create(Braveren.AppFramework.WPF.IModel model, Braveren.AppFramework.WPF.MvViewHint hint)
+        {
+            return new RichLibraryView();
+        }
+
+        public Braveren.AppFramework.WPF.MvRanking GetRanking(Braveren.AppFramework.WPF.IModel model, Braveren.AppFramework.WPF.MvViewHint hint)
+        {
+            return model is IRichLibraryModel ? Braveren.AppFramework.WPF.MvRanking.Normal : Braveren.AppFramework.WPF.MvRanking.None;
+        }
+
+        /// <summary>The library's view: an empty pane (the host's skin stand-in shows nothing).</summary>
+        class RichLibraryView : Braveren.AppFramework.WPF.View, IRichLibraryView
+        {
+            readonly FrameworkElement _element = new System.Windows.Controls.Border();
+
+            public override string ViewName { get { return "RichLibraryView"; } }
+
+            public override FrameworkElement UIElement { get { return _element; } }
+        }
+    }
+
     /// <summary>A keyframe of another track's parameter, as a keyframe strip marks it.</summary>
     public class MediaEditorKeyframeParameter
     {
@@ -521,9 +548,10 @@ namespace Braveren.NGStudio.EditorComponents.Common
 
     /// <summary>
     /// The effect lists of the clip an editor works on (set through the four fields) and the edits
-    /// on them. The stand-in finds the clip's own effects on its track; corrections, property
-    /// overrides and colour effects are engine storages the stand-in does not keep, and the edits,
-    /// which the host runs as commands, change nothing.
+    /// on them. The stand-in finds the clip's own effects on its track, and its corrections,
+    /// property overrides and colour effects on the engine stand-in's clip; an add that is
+    /// committed puts a new effect of the operator there and tells the sequence's document, an
+    /// uncommitted one (a preview) keeps nothing.
     /// </summary>
     public partial class EffectsOperationsHandler
     {
@@ -551,9 +579,15 @@ namespace Braveren.NGStudio.EditorComponents.Common
             }
         }
 
-        public IEffectCollection Corrections { get { return null; } }
-        public IEffectCollection PropertyOverrides { get { return null; } }
-        public IEffectCollection Colors { get { return null; } }
+        /// <summary>The engine's clip the editor edits: the clip set, else the source's (the mask editor sets no clip).</summary>
+        EngineClip Clip
+        {
+            get { return (_iClip ?? (_Source == null ? null : _Source.As<IBaseClip>())) as EngineClip; }
+        }
+
+        public IEffectCollection Corrections { get { return Clip == null ? null : Clip.Corrections; } }
+        public IEffectCollection PropertyOverrides { get { return Clip == null ? null : Clip.PropertyOverrides; } }
+        public IEffectCollection Colors { get { return Clip == null ? null : Clip.Colors; } }
 
         public int GetIndex_Correction(SourceCategories category, OperatorId id)
         {
@@ -570,13 +604,62 @@ namespace Braveren.NGStudio.EditorComponents.Common
             return GetIndex(Colors, category, id);
         }
 
-        public void Add_Effect(OperatorId id, int presetId, bool commit) { }
-        public void Add_SourceEffect(OperatorId id, int presetId, bool commit) { }
+        /// <summary>
+        /// Adds an effect of the operator last to the clip's own effects. The preset is not
+        /// applied: a new effect holds its operator's defaults, which the one preset the engine
+        /// stand-in describes ("Default") holds too.
+        /// </summary>
+        public void Add_Effect(OperatorId id, int presetId, bool commit)
+        {
+            EngineTrack track = _ParentTrack as EngineTrack;
+            Add(Clip == null ? null : Clip.Effects, int.MaxValue, id, track == null ? SourceCategories.Video : track.SourceCategories, commit, null);
+        }
+
+        /// <summary>Adds an effect of the operator last to the clip's own effects, as a source effect.</summary>
+        public void Add_SourceEffect(OperatorId id, int presetId, bool commit)
+        {
+            Add(Clip == null ? null : Clip.Effects, int.MaxValue, id, SourceCategories.Source, commit, null);
+        }
+
+        /// <summary>Adds the effects of the effect list stored under the record: none, as the stand-in database stores no effect lists.</summary>
         public void Add_EffectList(Guid effectListGuid, bool commit) { }
-        public void Add_Correction(OperatorId id, int index, int presetId, bool commit, OperatorInterpolationAction[] actions) { }
-        public void Add_PropertyOverrides(OperatorId id, int index, int presetId) { }
-        public void Add_Color(OperatorId id, int index, int presetId, bool commit, OperatorInterpolationAction[] actions) { }
+
+        /// <summary>Adds a correction of the operator at the index, with the actions applied to it.</summary>
+        public void Add_Correction(OperatorId id, int index, int presetId, bool commit, OperatorInterpolationAction[] actions)
+        {
+            Add(Clip == null ? null : Clip.Corrections, index, id, SourceCategories.Video, commit, actions);
+        }
+
+        /// <summary>Adds a property override of the operator at the index.</summary>
+        public void Add_PropertyOverrides(OperatorId id, int index, int presetId)
+        {
+            Add(Clip == null ? null : Clip.PropertyOverrides, index, id, SourceCategories.Video, true, null);
+        }
+
+        /// <summary>Adds a colour effect of the operator at the index, with the actions applied to it.</summary>
+        public void Add_Color(OperatorId id, int index, int presetId, bool commit, OperatorInterpolationAction[] actions)
+        {
+            Add(Clip == null ? null : Clip.Colors, index, id, SourceCategories.Video, commit, actions);
+        }
+
         public void Activate_AnyEffect(SourceCategories category, IEffect effect, bool activate, bool notifyChange) { }
+
+        /// <summary>
+        /// A committed add: a new effect of the operator, with the actions applied, goes to the
+        /// list at the index (last past its end), and the sequence's document tells the change.
+        /// </summary>
+        void Add(EngineEffectCollection effects, int index, OperatorId id, SourceCategories categories, bool commit, OperatorInterpolationAction[] actions)
+        {
+            if (!commit || effects == null)
+                return;
+            EngineEffect effect = EngineEffectManager.NewEffect(id, categories);
+            if (actions != null && actions.Length > 0)
+                effect.Take(new EngineOperatorPropertyHelper().ModifyOperator(effect, actions, MTime.Zero));
+            effects.Insert(Math.Max(0, Math.Min(index, effects.Count)), effect);
+            EngineSequence sequence = _ParentSequence as EngineSequence;
+            if (sequence != null && sequence.Document != null)
+                sequence.Document.RaiseSequenceChanged(ObjectChangeType.Modified, false);
+        }
 
         /// <summary>The position of the first effect with the operator in the category; -1 for none.</summary>
         static int GetIndex(IEffectCollection effects, SourceCategories category, OperatorId id)

@@ -2,6 +2,7 @@
 // transports, trim and TFP editors, pan-and-zoom and panorama parts call them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.PinnacleServices;
@@ -251,8 +252,10 @@ namespace Braveren.AFFExtend.Utility { public class UtilityPlaceholder { } }
 namespace Braveren.NGStudio.Api
 {
     /// <summary>
-    /// The engine's pan-and-zoom keyframe wrapper: the property and frame length it is given, the
-    /// keyframes added, removed, moved and set on it; it tells Changed when asked to.
+    /// The engine's pan-and-zoom keyframe wrapper: the property and frame length it is given; the
+    /// keyframes added, removed, moved and set on it go to the property's zoom, x, y and rotation
+    /// (parameters 0 to 3, made on the property when it lacks them), where the pan-and-zoom player
+    /// reads them. It tells Changed when asked to.
     /// </summary>
     public static class PAZWrapper
     {
@@ -261,38 +264,67 @@ namespace Braveren.NGStudio.Api
         public static IOperatorProperty Property { get; private set; }
         public static double FrameLength { get; private set; }
 
-        /// <summary>The keyframes by time, each with its zoom, x, y and rotation (indices 0 to 3).</summary>
-        public static SortedDictionary<double, double[]> Keyframes { get; } = new SortedDictionary<double, double[]>();
-
         public static void SetProperty(IOperatorProperty property) { Property = property; }
         public static void SetFrameLenth(double frameLength) { FrameLength = frameLength; }
 
-        /// <summary>A keyframe at the time, unless one is there already.</summary>
-        public static void AddKeyframe(double time)
+        /// <summary>The property's zoom, x, y and rotation, keyframed; none without a property.</summary>
+        static IList<IParameter> Parameters()
         {
-            if (!Keyframes.ContainsKey(time))
-                Keyframes[time] = new double[4];
+            List<IParameter> parameters = new List<IParameter>();
+            for (int id = 0; Property != null && id < 4; id++)
+            {
+                IParameter parameter = Property.GetParameter(id);
+                if (parameter == null)
+                    Property.Parameters.Add(parameter = new Braveren.PinnacleServices.EngineParameter(id, ParameterType.eParmType_Double));
+                if (parameter is Braveren.PinnacleServices.EngineParameter)
+                    ((Braveren.PinnacleServices.EngineParameter)parameter).KeyframesEnabled = true;
+                parameters.Add(parameter);
+            }
+            return parameters;
         }
 
-        public static void RemoveKeyframe(double time) { Keyframes.Remove(time); }
+        /// <summary>Puts the key in the parameter's keys by its time, in place of a key at that time.</summary>
+        static void Put(IParameter parameter, Keyframe key)
+        {
+            Keyframe kept = parameter.Keyframes.FirstOrDefault(k => k.key.Time == key.key.Time);
+            if (kept != null)
+                parameter.Keyframes.Remove(kept);
+            parameter.Keyframes.Insert(parameter.Keyframes.TakeWhile(k => k.key.Time < key.key.Time).Count(), key);
+        }
+
+        /// <summary>A keyframe at the time, holding each value there (0 without one), unless one is there already.</summary>
+        public static void AddKeyframe(double time)
+        {
+            foreach (IParameter parameter in Parameters().Where(p => !p.Keyframes.Any(k => k.key.Time == time)))
+                Put(parameter, new Keyframe(new ParameterPoint(parameter.InterpolatedValue(time) ?? new TypedParameterValue<double>(ParameterType.eParmType_Double, 0), time)));
+        }
+
+        public static void RemoveKeyframe(double time)
+        {
+            foreach (IParameter parameter in Parameters())
+                parameter.Keyframes.Remove(parameter.Keyframes.FirstOrDefault(k => k.key.Time == time));
+        }
 
         /// <summary>Moves the keyframe at the time by the offset; a simulated (uncommitted) move is not kept.</summary>
         public static void MoveKeyframe(MTime time, MTime offset, bool simulate)
         {
-            double[] values;
-            if (simulate || !Keyframes.TryGetValue(time, out values))
-                return;
-            Keyframes.Remove(time);
-            Keyframes[time + offset] = values;
+            foreach (IParameter parameter in simulate ? new IParameter[0] : Parameters())
+            {
+                Keyframe key = parameter.Keyframes.FirstOrDefault(k => k.key.Time == time);
+                if (key == null)
+                    continue;
+                parameter.Keyframes.Remove(key);
+                Put(parameter, new Keyframe(new ParameterPoint(key.key.Value, time + offset), key.AnchorPoints, key.Interpolation, key.TimeInterpolation));
+            }
         }
 
         public static void BeginSetValue() { }
 
-        /// <summary>Sets one value of the keyframe at the time, adding the keyframe when there is none.</summary>
+        /// <summary>Sets one value (0 zoom, 1 x, 2 y, 3 rotation) of the keyframe at the time, adding the keyframe when there is none.</summary>
         public static void SetDoubleValue(double time, int index, double value)
         {
             AddKeyframe(time);
-            Keyframes[time][index] = value;
+            Put(Parameters()[index], new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, value), time)));
         }
 
         public static void EndSetValue() { }
@@ -343,16 +375,36 @@ namespace Braveren.NGStudio.Api
             y = shift.Y * 100 / _displayHeight;
         }
 
-        /// <summary>Hands the property back: the engine stand-in keeps no frames in a property.</summary>
+        /// <summary>
+        /// A copy of the formatter that pans from the start frame to the end frame: zoom, x, y
+        /// and rotation (parameters 0 to 3) keyed with the start frame's at startHold and the end
+        /// frame's at 1 - endHold, as the formatter's times run from 0 to 1 over the clip.
+        /// </summary>
         public IOperatorProperty SetStartEndFrame(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation)
         {
-            return property;
+            List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
+            foreach (var frame in new[] { new { Rect = start, Time = startHold }, new { Rect = end, Time = 1 - endHold } })
+            {
+                // The frame's zoom from its width, its x and y from its centre's shift off the display's.
+                double x, y;
+                ShiftToXY(new System.Windows.Vector(frame.Rect.X + frame.Rect.Width / 2 - _displayWidth / 2, frame.Rect.Y + frame.Rect.Height / 2 - _displayHeight / 2), out x, out y);
+                double[] values = { WidthToZoom(frame.Rect.Width), x, y, 0 };
+                for (int id = 0; id < 4; id++)
+                    actions.Add(new OperatorInterpolationAction
+                    {
+                        type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables,
+                        ParameterID = id,
+                        key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, values[id]), frame.Time), null, InterpolationTypes.Default, timeInterpolation)
+                    });
+            }
+            Braveren.PinnacleServices.EngineOperatorPropertyHelper helper = new Braveren.PinnacleServices.EngineOperatorPropertyHelper();
+            return helper.ModifyOperator(helper.ModifyOperator(property, actions.ToArray(), MTime.Zero), OperatorParameterAction.eUserPropActn_Enable_Keyframe, new[] { 0, 1, 2, 3 }, MTime.Zero, ParameterPointTimeTypes.RelativeOperatorPosition);
         }
 
-        /// <summary>Hands the property back, as SetStartEndFrame does.</summary>
+        /// <summary>The same pan from the start frame to the end frame, as SetStartEndFrame makes it.</summary>
         public IOperatorProperty SetStartEndFrameOnTheFly(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation)
         {
-            return property;
+            return SetStartEndFrame(property, start, end, startHold, endHold, timeInterpolation);
         }
 
         /// <summary>Nothing to give: the engine stand-in's properties hold no video format.</summary>
