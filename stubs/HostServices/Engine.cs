@@ -229,8 +229,8 @@ namespace Braveren.PinnacleServices
         }
     }
 
-    /// <summary>A fade of a clip: its length, and the transition record it plays.</summary>
-    public class EngineTransition : ITransition
+    /// <summary>A fade of a clip: its length, the transition record it plays, and that operator's property.</summary>
+    public class EngineTransition : ITransition, IAccessProperty
     {
         public EngineTransition(MTime duration)
         {
@@ -254,6 +254,9 @@ namespace Braveren.PinnacleServices
 
         /// <summary>The fade's operator property, whatever the category asked.</summary>
         public IOperatorProperty GetProperty(SourceCategories category) { return Property; }
+
+        /// <summary>The editor description of the fade's operator, as the effect manager gives it.</summary>
+        public IOperatorEditorDescription GetEditorDescription(SourceCategories category) { return new EngineEffectManager().GetEditorDescription(Property.ID); }
 
         /// <summary>The stand-in renders nothing, so no request is made.</summary>
         public Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail thumbnail, ImageParameters parameters, ThumbnailRequestOptions options, object callback)
