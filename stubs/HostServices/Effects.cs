@@ -311,8 +311,9 @@ namespace Braveren.AppFramework.WPF
         public int[] IgnoreParameterIDs { get; set; }
 
         /// <summary>
-        /// The operator's presets, read from its XML description; one list, refilled for each
-        /// property, so that a presets list bound to it follows the effect laid out.
+        /// The operator's presets, read from the property's XML (and the engine stand-in's
+        /// description); one list, refilled for each property, so that a presets list bound to it
+        /// follows the effect laid out.
         /// </summary>
         public IList<IOperatorPreset> Presets { get; } = new System.Collections.ObjectModel.ObservableCollection<IOperatorPreset>();
 
@@ -355,7 +356,12 @@ namespace Braveren.AppFramework.WPF
                 valueProperty.ChangeEvent += OnValueChanged;
                 TheBag.Add(valueProperty);
             }
-            XmlDocument xml = property.XML;
+            AddPresets(property.XML);
+        }
+
+        /// <summary>Adds the presets the XML holds.</summary>
+        void AddPresets(XmlDocument xml)
+        {
             if (xml != null)
                 foreach (XmlElement preset in xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName))
                     Presets.Add(new OperatorPreset(Presets.Count, preset));
@@ -535,6 +541,9 @@ namespace Braveren.AppFramework.WPF
         public void Fill(IOperatorProperty property, IOperatorEditorDescription description, int editorDescriptorID, bool extendedParameters, bool extendedKeyframes)
         {
             Layout(property);
+            // The engine stand-in's operators name their presets in their editor description.
+            if (property != null && description is Braveren.PinnacleServices.EngineOperatorEditorDescription)
+                AddPresets(((Braveren.PinnacleServices.EngineOperatorEditorDescription)description).XML);
         }
 
         /// <summary>Shows the property's values at the current position in the value properties laid out.</summary>

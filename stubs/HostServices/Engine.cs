@@ -139,7 +139,7 @@ namespace Braveren.PinnacleServices
     /// <summary>
     /// An effect the engine's add-effect command put on a clip: the operator it runs, with a
     /// property that names that operator and holds the parameters its description names (the
-    /// effect manager's). The host's operator helpers hand out fresh operators and edited copies
+    /// effect manager's) when made by the manager. The host's operator helpers hand out fresh operators and edited copies
     /// as such properties, holding the parameters given. An effect command edits it in place and
     /// gives it a new version.
     /// </summary>
@@ -167,26 +167,30 @@ namespace Braveren.PinnacleServices
         public IList<IParameter> Parameters { get; private set; }
 
         /// <summary>
-        /// The operator's XML description: one preset, "Default", of each parameter its
-        /// description names at its default; null for an operator described with none.
+        /// The property as XML, as the components read it: a Property element with a Parameter
+        /// element per numeric parameter, its id, range (the operator's description's) and value
+        /// at the effect's start; null for an effect without parameters.
         /// </summary>
         public System.Xml.XmlDocument XML
         {
             get
             {
-                IList<EngineParameterDescription> described = EngineEffectManager.ParametersOf(ID);
-                if (described.Count == 0)
+                if (Parameters.Count == 0)
                     return null;
                 System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
-                System.Xml.XmlElement preset = xml.CreateElement(OperatorXMLTags.UIDesc_Preset_NodeName);
-                preset.SetAttribute(OperatorXMLTags.UIDesc_Preset_Name, "Default");
-                xml.AppendChild(xml.CreateElement(OperatorXMLTags.OperatorExtension_NodeName)).AppendChild(preset);
-                foreach (EngineParameterDescription parameter in described)
+                System.Xml.XmlElement root = (System.Xml.XmlElement)xml.AppendChild(xml.CreateElement("Property"));
+                foreach (IParameter parameter in Parameters)
                 {
-                    System.Xml.XmlElement value = xml.CreateElement(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName);
-                    value.SetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID, parameter.ID.ToString());
-                    value.SetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value, parameter.Default.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    preset.AppendChild(value);
+                    TypedParameterValue<double> value = parameter.InterpolatedValue(MTime.Zero) as TypedParameterValue<double>;
+                    if (value == null)
+                        continue;
+                    double min, max, defaultValue, step;
+                    GetNumericParameterInfo(parameter.ID, out min, out max, out defaultValue, out step);
+                    System.Xml.XmlElement element = (System.Xml.XmlElement)root.AppendChild(xml.CreateElement("Parameter"));
+                    element.SetAttribute("id", parameter.ID.ToString());
+                    element.SetAttribute("min", min.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    element.SetAttribute("max", max.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    element.SetAttribute("value", value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 return xml;
             }
@@ -805,8 +809,9 @@ namespace Braveren.PinnacleServices
     /// <summary>
     /// Runs a document's commands by recording them, in the order they came, and tells each one
     /// executed. A command of the registry that changes what a sequence holds (its markers, a
-    /// clip's effects, fades and speed, inserted clips) is applied to the sequence it names, whose
-    /// document then tells the change; previews are recorded only.
+    /// clip's effects, fades and speed, inserted clips) is applied to the sequence it names, or to
+    /// the effect or fade it names by its id, whose document then tells the change; previews are
+    /// recorded only.
     /// </summary>
     public class EngineCommandSequence : ICommandSequence
     {
@@ -1088,9 +1093,9 @@ namespace Braveren.PinnacleServices
             }
             else if (type == typeof(IEffectPropertyPresetCommand))
             {
-                // Each parameter the named preset of the operator's description holds is set to its value throughout.
+                // Each parameter the operator description's named preset holds is set to its value throughout.
                 string name = command.CallsOf("SetPresetName").Select(a => (string)a[0]).LastOrDefault();
-                System.Xml.XmlDocument xml = effect.XML;
+                System.Xml.XmlDocument xml = ((EngineOperatorEditorDescription)new EngineEffectManager().GetEditorDescription(effect.ID) ?? new EngineOperatorEditorDescription(null, new EngineParameterDescription[0])).XML;
                 System.Xml.XmlElement preset = xml == null || name == null ? null : xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName).OfType<System.Xml.XmlElement>()
                     .FirstOrDefault(p => p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Name) == name);
                 if (preset != null)

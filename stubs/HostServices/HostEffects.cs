@@ -75,7 +75,7 @@ namespace Braveren.PinnacleServices
         }
     }
 
-    /// <summary>An operator's editor description: its name, no custom editor, a control per parameter.</summary>
+    /// <summary>An operator's editor description: its name, no custom editor, a control per parameter, and its presets.</summary>
     public class EngineOperatorEditorDescription : IOperatorEditorDescription
     {
         public EngineOperatorEditorDescription(string name, IEnumerable<EngineParameterDescription> parameters)
@@ -87,6 +87,31 @@ namespace Braveren.PinnacleServices
         public CustomEditorType CustomEditor { get { return CustomEditorType.None; } }
         public string name { get; private set; }
         public IList<IOperatorEditorElement> Elements { get; private set; }
+
+        /// <summary>
+        /// The operator's presets as XML: one, "Default", of each parameter at its default; null
+        /// for an operator described with no parameters.
+        /// </summary>
+        public System.Xml.XmlDocument XML
+        {
+            get
+            {
+                if (Elements.Count == 0)
+                    return null;
+                System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+                System.Xml.XmlElement preset = xml.CreateElement(OperatorXMLTags.UIDesc_Preset_NodeName);
+                preset.SetAttribute(OperatorXMLTags.UIDesc_Preset_Name, "Default");
+                xml.AppendChild(xml.CreateElement(OperatorXMLTags.UIDescExtension_NodeName)).AppendChild(preset);
+                foreach (EngineParameterDescription parameter in Elements)
+                {
+                    System.Xml.XmlElement value = xml.CreateElement(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName);
+                    value.SetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID, parameter.ID.ToString());
+                    value.SetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value, parameter.Default.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    preset.AppendChild(value);
+                }
+                return xml;
+            }
+        }
     }
 
     /// <summary>A numeric parameter of an operator, as its description names it: a slider over its range, with its default.</summary>
