@@ -139,9 +139,9 @@ namespace Braveren.PinnacleServices
     /// <summary>
     /// An effect the engine's add-effect command put on a clip: the operator it runs, with a
     /// property that names that operator and holds the parameters its description names (the
-    /// effect manager's) when made by the manager. The host's operator helpers hand out fresh operators and edited copies
-    /// as such properties, holding the parameters given. An effect command edits it in place and
-    /// gives it a new version.
+    /// effect manager's) when made by the manager. The host's operator helpers hand out fresh
+    /// operators and edited copies as such properties, holding the parameters given. An effect
+    /// command edits it in place and gives it a new version.
     /// </summary>
     public class EngineEffect : IEffect, IOperatorProperty
     {
@@ -165,6 +165,7 @@ namespace Braveren.PinnacleServices
         public MTime Duration { get; set; }
         public MTime LockTime { get; private set; }
         public IList<IParameter> Parameters { get; private set; }
+        public bool IsActive { get; set; }
 
         /// <summary>
         /// The property as XML, as the components read it: a Property element with a Parameter
@@ -205,7 +206,6 @@ namespace Braveren.PinnacleServices
             IsActive = copy.IsActive;
             ObjectVersion = new ChangeCount();
         }
-        public bool IsActive { get; set; }
 
         /// <summary>The effect's property, whatever the category asked.</summary>
         public IOperatorProperty GetProperty(SourceCategories category) { return this; }
@@ -1095,7 +1095,8 @@ namespace Braveren.PinnacleServices
             {
                 // Each parameter the operator description's named preset holds is set to its value throughout.
                 string name = command.CallsOf("SetPresetName").Select(a => (string)a[0]).LastOrDefault();
-                System.Xml.XmlDocument xml = ((EngineOperatorEditorDescription)new EngineEffectManager().GetEditorDescription(effect.ID) ?? new EngineOperatorEditorDescription(null, new EngineParameterDescription[0])).XML;
+                EngineOperatorEditorDescription description = new EngineEffectManager().GetEditorDescription(effect.ID) as EngineOperatorEditorDescription;
+                System.Xml.XmlDocument xml = description == null ? null : description.XML;
                 System.Xml.XmlElement preset = xml == null || name == null ? null : xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName).OfType<System.Xml.XmlElement>()
                     .FirstOrDefault(p => p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Name) == name);
                 if (preset != null)
@@ -1115,7 +1116,8 @@ namespace Braveren.PinnacleServices
 
         /// <summary>
         /// The property of the effect (a clip's own, extern, correction, override, colour,
-        /// 360-degree or mask source effect) or fade with the id, in any kept sequence; out the sequence that holds it. Null when none has the id.
+        /// 360-degree or mask source effect) or fade with the id, in any kept sequence; out the
+        /// sequence that holds it. Null when none has the id.
         /// </summary>
         static EngineEffect FindEffect(ID id, out EngineSequence sequence)
         {
