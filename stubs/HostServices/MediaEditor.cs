@@ -642,7 +642,16 @@ namespace Braveren.NGStudio.EditorComponents.Common
             Add(Clip == null ? null : Clip.Colors, index, id, SourceCategories.Video, commit, actions);
         }
 
-        public void Activate_AnyEffect(SourceCategories category, IEffect effect, bool activate, bool notifyChange) { }
+        /// <summary>Switches the engine's effect on or off; a change is told to the sequence's document when asked to.</summary>
+        public void Activate_AnyEffect(SourceCategories category, IEffect effect, bool activate, bool notifyChange)
+        {
+            EngineEffect switched = effect as EngineEffect;
+            if (switched == null || switched.IsActive == activate)
+                return;
+            switched.IsActive = activate;
+            if (notifyChange)
+                TellChange();
+        }
 
         /// <summary>
         /// A committed add: a new effect of the operator, with the actions applied, goes to the
@@ -656,6 +665,12 @@ namespace Braveren.NGStudio.EditorComponents.Common
             if (actions != null && actions.Length > 0)
                 effect.Take(new EngineOperatorPropertyHelper().ModifyOperator(effect, actions, MTime.Zero));
             effects.Insert(Math.Max(0, Math.Min(index, effects.Count)), effect);
+            TellChange();
+        }
+
+        /// <summary>Tells the sequence's document that the clip changed.</summary>
+        void TellChange()
+        {
             EngineSequence sequence = _ParentSequence as EngineSequence;
             if (sequence != null && sequence.Document != null)
                 sequence.Document.RaiseSequenceChanged(ObjectChangeType.Modified, false);
