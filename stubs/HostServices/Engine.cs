@@ -73,6 +73,11 @@ namespace Braveren.PinnacleServices
         /// <summary>The effects put on the clip from outside it (a mask's, an aspect's), in their order.</summary>
         public EngineEffectCollection ExternEffects { get; private set; }
 
+        /// <summary>The clip's corrections, property overrides and colour effects, as the media editor adds them, in their order.</summary>
+        public EngineEffectCollection Corrections { get; } = new EngineEffectCollection();
+        public EngineEffectCollection PropertyOverrides { get; } = new EngineEffectCollection();
+        public EngineEffectCollection Colors { get; } = new EngineEffectCollection();
+
         /// <summary>The clip's 360-degree effect; null while it has none.</summary>
         public IEffect Panorama { get; set; }
 
@@ -133,8 +138,10 @@ namespace Braveren.PinnacleServices
 
     /// <summary>
     /// An effect the engine's add-effect command put on a clip: the operator it runs, with a
-    /// property that names that operator and holds no parameters. The host's operator helpers
-    /// hand out fresh operators and edited copies as such properties, holding the parameters given.
+    /// property that names that operator and holds the parameters its description names (the
+    /// effect manager's) when made by the manager. The host's operator helpers hand out fresh
+    /// operators and edited copies as such properties, holding the parameters given. An effect
+    /// command edits it in place and gives it a new version.
     /// </summary>
     public class EngineEffect : IEffect, IOperatorProperty
     {
@@ -157,19 +164,62 @@ namespace Braveren.PinnacleServices
         public OperatorId ID { get; set; }
         public MTime Duration { get; set; }
         public MTime LockTime { get; private set; }
-        public System.Xml.XmlDocument XML { get { return null; } }
         public IList<IParameter> Parameters { get; private set; }
         public bool IsActive { get; set; }
+
+        /// <summary>
+        /// The property as XML, as the components read it: a Property element with a Parameter
+        /// element per numeric parameter, its id, range (the operator's description's) and value
+        /// at the effect's start; null for an effect without parameters.
+        /// </summary>
+        public System.Xml.XmlDocument XML
+        {
+            get
+            {
+                if (Parameters.Count == 0)
+                    return null;
+                System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+                System.Xml.XmlElement root = (System.Xml.XmlElement)xml.AppendChild(xml.CreateElement("Property"));
+                foreach (IParameter parameter in Parameters)
+                {
+                    TypedParameterValue<double> value = parameter.InterpolatedValue(MTime.Zero) as TypedParameterValue<double>;
+                    if (value == null)
+                        continue;
+                    double min, max, defaultValue, step;
+                    GetNumericParameterInfo(parameter.ID, out min, out max, out defaultValue, out step);
+                    System.Xml.XmlElement element = (System.Xml.XmlElement)root.AppendChild(xml.CreateElement("Parameter"));
+                    element.SetAttribute("id", parameter.ID.ToString());
+                    element.SetAttribute("min", min.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    element.SetAttribute("max", max.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    element.SetAttribute("value", value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                }
+                return xml;
+            }
+        }
+
+        /// <summary>Takes the parameters (copies of them), length and switch of the property, as a new version.</summary>
+        public void Take(IOperatorProperty property)
+        {
+            EngineEffect copy = EngineOperatorPropertyHelper.Copy(property);
+            Parameters = copy.Parameters;
+            Duration = copy.Duration;
+            IsActive = copy.IsActive;
+            ObjectVersion = new ChangeCount();
+        }
 
         /// <summary>The effect's property, whatever the category asked.</summary>
         public IOperatorProperty GetProperty(SourceCategories category) { return this; }
         public T As<T>() where T : class { return this as T; }
         public IParameter GetParameter(int parameterId) { return Parameters.FirstOrDefault(p => p.ID == parameterId); }
 
-        /// <summary>The stand-in's operators have no numeric parameters: all of it is 0.</summary>
+        /// <summary>The range and default of the parameter as the operator's description names it, in steps of 1; all 0 for a parameter it does not name.</summary>
         public void GetNumericParameterInfo(int parameterId, out double min, out double max, out double defaultValue, out double step)
         {
-            min = max = defaultValue = step = 0;
+            EngineParameterDescription described = EngineEffectManager.ParametersOf(ID).FirstOrDefault(p => p.ID == parameterId);
+            min = described == null ? 0 : described.Min;
+            max = described == null ? 0 : described.Max;
+            defaultValue = described == null ? 0 : described.Default;
+            step = described == null ? 0 : 1;
         }
     }
 
@@ -183,8 +233,8 @@ namespace Braveren.PinnacleServices
         }
     }
 
-    /// <summary>A fade of a clip: its length, and the transition record it plays.</summary>
-    public class EngineTransition : ITransition
+    /// <summary>A fade of a clip: its length, the transition record it plays, and that operator's property.</summary>
+    public class EngineTransition : ITransition, IAccessProperty
     {
         public EngineTransition(MTime duration)
         {
@@ -198,8 +248,19 @@ namespace Braveren.PinnacleServices
         public string Name { get; set; }
         public bool IsSelect { get; set; }
 
-        /// <summary>The stand-in's fades carry no operator property.</summary>
-        public IOperatorProperty GetProperty(SourceCategories category) { return null; }
+        EngineEffect _property;
+
+        /// <summary>The fade's operator property: the operator of its record, made when first asked for.</summary>
+        public EngineEffect Property
+        {
+            get { return _property ?? (_property = EngineEffectManager.NewEffect(new OperatorId(RecordGuid, Guid.Empty, Guid.Empty), SourceCategories.Video)); }
+        }
+
+        /// <summary>The fade's operator property, whatever the category asked.</summary>
+        public IOperatorProperty GetProperty(SourceCategories category) { return Property; }
+
+        /// <summary>The editor description of the fade's operator, as the effect manager gives it.</summary>
+        public IOperatorEditorDescription GetEditorDescription(SourceCategories category) { return new EngineEffectManager().GetEditorDescription(Property.ID); }
 
         /// <summary>The stand-in renders nothing, so no request is made.</summary>
         public Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail thumbnail, ImageParameters parameters, ThumbnailRequestOptions options, object callback)
@@ -669,6 +730,9 @@ namespace Braveren.PinnacleServices
         /// <summary>The document that holds the sequence and tells its changes; null when none does.</summary>
         public EngineDocument Document { get; set; }
 
+        /// <summary>The sequences made, as the engine's commands find them.</summary>
+        public static IEnumerable<EngineSequence> All { get { return _sequences.Values; } }
+
         /// <summary>The sequence with the id, as the engine's commands name it; null for any other id.</summary>
         public static EngineSequence Find(ID id)
         {
@@ -745,8 +809,9 @@ namespace Braveren.PinnacleServices
     /// <summary>
     /// Runs a document's commands by recording them, in the order they came, and tells each one
     /// executed. A command of the registry that changes what a sequence holds (its markers, a
-    /// clip's effects, fades and speed, inserted clips) is applied to the sequence it names, whose
-    /// document then tells the change; previews are recorded only.
+    /// clip's effects, fades and speed, inserted clips) is applied to the sequence it names, or to
+    /// the effect or fade it names by its id, whose document then tells the change; previews are
+    /// recorded only.
     /// </summary>
     public class EngineCommandSequence : ICommandSequence
     {
@@ -784,6 +849,8 @@ namespace Braveren.PinnacleServices
             RecordedCommand recorded = System.Runtime.Remoting.RemotingServices.IsTransparentProxy(command) ? RecordedCommand.Of(command) : null;
             EngineSequence sequence = recorded == null ? null : EngineSequence.Find(recorded.Target);
             ObjectChangeType? change = sequence == null ? null : Apply(recorded, sequence, info);
+            if (recorded != null && sequence == null)
+                change = ApplyToEffect(recorded, out sequence);
             if (CommandExecuted != null)
                 CommandExecuted(this, new CommandExecutedEventArgs(info));
             if (change != null && sequence.Document != null)
@@ -908,7 +975,7 @@ namespace Braveren.PinnacleServices
                     EngineEffectCollection effects = onTrack.Clips[(int)(uint)clips[i][0]].Effects;
                     foreach (object[] args in command.CallsOf("AddInsertInfo"))
                     {
-                        EngineEffect effect = new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, onTrack.SourceCategories);
+                        EngineEffect effect = EngineEffectManager.NewEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, onTrack.SourceCategories);
                         int at = args.Length == 2 ? (int)args[1] : command.Get<bool>("EnablePosition") ? (int)(double)command.Get<MTime>("Position") : effects.Count;
                         effects.Insert(Math.Max(0, Math.Min(at, effects.Count)), effect);
                     }
@@ -974,7 +1041,7 @@ namespace Braveren.PinnacleServices
                 // Each clip named gets the effects, last.
                 foreach (EngineClip target in NamedClips(command, sequence, clip))
                     foreach (object[] args in command.CallsOf("AddInsertInfo"))
-                        target.ExternEffects.Add(new EngineEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, track.SourceCategories));
+                        target.ExternEffects.Add(EngineEffectManager.NewEffect(args[0] is OperatorId ? (OperatorId)args[0] : OperatorId.Empty, track.SourceCategories));
             }
             else if (type == typeof(IDeleteTrackExternEffectCommand) && clip != null)
             {
@@ -989,7 +1056,7 @@ namespace Braveren.PinnacleServices
                 }
             }
             else if (type == typeof(IPanoramaAddEffect) && clip != null)
-                clip.Panorama = new EngineEffect(command.Get<OperatorId>("EffectOperatorId"), SourceCategories.Video);
+                clip.Panorama = EngineEffectManager.NewEffect(command.Get<OperatorId>("EffectOperatorId"), SourceCategories.Video);
             else if (type == typeof(IPanoramaDelectEffectCommand) && clip != null)
                 clip.Panorama = null;
             else if (clip != null && (type == typeof(ISequenceSpeedCommand) || type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand)
@@ -998,6 +1065,80 @@ namespace Braveren.PinnacleServices
             else
                 return null;
             return ObjectChangeType.Modified;
+        }
+
+        /// <summary>
+        /// Applies a command that names an effect or fade by its id rather than a sequence (a new
+        /// property, keyframe actions, a keyframe switch, a preset) to its property, found in the
+        /// kept sequences; out the sequence that holds it. Null for a command that changes nothing kept.
+        /// </summary>
+        static ObjectChangeType? ApplyToEffect(RecordedCommand command, out EngineSequence sequence)
+        {
+            EngineEffect effect = FindEffect(command.Get<ID>("EffectId"), out sequence);
+            Type type = command.CommandType;
+            EngineOperatorPropertyHelper helper = new EngineOperatorPropertyHelper();
+            IOperatorProperty edited = null;
+            if (effect == null)
+                return null;
+            if (typeof(IEffectPropertySetCommand).IsAssignableFrom(type))
+                edited = command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).LastOrDefault();
+            else if (type == typeof(IEffectInterpolationCommand))
+                edited = helper.ModifyOperator(effect, command.CallsOf("SetActions").SelectMany(a => (OperatorInterpolationAction[])a[0]).ToArray(), MTime.Zero);
+            else if (type == typeof(IEffectPropertyParameterCommand) && command.CallsOf("SetAction").Count > 0)
+            {
+                // The position is where keyframing starts; without one, at the effect's start.
+                object[] position = command.CallsOf("SetPosition").LastOrDefault();
+                edited = helper.ModifyOperator(effect, (OperatorParameterAction)command.CallsOf("SetAction").Last()[0], (command.CallsOf("SetParameterIDs").LastOrDefault() ?? new object[1])[0] as int[] ?? new int[0],
+                    position == null ? MTime.Zero : (MTime)position[0], ParameterPointTimeTypes.RelativeOperatorPosition);
+            }
+            else if (type == typeof(IEffectPropertyPresetCommand))
+            {
+                // Each parameter the operator description's named preset holds is set to its value throughout.
+                string name = command.CallsOf("SetPresetName").Select(a => (string)a[0]).LastOrDefault();
+                EngineOperatorEditorDescription description = new EngineEffectManager().GetEditorDescription(effect.ID) as EngineOperatorEditorDescription;
+                System.Xml.XmlDocument xml = description == null ? null : description.XML;
+                System.Xml.XmlElement preset = xml == null || name == null ? null : xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName).OfType<System.Xml.XmlElement>()
+                    .FirstOrDefault(p => p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Name) == name);
+                if (preset != null)
+                    edited = helper.ModifyOperator(effect, preset.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName).OfType<System.Xml.XmlElement>().Select(p => new OperatorInterpolationAction
+                    {
+                        type = OperatorInterpolationActionType.Set,
+                        ParameterID = int.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID)),
+                        key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
+                            double.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value), System.Globalization.CultureInfo.InvariantCulture)), MTime.Zero))
+                    }).ToArray(), MTime.Zero);
+            }
+            if (edited == null)
+                return null;
+            effect.Take(edited);
+            return ObjectChangeType.Modified;
+        }
+
+        /// <summary>
+        /// The property of the effect (a clip's own, extern, correction, override, colour,
+        /// 360-degree or mask source effect) or fade with the id, in any kept sequence; out the
+        /// sequence that holds it. Null when none has the id.
+        /// </summary>
+        static EngineEffect FindEffect(ID id, out EngineSequence sequence)
+        {
+            foreach (EngineSequence kept in EngineSequence.All)
+            {
+                sequence = kept;
+                foreach (EngineClip clip in kept.Tracks.SelectMany(t => t.Clips))
+                {
+                    // A mask clip's source effect and its effect lists count as its effects too.
+                    IEffectSource source = clip as IEffectSource;
+                    IEnumerable<IEffect> effects = clip.Effects.Concat(clip.ExternEffects).Concat(clip.Corrections).Concat(clip.PropertyOverrides).Concat(clip.Colors).Concat(new[] { clip.Panorama });
+                    if (source != null)
+                        effects = effects.Concat(new[] { source.GetSourceEffect() }).Concat(source.Effects ?? new EngineEffectCollection()).Concat(source.MaskBackgroundEffects ?? new EngineEffectCollection());
+                    EngineEffect effect = effects.OfType<EngineEffect>().FirstOrDefault(e => e.ObjectId == id);
+                    EngineTransition fade = new[] { clip.FadeIn, clip.FadeOut }.FirstOrDefault(f => f != null && f.ObjectId == id);
+                    if (effect != null || fade != null)
+                        return effect ?? fade.Property;
+                }
+            }
+            sequence = null;
+            return null;
         }
 
         /// <summary>The clip the command names, then the clip of each track and clip pair added to it.</summary>
