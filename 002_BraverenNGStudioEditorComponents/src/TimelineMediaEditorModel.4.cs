@@ -104,6 +104,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _SaveEffectCompositionCommand = new ModelCommand(new ModelCommandExecute(this.SaveEffectCompositionCommandExecute), new ModelCommandCanExecute(this.SaveEffectCompositionCommandCanExecute));
             _panoramaCommand = new ModelCommand(new ModelCommandExecute(ExecutePanorama));
             _fxChannelMixer.IsActiveChangedEvent += OnChannelMixerIsActiveChanged;
+            // An item of the effect stack asks to be edited (its index; -1 for none).
+            _fxEffect.EditEffect += idx => SelectedEffectIdx = idx;
 
             _cmdRegistry = PublicInterface.Get<ICommandRegistry>();
             _toggleMarkerCommand = new ModelCommand(new ModelCommandExecute(ExecuteToggleMarker));

@@ -17,7 +17,16 @@ namespace Braveren.AppFramework.WPF
         public States State { get; set; }
     }
     public class ScrubSlider : Slider { }
-    public class SettingsExpandersList : ItemsControl { }
+    /// <summary>
+    /// Shows the groups of a value-property bag (its items) through the inspector containers
+    /// RegisterContainers names.
+    /// </summary>
+    public class SettingsExpandersList : ItemsControl
+    {
+        public static readonly DependencyProperty RegisterContainersProperty = DependencyProperty.Register("RegisterContainers", typeof(InspectorRegisterContainerList), typeof(SettingsExpandersList), new PropertyMetadata(null));
+
+        public InspectorRegisterContainerList RegisterContainers { get { return (InspectorRegisterContainerList)GetValue(RegisterContainersProperty); } set { SetValue(RegisterContainersProperty, value); } }
+    }
     public class TimelineRulerControl : Control { }
     /// <summary>
     /// Zooms the visible time span (VisibleStartTime, VisibleTimespan, bound two-way) within the
