@@ -72,14 +72,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 			// Assumes d is always this control type; any other owner leaves ambc null and the next
 			// line throws.
 			ChannelMixerControlBase ambc = d as ChannelMixerControlBase;
-			// A null new value, such as when the property is cleared, fails this cast to a struct
-			// or makes the member access throw.
+			// A null new value (a source without audio, or the binding cleared when the control
+			// leaves the editor) clears channels and sample type.
 			AudioSourceInfo ai = (AudioSourceInfo) e.NewValue;
 
 			// Channels and SampleType are copied once here, so later changes inside the same
 			// AudioSourceInfo object are not picked up.
-			ambc.Channels = ai.Channels;
-			ambc.SampleType = ai.SampleType;
+			ambc.Channels = ai == null ? 0u : ai.Channels;
+			ambc.SampleType = ai == null ? null : ai.SampleType;
 		}
 
 		/// <summary>

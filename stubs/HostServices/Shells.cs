@@ -428,7 +428,10 @@ namespace Braveren.AppFramework.WPF
     /// <summary>The levels an audio meter shows, one a channel.</summary>
     public class AudioMeterLevels
     {
-        public AudioMeterLevels(double[] levels) { }
+        public AudioMeterLevels(double[] levels) { Levels = levels; }
+
+        /// <summary>The level of each channel.</summary>
+        public double[] Levels { get; private set; }
     }
 
     /// <summary>The host's string table is not here: a key translates to itself.</summary>
