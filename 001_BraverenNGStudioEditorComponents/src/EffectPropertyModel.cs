@@ -138,12 +138,15 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
             _EffectPropertyBag.Fill(property, description, editorDescriptorID, extendedParameters, extendedKeyframes);
             _EffectPropertyBag.CurrentPos = _CurrentPos;
+            // The settings panels show TheBag: the property is laid out anew.
+            OnPropertyChanged("TheBag");
             return true;
         }
 
         protected void Deinit()
         {
             _EffectPropertyBag.Clear();
+            OnPropertyChanged("TheBag");
         }
 
         protected void UpdateValues(IOperatorProperty property)
