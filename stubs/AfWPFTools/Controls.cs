@@ -19,7 +19,16 @@ namespace Braveren.AppFramework.WPF
         public States State { get { return (States)GetValue(StateProperty); } set { SetValue(StateProperty, value); } }
     }
     public class ScrubSlider : Slider { }
-    public class SettingsExpandersList : ItemsControl { }
+    /// <summary>
+    /// Shows the groups of a value-property bag (its items) through the inspector containers
+    /// RegisterContainers names.
+    /// </summary>
+    public class SettingsExpandersList : ItemsControl
+    {
+        public static readonly DependencyProperty RegisterContainersProperty = DependencyProperty.Register("RegisterContainers", typeof(InspectorRegisterContainerList), typeof(SettingsExpandersList), new PropertyMetadata(null));
+
+        public InspectorRegisterContainerList RegisterContainers { get { return (InspectorRegisterContainerList)GetValue(RegisterContainersProperty); } set { SetValue(RegisterContainersProperty, value); } }
+    }
     /// <summary>A time ruler over the visible span VisibleStartTime..VisibleStartTime + VisibleTimespan.</summary>
     public class TimelineRulerControl : Control
     {
