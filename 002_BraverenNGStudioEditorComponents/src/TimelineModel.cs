@@ -394,6 +394,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
+        /// The end of the visible range; the setters of the start and the span raise it.
+        /// </summary>
+        public double TimelineVisibleEndTime
+        {
+            get { return this._visibleStartTime + this._visibleTimespan; }
+        }
+
+        /// <summary>
         /// Sets the visible start time and duration.
         /// </summary>
         /// <param name="start">The start.</param>
