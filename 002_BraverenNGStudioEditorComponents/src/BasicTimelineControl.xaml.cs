@@ -3636,6 +3636,36 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set { _trackNameEditMode = value; }
         }
 
+        /// <summary>
+        /// The name box of a track header shows while its header is in name edit mode; while it
+        /// shows, it has the keyboard and no header drag starts.
+        /// </summary>
+        private void TrackNameBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            TrackNameEditMode = (bool)e.NewValue;
+            if (TrackNameEditMode)
+            {
+                TextBox box = (TextBox)sender;
+                box.Focus();
+                box.SelectAll();
+            }
+        }
+
+        /// <summary>
+        /// Enter renames the track through its header model; Enter and Escape leave edit mode.
+        /// </summary>
+        private void TrackNameBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            TextBox box = (TextBox)sender;
+            TrackHeaderModel header = box.DataContext as TrackHeaderModel;
+            if (header == null || (e.Key != Key.Enter && e.Key != Key.Escape))
+                return;
+            if (e.Key == Key.Enter)
+                header.EditTrackNameCommand.Execute(box.Text);
+            header.IsTrackNameEditMode = false;
+            e.Handled = true;
+        }
+
         #endregion
 
         #region Media drag and drop
