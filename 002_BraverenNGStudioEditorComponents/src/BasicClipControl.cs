@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Braveren.NGStudio.Api;
@@ -196,5 +197,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Right-clicking the clip opens the clip's context menu, the one the timeline opens over a
+		/// clip without a control.
+		/// </summary>
+		protected override void OnContextMenuOpening(ContextMenuEventArgs e)
+		{
+			TimelineModel model = SequenceModel as TimelineModel;
+			if (model != null && TrackStructure != null
+				&& BasicTimelineControl.OpenClipContextMenu(model, TrackStructure.TrackIndex, ClipIndex))
+			{
+				e.Handled = true;
+				return;
+			}
+			base.OnContextMenuOpening(e);
+		}
 	}
 }

@@ -4957,9 +4957,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region Context menu stuff
 
         /// <summary>
-        /// Holding the left button suppresses the menu. Clip visuals use the base handling. When a
-        /// clip covers the mouse time without a clip visual under the pointer, a clip context menu
-        /// is built, with the "Mask" hint for effect sources.
+        /// Holding the left button suppresses the menu. Clip visuals use the base handling (a clip
+        /// control opens its own menu). When a clip covers the mouse time without a clip visual
+        /// under the pointer, a clip context menu is built, with the "Mask" hint for effect sources.
         /// </summary>
         protected override void OnContextMenuOpening(ContextMenuEventArgs e)
         {
@@ -4979,28 +4979,38 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 UInt32 trackIndex;
                 UInt32 clipIndex;
-                if (GetTrackIndexUnderMouse(null, out trackIndex) && GetClipIndexUnderMouse(null, out clipIndex, trackIndex))
+                if (GetTrackIndexUnderMouse(null, out trackIndex) && GetClipIndexUnderMouse(null, out clipIndex, trackIndex)
+                    && OpenClipContextMenu(this.MyModel, trackIndex, clipIndex))
                 {
-                    ISequenceClipModel clipModel = new TimelineClipModel(this.MyModel, trackIndex, clipIndex);
-                    IModel contextMenuModel = new ClipContextMenuModel(clipModel);
-
-                    IEffectSource effectSourceItem = clipModel.BaseClip == null ? null : clipModel.BaseClip.As<IEffectSource>();
-                    string hint = effectSourceItem != null ? "Mask" : string.Empty;
-                    IView modelView = ModelViewManager.GetView(contextMenuModel, new MvViewHint(MvExpertLevel.Expert, hint));
-
-                    BaseContextMenuView contextMenuView = modelView as BaseContextMenuView;
-                    if (contextMenuView != null)
-                    {
-                        contextMenuView.PrepareOpen();
-                        contextMenuView.MenuElement.IsOpen = true;
-
-                        e.Handled = true;
-                        return;
-                    }
+                    e.Handled = true;
+                    return;
                 }
             }
 
             base.OnContextMenuOpening(e);
+        }
+
+        /// <summary>
+        /// Opens the context menu of a clip of the timeline, with the "Mask" hint for effect
+        /// sources; false when no view shows the menu. The clip controls open theirs with it too.
+        /// </summary>
+        internal static bool OpenClipContextMenu(TimelineModel model, uint trackIndex, uint clipIndex)
+        {
+            ISequenceClipModel clipModel = new TimelineClipModel(model, trackIndex, clipIndex);
+            IModel contextMenuModel = new ClipContextMenuModel(clipModel);
+
+            IEffectSource effectSourceItem = clipModel.BaseClip == null ? null : clipModel.BaseClip.As<IEffectSource>();
+            string hint = effectSourceItem != null ? "Mask" : string.Empty;
+            IView modelView = ModelViewManager.GetView(contextMenuModel, new MvViewHint(MvExpertLevel.Expert, hint));
+
+            BaseContextMenuView contextMenuView = modelView as BaseContextMenuView;
+            if (contextMenuView != null)
+            {
+                contextMenuView.PrepareOpen();
+                contextMenuView.MenuElement.IsOpen = true;
+                return true;
+            }
+            return false;
         }
         #endregion
 
