@@ -132,6 +132,47 @@ namespace Braveren.PinnacleServices
     }
 
     /// <summary>
+    /// A mask clip of an effect track, as the add-effect-clip command makes it: a clip whose source
+    /// is its mask, of the kind the command names, with the mask's own effect.
+    /// </summary>
+    public class EngineMaskClip : EngineClip, IEffectSource
+    {
+        readonly EngineEffect _maskEffect = new EngineEffect(OperatorId.Empty, SourceCategories.Video);
+
+        public EngineMaskClip(MTime recIn, MTime duration, Braveren.NGStudio.MaskType maskType) : base(recIn, duration)
+        {
+            ObjectType = ObjectType.EffectMask;
+            MaskType = maskType;
+            MaskBackgroundEffects = new EngineEffectCollection();
+        }
+
+        public Braveren.NGStudio.MaskType MaskType { get; private set; }
+        IEffectCollection IEffectSource.Effects { get { return Effects; } }
+        public IEffectCollection MaskBackgroundEffects { get; private set; }
+        public IEffect GetSourceEffect() { return _maskEffect; }
+
+        /// <summary>The stand-in's masks have no panels, functions or filters of their own.</summary>
+        public IMaskPanelSource GetMaskPanel(uint index) { return null; }
+        public uint FunctionType { get { return 0; } }
+        public uint MatFunctionType { get { return 0; } }
+        public IEffect GetMaskFunction() { return null; }
+        public IEffect GetMaskFilter() { return null; }
+        public IEffect GetMaskMatFunction() { return null; }
+        public IEffect GetBgMaskFilter() { return null; }
+    }
+
+    /// <summary>The asset database's object of a record the engine made for an inserted clip.</summary>
+    public class EngineDbObject : IDbObject
+    {
+        public EngineDbObject(DbRecord record)
+        {
+            Record = record;
+        }
+
+        public DbRecord Record { get; private set; }
+    }
+
+    /// <summary>
     /// An effect the engine's add-effect command put on a clip: the operator it runs, with a
     /// property that names that operator and holds no parameters. The host's operator helpers
     /// hand out fresh operators and edited copies as such properties, holding the parameters given.
@@ -488,7 +529,7 @@ namespace Braveren.PinnacleServices
 
         public ID ObjectId { get; private set; }
         public IList<EngineTrack> Tracks { get { return _tracks; } }
-        public VideoFormat VideoFormat { get; private set; }
+        public VideoFormat VideoFormat { get; set; }
 
         public void GetVideoFormat(ref VideoFormat format)
         {
@@ -828,7 +869,7 @@ namespace Braveren.PinnacleServices
             else if (typeof(IChapterMarkerCommand).IsAssignableFrom(type))
                 return ApplyToChapters(command, sequence);
             else
-                return ApplyToClips(command, sequence, info);
+                return ApplyToClips(command, sequence, info) ?? ApplyToTimeline(command, sequence);
             return ObjectChangeType.MetaData;
         }
 
@@ -872,13 +913,28 @@ namespace Braveren.PinnacleServices
             uint trackIndex = command.Get<uint>("TrackIndex");
             EngineTrack track = trackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)trackIndex] : null;
             EngineClip clip = track != null && command.Get<uint>("ClipIndex") < track.Clips.Count ? track.Clips[(int)command.Get<uint>("ClipIndex")] : null;
-            if (type == typeof(ISequenceInsertCommand) || type == typeof(ISequenceStuffInsertCommand))
+            if (type == typeof(ISequenceInsertCommand) || type == typeof(ISequenceStuffInsertCommand) || type == typeof(ISequenceInsertNarrationCommand) || type == typeof(IStorylineSourceInsertCommand))
             {
+                // A narration goes to the first narrator track; the storyline's insert goes to its
+                // place on the story track and moves the clips from there on by what it inserts.
+                bool story = type == typeof(IStorylineSourceInsertCommand);
+                uint grid = command.Get<uint>("InsertGridIndex");
+                if (type == typeof(ISequenceInsertNarrationCommand))
+                    track = sequence.Tracks.FirstOrDefault(t => t.IsNarrator);
+                if (story)
+                    track = sequence.StoryTrackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)sequence.StoryTrackIndex] : null;
                 if (track == null)
                     return null;
+                MTime start = !story ? command.Get<MTime>("Position") : grid < track.Clips.Count ? track.Clips[(int)grid].RecIn : sequence.GetDuration();
+                List<EngineClip> following = story ? track.Clips.Skip((int)grid).ToList() : new List<EngineClip>();
+                // The clips take the kind of what is inserted: the kind its record names, else
+                // video where the command's categories (or the track's) hold video, else audio.
+                SourceCategories categories = command["Categories"] == null ? track.SourceCategories : command.Get<SourceCategories>("Categories");
+                ObjectType kind = (categories & SourceCategories.Video) != 0 ? ObjectType.Video : (categories & SourceCategories.Audio) != 0 ? ObjectType.Audio : ObjectType.Clip;
                 // Each insert with a known length becomes a clip, one after another from the
-                // position; the stand-in has no media to tell the length of the others.
-                MTime position = command.Get<MTime>("Position");
+                // position; an insert of no length takes that of its record in the asset database,
+                // and without one it is left out, as the stand-in has no media to tell it.
+                MTime position = start;
                 List<ID> inserted = new List<ID>();
                 foreach (object[] args in command.CallsOf("AddInsertInfo").Where(a => a.Length == 1))
                 {
@@ -887,14 +943,20 @@ namespace Braveren.PinnacleServices
                     IDInsertInfo id = args[0] as IDInsertInfo;
                     MTime markIn = record != null ? record.MarkIn : scene != null ? scene.MarkIn : id.MarkIn;
                     MTime duration = record != null ? record.Duration : scene != null ? scene.Duration : id.Duration;
+                    EngineClip source = id == null ? null : sequence.Tracks.SelectMany(t => t.Clips).FirstOrDefault(c => c.ObjectId == id.Id);
+                    IDbObject db = source != null ? source.DbObject : DbObjectOf(record != null ? record.RecordGuid : scene != null ? scene.SuperRecordGuid : Guid.Empty, duration, kind);
+                    if (!duration.IsAssigned && db != null)
+                        duration = db.Record.Duration;
                     if (!duration.IsAssigned)
                         continue;
-                    EngineClip added = new EngineClip(position, duration) { MarkIn = markIn.IsAssigned ? markIn : MTime.Zero };
+                    EngineClip added = new EngineClip(position, duration) { MarkIn = markIn.IsAssigned ? markIn : MTime.Zero, DbObject = db, ObjectType = source != null ? source.ObjectType : KindOf(db, kind) };
                     int index = track.Clips.TakeWhile(c => c.RecIn < position).Count();
                     track.Clips.Insert(index, added);
                     inserted.Add(added.ObjectId);
                     position += duration;
                 }
+                foreach (EngineClip moved in following)
+                    moved.RecIn += position - start;
                 info.InsertedClips = inserted.ToArray();
             }
             else if (type == typeof(IAddTrackEffectCommand))
@@ -998,6 +1060,282 @@ namespace Braveren.PinnacleServices
             else
                 return null;
             return ObjectChangeType.Modified;
+        }
+
+        /// <summary>
+        /// The asset database's object of the record; where the database has none, a record the
+        /// engine makes of the guid, the length and the asset type of the kind's name.
+        /// </summary>
+        static IDbObject DbObjectOf(Guid recordGuid, MTime duration, ObjectType kind)
+        {
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            IAssetTypeRegistry registry = PublicInterface.Get<IAssetTypeRegistry>();
+            IDbObject known = query == null ? null : query.GetDbObject(recordGuid);
+            return known ?? new EngineDbObject(new DbRecord { Guid = recordGuid, Duration = duration, AssetType = registry == null ? 0 : registry.GetTypeIdByName(kind.ToString()) });
+        }
+
+        /// <summary>The kind its record's asset type names (Video, Audio, Picture, Title...), else the kind given.</summary>
+        static ObjectType KindOf(IDbObject db, ObjectType kind)
+        {
+            IAssetTypeRegistry registry = PublicInterface.Get<IAssetTypeRegistry>();
+            string name = registry == null || db == null ? null : registry.GetTypeNameById(db.Record.AssetType);
+            ObjectType named;
+            return Enum.TryParse(name, out named) ? named : kind;
+        }
+
+        /// <summary>
+        /// Applies a timeline or storyline edit to the sequence: selecting, focusing, deleting,
+        /// slicing, moving, adjusting and rolling clips, the timeline's marks, new tracks, time
+        /// freezes, the video format, mask clips, setting and adjusting fades; null for any other
+        /// command. The focus follows its clip and goes when the clip is deleted or unselected.
+        /// </summary>
+        static ObjectChangeType? ApplyToTimeline(RecordedCommand command, EngineSequence sequence)
+        {
+            Type type = command.CommandType;
+            uint trackIndex = command.Get<uint>("TrackIndex");
+            EngineTrack track = trackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)trackIndex] : null;
+            EngineClip clip = track != null && command.Get<uint>("ClipIndex") < track.Clips.Count ? track.Clips[(int)command.Get<uint>("ClipIndex")] : null;
+            EngineTrack story = sequence.StoryTrackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)sequence.StoryTrackIndex] : null;
+            uint focusTrack, focusClip;
+            EngineClip focus = sequence.GetFocus(out focusTrack, out focusClip) && focusTrack < sequence.Tracks.Count ? sequence.Tracks[(int)focusTrack].GetClip(focusClip) as EngineClip : null;
+            if (type == typeof(ISequenceSelectCommand))
+            {
+                // Each region hits the clips of its tracks that overlap its times.
+                foreach (object[] region in command.CallsOf("SetRegion"))
+                {
+                    List<EngineClip> hit = new List<EngineClip>();
+                    uint first, end;
+                    for (uint t = (uint)region[0]; t <= (uint)region[1] && t < sequence.Tracks.Count; t++)
+                        if (sequence.Tracks[(int)t].GetRange((MTime)region[2], (MTime)region[3], out first, out end))
+                            hit.AddRange(sequence.Tracks[(int)t].Clips.Skip((int)first).Take((int)(end - first)));
+                    focus = Select(sequence, hit, (SelectionType)region[4], (bool)region[5]) ?? focus;
+                }
+            }
+            else if (type == typeof(IStorylineSelectionSetCommand) && story != null)
+            {
+                // The grid places are the story track's clips; without an end, the start alone.
+                uint first = command.Get<uint>("StartGridIndex");
+                uint last = command["EndGridIndex"] == null ? first : command.Get<uint>("EndGridIndex");
+                focus = Select(sequence, story.Clips.Skip((int)first).Take((int)(last - first + 1)), command.Get<SelectionType>("SelectType"), false) ?? focus;
+            }
+            else if (type == typeof(ISequenceSelectionClearCommand))
+                Select(sequence, new EngineClip[0], SelectionType.Replace, false);
+            else if (type == typeof(ISequenceSetFocusCommand))
+            {
+                sequence.FocusTrackIndex = trackIndex;
+                sequence.FocusClipIndex = command.Get<uint>("ClipIndex");
+                return ObjectChangeType.Modified;
+            }
+            else if (type == typeof(ISequenceDeleteSelectedCommand))
+            {
+                foreach (EngineTrack from in sequence.Tracks)
+                    for (int i = from.Clips.Count - 1; i >= 0; i--)
+                        if (from.Clips[i].IsSelected)
+                            from.Clips.RemoveAt(i);
+            }
+            else if (type == typeof(ISequenceSliceCommand))
+            {
+                // The clip under the position, of the track named or else of each track, is cut
+                // in two there; with a ripple, what starts from there on moves on by it.
+                MTime at = (MTime)command.CallsOf("SetPosition").Last()[0];
+                foreach (EngineTrack sliced in command["TrackIndex"] == null ? sequence.Tracks : new List<EngineTrack> { track })
+                {
+                    EngineClip cut = sliced == null ? null : sliced.Clips.FirstOrDefault(c => c.RecIn < at && at < c.RecIn + c.Duration);
+                    if (cut != null)
+                    {
+                        EngineClip second = Copy(cut, at, cut.MarkIn + (at - cut.RecIn), cut.RecIn + cut.Duration - at);
+                        second.FadeOut = cut.FadeOut;
+                        cut.FadeOut = null;
+                        cut.Duration = at - cut.RecIn;
+                        sliced.Clips.Insert(sliced.Clips.IndexOf(cut) + 1, second);
+                    }
+                    foreach (EngineClip moved in command.Get<bool>("DoRipple") && sliced != null ? sliced.Clips.Where(c => c.RecIn >= at) : new EngineClip[0])
+                        moved.RecIn += command.Get<MTime>("Ripple");
+                }
+            }
+            else if (type == typeof(ISequenceMoveSelectedCommand))
+            {
+                // Each selected clip (or, when copying, a copy of it) moves by the time shift to
+                // the track the track shift names; one shifted off the tracks stays.
+                var selected = sequence.Tracks.SelectMany((t, i) => t.Clips.Where(c => c.IsSelected).Select(c => new { Track = t, To = i + command.Get<int>("TrackShift"), Clip = c })).ToList();
+                foreach (var move in selected.Where(m => m.To >= 0 && m.To < sequence.Tracks.Count))
+                {
+                    EngineClip moved = command.Get<bool>("Copy") ? Copy(move.Clip, move.Clip.RecIn, move.Clip.MarkIn, move.Clip.Duration) : move.Clip;
+                    move.Track.Clips.Remove(moved);
+                    moved.RecIn += command.Get<MTime>("TimeShift");
+                    Place(sequence.Tracks[move.To], moved);
+                }
+            }
+            else if (type == typeof(ISequenceAdjustCommand) && track != null)
+            {
+                // The edge of the clip under the position nearer to it moves by the shift.
+                MTime at = command.Get<MTime>("Position");
+                EngineClip adjusted = track.Clips.FirstOrDefault(c => c.RecIn <= at && at < c.RecIn + c.Duration);
+                if (adjusted == null)
+                    return null;
+                if (at >= adjusted.RecIn + adjusted.Duration / 2)
+                    adjusted.Duration += command.Get<MTime>("Shift");
+                else
+                {
+                    adjusted.RecIn += command.Get<MTime>("Shift");
+                    adjusted.MarkIn += command.Get<MTime>("Shift");
+                    adjusted.Duration -= command.Get<MTime>("Shift");
+                }
+            }
+            else if (type == typeof(ISequenceClipRollingCommand) && clip != null)
+            {
+                // The cut at the clip's start (rolling type 0) or end moves by the shift: the
+                // clip on its left ends there and the one on its right starts there.
+                int left = (int)command.Get<uint>("ClipIndex") - (command.Get<int>("RollingType") == 0 ? 1 : 0);
+                if (left < 0 || left + 1 >= track.Clips.Count)
+                    return null;
+                MTime shift = command.Get<MTime>("Shift");
+                EngineClip right = track.Clips[left + 1];
+                track.Clips[left].Duration += shift;
+                right.RecIn += shift;
+                right.MarkIn += shift;
+                right.Duration -= shift;
+            }
+            else if (type == typeof(ISequenceSetTimelineMarkInOut))
+            {
+                sequence.MarkIn = command.Get<MTime>("MarkIn");
+                sequence.MarkOut = command.Get<MTime>("MarkOut");
+            }
+            else if (type == typeof(ISequenceInsertTrackCommand))
+                InsertTrack(sequence, command.Get<uint>("Index"), new EngineTrack { Name = command.Get<string>("TrackName"), SubLevel = (uint)command.Get<int>("Level") });
+            else if (type == typeof(ISequenceAddEffectClipTrackCommand))
+                InsertTrack(sequence, trackIndex, new EngineTrack { Name = command.Get<string>("NewTrackName"), TrackType = TrackType.Effect });
+            else if (type == typeof(ISequenceAddNarratorTrackCommand))
+                InsertTrack(sequence, (uint)sequence.Tracks.Count, new EngineTrack { Name = command.Get<string>("TrackName"), IsNarrator = true, SourceCategories = SourceCategories.Audio });
+            else if (type == typeof(ISequenceAddEffectClipCommand))
+            {
+                // On a new effect track where asked, the mask clip lasts from RecIn for the
+                // insert's length, or to the drag's end when drawn by dragging.
+                if (command.Get<bool>("NewTrack"))
+                    InsertTrack(sequence, trackIndex, new EngineTrack { Name = command.Get<string>("NewTrackName"), TrackType = TrackType.Effect });
+                track = trackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)trackIndex] : null;
+                RecordInsertInfo record = command.CallsOf("AddInsertInfo").Select(a => a[0]).OfType<RecordInsertInfo>().FirstOrDefault();
+                MTime recIn = command.Get<MTime>("RecIn");
+                MTime duration = command.Get<bool>("IsDragAndCreate") ? command.Get<MTime>("DragTime") - recIn : record == null ? MTime.Unassigned : record.Duration;
+                if (track == null || record == null || !duration.IsAssigned)
+                    return null;
+                Place(track, new EngineMaskClip(recIn, duration, (Braveren.NGStudio.MaskType)command.Get<uint>("MaskType")) { DbObject = DbObjectOf(record.RecordGuid, duration, ObjectType.EffectMask) });
+            }
+            else if (type == typeof(ISequenceTimeFreezeCommand) && clip != null)
+                clip.TimeFreezes = (clip.TimeFreezes ?? new TimeFreezeItem[0]).Concat(new[] { new TimeFreezeItem { Start = command.Get<MTime>("Position"), Duration = command.Get<MTime>("Duration") } }).ToArray();
+            else if (type == typeof(ISequenceDeleteTimeFreezeCommand) && clip != null)
+                clip.TimeFreezes = null;
+            else if (type == typeof(ISetVideoFormatCommand))
+                sequence.VideoFormat = command.Get<VideoFormat>("VideoFormat");
+            else if (type == typeof(ISequenceSetTransitionCommand) && !command.Get<bool>("Simulate"))
+            {
+                uint clipIndex = command.Get<uint>("ObjectIndex");
+                EngineClip faded = track != null && clipIndex < track.Clips.Count ? track.Clips[(int)clipIndex] : null;
+                if (faded == null)
+                    return null;
+                EngineTransition fade = new EngineTransition(command.Get<MTime>("DefaultDuration")) { RecordGuid = command.Get<Guid>("FxGuid") };
+                if (command.Get<Braveren.PinnacleServices.Commands.Sequence.TransitionType>("Type") == Braveren.PinnacleServices.Commands.Sequence.TransitionType.FadeIn)
+                    faded.FadeIn = fade;
+                else
+                    faded.FadeOut = fade;
+            }
+            else if (type == typeof(ISequenceAdjustFadeCommand) && track != null && !command.Get<bool>("Simulate"))
+            {
+                if (!AdjustFade(track, command.Get<MTime>("Position"), command.Get<MTime>("Shift")))
+                    return null;
+            }
+            else if (type == typeof(ISequenceAdjustTransitionCommand) && track != null && !command.Get<bool>("Simulate"))
+            {
+                if (!AdjustFade(track, command.Get<MTime>("TargetPosition"), command.Get<MTime>("Shift")))
+                    return null;
+            }
+            else if (type == typeof(IStorylineSelectionMoveCommand) && story != null)
+            {
+                // The selected clips (or their copies) go before the clip at the grid place, and
+                // the story track is laid out again, one clip after another from its start.
+                bool copy = command.Get<bool>("Copy");
+                List<EngineClip> moved = story.Clips.Where(c => c.IsSelected).Select(c => copy ? Copy(c, c.RecIn, c.MarkIn, c.Duration) : c).ToList();
+                List<EngineClip> order = story.Clips.Where(c => copy || !c.IsSelected).ToList();
+                order.InsertRange(story.Clips.Take((int)command.Get<uint>("DestGridIndex")).Count(c => copy || !c.IsSelected), moved);
+                MTime start = story.Clips.Count == 0 ? MTime.Zero : story.Clips[0].RecIn;
+                story.Clips.Clear();
+                foreach (EngineClip laid in order)
+                {
+                    laid.RecIn = start;
+                    start += laid.Duration;
+                    story.Clips.Add(laid);
+                }
+            }
+            else
+                return null;
+            bool kept = focus != null && focus.IsSelected && sequence.GetTrackAndIndex(focus.ObjectId, out focusTrack, out focusClip);
+            sequence.FocusTrackIndex = kept ? focusTrack : uint.MaxValue;
+            sequence.FocusClipIndex = kept ? focusClip : uint.MaxValue;
+            return ObjectChangeType.Modified;
+        }
+
+        /// <summary>
+        /// Selects the clips hit: a Replace, Single, Normal or ClipClick selection drops the
+        /// others first; a Cursor, Toggle or ToggleStart one (or a toggling one) turns each clip
+        /// hit over; the others add. The last clip hit that ends selected; null when none does.
+        /// </summary>
+        static EngineClip Select(EngineSequence sequence, IEnumerable<EngineClip> hit, SelectionType selectionType, bool toggle)
+        {
+            if (selectionType == SelectionType.Replace || selectionType == SelectionType.Single || selectionType == SelectionType.Normal || selectionType == SelectionType.ClipClick)
+                foreach (EngineClip other in sequence.Tracks.SelectMany(t => t.Clips))
+                    other.IsSelected = false;
+            toggle = toggle || selectionType == SelectionType.Cursor || selectionType == SelectionType.Toggle || selectionType == SelectionType.ToggleStart;
+            EngineClip last = null;
+            foreach (EngineClip clip in hit)
+            {
+                clip.IsSelected = !toggle || !clip.IsSelected;
+                if (clip.IsSelected)
+                    last = clip;
+            }
+            return last;
+        }
+
+        /// <summary>A clip of the same media, kind and record as the clip, at recIn, playing from markIn for duration.</summary>
+        static EngineClip Copy(EngineClip clip, MTime recIn, MTime markIn, MTime duration)
+        {
+            return new EngineClip(recIn, duration) { MarkIn = markIn, ObjectType = clip.ObjectType, DbObject = clip.DbObject, Name = clip.Name, Routing = clip.Routing, Volume = clip.Volume };
+        }
+
+        /// <summary>Puts the clip on the track among its clips in time order.</summary>
+        static void Place(EngineTrack track, EngineClip clip)
+        {
+            track.Clips.Insert(track.Clips.TakeWhile(c => c.RecIn <= clip.RecIn).Count(), clip);
+        }
+
+        /// <summary>Inserts the track at the index (at most the end); the main and story tracks keep their tracks.</summary>
+        static void InsertTrack(EngineSequence sequence, uint index, EngineTrack track)
+        {
+            index = Math.Min(index, (uint)sequence.Tracks.Count);
+            if (index <= sequence.MainTrackIndex && sequence.MainTrackIndex < sequence.Tracks.Count)
+                sequence.MainTrackIndex++;
+            if (index <= sequence.StoryTrackIndex && sequence.StoryTrackIndex < sequence.Tracks.Count)
+                sequence.StoryTrackIndex++;
+            sequence.Tracks.Insert((int)index, track);
+        }
+
+        /// <summary>
+        /// The fade of the track that the position falls on moves its edge nearer the position by
+        /// the shift: its start edge shortens it, its end edge lengthens it. False where no fade is.
+        /// </summary>
+        static bool AdjustFade(EngineTrack track, MTime position, MTime shift)
+        {
+            foreach (EngineClip faded in track.Clips)
+            {
+                foreach (EngineTransition fade in new[] { faded.FadeIn, faded.FadeOut }.Where(f => f != null))
+                {
+                    MTime start = fade == faded.FadeIn ? faded.RecIn : faded.RecIn + faded.Duration - fade.Duration;
+                    if (position < start || position > start + fade.Duration)
+                        continue;
+                    fade.Duration += position - start <= start + fade.Duration - position ? -shift : shift;
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>The clip the command names, then the clip of each track and clip pair added to it.</summary>
@@ -1177,6 +1515,7 @@ namespace Braveren.PinnacleServices
     {
         readonly IPlayerNotificationDispatcher _dispatcher;
         MTime _position;
+        MTime _end;
         bool _isPlaying;
 
         public EnginePlayer(object source, IPlayerNotificationDispatcher dispatcher)
@@ -1184,7 +1523,7 @@ namespace Braveren.PinnacleServices
             Source = source;
             _dispatcher = dispatcher;
             Start = MTime.Zero;
-            End = MTime.Zero;
+            End = MTime.Unassigned;
             FrameLength = new MTime(1.0 / 25);
             Options = new PlayerOptions();
         }
@@ -1193,7 +1532,14 @@ namespace Braveren.PinnacleServices
 
         public object Source { get; private set; }
         public MTime Start { get; set; }
-        public MTime End { get; set; }
+
+        /// <summary>The end set on the player, else the length of what it plays.</summary>
+        public MTime End
+        {
+            get { return _end.IsAssigned ? _end : LengthOf(Source); }
+            set { _end = value; }
+        }
+
         public MTime FrameLength { get; set; }
         public Size VideoSize { get; set; }
         public bool HasVideo { get; set; }
@@ -1263,6 +1609,21 @@ namespace Braveren.PinnacleServices
         }
 
         public void Refresh(bool force) { }
+
+        /// <summary>
+        /// The length of a source: of a document's sequence, a sequence or a clip, of a track up to
+        /// its last clip's end; 0 for what the stand-in does not read (a file).
+        /// </summary>
+        static MTime LengthOf(object source)
+        {
+            EngineDocument document = source as EngineDocument;
+            IBaseClip clip = document != null ? document.Sequence : source as IBaseClip;
+            EngineTrack track = source as EngineTrack;
+            MTime start, end;
+            if (clip != null)
+                return clip.ClipOut - clip.ClipIn;
+            return track != null && track.GetMinMax(out start, out end) ? end : MTime.Zero;
+        }
 
         void SetPlaying(bool playing)
         {
