@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.NGStudio;
+using Braveren.NGStudio.Api;
+using Braveren.NGStudio.Api.MovieEditor;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.AssetDb;
+using Braveren.PinnacleServices.Commands;
+using Braveren.PinnacleServices.Commands.Sequence;
+using Xunit;
+
+/// <summary>
+/// The timeline's edits as the engine stand-in applies them, each read back through the
+/// project's code after the command ran.
+/// </summary>
+public class EngineEditsTests : IDisposable
+{
+    readonly EngineCommandSequence _commands = new EngineCommandSequence();
+    readonly EngineSequence _sequence = new EngineSequence(new VideoFormat(0.04));
+
+    /// <summary>The host's services a test published are not left for the next test class.</summary>
+    public void Dispose()
+    {
+        PublicInterface.Unpublish<IPixieHelper>();
+        PublicInterface.Unpublish<IPixieHandler>();
+        PublicInterface.Unpublish<IAssetTypeRegistry>();
+        PublicInterface.Unpublish<IAssetDbQuery>();
+    }
+
+    /// <summary>
+    /// The timeline as the movie editor's registration publishes it, showing a sequence whose
+    /// tracks hold clips of the given lengths, one after another.
+    /// </summary>
+    TimelineModel CreateTimeline(params double[][] clipLengthsPerTrack)
+    {
+        var features = new PixieFeatures();
+        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
+        PublicInterface.Publish<IPixieHelper>(features);
+        PublicInterface.Publish<IPixieHandler>(features);
+        ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
+        foreach (double[] lengths in clipLengthsPerTrack)
+        {
+            var track = new EngineTrack();
+            double start = 0;
+            foreach (double length in lengths)
+            {
+                track.Clips.Add(new EngineClip(start, length));
+                start += length;
+            }
+            _sequence.Tracks.Add(track);
+        }
+        var model = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
+        model.CommandSequence = _commands;
+        model.Document = new EngineDocument(_sequence);
+        model.Sequence = _sequence;
+        return model;
+    }
+
+    /// <summary>A click on the track at the time, as the timeline control sends it.</summary>
+    static void Click(TimelineModel timeline, uint track, double time)
+    {
+        timeline.DoEditAction(EditActions.CLIP_SELECT, new EditActionParameterSelect(track, track, time, time, SelectionType.Replace, true));
+    }
+
+    static IEnumerable<string> Selected(TimelineModel timeline)
+    {
+        return timeline.SelectedClipList.Select(p => p.TrackIndex + "/" + p.ClipIndex);
+    }
+
+    [Fact]
+    public void AClickedClipIsSelectedAloneAndFocusedUntilTheSelectionIsCleared()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0, 3.0 });
+        var storyline = new Storyline { Sequence = _sequence };
+        var connector = new StorylineConnectorModel(timeline, storyline);
+        storyline.IsActive = true;
+
+        Click(timeline, 0, 5);
+        Assert.Equal(new[] { "0/1" }, Selected(timeline));
+        // The storyline's connector follows the focused clip.
+        Assert.True(connector.IsConnected);
+        Assert.Equal(new MTime(4), connector.ConnectionStart);
+
+        Click(timeline, 0, 1);
+        Assert.Equal(new[] { "0/0" }, Selected(timeline));
+        timeline.SelectAllCommand.Execute(null);
+        Assert.Equal(new[] { "0/0", "0/1", "0/2" }, Selected(timeline));
+
+        timeline.DoEditAction(EditActions.CLEAR_CLIP_SELECTION);
+        Assert.Empty(Selected(timeline));
+        Assert.False(connector.IsConnected);
+    }
+
+    /// <summary>The storyline as the connector sees it (StorylineModel itself takes WPF types).</summary>
+    class Storyline : Braveren.AppFramework.WPF.Model, IStorylineModel
+    {
+        bool _isActive;
+
+        public event Action<uint> FocusChanged;
+        public event DocumentChangedHandler DocumentChanged;
+        public IDocument Document { get; set; }
+        public ISequence Sequence { get; set; }
+        public uint TrackIndex { get; set; }
+        public double ScrubberTime { get; set; }
+        public bool IsDragDropMode { get; set; }
+
+        public bool IsActive
+        {
+            get { return _isActive; }
+            set { _isActive = value; OnPropertyChanged("IsActive"); }
+        }
+    }
+
+    [Fact]
+    public void TheSelectedClipIsNudgedByAFrameAndDeleted()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0, 3.0 });
+        Click(timeline, 0, 7);
+
+        timeline.NudgeClipOneFrameLeftCommand.Execute(null);
+        Assert.Equal(new MTime(5.96), _sequence.GetTrack(0).GetRecIn(2));
+        timeline.DeleteSelectedClipsCommand.Execute(null);
+
+        Assert.Equal(2u, _sequence.GetTrack(0).GetClipCount());
+        Assert.Equal(6.0, timeline.TimelineLength);
+        Assert.Empty(Selected(timeline));
+    }
+
+    [Fact]
+    public void SlicingCutsTheClipUnderTheScrubberInTwoAndTheMarksStay()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 }, new[] { 1.0, 3.0 });
+        timeline.ScrubberTime = 1;
+        timeline.SetMarkInCommand.Execute(null);
+        timeline.ScrubberTime = 3;
+        timeline.SetMarkOutCommand.Execute(null);
+
+        timeline.SliceCommand.Execute(null);
+
+        ITrack track = _sequence.GetTrack(0);
+        Assert.Equal(new[] { new MTime(3), new MTime(1) }, new[] { track.GetDuration(0), track.GetDuration(1) });
+        Assert.Equal(new MTime(3), track.GetRecIn(1));
+        Assert.Equal(new MTime(3), track.GetMarkIn(1));
+        // The second track's clip under the scrubber is cut too.
+        Assert.Equal(3u, _sequence.GetTrack(1).GetClipCount());
+        // The sequence's change refreshes the timeline's marks from the sequence: they stay.
+        Assert.Equal(new object[] { 1.0, 3.0, true, true }, new object[] { timeline.MarkIn, timeline.MarkOut, timeline.MarkInState, timeline.MarkOutState });
+    }
+
+    [Fact]
+    public void AnInsertedTrackGetsItsHeaderAndTheMainTrackStaysItself()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+
+        timeline.InsertFirstTrackCommand.Execute(null);
+
+        Assert.Equal(2, timeline.TrackHeaderModels.Count);
+        Assert.Equal(1u, _sequence.GetTrack(1).GetClipCount());
+        Assert.Equal(1u, _sequence.GetMainTrackIndex());
+    }
+
+    [Fact]
+    public void ATimeFreezeIsKeptOnItsClipUntilDeleted()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+
+        timeline.DoEditAction(EditActions.TIME_FREEZE_INSERT, new EditActionParameterTimeFreeze(null, 0, 0, new MTime(1), new MTime(2)));
+        TimeFreezeItem freeze = SequenceHelper.GetTimeFreeze(_sequence.GetTrack(0), 0).Single();
+        Assert.Equal(new[] { 2.0, 1.0 }, new[] { freeze.Start, freeze.Duration });
+
+        timeline.DoEditAction(EditActions.TIME_FREEZE_DELETE, new EditActionParameterTrackClipIndex(0, 0));
+        Assert.Empty(SequenceHelper.GetTimeFreeze(_sequence.GetTrack(0), 0));
+    }
+
+    [Fact]
+    public void TheVideoFormatSetIsTheTimelinesFrameLength()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+
+        timeline.DoEditAction(EditActions.SET_VIDEO_FORMAT, new Braveren.NGStudio.EditorComponents.MovieEditorComponents.EditActionParameterVideoFormat(new VideoFormat(0.02)));
+
+        Assert.Equal(0.02, timeline.FrameLength);
+    }
+
+    [Fact]
+    public void InsertedClipsTakeTheTracksKindAndARecordOfItsAssetType()
+    {
+        var types = new AssetTypeRegistry();
+        PublicInterface.Publish<IAssetTypeRegistry>(types);
+        var timeline = CreateTimeline(new double[0]);
+        var insert = timeline.CreateCommand<ISequenceInsertCommand>();
+        insert.SetSequence(_sequence.ObjectId);
+        insert.AddInsertInfo(new RecordInsertInfo(Guid.NewGuid(), MTime.Zero, new MTime(4)));
+        insert.AddInsertInfo(new RecordInsertInfo(Guid.NewGuid(), MTime.Zero, new MTime(2)));
+        timeline.CommandSequence.Execute(insert);
+
+        ITrack track = _sequence.GetTrack(0);
+        Assert.Equal(ObjectType.Video, track.GetClip(0).ObjectType);
+        Assert.Equal(types.GetTypeIdByName("Video"), SequenceHelper.GetClipDbObject(track.GetClip(1)).Record.AssetType);
+    }
+
+    [Fact]
+    public void AMaskDrawnOnAnEffectTrackIsAMaskSourceOverTheDrag()
+    {
+        var placeHolder = new DbFileRecord { Guid = Guid.NewGuid() };
+        PublicInterface.Publish<IAssetDbQuery>(new AssetDb(placeHolder));
+        var timeline = CreateTimeline(new[] { 4.0 }, new double[0]);
+        _sequence.Tracks[1].TrackType = TrackType.Effect;
+
+        timeline.DoEditAction(EditActions.CLIP_MASK_INSERT, new EditActionParameterMaskClipInsert(1, 1, 3));
+
+        IBaseClip mask = _sequence.GetTrack(1).GetClip(0);
+        Assert.NotNull(mask.As<ISource>().As<IEffectSource>());
+        Assert.Equal(new[] { new MTime(1), new MTime(2) }, new[] { _sequence.GetTrack(1).GetRecIn(0), _sequence.GetTrack(1).GetDuration(0) });
+        Assert.Equal(placeHolder.Guid, mask.GetClipDbObject().Record.Guid);
+    }
+
+    /// <summary>An asset database that holds one record.</summary>
+    class AssetDb : IAssetDbQuery
+    {
+        readonly DbFileRecord _record;
+
+        public AssetDb(DbFileRecord record) { _record = record; }
+
+        public event EventHandler<AssetDbChangedEventArgs> AssetDbChanged;
+        public DbFileRecord[] GetContainerContentsUnFiltered(string path) { return new[] { _record }; }
+        public ContainerRecord GetProjectBinContainer(string path) { return null; }
+        public DbFileRecord GetFileNoContainerExt(string mediaPath, string name, string type, string a, string b, string c) { return null; }
+        public bool FindRecord(DbFileRecordKeyPattern pattern, out Guid guid) { guid = _record.Guid; return true; }
+        public IDbObject GetDbObject(Guid guid) { return guid == _record.Guid ? new EngineDbObject(_record) : null; }
+        public IDbObject GetDbObject(uint id) { return null; }
+    }
+
+    [Fact]
+    public void DraggingAFadesInnerEdgeLengthensIt()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+        _sequence.Tracks[0].Clips[0].FadeIn = new EngineTransition(new MTime(1));
+
+        timeline.DoEditAction(EditActions.MOVE_TRANSITION, new EditActionParameterClipMove(0, 0, 0.9, 1.4, false));
+
+        double ct, outPos, duration;
+        bool on;
+        _sequence.GetTrack(0).GetClipTransitionIn(0, out ct, out outPos, out duration, out on);
+        Assert.Equal(1.5, duration, 6);
+    }
+
+    [Fact]
+    public void APlayerOfTheSequenceSeeksWithinItsLength()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0 });
+        PublicInterface.Publish<IPlayerController>(new EnginePlayerController());
+        var player = new BasePlayerModel();
+        var transport = new TransportModel();
+
+        player.SetClip(_sequence);
+        transport.SetPlayer(player.Player, true);
+        transport.Seek(new MTime(3), 0, true);
+        Assert.Equal(3.0, transport.Position.Seconds);
+        transport.Seek(new MTime(9), 0, true);
+        Assert.Equal(6.0, transport.Position.Seconds);
+        PublicInterface.Unpublish<IPlayerController>();
+    }
+}
