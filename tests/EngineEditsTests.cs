@@ -164,6 +164,20 @@ public class EngineEditsTests : IDisposable
     }
 
     [Fact]
+    public void ATrimPointOpensTheClipsNearerEdgeAndTheTrimMovesIt()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0 });
+
+        timeline.DoEditAction(EditActions.TRIM_POINT_SET, new EditActionParameterSetTrimPoint(5.8, 0, false, false));
+        Assert.Equal(1, timeline.GetTrimPointsCount());
+        timeline.DoEditAction(EditActions.CLIP_TRIM, new EditActionParameterTrim(-0.4, null, null, 0u));
+
+        Assert.Equal(new MTime(1.6), _sequence.GetTrack(0).GetDuration(1));
+        timeline.DoEditAction(EditActions.TRIM_POINT_CLEAR);
+        Assert.Equal(0, timeline.GetTrimPointsCount());
+    }
+
+    [Fact]
     public void ATimeFreezeIsKeptOnItsClipUntilDeleted()
     {
         var timeline = CreateTimeline(new[] { 4.0 });

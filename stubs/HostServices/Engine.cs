@@ -442,11 +442,17 @@ namespace Braveren.PinnacleServices
         public uint GetGroup(uint clipIndex) { return _clips[(int)clipIndex].Group; }
         public void ModifyGroup(uint clipIndex, int groupState, uint group) { _clips[(int)clipIndex].Group = group; }
 
+        /// <summary>The clip whose in-point (TrimIn) or out-point is open for trimming; -1 while none is.</summary>
+        public int TrimClip { get; set; } = -1;
+        public bool TrimIn { get; set; }
+
+        /// <summary>The clip open for trimming, its in-point as the start or its out-point as the end; false while none is.</summary>
         public bool Trim_GetSelection(out uint startClipIndex, out TrimType startTrimType, out uint endClipIndex, out TrimType endTrimType)
         {
-            startClipIndex = endClipIndex = 0;
-            startTrimType = endTrimType = TrimType.TrimTypeNone;
-            return false;
+            startClipIndex = endClipIndex = (uint)Math.Max(TrimClip, 0);
+            startTrimType = TrimClip >= 0 && TrimIn ? TrimType.TrimTypeTrim : TrimType.TrimTypeNone;
+            endTrimType = TrimClip >= 0 && !TrimIn ? TrimType.TrimTypeTrim : TrimType.TrimTypeNone;
+            return TrimClip >= 0;
         }
 
         public ITransition GetFadeIn(uint clipIndex) { return _clips[(int)clipIndex].FadeIn; }
@@ -1085,7 +1091,7 @@ namespace Braveren.PinnacleServices
 
         /// <summary>
         /// Applies a timeline or storyline edit to the sequence: selecting, focusing, deleting,
-        /// slicing, moving, adjusting and rolling clips, the timeline's marks, new tracks, time
+        /// slicing, moving, adjusting, trimming and rolling clips, the timeline's marks, new tracks, time
         /// freezes, the video format, mask clips, setting and adjusting fades; null for any other
         /// command. The focus follows its clip and goes when the clip is deleted or unselected.
         /// </summary>
@@ -1173,14 +1179,32 @@ namespace Braveren.PinnacleServices
                 EngineClip adjusted = track.Clips.FirstOrDefault(c => c.RecIn <= at && at < c.RecIn + c.Duration);
                 if (adjusted == null)
                     return null;
-                if (at >= adjusted.RecIn + adjusted.Duration / 2)
-                    adjusted.Duration += command.Get<MTime>("Shift");
-                else
-                {
-                    adjusted.RecIn += command.Get<MTime>("Shift");
-                    adjusted.MarkIn += command.Get<MTime>("Shift");
-                    adjusted.Duration -= command.Get<MTime>("Shift");
-                }
+                MoveEdge(adjusted, at < adjusted.RecIn + adjusted.Duration / 2, command.Get<MTime>("Shift"));
+            }
+            else if (type == typeof(ISequenceSetTrimPointCommand) && track != null)
+            {
+                // The edge of the clip under the position nearer to it opens for trimming, in
+                // place of the track's last one, and the sequence is in trim mode.
+                MTime at = command.Get<MTime>("Position");
+                EngineClip trimmed = track.Clips.FirstOrDefault(c => c.RecIn <= at && at < c.RecIn + c.Duration);
+                if (trimmed == null)
+                    return null;
+                track.TrimClip = track.Clips.IndexOf(trimmed);
+                track.TrimIn = at < trimmed.RecIn + trimmed.Duration / 2;
+                sequence.TrimMode = true;
+            }
+            else if (type == typeof(ISequenceClearTrimPointsCommand))
+            {
+                foreach (EngineTrack cleared in sequence.Tracks)
+                    cleared.TrimClip = -1;
+                sequence.TrimMode = false;
+            }
+            else if (type == typeof(ISequenceTrimCommand))
+            {
+                // The open edge of the track named, or else of each track, moves by the trim time.
+                foreach (EngineTrack trimmed in command["TrackIndex"] == null ? sequence.Tracks : new List<EngineTrack> { track })
+                    if (trimmed != null && trimmed.TrimClip >= 0 && trimmed.TrimClip < trimmed.Clips.Count)
+                        MoveEdge(trimmed.Clips[trimmed.TrimClip], trimmed.TrimIn, command.Get<MTime>("TrimTime"));
             }
             else if (type == typeof(ISequenceClipRollingCommand) && clip != null)
             {
@@ -1189,12 +1213,8 @@ namespace Braveren.PinnacleServices
                 int left = (int)command.Get<uint>("ClipIndex") - (command.Get<int>("RollingType") == 0 ? 1 : 0);
                 if (left < 0 || left + 1 >= track.Clips.Count)
                     return null;
-                MTime shift = command.Get<MTime>("Shift");
-                EngineClip right = track.Clips[left + 1];
-                track.Clips[left].Duration += shift;
-                right.RecIn += shift;
-                right.MarkIn += shift;
-                right.Duration -= shift;
+                MoveEdge(track.Clips[left], false, command.Get<MTime>("Shift"));
+                MoveEdge(track.Clips[left + 1], true, command.Get<MTime>("Shift"));
             }
             else if (type == typeof(ISequenceSetTimelineMarkInOut))
             {
@@ -1299,6 +1319,17 @@ namespace Braveren.PinnacleServices
         static EngineClip Copy(EngineClip clip, MTime recIn, MTime markIn, MTime duration)
         {
             return new EngineClip(recIn, duration) { MarkIn = markIn, ObjectType = clip.ObjectType, DbObject = clip.DbObject, Name = clip.Name, Routing = clip.Routing, Volume = clip.Volume };
+        }
+
+        /// <summary>Moves the clip's start (its media's in point with it) or its end by the shift.</summary>
+        static void MoveEdge(EngineClip clip, bool start, MTime shift)
+        {
+            if (start)
+            {
+                clip.RecIn += shift;
+                clip.MarkIn += shift;
+            }
+            clip.Duration += start ? -shift : shift;
         }
 
         /// <summary>Puts the clip on the track among its clips in time order.</summary>
