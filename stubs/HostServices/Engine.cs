@@ -792,8 +792,9 @@ namespace Braveren.PinnacleServices
     /// <summary>
     /// Runs a document's commands by recording them, in the order they came, and tells each one
     /// executed. A command of the registry that changes what a sequence holds (its markers, a
-    /// clip's effects, fades and speed, inserted clips) is applied to the sequence it names, whose
-    /// document then tells the change; previews are recorded only.
+    /// clip's effects, fades and speed, inserted clips, its selection, tracks and the timeline's
+    /// and storyline's edits) is applied to the sequence it names, whose document then tells the
+    /// change; previews are recorded only.
     /// </summary>
     public class EngineCommandSequence : ICommandSequence
     {
