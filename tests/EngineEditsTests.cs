@@ -178,6 +178,22 @@ public class EngineEditsTests : IDisposable
     }
 
     [Fact]
+    public void TheNarrationTrackAddedIsFoundByTheVoiceOverSoNoSecondIsAdded()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+        var voiceOver = new VoiceOverModel();
+        timeline.AddNestedModel(voiceOver);
+        voiceOver.Initialize(new Braveren.AppFramework.WPF.MVCInfo { ParentModel = timeline });
+
+        voiceOver.AddNarrationTrack();
+        voiceOver.AddNarrationTrack();
+
+        Assert.Single(_commands.Executed);
+        Assert.True(_sequence.IsTrackNarrator(1));
+        Assert.False(voiceOver.IsExistProtectedNarratorTrack);
+    }
+
+    [Fact]
     public void ATimeFreezeIsKeptOnItsClipUntilDeleted()
     {
         var timeline = CreateTimeline(new[] { 4.0 });
