@@ -449,10 +449,11 @@ namespace Braveren.PinnacleServices
         /// <summary>The clip open for trimming, its in-point as the start or its out-point as the end; false while none is.</summary>
         public bool Trim_GetSelection(out uint startClipIndex, out TrimType startTrimType, out uint endClipIndex, out TrimType endTrimType)
         {
-            startClipIndex = endClipIndex = (uint)Math.Max(TrimClip, 0);
-            startTrimType = TrimClip >= 0 && TrimIn ? TrimType.TrimTypeTrim : TrimType.TrimTypeNone;
-            endTrimType = TrimClip >= 0 && !TrimIn ? TrimType.TrimTypeTrim : TrimType.TrimTypeNone;
-            return TrimClip >= 0;
+            bool open = TrimClip >= 0 && TrimClip < _clips.Count;
+            startClipIndex = endClipIndex = open ? (uint)TrimClip : 0;
+            startTrimType = open && TrimIn ? TrimType.TrimTypeTrim : TrimType.TrimTypeNone;
+            endTrimType = open && !TrimIn ? TrimType.TrimTypeTrim : TrimType.TrimTypeNone;
+            return open;
         }
 
         public ITransition GetFadeIn(uint clipIndex) { return _clips[(int)clipIndex].FadeIn; }
@@ -932,7 +933,7 @@ namespace Braveren.PinnacleServices
                     track = sequence.StoryTrackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)sequence.StoryTrackIndex] : null;
                 if (track == null)
                     return null;
-                MTime start = !story ? command.Get<MTime>("Position") : grid < track.Clips.Count ? track.Clips[(int)grid].RecIn : sequence.GetDuration();
+                MTime position = !story ? command.Get<MTime>("Position") : grid < track.Clips.Count ? track.Clips[(int)grid].RecIn : sequence.GetDuration();
                 List<EngineClip> following = story ? track.Clips.Skip((int)grid).ToList() : new List<EngineClip>();
                 // The clips take the kind of what is inserted: the kind its record names, else
                 // video where the command's categories (or the track's) hold video, else audio.
@@ -941,7 +942,6 @@ namespace Braveren.PinnacleServices
                 // Each insert with a known length becomes a clip, one after another from the
                 // position; an insert of no length takes that of its record in the asset database,
                 // and without one it is left out, as the stand-in has no media to tell it.
-                MTime position = start;
                 List<ID> inserted = new List<ID>();
                 foreach (object[] args in command.CallsOf("AddInsertInfo").Where(a => a.Length == 1))
                 {
@@ -961,9 +961,9 @@ namespace Braveren.PinnacleServices
                     track.Clips.Insert(index, added);
                     inserted.Add(added.ObjectId);
                     position += duration;
+                    foreach (EngineClip moved in following)
+                        moved.RecIn += duration;
                 }
-                foreach (EngineClip moved in following)
-                    moved.RecIn += position - start;
                 info.InsertedClips = inserted.ToArray();
             }
             else if (type == typeof(IAddTrackEffectCommand))
