@@ -2,8 +2,9 @@
 // command sequence and the command registry, and its players. A plain stand-in: it keeps what it
 // is given and hands it back. A command runs by being recorded; one that changes what a sequence
 // holds (markers, chapters, inserted clips, a clip's effects, fades, 360-degree effect and speed)
-// is also applied to it. A player keeps its range, position and play state and reports changes
-// through the notification dispatcher it is given; it renders nothing.
+// is also applied to it, as are the selection, the tracks and the timeline's and storyline's
+// edits. A player keeps its range (up to the end of what it plays, unless set), position and play
+// state and reports changes through the notification dispatcher it is given; it renders nothing.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
