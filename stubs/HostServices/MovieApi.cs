@@ -15,7 +15,6 @@ namespace Braveren.NGStudio.Api
 
     public enum EditActions
     {
-        ActionSetVideoFormat,
         ADD_ROTATION, ADD_ROTATION_EXTERN, CLEAR_CLIP_SELECTION, CLIP_APPLY_SPEED_EFFECT, CLIP_DELETE, CLIP_DISBAND,
         CLIP_FADE_ADJUST, CLIP_GAIN_ADJUST, CLIP_INSERT, CLIP_MASK_INSERT, CLIP_MOVE, CLIP_REPLACE, CLIP_ROLLING,
         CLIP_ROUTING, CLIP_SELECT, CLIP_SET_DURATION, CLIP_SET_FORMATTER, CLIP_SET_SPEED, CLIP_SET_SPEED_MODE,
@@ -36,7 +35,9 @@ namespace Braveren.NGStudio.Api
         TRIM_POINT_CLEAR, TRIM_POINT_SET, VOLUME_KEYFRAME, VOLUME_KEYFRAME_ADJUST,
         ClipObjectEditingDrillDown, ModifyMarkerBegin, ScrubOff, DetachAudio, AddPanoramaEffect, DeletePanoramaEffect, None, StorylineSetFocus, StorylineAddFilter,
         StorylineSelectionSet, StorylineSelectionMove, StorylineSourceInsert, StorylineClearSelection, StorylineCut,
-        StorylineCopy, StorylinePaste
+        StorylineCopy, StorylinePaste,
+        /// <summary>The media editor's name of SET_VIDEO_FORMAT.</summary>
+        ActionSetVideoFormat = SET_VIDEO_FORMAT
     }
 
     public interface IEditActionErrorProcessor { void ProcessError(); }
