@@ -211,7 +211,7 @@ public class EngineEditsTests : IDisposable
     {
         var timeline = CreateTimeline(new[] { 4.0 });
 
-        timeline.DoEditAction(EditActions.SET_VIDEO_FORMAT, new Braveren.NGStudio.EditorComponents.MovieEditorComponents.EditActionParameterVideoFormat(new VideoFormat(0.02)));
+        timeline.DoEditAction(EditActions.SET_VIDEO_FORMAT, new EditActionParameterVideoFormat(new VideoFormat(0.02)));
 
         Assert.Equal(0.02, timeline.FrameLength);
     }

@@ -51,17 +51,6 @@ namespace Braveren.NGStudio.Api
     /// <summary>Base of the parameters an edit action carries.</summary>
     public class EditActionParameterBase { }
 
-    /// <summary>The video format an edit action sets.</summary>
-    public class EditActionParameterVideoFormat : EditActionParameterBase
-    {
-        public EditActionParameterVideoFormat(VideoFormat videoFormat)
-        {
-            VideoFormat = videoFormat;
-        }
-
-        public VideoFormat VideoFormat { get; private set; }
-    }
-
     /// <summary>Does and tests the edit actions of a model.</summary>
     public interface IEditActions
     {
