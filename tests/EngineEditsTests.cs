@@ -280,6 +280,20 @@ public class EngineEditsTests : IDisposable
     }
 
     [Fact]
+    public void TheTransitionClickedIsTheOneRemoved()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+        _sequence.Tracks[0].Clips[0].FadeIn = new EngineTransition(new MTime(1));
+        _sequence.Tracks[0].Clips[0].FadeOut = new EngineTransition(new MTime(1));
+
+        timeline.DoEditAction(EditActions.SELECT_TRANSITION, new EditActionParameterSelect(0, 0, 3.5, 3.5, SelectionType.Single, true));
+        timeline.DoEditAction(EditActions.REMOVE_TRANSITION);
+
+        Assert.NotNull(_sequence.GetTrack(0).GetFadeIn(0));
+        Assert.Null(_sequence.GetTrack(0).GetFadeOut(0));
+    }
+
+    [Fact]
     public void APlayerOfTheSequenceSeeksWithinItsLength()
     {
         var timeline = CreateTimeline(new[] { 4.0, 2.0 });

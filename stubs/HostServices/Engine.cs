@@ -1094,7 +1094,7 @@ namespace Braveren.PinnacleServices
         /// <summary>
         /// Applies a timeline or storyline edit to the sequence: selecting, focusing, deleting,
         /// slicing, moving, adjusting, trimming and rolling clips, the timeline's marks, new tracks, time
-        /// freezes, the video format, mask clips, setting and adjusting fades; null for any other
+        /// freezes, the video format, mask clips, setting, selecting and adjusting fades; null for any other
         /// command. The focus follows its clip and goes when the clip is deleted or unselected.
         /// </summary>
         static ObjectChangeType? ApplyToTimeline(RecordedCommand command, EngineSequence sequence)
@@ -1261,6 +1261,15 @@ namespace Braveren.PinnacleServices
                 else
                     faded.FadeOut = fade;
             }
+            else if (type == typeof(ISequenceSelectTransCommand) && track != null)
+            {
+                // The fade under the position is the one selected.
+                MTime start;
+                EngineTransition selected = FadeAt(track, command.Get<MTime>("Position"), out start);
+                foreach (EngineClip faded in sequence.Tracks.SelectMany(t => t.Clips))
+                    foreach (EngineTransition fade in new[] { faded.FadeIn, faded.FadeOut }.Where(f => f != null))
+                        fade.IsSelect = fade == selected;
+            }
             else if (type == typeof(ISequenceAdjustFadeCommand) && track != null && !command.Get<bool>("Simulate"))
             {
                 if (!AdjustFade(track, command.Get<MTime>("Position"), command.Get<MTime>("Shift")))
@@ -1357,18 +1366,27 @@ namespace Braveren.PinnacleServices
         /// </summary>
         static bool AdjustFade(EngineTrack track, MTime position, MTime shift)
         {
+            MTime start;
+            EngineTransition fade = FadeAt(track, position, out start);
+            if (fade != null)
+                fade.Duration += position - start <= start + fade.Duration - position ? -shift : shift;
+            return fade != null;
+        }
+
+        /// <summary>The fade of the track that the position falls on, and where it starts; null where no fade is.</summary>
+        static EngineTransition FadeAt(EngineTrack track, MTime position, out MTime start)
+        {
             foreach (EngineClip faded in track.Clips)
             {
                 foreach (EngineTransition fade in new[] { faded.FadeIn, faded.FadeOut }.Where(f => f != null))
                 {
-                    MTime start = fade == faded.FadeIn ? faded.RecIn : faded.RecIn + faded.Duration - fade.Duration;
-                    if (position < start || position > start + fade.Duration)
-                        continue;
-                    fade.Duration += position - start <= start + fade.Duration - position ? -shift : shift;
-                    return true;
+                    start = fade == faded.FadeIn ? faded.RecIn : faded.RecIn + faded.Duration - fade.Duration;
+                    if (start <= position && position <= start + fade.Duration)
+                        return fade;
                 }
             }
-            return false;
+            start = MTime.Zero;
+            return null;
         }
 
         /// <summary>The clip the command names, then the clip of each track and clip pair added to it.</summary>
