@@ -95,6 +95,18 @@ public class EngineEditsTests : IDisposable
         Assert.False(connector.IsConnected);
     }
 
+    [Fact]
+    public void ACtrlClickAddsAClipToTheSelectionAndASecondTakesItOut()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0, 3.0 });
+        Click(timeline, 0, 1);
+
+        timeline.DoEditAction(EditActions.CLIP_SELECT, new EditActionParameterSelect(0, 0, 7, 7, SelectionType.Add, true));
+        Assert.Equal(new[] { "0/0", "0/2" }, Selected(timeline));
+        timeline.DoEditAction(EditActions.CLIP_SELECT, new EditActionParameterSelect(0, 0, 1, 1, SelectionType.Add, true));
+        Assert.Equal(new[] { "0/2" }, Selected(timeline));
+    }
+
     /// <summary>The storyline as the connector sees it (StorylineModel itself takes WPF types).</summary>
     class Storyline : Braveren.AppFramework.WPF.Model, IStorylineModel
     {

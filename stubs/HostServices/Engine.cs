@@ -439,7 +439,8 @@ namespace Braveren.PinnacleServices
         public uint GetSelectClipCount() { return (uint)_clips.Count(c => c.IsSelected); }
         public MTime GetMinSelect() { return _clips.Where(c => c.IsSelected).Select(c => c.RecIn).DefaultIfEmpty(MTime.Unassigned).Min(); }
         public MTime GetMaxSelect() { return _clips.Where(c => c.IsSelected).Select(c => c.RecIn + c.Duration).DefaultIfEmpty(MTime.Unassigned).Max(); }
-        public bool IsGroupSelected(uint clipIndex) { return IsSelected(clipIndex) && GetGroup(clipIndex) != 0; }
+        /// <summary>Whether the clip is in the selection the group edits take (grouping, the timeline's clip gathering): every selected clip is.</summary>
+        public bool IsGroupSelected(uint clipIndex) { return IsSelected(clipIndex); }
         public uint GetGroup(uint clipIndex) { return _clips[(int)clipIndex].Group; }
         public void ModifyGroup(uint clipIndex, int groupState, uint group) { _clips[(int)clipIndex].Group = group; }
 
