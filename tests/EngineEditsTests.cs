@@ -89,6 +89,8 @@ public class EngineEditsTests : IDisposable
         Assert.Equal(new[] { "0/0" }, Selected(timeline));
         timeline.SelectAllCommand.Execute(null);
         Assert.Equal(new[] { "0/0", "0/1", "0/2" }, Selected(timeline));
+        // Of several selected clips the connector takes the focused one: the last one selected.
+        Assert.Equal(new MTime(6), connector.ConnectionStart);
 
         timeline.DoEditAction(EditActions.CLEAR_CLIP_SELECTION);
         Assert.Empty(Selected(timeline));
