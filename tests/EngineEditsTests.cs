@@ -145,6 +145,19 @@ public class EngineEditsTests : IDisposable
     }
 
     [Fact]
+    public void AClipDraggedToTheNextTrackIsKeptThereAtItsNewTime()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0 }, new[] { 1.0 });
+        Click(timeline, 0, 5);
+
+        timeline.DoEditAction(EditActions.CLIP_MOVE, new EditActionParameterClipMove(0, 1, 5, 7, false));
+
+        Assert.Equal(1u, _sequence.GetTrack(0).GetClipCount());
+        Assert.Equal(new[] { "1/1" }, Selected(timeline));
+        Assert.Equal(new MTime(6), _sequence.GetTrack(1).GetRecIn(1));
+    }
+
+    [Fact]
     public void SlicingCutsTheClipUnderTheScrubberInTwoAndTheMarksStay()
     {
         var timeline = CreateTimeline(new[] { 4.0 }, new[] { 1.0, 3.0 });
