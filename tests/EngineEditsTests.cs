@@ -234,13 +234,14 @@ public class EngineEditsTests : IDisposable
     }
 
     [Fact]
-    public void TheVideoFormatSetIsTheTimelinesFrameLength()
+    public void TheVideoFormatSetFromTheSettingsIsTheTimelinesAndMarksThemApplied()
     {
         var timeline = CreateTimeline(new[] { 4.0 });
 
-        timeline.DoEditAction(EditActions.SET_VIDEO_FORMAT, new EditActionParameterVideoFormat(new VideoFormat(0.02)));
+        timeline.DoEditAction(EditActions.SET_VIDEO_FORMAT, new EditActionParameterVideoFormat(new VideoFormat(0.02), true));
 
         Assert.Equal(0.02, timeline.FrameLength);
+        Assert.True(_sequence.IsTimelineSettingApply);
     }
 
     [Fact]

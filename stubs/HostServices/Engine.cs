@@ -1249,7 +1249,11 @@ namespace Braveren.PinnacleServices
             else if (type == typeof(ISequenceDeleteTimeFreezeCommand) && clip != null)
                 clip.TimeFreezes = null;
             else if (type == typeof(ISetVideoFormatCommand))
+            {
+                // A format set from the timeline's settings marks them applied.
                 sequence.VideoFormat = command.Get<VideoFormat>("VideoFormat");
+                sequence.IsTimelineSettingApply |= command.Get<bool>("IsSetApply");
+            }
             else if (type == typeof(ISequenceSetTransitionCommand) && !command.Get<bool>("Simulate"))
             {
                 uint clipIndex = command.Get<uint>("ObjectIndex");
