@@ -1,5 +1,5 @@
 // Stand-in for the host application's editor-components utility assembly: the time entry of the
-// time-freeze dialog.
+// transition dialog.
 using System.Windows.Controls;
 using Braveren.PinnacleServices;
 
@@ -7,7 +7,10 @@ namespace Braveren.NGStudio.EditorComponents.Util
 {
     public class TimeControl : Control
     {
-        public MTime Time { get; set; }
+        /// <summary>The time entered; bindable, as a dialog's duration is bound to it.</summary>
+        public static readonly System.Windows.DependencyProperty TimeProperty = System.Windows.DependencyProperty.Register("Time", typeof(MTime), typeof(TimeControl));
+
+        public MTime Time { get { return (MTime)GetValue(TimeProperty); } set { SetValue(TimeProperty, value); } }
 
         public double FrameRate { get; set; }
     }
