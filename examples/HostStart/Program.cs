@@ -37,7 +37,9 @@ static class Program
         PublicInterface.Publish<IErrorHandler>(new HostErrorHandler());
         PublicInterface.Publish<IDesktop>(new HostDesktop());
         PublicInterface.Publish<IStatistics>(new HostStatistics());
-        PublicInterface.Publish<IMediaImportAccess>(new HostMediaImport());
+        // The media import keeps the records it imports as the asset database, published below.
+        HostMediaImport mediaImport = new HostMediaImport();
+        PublicInterface.Publish<IMediaImportAccess>(mediaImport);
         PublicInterface.Publish<IDocumentManager>(new EngineDocumentManager());
         ClassTypeImplementingInterface.Publish<IMediaLibraryModel>(typeof(HostMediaLibraryModel));
         // The edition's licence checks, which the components ask without checking for null: nothing enabled.
@@ -62,8 +64,8 @@ static class Program
         PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
         PublicInterface.Publish<ICommandSequenceManager>(new EngineCommandSequenceManager());
         ClassTypeImplementingInterface.Publish<ISpeedKeyframe>(typeof(EngineSpeedKeyframe));
-        // The asset database (the stand-in holds nothing) and the narration recorder.
-        PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(new Braveren.PinnacleServices.AssetDb.EmptyAssetDbQuery());
+        // The asset database (the stand-in holds what the media import imported) and the narration recorder.
+        PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(mediaImport);
         PublicInterface.Publish<IVoiceRecorder>(new VoiceRecorder());
         // The application's audio settings, which name the recording input the narration records from.
         PublicInterface.Publish<IAudioVideoInspectorControlPanelModel>(new HostAudioVideoSettings());

@@ -1,7 +1,8 @@
 // Stand-in for the host application's shell services that the components get from it: its
 // settings, the project's and folders' settings panels, the engine's runtime, the error handler,
-// the desktop, the input statistics, media import, the document manager and the media library's
-// model. Each keeps what it is given and hands it back; none shows anything, renders or loads media.
+// the desktop, the input statistics, media import (the asset database of what it imports), the
+// document manager and the media library's model. Each keeps what it is given and hands it back;
+// none shows anything, renders or loads media.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,9 +84,10 @@ namespace Braveren.AppFramework
 
     /// <summary>
     /// Imports media files: each file prepared in a job becomes a record of the library, which
-    /// the importer keeps and hands back. A file that is not there cannot be imported.
+    /// the importer keeps and hands back, as the asset database it also is. A file that is not
+    /// there cannot be imported; the stand-in reads no media, so a record's length is 0.
     /// </summary>
-    public class HostMediaImport : IMediaImportAccess
+    public class HostMediaImport : EmptyAssetDbQuery, IMediaImportAccess
     {
         readonly List<DbFileRecord> _imported = new List<DbFileRecord>();
         string _preparedPath;
@@ -113,6 +115,13 @@ namespace Braveren.AppFramework
         }
 
         public void EndJob(bool cancelled, object result, bool showSummary) { _preparedPath = null; }
+
+        /// <summary>The object of the imported record with the guid; null when none has it.</summary>
+        public override IDbObject GetDbObject(Guid guid)
+        {
+            DbFileRecord record = _imported.FirstOrDefault(r => r.Guid == guid);
+            return record == null ? null : new EngineDbObject(record);
+        }
     }
 
     /// <summary>The host's input statistics. The stand-in counts no mouse moves: the mouse reads as still.</summary>

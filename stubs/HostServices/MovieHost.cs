@@ -342,7 +342,7 @@ namespace Braveren.PinnacleServices.AssetDb
         public event EventHandler<AssetMessageActivityEventArgs> MessageActivity;
     }
 
-    /// <summary>An asset database that holds nothing.</summary>
+    /// <summary>An asset database that holds nothing (the media import's holds what it imports).</summary>
     public class EmptyAssetDbQuery : IAssetDbQuery
     {
         public event EventHandler<AssetDbChangedEventArgs> AssetDbChanged;
@@ -368,7 +368,7 @@ namespace Braveren.PinnacleServices.AssetDb
             return false;
         }
 
-        public IDbObject GetDbObject(Guid guid)
+        public virtual IDbObject GetDbObject(Guid guid)
         {
             return null;
         }
