@@ -3,8 +3,10 @@
 // is given and hands it back. A command runs by being recorded; one that changes what a sequence
 // holds (markers, chapters, inserted clips, a clip's effects, fades, 360-degree effect and speed)
 // is also applied to it, as are the selection, the tracks and the timeline's and storyline's
-// edits. A player keeps its range (up to the end of what it plays, unless set), position and play
-// state and reports changes through the notification dispatcher it is given; it renders nothing.
+// edits, a track's settings, a clip's brush mask, and the property changes of an effect named by its
+// id. A sequence's frames are blank. A player keeps its range (up to the end of what it plays, unless
+// set), position and play state and reports changes through the notification dispatcher it is
+// given; it renders nothing.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -87,6 +89,9 @@ namespace Braveren.PinnacleServices
 
         /// <summary>The clip's volume.</summary>
         public double Volume { get; set; }
+
+        /// <summary>The brush mask that limits the clip's vector colour grading; null while it has none.</summary>
+        public byte[] VectorColorBrushMask { get; set; }
 
         public IDbObject GetClipDbObject()
         {
@@ -546,11 +551,11 @@ namespace Braveren.PinnacleServices
         /// <summary>The stand-in's clips keep no pan-and-zoom formatter.</summary>
         public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { return null; }
         public ID GetFormatterEffectID(uint clipIndex) { return null; }
-        public byte[] GetVectorColorBrushMask(uint clipIndex) { return null; }
+        public byte[] GetVectorColorBrushMask(uint clipIndex) { return _clips[(int)clipIndex].VectorColorBrushMask; }
     }
 
-    /// <summary>A sequence: its tracks, main track, focus, marks and video format.</summary>
-    public class EngineSequence : ISequence, ISource
+    /// <summary>A sequence: its tracks, main track, focus, marks and video format. It is its own frame source.</summary>
+    public class EngineSequence : ISequence, ISource, IQueryInterface, IImageSource
     {
         readonly List<EngineTrack> _tracks = new List<EngineTrack>();
         readonly List<EngineMarker> _markers = new List<EngineMarker>();
@@ -624,6 +629,20 @@ namespace Braveren.PinnacleServices
 
         public T As<T>() where T : class { return this as T; }
         public bool Is<T>() where T : class { return this is T; }
+
+        /// <summary>
+        /// The frame at the position, rendered at once: the stand-in renders nothing, so a blank
+        /// frame of the size asked, else of the video format's; none (a failed request) without a size.
+        /// </summary>
+        public Braveren.AppFramework.ICacheRequest GetImage(Braveren.AppFramework.DelayLoadedMrThumbnail thumbnail, ImageParameters parameters, ThumbnailRequestOptions options, object callback)
+        {
+            int width = parameters.Width > 0 ? (int)parameters.Width : VideoFormat == null ? 0 : VideoFormat.PixelX ?? 0;
+            int height = parameters.Height > 0 ? (int)parameters.Height : VideoFormat == null ? 0 : VideoFormat.PixelY ?? 0;
+            if (width <= 0 || height <= 0)
+                return new EngineCacheRequest(Braveren.AppFramework.CacheRequestState.Failed);
+            thumbnail.BitmapSource = System.Windows.Media.Imaging.BitmapSource.Create(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr32, null, new byte[width * height * 4], width * 4);
+            return new EngineCacheRequest(Braveren.AppFramework.CacheRequestState.Loaded);
+        }
 
         public string Name { get; set; }
         public bool Valid { get { return true; } }
@@ -799,6 +818,17 @@ namespace Braveren.PinnacleServices
         public string GetMetadata(string name) { return null; }
     }
 
+    /// <summary>A request for an image, in the state the stand-in left it.</summary>
+    public class EngineCacheRequest : Braveren.AppFramework.ICacheRequest
+    {
+        public EngineCacheRequest(Braveren.AppFramework.CacheRequestState state)
+        {
+            State = state;
+        }
+
+        public Braveren.AppFramework.CacheRequestState State { get; private set; }
+    }
+
     /// <summary>A marker of a sequence: where it sits, how long it lasts, and its properties XML.</summary>
     public class EngineMarker
     {
@@ -845,23 +875,24 @@ namespace Braveren.PinnacleServices
         public void SetVersionProtection(uint version, bool protect) { }
         public void PurgeBetween(uint fromVersion, uint toVersion) { }
 
-        /// <summary>Tells the followers that the sequence changed.</summary>
-        public void RaiseSequenceChanged(ObjectChangeType changeType, bool isSimulating)
+        /// <summary>Tells the followers that the sequence changed, and with it each of the tracks given.</summary>
+        public void RaiseSequenceChanged(ObjectChangeType changeType, bool isSimulating, params EngineTrack[] tracks)
         {
             DocumentVersion++;
-            ObjectChangedInfo change = new ObjectChangedInfo(Sequence.ObjectId, changeType);
-            _unrefreshed.Add(change);
+            List<ObjectChangedInfo> changes = new[] { Sequence.ObjectId }.Concat(tracks.Select(t => t.ObjectId)).Select(id => new ObjectChangedInfo(id, changeType)).ToList();
+            _unrefreshed.AddRange(changes);
             if (DocumentChanged != null)
-                DocumentChanged(this, new DocumentChangedEventArgs(default(DocumentChangeType), new List<ObjectChangedInfo> { change }, isSimulating));
+                DocumentChanged(this, new DocumentChangedEventArgs(default(DocumentChangeType), changes, isSimulating));
         }
     }
 
     /// <summary>
     /// Runs a document's commands by recording them, in the order they came, and tells each one
     /// executed. A command of the registry that changes what a sequence holds (its markers, a
-    /// clip's effects, fades and speed, inserted clips, its selection, tracks and the timeline's
-    /// and storyline's edits) is applied to the sequence it names, or to the effect or fade it
-    /// names by its id, whose document then tells the change; previews are recorded only.
+    /// clip's effects, fades, speed and brush mask, inserted clips, its selection, tracks and their
+    /// settings, and the timeline's and storyline's edits) is applied to the sequence it names, or
+    /// to the effect or fade it names by its id, whose document then tells the change; previews
+    /// are recorded only.
     /// </summary>
     public class EngineCommandSequence : ICommandSequence
     {
@@ -903,8 +934,9 @@ namespace Braveren.PinnacleServices
                 change = ApplyToEffect(recorded, out sequence);
             if (CommandExecuted != null)
                 CommandExecuted(this, new CommandExecutedEventArgs(info));
+            // A track's settings are told as a change of the tracks too, which their headers follow.
             if (change != null && sequence.Document != null)
-                sequence.Document.RaiseSequenceChanged(change.Value, false);
+                sequence.Document.RaiseSequenceChanged(change.Value, false, recorded.CommandType == typeof(ISequenceModifyTrackCommand) ? sequence.Tracks.ToArray() : new EngineTrack[0]);
             return true;
         }
 
@@ -982,7 +1014,7 @@ namespace Braveren.PinnacleServices
             return ObjectChangeType.MetaData;
         }
 
-        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect or speed command to the clips it names; null for any other command.</summary>
+        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect, speed or vector colour brush mask command to the clips it names; null for any other command.</summary>
         static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
         {
             Type type = command.CommandType;
@@ -1129,6 +1161,8 @@ namespace Braveren.PinnacleServices
                 clip.Panorama = EngineEffectManager.NewEffect(command.Get<OperatorId>("EffectOperatorId"), SourceCategories.Video);
             else if (type == typeof(IPanoramaDelectEffectCommand) && clip != null)
                 clip.Panorama = null;
+            else if (type == typeof(ISequenceSetClipVectorColorBrushMaskCommand) && clip != null)
+                clip.VectorColorBrushMask = command.Get<byte[]>("BrushMask");
             else if (clip != null && (type == typeof(ISequenceSpeedCommand) || type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand)
                 || type == typeof(IClipSpeedSetModeCommand) || type == typeof(IClipSpeedSetOptionsCommand) || type == typeof(IClipSpeedDeleteCommand)))
                 ApplySpeed(command, clip);
@@ -1139,7 +1173,8 @@ namespace Braveren.PinnacleServices
 
         /// <summary>
         /// Applies a command that names an effect or fade by its id rather than a sequence (a new
-        /// property, keyframe actions, a keyframe switch, a preset) to its property, found in the
+        /// property, keyframe actions, a keyframe switch, a preset, a property change of the
+        /// picture-in-picture and transparency keyframes) to its property, found in the
         /// kept sequences; out the sequence that holds it. Null for a command that changes nothing kept.
         /// </summary>
         static ObjectChangeType? ApplyToEffect(RecordedCommand command, out EngineSequence sequence)
@@ -1160,6 +1195,16 @@ namespace Braveren.PinnacleServices
                 object[] position = command.CallsOf("SetPosition").LastOrDefault();
                 edited = helper.ModifyOperator(effect, (OperatorParameterAction)command.CallsOf("SetAction").Last()[0], (command.CallsOf("SetParameterIDs").LastOrDefault() ?? new object[1])[0] as int[] ?? new int[0],
                     position == null ? MTime.Zero : (MTime)position[0], ParameterPointTimeTypes.RelativeOperatorPosition);
+            }
+            else if (type == typeof(IPropertyChangedCommand))
+            {
+                // The keyframe switch of the parameters named, at the position (none for another
+                // action), then the keyframe actions, when there are any.
+                OperatorInterpolationAction[] actions = (OperatorInterpolationAction[])command.CallsOf("SetActions").Last()[0];
+                edited = helper.ModifyOperator(effect, (OperatorParameterAction)command.CallsOf("SetAction").Last()[0], command.CallsOf("SetParameterIDs").Last()[0] as int[] ?? new int[0],
+                    (MTime)command.CallsOf("SetPosition").Last()[0], ParameterPointTimeTypes.RelativeOperatorPosition);
+                if (actions != null)
+                    edited = helper.ModifyOperator(edited ?? effect, actions, MTime.Zero);
             }
             else if (type == typeof(IEffectPropertyPresetCommand))
             {
@@ -1207,7 +1252,8 @@ namespace Braveren.PinnacleServices
 
         /// <summary>
         /// Applies a timeline or storyline edit to the sequence: selecting, focusing, deleting,
-        /// slicing, moving, adjusting, trimming and rolling clips, the timeline's marks, new tracks, time
+        /// slicing, moving, adjusting, trimming and rolling clips, the timeline's marks, new tracks, a
+        /// track's name, lock, expansion and categories, time
         /// freezes, the video format, mask clips, setting, selecting and adjusting fades; null for any other
         /// command. The focus follows its clip and goes when the clip is deleted or unselected.
         /// </summary>
@@ -1339,6 +1385,21 @@ namespace Braveren.PinnacleServices
             }
             else if (type == typeof(ISequenceInsertTrackCommand))
                 InsertTrack(sequence, command.Get<uint>("Index"), new EngineTrack { Name = command.Get<string>("TrackName"), SubLevel = (uint)command.Get<int>("Level") });
+            else if (type == typeof(ISequenceModifyTrackCommand) && trackIndex <= sequence.Tracks.Count)
+            {
+                // What the command sets goes to the track; an index one past the last track (the
+                // timeline's master buttons) names every track, whose category goes on where the
+                // toggle says all have it off, else off. The metadata is recorded only.
+                SourceCategories categories = command.Get<SourceCategories>("Categories");
+                foreach (EngineTrack modified in track == null ? sequence.Tracks : new List<EngineTrack> { track })
+                {
+                    modified.Name = command.Get<string>("TrackName") ?? modified.Name;
+                    modified.IsProtected = command["Protect"] == null ? modified.IsProtected : command.Get<bool>("Protect");
+                    modified.IsExpanded = command["Expanded"] == null ? modified.IsExpanded : command.Get<bool>("Expanded");
+                    if (command["Categories"] != null)
+                        modified.SourceCategories = track != null ? categories : command.Get<bool>("Toggle") ? modified.SourceCategories | categories : modified.SourceCategories & ~categories;
+                }
+            }
             else if (type == typeof(ISequenceAddEffectClipTrackCommand))
                 InsertTrack(sequence, trackIndex, new EngineTrack { Name = command.Get<string>("NewTrackName"), TrackType = TrackType.Effect });
             else if (type == typeof(ISequenceAddNarratorTrackCommand))
