@@ -1253,9 +1253,9 @@ namespace Braveren.PinnacleServices
         /// <summary>
         /// Applies a timeline or storyline edit to the sequence: selecting, focusing, deleting,
         /// slicing, moving, adjusting, trimming and rolling clips, the timeline's marks, new tracks, a
-        /// track's name, lock, expansion and categories, time
-        /// freezes, the video format, mask clips, setting, selecting and adjusting fades; null for any other
-        /// command. The focus follows its clip and goes when the clip is deleted or unselected.
+        /// track's name, lock, expansion and categories, time freezes, the video format, mask clips,
+        /// setting, selecting and adjusting fades; null for any other command. The focus follows its
+        /// clip and goes when the clip is deleted or unselected.
         /// </summary>
         static ObjectChangeType? ApplyToTimeline(RecordedCommand command, EngineSequence sequence)
         {
