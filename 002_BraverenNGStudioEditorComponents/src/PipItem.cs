@@ -855,8 +855,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ImageParameters iParam = new ImageParameters{
                 TrackIndex = TrackIndex,
                 Position = imgPos,
-                Height = Convert.ToUInt32(_clipWidth),
-                Width = Convert.ToUInt32(_clipHeight),
+                Height = Convert.ToUInt32(_clipHeight),
+                Width = Convert.ToUInt32(_clipWidth),
                 IgnoreTrackEffect = true, 
             };
 

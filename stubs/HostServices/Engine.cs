@@ -763,11 +763,12 @@ namespace Braveren.PinnacleServices
             return selected.Any();
         }
 
+        /// <summary>The timeline's marked range, from its mark in to its mark out; false while either is unset.</summary>
         public bool GetActiveRange(out MTime start, out MTime end)
         {
-            start = MTime.Zero;
-            end = GetDuration();
-            return end > start;
+            start = MarkIn;
+            end = MarkOut;
+            return start.IsAssigned && end.IsAssigned && end > start;
         }
 
         public void GetTimelineMarkInOut(out MTime markIn, out MTime markOut)
