@@ -64,14 +64,13 @@ public class EngineFollowUpTests : IDisposable
     [Fact]
     public void AClipsPictureInPictureMovedInThePreviewIsReadBackWhereItWasMoved()
     {
-        var timeline = CreateTimeline(4);
+        var timeline = CreateTimeline();
         PublicInterface.Publish<IRuntime>(new EngineRuntime());
-        // The clip's properties effect, as the engine gives a clip: position, size, rotation,
-        // transparency (6) and crops, each at its start value.
-        var properties = new EngineEffect(new OperatorId(Guid.Empty, new Guid("1AA2AED0-17F4-460C-B1B8-E71DC489EC7D"), Guid.Empty), SourceCategories.Video);
-        for (int id = 0; id < 20; id++)
-            properties.Parameters.Add(new EngineParameter(id, ParameterType.eParmType_Double, Set(id, id == 3 || id == 4 ? 100 : 0, MTime.Zero).key));
-        _sequence.Tracks[0].Clips[0].Effects.Add(properties);
+        // A video clip inserted on the timeline carries its properties effect.
+        var insert = timeline.CreateCommand<ISequenceInsertCommand>();
+        insert.SetSequence(_sequence.ObjectId);
+        insert.AddInsertInfo(new RecordInsertInfo(Guid.NewGuid(), MTime.Zero, new MTime(4)));
+        timeline.CommandSequence.Execute(insert);
 
         // The frame dragged in the preview at 1 s into the clip, as the picture-in-picture item sends it.
         timeline.OnClipPropertyChanged(0, 0, new[] { Set(1, 25, 1), Set(2, -10, 1), Set(3, 50, 1) }, true);

@@ -1058,6 +1058,9 @@ namespace Braveren.PinnacleServices
                     if (!duration.IsAssigned)
                         continue;
                     EngineClip added = new EngineClip(position, duration) { MarkIn = markIn.IsAssigned ? markIn : MTime.Zero, DbObject = db, ObjectType = source != null ? source.ObjectType : KindOf(db, kind) };
+                    // A clip with a picture carries its property effect (position, size, transparency).
+                    if (added.ObjectType != ObjectType.Audio)
+                        added.Effects.Add(EngineEffectManager.NewEffect(Braveren.NGStudio.BraverenStudio.PropertyEffectID, SourceCategories.Video));
                     int index = track.Clips.TakeWhile(c => c.RecIn < position).Count();
                     track.Clips.Insert(index, added);
                     inserted.Add(added.ObjectId);

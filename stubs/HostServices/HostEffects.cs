@@ -22,13 +22,25 @@ namespace Braveren.PinnacleServices
         /// <summary>
         /// The parameters of the operator, as the stand-in describes it: the pan-and-zoom
         /// formatter's zoom, x, y and rotation (ids 0 to 3, as the pan-and-zoom editor names them);
-        /// any other operator, as the stand-in has no operator library to read its parameters
-        /// from, one amount (id 1, 0 to 100); none for the empty id.
+        /// a clip's property effect's ids 0 to 19, which the components read by position: position,
+        /// size, rotation and transparency (1 to 6) and the crops (16 to 19) as the picture-in-picture
+        /// names them, the others by their number; any other operator, as the stand-in has no
+        /// operator library to read its parameters from, one amount (id 1, 0 to 100); none for the
+        /// empty id.
         /// </summary>
         public static IList<EngineParameterDescription> ParametersOf(OperatorId id)
         {
             if (id == OperatorId.Empty)
                 return new EngineParameterDescription[0];
+            if (id.Operator == Braveren.NGStudio.BraverenStudio.TransparencyPropertyEffectGUID)
+            {
+                string[] names = { null, "Position X", "Position Y", "Size X", "Size Y", "Rotation", "Transparency" };
+                string[] crops = { "Crop Left", "Crop Top", "Crop Right", "Crop Bottom" };
+                // Sizes and transparency start whole (100 percent), the rest at 0.
+                return Enumerable.Range(0, 20).Select(i => new EngineParameterDescription(i,
+                    i < names.Length && names[i] != null ? names[i] : i >= 16 ? crops[i - 16] : "Parameter " + i,
+                    i == 1 || i == 2 ? -100 : i == 5 ? -360 : 0, i == 5 ? 360 : 100, i == 3 || i == 4 || i == 6 ? 100 : 0)).ToArray();
+            }
             if (id == EngineEffectPropertyHelper.FormatterOperatorID)
                 return new[]
                 {

@@ -349,9 +349,10 @@ namespace Braveren.NGStudio
             return trackName;
         }
 
-        public static readonly Guid TransparencyPropertyEffectGUID = new Guid("2c1d9a51-7c8e-4b0f-9f3e-0d3a6c1e3605");
-        /// <summary>The operator id of the property (transparency) effect every clip carries.</summary>
-        public static readonly Braveren.PinnacleServices.OperatorId PropertyEffectID = new Braveren.PinnacleServices.OperatorId(Guid.Empty, TransparencyPropertyEffectGUID, Guid.Empty);
+        /// <summary>The operator of the property (transparency) effect, as the components name it.</summary>
+        public static readonly Guid TransparencyPropertyEffectGUID = new Guid("1AA2AED0-17F4-460C-B1B8-E71DC489EC7D");
+        /// <summary>The operator id of the property (transparency) effect every clip carries, as the effect items name it.</summary>
+        public static readonly Braveren.PinnacleServices.OperatorId PropertyEffectID = new Braveren.PinnacleServices.OperatorId(new Guid("DE43A45F-212E-41fe-8FFB-0F0203D79579"), TransparencyPropertyEffectGUID, new Guid("EF33C5A0-EA2E-4D29-8243-63B1EFB4DA8C"));
     }
 }
 
