@@ -37,27 +37,7 @@ public class EngineEditsTests : IDisposable
     /// </summary>
     TimelineModel CreateTimeline(params double[][] clipLengthsPerTrack)
     {
-        var features = new PixieFeatures();
-        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
-        PublicInterface.Publish<IPixieHelper>(features);
-        PublicInterface.Publish<IPixieHandler>(features);
-        ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
-        foreach (double[] lengths in clipLengthsPerTrack)
-        {
-            var track = new EngineTrack();
-            double start = 0;
-            foreach (double length in lengths)
-            {
-                track.Clips.Add(new EngineClip(start, length));
-                start += length;
-            }
-            _sequence.Tracks.Add(track);
-        }
-        var model = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
-        model.CommandSequence = _commands;
-        model.Document = new EngineDocument(_sequence);
-        model.Sequence = _sequence;
-        return model;
+        return TimelineFixture.Create(_sequence, _commands, new PixieFeatures(), clipLengthsPerTrack);
     }
 
     /// <summary>A click on the track at the time, as the timeline control sends it.</summary>
@@ -107,26 +87,6 @@ public class EngineEditsTests : IDisposable
         Assert.Equal(new[] { "0/0", "0/2" }, Selected(timeline));
         timeline.DoEditAction(EditActions.CLIP_SELECT, new EditActionParameterSelect(0, 0, 1, 1, SelectionType.Add, true));
         Assert.Equal(new[] { "0/2" }, Selected(timeline));
-    }
-
-    /// <summary>The storyline as the connector sees it (StorylineModel itself takes WPF types).</summary>
-    class Storyline : Braveren.AppFramework.WPF.Model, IStorylineModel
-    {
-        bool _isActive;
-
-        public event Action<uint> FocusChanged;
-        public event DocumentChangedHandler DocumentChanged;
-        public IDocument Document { get; set; }
-        public ISequence Sequence { get; set; }
-        public uint TrackIndex { get; set; }
-        public double ScrubberTime { get; set; }
-        public bool IsDragDropMode { get; set; }
-
-        public bool IsActive
-        {
-            get { return _isActive; }
-            set { _isActive = value; OnPropertyChanged("IsActive"); }
-        }
     }
 
     [Fact]

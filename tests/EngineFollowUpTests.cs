@@ -36,19 +36,7 @@ public class EngineFollowUpTests : IDisposable
     /// <summary>The timeline as the movie editor's registration publishes it, over a sequence of one track with clips of the lengths.</summary>
     TimelineModel CreateTimeline(params double[] clipLengths)
     {
-        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
-        PublicInterface.Publish<IPixieHelper>(_features);
-        PublicInterface.Publish<IPixieHandler>(_features);
-        ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
-        var track = new EngineTrack();
-        foreach (double length in clipLengths)
-            track.Clips.Add(new EngineClip(track.Clips.Sum(c => (double)c.Duration), length));
-        _sequence.Tracks.Add(track);
-        var model = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
-        model.CommandSequence = _commands;
-        model.Document = new EngineDocument(_sequence);
-        model.Sequence = _sequence;
-        return model;
+        return TimelineFixture.Create(_sequence, _commands, _features, new[] { clipLengths });
     }
 
     static OperatorInterpolationAction Set(int parameterId, double value, MTime time)

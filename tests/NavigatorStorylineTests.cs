@@ -83,29 +83,6 @@ public class NavigatorStorylineTests
         Assert.False(navigator.NavigatorZoomTimespanCommand.CanExecute("five"));
     }
 
-    /// <summary>
-    /// The storyline as the connector sees it. StorylineModel itself cannot load under Mono: its
-    /// interface takes WPF's IDataObject.
-    /// </summary>
-    class Storyline : Model, IStorylineModel
-    {
-        bool _isActive;
-
-        public event Action<uint> FocusChanged;
-        public event DocumentChangedHandler DocumentChanged;
-        public IDocument Document { get; set; }
-        public ISequence Sequence { get; set; }
-        public uint TrackIndex { get; set; }
-        public double ScrubberTime { get; set; }
-        public bool IsDragDropMode { get; set; }
-
-        public bool IsActive
-        {
-            get { return _isActive; }
-            set { _isActive = value; OnPropertyChanged("IsActive"); }
-        }
-    }
-
     [Fact]
     public void TheStorylineConnectorConnectsToTheFocusedClipOfTheStoryTrackOnceTheStorylineIsActive()
     {

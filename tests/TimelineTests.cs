@@ -32,25 +32,7 @@ public class TimelineTests : IDisposable
     /// </summary>
     TimelineModel CreateTimeline(params double[][] clipLengthsPerTrack)
     {
-        PublicInterface.Publish<ICommandRegistry>(new EngineCommandRegistry());
-        PublicInterface.Publish<IPixieHelper>(_features);
-        PublicInterface.Publish<IPixieHandler>(_features);
-        ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
-        foreach (double[] lengths in clipLengthsPerTrack)
-        {
-            var track = new EngineTrack();
-            double start = 0;
-            foreach (double length in lengths)
-            {
-                track.Clips.Add(new EngineClip(start, length));
-                start += length;
-            }
-            _sequence.Tracks.Add(track);
-        }
-        var model = (TimelineModel)ClassTypeImplementingInterface.CreateInstance<ITimelineModel>(null, null, null);
-        model.CommandSequence = _commands;
-        model.Document = new EngineDocument(_sequence);
-        model.Sequence = _sequence;
+        var model = TimelineFixture.Create(_sequence, _commands, _features, clipLengthsPerTrack);
         _commands.Executed.Clear();
         return model;
     }
