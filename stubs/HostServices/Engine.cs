@@ -27,7 +27,7 @@ namespace Braveren.PinnacleServices
     /// A clip on a track: where it sits on the timeline, what of its media it plays, and what the
     /// engine's commands gave it (its effects, fades, overlaps and speed). It is its own source.
     /// </summary>
-    public class EngineClip : IBaseClip, ISource, IObjectSnapshot
+    public class EngineClip : IBaseClip, ISource, IObjectSnapshot, IQueryInterface, IResolution
     {
         public EngineClip(MTime recIn, MTime duration)
         {
@@ -93,6 +93,9 @@ namespace Braveren.PinnacleServices
         /// <summary>The brush mask that limits the clip's vector colour grading; null while it has none.</summary>
         public byte[] VectorColorBrushMask { get; set; }
 
+        /// <summary>The clip's pan-and-zoom formatter as the formatter command set it; null while it has none.</summary>
+        public IOperatorProperty Formatter { get; set; }
+
         public IDbObject GetClipDbObject()
         {
             return DbObject;
@@ -108,11 +111,12 @@ namespace Braveren.PinnacleServices
             return this is T;
         }
 
-        /// <summary>The stand-in's media carry no format: no video info.</summary>
+        /// <summary>A clip with a picture has the video format of the sequence that holds it; an audio clip (or one no sequence holds) has no video info.</summary>
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
         {
-            info = null;
-            return false;
+            EngineSequence sequence = ObjectType == ObjectType.Audio ? null : EngineSequence.All.FirstOrDefault(s => s.Tracks.Any(t => t.Clips.Contains(this)));
+            info = sequence == null ? null : new VideoSourceInfo { VideoFormat = sequence.VideoFormat };
+            return info != null;
         }
 
         /// <summary>The engine stand-in has no audio.</summary>
@@ -433,8 +437,9 @@ namespace Braveren.PinnacleServices
         public MTime GetDuration(uint clipIndex) { return _clips[(int)clipIndex].Duration; }
         public MTime GetMarkIn(uint clipIndex) { return _clips[(int)clipIndex].MarkIn; }
         public MTime GetMarkOut(uint clipIndex) { return _clips[(int)clipIndex].ClipOut; }
-        public MTime GetRecFadeIn(uint clipIndex) { return GetRecIn(clipIndex); }
-        public MTime GetRecFadeOut(uint clipIndex) { return GetRecIn(clipIndex) + GetDuration(clipIndex); }
+        /// <summary>Where the clip's fade-in ends and where its fade-out starts; its start and its end where it has none.</summary>
+        public MTime GetRecFadeIn(uint clipIndex) { return GetRecIn(clipIndex) + (_clips[(int)clipIndex].FadeIn == null ? MTime.Zero : _clips[(int)clipIndex].FadeIn.Duration); }
+        public MTime GetRecFadeOut(uint clipIndex) { return GetRecIn(clipIndex) + GetDuration(clipIndex) - (_clips[(int)clipIndex].FadeOut == null ? MTime.Zero : _clips[(int)clipIndex].FadeOut.Duration); }
         public MTime GetOverlapIn(uint clipIndex) { return _clips[(int)clipIndex].OverlapIn; }
         public MTime GetOverlapOut(uint clipIndex) { return _clips[(int)clipIndex].OverlapOut; }
 
@@ -514,6 +519,9 @@ namespace Braveren.PinnacleServices
         public int TrimClip { get; set; } = -1;
         public bool TrimIn { get; set; }
 
+        /// <summary>How far the trim commands moved the open edge since it opened.</summary>
+        public MTime Trimmed { get; set; }
+
         /// <summary>The clip open for trimming, its in-point as the start or its out-point as the end; false while none is.</summary>
         public bool Trim_GetSelection(out uint startClipIndex, out TrimType startTrimType, out uint endClipIndex, out TrimType endTrimType)
         {
@@ -548,8 +556,7 @@ namespace Braveren.PinnacleServices
         public SourceCategories GetClipRouting(uint clipIndex) { return _clips[(int)clipIndex].Routing; }
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return _clips[(int)clipIndex].AlphaMode; }
         public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return _clips[(int)clipIndex].ScalerMode; }
-        /// <summary>The stand-in's clips keep no pan-and-zoom formatter.</summary>
-        public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { return null; }
+        public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { return _clips[(int)clipIndex].Formatter; }
         public ID GetFormatterEffectID(uint clipIndex) { return null; }
         public byte[] GetVectorColorBrushMask(uint clipIndex) { return _clips[(int)clipIndex].VectorColorBrushMask; }
     }
@@ -701,26 +708,66 @@ namespace Braveren.PinnacleServices
         }
         public bool IsTrimMode() { return TrimMode; }
 
-        /// <summary>The stand-in engine opens no trim points: no monitors, no focus, no amounts.</summary>
+        /// <summary>
+        /// The monitors of the kept trim point: first the trimmed clip's, then that of the clip
+        /// across its cut (none at the track's ends); the clip left of the cut shows its last
+        /// frame, the one right of it the cut. False while no track has a trim point open.
+        /// </summary>
         public bool GetTrimMonitorPositions(out MTime time1, out ID id1, out MTime time2, out ID id2)
         {
+            uint trackIndex, clipIndex, clipIndex2;
+            TrimType trimType, trimType2;
+            TrimPosition trimPosition, trimPosition2;
             time1 = time2 = MTime.Unassigned;
             id1 = id2 = ID.InvalidId;
-            return false;
+            if (!GetTrimFocusInfo(out trackIndex, out clipIndex, out clipIndex2, out trimType, out trimType2, out trimPosition, out trimPosition2))
+                return false;
+            EngineTrack track = _tracks[(int)trackIndex];
+            MTime cut = track.TrimIn ? track.GetRecIn(clipIndex) : track.GetRecIn(clipIndex) + track.GetDuration(clipIndex);
+            time1 = trimPosition == TrimPosition.TrimPositionLeft ? cut - VideoFormat.FrameLength : cut;
+            time2 = trimPosition == TrimPosition.TrimPositionLeft ? cut : cut - VideoFormat.FrameLength;
+            id1 = track.GetClipId(clipIndex);
+            id2 = clipIndex2 == uint.MaxValue ? ID.InvalidId : track.GetClipId(clipIndex2);
+            return true;
         }
 
+        /// <summary>
+        /// The kept trim point of the first track with one open: the trimmed clip and the clip
+        /// across its cut (uint.MaxValue at the track's ends). An out-point is a left trim, on the
+        /// left of the cut, an in-point a right trim, on its right; the other clip is not trimmed.
+        /// False while no track has a trim point open.
+        /// </summary>
         public bool GetTrimFocusInfo(out uint trackIndex, out uint clipIndex, out uint clipIndex2, out TrimType trimType, out TrimType trimType2, out TrimPosition trimPosition, out TrimPosition trimPosition2)
         {
-            trackIndex = clipIndex = clipIndex2 = uint.MaxValue;
-            trimType = trimType2 = TrimType.TrimTypeNone;
-            trimPosition = trimPosition2 = TrimPosition.TrimPositionLeft;
-            return false;
+            int open = _tracks.FindIndex(t => t.TrimClip >= 0 && t.TrimClip < t.Clips.Count);
+            EngineTrack track = open < 0 ? null : _tracks[open];
+            int across = open < 0 ? -1 : track.TrimIn ? track.TrimClip - 1 : track.TrimClip + 1;
+            trackIndex = open < 0 ? uint.MaxValue : (uint)open;
+            clipIndex = open < 0 ? uint.MaxValue : (uint)track.TrimClip;
+            clipIndex2 = across >= 0 && across < track.Clips.Count ? (uint)across : uint.MaxValue;
+            trimType = open < 0 ? TrimType.TrimTypeNone : track.TrimIn ? TrimType.TrimTypeRight : TrimType.TrimTypeLeft;
+            trimType2 = TrimType.TrimTypeNone;
+            trimPosition = open >= 0 && track.TrimIn ? TrimPosition.TrimPositionRight : TrimPosition.TrimPositionLeft;
+            trimPosition2 = trimPosition == TrimPosition.TrimPositionLeft ? TrimPosition.TrimPositionRight : TrimPosition.TrimPositionLeft;
+            return open >= 0;
         }
 
+        /// <summary>
+        /// How far the trim commands moved the clip's open edge since its trim point opened (the
+        /// stand-in keeps no document versions to count from): an out-point's as a left trim (a,
+        /// l), an in-point's as a right trim (t, lTo); the stand-in rolls no trim point (b, r).
+        /// False for an id that is no clip of the sequence.
+        /// </summary>
         public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectId, out MTime a, out MTime b, out MTime l, out MTime r, out MTime t, out MTime lTo)
         {
-            a = b = l = r = t = lTo = MTime.Zero;
-            return false;
+            uint trackIndex, clipIndex;
+            bool found = GetTrackAndIndex(objectId, out trackIndex, out clipIndex);
+            EngineTrack track = found ? _tracks[(int)trackIndex] : null;
+            MTime trimmed = found && track.TrimClip == clipIndex ? track.Trimmed : MTime.Zero;
+            a = l = found && !track.TrimIn ? trimmed : MTime.Zero;
+            t = lTo = found && track.TrimIn ? trimmed : MTime.Zero;
+            b = r = MTime.Zero;
+            return found;
         }
 
         public bool GetFocus(out uint trackIndex, out uint clipIndex)
@@ -1015,7 +1062,7 @@ namespace Braveren.PinnacleServices
             return ObjectChangeType.MetaData;
         }
 
-        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect, speed or vector colour brush mask command to the clips it names; null for any other command.</summary>
+        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect, speed, vector colour brush mask or pan-and-zoom formatter command to the clips it names; null for any other command.</summary>
         static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
         {
             Type type = command.CommandType;
@@ -1109,7 +1156,7 @@ namespace Braveren.PinnacleServices
                 else
                     return null;
             }
-            else if (type == typeof(ISequenceSetTransitionDurationCommand))
+            else if (type == typeof(ISequenceSetTransitionDurationCommand) && !command.Get<bool>("Simulate"))
             {
                 uint clipIndex = command.Get<uint>("ObjectIndex");
                 EngineClip faded = track != null && clipIndex < track.Clips.Count ? track.Clips[(int)clipIndex] : null;
@@ -1167,6 +1214,8 @@ namespace Braveren.PinnacleServices
                 clip.Panorama = null;
             else if (type == typeof(ISequenceSetClipVectorColorBrushMaskCommand) && clip != null)
                 clip.VectorColorBrushMask = command.Get<byte[]>("BrushMask");
+            else if (type == typeof(IFormatterPropertySetCommand) && clip != null)
+                clip.Formatter = EngineOperatorPropertyHelper.Copy(command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).Last());
             else if (clip != null && (type == typeof(ISequenceSpeedCommand) || type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand)
                 || type == typeof(IClipSpeedSetModeCommand) || type == typeof(IClipSpeedSetOptionsCommand) || type == typeof(IClipSpeedDeleteCommand)))
                 ApplySpeed(command, clip);
@@ -1357,6 +1406,7 @@ namespace Braveren.PinnacleServices
                     return null;
                 track.TrimClip = track.Clips.IndexOf(trimmed);
                 track.TrimIn = at < trimmed.RecIn + trimmed.Duration / 2;
+                track.Trimmed = MTime.Zero;
                 sequence.TrimMode = true;
             }
             else if (type == typeof(ISequenceClearTrimPointsCommand))
@@ -1370,7 +1420,10 @@ namespace Braveren.PinnacleServices
                 // The open edge of the track named, or else of each track, moves by the trim time.
                 foreach (EngineTrack trimmed in command["TrackIndex"] == null ? sequence.Tracks : new List<EngineTrack> { track })
                     if (trimmed != null && trimmed.TrimClip >= 0 && trimmed.TrimClip < trimmed.Clips.Count)
+                    {
                         MoveEdge(trimmed.Clips[trimmed.TrimClip], trimmed.TrimIn, command.Get<MTime>("TrimTime"));
+                        trimmed.Trimmed += command.Get<MTime>("TrimTime");
+                    }
             }
             else if (type == typeof(ISequenceClipRollingCommand) && clip != null)
             {
@@ -1646,7 +1699,11 @@ namespace Braveren.PinnacleServices
                 else if (set is SpeedSetCommandBoolSet && ((SpeedSetCommandBoolSet)set).Type == SpeedBoolSetType.Reverse)
                     speed.Reverse = ((SpeedSetCommandBoolSet)set).value;
                 else if (set is SpeedSetCommandSpeedResetKeyframe)
+                {
+                    // The keyframes go back to one at the clip's start, at normal speed.
                     speed.Keyframes.Clear();
+                    speed.Keyframes.Add(new EngineSpeedKeyframe { TLPos = 0, Speed = 1 });
+                }
                 else if (key != null)
                 {
                     // A keyframe is found by its timeline position; a changed one takes the new key's values.

@@ -419,7 +419,7 @@ namespace Braveren.PinnacleServices.Commands.Sequence
         public ISpeedKeyframe ModifyKey;
     }
 
-    /// <summary>Removes all speed keyframes.</summary>
+    /// <summary>Brings the speed keyframes back to one at the clip's start, at normal speed.</summary>
     public class SpeedSetCommandSpeedResetKeyframe : SpeedSetCommandBase { }
 
     /// <summary>Sets the clip back to its normal speed.</summary>

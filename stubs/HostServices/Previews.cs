@@ -399,9 +399,10 @@ namespace Braveren.NGStudio.Api
             List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
             foreach (var frame in new[] { new { Rect = start, Time = startHold }, new { Rect = end, Time = 1 - endHold } })
             {
-                // The frame's zoom from its width, its x and y from its centre's shift off the display's.
+                // The frame's zoom from its width, its x and y from its centre's shift off the
+                // display's, x counted leftward as the preview's CalcRect places it.
                 double x, y;
-                ShiftToXY(new System.Windows.Vector(frame.Rect.X + frame.Rect.Width / 2 - _displayWidth / 2, frame.Rect.Y + frame.Rect.Height / 2 - _displayHeight / 2), out x, out y);
+                ShiftToXY(new System.Windows.Vector(_displayWidth / 2 - frame.Rect.X - frame.Rect.Width / 2, frame.Rect.Y + frame.Rect.Height / 2 - _displayHeight / 2), out x, out y);
                 double[] values = { WidthToZoom(frame.Rect.Width), x, y, 0 };
                 for (int id = 0; id < 4; id++)
                     actions.Add(new OperatorInterpolationAction
