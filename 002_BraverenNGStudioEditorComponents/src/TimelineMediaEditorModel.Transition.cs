@@ -25,6 +25,24 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             OnPropertyChanged("IsOverlap");
         }
 
+        /// <summary>Where the transition being edited starts on the timeline.</summary>
+        public double TransitionIn
+        {
+            get { return _TransitionIn; }
+        }
+
+        /// <summary>Where the transition being edited ends on the timeline.</summary>
+        public double TransitionOut
+        {
+            get { return _TransitionOut; }
+        }
+
+        /// <summary>The length of the transition being edited, shown in the transition tab's length box.</summary>
+        public double TransitionDuration
+        {
+            get { return _TransitionOut - _TransitionIn; }
+        }
+
         /// <summary>
         /// Moves the transition being edited by deltaTime, as the timeline moves a transition
         /// dragged from a point inside it.

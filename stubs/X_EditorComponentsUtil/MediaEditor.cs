@@ -14,12 +14,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
     /// <summary>Lays out its items along a time span; tells when one is retimed.</summary>
     public class TimelinePanel : Panel
     {
-        public static readonly DependencyProperty StartTimeProperty = DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty DurationProperty = DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty DurationTypeProperty = DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new PropertyMetadata(DurationTypeEnum.Time));
+        public static readonly DependencyProperty StartTimeProperty = DependencyProperty.RegisterAttached("StartTime", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsParentArrange));
+        public static readonly DependencyProperty DurationProperty = DependencyProperty.RegisterAttached("Duration", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsParentArrange));
+        public static readonly DependencyProperty DurationTypeProperty = DependencyProperty.RegisterAttached("DurationType", typeof(DurationTypeEnum), typeof(TimelinePanel), new FrameworkPropertyMetadata(DurationTypeEnum.Time, FrameworkPropertyMetadataOptions.AffectsParentArrange));
 
-        public static readonly DependencyProperty VisibleStartTimeProperty = DependencyProperty.Register("VisibleStartTime", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty VisibleTimespanProperty = DependencyProperty.Register("VisibleTimespan", typeof(double), typeof(TimelinePanel), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty VisibleStartTimeProperty = DependencyProperty.Register("VisibleStartTime", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsArrange));
+        public static readonly DependencyProperty VisibleTimespanProperty = DependencyProperty.Register("VisibleTimespan", typeof(double), typeof(TimelinePanel), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         /// <summary>The time span shown, from VisibleStartTime on.</summary>
         public double VisibleStartTime { get { return (double)GetValue(VisibleStartTimeProperty); } set { SetValue(VisibleStartTimeProperty, value); } }
@@ -32,6 +32,37 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public double GetTimeFromX(double x, double width)
         {
             return VisibleStartTime + x / width * VisibleTimespan;
+        }
+
+        /// <summary>An item's place: it starts at StartTime and lasts Duration; a MediaFrames item is Duration pixels wide, centred on StartTime.</summary>
+        public static void SetStartTime(UIElement element, double value) { element.SetValue(StartTimeProperty, value); }
+        public static void SetDuration(UIElement element, double value) { element.SetValue(DurationProperty, value); }
+        public static void SetDurationType(UIElement element, DurationTypeEnum value) { element.SetValue(DurationTypeProperty, value); }
+
+        /// <summary>Measures each item; the panel itself asks for no room.</summary>
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            foreach (UIElement child in InternalChildren)
+                child.Measure(availableSize);
+            return new Size();
+        }
+
+        /// <summary>Places each item by its StartTime and Duration on the visible span.</summary>
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            // Without a visible span, time takes no pixels.
+            double pixelsPerTime = VisibleTimespan > 0 ? finalSize.Width / VisibleTimespan : 0;
+            foreach (UIElement child in InternalChildren)
+            {
+                double x = ((double)child.GetValue(StartTimeProperty) - VisibleStartTime) * pixelsPerTime;
+                double width = (double)child.GetValue(DurationProperty);
+                if ((DurationTypeEnum)child.GetValue(DurationTypeProperty) == DurationTypeEnum.MediaFrames)
+                    x -= width / 2;
+                else
+                    width *= pixelsPerTime;
+                child.Arrange(new Rect(x, 0, System.Math.Max(0, width), finalSize.Height));
+            }
+            return finalSize;
         }
     }
 
