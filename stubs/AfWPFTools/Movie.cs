@@ -114,14 +114,41 @@ namespace Braveren.AppFramework
             OnChanged(Name);
         }
 
-        /// <summary>The bag as the XML the host stores in metadata; the stand-in writes none.</summary>
+        /// <summary>
+        /// The bag as the XML the host stores in metadata: an element per bag, holding an element per
+        /// number or switch value, each named by its property's name.
+        /// </summary>
         public string XMLValueTree
         {
-            get { return string.Empty; }
+            get { return ToXml().ToString(System.Xml.Linq.SaveOptions.DisableFormatting); }
         }
 
-        /// <summary>The host merges stored XML metadata here; the stand-in keeps its values.</summary>
-        public void XMLMerge(string xml) { }
+        System.Xml.Linq.XElement ToXml()
+        {
+            return new System.Xml.Linq.XElement("Bag", new System.Xml.Linq.XAttribute("Name", Name), _list.Select(p => p is ValuePropertyBag ? ((ValuePropertyBag)p).ToXml()
+                : p is ValuePropertyDouble ? new System.Xml.Linq.XElement("Value", new System.Xml.Linq.XAttribute("Name", p.Name), ((ValuePropertyDouble)p).Value.ToString("R", CultureInfo.InvariantCulture))
+                : p is ValuePropertyBool ? new System.Xml.Linq.XElement("Value", new System.Xml.Linq.XAttribute("Name", p.Name), ((ValuePropertyBool)p).Value) : null));
+        }
+
+        /// <summary>Takes the values of stored XML metadata (as XMLValueTree writes it) into the same-named properties the bag holds; the others keep theirs.</summary>
+        public void XMLMerge(string xml)
+        {
+            XMLMerge(System.Xml.Linq.XElement.Parse(xml));
+        }
+
+        void XMLMerge(System.Xml.Linq.XElement bag)
+        {
+            foreach (System.Xml.Linq.XElement stored in bag.Elements())
+            {
+                ValuePropertyBase own = this[(string)stored.Attribute("Name")];
+                if (own is ValuePropertyBag)
+                    ((ValuePropertyBag)own).XMLMerge(stored);
+                else if (own is ValuePropertyDouble)
+                    ((ValuePropertyDouble)own).Value = double.Parse(stored.Value, CultureInfo.InvariantCulture);
+                else if (own is ValuePropertyBool)
+                    ((ValuePropertyBool)own).Value = bool.Parse(stored.Value);
+            }
+        }
     }
 
     /// <summary>A value property holding one value of type T.</summary>

@@ -396,8 +396,8 @@ namespace Braveren.PinnacleServices
         public bool IsSelected { get; set; }
     }
 
-    /// <summary>A track: its clips in time order and its settings.</summary>
-    public class EngineTrack : ITrack
+    /// <summary>A track: its clips in time order, its settings and its metadata.</summary>
+    public class EngineTrack : ITrack, IObjectSnapshot
     {
         readonly List<EngineClip> _clips = new List<EngineClip>();
 
@@ -418,6 +418,18 @@ namespace Braveren.PinnacleServices
         public bool IsExpanded { get; set; }
         public uint SubLevel { get; set; }
         public SourceCategories SourceCategories { get; set; }
+
+        /// <summary>The track's metadata XML (its view settings), as the modify-track command sets it; null until set.</summary>
+        public string Metadata { get; set; }
+
+        /// <summary>The track's metadata, kept under the one name "MetaData"; null for another name. A track holds no markers.</summary>
+        public string GetMetadata(string name) { return name == "MetaData" ? Metadata : null; }
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint index) { return MTime.Unassigned; }
+        public MTime GetMarkerDuration(uint index) { return MTime.Unassigned; }
+        public string GetMarkerProperty(uint index, string name) { return null; }
+        public bool Is<T>() where T : class { return this is T; }
+        public T As<T>() where T : class { return this as T; }
         public IEffectCollection Effects { get { return null; } }
         public bool Valid { get { return true; } }
         public bool IsRippleTrim(uint clipIndex) { return false; }
@@ -855,12 +867,13 @@ namespace Braveren.PinnacleServices
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
-        /// <summary>The sequence or one of its clips, by its id; null for any other id.</summary>
+        /// <summary>The sequence or one of its tracks, clips or fades, by its id; null for any other id.</summary>
         public IObjectSnapshot GetObject(ID objectId)
         {
             if (objectId == Sequence.ObjectId)
                 return Sequence;
-            return Sequence.Tracks.SelectMany(t => t.Clips).FirstOrDefault(c => c.ObjectId == objectId);
+            IEnumerable<IObjectSnapshot> clips = Sequence.Tracks.SelectMany(t => t.Clips).SelectMany(c => new IObjectSnapshot[] { c, c.FadeIn, c.FadeOut });
+            return Sequence.Tracks.Concat(clips).FirstOrDefault(o => o != null && o.ObjectId == objectId);
         }
 
         readonly List<ObjectChangedInfo> _unrefreshed = new List<ObjectChangedInfo>();
@@ -892,8 +905,8 @@ namespace Braveren.PinnacleServices
     /// executed. A command of the registry that changes what a sequence holds (its markers, a
     /// clip's effects, fades, speed and brush mask, inserted clips, its selection, tracks and their
     /// settings, and the timeline's and storyline's edits) is applied to the sequence it names, or
-    /// to the effect or fade it names by its id, whose document then tells the change; previews
-    /// are recorded only.
+    /// to the effect or fade it names by its id, whose document then tells the change (naming the
+    /// tracks whose rows it changed); previews are recorded only.
     /// </summary>
     public class EngineCommandSequence : ICommandSequence
     {
@@ -930,15 +943,25 @@ namespace Braveren.PinnacleServices
             EngineCommandInfo info = new EngineCommandInfo(command, CommandExecutionMode.UserUndoable);
             RecordedCommand recorded = System.Runtime.Remoting.RemotingServices.IsTransparentProxy(command) ? RecordedCommand.Of(command) : null;
             EngineSequence sequence = recorded == null ? null : EngineSequence.Find(recorded.Target);
+            List<object[]> rows = sequence == null ? null : sequence.Tracks.Select(RowOf).ToList();
             ObjectChangeType? change = sequence == null ? null : Apply(recorded, sequence, info);
             if (recorded != null && sequence == null)
                 change = ApplyToEffect(recorded, out sequence);
             if (CommandExecuted != null)
                 CommandExecuted(this, new CommandExecutedEventArgs(info));
-            // A track's settings are told as a change of the tracks too, which their headers follow.
+            // The change names each track whose row it changed (or that now stands at another
+            // track's place), which the rows and headers follow.
             if (change != null && sequence.Document != null)
-                sequence.Document.RaiseSequenceChanged(change.Value, false, recorded.CommandType == typeof(ISequenceModifyTrackCommand) ? sequence.Tracks.ToArray() : new EngineTrack[0]);
+                sequence.Document.RaiseSequenceChanged(change.Value, false, rows == null ? new EngineTrack[0] : sequence.Tracks.Where((t, i) => i >= rows.Count || !rows[i].SequenceEqual(RowOf(t))).ToArray());
             return true;
+        }
+
+        /// <summary>What the track's row shows: the track, its settings and metadata, and each clip's place, length, selection, effects and fades.</summary>
+        static object[] RowOf(EngineTrack track)
+        {
+            return new object[] { track, track.Name, track.IsProtected, track.IsExpanded, track.SourceCategories, track.SubLevel, track.Metadata, track.TrimClip, track.TrimIn }
+                .Concat(track.Clips.SelectMany(c => new object[] { c, c.RecIn, c.Duration, c.MarkIn, c.IsSelected, c.Group, c.Effects.Count, c.ExternEffects.Count, c.Speed, c.TimeFreezes,
+                    c.FadeIn, c.FadeIn == null ? null : (object)c.FadeIn.Duration, c.FadeIn != null && c.FadeIn.IsSelect, c.FadeOut, c.FadeOut == null ? null : (object)c.FadeOut.Duration, c.FadeOut != null && c.FadeOut.IsSelect })).ToArray();
         }
 
         public void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state)
@@ -1256,10 +1279,10 @@ namespace Braveren.PinnacleServices
 
         /// <summary>
         /// Applies a timeline or storyline edit to the sequence: selecting, focusing, deleting,
-        /// slicing, moving, adjusting, trimming and rolling clips, the timeline's marks, new tracks, a
-        /// track's name, lock, expansion and categories, time freezes, the video format, mask clips,
-        /// setting, selecting and adjusting fades; null for any other command. The focus follows its
-        /// clip and goes when the clip is deleted or unselected.
+        /// slicing, moving, adjusting, trimming and rolling clips, the timeline's marks, new, deleted
+        /// and moved tracks, a track's name, lock, expansion, categories and metadata, time freezes,
+        /// the video format, mask clips, setting, selecting and adjusting fades; null for any other
+        /// command. The focus follows its clip and goes when the clip is deleted or unselected.
         /// </summary>
         static ObjectChangeType? ApplyToTimeline(RecordedCommand command, EngineSequence sequence)
         {
@@ -1389,17 +1412,38 @@ namespace Braveren.PinnacleServices
             }
             else if (type == typeof(ISequenceInsertTrackCommand))
                 InsertTrack(sequence, command.Get<uint>("Index"), new EngineTrack { Name = command.Get<string>("TrackName"), SubLevel = (uint)command.Get<int>("Level") });
+            else if (type == typeof(ISequenceDeleteTracksCommand))
+            {
+                // The tracks named go with their clips; the main and story tracks keep theirs.
+                EngineTrack main = sequence.GetTrack(sequence.MainTrackIndex) as EngineTrack;
+                foreach (uint deleted in command.CallsOf("AddTrackIndex").Select(a => (uint)a[0]).Where(i => i < sequence.Tracks.Count).Distinct().OrderByDescending(i => i))
+                    sequence.Tracks.RemoveAt((int)deleted);
+                FollowTracks(sequence, main, story);
+            }
+            else if (type == typeof(ISequenceMoveCopyTracksCommand) && track != null)
+            {
+                // The track, or a copy of it with copies of its clips, goes to the target index;
+                // the main and story tracks keep theirs.
+                EngineTrack main = sequence.GetTrack(sequence.MainTrackIndex) as EngineTrack;
+                EngineTrack moved = !command.Get<bool>("Copy") ? track : new EngineTrack { Name = track.Name, TrackType = track.TrackType, SourceCategories = track.SourceCategories, SubLevel = track.SubLevel, IsNarrator = track.IsNarrator, Metadata = track.Metadata };
+                foreach (EngineClip copied in moved == track ? new EngineClip[0] : track.Clips)
+                    moved.Clips.Add(Copy(copied, copied.RecIn, copied.MarkIn, copied.Duration));
+                sequence.Tracks.Remove(moved);
+                sequence.Tracks.Insert((int)Math.Min(command.Get<uint>("TargetIndex"), (uint)sequence.Tracks.Count), moved);
+                FollowTracks(sequence, main, story);
+            }
             else if (type == typeof(ISequenceModifyTrackCommand) && trackIndex <= sequence.Tracks.Count)
             {
                 // What the command sets goes to the track; an index one past the last track (the
                 // timeline's master buttons) names every track, whose category goes on where the
-                // toggle says all have it off, else off. The metadata is recorded only.
+                // toggle says all have it off, else off.
                 SourceCategories categories = command.Get<SourceCategories>("Categories");
                 foreach (EngineTrack modified in track == null ? sequence.Tracks : new List<EngineTrack> { track })
                 {
                     modified.Name = command.Get<string>("TrackName") ?? modified.Name;
                     modified.IsProtected = command["Protect"] == null ? modified.IsProtected : command.Get<bool>("Protect");
                     modified.IsExpanded = command["Expanded"] == null ? modified.IsExpanded : command.Get<bool>("Expanded");
+                    modified.Metadata = command.Get<string>("Metadata") ?? modified.Metadata;
                     if (command["Categories"] != null)
                         modified.SourceCategories = track != null ? categories : command.Get<bool>("Toggle") ? modified.SourceCategories | categories : modified.SourceCategories & ~categories;
                 }
@@ -1568,6 +1612,18 @@ namespace Braveren.PinnacleServices
             if (index <= sequence.StoryTrackIndex && sequence.StoryTrackIndex < sequence.Tracks.Count)
                 sequence.StoryTrackIndex++;
             sequence.Tracks.Insert((int)index, track);
+        }
+
+        /// <summary>
+        /// Points the main and story track indices at their tracks after tracks were deleted or
+        /// moved; where one went, its index stays, within the tracks left.
+        /// </summary>
+        static void FollowTracks(EngineSequence sequence, EngineTrack main, EngineTrack story)
+        {
+            int at = sequence.Tracks.IndexOf(main);
+            sequence.MainTrackIndex = at >= 0 ? (uint)at : Math.Min(sequence.MainTrackIndex, (uint)sequence.Tracks.Count - 1);
+            at = sequence.Tracks.IndexOf(story);
+            sequence.StoryTrackIndex = at >= 0 ? (uint)at : Math.Min(sequence.StoryTrackIndex, (uint)sequence.Tracks.Count - 1);
         }
 
         /// <summary>
