@@ -135,6 +135,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             LeftPreviewModel.SetDocument(document, customPlayerInfo, bCloseDocument, leftPos);
             RightPreviewModel.SetDocument(document, customPlayerInfo, bCloseDocument, initialPos);
 
+            // The one transport drives the right preview's player, the one at the edit point, as
+            // the trim editor's drives its preview's; both players take its display mode.
+            _transportModel.SetPlayer(RightPreviewModel.Player, RightPreviewModel.M_Transport.IsPlayable);
+            _transportModel.SetNestedPlayers(LeftPreviewModel.Player, RightPreviewModel.Player);
+
             // The same two frames of the track being rolled, for the quad and single frame views.
             if (Sequence != null && initialPos.IsAssigned)
             {

@@ -60,21 +60,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			var result = EditActionResultBase.ErrorResult;
 			var epr = parameter as EditActionParameterRolling;
 
-			// The movie editor's TFP editor takes over the edit point being rolled, so its
-			// previews show it in the timeline's format and its arrow keys roll the same point.
-			IMovieEditorModel movieEditorModel = FindParentModel(typeof(IMovieEditorModel)) as IMovieEditorModel;
-			TFPEditorModel tfpEditorModel = movieEditorModel == null ? null : movieEditorModel.TFPEditorModel as TFPEditorModel;
-			if (tfpEditorModel != null)
-			{
-				tfpEditorModel.CurRollingTrackIndex = epr.TrackIndex;
-				tfpEditorModel.CurRollingClipIndex = epr.ClipIndex;
-				tfpEditorModel.CurRollingType = epr.RollingType;
-				tfpEditorModel.VideoFormat = VideoFormat;
-				// Its previews show the sequence at the cut: the start of the clip right of it.
-				tfpEditorModel.Activate(Sequence, Document.DocumentVersion);
-				tfpEditorModel.SetDocument(Document, null, false, Sequence.GetTrack(epr.TrackIndex).GetRecIn(epr.RollingType == 0 ? epr.ClipIndex : epr.ClipIndex + 1));
-			}
-
 			var editCmd = CreateCommand<ISequenceClipRollingCommand>();
 			editCmd.SetSequence(GetSequence());
 			editCmd.SetEditMode(SequenceEditMode.SpeedAdjust);
@@ -113,6 +98,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			}
 
 			result.CanDo = ExecuteCommand(editCmd, actionType == EditActionType.Simulate, testOnly);
+
+			// The movie editor's TFP editor takes over the edit point being rolled, so its
+			// previews show it in the timeline's format and its arrow keys roll the same point.
+			IMovieEditorModel movieEditorModel = FindParentModel(typeof(IMovieEditorModel)) as IMovieEditorModel;
+			TFPEditorModel tfpEditorModel = movieEditorModel == null ? null : movieEditorModel.TFPEditorModel as TFPEditorModel;
+			if (tfpEditorModel != null)
+			{
+				tfpEditorModel.CurRollingTrackIndex = epr.TrackIndex;
+				tfpEditorModel.CurRollingClipIndex = epr.ClipIndex;
+				tfpEditorModel.CurRollingType = epr.RollingType;
+				tfpEditorModel.VideoFormat = VideoFormat;
+				// Its previews show the sequence at the cut as the roll left it: the start of the
+				// clip right of it.
+				tfpEditorModel.Activate(Sequence, Document.DocumentVersion);
+				tfpEditorModel.SetDocument(Document, null, false, Sequence.GetTrack(epr.TrackIndex).GetRecIn(epr.RollingType == 0 ? epr.ClipIndex : epr.ClipIndex + 1));
+			}
+
 			return result;
 		}
 
