@@ -369,17 +369,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         /// <summary>
         /// Sets the marks the mark in/out control reports and puts them into the sequence; a NaN
-        /// mark is left as it is. While the marks are dragged (simulation) the sequence only
-        /// previews them.
+        /// mark, or one the control hands back unchanged, is left as it is. While the marks are
+        /// dragged (simulation) the sequence only previews them.
         /// </summary>
         public void SetMarkInOut(double markIn, double markOut, bool simulation)
         {
-            if (!double.IsNaN(markIn))
+            // Only the mark that moved is set: the control hands the other back as it was.
+            if (!double.IsNaN(markIn) && markIn != MarkIn)
             {
                 MarkIn = markIn;
                 MarkInState = true;
             }
-            if (!double.IsNaN(markOut))
+            if (!double.IsNaN(markOut) && markOut != MarkOut)
             {
                 MarkOut = markOut;
                 MarkOutState = true;
