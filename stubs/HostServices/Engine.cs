@@ -94,7 +94,7 @@ namespace Braveren.PinnacleServices
         public byte[] VectorColorBrushMask { get; set; }
 
         /// <summary>The clip's pan-and-zoom formatter as the formatter command set it; null while it has none.</summary>
-        public IOperatorProperty Formatter { get; set; }
+        public EngineEffect Formatter { get; set; }
 
         public IDbObject GetClipDbObject()
         {
@@ -569,7 +569,7 @@ namespace Braveren.PinnacleServices
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return _clips[(int)clipIndex].AlphaMode; }
         public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return _clips[(int)clipIndex].ScalerMode; }
         public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { return _clips[(int)clipIndex].Formatter; }
-        public ID GetFormatterEffectID(uint clipIndex) { return null; }
+        public ID GetFormatterEffectID(uint clipIndex) { return _clips[(int)clipIndex].Formatter == null ? null : _clips[(int)clipIndex].Formatter.ObjectId; }
         public byte[] GetVectorColorBrushMask(uint clipIndex) { return _clips[(int)clipIndex].VectorColorBrushMask; }
     }
 
@@ -1587,7 +1587,7 @@ namespace Braveren.PinnacleServices
 
         /// <summary>
         /// The property of the effect (a clip's own, extern, correction, override, colour,
-        /// 360-degree or mask source effect) or fade with the id, in any kept sequence; out the
+        /// 360-degree, pan-and-zoom formatter or mask source effect) or fade with the id, in any kept sequence; out the
         /// sequence that holds it. Null when none has the id.
         /// </summary>
         static EngineEffect FindEffect(ID id, out EngineSequence sequence)
@@ -1599,7 +1599,7 @@ namespace Braveren.PinnacleServices
                 {
                     // A mask clip's source effect and its effect lists count as its effects too.
                     IEffectSource source = clip as IEffectSource;
-                    IEnumerable<IEffect> effects = clip.Effects.Concat(clip.ExternEffects).Concat(clip.Corrections).Concat(clip.PropertyOverrides).Concat(clip.Colors).Concat(new[] { clip.Panorama });
+                    IEnumerable<IEffect> effects = clip.Effects.Concat(clip.ExternEffects).Concat(clip.Corrections).Concat(clip.PropertyOverrides).Concat(clip.Colors).Concat(new[] { clip.Panorama, clip.Formatter });
                     if (source != null)
                         effects = effects.Concat(new[] { source.GetSourceEffect() }).Concat(source.Effects ?? new EngineEffectCollection()).Concat(source.MaskBackgroundEffects ?? new EngineEffectCollection());
                     EngineEffect effect = effects.OfType<EngineEffect>().FirstOrDefault(e => e.ObjectId == id);
