@@ -1340,6 +1340,7 @@ namespace Braveren.PinnacleServices
             EngineTrack track = trackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)trackIndex] : null;
             EngineClip clip = track != null && command.Get<uint>("ClipIndex") < track.Clips.Count ? track.Clips[(int)command.Get<uint>("ClipIndex")] : null;
             EngineTrack story = sequence.StoryTrackIndex < sequence.Tracks.Count ? sequence.Tracks[(int)sequence.StoryTrackIndex] : null;
+            EngineTrack main = sequence.GetTrack(sequence.MainTrackIndex) as EngineTrack;
             uint focusTrack, focusClip;
             EngineClip focus = sequence.GetFocus(out focusTrack, out focusClip) && focusTrack < sequence.Tracks.Count ? sequence.Tracks[(int)focusTrack].GetClip(focusClip) as EngineClip : null;
             if (type == typeof(ISequenceSelectCommand))
@@ -1468,7 +1469,6 @@ namespace Braveren.PinnacleServices
             else if (type == typeof(ISequenceDeleteTracksCommand))
             {
                 // The tracks named go with their clips; the main and story tracks keep theirs.
-                EngineTrack main = sequence.GetTrack(sequence.MainTrackIndex) as EngineTrack;
                 foreach (uint deleted in command.CallsOf("AddTrackIndex").Select(a => (uint)a[0]).Where(i => i < sequence.Tracks.Count).Distinct().OrderByDescending(i => i))
                     sequence.Tracks.RemoveAt((int)deleted);
                 FollowTracks(sequence, main, story);
@@ -1477,7 +1477,6 @@ namespace Braveren.PinnacleServices
             {
                 // The track, or a copy of it with copies of its clips, goes to the target index;
                 // the main and story tracks keep theirs.
-                EngineTrack main = sequence.GetTrack(sequence.MainTrackIndex) as EngineTrack;
                 EngineTrack moved = !command.Get<bool>("Copy") ? track : new EngineTrack { Name = track.Name, TrackType = track.TrackType, SourceCategories = track.SourceCategories, SubLevel = track.SubLevel, IsNarrator = track.IsNarrator, Metadata = track.Metadata };
                 foreach (EngineClip copied in moved == track ? new EngineClip[0] : track.Clips)
                     moved.Clips.Add(Copy(copied, copied.RecIn, copied.MarkIn, copied.Duration));
