@@ -37,6 +37,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		/// </summary>
 		public Grid InlayGrid { get { return Resources["InlayGrid"] as Grid; } }
 
+		/// <summary>
+		/// Hands the canvas size to the pan-zoom calculator, whose content rectangle places the
+		/// fish-eye frames, and has the frames placed again.
+		/// </summary>
+		private void MediaCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			FishEyeEditView view = DataContext as FishEyeEditView;
+			FishEyeEditModel model = view == null ? null : view.Model as FishEyeEditModel;
+			if (model != null && model.M_PanZoomModel.PnZCal is PanAndZoomCalculator)
+			{
+				(model.M_PanZoomModel.PnZCal as PanAndZoomCalculator).CanvasSize = e.NewSize;
+				foreach (UIElement frame in ((Panel)MediaCanvas.Parent).Children)
+					if (frame is Video360FrameControl)
+						frame.InvalidateVisual();
+			}
+		}
+
 		void OnSliderDragStarted(object sender, DragStartedEventArgs e)
 		{
 		}

@@ -7,8 +7,8 @@ using System.Windows.Controls;
 namespace Braveren.AppFramework.WPF
 {
     /// <summary>
-    /// A button that shows a state: Active while what it stands for is the current one (the
-    /// owner sets State), Normal otherwise.
+    /// A button that shows a state: Active while what it stands for is the current one, Normal
+    /// otherwise. A click toggles it before Click is raised; an owner may set State afterwards.
     /// </summary>
     public class StateButton : Button
     {
@@ -17,6 +17,15 @@ namespace Braveren.AppFramework.WPF
         public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(States), typeof(StateButton), new PropertyMetadata(States.Normal));
 
         public States State { get { return (States)GetValue(StateProperty); } set { SetValue(StateProperty, value); } }
+
+        /// <summary>Toggles Normal/Active, then raises Click.</summary>
+        protected override void OnClick()
+        {
+            // A bound State follows its source, which the Click handler sets.
+            if (!System.Windows.Data.BindingOperations.IsDataBound(this, StateProperty))
+                State = State == States.Active ? States.Normal : States.Active;
+            base.OnClick();
+        }
     }
     public class ScrubSlider : Slider { }
     /// <summary>

@@ -39,21 +39,29 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public static void SetDuration(UIElement element, double value) { element.SetValue(DurationProperty, value); }
         public static void SetDurationType(UIElement element, DurationTypeEnum value) { element.SetValue(DurationTypeProperty, value); }
 
-        /// <summary>Measures each item; the panel itself asks for no room.</summary>
+        /// <summary>Measures each item; the panel asks for room only when it has no visible span, as its items then fill it.</summary>
         protected override Size MeasureOverride(Size availableSize)
         {
+            Size fill = new Size();
             foreach (UIElement child in InternalChildren)
+            {
                 child.Measure(availableSize);
-            return new Size();
+                fill = new Size(System.Math.Max(fill.Width, child.DesiredSize.Width), System.Math.Max(fill.Height, child.DesiredSize.Height));
+            }
+            return VisibleTimespan > 0 ? new Size() : fill;
         }
 
-        /// <summary>Places each item by its StartTime and Duration on the visible span.</summary>
+        /// <summary>Places each item by its StartTime and Duration on the visible span; without a span each item fills the panel.</summary>
         protected override Size ArrangeOverride(Size finalSize)
         {
-            // Without a visible span, time takes no pixels.
             double pixelsPerTime = VisibleTimespan > 0 ? finalSize.Width / VisibleTimespan : 0;
             foreach (UIElement child in InternalChildren)
             {
+                if (pixelsPerTime == 0)
+                {
+                    child.Arrange(new Rect(finalSize));
+                    continue;
+                }
                 double x = ((double)child.GetValue(StartTimeProperty) - VisibleStartTime) * pixelsPerTime;
                 double width = (double)child.GetValue(DurationProperty);
                 if ((DurationTypeEnum)child.GetValue(DurationTypeProperty) == DurationTypeEnum.MediaFrames)
