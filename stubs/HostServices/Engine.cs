@@ -574,7 +574,7 @@ namespace Braveren.PinnacleServices
     }
 
     /// <summary>A sequence: its tracks, main track, focus, marks and video format. It is its own frame source.</summary>
-    public class EngineSequence : ISequence, ISource, IQueryInterface, IImageSource
+    public class EngineSequence : ISequence, ISource, IQueryInterface, IImageSource, IResolution
     {
         readonly List<EngineTrack> _tracks = new List<EngineTrack>();
         readonly List<EngineMarker> _markers = new List<EngineMarker>();
@@ -1003,12 +1003,47 @@ namespace Braveren.PinnacleServices
             return true;
         }
 
-        /// <summary>What the track's row shows: the track, its settings and metadata, and each clip's place, length, selection, effects and fades.</summary>
+        /// <summary>What the track's row shows: the track, its settings and metadata, and each clip's place, length, selection, effects, speed, brush mask and fades.</summary>
         static object[] RowOf(EngineTrack track)
         {
             return new object[] { track, track.Name, track.IsProtected, track.IsExpanded, track.SourceCategories, track.SubLevel, track.Metadata, track.TrimClip, track.TrimIn }
-                .Concat(track.Clips.SelectMany(c => new object[] { c, c.RecIn, c.Duration, c.MarkIn, c.IsSelected, c.Group, c.Effects.Count, c.ExternEffects.Count, c.Speed, c.TimeFreezes,
-                    c.FadeIn, c.FadeIn == null ? null : (object)c.FadeIn.Duration, c.FadeIn != null && c.FadeIn.IsSelect, c.FadeOut, c.FadeOut == null ? null : (object)c.FadeOut.Duration, c.FadeOut != null && c.FadeOut.IsSelect })).ToArray();
+                .Concat(track.Clips.SelectMany(c => new object[] { c, c.RecIn, c.Duration, c.MarkIn, c.IsSelected, c.Group, c.Effects.Count, c.ExternEffects.Count, c.TimeFreezes,
+                    c.FadeIn, c.FadeIn == null ? null : (object)c.FadeIn.Duration, c.FadeIn != null && c.FadeIn.IsSelect, c.FadeOut, c.FadeOut == null ? null : (object)c.FadeOut.Duration, c.FadeOut != null && c.FadeOut.IsSelect,
+                    c.VectorColorBrushMask == null ? null : Convert.ToBase64String(c.VectorColorBrushMask) }.Concat(ValuesOf(c)))).ToArray();
+        }
+
+        /// <summary>
+        /// The clip's effects (its own, the outside ones, the panorama and the formatter) in their
+        /// order, each with its switch and its parameters' keys, and its speed, by value, so that an
+        /// edit in place is seen.
+        /// </summary>
+        static IEnumerable<object> ValuesOf(EngineClip clip)
+        {
+            foreach (IEffect effect in clip.Effects.Concat(clip.ExternEffects).Concat(new IEffect[] { clip.Panorama, clip.Formatter }))
+            {
+                IOperatorProperty property = effect == null ? null : effect.GetProperty(effect.Categories);
+                yield return effect;
+                if (property == null)
+                    continue;
+                yield return property.IsActive;
+                foreach (IParameter parameter in property.Parameters)
+                {
+                    yield return parameter.KeyframesEnabled;
+                    foreach (Keyframe key in parameter.Keyframes ?? new Keyframe[0])
+                    {
+                        yield return key.key.Time;
+                        // A number by its value; another value is replaced, not changed, by an edit.
+                        yield return key.key.Value is TypedParameterValue<double> ? (object)((TypedParameterValue<double>)key.key.Value).Value : key.key.Value;
+                    }
+                }
+            }
+            EngineSpeed speed = clip.Speed;
+            yield return speed;
+            if (speed == null)
+                yield break;
+            foreach (object value in new object[] { speed.ConstSpeed, speed.OMarkIn, speed.OMarkOut, speed.Reverse, speed.SpeedOption, speed.SpeedType, speed.Anchor, speed.Mode }
+                .Concat(speed.Keyframes.SelectMany(k => new object[] { k.TLPos, k.Speed })))
+                yield return value;
         }
 
         public void ExecuteAsync(System.Windows.Input.ICommand command, object callback, object state)
