@@ -320,10 +320,13 @@ namespace Braveren.AppFramework.WPF
         /// <summary>The ids of the presets offered; null offers them all.</summary>
         public List<int> PresetsFilter { get; set; }
 
-        /// <summary>Lays a property out without an editor description (a formatter).</summary>
+        /// <summary>
+        /// Lays a property out without being given an editor description (a formatter): its presets
+        /// are those of its operator's description, as the engine stand-in describes it, as Fill takes them.
+        /// </summary>
         public void Init(IOperatorProperty property, int editorDescriptorID, bool extendedKeyframes)
         {
-            Layout(property);
+            Fill(property, property == null ? null : new Braveren.PinnacleServices.EngineEffectManager().GetEditorDescription(property.ID), editorDescriptorID, false, extendedKeyframes);
         }
 
         /// <summary>
@@ -593,10 +596,15 @@ namespace Braveren.AppFramework.WPF
             UpdateValues(property);
         }
 
-        /// <summary>The index of the nested bag selected under the parameter; -1 when none is.</summary>
+        /// <summary>
+        /// The index of the nested operator selected under the parameter: the host selects the one
+        /// added last, so the last the parameter holds in the bag's property; -1 while it holds none.
+        /// </summary>
         public int GetSubPropSelectIndex(int parameterId)
         {
-            return -1;
+            IParameter parameter = Property == null ? null : Property.GetParameter(parameterId);
+            TypedParameterValue<IOperatorProperty[]> nested = parameter == null ? null : parameter.InterpolatedValue(MTime.Zero) as TypedParameterValue<IOperatorProperty[]>;
+            return nested == null || nested.Value == null ? -1 : nested.Value.Length - 1;
         }
 
         /// <summary>The id of the value property that shows the parameter.</summary>

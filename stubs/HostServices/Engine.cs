@@ -152,7 +152,10 @@ namespace Braveren.PinnacleServices
     /// </summary>
     public class EngineMaskClip : EngineClip, IEffectSource
     {
-        readonly EngineEffect _maskEffect = new EngineEffect(OperatorId.Empty, SourceCategories.Video);
+        /// <summary>The mask effect's operator in the stand-in, which the effect manager describes, so the mask editor's effect editor lays it out.</summary>
+        public static readonly OperatorId MaskOperatorID = new OperatorId(new Guid("6d0a4b1e-7c1f-4e8e-9a52-3d3f0e1a0004"), Guid.Empty, Guid.Empty);
+
+        readonly EngineEffect _maskEffect = new EngineEffect(MaskOperatorID, SourceCategories.Video);
 
         public EngineMaskClip(MTime recIn, MTime duration, Braveren.NGStudio.MaskType maskType) : base(recIn, duration)
         {
