@@ -93,7 +93,7 @@ namespace Braveren.PinnacleServices
         /// <summary>The brush mask that limits the clip's vector colour grading; null while it has none.</summary>
         public byte[] VectorColorBrushMask { get; set; }
 
-        /// <summary>The clip's pan-and-zoom formatter as the formatter command set it; null while it has none.</summary>
+        /// <summary>The clip's pan-and-zoom formatter as the formatter command set it and its keyframe actions edit it; null while it has none.</summary>
         public EngineEffect Formatter { get; set; }
 
         public IDbObject GetClipDbObject()
@@ -299,12 +299,15 @@ namespace Braveren.PinnacleServices
         public string Name { get; set; }
         public bool IsSelect { get; set; }
 
+        /// <summary>The operator of a fade inserted as one (a morphing transition's); empty for the others.</summary>
+        public Guid Operator { get; set; }
+
         EngineEffect _property;
 
-        /// <summary>The fade's operator property: the operator of its record, made when first asked for.</summary>
+        /// <summary>The fade's operator property: the operator of its record and Operator, made when first asked for.</summary>
         public EngineEffect Property
         {
-            get { return _property ?? (_property = EngineEffectManager.NewEffect(new OperatorId(RecordGuid, Guid.Empty, Guid.Empty), SourceCategories.Video)); }
+            get { return _property ?? (_property = EngineEffectManager.NewEffect(new OperatorId(RecordGuid, Operator, Guid.Empty), SourceCategories.Video)); }
         }
 
         /// <summary>The fade's operator property, whatever the category asked.</summary>
@@ -1085,7 +1088,7 @@ namespace Braveren.PinnacleServices
             return ObjectChangeType.MetaData;
         }
 
-        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect, speed, vector colour brush mask or pan-and-zoom formatter command to the clips it names; null for any other command.</summary>
+        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect, speed, vector colour brush mask or pan-and-zoom formatter (property or keyframe actions) command to the clips it names; null for any other command.</summary>
         static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
         {
             Type type = command.CommandType;
@@ -1188,14 +1191,16 @@ namespace Braveren.PinnacleServices
                     return null;
                 fade.Duration = command.Get<MTime>("Duration");
             }
-            else if (type == typeof(ISequenceInsertTransitionCommand))
+            else if (type == typeof(ISequenceInsertTransitionCommand) || type == typeof(ISequenceInsertMorphingTransitionCommand))
             {
-                // The fade goes to the clip under the position: in its first half a fade in, else a fade out.
+                // The fade goes to the clip under the position: in its first half a fade in, else a
+                // fade out. A morphing one is of the morphing operator.
                 MTime position = command.Get<MTime>("Position");
                 EngineClip faded = track == null ? null : track.Clips.FirstOrDefault(c => c.RecIn <= position && position < c.RecIn + c.Duration);
                 if (faded == null)
                     return null;
-                EngineTransition fade = new EngineTransition(command.Get<MTime>("DefaultDuration")) { RecordGuid = command.Get<Guid>("DbRecordGuid") };
+                EngineTransition fade = new EngineTransition(command.Get<MTime>("DefaultDuration")) { RecordGuid = command.Get<Guid>("DbRecordGuid"),
+                    Operator = type == typeof(ISequenceInsertMorphingTransitionCommand) ? Braveren.NGStudio.BraverenStudio.MorphingTransitionEffectGUID : Guid.Empty };
                 if (position < faded.RecIn + faded.Duration / 2)
                     faded.FadeIn = fade;
                 else
@@ -1239,6 +1244,9 @@ namespace Braveren.PinnacleServices
                 clip.VectorColorBrushMask = command.Get<byte[]>("BrushMask");
             else if (type == typeof(IFormatterPropertySetCommand) && clip != null)
                 clip.Formatter = EngineOperatorPropertyHelper.Copy(command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).Last());
+            else if (type == typeof(IFormatterInterpolationCommand) && clip != null && clip.Formatter != null)
+                // The keyframe actions go to the clip's kept formatter, as an effect's do.
+                clip.Formatter.Take(new EngineOperatorPropertyHelper().ModifyOperator(clip.Formatter, command.CallsOf("SetActions").SelectMany(a => (OperatorInterpolationAction[])a[0]).ToArray(), MTime.Zero));
             else if (clip != null && (type == typeof(ISequenceSpeedCommand) || type == typeof(IClipSpeedApplyEffectCommand) || type == typeof(IClipSpeedSetSpeedCommand)
                 || type == typeof(IClipSpeedSetModeCommand) || type == typeof(IClipSpeedSetOptionsCommand) || type == typeof(IClipSpeedDeleteCommand)))
                 ApplySpeed(command, clip);
@@ -1293,7 +1301,7 @@ namespace Braveren.PinnacleServices
                 if (preset != null)
                     edited = helper.ModifyOperator(effect, preset.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName).OfType<System.Xml.XmlElement>().Select(p => new OperatorInterpolationAction
                     {
-                        type = OperatorInterpolationActionType.Set,
+                        type = OperatorInterpolationActionType.kInterpolationTypeAnimateAll,
                         ParameterID = int.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID)),
                         key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
                             double.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value), System.Globalization.CultureInfo.InvariantCulture)), MTime.Zero))

@@ -24,9 +24,10 @@ namespace Braveren.PinnacleServices
         /// formatter's zoom, x, y and rotation (ids 0 to 3, as the pan-and-zoom editor names them);
         /// a clip's property effect's ids 0 to 19, which the components read by position: position,
         /// size, rotation and transparency (1 to 6) and the crops (16 to 19) as the picture-in-picture
-        /// names them, the others by their number; any other operator, as the stand-in has no
-        /// operator library to read its parameters from, one amount (id 1, 0 to 100); none for the
-        /// empty id.
+        /// names them, the others by their number; the morphing transition's start and end point
+        /// lists (ids 1 to 4: start x, start y, end x, end y, 0 to 1); any other operator, as the
+        /// stand-in has no operator library to read its parameters from, one amount (id 1, 0 to
+        /// 100); none for the empty id.
         /// </summary>
         public static IList<EngineParameterDescription> ParametersOf(OperatorId id)
         {
@@ -49,16 +50,22 @@ namespace Braveren.PinnacleServices
                     new EngineParameterDescription(2, "Y", -100, 100, 0),
                     new EngineParameterDescription(3, "Rotation", -360, 360, 0)
                 };
+            if (id.Operator == Braveren.NGStudio.BraverenStudio.MorphingTransitionEffectGUID)
+                return new[] { "Start X", "Start Y", "End X", "End Y" }.Select((name, i) => new EngineParameterDescription(i + 1, name, 0, 1, 0)).ToArray();
             return new[] { new EngineParameterDescription(1, "Amount", 0, 100, 50) };
         }
 
-        /// <summary>A fresh effect of the operator: each parameter its description names, at its default throughout.</summary>
+        /// <summary>
+        /// A fresh effect of the operator: each parameter its description names, at its default
+        /// throughout; the morphing transition's point lists, a key per point, have their keyframes on.
+        /// </summary>
         public static EngineEffect NewEffect(OperatorId id, SourceCategories categories)
         {
             EngineEffect effect = new EngineEffect(id, categories);
             foreach (EngineParameterDescription parameter in ParametersOf(id))
                 effect.Parameters.Add(new EngineParameter(parameter.ID, ParameterType.eParmType_Double,
-                    new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, parameter.Default), MTime.Zero))));
+                    new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, parameter.Default), MTime.Zero)))
+                    { KeyframesEnabled = id.Operator == Braveren.NGStudio.BraverenStudio.MorphingTransitionEffectGUID });
             return effect;
         }
 
@@ -170,6 +177,8 @@ namespace Braveren.PinnacleServices
         /// <summary>
         /// A copy of the operator with the actions applied, each to its parameter (made when the
         /// operator has none of that id). A key whose time is of the current kind goes to the position.
+        /// A set key goes to its time where the parameter's keyframes are on, else is the value
+        /// throughout; a modify action puts its modified key in place of the key at the key's time.
         /// </summary>
         public IOperatorProperty ModifyOperator(IOperatorProperty property, OperatorInterpolationAction[] actions, MTime position)
         {
@@ -186,6 +195,12 @@ namespace Braveren.PinnacleServices
                 Keyframe key = new Keyframe(new ParameterPoint(action.key.key.Value, time), action.key.AnchorPoints, action.key.Interpolation, action.key.TimeInterpolation);
                 switch (action.type)
                 {
+                    // Where the parameter's keyframes are on, a set key goes to its time, as an added one does.
+                    case OperatorInterpolationActionType.Set when parameter.KeyframesEnabled:
+                    case OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables:
+                        parameter.RemoveKeyAt(time);
+                        parameter.Keyframes.Insert(parameter.Keyframes.TakeWhile(k => k.key.Time < time).Count(), key);
+                        break;
                     // The value throughout: the key replaces all the others.
                     case OperatorInterpolationActionType.Set:
                     case OperatorInterpolationActionType.kInterpolationTypeAnimateAll:
@@ -193,9 +208,9 @@ namespace Braveren.PinnacleServices
                         parameter.Keyframes.Clear();
                         parameter.Keyframes.Add(key);
                         break;
-                    case OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables:
+                    case OperatorInterpolationActionType.ModifyAction:
                         parameter.RemoveKeyAt(time);
-                        parameter.Keyframes.Insert(parameter.Keyframes.TakeWhile(k => k.key.Time < time).Count(), key);
+                        parameter.Keyframes.Insert(parameter.Keyframes.TakeWhile(k => k.key.Time < action.ModifiedKey.key.Time).Count(), action.ModifiedKey);
                         break;
                     case OperatorInterpolationActionType.DeleteKeyframePoint:
                         parameter.RemoveKeyAt(time);
@@ -240,8 +255,9 @@ namespace Braveren.PinnacleServices
     }
 
     /// <summary>
-    /// A parameter of an operator: its keys in time order. It interpolates nothing: a key's value
-    /// holds until the next key, and the first key's value holds before it.
+    /// A parameter of an operator: its keys in time order. It interpolates nothing: a key's value,
+    /// then each of its anchor points' (the pan-and-zoom's points between a key and the next),
+    /// holds until the next, and the first key's value holds before it.
     /// </summary>
     public class EngineParameter : IParameter
     {
@@ -259,11 +275,12 @@ namespace Braveren.PinnacleServices
         public bool KeyframesEnabled { get; set; }
         public IList<Keyframe> Keyframes { get; private set; }
 
-        /// <summary>The value of the last key at or before the time, else of the first key; null without keys.</summary>
+        /// <summary>The value of the last key or anchor point at or before the time, else of the first key; null without keys.</summary>
         public ParameterValue InterpolatedValue(MTime time)
         {
-            Keyframe key = Keyframes.LastOrDefault(k => k.key.Time <= time) ?? Keyframes.FirstOrDefault();
-            return key == null ? null : key.key.Value;
+            ParameterPoint point = Keyframes.SelectMany(k => new[] { k.key }.Concat(k.AnchorPoints ?? new ParameterPoint[0])).Where(p => p.Time <= time).OrderBy(p => p.Time).LastOrDefault()
+                ?? Keyframes.Select(k => k.key).FirstOrDefault();
+            return point == null ? null : point.Value;
         }
 
         /// <summary>Removes the key at the time, when there is one.</summary>
