@@ -1020,7 +1020,7 @@ namespace Braveren.PinnacleServices
 
         /// <summary>
         /// The clip's effects (its own, the outside ones, the panorama and the formatter) in their
-        /// order, each with its switch and its parameters' keys, and its speed, by value, so that an
+        /// order, each with its switch and its parameters' keys and anchor points, and its speed, by value, so that an
         /// edit in place is seen.
         /// </summary>
         static IEnumerable<object> ValuesOf(EngineClip clip)
@@ -1035,11 +1035,11 @@ namespace Braveren.PinnacleServices
                 foreach (IParameter parameter in property.Parameters)
                 {
                     yield return parameter.KeyframesEnabled;
-                    foreach (Keyframe key in parameter.Keyframes ?? new Keyframe[0])
+                    foreach (ParameterPoint point in (parameter.Keyframes ?? new Keyframe[0]).SelectMany(k => new[] { k.key }.Concat(k.AnchorPoints ?? new ParameterPoint[0])))
                     {
-                        yield return key.key.Time;
+                        yield return point.Time;
                         // A number by its value; another value is replaced, not changed, by an edit.
-                        yield return key.key.Value is TypedParameterValue<double> ? (object)((TypedParameterValue<double>)key.key.Value).Value : key.key.Value;
+                        yield return point.Value is TypedParameterValue<double> ? (object)((TypedParameterValue<double>)point.Value).Value : point.Value;
                     }
                 }
             }
@@ -1126,7 +1126,7 @@ namespace Braveren.PinnacleServices
             return ObjectChangeType.MetaData;
         }
 
-        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect, speed, vector colour brush mask or pan-and-zoom formatter (property or keyframe actions) command to the clips it names; null for any other command.</summary>
+        /// <summary>Applies an insert, effect (add, move, delete), extern effect, fade, 360-degree effect, speed, vector colour brush mask or pan-and-zoom formatter (property, preset or keyframe actions) command to the clips it names; null for any other command.</summary>
         static ObjectChangeType? ApplyToClips(RecordedCommand command, EngineSequence sequence, EngineCommandInfo info)
         {
             Type type = command.CommandType;
@@ -1282,6 +1282,15 @@ namespace Braveren.PinnacleServices
                 clip.VectorColorBrushMask = command.Get<byte[]>("BrushMask");
             else if (type == typeof(IFormatterPropertySetCommand) && clip != null)
                 clip.Formatter = EngineOperatorPropertyHelper.Copy(command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).Last());
+            else if (type == typeof(IFormatterPropertyPresetCommand) && clip != null)
+            {
+                // The preset goes to the clip's formatter, a fresh one while it has none.
+                clip.Formatter = clip.Formatter ?? (EngineEffect)new EngineEffectPropertyHelper().GetDefaultFormat();
+                IOperatorProperty preset = WithPreset(clip.Formatter, command);
+                if (preset == null)
+                    return null;
+                clip.Formatter.Take(preset);
+            }
             else if (type == typeof(IFormatterInterpolationCommand) && clip != null && clip.Formatter != null)
                 // The keyframe actions go to the clip's kept formatter, as an effect's do.
                 clip.Formatter.Take(new EngineOperatorPropertyHelper().ModifyOperator(clip.Formatter, command.CallsOf("SetActions").SelectMany(a => (OperatorInterpolationAction[])a[0]).ToArray(), MTime.Zero));
@@ -1329,26 +1338,33 @@ namespace Braveren.PinnacleServices
                     edited = helper.ModifyOperator(edited ?? effect, actions, MTime.Zero);
             }
             else if (type == typeof(IEffectPropertyPresetCommand))
-            {
-                // Each parameter the operator description's named preset holds is set to its value throughout.
-                string name = command.CallsOf("SetPresetName").Select(a => (string)a[0]).LastOrDefault();
-                EngineOperatorEditorDescription description = new EngineEffectManager().GetEditorDescription(effect.ID) as EngineOperatorEditorDescription;
-                System.Xml.XmlDocument xml = description == null ? null : description.XML;
-                System.Xml.XmlElement preset = xml == null || name == null ? null : xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName).OfType<System.Xml.XmlElement>()
-                    .FirstOrDefault(p => p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Name) == name);
-                if (preset != null)
-                    edited = helper.ModifyOperator(effect, preset.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName).OfType<System.Xml.XmlElement>().Select(p => new OperatorInterpolationAction
-                    {
-                        type = OperatorInterpolationActionType.kInterpolationTypeAnimateAll,
-                        ParameterID = int.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID)),
-                        key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
-                            double.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value), System.Globalization.CultureInfo.InvariantCulture)), MTime.Zero))
-                    }).ToArray(), MTime.Zero);
-            }
+                edited = WithPreset(effect, command);
             if (edited == null)
                 return null;
             effect.Take(edited);
             return ObjectChangeType.Modified;
+        }
+
+        /// <summary>
+        /// The property with each parameter that the operator description's preset, named by the
+        /// command, holds set to its value throughout; null when the description has no such preset.
+        /// </summary>
+        static IOperatorProperty WithPreset(IOperatorProperty property, RecordedCommand command)
+        {
+            string name = command.CallsOf("SetPresetName").Select(a => (string)a[0]).LastOrDefault();
+            EngineOperatorEditorDescription description = new EngineEffectManager().GetEditorDescription(property.ID) as EngineOperatorEditorDescription;
+            System.Xml.XmlDocument xml = description == null ? null : description.XML;
+            System.Xml.XmlElement preset = xml == null || name == null ? null : xml.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_NodeName).OfType<System.Xml.XmlElement>()
+                .FirstOrDefault(p => p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Name) == name);
+            if (preset == null)
+                return null;
+            return new EngineOperatorPropertyHelper().ModifyOperator(property, preset.GetElementsByTagName(OperatorXMLTags.UIDesc_Preset_Parameter_NodeName).OfType<System.Xml.XmlElement>().Select(p => new OperatorInterpolationAction
+            {
+                type = OperatorInterpolationActionType.kInterpolationTypeAnimateAll,
+                ParameterID = int.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_ID)),
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double,
+                    double.Parse(p.GetAttribute(OperatorXMLTags.UIDesc_Preset_Parameter_Value), System.Globalization.CultureInfo.InvariantCulture)), MTime.Zero))
+            }).ToArray(), MTime.Zero);
         }
 
         /// <summary>

@@ -27,11 +27,11 @@ namespace Braveren.PinnacleServices
         /// names them, the others by their number; the morphing transition's start and end point
         /// lists (ids 1 to 4: start x, start y, end x, end y, 0 to 1); any other operator, as the
         /// stand-in has no operator library to read its parameters from, one amount (id 1, 0 to
-        /// 100); none for the empty id.
+        /// 100); none for the empty id and the mask clip's effect, whose shapes come with its edits.
         /// </summary>
         public static IList<EngineParameterDescription> ParametersOf(OperatorId id)
         {
-            if (id == OperatorId.Empty)
+            if (id == OperatorId.Empty || id == EngineMaskClip.MaskOperatorID)
                 return new EngineParameterDescription[0];
             if (id.Operator == Braveren.NGStudio.BraverenStudio.TransparencyPropertyEffectGUID)
             {
