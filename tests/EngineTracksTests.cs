@@ -23,10 +23,9 @@ public class EngineTracksTests : IDisposable
         PublicInterface.Unpublish<IPixieHandler>();
     }
 
-    [Fact]
-    public void AnEditNamesTheRowsItChangedAndATracksSizeReadsBackAfterIt()
+    /// <summary>The rows the timeline's last change named, as each row's panel finds them.</summary>
+    List<uint> Redrawn(TimelineModel timeline)
     {
-        var timeline = TimelineFixture.Create(_sequence, _commands, new PixieFeatures(), new[] { new[] { 4.0, 2.0 }, new[] { 3.0 } });
         var redrawn = new List<uint>();
         // As each row's panel does: a row the change names restores its metadata and is laid out again.
         timeline.ViewRefreshEvent += (changes, state, force) =>
@@ -39,6 +38,14 @@ public class EngineTracksTests : IDisposable
                     redrawn.Add(i);
                 }
         };
+        return redrawn;
+    }
+
+    [Fact]
+    public void AnEditNamesTheRowsItChangedAndATracksSizeReadsBackAfterIt()
+    {
+        var timeline = TimelineFixture.Create(_sequence, _commands, new PixieFeatures(), new[] { new[] { 4.0, 2.0 }, new[] { 3.0 } });
+        List<uint> redrawn = Redrawn(timeline);
 
         timeline.DoEditAction(EditActions.CLIP_SELECT, new EditActionParameterSelect(1, 1, 1, 1, SelectionType.Replace, true));
         Assert.Equal(new[] { 1u }, redrawn);
@@ -54,5 +61,20 @@ public class EngineTracksTests : IDisposable
         Assert.Equal(new[] { 1u }, redrawn);
         Assert.Equal(120.0, header.Height);
         Assert.Equal(80.0, timeline.TrackHeaderModels[0].Height);
+    }
+
+    /// <summary>A key edit that names a fade by its id (the morphing editor's points) redraws the row holding the fade.</summary>
+    [Fact]
+    public void AKeyEditNamingAFadeRedrawsItsRow()
+    {
+        var timeline = TimelineFixture.Create(_sequence, _commands, new PixieFeatures(), new[] { new[] { 4.0 }, new[] { 3.0 } });
+        var fade = new EngineTransition(new MTime(1)) { Operator = BraverenStudio.MorphingTransitionEffectGUID };
+        _sequence.Tracks[1].Clips[0].FadeIn = fade;
+        List<uint> redrawn = Redrawn(timeline);
+        var get = typeof(CurTabType).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMediaEditor.MorphingTransitionHelper", true).GetMethod("GetAdjustPointListCmd");
+
+        _commands.Execute((System.Windows.Input.ICommand)get.Invoke(null, new object[] { new List<System.Windows.Point> { new System.Windows.Point(0, 0.1) }, fade, 1, 2, new MTime(0.04) }));
+
+        Assert.Equal(new[] { 1u }, redrawn);
     }
 }

@@ -35,7 +35,7 @@ public class FormatterEditTests
         sequence.Tracks.Add(track);
         var support = new CustomFormatterSupport();
         support.Init(720, 576, 1, 720, 576, FormatterScalerModes.Fit);
-        IOperatorProperty animated = support.SetStartEndFrame(new EngineEffectPropertyHelper().GetDefaultFormat(), new Rect(0, 0, 720, 576), new Rect(0, 144, 360, 288), 0, 0, TimeInterpolation.Linear);
+        IOperatorProperty animated = support.SetStartEndFrame(new EngineEffectPropertyHelper().GetDefaultFormat(), new Rect(0, 0, 1, 1), new Rect(0, 0.25, 0.5, 0.5), 0, 0, TimeInterpolation.Linear);
         animated.Duration = new MTime(4);
         var set = registry.CreateCommand<IFormatterPropertySetCommand>();
         set.SetEditMode(SequenceEditMode.SingleFrame);

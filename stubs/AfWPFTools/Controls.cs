@@ -21,9 +21,10 @@ namespace Braveren.AppFramework.WPF
         /// <summary>Toggles Normal/Active, then raises Click.</summary>
         protected override void OnClick()
         {
-            // A bound State follows its source, which the Click handler sets.
+            // A bound State follows its source, which the Click handler sets; the current value
+            // leaves a style's triggers in force.
             if (!System.Windows.Data.BindingOperations.IsDataBound(this, StateProperty))
-                State = State == States.Active ? States.Normal : States.Active;
+                SetCurrentValue(StateProperty, State == States.Active ? States.Normal : States.Active);
             base.OnClick();
         }
     }

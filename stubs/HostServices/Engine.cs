@@ -115,8 +115,8 @@ namespace Braveren.PinnacleServices
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
         {
             EngineSequence sequence = ObjectType == ObjectType.Audio ? null : EngineSequence.All.FirstOrDefault(s => s.Tracks.Any(t => t.Clips.Contains(this)));
-            info = sequence == null ? null : new VideoSourceInfo { VideoFormat = sequence.VideoFormat };
-            return info != null;
+            info = null;
+            return sequence != null && sequence.GetVideoSourceInfo(position, out info);
         }
 
         /// <summary>The engine stand-in has no audio.</summary>
@@ -598,10 +598,11 @@ namespace Braveren.PinnacleServices
             Volume = 1;
         }
 
-        /// <summary>The video format of the sequence, at any position.</summary>
+        /// <summary>A copy of the video format of the sequence, at any position, which its reader may change.</summary>
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
         {
-            info = new VideoSourceInfo { VideoFormat = VideoFormat };
+            VideoFormat f = VideoFormat;
+            info = new VideoSourceInfo { VideoFormat = f == null ? null : new VideoFormat(f.FrameLength) { PixelX = f.PixelX, PixelY = f.PixelY, PixelAspect = f.PixelAspect, InterlacedType = f.InterlacedType, StereoscopicType = f.StereoscopicType, Bitrate = f.Bitrate } };
             return true;
         }
 
@@ -996,7 +997,11 @@ namespace Braveren.PinnacleServices
             EngineCommandInfo info = new EngineCommandInfo(command, CommandExecutionMode.UserUndoable);
             RecordedCommand recorded = System.Runtime.Remoting.RemotingServices.IsTransparentProxy(command) ? RecordedCommand.Of(command) : null;
             EngineSequence sequence = recorded == null ? null : EngineSequence.Find(recorded.Target);
-            List<object[]> rows = sequence == null ? null : sequence.Tracks.Select(RowOf).ToList();
+            EngineSequence holder = sequence;
+            // A command that names an effect by id changes a row of the sequence holding the effect.
+            if (recorded != null && holder == null)
+                FindEffect(recorded.Get<ID>("EffectId"), out holder);
+            List<object[]> rows = holder == null ? null : holder.Tracks.Select(RowOf).ToList();
             ObjectChangeType? change = sequence == null ? null : Apply(recorded, sequence, info);
             if (recorded != null && sequence == null)
                 change = ApplyToEffect(recorded, out sequence);
@@ -1019,13 +1024,13 @@ namespace Braveren.PinnacleServices
         }
 
         /// <summary>
-        /// The clip's effects (its own, the outside ones, the panorama and the formatter) in their
-        /// order, each with its switch and its parameters' keys and anchor points, and its speed, by value, so that an
+        /// The clip's effects (its own, the outside ones, the panorama, the formatter and its fades'
+        /// properties) in their order, each with its switch and its parameters' keys and anchor points, and its speed, by value, so that an
         /// edit in place is seen.
         /// </summary>
         static IEnumerable<object> ValuesOf(EngineClip clip)
         {
-            foreach (IEffect effect in clip.Effects.Concat(clip.ExternEffects).Concat(new IEffect[] { clip.Panorama, clip.Formatter }))
+            foreach (IEffect effect in clip.Effects.Concat(clip.ExternEffects).Concat(new IEffect[] { clip.Panorama, clip.Formatter }).Concat(new[] { clip.FadeIn, clip.FadeOut }.Select(f => f == null ? null : f.Property)))
             {
                 IOperatorProperty property = effect == null ? null : effect.GetProperty(effect.Categories);
                 yield return effect;
@@ -1243,6 +1248,17 @@ namespace Braveren.PinnacleServices
                     faded.FadeIn = fade;
                 else
                     faded.FadeOut = fade;
+                // The point lists a morphing insert carries become the fade's keys as the morphing
+                // editor writes them: point i at time i, its X and Y on parameters 1 and 2 for the
+                // start frame, 3 and 4 for the end frame.
+                List<OperatorInterpolationAction> points = new List<OperatorInterpolationAction>();
+                foreach (var list in new[] { new { Points = command.Get<List<System.Windows.Point>>("StartFrameAdjustPointList"), X = 1 }, new { Points = command.Get<List<System.Windows.Point>>("EndFrameAdjustPointList"), X = 3 } })
+                    for (int i = 0; list.Points != null && i < list.Points.Count; i++)
+                        for (int axis = 0; axis < 2; axis++)
+                            points.Add(new OperatorInterpolationAction { type = OperatorInterpolationActionType.Set, ParameterID = list.X + axis,
+                                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, axis == 0 ? list.Points[i].X : list.Points[i].Y), i)) });
+                if (points.Count > 0)
+                    fade.Property.Take(new EngineOperatorPropertyHelper().ModifyOperator(fade.Property, points.ToArray(), MTime.Zero));
             }
             else if (type == typeof(ISequenceRemoveTransitionCommand))
             {
@@ -1282,6 +1298,9 @@ namespace Braveren.PinnacleServices
                 clip.VectorColorBrushMask = command.Get<byte[]>("BrushMask");
             else if (type == typeof(IFormatterPropertySetCommand) && clip != null)
                 clip.Formatter = EngineOperatorPropertyHelper.Copy(command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).Last());
+            else if (type == typeof(ISetFormatterModesCommand) && clip != null)
+                // From then on the clip has a formatter, a fresh one while it has none.
+                clip.Formatter = clip.Formatter ?? (EngineEffect)new EngineEffectPropertyHelper().GetDefaultFormat();
             else if (type == typeof(IFormatterPropertyPresetCommand) && clip != null)
             {
                 // The preset goes to the clip's formatter, a fresh one while it has none.

@@ -399,11 +399,12 @@ namespace Braveren.NGStudio.Api
             List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
             foreach (var frame in new[] { new { Rect = start, Time = startHold }, new { Rect = end, Time = 1 - endHold } })
             {
-                // The frame's zoom from its width, its x and y from its centre's shift off the
-                // display's, x counted leftward as the preview's CalcRect places it.
+                // The frame comes as fractions of the picture: its zoom from its width on the
+                // display, its x and y from its centre's shift off the display's, x counted
+                // leftward as the preview's CalcRect places it.
                 double x, y;
-                ShiftToXY(new System.Windows.Vector(_displayWidth / 2 - frame.Rect.X - frame.Rect.Width / 2, frame.Rect.Y + frame.Rect.Height / 2 - _displayHeight / 2), out x, out y);
-                double[] values = { WidthToZoom(frame.Rect.Width), x, y, 0 };
+                ShiftToXY(new System.Windows.Vector((0.5 - frame.Rect.X - frame.Rect.Width / 2) * _displayWidth, (frame.Rect.Y + frame.Rect.Height / 2 - 0.5) * _displayHeight), out x, out y);
+                double[] values = { WidthToZoom(frame.Rect.Width * _displayWidth), x, y, 0 };
                 for (int id = 0; id < 4; id++)
                     actions.Add(new OperatorInterpolationAction
                     {
