@@ -31,6 +31,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             _UserControl.DataContext = this;
             _M_BaseCE = (Model as FishEyeEditModel).M_Player;
+            (Model as FishEyeEditModel).UIDispatcher = _UserControl.Dispatcher;
             _M_BaseCE.PropertyChanged += new PropertyChangedEventHandler(OnBasePlayerPropertyChanged);
             Braveren.AppFramework.WPF.IView view = ModelViewManager.GetView(_M_BaseCE, MvViewHint);
 

@@ -20,12 +20,29 @@ namespace Braveren.PinnacleServices
     public class EngineEffectManager : IEffectManager, IOperatorManager
     {
         /// <summary>
+        /// The four fish-eye operators, as the timeline media editor's panorama drivers name them,
+        /// each with the id of its first parameter, as the fish-eye editor reads them, and its
+        /// eyes' centres across: single to standard, single to equirectangular, double to
+        /// standard, double to equirectangular.
+        /// </summary>
+        static readonly Dictionary<OperatorId, KeyValuePair<int, double[]>> FishEyeOperators = new Dictionary<OperatorId, KeyValuePair<int, double[]>>
+        {
+            { new OperatorId(new Guid("92983A6D-9BFE-4753-96A4-1C7A633EC8EB"), new Guid("17B05C3A-82E5-4BC3-977C-250CF63B00AB"), new Guid("E03D2BC9-7917-4A85-BE5D-C3CEF5D0DA6C")), new KeyValuePair<int, double[]>(5, new[] { 0.5 }) },
+            { new OperatorId(new Guid("92983A6D-9BFE-4753-96A4-1C7A633EC8EB"), new Guid("A5C63242-8721-4C11-9C87-FF951E3420FE"), new Guid("25DF2B66-E542-45CF-A600-9207213B9D84")), new KeyValuePair<int, double[]>(1, new[] { 0.5 }) },
+            { new OperatorId(new Guid("92983A6D-9BFE-4753-96A4-1C7A633EC8EB"), new Guid("9C932A64-D31A-4995-809A-A479964B2B6B"), new Guid("E03D2BC9-7917-4A85-BE5D-C3CEF5D0DA6C")), new KeyValuePair<int, double[]>(4, new[] { 0.25, 0.75 }) },
+            { new OperatorId(new Guid("92983A6D-9BFE-4753-96A4-1C7A633EC8EB"), new Guid("9AFAFF53-C297-4314-8D7C-750F8CDF09F2"), new Guid("25DF2B66-E542-45CF-A600-9207213B9D84")), new KeyValuePair<int, double[]>(1, new[] { 0.25, 0.75 }) }
+        };
+
+        /// <summary>
         /// The parameters of the operator, as the stand-in describes it: the pan-and-zoom
         /// formatter's zoom, x, y and rotation (ids 0 to 3, as the pan-and-zoom editor names them);
         /// a clip's property effect's ids 0 to 19, which the components read by position: position,
         /// size, rotation and transparency (1 to 6) and the crops (16 to 19) as the picture-in-picture
         /// names them, the others by their number; the morphing transition's start and end point
-        /// lists (ids 1 to 4: start x, start y, end x, end y, 0 to 1); any other operator, as the
+        /// lists (ids 1 to 4: start x, start y, end x, end y, 0 to 1); the four fish-eye operators'
+        /// lens centres and radius (0 to 1: x of the picture's width, y and radius of its height),
+        /// by the ids the fish-eye editor names, y before x: one eye at the middle, two side by
+        /// side, each of radius one half, so the lenses start on the picture; any other operator, as the
         /// stand-in has no operator library to read its parameters from, one amount (id 1, 0 to
         /// 100); none for the empty id and the mask clip's effect, whose shapes come with its edits.
         /// </summary>
@@ -52,6 +69,12 @@ namespace Braveren.PinnacleServices
                 };
             if (id.Operator == Braveren.NGStudio.BraverenStudio.MorphingTransitionEffectGUID)
                 return new[] { "Start X", "Start Y", "End X", "End Y" }.Select((name, i) => new EngineParameterDescription(i + 1, name, 0, 1, 0)).ToArray();
+            KeyValuePair<int, double[]> fishEye;
+            // A fish-eye operator: per eye its centre's y (at the middle) then x, then the one
+            // radius, in ids counted up from its first.
+            if (FishEyeOperators.TryGetValue(id, out fishEye))
+                return fishEye.Value.SelectMany(x => new[] { 0.5, x }).Concat(new[] { 0.5 }).Select((value, i) => new EngineParameterDescription(fishEye.Key + i,
+                    i == 2 * fishEye.Value.Length ? "Radius" : (i % 2 == 0 ? "Centre Y " : "Centre X ") + (i / 2 + 1), 0, 1, value)).ToArray();
             return new[] { new EngineParameterDescription(1, "Amount", 0, 100, 50) };
         }
 
@@ -178,7 +201,8 @@ namespace Braveren.PinnacleServices
         /// A copy of the operator with the actions applied, each to its parameter (made when the
         /// operator has none of that id). A key whose time is of the current kind goes to the position.
         /// A set key goes to its time where the parameter's keyframes are on, else is the value
-        /// throughout; a modify action puts its modified key in place of the key at the key's time.
+        /// throughout; an added node goes to its time; a modify action puts its modified key in
+        /// place of the key at the key's time.
         /// </summary>
         public IOperatorProperty ModifyOperator(IOperatorProperty property, OperatorInterpolationAction[] actions, MTime position)
         {
@@ -198,6 +222,7 @@ namespace Braveren.PinnacleServices
                     // Where the parameter's keyframes are on, a set key goes to its time, as an added one does.
                     case OperatorInterpolationActionType.Set when parameter.KeyframesEnabled:
                     case OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables:
+                    case OperatorInterpolationActionType.AddNodeAction:
                         parameter.RemoveKeyAt(time);
                         parameter.Keyframes.Insert(parameter.Keyframes.TakeWhile(k => k.key.Time < time).Count(), key);
                         break;
