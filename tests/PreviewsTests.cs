@@ -73,7 +73,7 @@ public class PreviewsTests
 
         OperatorInterpolationAction action = actions.Single();
         Assert.Equal(OperatorInterpolationActionType.ModifyAction, action.type);
-        Assert.Same(zoom.Keyframes[0], action.key);
+        Assert.Equal(zoom.Keyframes[0], action.key);
         Assert.Equal(new[] { 1.0, 2, 3 }, action.ModifiedKey.AnchorPoints.Select(p => (double)p.Time));
         Assert.Equal(50, ((TypedParameterValue<double>)action.ModifiedKey.AnchorPoints[1].Value).Value);
     }
@@ -87,8 +87,8 @@ public class PreviewsTests
         _paz.ChangeOperatorInterpolationActionsForRemoveKeyframe(MTime.Zero, PanAndZoom(), ref atStart);
         _paz.ChangeOperatorInterpolationActionsForRemoveKeyframe(new MTime(2), PanAndZoom(), ref actions);
 
-        Assert.Same(atStart[0].key, actions[0].key);
-        Assert.Null(atStart[0].ModifiedKey);
+        Assert.Equal(atStart[0].key, actions[0].key);
+        Assert.Equal(default(Keyframe), atStart[0].ModifiedKey);
         Assert.Equal(OperatorInterpolationActionType.ModifyAction, actions[0].type);
         Assert.Equal(new[] { 1.0, 2, 3 }, actions[0].ModifiedKey.AnchorPoints.Select(p => (double)p.Time));
     }

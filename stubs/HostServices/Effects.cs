@@ -109,8 +109,11 @@ namespace Braveren.PinnacleServices
         public ParameterPointTimeTypes ParameterPointTimeType { get; set; }
     }
 
-    /// <summary>A keyframe: its point, the points of its handles and its interpolation.</summary>
-    public class Keyframe
+    /// <summary>
+    /// A keyframe: its point, the points of its handles and its interpolation. A value, as the
+    /// host's is: an action's key left unset reads as one with no point and no handles.
+    /// </summary>
+    public struct Keyframe
     {
         public ParameterPoint key;
 

@@ -287,7 +287,7 @@ namespace Braveren.PinnacleServices
         public void RemoveKeyAt(MTime time)
         {
             Keyframe key = Keyframes.FirstOrDefault(k => k.key.Time == time);
-            if (key != null)
+            if (key.key != null)
                 Keyframes.Remove(key);
         }
     }

@@ -301,7 +301,7 @@ namespace Braveren.NGStudio.Api
         static void Put(IParameter parameter, Keyframe key)
         {
             Keyframe kept = parameter.Keyframes.FirstOrDefault(k => k.key.Time == key.key.Time);
-            if (kept != null)
+            if (kept.key != null)
                 parameter.Keyframes.Remove(kept);
             parameter.Keyframes.Insert(parameter.Keyframes.TakeWhile(k => k.key.Time < key.key.Time).Count(), key);
         }
@@ -325,7 +325,7 @@ namespace Braveren.NGStudio.Api
             foreach (IParameter parameter in simulate ? new IParameter[0] : Parameters())
             {
                 Keyframe key = parameter.Keyframes.FirstOrDefault(k => k.key.Time == time);
-                if (key == null)
+                if (key.key == null)
                     continue;
                 parameter.Keyframes.Remove(key);
                 Put(parameter, new Keyframe(new ParameterPoint(key.key.Value, time + offset), key.AnchorPoints, key.Interpolation, key.TimeInterpolation));
