@@ -341,6 +341,7 @@ namespace Braveren.AppFramework.WPF
             Property = property;
             TheBag = new ValuePropertyBag(string.Empty);
             Presets.Clear();
+            TheSubProps.Clear();
             // A formatter may be laid out before it has a property.
             if (property == null)
                 return;
@@ -362,7 +363,43 @@ namespace Braveren.AppFramework.WPF
                 valueProperty.ChangeEvent += OnValueChanged;
                 TheBag.Add(valueProperty);
             }
+            LayoutSubProps(property);
             AddPresets(property.XML);
+        }
+
+        /// <summary>
+        /// Gives each nested operator under a parameter of the property (the mask's groups, a
+        /// group's shapes) a bag in TheSubProps, at its index in the parameter's list, laid out as
+        /// this one; a bag kept at that index for an operator with the same id and parameters
+        /// shows the new values instead.
+        /// </summary>
+        void LayoutSubProps(IOperatorProperty property)
+        {
+            Dictionary<int, List<OperatorPropertyBag>> kept = new Dictionary<int, List<OperatorPropertyBag>>(TheSubProps);
+            TheSubProps.Clear();
+            foreach (IParameter parameter in property.Parameters)
+            {
+                TypedParameterValue<IOperatorProperty[]> nested = parameter.InterpolatedValue(MTime.Zero) as TypedParameterValue<IOperatorProperty[]>;
+                if (nested == null || nested.Value == null)
+                    continue;
+                List<OperatorPropertyBag> keptBags;
+                kept.TryGetValue(parameter.ID, out keptBags);
+                TheSubProps[parameter.ID] = nested.Value.Select((sub, index) =>
+                {
+                    OperatorPropertyBag bag = keptBags != null && index < keptBags.Count ? keptBags[index] : null;
+                    // A kept bag laid out for the same operator shows the new values; any other is laid out anew.
+                    if (bag != null && bag.Property != null && sub != null && bag.Property.ID == sub.ID
+                        && bag.Property.Parameters.Select(p => p.ID).SequenceEqual(sub.Parameters.Select(p => p.ID)))
+                    {
+                        bag.CurrentPos = CurrentPos;
+                        bag.UpdateValues(sub);
+                        return bag;
+                    }
+                    bag = new OperatorPropertyBag { CurrentPos = CurrentPos };
+                    bag.InitBySubProp(sub, index, true, true);
+                    return bag;
+                }).ToList();
+            }
         }
 
         /// <summary>Adds the presets the XML holds.</summary>
@@ -568,6 +605,7 @@ namespace Braveren.AppFramework.WPF
                 else if (valueProperty is ValueProperty<ParameterValue> && value != null)
                     ((ValueProperty<ParameterValue>)valueProperty).Value = value;
             }
+            LayoutSubProps(property);
             _updating = false;
         }
 
@@ -576,6 +614,7 @@ namespace Braveren.AppFramework.WPF
             Property = null;
             TheBag = null;
             Presets.Clear();
+            TheSubProps.Clear();
         }
 
         // What follows is what the mask editor calls: a bag over a nested (sub) operator, its
@@ -588,7 +627,7 @@ namespace Braveren.AppFramework.WPF
 
         public ParameterPointTimeTypes ParameterPointTimeType { get; set; }
 
-        /// <summary>Lays out the nested operator as Init does: the stand-in's operators nest none, so the property itself.</summary>
+        /// <summary>Lays out the nested operator as Init does, its own nested operators in TheSubProps.</summary>
         public void InitBySubProp(IOperatorProperty property, int index, bool extendedParameters, bool extendedKeyframes)
         {
             Layout(property);
