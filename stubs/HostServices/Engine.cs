@@ -997,14 +997,11 @@ namespace Braveren.PinnacleServices
             EngineCommandInfo info = new EngineCommandInfo(command, CommandExecutionMode.UserUndoable);
             RecordedCommand recorded = System.Runtime.Remoting.RemotingServices.IsTransparentProxy(command) ? RecordedCommand.Of(command) : null;
             EngineSequence sequence = recorded == null ? null : EngineSequence.Find(recorded.Target);
-            EngineSequence holder = sequence;
-            // A command that names an effect by id changes a row of the sequence holding the effect.
-            if (recorded != null && holder == null)
-                FindEffect(recorded.Get<ID>("EffectId"), out holder);
-            List<object[]> rows = holder == null ? null : holder.Tracks.Select(RowOf).ToList();
-            ObjectChangeType? change = sequence == null ? null : Apply(recorded, sequence, info);
-            if (recorded != null && sequence == null)
-                change = ApplyToEffect(recorded, out sequence);
+            // A command that names an effect or fade by id rather than a sequence changes the one
+            // the kept sequences hold, and a row of the sequence holding it.
+            EngineEffect effect = recorded != null && sequence == null ? FindEffect(recorded.Get<ID>("EffectId"), out sequence) : null;
+            List<object[]> rows = sequence == null ? null : sequence.Tracks.Select(RowOf).ToList();
+            ObjectChangeType? change = effect != null ? ApplyToEffect(recorded, effect) : sequence == null ? null : Apply(recorded, sequence, info);
             if (CommandExecuted != null)
                 CommandExecuted(this, new CommandExecutedEventArgs(info));
             // The change names each track whose row it changed (or that now stands at another
@@ -1325,16 +1322,13 @@ namespace Braveren.PinnacleServices
         /// Applies a command that names an effect or fade by its id rather than a sequence (a new
         /// property, keyframe actions, a keyframe switch, a preset, a property change of the
         /// picture-in-picture and transparency keyframes) to its property, found in the
-        /// kept sequences; out the sequence that holds it. Null for a command that changes nothing kept.
+        /// kept sequences. Null for a command that changes nothing kept.
         /// </summary>
-        static ObjectChangeType? ApplyToEffect(RecordedCommand command, out EngineSequence sequence)
+        static ObjectChangeType? ApplyToEffect(RecordedCommand command, EngineEffect effect)
         {
-            EngineEffect effect = FindEffect(command.Get<ID>("EffectId"), out sequence);
             Type type = command.CommandType;
             EngineOperatorPropertyHelper helper = new EngineOperatorPropertyHelper();
             IOperatorProperty edited = null;
-            if (effect == null)
-                return null;
             if (typeof(IEffectPropertySetCommand).IsAssignableFrom(type))
                 edited = command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).LastOrDefault();
             else if (type == typeof(IEffectInterpolationCommand))
