@@ -237,6 +237,26 @@ public class EngineEditsTests : IDisposable
         Assert.Equal(placeHolder.Guid, mask.GetClipDbObject().Record.Guid);
     }
 
+    [Fact]
+    public void TheClipMenusScalingAlphaAndPanAndZoomDeleteReachOnlyTheClipsTheyName()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 }, new[] { 3.0 });
+        foreach (EngineTrack track in _sequence.Tracks)
+            track.Clips[0].Formatter = (EngineEffect)new EngineEffectPropertyHelper().GetDefaultFormat();
+        IOperatorProperty unnamed = _sequence.GetTrack(0).GetFormatterCustomProperty(0);
+
+        timeline.DoEditAction(EditActions.CLIP_SET_FORMATTER, new EditActionParameterClipSetFormatter(FormatterAlphaModes.AutoGenerate, FormatterScalerModes.Fill, new List<uint> { 1 }, new List<uint> { 0 }));
+        timeline.DoEditAction(EditActions.CLIP_SET_FORMATTER, new EditActionParameterClipSetFormatter(FormatterAlphaModes.LEAVE_UNCHANGED, FormatterScalerModes.REMOVE_PARAMETERS, new List<uint> { 1 }, new List<uint> { 0 }, true));
+
+        // The menu's check marks follow the choices, which deleting the pan & zoom leaves.
+        Assert.True(SequenceHelper.IsClipFitAspectCropChecked(_sequence.GetTrack(1), 0));
+        Assert.True(SequenceHelper.IsClipAlphaGenerateChecked(_sequence.GetTrack(1), 0));
+        Assert.Null(_sequence.GetTrack(1).GetFormatterCustomProperty(0));
+        Assert.Same(unnamed, _sequence.GetTrack(0).GetFormatterCustomProperty(0));
+        Assert.False(SequenceHelper.IsClipFitAspectCropChecked(_sequence.GetTrack(0), 0));
+        Assert.False(SequenceHelper.IsClipAlphaGenerateChecked(_sequence.GetTrack(0), 0));
+    }
+
     /// <summary>An asset database that holds one record.</summary>
     class AssetDb : IAssetDbQuery
     {

@@ -22,7 +22,8 @@ public class FormatterEditTests
     /// PresentationCore type), so the test takes its steps for a value edit in keyframe mode: the
     /// animated format goes to the clip by the formatter property command, the edit of x at 0.5 s
     /// goes through the pan-and-zoom helper, and the actions by the formatter interpolation
-    /// command, as the model builds both; the track's formatter reads the new x back there.
+    /// command, as the model builds both; the track's formatter reads the new x back there, and
+    /// the pan's end at the clip's end, where the model's length put it.
     /// </summary>
     [Fact]
     public void AViewFinderMovedInKeyframeModeReadsBackAsTheClipsFormatter()
@@ -57,7 +58,7 @@ public class FormatterEditTests
         commands.Execute(edit);
 
         Assert.Equal(OperatorInterpolationActionType.ModifyAction, actions.Single().type);
-        Assert.Equal(new[] { Value(animated, 1, 0), 30, Value(animated, 1, 1) }, new[] { 0, 0.5, 1 }.Select(t => Value(track.GetFormatterCustomProperty(0), 1, t)));
+        Assert.Equal(new[] { Value(animated, 1, 0), 30, 30, Value(animated, 1, 4) }, new[] { 0, 0.5, 1, 4 }.Select(t => Value(track.GetFormatterCustomProperty(0), 1, t)));
         Assert.Equal(id, track.GetFormatterEffectID(0));
     }
 

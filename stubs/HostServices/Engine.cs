@@ -216,7 +216,30 @@ namespace Braveren.PinnacleServices
         public ChangeCount ObjectVersion { get; private set; }
         public bool IsExternEffect { get { return false; } }
         public OperatorId ID { get; set; }
-        public MTime Duration { get; set; }
+        MTime _duration;
+
+        /// <summary>
+        /// The property's length. Where its keys run over it (a pan that the formatter support
+        /// made), a new length moves them with it, so that the last key stays at its end.
+        /// </summary>
+        public MTime Duration
+        {
+            get { return _duration; }
+            set
+            {
+                if (KeysFollowDuration && _duration > MTime.Zero && value > MTime.Zero)
+                    foreach (IParameter parameter in Parameters)
+                        for (int i = 0; i < parameter.Keyframes.Count; i++)
+                        {
+                            Keyframe key = parameter.Keyframes[i];
+                            parameter.Keyframes[i] = new Keyframe(new ParameterPoint(key.key.Value, key.key.Time * (value / _duration)), key.AnchorPoints, key.Interpolation, key.TimeInterpolation);
+                        }
+                _duration = value;
+            }
+        }
+
+        /// <summary>Whether the keys run over the length and move with it; a copy's don't.</summary>
+        internal bool KeysFollowDuration { get; set; }
         public MTime LockTime { get; private set; }
         public IList<IParameter> Parameters { get; private set; }
         public bool IsActive { get; set; }
@@ -1011,11 +1034,11 @@ namespace Braveren.PinnacleServices
             return true;
         }
 
-        /// <summary>What the track's row shows: the track, its settings and metadata, and each clip's place, length, selection, effects, speed, brush mask and fades.</summary>
+        /// <summary>What the track's row shows: the track, its settings and metadata, and each clip's place, length, selection, formatter modes, effects, speed, brush mask and fades.</summary>
         static object[] RowOf(EngineTrack track)
         {
             return new object[] { track, track.Name, track.IsProtected, track.IsExpanded, track.SourceCategories, track.SubLevel, track.Metadata, track.TrimClip, track.TrimIn }
-                .Concat(track.Clips.SelectMany(c => new object[] { c, c.RecIn, c.Duration, c.MarkIn, c.IsSelected, c.Group, c.Effects.Count, c.ExternEffects.Count, c.TimeFreezes,
+                .Concat(track.Clips.SelectMany(c => new object[] { c, c.RecIn, c.Duration, c.MarkIn, c.IsSelected, c.Group, c.AlphaMode, c.ScalerMode, c.Effects.Count, c.ExternEffects.Count, c.TimeFreezes,
                     c.FadeIn, c.FadeIn == null ? null : (object)c.FadeIn.Duration, c.FadeIn != null && c.FadeIn.IsSelect, c.FadeOut, c.FadeOut == null ? null : (object)c.FadeOut.Duration, c.FadeOut != null && c.FadeOut.IsSelect,
                     c.VectorColorBrushMask == null ? null : Convert.ToBase64String(c.VectorColorBrushMask) }.Concat(ValuesOf(c)))).ToArray();
         }
@@ -1295,6 +1318,25 @@ namespace Braveren.PinnacleServices
                 clip.VectorColorBrushMask = command.Get<byte[]>("BrushMask");
             else if (type == typeof(IFormatterPropertySetCommand) && clip != null)
                 clip.Formatter = EngineOperatorPropertyHelper.Copy(command.CallsOf("SetNewProp").Select(a => (IOperatorProperty)a[0]).Last());
+            else if (type == typeof(ISetFormatterModesCommand) && command["TrackIndices"] != null)
+            {
+                // Each clip that the index lists name takes the alpha mode, unless it is left
+                // unchanged, and the scaler mode; removing the parameters (or a reset) takes its
+                // formatter away.
+                FormatterAlphaModes alpha = command.Get<FormatterAlphaModes>("AlphaMode");
+                FormatterScalerModes scaler = command.Get<FormatterScalerModes>("ScalerMode");
+                IList<uint> tracks = command.Get<IList<uint>>("TrackIndices"), clips = command.Get<IList<uint>>("ClipIndices");
+                for (int i = 0; i < Math.Min(tracks.Count, clips.Count); i++)
+                {
+                    EngineClip named = sequence.Tracks[(int)tracks[i]].Clips[(int)clips[i]];
+                    if (alpha != FormatterAlphaModes.LEAVE_UNCHANGED)
+                        named.AlphaMode = alpha;
+                    if (scaler != FormatterScalerModes.REMOVE_PARAMETERS)
+                        named.ScalerMode = scaler;
+                    if (scaler == FormatterScalerModes.REMOVE_PARAMETERS || command.Get<bool>("ResetParam"))
+                        named.Formatter = null;
+                }
+            }
             else if (type == typeof(ISetFormatterModesCommand) && clip != null)
                 // From then on the clip has a formatter, a fresh one while it has none.
                 clip.Formatter = clip.Formatter ?? (EngineEffect)new EngineEffectPropertyHelper().GetDefaultFormat();

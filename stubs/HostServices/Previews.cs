@@ -392,12 +392,15 @@ namespace Braveren.NGStudio.Api
         /// <summary>
         /// A copy of the formatter that pans from the start frame to the end frame: zoom, x, y
         /// and rotation (parameters 0 to 3) keyed with the start frame's at startHold and the end
-        /// frame's at 1 - endHold, as the formatter's times run from 0 to 1 over the clip.
+        /// frame's at 1 - endHold of the formatter's length (1 s while it has none). The keys move
+        /// with the copy's length, so that once it is given the clip's, the pan ends at the
+        /// clip's end.
         /// </summary>
         public IOperatorProperty SetStartEndFrame(IOperatorProperty property, System.Windows.Rect start, System.Windows.Rect end, double startHold, double endHold, TimeInterpolation timeInterpolation)
         {
+            double length = property.Duration > MTime.Zero ? property.Duration : 1;
             List<OperatorInterpolationAction> actions = new List<OperatorInterpolationAction>();
-            foreach (var frame in new[] { new { Rect = start, Time = startHold }, new { Rect = end, Time = 1 - endHold } })
+            foreach (var frame in new[] { new { Rect = start, Time = startHold * length }, new { Rect = end, Time = (1 - endHold) * length } })
             {
                 // The frame comes as fractions of the picture: its zoom from its width on the
                 // display, its x and y from its centre's shift off the display's, x counted
@@ -414,7 +417,10 @@ namespace Braveren.NGStudio.Api
                     });
             }
             Braveren.PinnacleServices.EngineOperatorPropertyHelper helper = new Braveren.PinnacleServices.EngineOperatorPropertyHelper();
-            return helper.ModifyOperator(helper.ModifyOperator(property, actions.ToArray(), MTime.Zero), OperatorParameterAction.eUserPropActn_Enable_Keyframe, new[] { 0, 1, 2, 3 }, MTime.Zero, ParameterPointTimeTypes.RelativeOperatorPosition);
+            Braveren.PinnacleServices.EngineEffect pan = (Braveren.PinnacleServices.EngineEffect)helper.ModifyOperator(helper.ModifyOperator(property, actions.ToArray(), MTime.Zero), OperatorParameterAction.eUserPropActn_Enable_Keyframe, new[] { 0, 1, 2, 3 }, MTime.Zero, ParameterPointTimeTypes.RelativeOperatorPosition);
+            pan.Duration = length;
+            pan.KeysFollowDuration = true;
+            return pan;
         }
 
         /// <summary>The same pan from the start frame to the end frame, as SetStartEndFrame makes it.</summary>
