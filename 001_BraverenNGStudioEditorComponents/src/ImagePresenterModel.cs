@@ -346,6 +346,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
             _OriginalImage = null;
             _FullSizeDisplayImage = null;
+            DisplaySplitImage = null;
 
             if (_PnZ != null)
                 _PnZ.OriginalContentSize = Size.Empty;
@@ -1258,7 +1259,15 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// </summary>
         internal void TransformPreviewAsync(ImageViewer i)
         {
-            i.TransformPreview();
+            try
+            {
+                i.TransformPreview();
+            }
+            catch (Exception e)
+            {
+                i.Cancel = true;
+                ResDebug.wPrintf(RD.User, RD.Error, "ImagePresenterModel.TransformPreviewAsync EXCEPTION " + e.ToString() + "\n");
+            }
             AsyncImageViewer lDelegate = new AsyncImageViewer(TransformPreviewAsyncPerformed);
             _myDispatcher.Invoke(DispatcherPriority.Normal, lDelegate, i);
         }
