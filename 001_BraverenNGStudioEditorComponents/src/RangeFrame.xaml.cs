@@ -71,9 +71,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             // The left edge is the player start's offset into the visible window, in pixels:
             // window start 0, span 10, player start 2.5 and width 400 give a margin of 100.
             RangeRect.Margin = new Thickness(((PlayerVisibleStartTime - VisibleStartTime) / VisibleTimespan) * this.ActualWidth, 0, 0, 0);
-            // Example: PlayerVisibleTimespan 5, VisibleStartTime 0, span 10 and width 400 give a
-            // width of 200.
-            RangeRect.Width = ((PlayerVisibleTimespan - VisibleStartTime) / VisibleTimespan) * this.ActualWidth;
+            // Example: PlayerVisibleTimespan 5, span 10 and width 400 give a width of 200, wherever
+            // the window starts.
+            RangeRect.Width = (PlayerVisibleTimespan / VisibleTimespan) * this.ActualWidth;
         }
         public double VisibleStartTime
         {
