@@ -89,7 +89,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
           double lWidth = constrSize.Width - (_ucLeftSize.Width + _ucRightSize.Width);
           if (double.IsInfinity(lWidth) || (ucMiddle.DesiredSize.Width <= lWidth))
           {
-            _ucMiddleSize = new Size(lWidth, constrSize.Height);
+            _ucMiddleSize = new Size(double.IsInfinity(lWidth) ? ucMiddle.DesiredSize.Width : lWidth, constrSize.Height);
             ucMiddle.Visibility = Visibility.Visible;
           }
         }
