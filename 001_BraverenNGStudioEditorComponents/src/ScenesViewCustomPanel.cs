@@ -496,9 +496,11 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
-            // Assumes the original source is a FrameworkElement with a FrameworkElement parent;
-            // any other source throws here.
-            if (((e.OriginalSource as FrameworkElement).Parent as FrameworkElement).Parent is SceneFlagControl)
+            // Only a left-button press on an element whose parent's parent is a SceneFlagControl
+            // starts a drag; any other source is passed on.
+            FrameworkElement src = e.OriginalSource as FrameworkElement;
+            FrameworkElement parent = src != null ? src.Parent as FrameworkElement : null;
+            if (e.ChangedButton == MouseButton.Left && parent != null && parent.Parent is SceneFlagControl)
             {
                 ProcessMouseDown(e, true);
                 e.Handled = true;
