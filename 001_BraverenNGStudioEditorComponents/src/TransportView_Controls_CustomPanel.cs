@@ -161,9 +161,10 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                     dHeight = Math.Max(dHeight, el.DesiredSize.Height);
                 }          
             }
-            // Throws if DataContext is not a TransportModel; a null root model only means the GoTo
+            // A DataContext that is not a TransportModel, or a null root model, only means the GoTo
             // group is never hidden.
-            IMovieEditorModel rootModel = (DataContext as TransportModel).FindRootModel() as IMovieEditorModel;
+            TransportModel transportModel = DataContext as TransportModel;
+            IMovieEditorModel rootModel = (transportModel != null) ? transportModel.FindRootModel() as IMovieEditorModel : null;
             // stepCount walks the Steps cases in order, so groups are hidden one at a time from
             // the first case down to the shuttle. If the width still does not fit after the last
             // case, the bar keeps its overflowing width.
