@@ -85,8 +85,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 SourceCategories sourceCategory = dataContext.GetTrackSourceCategories(index);
 
-                // MulticamVideo tracks get no combobox entry, so combobox positions and track
-                // indexes drift apart after the first skipped track.
+                // MultiCam tracks get no combobox entry; DoIt maps the position back to its track.
                 if (sourceCategory != SourceCategories.MultiCam)           //不是视频才添加
                 {
                     combobox1.Items.Add(BraverenStudio.GetMultiCameraTrackHeaderName(dataContext.GetTrackName(index)));
@@ -152,6 +151,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _StartShift = GetTextBoxValue(this.StartShiftValue);
             _EndShift = GetTextBoxValue(this.EndShiftValue);
             uint selectedTrackIndex = (uint)this.combobox1.SelectedIndex;
+            // The combobox skips MultiCam tracks, while OnAudioDuckingEvent counts the main track
+            // among the non-Audio tracks, so the chosen track is passed by that count.
+            int position = this.combobox1.SelectedIndex;
+            uint nonAudioCount = 0;
+            for (uint index = 0; index < _ISequence.GetTrackCount(); ++index)
+            {
+                SourceCategories category = _ISequence.GetTrackSourceCategories(index);
+                if (category != SourceCategories.MultiCam && position-- == 0)
+                {
+                    selectedTrackIndex = nonAudioCount;
+                    break;
+                }
+                if (category != SourceCategories.Audio)
+                    nonAudioCount++;
+            }
 
             if (_OnAudioDuckingEvent != null)
             {
