@@ -678,6 +678,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // A new delegate over the same target and method compares equal, so this removes
                 // the handler that OnLoaded added.
                 KeyboardKeyStateChanged -= new Action<object, KeyEventArgs>(OnKeyStateChanged);
+                if (SequenceModel != null)
+                    SequenceModel.OpenMediaClip -= new EventHandler(OnOpenMediaClip);
 
                 // Detaches the render-frame drag polling and the QueryContinueDrag listener so
                 // they do not outlive the load.
