@@ -17,10 +17,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             double speedWidth;
             bool isSpedButtonVisiable;
             bool isMaskButtonVisiable;
-            if (values != null && values.Count() == 5)
+            if (values != null && values.Count() == 5 && values[0] is double && values[1] is double
+                && values[2] is bool && values[3] is bool && values[4] is bool)
             {
-                // The five-value form uses hard casts, so a wrong type throws instead of falling
-                // back.
+                // The five-value form is only read when every value has the expected type;
+                // otherwise it falls back.
                 double tempWidth = (double)values[0];
                 double spedWidth = (double)values[1];
                 bool isSpeedVisable = (bool)values[2];
