@@ -1166,8 +1166,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             SetChapterNameCommand.SetSequence(Sequence.ObjectId);
             foreach (IChapterMarkerItem item in ChapterList)
             {
-                // The chapter is found by matching the new name against existing names. If none
-                // matches, ChapterUID stays unset and CurrentChapter stays null.
+                // The chapter is found by matching the new name; the description dialog writes the
+                // name into its chapter before calling. If none matches, CurrentChapter stays null
+                // and no command is executed.
                 if (item.ChapterName == ChapterName)
                 {
                     SetChapterNameCommand.ChapterUID = item.UID;
@@ -1178,7 +1179,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             SetChapterNameCommand.ChapterName = ChapterName;
             SetChapterNameCommand.ChapterDescription = ChapterDescription;
             SetChapterNameCommand.Simulate = false;
-            if (SetChapterNameCommand.CanDo() && CommandSequence.TryLockContext(SetChapterNameCommand, 0))
+            if (CurrentChapter != null && SetChapterNameCommand.CanDo() && CommandSequence.TryLockContext(SetChapterNameCommand, 0))
             {
                 CommandSequence.Execute(SetChapterNameCommand);
                 CurrentChapter.IsCustomizeChapterName = true;
