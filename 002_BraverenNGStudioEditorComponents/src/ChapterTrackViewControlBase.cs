@@ -266,8 +266,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void MarkerDragManager_QueryContinueDrag(object sender, QueryContinueDragEventArgs e)
         {
-            Point position = MouseUtil.GetPosition(OverlayDropControl);
-            HitTestResult result = VisualTreeHelper.HitTest(OverlayDropControl, position);
+            Point position;
+            HitTestResult result = null;
+            if (OverlayDropControl != null)
+            {
+                position = MouseUtil.GetPosition(OverlayDropControl);
+                result = VisualTreeHelper.HitTest(OverlayDropControl, position);
+            }
             if (result == null)
             {
                 position = MouseUtil.GetPosition(this);
@@ -301,9 +306,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             DragManager.QueryContinueDrag -= MarkerDragManager_QueryContinueDrag;
 
             // If a drop is still waiting for its frame the hook stays in place, so the commit runs
-            // on the next frame; otherwise the hooks are dropped right away.
-            if (!_receiveDragOver)
+            // on the next frame; otherwise the hooks are dropped right away and any preview still
+            // shown is cancelled.
+            if (!_receiveDragOver || !_commit)
             {
+                if (_hooked && MyModel != null && _dropType == dropTypes.Marker)
+                {
+                    MyModel.ChapterCommand_Cancel();
+                }
                 UnHookRendering();
             }
         }
@@ -398,8 +408,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The overlay is tested first and the strip second, because the pointer counts as
             // inside while it is over either one.
-            Point position = MouseUtil.GetPosition(OverlayDropControl);
-            HitTestResult result = VisualTreeHelper.HitTest(OverlayDropControl, position);
+            Point position;
+            HitTestResult result = null;
+            if (OverlayDropControl != null)
+            {
+                position = MouseUtil.GetPosition(OverlayDropControl);
+                result = VisualTreeHelper.HitTest(OverlayDropControl, position);
+            }
             if (result == null)
             {
                 position = MouseUtil.GetPosition(this);
