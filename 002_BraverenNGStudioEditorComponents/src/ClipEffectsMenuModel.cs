@@ -193,9 +193,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             get
             {
-                // Dereferences ClipModel without a null check, so every visibility property
-                // requires a clip to be set.
-                return this.ClipModel.Sequence != null && this.ClipModel.Track != null;
+                // A missing clip counts as invalid, so the visibility properties return false.
+                return this.ClipModel != null && this.ClipModel.Sequence != null && this.ClipModel.Track != null;
             }
         }
 
@@ -553,9 +552,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The clip is removed through the effect collection handler instead of DoEditAction,
             // and all EFFECT_TYPE_EDIT effects are recorded in the timeline's command sequence.
-            // This requires the sequence model to be a TimelineModel.
+            // Nothing happens unless the sequence model is a TimelineModel.
             var cc = this._clipModel.BaseClip.As<PinnacleServices.ISource>();
             var tlModel = this._clipModel.SequenceModel as TimelineModel;
+            if (null == tlModel)
+            {
+                return;
+            }
             _seq = tlModel.CommandSequence;
             EffectCollectionHandler.RemoveAllEffect(cc, PinnacleServices.EffectUsage.EFFECT_TYPE_EDIT, _seq);
         }
@@ -663,6 +666,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this.OnPropertyChanged("IsEditEffectAssignedNoProperty");
             this.OnPropertyChanged("IsColorEditVisible");
             this.OnPropertyChanged("IsColorDeleteVisible");
+            this.OnPropertyChanged("IsCorrectionsVisible");
+            this.OnPropertyChanged("IsPanAndZoomVisible");
+            this.OnPropertyChanged("Is360VideoVisible");
+            this.OnPropertyChanged("IsColorVisible");
+            this.OnPropertyChanged("IsEffectsEditVisible");
         }
 
         #endregion
