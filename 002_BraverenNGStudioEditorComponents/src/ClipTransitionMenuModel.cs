@@ -94,9 +94,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             get 
             {
-                // Every list builder and command guard relies on this check. It still expects
-                // ClipModel itself to be non-null.
-                return (ClipModel.Sequence != null) && (ClipModel.Track != null);
+                // Every list builder and command guard relies on this check. A null ClipModel
+                // counts as invalid.
+                return (ClipModel != null) && (ClipModel.Sequence != null) && (ClipModel.Track != null);
             }
         }
 
