@@ -70,6 +70,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public override bool Shutdown()
         {
+            if (_doc != null) _doc.DocumentChanged -= OnDocChanged;
             base.Shutdown();
             return true;
         }
@@ -136,7 +137,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Toggle deletes the keyframe under the playhead when one is selected, and adds one
             // otherwise.
-            if (Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe != null)
+            if (Keyframes.Properties.SelectedKeyframeList != null && Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe != null)
             {
                 DelKeyframeCommandExecute(parameter);
             }
