@@ -72,6 +72,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 
 		/// <summary>
+		/// Releases a discarded child level and its descendants from their observed sources.
+		/// </summary>
+		/// <param name="level">The child level, or null.</param>
+		private static void DetachLevel(FxCategoriesControl level)
+		{
+			if (null != level)
+			{
+				level.RemovePopups();
+				level.DataContext = null;
+			}
+		}
+
+		/// <summary>
 		/// Sets the <see cref="System.ComponentModel.INotifyPropertyChanged" /> source being observed.
 		/// </summary>
 		/// <value>The <see cref="System.ComponentModel.INotifyPropertyChanged"/> source.</value>
@@ -107,6 +120,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 					if (null != popup)
 					{
 						popup.IsOpen = false;
+						DetachLevel(popup.Tag as FxCategoriesControl);
 					}
 				}
 			}
@@ -134,7 +148,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 				// Clear the inline level and close every popup at this level before opening the
 				// new one, so at most one deeper level is ever shown.
+				FxCategoriesControl oldLevel = GetLevelUp().Child as FxCategoriesControl;
 				GetLevelUp().Child = null;
+				DetachLevel(oldLevel);
 				RemovePopups();
 	
 				if (selSubCategory != null)
@@ -197,7 +213,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// Tear down the previous level, popups and observed source before binding the new
 			// context, so no handler stays attached to the old node.
+			FxCategoriesControl oldLevel = GetLevelUp().Child as FxCategoriesControl;
 			GetLevelUp().Child = null;
+			DetachLevel(oldLevel);
 			RemovePopups();
 			NodeNotify = null;
 
