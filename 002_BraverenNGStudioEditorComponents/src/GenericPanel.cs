@@ -221,6 +221,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             foreach (IBasicClipRenderInfo renderInfo in _renderInfoList) {
                 OnRemoveRenderInfo(renderInfo);
             }
+            _renderInfoList.Clear();
 
             PublicEvent.Detach<FlushCache>(new FlushCache(OnFlushCache));
         }
@@ -426,10 +427,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                             // width 50 against new X 120 and width 30 gives 125 - 135 = -10.
                             double animateFromX = (oldPositionRect.X + (oldPositionRect.Width / 2)) - newPositionRect.X - (newPositionRect.Width / 2);
                             // Old size over new size, at least 0.01. With widths 50 and 30, X
-                            // starts at about 1.67 and eases to 1. A new width of zero gives
-                            // infinity.
-                            double scaleRatioX = Math.Max(0.01, oldPositionRect.Width  / newPositionRect.Width);
-                            double scaleRatioY = Math.Max(0.01, oldPositionRect.Height / newPositionRect.Height);
+                            // starts at about 1.67 and eases to 1. A new size of zero gives
+                            // no scaling.
+                            double scaleRatioX = newPositionRect.Width  > 0 ? Math.Max(0.01, oldPositionRect.Width  / newPositionRect.Width)  : 1d;
+                            double scaleRatioY = newPositionRect.Height > 0 ? Math.Max(0.01, oldPositionRect.Height / newPositionRect.Height) : 1d;
 
                             Point scaleCenter = new Point(oldPositionRect.Width / 2d, oldPositionRect.Height  / 2d);
 
