@@ -187,7 +187,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             _changeInfos = changeInfos;
-            _track = Sequence.GetTrack(TrackStructure.TrackIndex);
+            _track = Track;
 
             // This flag is computed even when changeInfos is null and still drives the refresh
             // below; only the metadata restore requires actual change information.
