@@ -613,9 +613,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     double clipWidth = GetWidthFromTimelength(clipLength);
                     double clipX = GetXFromTime(clipRecIn - overlapStart);
 
-                    // Values below 1e-6, including negative x for clips starting left of the view,
-                    // are clamped to 0.
-                    if (clipX < 0.000001)
+                    // Values within 1e-6 of 0 are snapped to 0; clips starting left of the view
+                    // keep their negative x.
+                    if (Math.Abs(clipX) < 0.000001)
                     {
                         clipX = 0;
                     }
