@@ -32,9 +32,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _markOut = markOut;
             _playhead = playhead;
             _timelineEnd = timelineEnd;
-            // The setter clamps against the range as it stands now. The next line recomputes the
-            // range and clamps this value again.
-            this.AbsoluteTime = absoluteTime;
+            // The field is set directly, because the range is not known yet. The next line
+            // computes the range and clamps this value.
+            _absoluteTime = absoluteTime;
 
             // Mode is still its default, Absolute, so this sets the absolute-time range and clamps
             // AbsoluteTime to it.
