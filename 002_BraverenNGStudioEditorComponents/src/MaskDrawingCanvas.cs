@@ -142,6 +142,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             int i = 0;
+            int nSlot = 0;
             for (i = 0; i < list.Length; i++)
             {
                 IOperatorProperty iop = list[i];
@@ -152,11 +153,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (targetType == null)
                     continue;
 
-                RefreshGraph_GraphCombination(iop, i, targetType);
+                RefreshGraph_GraphCombination(iop, nSlot, targetType);
+                nSlot++;
             }
-            // Trims the combination to list.Length entries, the loop's final index.
-            while (_graphCombination.GraphList.Count > i)
-                _graphCombination.GraphList.RemoveAt(i);
+            // Trims the combination to the graphs built in this pass.
+            while (_graphCombination.GraphList.Count > nSlot)
+                _graphCombination.GraphList.RemoveAt(nSlot);
 
             OnRefreshDrawing();
         }
@@ -223,6 +225,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             int i = 0;
+            int nSlot = 0;
             for (i = 0; i < list.Length; i++)
             {
                 IOperatorProperty iop = list[i];
@@ -232,10 +235,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (targetType == null)
                     continue;
 
-                RefreshGraph(iop, i, targetType);
+                RefreshGraph(iop, nSlot, targetType);
+                nSlot++;
             }
-            while (_graphicsList.Count > i)
-                _graphicsList.RemoveAt(i);
+            while (_graphicsList.Count > nSlot)
+                _graphicsList.RemoveAt(nSlot);
 
             // Rebuilds the combination from _graphicsList, so in this mode both lists hold the
             // same graph objects.
