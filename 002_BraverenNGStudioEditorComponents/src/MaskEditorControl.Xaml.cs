@@ -42,6 +42,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region IMediaEditorKeyframeParentControl implementation
         public void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldModel = e.OldValue as MaskEditorModel;
+            if (oldModel != null)
+            {
+                oldModel.PropertyChanged -= OnModelPropertyChanged;
+            }
+            if (this.IsLoaded)
+            {
+                var newModel = e.NewValue as MaskEditorModel;
+                if (newModel != null)
+                {
+                    newModel.PropertyChanged += OnModelPropertyChanged;
+                }
+                RefreshEditorContent();
+            }
             // MediaEditorKeyframeContentModel is derived from DataContext, so bindings on it are
             // refreshed whenever DataContext changes.
             OnPropertyChanged("MediaEditorKeyframeContentModel");
