@@ -156,15 +156,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         OperatorPropertyBag _operatorProperty;
 
         /// <summary>
-        /// Current-time mode makes the bag show values at CurrentPos. It starts from Position, and
-        /// the Position event later updates it as the user moves.
+        /// Current-time mode makes the bag show values at CurrentPos. It starts from Position less
+        /// RecIn, and the Position event later updates it as the user moves.
         /// </summary>
         void New3DOperatorProperty()
         {
             _operatorProperty = new OperatorPropertyBag();
             _operatorProperty.ParameterPointTimeType = ParameterPointTimeTypes.ParameterPointTimeType_Current;
             _operatorProperty.BagChanged += On3DPropertyChanged;
-            _operatorProperty.CurrentPos = (MTime)Position;
+            _operatorProperty.CurrentPos = (MTime)(Position - RecIn);
         }
 
         /// <summary>
