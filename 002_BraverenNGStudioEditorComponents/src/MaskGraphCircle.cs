@@ -726,8 +726,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return null;
             List<Point> pointList = new List<Point>();
             Point center = new Point((_pointList[2].X + _pointList[0].X) / 2.0, (_pointList[2].Y + _pointList[0].Y) / 2.0);
-            double circleSizeX = Math.Abs(_pointList[0].X - _pointList[2].X) / 2.0;
-            double circleSizeY = Math.Abs(_pointList[0].Y - _pointList[2].Y) / 2.0;
+            double rotate = _rotate / 180 * Math.PI;
+            Point unrotatedTl = GraphicsHelper.RotatePoint(_pointList[0], rotate, center);
+            Point unrotatedBr = GraphicsHelper.RotatePoint(_pointList[2], rotate, center);
+            double circleSizeX = Math.Abs(unrotatedTl.X - unrotatedBr.X) / 2.0;
+            double circleSizeY = Math.Abs(unrotatedTl.Y - unrotatedBr.Y) / 2.0;
             int pieceCount, i;
             double angle, x, y;
             // 36 segments, one every 10 degrees, are used to outline the ellipse in the drawing.
@@ -737,7 +740,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 angle = (360.0 / pieceCount) * i;
                 x = circleSizeX * Math.Cos(angle / 180 * Math.PI) + center.X;
                 y = circleSizeY * Math.Sin(angle / 180 * Math.PI) + center.Y;
-                pointList.Add(new Point(x, y));
+                pointList.Add(GraphicsHelper.RotatePoint(new Point(x, y), -rotate, center));
             }
             return pointList;
         }
