@@ -184,9 +184,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
 
             byte[] rs = _data;
-            // Only width is compared; a mask of equal width but different height is passed to the
-            // union unresized.
-            if (_dataWidth != width)
+            // A mask whose width or height differs is resized before it is passed to the union.
+            if (_dataWidth != width || _dataHeight != height)
             {
                 rs = new byte[width * height];
                 if (!GraphCalculate_MaskTools_Resize(_dataHeight, _dataWidth, _data, height, width, rs))
@@ -239,7 +238,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _RefreshHighlightImgRequire = false;
         private bool _RefreshHighlightImging = false;
         /// <summary>
-        /// Runs once per rendered frame; HighLightDrop only sets a flag, so repeated mouse moves
+        /// Runs once per rendered frame while subscribed; HighLightDrop sets a flag and subscribes, so repeated mouse moves
         /// between frames produce at most one recompute.
         /// </summary>
         public void CompositionTarget_Rendering(object sender, EventArgs e)
@@ -256,6 +255,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _RefreshHighlightImging = true;
                 RefreshHL();
                 _RefreshHighlightImging = false;
+            }
+            else
+            {
+                System.Windows.Media.CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
             }
         }
         #endregion
@@ -576,11 +579,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             int actureWidth = BitConverter.ToInt32(arr, offset);
             offset += 4;
 
-            // Size is taken from the record before decompression succeeds, so a failure below can
-            // leave the size out of step with _data.
-            _dataWidth = actureWidth;
-            _dataHeight = actureHeight;
-
             int length = arr.Length - 8;
             byte[] source = new byte[length];
             for (int i = 0; i < length; i++)
@@ -611,6 +609,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 _data[i] = tempout[i];
             }
+
+            // Size is taken from the record only after decompression succeeds, so it stays in
+            // step with _data.
+            _dataWidth = actureWidth;
+            _dataHeight = actureHeight;
             return;
         }
 
@@ -715,7 +718,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // The mask is brought to the dropper image size before the union so both arrays
                 // have the same dimensions.
-                if (_dataWidth != width)
+                if (_dataWidth != width || _dataHeight != height)
                 {
                     byte[] rs = new byte[width * height];
                     if (!GraphCalculate_MaskTools_Resize(_dataHeight, _dataWidth, _data, height, width, rs))
@@ -755,7 +758,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
 
 
-            if (_dataWidth != width)
+            if (_dataWidth != width || _dataHeight != height)
             {
                 byte[] rs = new byte[width * height];
                 if (!GraphCalculate_MaskTools_Resize(_dataHeight, _dataWidth, _data, height, width, rs))
@@ -798,6 +801,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             _RefreshHighlightImgRequire = true;
             _hlPoint = point;
+            System.Windows.Media.CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
+            System.Windows.Media.CompositionTarget.Rendering += new EventHandler(CompositionTarget_Rendering);
         }
 
         //返回一个ShapeMask, And you must remmeber to update the width/height
@@ -888,9 +893,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             byte[] temp = _data;
-            // Resized to the preview size so the feathered image covers the preview; as elsewhere
-            // only width is compared.
-            if (_dataWidth != width)
+            // Resized to the preview size so the feathered image covers the preview when its
+            // width or height differs.
+            if (_dataWidth != width || _dataHeight != height)
             {
                 byte[] rs = new byte[width * height];
                 if (!GraphCalculate_MaskTools_Resize(_dataHeight, _dataWidth, _data, height, width, rs))
