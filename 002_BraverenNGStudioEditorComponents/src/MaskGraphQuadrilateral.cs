@@ -116,9 +116,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     public override BraverenDrawHitResultStruct MakeHitTest(Point point)
     {
       BraverenDrawHitResultStruct hitResult = new BraverenDrawHitResultStruct();
-      // Handles are checked from 1 to HandleCount - 1, so handle 0 and HandleCount are never hit.
+      // Handles are checked from 1 to HandleCount.
       // Handles are tested before the body, so a handle lying inside the shape wins.
-      for (int i = 1; i <= HandleCount - 1; i++)
+      for (int i = 1; i <= HandleCount; i++)
       {
 
         if (GetHandleRectangle(i).Contains(point))
