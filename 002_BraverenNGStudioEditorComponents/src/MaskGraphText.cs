@@ -559,6 +559,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     text = text + BitConverter.ToChar(arr, i);
                 }
+                text = text.TrimEnd('\0');
                 XmlDocument xmlDoc = new XmlDocument();
                 // Setting XmlResolver to null stops the stored XML from resolving external
                 // entities or DTDs.
