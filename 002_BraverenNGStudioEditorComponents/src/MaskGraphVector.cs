@@ -440,6 +440,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // bounding rectangle from all vertices.
                 _actualVectorPointList[handleNumber - (int)GraphHandleNumber.Graph_VectorAdd - 1] = pointAfterRotate;
                 GetPointList();
+                // The new rectangle centre changes the rotation pivot, so all vertices are shifted
+                // to keep their displayed positions where they were.
+                Point newMiddle = new Point((_rectPointList[0].X + _rectPointList[2].X) / 2, (_rectPointList[0].Y + _rectPointList[2].Y) / 2);
+                Vector pivotShift = GraphicsHelper.RotatePoint(newMiddle, -radian, rotateMiddle) - newMiddle;
+                for (int i = 0; i < _actualVectorPointList.Count; i++)
+                    _actualVectorPointList[i] = _actualVectorPointList[i] + pivotShift;
+                GetPointList();
                 CalcPosAndSize();
                 AsynToProperty();
                 RefreshDrawing();
