@@ -129,8 +129,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     }
     #region Converters
     /// <summary>
-    /// Logical AND over bound booleans. A non-bool value, including UnsetValue, makes the cast
-    /// throw InvalidCastException.
+    /// Logical AND over bound booleans. A non-bool value, including UnsetValue, counts as false.
     /// </summary>
     public class MaskImportMedia_AndConvertor : IMultiValueConverter
     {
@@ -141,7 +140,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (values == null || values.Length == 0)
                 return false;
 
-            return (!((IEnumerable)values).Cast<bool>().Contains(false));
+            return values.All(v => v is bool && (bool)v);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
