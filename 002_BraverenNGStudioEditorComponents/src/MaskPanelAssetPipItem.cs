@@ -374,6 +374,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             
             _MouseDownPoint = point;
+            _ModifiedPipRectParam = null;
             _parentCanvas.CaptureMouse();
             _isMouseDown = true;
             e.Handled = true;
@@ -445,8 +446,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _ModifiedPipRectParam = tempPipRectParam;
             }
 
-            // _ModifiedPipRectParam can still hold a rect from an earlier drag when this release
-            // produced nothing valid.
+            // _ModifiedPipRectParam holds the last valid rect of this drag, or null when this
+            // drag produced nothing valid.
             if (_ModifiedPipRectParam != null)
             {
                 double canvasWidth = _parentCanvas.Width;
