@@ -23,7 +23,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
       if (this.DataContext is MatchColorPreviewModel)
       {
         MatchColorPreviewModel model = this.DataContext as MatchColorPreviewModel;
-        if (null != model.Inlay)
+        if (null != model.Inlay && !InlayGrid.Children.Contains(model.Inlay.UIElement))
           InlayGrid.Children.Add(model.Inlay.UIElement);
         if (null != model.TransportButtonsView && model.TransportButtonsView is ITransportView)
         {
