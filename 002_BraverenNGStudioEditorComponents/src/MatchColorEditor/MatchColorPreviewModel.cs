@@ -302,6 +302,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
                     bitmapSource.CopyPixels(rgbaArray, stride, 0);
                 }
             }
+
+            model.Shutdown();
         }
 
         #endregion
