@@ -429,14 +429,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         if (model is TimelineMediaEditorModel)
                         {
                             TimelineMediaEditorModel editorModel = model as TimelineMediaEditorModel;
-                            // Unlike RefreshModelActive, this ignores the float flags, so a
-                            // floating editor or mask is deactivated when the tab goes inactive.
-                            editorModel.IsActive = value && (CurTab == CurTabType.Editor);
+                            // As in RefreshModelActive, a floating editor or mask stays active
+                            // whatever the tab state.
+                            editorModel.IsActive = IsEditorFloat || (value && (CurTab == CurTabType.Editor));
                         }
                         else if (model is MaskEditorModel)
                         {
                             MaskEditorModel maskeditorModel = model as MaskEditorModel;
-                            maskeditorModel.IsActive = value && (CurTab == CurTabType.Mask);
+                            maskeditorModel.IsActive = IsMaskFloat || (value && (CurTab == CurTabType.Mask));
                         }
                         else if (model is IEditorModel)
                         {
