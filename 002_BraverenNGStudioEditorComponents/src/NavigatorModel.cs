@@ -608,6 +608,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public override bool Shutdown()
         {
+            StopTimer();
             // Detaching the timeline unsubscribes the property handler before the base shutdown.
             TimelineModel = null;
             return base.Shutdown();
