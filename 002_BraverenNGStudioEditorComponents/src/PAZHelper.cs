@@ -215,7 +215,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     OperatorInterpolationAction action = new OperatorInterpolationAction();
                     action.type = OperatorInterpolationActionType.AddOrModifyKeyAndAnchorables;
-                    action.key = InterpolationActions[0].key;
+                    action.key = InterpolationActions[i].key;
                     action.ParameterID = InterpolationActions[i].ParameterID;
                     actions[i] = action;
                 }
