@@ -87,9 +87,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (_visiblePosition != value)
                 {
                     _visiblePosition = value;
-                    // The keyframe list takes the position relative to the visible start, not the
+                    // The keyframe list takes the position relative to RangeStart, not the
                     // absolute source time.
-                    _keyframes.PlayerPos = _visiblePosition - _visibleStartTimeValue;
+                    _keyframes.PlayerPos = _visiblePosition - RangeStart;
                     OnPropertyChanged("VisiblePosition");
                     OnPropertyChanged("PosTime");
                 }
@@ -320,8 +320,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _markOut = posMarkout;
 
             // These run after _markIn is assigned because they read RangeStart.
-            // VisibleStartTimeValue must precede VisiblePosition, whose setter subtracts the
-            // visible start.
+            // VisibleStartTimeValue is set before VisiblePosition, whose setter subtracts
+            // RangeStart.
             Position = RangeStart;
             VisibleStartTimeValue = RangeStart;
             VisibleTimespanValue = RangeEnd - RangeStart;
@@ -399,11 +399,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         // 播放倒退一帧
         public void FrameBack()
         {
-            // Steps back from _position and clamps at 0, not at RangeStart. With 0.04 s frames,
-            // 0.03 goes to 0.
+            // Steps back from _position and clamps at RangeStart. With 0.04 s frames and
+            // RangeStart 0, 0.03 goes to 0.
             double pos = _position;
-            if (pos < _frameLength)
-                pos = 0;
+            if (pos < RangeStart + _frameLength)
+                pos = RangeStart;
             else
                 pos -= _frameLength;
             Seek(pos);
@@ -769,11 +769,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         ModelCommand _AddKeyframeCommand;
         private void AddKeyframeCommandExecute(Object Parameter)
         {
-            // The key is added at the absolute visible position, and the player position is
-            // re-aligned to a frame after the rebuild.
+            // The key is added at the absolute visible position, and the player position, relative
+            // to RangeStart, is re-aligned to a frame after the rebuild.
             PAZWrapper.AddKeyframe(_visiblePosition);
             UpdateKeyFrames();
-            _keyframes.PlayerPos = new MTime(_visiblePosition).Align(FrameLength);
+            _keyframes.PlayerPos = new MTime(_visiblePosition - RangeStart).Align(FrameLength);
         }
         // 删除关键帧
         public ICommand DelKeyframeCommand
@@ -844,7 +844,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void ToggleKeyframeCommandExecute(Object parameter)
         {
             // Adds when nothing is selected, otherwise deletes the selected keyframe.
-            if (Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe == null)
+            if (Keyframes.Properties.SelectedKeyframeList == null
+                || Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe == null)
             {
                 AddKeyframeCommandExecute(parameter);
             }
