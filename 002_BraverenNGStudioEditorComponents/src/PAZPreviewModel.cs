@@ -83,7 +83,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _scrubbeCmd = new ModelCommand(this.ExecuteScrubbe);
             _icf = ClassTypeImplementingInterface.CreateInstance<ICustomFormatterSupport>();
             // Only edit mode subscribes to the wrapper and create-action events. Shutdown removes
-            // the wrapper handler only.
+            // both handlers.
             if (!IsViewMode)
             {
                 PAZWrapper.Changed += OnPAZWrapperPropertyChanged;
@@ -98,6 +98,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public override bool Shutdown()
         {
             PAZWrapper.Changed -= OnPAZWrapperPropertyChanged;
+            TimelineMediaEditorModel.PAZCreateActionEvent -= OnPAZCreateAction;
+            CountdownControl.PAZCountdownCallBackEvent -= OnCountdownComplete;
             return base.Shutdown();
         }
 
@@ -334,9 +336,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             MTime startP = 0;
             MTime endP = 0;
 
-            // _record must be set by PAZClip before this runs, because the asset type is read
-            // without a null check.
-            if (_record.AssetType == regsitry.GetTypeIdByName("Picture"))
+            // Without a record from PAZClip, the source is treated as a non-picture.
+            if (_record != null && _record.AssetType == regsitry.GetTypeIdByName("Picture"))
             {
                 startP = recInP;
                 endP = recOutP;
@@ -726,6 +727,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     MTime length = _videoFormat.FrameLength;
                     _videoFormat = vsi.VideoFormat;
+                    _lastParentRect = Rect.Empty;
                     // Non-video sources keep the previous frame length instead of the sequence's,
                     // because the frame length was saved before the format was replaced.
                     if (!IsVideo)
@@ -802,6 +804,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             set
             {
                 _videoFormat = value;
+                _lastParentRect = Rect.Empty;
                 if (_player.State == PAZStates.Closed)
                 {
                     return;
@@ -860,8 +863,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private Rect GetContentRect(Rect parentRect)
         {
-            // The result is cached by parent rect only. If _videoFormat changes while the parent
-            // rect stays the same, the old content rect is returned.
+            // The result is cached by parent rect. Assigning a new _videoFormat clears the
+            // cache.
             if (parentRect == _lastParentRect)
             {
                 return _lastContentRect;
@@ -1096,7 +1099,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public void Stop()
         {
-            if (_player.State == PAZStates.Closed)
+            if (_player.State != PAZStates.Closed)
             {
                 _player.Stop();
             }
@@ -1681,7 +1684,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
         /// <summary>
-        /// Video: a closed player gets Pause. Otherwise, in edit mode with the countdown enabled,
+        /// Video: a playing player gets Pause. Otherwise, in edit mode with the countdown enabled,
         /// only CountDownStart is raised, and play begins in OnCountdownComplete. Non-video: play
         /// is toggled, and IsClickPlay marks that the base player leads the position.
         /// </summary>
@@ -1689,7 +1692,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (IsVideo)
             {
-                if (_player.State == PAZStates.Closed)
+                if (_player.State == PAZStates.Playing)
                 {
                     _player.Pause();
                 }
