@@ -576,6 +576,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
 
                 // No valid media. Skip this sample.
+                mediaSample.Release();
                 return;
             }
 
