@@ -293,7 +293,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 id = CDC2Player.Create();
 
                 EndPos      = (MTime)EndPos + duration;
-                Duration           += duration;
+                Duration            = endPos - startPos;
 
                 VisibleTimespanValue = endPos - startPos;
 
@@ -428,10 +428,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (this.settings != null)
             {            
-                settings.WriteSettingString("PanoramaPlayer", "Volume",   Volume.ToString());
+                settings.WriteSettingString("PanoramaPlayer", "Volume",   Volume.ToString(CultureInfo.InvariantCulture));
                 settings.WriteSettingInt   ("PanoramaPlayer", "IsMuted",  IsMuted);
                 settings.WriteSettingBool  ("PanoramaPlayer", "Linear",   this.settings.Linear);
-                settings.WriteSettingString("PanoramaPlayer", "Duration", this.settings.Duration.ToString());
+                settings.WriteSettingString("PanoramaPlayer", "Duration", this.settings.Duration.ToString(CultureInfo.InvariantCulture));
             }
         }
         
@@ -558,10 +558,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public  void FrameBack()
         {
             double    pos = position;
-            // Steps back one frame. A position less than one frame is clamped to 0.
-            if (pos < frameLength)
+            // Steps back one frame. A position less than one frame past startPos is clamped to startPos.
+            if (pos < startPos + frameLength)
             {
-                pos = 0;
+                pos = startPos;
             }
             else
             {
@@ -1176,7 +1176,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private         void    DelKeyframeCommandExecute(Object Parameter)
         {
-            if (Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe != null)
+            if (Keyframes.Properties.SelectedKeyframeList != null
+                && Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe != null)
             {
                 double    pos = Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe.Time;
 
@@ -1269,7 +1270,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private         void    ToggleKeyframeCommandExecute(Object parameter)
         {
-            if (Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe != null)
+            if (Keyframes.Properties.SelectedKeyframeList != null
+                && Keyframes.Properties.SelectedKeyframeList.Properties.SelectedKeyframe != null)
             {
                 DelKeyframeCommandExecute(parameter);
             }
@@ -1394,7 +1396,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 
         /// <summary>
-        /// Reads the keys at exactly Position. Parameters 0, 1 and 2 are taken as x, y and z, and
+        /// Reads the keys at exactly VisiblePosition. Parameters 0, 1 and 2 are taken as x, y and z, and
         /// any without a key there stay 0.
         /// </summary>
         public void UpdateInlayView(IOperatorProperty property)
@@ -1413,7 +1415,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 foreach (Braveren.PinnacleServices.Keyframe k in param.Keyframes)
                 {
-                    if (k.key.Time == Position)
+                    if (k.key.Time == visiblePosition)
                     {
                         switch (cnt)
                         {
