@@ -84,8 +84,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             _player = player;
 
-            // The handler is removed in Shutdown; the static countdown event subscribed below is
-            // not removed there.
+            // The handler is removed in Shutdown, as is the static countdown event subscribed
+            // below.
             _player.PropertyChanged += OnPlayerPropertyChanged;
 
             // The inlay type depends on view mode; only the single-window inlay reports effect
@@ -108,6 +108,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public override bool Shutdown()
         {
             _player.PropertyChanged -= OnPlayerPropertyChanged;
+            CountdownControl.PanoramaCountdownCallBackEvent -= OnCountdownComplete;
 
             return base.Shutdown();
         }
