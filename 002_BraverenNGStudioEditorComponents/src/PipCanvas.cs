@@ -388,6 +388,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 if (e.Handled)
                 {
+                    bDealing = false;
                     return;
                 }
             }
