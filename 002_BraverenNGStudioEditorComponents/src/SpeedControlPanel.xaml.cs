@@ -337,9 +337,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if ((SequenceModel != null) && (Sequence != null))
             {
-                // In stretch mode no edit is sent and the simulation flag keeps its previous
-                // value.
-                if (rbConstant.IsChecked ?? false)
+                // In stretch mode only a Cancel is sent, so a pending preview can still be undone.
+                if ((rbConstant.IsChecked ?? false) || editaction == EditActionType.Cancel)
                 {
                     // set speed state in case we need to undo a simulation
                     _setSpeedInSimulation = (editaction == EditActionType.Simulate);
@@ -430,6 +429,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Hold pitch on is part of the default state, which matches the test in
             // UpdateIsNotReset.
             cbHoldPitch.IsChecked = true;
+            UpdateIsNotReset();
         }
 
         public void UpdateIsNotReset()
@@ -468,7 +468,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // shows as 50.
             SliderSpeedValue = (speed == null) ? 100 : Math.Abs(speed.ConstSpeed * 100);
             rbStretch.IsChecked = (speed != null) && speed.Stretch;
-            cbHoldPitch.IsChecked = (speed != null) && ((speed.SpeedOption & SpeedOption.kHoldPitch) != 0);
+            cbHoldPitch.IsChecked = (speed == null) || ((speed.SpeedOption & SpeedOption.kHoldPitch) != 0);
             cbReverse.IsChecked = (speed != null) && speed.Reverse;
             cbSmoothMotion.IsChecked = (speed != null) && ((speed.SpeedOption & SpeedOption.kSmoothMotion) != 0);
         }
