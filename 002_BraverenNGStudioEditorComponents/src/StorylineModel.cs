@@ -1188,10 +1188,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
       IEditActionResult result = EditActionResultBase.ErrorResult;
       EditActionStorylineSelectionSetParameter selectionParameter = parameter as EditActionStorylineSelectionSetParameter;
-      bool bFocusIndex = (selectionParameter.StorylineEndIndex.HasValue
+      bool bFocusIndex = selectionParameter.FocusedIndex < ClipsCount
+                         && ((selectionParameter.StorylineEndIndex.HasValue
                           && selectionParameter.FocusedIndex >= selectionParameter.StorylineStartIndex
                           && selectionParameter.FocusedIndex <= selectionParameter.StorylineEndIndex.Value)
-                         || (!selectionParameter.StorylineEndIndex.HasValue && selectionParameter.FocusedIndex == selectionParameter.StorylineStartIndex);
+                         || (!selectionParameter.StorylineEndIndex.HasValue && selectionParameter.FocusedIndex == selectionParameter.StorylineStartIndex));
       if (bFocusIndex)
       {
         StorylineIndexToClipIndex(selectionParameter.FocusedIndex);
@@ -1344,7 +1345,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             
             sceneInsert = new SceneInsertInfo(dbSub.SuperRecordId, subIds, insertInMark, insertOutMark - insertInMark);
           }
-          else
+          else if (recordInsert == null)
           {
             recordInsert = new RecordInsertInfo(dbObject.Record.Guid, insertInMark, insertOutMark - insertInMark);
           }
