@@ -251,6 +251,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void OnDragManagerQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
         {
+            if (StorylineModel == null) { return; }
+
             // While dragging, key events do not reach the view, so the modifier state is taken
             // from the drag key states instead.
             StorylineModel.KeyboardModeAlt = (((int)e.KeyStates) & (int)DragDropKeyStates.AltKey) > 0;
@@ -278,6 +280,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Windows sends ALT repeatedly until the user releases it
             // Just ignore repeat request!
             if (e.Key == Key.System && e.IsRepeat) { return; }
+
+            if (StorylineModel == null) { return; }
 
             ModifierKeys pressedKeys = Keyboard.Modifiers;
 
