@@ -43,7 +43,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             TFPEditorView view = this.DataContext as TFPEditorView;
             TFPEditorModel model = view?.Model as TFPEditorModel;
             if (model != null)
+            {
+                model.PropertyChanged -= OnModelPropertyChanged;
                 model.PropertyChanged += OnModelPropertyChanged;
+            }
 
             RefreshDragPreviewSize();
             RefreshDataSource();
