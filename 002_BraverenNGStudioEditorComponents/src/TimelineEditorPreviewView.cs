@@ -197,8 +197,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			}
 			set
 			{
+				if (_isInitialized && TimelineMediaModel != null)
+					TimelineMediaModel.PropertyChanged -= TimelineMediaModel_PropertyChanged;
+				GenericPreviewModel oldGpm = base.Model as GenericPreviewModel;
+				if (_isInitialized && oldGpm != null)
+					oldGpm.ClipPropertyChanged -= OnClipPropertyChanged;
 				base.Model = value;
 				_userControl.DataContext = this;
+				if (_isInitialized && TimelineMediaModel != null)
+					TimelineMediaModel.PropertyChanged += TimelineMediaModel_PropertyChanged;
+				GenericPreviewModel newGpm = value as GenericPreviewModel;
+				if (_isInitialized && newGpm != null)
+					newGpm.ClipPropertyChanged += OnClipPropertyChanged;
 				// Before CreateChildViews there is no InlayView to update.
 				if (_isInitialized && value != null)
 				{
