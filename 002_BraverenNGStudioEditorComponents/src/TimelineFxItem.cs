@@ -598,7 +598,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public virtual void resetCommandExecute(object Parameter)
         {
             var editor = this.EffectEditor as EffectModel;
-            editor.ResetPreset();
+            if (editor != null)
+                editor.ResetPreset();
         }
 
         #endregion resetCommand
