@@ -108,6 +108,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ExtendedParameterValueProperty property = DataContext as ExtendedParameterValueProperty;
             if (property != null)
             {
+                property.PropertyChanged-=new PropertyChangedEventHandler(OnDataContextPropertyChanged);
                 property.PropertyChanged+=new PropertyChangedEventHandler(OnDataContextPropertyChanged);
             }
             RefreshItems();
@@ -732,9 +733,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             double delta = (_lastPt.X - pt.X) * this.timelinePanel.VisibleTimespan / this.timelinePanel.ActualWidth;
             ExtendedParameterValueProperty property = DataContext as ExtendedParameterValueProperty;
             TimelineItem item = (sender as System.Windows.Controls.Primitives.Thumb).DataContext as TimelineItem;
-            double newTime = (double)item.GetValue(TimelinePanel.StartTimeProperty) - delta;
+            double oldTime = (double)item.GetValue(TimelinePanel.StartTimeProperty);
+            double newTime = oldTime - delta;
             // Snaps to the frame grid before the neighbour clamp.
             newTime = new MTime(newTime).Align(FrameLength);
+            double alignedTime = newTime;
             IMediaEditorKeyframeContentModel content = timelinePanel.DataContext as IMediaEditorKeyframeContentModel;
             if (content != null)
             {
@@ -754,6 +757,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 SyncDisplayKeyframe(shift, property.DragParameter);
                 item.SetValue(TimelinePanel.StartTimeProperty, newTime);
                 SeekToTimelineItem(item);
+                // Advances the reference point only by the aligned movement, so the part lost to
+                // frame alignment carries over to the next event; movement the clamp refuses is not
+                // carried, so the edge auto-scroll still gets per-event deltas.
+                pt.X = _lastPt.X + (alignedTime - oldTime) * this.timelinePanel.ActualWidth / this.timelinePanel.VisibleTimespan;
 
             }
             _lastPt = pt;
