@@ -134,6 +134,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
 		private void AdjustPointCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			resizeAdjustPointCanvas();
+			if (DataContext is MorphingTransitionEditorModel)
+				resetAdjustPointCanvas();
 		}
 
 		/// <summary>
