@@ -122,7 +122,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The choice is stored only when this clip id has no entry yet, so Add cannot meet
                 // a duplicate key; on later visits the branch above restores it instead of
                 // rerunning the fallback rules.
-                _clipEditStateDictonary.Add(_curEditID, new Tuple<SourceCategories, CurEditEffectType>(EffectCategories, CurEditEffect));
+                if (_curEditID != null)
+                    _clipEditStateDictonary.Add(_curEditID, new Tuple<SourceCategories, CurEditEffectType>(EffectCategories, CurEditEffect));
             }
 
             IsPropertyVis = t != ObjectType.Transition;
