@@ -481,7 +481,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             var qh = PublicInterface.Get<IEffectPropertyHelper>();
             if (qh == null)
                 return;
-            if (_dbObj == null)
+            if (_dbObj == null || item == null)
                 return;
 
             if (_dbObj.Record == null)
