@@ -470,9 +470,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 souretime = souretime - speedOffset;
                 if (IsReverse)
                 {
-                    // Reverse mirrors the source time inside the speed range, so the range start
-                    // and end swap places.
-                    souretime = _speedRangeStart + _speedRangeEnd - souretime;
+                    // Reverse mirrors the time inside the speed duration, matching the inverse
+                    // mapping.
+                    souretime = speedDur - souretime;
                 }
             }
             SetSpeedPosition(tlposTosourcepos(souretime));
