@@ -480,9 +480,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             XmlDocument doc = new XmlDocument();
             XmlElement el = doc.CreateElement(@"SpeedCopyKey");
-            // The time is stored relative to SpeedVisibleStartTime, but paste compares it directly
+            // The time is stored as an absolute position, as paste compares it directly
             // to keyframe TLPos values.
-            MTime copyTime = SpeedPosition - SpeedVisibleStartTime;
+            MTime copyTime = SpeedPosition;
             el.SetAttribute(@"CopyTime", copyTime.ToString());
             el.SetAttribute(@"IsCut", isCut.ToString());
             doc.AppendChild(el);
