@@ -179,8 +179,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (_isStayIn != value)
                 {
                     _isStayIn = value;
-                    // The raised name differs from the property name.
-                    OnPropertyChanged("IsStayInTheArea");
+                    // The raised name matches the property name.
+                    OnPropertyChanged("IsStayIn");
                 }
             }
         }
