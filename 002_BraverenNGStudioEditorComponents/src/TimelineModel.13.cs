@@ -85,7 +85,7 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
         IEditActionResult result = EditActionResultBase.ErrorResult;
         result.CanDo = ExecuteCommand(command, (actionType == EditActionType.Simulate ? true: false), testonly);
 
-        return EditActionResultBase.SuccessResult;
+        return result;
     }
 
     /// <summary>
