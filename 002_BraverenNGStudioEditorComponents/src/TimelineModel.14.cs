@@ -428,7 +428,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (trimPoints.Count == 0)
                     return ScrubberTime;
                 if (trimPoints.Count > 1)
-                    trimPoints.Sort((a, b) => (int)(Math.Abs(ScrubberTime - a) - Math.Abs(ScrubberTime - b)));
+                    trimPoints.Sort((a, b) => Math.Abs(ScrubberTime - a).CompareTo(Math.Abs(ScrubberTime - b)));
                 return trimPoints[0];
             }
         }
