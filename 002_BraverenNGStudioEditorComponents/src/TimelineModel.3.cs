@@ -524,8 +524,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return result;
         }
         /// <summary>
-        /// Deletes the panorama effect of one clip. This runs immediately through CommandSequence,
-        /// regardless of actionType or testOnly.
+        /// Deletes the panorama effect of one clip. This runs through ExecuteCommand with the
+        /// given actionType and testOnly.
         /// </summary>
         private IEditActionResult DoEditAction_panoramaEffectDelect(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
@@ -549,7 +549,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             cmd.TrackIndex = Param.TrackIndex;
             cmd.ClipIndex = Param.ClipIndex;
-            if (CommandSequence.Execute(cmd) == false)
+            if (ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly) == false)
             {
                 return EditActionResultBase.ErrorResult;
             }
@@ -590,7 +590,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.EffectOperatorId = Param.EffectID;
             cmd.TrackIndex = Param.TrackIndex;
             cmd.ClipIndex = clipStartIndex;
-            if (CommandSequence.Execute(cmd) == false)
+            if (ExecuteCommand(cmd, actionType == EditActionType.Simulate, testOnly) == false)
             {
                 return EditActionResultBase.ErrorResult;
             }
