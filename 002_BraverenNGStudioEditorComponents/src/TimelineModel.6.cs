@@ -108,7 +108,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ITrack track = Sequence.GetTrack(p.ToTrackIndex);
             // On an effect track the drop adds or replaces the mask panel of the mask clip under
             // the drop time. No ordinary clip insert happens.
-            if (track.GetTrackType() == TrackType.Effect)
+            if (track != null && track.GetTrackType() == TrackType.Effect)
             {
                 uint startclip;
                 uint endclip;
