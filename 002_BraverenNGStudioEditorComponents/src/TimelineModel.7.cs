@@ -903,13 +903,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.TrackIndex = parm.TrackIndex;
             cmd.ClipIndex = parm.ClipIndex;
 
-            // The edit mode is set to TimelineClip directly, and Simulate is forced false. The
-            // command runs through CommandSequence.Execute with no test pass, so testOnly and
-            // actionType past DoStart are ignored.
+            // The edit mode is set to TimelineClip directly. A test pass only asks whether the
+            // command could run; Simulate previews it, DoIt runs it.
             cmd.SetEditMode(SequenceEditMode.TimelineClip);
             cmd.Simulate = false;
 
-            result.CanDo = CommandSequence.Execute(cmd);
+            result.CanDo = base.ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
 
             return result;
         }
