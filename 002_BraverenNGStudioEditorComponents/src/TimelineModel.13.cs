@@ -898,6 +898,7 @@ public partial class TimelineModel : SequenceModel,ITimelineModel,IEditActions,
         _markers.PropertyChanged -= new PropertyChangedEventHandler(OnMarkersPropertyChanged);
         _assetDbQuery.AssetDbChanged -= new EventHandler<AssetDbChangedEventArgs>(OnAssetDbChanged);
         _messageTransceiver.MessageActivity -= new EventHandler<AssetMessageActivityEventArgs>(OnMessageReceiveActivity);
+        _assetDbClient.Dispose();
 
         // Header models are shut down before the list is cleared and before base shutdown.
         for (int i = TrackHeaderModels.Count, ix = 0; ix < i; ix++)

@@ -145,6 +145,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private ObservableCollection<TrackHeaderModel> _trackHeaderModels;
         private ObservableCollection<MaskTrackHeader> _maskTrackHeaderModels;
         private IAssetDbQuery _assetDbQuery;
+        private AssetDbClientLibMoveNextMethod _assetDbClient;
         private IAssetMessageTransceiver _messageTransceiver;
         private bool _isShow3DTitleButton;
         private bool _isTrackAdded;
@@ -282,12 +283,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this.SelectionChanged += this.OnSelectionChanged;
             this.TrackHeaderModels = new ObservableCollection<TrackHeaderModel>();
             this.MaskTrackHeaderModels = new ObservableCollection<MaskTrackHeader>();
-            // The query channel is taken before the client is disposed at the end of the using
-            // block.
-            using (AssetDbClientLibMoveNextMethod assetDbClient = new AssetDbClientLibMoveNextMethod())
-            {
-                this._assetDbQuery = assetDbClient.Channel;
-            }
+            // The client is kept until Shutdown so its query channel stays usable.
+            this._assetDbClient = new AssetDbClientLibMoveNextMethod();
+            this._assetDbQuery = this._assetDbClient.Channel;
 
             this._messageTransceiver = new AssetDbClientLibMessagePropertyChanged();
             this._messageTransceiver.PropertyChanged += this.MessageTransceiver_PropertyChanged;
@@ -1736,9 +1734,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 if (firstVideoRecord != null)
                 {
-                    // The container name is the directory of the first record with its last path
-                    // segment removed. Remove throws if no backslash remains after trimming.
-                    string containerName = GlobalFunction.GetDirectoryName(containerRecords[0].RelativeLocation).Trim(System.IO.Path.DirectorySeparatorChar);
+                    // The container name is the directory of the found video record with its last
+                    // path segment removed. Remove throws if no backslash remains after trimming.
+                    string containerName = GlobalFunction.GetDirectoryName(firstVideoRecord.RelativeLocation).Trim(System.IO.Path.DirectorySeparatorChar);
                     containerName = containerName.Remove(containerName.LastIndexOf(@"\"));
 
                     string id = "**Container**" + containerName + @"\";
