@@ -146,9 +146,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public override void Shutdown()
         {
             base.Shutdown();
-            // Assumes CreateChildViews found an inlay view; Shutdown reads InlayView without a
-            // null check.
-            InlayView.Model.PropertyChanged -= OnBasePlayerModelPropertyChanged;
+            // CreateChildViews may not have found an inlay view, so InlayView can be null here.
+            if (InlayView != null)
+                InlayView.Model.PropertyChanged -= OnBasePlayerModelPropertyChanged;
         }
 
         #region Private methods
