@@ -173,11 +173,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Runs on any left button-up over the panel, even with no drag in progress, and then
-        /// applies a final non-simulated update.
+        /// Runs on any left button-up over the panel; with a drag in progress it applies a final
+        /// non-simulated update.
         /// </summary>
         private void rightGrid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (!_isDrag)
+            {
+                return;
+            }
+
             // Cleared before the final DealDrag so later moves are ignored.
             _isDrag = false;
 
