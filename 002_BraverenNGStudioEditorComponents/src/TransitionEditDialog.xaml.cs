@@ -470,7 +470,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (objectsInDocument == null || objectsInDocument.Document == null)
                 return commandSucceeded;
-            dialog.Document = objectsInDocument.Document;
+            dialog._document = objectsInDocument.Document;
 
             if (objectsInDocument.AllObjects == null)
                 return commandSucceeded;
@@ -582,12 +582,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // CanRevertTransition have their final values.
             dialog.UpdateCommands();
 
+            dialog._document.DocumentChanged += dialog.OnDocumentChanged;
             bool? dialogResult = dialog.ShowDialog();
             if (dialogResult.HasValue)
                 commandSucceeded = dialogResult.Value;
 
             // Finished - no more Commands
             dialog._commandSequence = null;
+            dialog.Document = null;
 
             return commandSucceeded;
         }
