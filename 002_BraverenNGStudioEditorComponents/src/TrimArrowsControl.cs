@@ -97,13 +97,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             this.Update();
         }
         /// <summary>
-        /// Only the IsTrimMode change is handled here, because it switches the brushes between trim
-        /// and adjust colouring.
+        /// Only the IsTrimMode and TimelineEditModes changes are handled here, because they switch
+        /// the brushes between trim and adjust colouring.
         /// </summary>
         protected override void OnSequenceModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.OnSequenceModelPropertyChanged(sender, e);
-            if (e.PropertyName == "IsTrimMode")
+            if (e.PropertyName == "IsTrimMode" || e.PropertyName == "TimelineEditModes")
             {
                 this.Update();
             }
