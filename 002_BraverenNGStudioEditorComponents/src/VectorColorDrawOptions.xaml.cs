@@ -398,10 +398,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// Expects _curToolIndex to index _tools.
+        /// Expects _curToolIndex to index _tools, or to be negative when no tool is active.
         /// </summary>
         private void SetToolRadius()
         {
+            if (_curToolIndex < 0)
+                return;
             if (_tools[_curToolIndex] is VectorColorDrawToolBrush)
             {
                 (_tools[_curToolIndex] as VectorColorDrawToolBrush).BrushRadius = (int)this._brushRadius;
