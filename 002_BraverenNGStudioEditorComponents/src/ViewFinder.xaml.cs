@@ -152,9 +152,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     x -= MainCanvas.ActualWidth;
                 }
 
-                if (y < -(Offset + MainCanvas.ActualWidth / 2))
+                if (y < -(Offset + MainCanvas.ActualHeight / 2))
                 {
-                    y += MainCanvas.ActualWidth * 2;
+                    y += MainCanvas.ActualHeight * 2;
                 }
                 else if (y > MainCanvas.ActualHeight / 2 * 3 - Offset)
                 {
@@ -235,9 +235,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 x -= MainCanvas.ActualWidth;
             }
 
-            if (y < -(Offset + MainCanvas.ActualWidth / 2))
+            if (y < -(Offset + MainCanvas.ActualHeight / 2))
             {
-                y += MainCanvas.ActualWidth * 2;
+                y += MainCanvas.ActualHeight * 2;
             }
             else if (y > MainCanvas.ActualHeight / 2 * 3 - Offset)
             {
