@@ -29,7 +29,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
           "ValueConvert",
           typeof(ValuePropertyDoubleConverter),
           typeof(ViewKeyframesHeader),
-          new PropertyMetadata(null)
+          new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender)
         );
 
         private int _graduationWidth = 4;
@@ -81,6 +81,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 newModel.PropertyChanged += OnModelPropertyChanged;
             }
+            InvalidateVisual();
         }
         protected override void OnRender(DrawingContext drawingContext)
         {
