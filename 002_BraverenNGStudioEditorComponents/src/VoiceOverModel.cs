@@ -272,9 +272,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // name, and RefuseAudioFile deletes it.
             this._audioFileTempPath = Path.GetTempFileName();
 
-            // The format is 2 channels, 16 bits per sample and 48000 samples per second, the same
-            // values GetRecorder uses.
-            this._recorder.Init(this._audioFileTempPath, 2, 16, 48000);
+            // GetRecorder obtains the recorder and sets the format to 2 channels, 16 bits per
+            // sample and 48000 samples per second.
+            this._recorder = GetRecorder(this._audioFileTempPath);
 
             double startRecordTime;
 
@@ -458,11 +458,25 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 this._stopTimer.Stop();
                 this._stopTimer = null;
             }
+            bool wasPreroll = this.IsPrerollState;
             this.IsPrerollState = false;
             if (this.IsRecording)
             {
                 this.StopRecord();
                 this.IsRecording = false;
+            }
+            else if (wasPreroll)
+            {
+                if (this._recorder != null)
+                {
+                    this._recorder.Release();
+                }
+                this.StopPlaying();
+                var playerModel = this.BasePlayerModel;
+                if (playerModel != null)
+                {
+                    playerModel.Mute = this._wasMuted;
+                }
             }
         }
 
