@@ -63,8 +63,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         MaxSample = Math.Max(MaxSample, Math.Abs(sample[n] - 128));
                     }
                 }
-                // With all samples at 128 the peak is 0, and the result is positive infinity.
-                double K = 64.0/MaxSample;
+                // With all samples at 128 the peak is 0, and the gain is left at 1.
+                double K = MaxSample > 0 ? 64.0/MaxSample : 1.0;
                 if (!_myDispatcher.CheckAccess())
                 {
                     _myDispatcher.Invoke(DispatcherPriority.Normal, new AsyncNormalize(DoAsyncNormalize),K);
