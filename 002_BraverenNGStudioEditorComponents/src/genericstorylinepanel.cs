@@ -465,13 +465,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         /// <summary>
         /// Binary search over the ascending offsets in _layoutInfo. Positions before the first item
-        /// map to 0 and positions past the last start map to the last index. Requires _layoutInfo
-        /// to hold at least one entry.
+        /// map to 0 and positions past the last start map to the last index. With no laid-out item
+        /// it returns 0.
         /// </summary>
         private uint GetStorylineIndexFromOffset(double offset)
         {
             int left = 0;
             int right = (int)ClipsCount - 1;
+            if (right < 0 || _layoutInfo.Count == 0) return 0;
             if (offset <= _layoutInfo[left]) return (uint)left;
             if (_layoutInfo[right] <= offset) return (uint)right;
 
