@@ -150,7 +150,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
 
-            OnShowMask(mModel.IsShowMask);
+            if (mModel != null)
+                OnShowMask(mModel.IsShowMask);
 
             // Keys are taken from the main window's preview events so Escape, Ctrl and Shift reach
             // the tool wherever focus is.
