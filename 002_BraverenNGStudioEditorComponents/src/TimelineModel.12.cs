@@ -649,7 +649,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             var result = EditActionResultBase.ErrorResult;
             result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
-            return EditActionResultBase.SuccessResult;
+            return result;
 
         }
 
@@ -697,7 +697,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             var result = EditActionResultBase.ErrorResult;
             result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
-            return EditActionResultBase.SuccessResult;
+            return result;
         }
         private IEditActionResult DoEditAction_selectTransition(EditActionType actionType,
             EditActionParameterBase parameter, bool testOnly)
@@ -724,7 +724,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             var result = EditActionResultBase.ErrorResult;
             result.CanDo = ExecuteCommand(command, actionType == EditActionType.Simulate, testOnly);
-            return EditActionResultBase.SuccessResult;
+            return result;
         }
     }
 }
