@@ -139,14 +139,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
-        /// This assumes ClipModel is set, because it dereferences it directly. A clip counts as
-        /// valid only while it belongs to both a sequence and a track.
+        /// A missing clip counts as invalid. A clip counts as valid only while it belongs to both
+        /// a sequence and a track.
         /// </summary>
         private bool IsClipModelValid
         {
             get
             {
-                return ((ClipModel.Sequence != null) && (ClipModel.Track != null));
+                return ((ClipModel != null) && (ClipModel.Sequence != null) && (ClipModel.Track != null));
             }
         }
 
