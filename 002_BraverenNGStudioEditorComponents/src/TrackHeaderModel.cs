@@ -536,12 +536,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             get
             {
-                // GetTrack's result is used without a null check, so TrackIndex has to refer to an
-                // existing track.
+                // A TrackIndex past the last track gives no track, which is not a mask track.
                 if (TrackStructure != null && Sequence != null)
                 {
                     ITrack track = Sequence.GetTrack(TrackStructure.TrackIndex);
-                    return track.GetTrackType() == TrackType.Mask;
+                    return track != null && track.GetTrackType() == TrackType.Mask;
                 }
                 return false;
             }
