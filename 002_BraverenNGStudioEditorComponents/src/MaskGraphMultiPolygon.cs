@@ -382,6 +382,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 List<Point> points = GetActualPoints();
                 points[handleNumber - (int)GraphHandleNumber.Graph_VectorAdd - 1] = GraphicsHelper.RotatePoint(point, radian, center);
                 SetActualPoints(points);
+                // The new box centre changes the rotation pivot, so the shape is shifted to keep
+                // its points where they were shown.
+                Point newCenter = GetCenter();
+                Vector pivotShift = GraphicsHelper.RotatePoint(newCenter, -radian, center) - newCenter;
+                Size size = GetPreviewContentSize();
+                _positionX += pivotShift.X / size.Width;
+                _positionY += pivotShift.Y / size.Height;
             }
             AsynToProperty();
             RefreshDrawing();
