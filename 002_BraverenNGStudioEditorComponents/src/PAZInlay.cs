@@ -541,6 +541,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else
                     mPlayer.Stop();
 
+                sample.Release();
                 return;
             }
 
