@@ -221,8 +221,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		public override void Shutdown()
 		{
 			base.Shutdown();
-			// Assumes CreateChildViews set InlayView; it is used without a null check.
-			this.InlayView.Model.PropertyChanged -= OnBasePlayerModelPropertyChanged;
+			// CreateChildViews may not have found a player view, so InlayView can be null here.
+			if (this.InlayView != null)
+				this.InlayView.Model.PropertyChanged -= OnBasePlayerModelPropertyChanged;
 			if (TimelineMediaModel != null)
 			{
 				TimelineMediaModel.PropertyChanged -= TimelineMediaModel_PropertyChanged;
