@@ -317,4 +317,20 @@ public class EngineEditsTests : IDisposable
         Assert.Equal(6.0, transport.Position.Seconds);
         PublicInterface.Unpublish<IPlayerController>();
     }
+
+    [Fact]
+    public void AskingWhetherAFreezeFrameOrA360EffectCouldBeAddedOrDeletedChangesNoClip()
+    {
+        var timeline = CreateTimeline(new[] { 4.0 });
+        EngineClip clip = _sequence.Tracks[0].Clips[0];
+
+        timeline.CanDoEditAction(EditActions.TIME_FREEZE_INSERT, EditActionType.DoIt, new EditActionParameterTimeFreeze(null, 0, 0, new MTime(1), new MTime(2)));
+        timeline.CanDoEditAction(EditActions.AddPanoramaEffect, EditActionType.DoIt, new EditActionParameterPanoramaEffectAdd(0, 1.0, default(OperatorId)));
+        Assert.Empty(SequenceHelper.GetTimeFreeze(_sequence.GetTrack(0), 0));
+        Assert.Null(clip.Panorama);
+
+        timeline.DoEditAction(EditActions.AddPanoramaEffect, new EditActionParameterPanoramaEffectAdd(0, 1.0, default(OperatorId)));
+        timeline.CanDoEditAction(EditActions.DeletePanoramaEffect, EditActionType.DoIt, new EditActionParameterPanoramaEffectDelete(0, 0));
+        Assert.NotNull(clip.Panorama);
+    }
 }

@@ -231,4 +231,21 @@ public class MaskVoiceOverTests
 
         Assert.Equal(new Rect(10, 18, 20, 4), box);
     }
+
+    [Fact]
+    public void ARecordingStartedWithoutTheMeterGetsARecorderAndAResetInTheCountInUndoesTheStart()
+    {
+        var voiceOver = CreateVoiceOver();
+        _timeline.ScrubberTime = 10;
+
+        voiceOver.StartRecord(Path.GetTempPath(), "take", true);
+        Assert.True(voiceOver.IsPrerollState);
+        Assert.True(File.Exists(_recorder.FileName));
+
+        voiceOver.Reset();
+        Assert.True(_recorder.IsReleased);
+        Assert.False(_player.IsPlaying);
+        Assert.False(_player.Mute);
+        voiceOver.RefuseAudioFile();
+    }
 }

@@ -175,4 +175,18 @@ public class NavigatorStorylineTests
 
         Assert.Equal(new uint[] { 7 }, Executed<ISelectChapterMarkerCommand>()["ChapterUIDs"]);
     }
+
+    [Fact]
+    public void AChapterIsRenamedUnderTheNameItsDialogGaveItAndAnUnknownNameRenamesNone()
+    {
+        var model = CreateChapters(Chapter(7, 0, true), Chapter(9, 20));
+
+        model.SetChapterNameDescription("Nobody", "d");
+        Assert.Empty(_commands.Executed.OfType<IMotifyChapterMarkerNameCommand>());
+
+        // The description dialog writes the new name into the chapter it shows, then calls.
+        model.ChapterList[1].ChapterName = "New";
+        model.SetChapterNameDescription("New", "d");
+        Assert.Equal(9u, Executed<IMotifyChapterMarkerNameCommand>()["ChapterUID"]);
+    }
 }

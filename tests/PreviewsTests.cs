@@ -137,4 +137,15 @@ public class PreviewsTests
         Assert.Equal(5, model.DstSize);
         Assert.Equal(100, model.SrcSize);
     }
+
+    [Fact]
+    public void KeyframeModeLaterKeepsTheOwnKeyOfAParameterWithoutKeyframes()
+    {
+        var property = new Prop(new Param(0, 0, 0), new Param(1, 0), new Param(2, 0, 0), new Param(3, 0, 0)) { Duration = new MTime(10) };
+        var actions = new[] { Edit(0, 50, 2), Edit(1, 30, 2) };
+
+        _paz.ChangeOperatorInterpolationActionsForKeyframsMode(PanAndZoomEditMode.Animated, new MTime(2), new PZParameter(), property, TimeInterpolation.Default, new MTime(0.5), ref actions);
+
+        Assert.Equal(30.0, Value(actions[1].key));
+    }
 }
