@@ -5,8 +5,8 @@ using Braveren.PinnacleServices;
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
     /// <summary>
-    /// The media editor's model, parent of the previews it opens; its other pieces come with the
-    /// media editor (job 20).
+    /// The media editor's model, parent of the previews it opens; its other pieces hold the rest
+    /// of the media editor.
     /// </summary>
     public partial class TimelineMediaEditorModel
     {
