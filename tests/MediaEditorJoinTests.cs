@@ -9,8 +9,8 @@ using Xunit;
 public class MediaEditorJoinTests
 {
     /// <summary>
-    /// The surround panel's model as R3 publishes it, nested in a timeline: the factory serves it,
-    /// a finished pan keeps a keyframe at the scrubber, and the keyframe commands move and drop.
+    /// The surround panel's model as the movie editor's registration publishes it, nested in a
+    /// timeline: the factory serves it, a finished pan keeps a keyframe at the scrubber, and the keyframe commands move and drop.
     /// </summary>
     [Fact]
     public void TheSurroundPanelKeepsKeyframesAtTheTimelinesScrubber()

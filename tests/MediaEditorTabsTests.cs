@@ -20,10 +20,10 @@ public class MediaEditorTabsTests
     }
 
     /// <summary>
-    /// The surround panel as R3 publishes it, opened in a timeline whose surround track is the
-    /// second: a finished pan sends the pan position, LFE and the mode's focus as a keyframe of
-    /// that track's clip at the scrubber, toggling there deletes it, deleting all clears the
-    /// track's clips, and closing the panel tells the timeline.
+    /// The surround panel as the movie editor's registration publishes it, opened in a timeline
+    /// whose surround track is the second: a finished pan sends the pan position, LFE and the
+    /// mode's focus as a keyframe of that track's clip at the scrubber, toggling there deletes it,
+    /// deleting all clears the track's clips, and closing the panel tells the timeline.
     /// </summary>
     [Fact]
     public void APanOfTheSurroundPanelIsAKeyframeOfTheSurroundTracksClipAtTheScrubber()

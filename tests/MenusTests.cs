@@ -63,7 +63,7 @@ public class MenusTests : IDisposable
         var hint = new MvViewHint(MvExpertLevel.Expert, "Mask");
 
         Assert.Equal(MvRanking.High, factory.GetRanking(menu, hint));
-        Assert.Equal(MvRanking.High, factory.GetRanking((IModel)menu.FadeInModel, hint));
+        Assert.Equal(MvRanking.High, factory.GetRanking(menu.FadeInModel, hint));
         Assert.Equal(MvRanking.High, factory.GetRanking(new ClipFiltersContextMenuModel(menu.ClipModel), hint));
         Assert.Equal(MvRanking.None, factory.GetRanking(_timeline, hint));
     }

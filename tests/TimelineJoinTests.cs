@@ -9,7 +9,8 @@ public class TimelineJoinTests
     [Fact]
     public void AViewIdNoClipControlFactoryServesGetsNoControl()
     {
-        // R5 publishes the register, R6-R8 register the factories for their view ids.
+        // The first registration publishes the register, the others register the factories for
+        // their view ids.
         foreach (var name in new[] { "ClipControlRegisterRegister", "BasicClipControlRegister", "BasicStorylineClipControlRegister", "BasicNavigatorClipControlRegister" })
         {
             var registration = typeof(TimelineModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents." + name);

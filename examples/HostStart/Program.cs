@@ -49,7 +49,8 @@ static class Program
         // The pan-and-zoom formatter maths, asked for through both registries.
         ClassTypeImplementingInterface.Publish<ICustomFormatterSupport>(typeof(CustomFormatterSupport));
         PublicInterface.Publish<ICustomFormatterSupport>(new CustomFormatterSupport());
-        // The editor manager, which R3 registers its editor-model factories with.
+        // The editor manager, which the movie editor's registration registers its editor-model
+        // factories with.
         PublicInterface.Publish<IEditorModelManager>(new EditorModelManager());
         // The editors' bottom bar and the host's view of it.
         ClassTypeImplementingInterface.Publish<IEditorBottomBarModel>(typeof(EditorBottomBarModel));

@@ -192,8 +192,6 @@ namespace Braveren.NGStudio.Api
         uint DocumentId { get; }
         ID RootObjectId { get; }
 
-        /// <summary>The object the document was made for (its sequence).</summary>
-
         /// <summary>The version of the document's content; each change counts it up.</summary>
         uint DocumentVersion { get; }
 

@@ -565,8 +565,7 @@ namespace Braveren.AppFramework.WPF
         {
             double min, max, value, step;
             property.GetNumericParameterInfo(control.ParameterIDs[parameterIndex], out min, out max, out value, out step);
-            ValuePropertyDouble result = new ValuePropertyDouble(name, hint, min, max, value);
-            return result;
+            return new ValuePropertyDouble(name, hint, min, max, value);
         }
 
         /// <summary>Writes a numeric value property's value into the parameter at the position; the stand-in keeps the property unchanged.</summary>

@@ -662,7 +662,7 @@ namespace Braveren.PinnacleServices
 
         public double GetClipIn(int trackIndex, int clipIndex)
         {
-            return (double)_tracks[trackIndex].GetClipTime((uint)clipIndex, 0);
+            return (double)_tracks[trackIndex].GetClipTime((uint)clipIndex, (int)e_HILO_AB_TAG.TT_MARK_IN);
         }
         public uint MainTrackIndex { get; set; }
         public uint StoryTrackIndex { get; set; }

@@ -62,10 +62,10 @@ namespace Braveren.PinnacleServices
             if (id == EngineEffectPropertyHelper.FormatterOperatorID)
                 return new[]
                 {
-                    new EngineParameterDescription(0, "Zoom", -100, 100, 0),
-                    new EngineParameterDescription(1, "X", -100, 100, 0),
-                    new EngineParameterDescription(2, "Y", -100, 100, 0),
-                    new EngineParameterDescription(3, "Rotation", -360, 360, 0)
+                    new EngineParameterDescription((int)PZMembers.ZOOM, "Zoom", -100, 100, 0),
+                    new EngineParameterDescription((int)PZMembers.H_FLOAT, "X", -100, 100, 0),
+                    new EngineParameterDescription((int)PZMembers.V_FLOAT, "Y", -100, 100, 0),
+                    new EngineParameterDescription((int)PZMembers.ROTATION, "Rotation", -360, 360, 0)
                 };
             if (id.Operator == Braveren.NGStudio.BraverenStudio.MorphingTransitionEffectGUID)
                 return new[] { "Start X", "Start Y", "End X", "End Y" }.Select((name, i) => new EngineParameterDescription(i + 1, name, 0, 1, 0)).ToArray();

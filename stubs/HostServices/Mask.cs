@@ -167,7 +167,6 @@ namespace Braveren.NGStudio.Api
 {
     using Braveren.AppFramework.WPF;
 
-    /// <summary>The model of a preview: a player with a transport.</summary>
     /// <summary>The control that holds the media editor's keyframe tracks.</summary>
     public interface IMediaEditorKeyframeParentControl
     {

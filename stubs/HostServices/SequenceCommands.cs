@@ -1,6 +1,6 @@
 // Stand-in for the host media engine's commands as the movie-editor part calls them: each is an
 // interface with the members its callers set; the command registry stand-in makes objects that
-// keep what is set on them (see Sequences.cs).
+// keep what is set on them (see Engine.cs).
 using System;
 using System.Collections.Generic;
 using Braveren.PinnacleServices.Commands;

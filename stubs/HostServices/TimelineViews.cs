@@ -8,8 +8,6 @@ using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.Api
 {
-    /// <summary>What the solo button solos: the composite picture or the canvas.</summary>
-
     /// <summary>A panel model of items placed on a canvas (the surround panner's).</summary>
     public interface ICanvasItemPanelModel : IModel { }
 }
