@@ -108,7 +108,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
 		protected override void OnRender(DrawingContext dc)
 		{
-			// fix #2175, draw not if unreal values for rulers are sent
+			// Nothing is drawn for unreal ruler values (a start past 1440 hours) or a control under one pixel wide.
 			if (VisibleStartTime > 1440 * 3600 || ActualWidth < 1)
 				return;
 

@@ -2563,7 +2563,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (inMotion)
                     _editStateMachine.MouseToTrackIndex = trackIndex;
 
-                // To fix bug #150417, we need to adjust mouseDownTime on a view change here
+                // After a view change, mouseDownTime is adjusted here.
                 if (_viewHasChanged)
                 {
                     // When the view scrolled since the last move, shift the mouse-down time by as

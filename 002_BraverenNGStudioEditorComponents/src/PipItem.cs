@@ -1213,7 +1213,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             // CalcuFrame is called with the sign-flipped angle, and the angle is restored right
             // after for the handle maths below.
-            _propertyParam.Rotation = -_propertyParam.Rotation;   // -- SCR #3942
+            _propertyParam.Rotation = -_propertyParam.Rotation;
             // The frame is computed at origin 0,0 because the item itself is placed at the content
             // origin by Canvas.SetLeft/SetTop below.
             if (!SequenceHelper.CalcuFrame(Clip, 0.0, 0.0, ContentWidth, ContentHeight,
@@ -1223,7 +1223,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
             }
             mainCanvas.Visibility = System.Windows.Visibility.Visible;
-            _propertyParam.Rotation = -_propertyParam.Rotation;		// -- SCR #3942
+            _propertyParam.Rotation = -_propertyParam.Rotation;
 
             // The eight frame points are taken clockwise from the top left around the centre, then
             // rotated with the clip: LT, CT, RT, RC, RB, CB, LB, LC.

@@ -136,7 +136,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // position has been computed.
             _trimMonitorPosition = MTime.Unassigned;
 
-            // Set at least an initial value to prevent errors while committing the trim preview (see CR 209260)
+            // Set at least an initial value to prevent errors while committing the trim preview
             TimelinePreviewModel = LeftPreviewModel;
             
             IsSoloMode = false;

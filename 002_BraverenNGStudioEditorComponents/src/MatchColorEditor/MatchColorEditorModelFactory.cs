@@ -31,7 +31,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
 
         public EditorModelRanking GetRanking(Object ObjData, string Hint)
         {
-            //#828422 - we need to hide match color on the transition
+            // Match color is not offered on a transition:
             //in order to hide match color in transition disable match color factory in transition
             if (Hint != null && Hint.Contains("Transition"))
                 return EditorModelRanking.NotApplicable;
