@@ -33,29 +33,29 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public void MaskDrawDone()
         {
-            if (be != null)
+            if (_initTool != null)
             {
-                be();
+                _initTool();
             }
-            if (bd != null)
+            if (_drawEnd != null)
             {
-                bd();
+                _drawEnd();
             }
         }
 
         public delegate void ShowMaskEventHandler(bool isShowMask);
         public event ShowMaskEventHandler ShowMask
         {
-            add { bh += value; }
-            remove { bh -= value; }
+            add { _showMaskHandler += value; }
+            remove { _showMaskHandler -= value; }
         }
 
         private void ExcuteShowMask(bool isShow)
         {
             _isShowMask = isShow;
-            if (bh != null)
+            if (_showMaskHandler != null)
             {
-                bh(isShow);
+                _showMaskHandler(isShow);
             }
         }
         public bool IsShowMask

@@ -33,9 +33,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public delegate void GetDropperImageHandler(ref BitmapSource image);
 
-        private DrawEndEventHandler bd;
-        private InitToolSelectorEventHandler be;
-        private ShowMaskEventHandler bh;
+        private DrawEndEventHandler _drawEnd;
+        private InitToolSelectorEventHandler _initTool;
+        private ShowMaskEventHandler _showMaskHandler;
         private bool _isGroupEnabled = true;
 
         public MaskEditorModel()
@@ -70,14 +70,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public event DrawEndEventHandler DrawEnd
         {
-            add { bd += value; }
-            remove { bd -= value; }
+            add { _drawEnd += value; }
+            remove { _drawEnd -= value; }
         }
 
         public event InitToolSelectorEventHandler InitTool
         {
-            add { be += value; }
-            remove { be -= value; }
+            add { _initTool += value; }
+            remove { _initTool -= value; }
         }
 
         /// <summary>Asked for the picture the dropper picks from when the preview has none.</summary>
@@ -174,8 +174,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (_source != null && TimelineModel != null)
                         Position = TimelineModel.ScrubberTime;
                     // The editor opens with no drawing tool chosen.
-                    if (be != null)
-                        be();
+                    if (_initTool != null)
+                        _initTool();
                 }
                 OnPropertyChanged("IsActive");
             }

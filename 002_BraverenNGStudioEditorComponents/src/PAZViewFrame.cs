@@ -33,7 +33,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private Brush _strokeBrush = new SolidColorBrush(Color.FromRgb(255, 255, 255));
         private Point _canvasPos = new Point(0, 0);
         private DateTime _lastChangeTime = DateTime.MinValue;
-        private PropertyChangedEventHandler bw;
+        private PropertyChangedEventHandler _propertyChanged;
         private FrameControlDescribe _des = new FrameControlDescribe();
         private bool _setCustom = false;
         private Point PStart;
@@ -327,35 +327,35 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // and the loop retries if another thread changed it between the read and the write.
             add
             {
-                PropertyChangedEventHandler handler = this.bw;
-                PropertyChangedEventHandler obj2;
+                PropertyChangedEventHandler handler = this._propertyChanged;
+                PropertyChangedEventHandler original;
                 do
                 {
-                    obj2 = handler;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Combine(obj2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.bw, handler3, obj2);
+                    original = handler;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Combine(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._propertyChanged, updated, original);
                 }
-                while (handler != obj2);
+                while (handler != original);
             }
             remove
             {
-                PropertyChangedEventHandler handler = this.bw;
-                PropertyChangedEventHandler obj2;
+                PropertyChangedEventHandler handler = this._propertyChanged;
+                PropertyChangedEventHandler original;
                 do
                 {
-                    obj2 = handler;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Remove(obj2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.bw, handler3, obj2);
+                    original = handler;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Remove(original, value);
+                    handler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._propertyChanged, updated, original);
                 }
-                while (handler != obj2);
+                while (handler != original);
             }
         }
 
         protected virtual void OnPropertyChanged(string propertyName)
         {
-            if (this.bw != null)
+            if (this._propertyChanged != null)
             {
-                this.bw(this, new PropertyChangedEventArgs(propertyName));
+                this._propertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

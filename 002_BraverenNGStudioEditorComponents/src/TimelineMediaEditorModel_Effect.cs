@@ -132,11 +132,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The plug-in dialog is parented to the active window, falling back to the main
             // window, so it opens over whatever window the user is in, including floating ones.
             Window window = Application.Current.MainWindow;
-            foreach (Window window2 in Application.Current.Windows)
+            foreach (Window openWindow in Application.Current.Windows)
             {
-                if (window2.IsActive)
+                if (openWindow.IsActive)
                 {
-                    window = window2;
+                    window = openWindow;
                     break;
                 }
             }
@@ -179,16 +179,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            TransitionType typeIn;
+            TransitionType transitionType;
             if (this.IsEditTransIn)
             {
-                typeIn = TransitionType.FadeIn;
+                transitionType = TransitionType.FadeIn;
             }
             else
             {
-                typeIn = TransitionType.FadeOut;
+                transitionType = TransitionType.FadeOut;
             }
-            MorphingTransitionEditArgs morphingTransitionEditArgs = new MorphingTransitionEditArgs(this.TrackIndex, this.ClipIndex, typeIn);
+            MorphingTransitionEditArgs morphingTransitionEditArgs = new MorphingTransitionEditArgs(this.TrackIndex, this.ClipIndex, transitionType);
             if (this.delegateEvent != null)
             {
                 this.delegateEvent(morphingTransitionEditArgs);
@@ -239,17 +239,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         // Spectrum mode reads 32 bands from the same Peaks array that stereo mode
                         // reads two channels from, so Peaks must hold at least 32 entries when
                         // "PeaksFA" is raised.
-                        double[] array = new double[32];
+                        double[] bands = new double[32];
 
                         for (int i = 0; i < 32; i++)
                         {
-                            double num = transportModel.Player.Peaks[i];
+                            double peak = transportModel.Player.Peaks[i];
                             // Lifts a band by 0.0001 only when its peak is non-zero and equals the
                             // slot's current value; the slot was just allocated and is still 0.0,
                             // so this never adds to a non-zero peak.
-                            array[i] = num + ((num != 0.0 && num == array[i]) ? 0.0001 : 0.0);
+                            bands[i] = peak + ((peak != 0.0 && peak == bands[i]) ? 0.0001 : 0.0);
                         }
-                        this.Spectrum = new AudioMeterLevels(array);
+                        this.Spectrum = new AudioMeterLevels(bands);
                         return;
                     }
                     else
@@ -328,10 +328,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The waveform span covers the clip plus its incoming and outgoing overlaps.
                 // Example: RecIn 10, duration 5, overlapIn 1, overlapOut 2 gives a span from 9 to
                 // 17, so OUT is 8 and IN is 0.
-                MTime mTime = this._track.GetRecIn(clipIndex) - overlapIn;
-                MTime mTime2 = this._track.GetRecIn(clipIndex) + this._track.GetDuration(clipIndex) + overlapOut;
+                MTime spanStart = this._track.GetRecIn(clipIndex) - overlapIn;
+                MTime spanEnd = this._track.GetRecIn(clipIndex) + this._track.GetDuration(clipIndex) + overlapOut;
                 itemSourceTimelineINPoint = (MTime)0.0;
-                itemSourceTimelineOUTPoint = mTime2 - mTime;
+                itemSourceTimelineOUTPoint = spanEnd - spanStart;
             }
 
             this.WavData = new Wavform2Wavedata(wf, itemSourceTimelineINPoint, itemSourceTimelineOUTPoint);
@@ -339,8 +339,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void OnEffectEditorDefaultPropCreated(object sender, PropertyCreatedArgs e)
         {
-            string attribute = e.ControlDescription.GetAttribute(OperatorXMLTags.UIDesc_Editor_Control_Type);
-            string attribute2 = e.ControlDescription.GetAttribute(OperatorXMLTags.UIDesc_Editor_Control_Description);
+            string controlType = e.ControlDescription.GetAttribute(OperatorXMLTags.UIDesc_Editor_Control_Type);
+            string controlDescription = e.ControlDescription.GetAttribute(OperatorXMLTags.UIDesc_Editor_Control_Description);
             // Audio effects draw every double as an audio control. Equalizer bands with three
             // parameters become one combined control: parameter 0 is frequency in Hz, 1 is Q, and
             // 2 is gain in dB.
@@ -352,15 +352,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     e.Handled = true;
                     return;
                 }
-                if (attribute == "EqBand")
+                if (controlType == "EqBand")
                 {
-                    ValuePropertyBase valueProperty = OperatorPropertyBag.CreateNumericProperty(e.OperatorProperties, e.ControlDescription, "", 0, false, attribute2);
-                    valueProperty.Unit = StringTranslator.GetString("MediaEditor_Hz");
-                    ValuePropertyBase valueProperty2 = OperatorPropertyBag.CreateNumericProperty(e.OperatorProperties, e.ControlDescription, "", 1, false, attribute2);
-                    ValuePropertyBase valueProperty3 = OperatorPropertyBag.CreateNumericProperty(e.OperatorProperties, e.ControlDescription, "", 2, false, attribute2);
-                    valueProperty3.Unit = StringTranslator.GetString("MediaEditor_dB");
-                    e.ValueProperty = new EqBandValueProperty(e.ControlID, e.ControlDescription.name, valueProperty, valueProperty2, valueProperty3);
-                    e.ValueProperty.Hint = attribute2;
+                    ValuePropertyBase frequencyProperty = OperatorPropertyBag.CreateNumericProperty(e.OperatorProperties, e.ControlDescription, "", 0, false, controlDescription);
+                    frequencyProperty.Unit = StringTranslator.GetString("MediaEditor_Hz");
+                    ValuePropertyBase qProperty = OperatorPropertyBag.CreateNumericProperty(e.OperatorProperties, e.ControlDescription, "", 1, false, controlDescription);
+                    ValuePropertyBase gainProperty = OperatorPropertyBag.CreateNumericProperty(e.OperatorProperties, e.ControlDescription, "", 2, false, controlDescription);
+                    gainProperty.Unit = StringTranslator.GetString("MediaEditor_dB");
+                    e.ValueProperty = new EqBandValueProperty(e.ControlID, e.ControlDescription.name, frequencyProperty, qProperty, gainProperty);
+                    e.ValueProperty.Hint = controlDescription;
                     e.Handled = true;
                     return;
                 }
@@ -370,36 +370,36 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // A parameter-count check guards each white-balance control, so a description with
                 // a different count falls through to default handling. Only the default value of
                 // each parameter is used.
-                if (attribute == "WhiteBalanceControl" && e.ControlDescription.ParameterIDs.Count == 3)
+                if (controlType == "WhiteBalanceControl" && e.ControlDescription.ParameterIDs.Count == 3)
                 {
-                    double value;
-                    double value2;
-                    double value3;
-                    double num;
-                    double num2;
-                    double num3;
-                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[0], out num, out num2, out value, out num3);
-                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[1], out num, out num2, out value2, out num3);
-                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[2], out num, out num2, out value3, out num3);
-                    WhiteBalanceValue value4 = new WhiteBalanceValue(value, value2, value3);
-                    e.ValueProperty = new WhiteBalanceValueProperty(e.ControlID, e.ControlDescription.name, attribute2, value4);
+                    double defaultCb;
+                    double defaultCr;
+                    double defaultRotation;
+                    double min;
+                    double max;
+                    double step;
+                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[0], out min, out max, out defaultCb, out step);
+                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[1], out min, out max, out defaultCr, out step);
+                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[2], out min, out max, out defaultRotation, out step);
+                    WhiteBalanceValue whiteBalance = new WhiteBalanceValue(defaultCb, defaultCr, defaultRotation);
+                    e.ValueProperty = new WhiteBalanceValueProperty(e.ControlID, e.ControlDescription.name, controlDescription, whiteBalance);
                     e.ValueProperty.NameVisible = false;
                     e.Handled = true;
                     return;
                 }
-                if (attribute == "WhiteBalanceSelectorControl" && e.ControlDescription.ParameterIDs.Count == 2)
+                if (controlType == "WhiteBalanceSelectorControl" && e.ControlDescription.ParameterIDs.Count == 2)
                 {
-                    double value5;
-                    double value6;
-                    double num5;
-                    double num6;
-                    double num7;
-                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[0], out num5, out num6, out value5, out num7);
-                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[1], out num5, out num6, out value6, out num7);
+                    double defaultCb;
+                    double defaultCr;
+                    double min;
+                    double max;
+                    double step;
+                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[0], out min, out max, out defaultCb, out step);
+                    e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[1], out min, out max, out defaultCr, out step);
                     // Selector parameters are declared numeric but hold integers, so the defaults
                     // are truncated to int.
-                    WhiteBalanceSelectorValue value7 = new WhiteBalanceSelectorValue((int)value5, (int)value6);
-                    e.ValueProperty = new WhiteBalanceSelectorValueProperty(e.ControlID, e.ControlDescription.name, attribute2, value7);
+                    WhiteBalanceSelectorValue selectorValue = new WhiteBalanceSelectorValue((int)defaultCb, (int)defaultCr);
+                    e.ValueProperty = new WhiteBalanceSelectorValueProperty(e.ControlID, e.ControlDescription.name, controlDescription, selectorValue);
                     e.ValueProperty.NameVisible = false;
                     e.Handled = true;
                 }
@@ -425,9 +425,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The casts expect double parameters for white balance and int parameters for the
                 // selector. A parameter of another type makes the "as" cast yield null, and .Value
                 // then throws.
-                double value = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[0]).InterpolatedValue(e.Position) as TypedParameterValue<double>).Value;
-                double value2 = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[1]).InterpolatedValue(e.Position) as TypedParameterValue<double>).Value;
-                ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.CBCR = new WhiteBalanceValue_CBCR(value, value2);
+                double cb = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[0]).InterpolatedValue(e.Position) as TypedParameterValue<double>).Value;
+                double cr = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[1]).InterpolatedValue(e.Position) as TypedParameterValue<double>).Value;
+                ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.CBCR = new WhiteBalanceValue_CBCR(cb, cr);
                 ((ValueProperty<WhiteBalanceValue>)whiteBalanceValueProperty).Value.Rotation = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[2]).InterpolatedValue(e.Position) as TypedParameterValue<double>).Value;
                 e.Handled = true;
                 return;
@@ -435,9 +435,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (e.ValueProperty is WhiteBalanceSelectorValueProperty)
             {
                 WhiteBalanceSelectorValueProperty whiteBalanceSelectorValueProperty = e.ValueProperty as WhiteBalanceSelectorValueProperty;
-                int value3 = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[0]).InterpolatedValue(e.Position) as TypedParameterValue<int>).Value;
-                int value4 = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[1]).InterpolatedValue(e.Position) as TypedParameterValue<int>).Value;
-                ((ValueProperty<WhiteBalanceSelectorValue>)whiteBalanceSelectorValueProperty).Value.CBCR = new WhiteBalanceSelectorValue_CBCR(value3, value4);
+                int cb = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[0]).InterpolatedValue(e.Position) as TypedParameterValue<int>).Value;
+                int cr = (e.OperatorProperties.GetParameter(e.ControlDescription.ParameterIDs[1]).InterpolatedValue(e.Position) as TypedParameterValue<int>).Value;
+                ((ValueProperty<WhiteBalanceSelectorValue>)whiteBalanceSelectorValueProperty).Value.CBCR = new WhiteBalanceSelectorValue_CBCR(cb, cr);
                 e.Handled = true;
             }
         }
@@ -547,20 +547,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _addAnotherColorAndDeleteBeginDocumentVersion = this.Document.DocumentVersion;
             this.Document.SetVersionProtection(_addAnotherColorAndDeleteBeginDocumentVersion, true);
 
-            object actions1;
-            object actions2;
-            object actions3;
-            this.EffectEditor.EffectPropertyBag.GetActionsForAddAnotherColorAndDelete(e.ValueProperty, e.PropertyName, out actions1, out actions2, out actions3);
+            object interpolationActions;
+            object addKeyIds;
+            object deleteIds;
+            this.EffectEditor.EffectPropertyBag.GetActionsForAddAnotherColorAndDelete(e.ValueProperty, e.PropertyName, out interpolationActions, out addKeyIds, out deleteIds);
 
             // Deletion runs before key insertion so that parameter IDs removed and re-added in one
             // action do not collide. Both use position 0.
-            this.OnEffectParametersChangedForEffect2(OperatorParameterAction.DELETE, new MTime(0.0), actions3 as int[]);
-            this.OnEffectParametersChangedForEffect2(OperatorParameterAction.ADD_KEY, new MTime(0.0), actions2 as int[]);
-            if (actions1 is OperatorInterpolationAction[])
+            this.OnEffectParametersChangedForEffect2(OperatorParameterAction.DELETE, new MTime(0.0), deleteIds as int[]);
+            this.OnEffectParametersChangedForEffect2(OperatorParameterAction.ADD_KEY, new MTime(0.0), addKeyIds as int[]);
+            if (interpolationActions is OperatorInterpolationAction[])
             {
                 // While the value is still changing, the interpolation is only simulated and runs
                 // asynchronously. Once the value settles it is committed and runs synchronously.
-                OnEffectParametersChangedForEffect(actions1 as OperatorInterpolationAction[], !e.ValueProperty.Changing);
+                OnEffectParametersChangedForEffect(interpolationActions as OperatorInterpolationAction[], !e.ValueProperty.Changing);
             }
             Document.PurgeBetween(_addAnotherColorAndDeleteBeginDocumentVersion, Document.DocumentVersion);
             this.Document.SetVersionProtection(_addAnotherColorAndDeleteBeginDocumentVersion, false);
@@ -574,8 +574,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            ICommandRegistry instance = PublicInterface.Get<ICommandRegistry>();
-            IEffectInterpolationCommand effectInterpolationCommand = instance.CreateCommand<IEffectInterpolationCommand>();
+            ICommandRegistry commandRegistry = PublicInterface.Get<ICommandRegistry>();
+            IEffectInterpolationCommand effectInterpolationCommand = commandRegistry.CreateCommand<IEffectInterpolationCommand>();
             effectInterpolationCommand.EffectId = this.EffectEditor.TheEffect.ObjectId;
             effectInterpolationCommand.SetActions(actions);
             // Keys within one frame of an existing key snap to it instead of creating a neighbour.
@@ -602,8 +602,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            ICommandRegistry instance = PublicInterface.Get<ICommandRegistry>();
-            IEffectPropertyParameterCommand effectPropertyParameterCommand = instance.CreateCommand<IEffectPropertyParameterCommand>();
+            ICommandRegistry commandRegistry = PublicInterface.Get<ICommandRegistry>();
+            IEffectPropertyParameterCommand effectPropertyParameterCommand = commandRegistry.CreateCommand<IEffectPropertyParameterCommand>();
             if (effectPropertyParameterCommand == null)
             {
                 return;

@@ -250,22 +250,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (Sequence != null)
             {
-                uint num = Sequence.GetTrackCount();
-                for (uint i = 0; i < num; i++)
+                uint trackCount = Sequence.GetTrackCount();
+                for (uint i = 0; i < trackCount; i++)
                 {
                     ITrack track = Sequence.GetTrack(i);
                     if (track != null)
                     {
-                        uint num2 = track.GetClipCount();
-                        uint num3;
-                        uint num4;
-                        track.GetRange(ScrubberTime, ScrubberTime + FrameLength, out num4, out num3);
+                        uint clipCount = track.GetClipCount();
+                        uint endClipIndex;
+                        uint startClipIndex;
+                        track.GetRange(ScrubberTime, ScrubberTime + FrameLength, out startClipIndex, out endClipIndex);
                         // Requires the range to be non-empty and the start index to be a real
                         // clip, not the end-of-track position.
-                        if (num4 < num3 && num4 < num2)
+                        if (startClipIndex < endClipIndex && startClipIndex < clipCount)
                         {
                             clipTrack = track;
-                            clipIndex = num4;
+                            clipIndex = startClipIndex;
                             return true;
                         }
                     }
@@ -320,18 +320,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private double GetPan(double value, double x, double min, double max)
         {
             // The raw offset is scaled by 0.2, so 10 units of horizontal drag move pan 2.
-            double value2 = value + x * 0.2;
-            if (value2 > max)
+            double pan = value + x * 0.2;
+            if (pan > max)
             {
                 // Wraps only once, so a step larger than the whole range can still end up outside
                 // [min, max].
-                value2 = value2 - max + min;
+                pan = pan - max + min;
             }
-            else if (value2 < min)
+            else if (pan < min)
             {
-                value2 = max + (value2 - min);
+                pan = max + (pan - min);
             }
-            return value2;
+            return pan;
         }
 
         /// <summary>
@@ -339,16 +339,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private double GetTilt(double value, double y, double min, double max)
         {
-            double num = value + y * 0.1;
-            num = Math.Min(num, max);
-            return Math.Max(num, min);
+            double tilt = value + y * 0.1;
+            tilt = Math.Min(tilt, max);
+            return Math.Max(tilt, min);
         }
 
         private double GetFov(double value, double angle, double min, double max)
         {
-            double value2 = value + angle;
-            value2 = Math.Min(value2, max);
-            return Math.Max(value2, min);
+            double fov = value + angle;
+            fov = Math.Min(fov, max);
+            return Math.Max(fov, min);
         }
 
         private void AnalyticalEffectXML(XmlDocument xmlDoc)
@@ -357,14 +357,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            XmlNode xmlNode = xmlDoc.SelectSingleNode("Property");
+            XmlNode propertyNode = xmlDoc.SelectSingleNode("Property");
             // Throws if the document has no top-level Property element.
-            XmlNodeList childNodes = xmlNode.ChildNodes;
+            XmlNodeList childNodes = propertyNode.ChildNodes;
             IEnumerator enumerator = childNodes.GetEnumerator();
             while (enumerator.MoveNext())
             {
-                XmlNode xmlNode2 = (XmlNode)enumerator.Current;
-                GetPanoramaViewEffectParameter(xmlNode2);
+                XmlNode parameterNode = (XmlNode)enumerator.Current;
+                GetPanoramaViewEffectParameter(parameterNode);
             }
         }
 
@@ -410,7 +410,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private OperatorInterpolationAction[] CreatePanoramaViewEffectActions(double pan, double tilt, double fov)
         {
-            OperatorInterpolationAction[] array = new OperatorInterpolationAction[]
+            OperatorInterpolationAction[] actions = new OperatorInterpolationAction[]
             {
                 default(OperatorInterpolationAction),
                 default(OperatorInterpolationAction),
@@ -418,23 +418,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             };
             for (int i = 0; i < 3; i++)
             {
-                array[i].type = OperatorInterpolationActionType.Set;
+                actions[i].type = OperatorInterpolationActionType.Set;
             }
             // All three keyframes are set at time zero of the clip.
             MTime keyframeTime = MTime.Zero;
-            array[0].ParameterID = (int)PanoramaViewEffectParameter.Pan;
-            array[0].key = new Keyframe(
+            actions[0].ParameterID = (int)PanoramaViewEffectParameter.Pan;
+            actions[0].key = new Keyframe(
                 new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, pan)), keyframeTime), (ParameterPoint[])null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
-            array[1].ParameterID = (int)PanoramaViewEffectParameter.Tilt;
-            array[1].key = new Keyframe(
+            actions[1].ParameterID = (int)PanoramaViewEffectParameter.Tilt;
+            actions[1].key = new Keyframe(
                 new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, tilt)), keyframeTime), (ParameterPoint[])null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
-            array[2].ParameterID = (int)PanoramaViewEffectParameter.Fov;
-            array[2].key = new Keyframe(
+            actions[2].ParameterID = (int)PanoramaViewEffectParameter.Fov;
+            actions[2].key = new Keyframe(
                 new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, fov)), keyframeTime), (ParameterPoint[])null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
-            return array;
+            return actions;
         }
 
         public bool ContainPanoramaViewEffect()

@@ -605,8 +605,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             else
             {
-                string aaa = "ExecuteShiftLeftSelect: " + isGainCurClip.ToString() + "\n";
-                ResDebug.wPrintf(804, 0x1e, aaa);
+                string debugMessage = "ExecuteShiftLeftSelect: " + isGainCurClip.ToString() + "\n";
+                ResDebug.wPrintf(804, 0x1e, debugMessage);
                 GetCurClip();
                 EditActionParameterSlectClipRange range = GetShiftArrowSelectRange();
                 if (range == null || _curClip == null)
@@ -622,8 +622,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Clearing the flag here lets the next shift-arrow call take the current clip
                 // afresh through GetCurClip.
                 isGainCurClip = false;
-                aaa = "ExecuteShiftLeftSelect: " + isGainCurClip.ToString() + "\n";
-                ResDebug.wPrintf(804, 0x1e, aaa);
+                debugMessage = "ExecuteShiftLeftSelect: " + isGainCurClip.ToString() + "\n";
+                ResDebug.wPrintf(804, 0x1e, debugMessage);
             }
         }
 
@@ -657,8 +657,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             else
             {
-                string aaa = "ExecuteShiftRightSelect: " + isGainCurClip.ToString() + "\n";
-                ResDebug.wPrintf(804, 0x1e, aaa);
+                string debugMessage = "ExecuteShiftRightSelect: " + isGainCurClip.ToString() + "\n";
+                ResDebug.wPrintf(804, 0x1e, debugMessage);
                 GetCurClip();
                 EditActionParameterSlectClipRange range = GetShiftArrowSelectRange();
                 if (range == null || _curClip == null)
@@ -679,8 +679,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     ExecuteSelectCommand(range);
                     isGainCurClip = false;
                 }   
-                aaa = "ExecuteShiftRightSelect: " + isGainCurClip.ToString() + "\n";
-                ResDebug.wPrintf(804, 0x1e, aaa);
+                debugMessage = "ExecuteShiftRightSelect: " + isGainCurClip.ToString() + "\n";
+                ResDebug.wPrintf(804, 0x1e, debugMessage);
             }
         }
         #endregion
