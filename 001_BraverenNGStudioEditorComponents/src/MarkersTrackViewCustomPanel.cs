@@ -207,13 +207,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                         // lines up with its start once the leading thumb is drawn. For example,
                         // VisibleStartTime 10, VisibleTimespan 20, width 400 and StartTime 15 give
                         // X = 100; with ThumbOffset 6 the child is placed at 94.
-                        double Y = this.GetXFromTime((double)mi.StartTime, finalSize.Width) - this.ThumbOffset;
+                        double left = this.GetXFromTime((double)mi.StartTime, finalSize.Width) - this.ThumbOffset;
                         // Width is the duration's share of the panel plus a thumb on each side. A
                         // 2-second marker in a 20-second span over 400 pixels is 40 pixels; with
                         // ThumbWidth 6 the rectangle is 52 pixels wide.
                         double ScaledWidth = this.GetWidthFromTimelength((double)mi.Duration, finalSize.Width) + 2 * this.ThumbWidth;
-                        Rect x = new Rect(new Point(Y, 0), new Size(ScaledWidth, finalSize.Height));
-                        child.Arrange(x);
+                        Rect bounds = new Rect(new Point(left, 0), new Size(ScaledWidth, finalSize.Height));
+                        child.Arrange(bounds);
                         // Filtered colours use Hidden rather than Collapsed, so the child keeps
                         // the slot it was just arranged in. A change to FilterColors only causes a
                         // new arrange, which is enough to switch this flag.

@@ -104,9 +104,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             
             // Only a timeline sequence model can edit the selected clip's effect. With any other
             // sequence model this step does nothing.
-            TimelineModel trackModel = sequenceModel as TimelineModel;
-            if (trackModel != null)
-                trackModel.EditCurrentSelectedClipEffect(_effectIndex);
+            TimelineModel timelineModel = sequenceModel as TimelineModel;
+            if (timelineModel != null)
+                timelineModel.EditCurrentSelectedClipEffect(_effectIndex);
         }
 
         /// <summary>

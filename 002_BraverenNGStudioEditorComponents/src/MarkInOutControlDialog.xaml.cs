@@ -125,15 +125,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private double GetStepByTime(TimeSpan span)
         {
-            TimeSpan add1Span = new TimeSpan(0, 0, 2);
-            TimeSpan add5Span = new TimeSpan(0, 0, 4);
-            if (span <= add1Span)
+            TimeSpan oneFrameStepSpan = new TimeSpan(0, 0, 2);
+            TimeSpan tenFrameStepSpan = new TimeSpan(0, 0, 4);
+            if (span <= oneFrameStepSpan)
             {
                 // This is 1/frameRate. At 25 it gives 0.04, and after 2 s at 500 ms ticks the
                 // value has moved about 0.2.
                 return 1 / _frameRate;
             }
-            else if ((span > add1Span) && (span <= add5Span))
+            else if ((span > oneFrameStepSpan) && (span <= tenFrameStepSpan))
             {
                 // This is 10/frameRate, or 0.4 at 25.
                 return 10 / _frameRate;

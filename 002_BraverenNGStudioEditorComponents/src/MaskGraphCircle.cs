@@ -666,8 +666,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Recomputes the corner fields so the center and radii below match the current drag.
             GetPathPoint();//获取当前坐标
             Size size = GetPreviewContentSize();
-            int outRows = (int)size.Width;
-            int outCols = (int)size.Height;
+            int width = (int)size.Width;
+            int height = (int)size.Height;
             Point center = new Point((_topLeftPt.X + _bottomRightPt.X) / 2.0, (_topLeftPt.Y + _bottomRightPt.Y) / 2.0);
             double circleSizeX = Math.Abs(_topLeftPt.X - _bottomRightPt.X) / 2.0;
             double circleSizeY = Math.Abs(_topLeftPt.Y - _bottomRightPt.Y) / 2.0;
@@ -683,22 +683,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The cast truncates toward zero, so a rotation of 12.7 degrees is sent as 12.
             byteList.AddRange(BitConverter.GetBytes((Int32)_rotate));
             byteList.AddRange(BitConverter.GetBytes((Int32)_feather));
-            byteList.AddRange(BitConverter.GetBytes((Int32)outRows));
-            byteList.AddRange(BitConverter.GetBytes((Int32)outCols));
+            byteList.AddRange(BitConverter.GetBytes((Int32)width));
+            byteList.AddRange(BitConverter.GetBytes((Int32)height));
             byteList.AddRange(BitConverter.GetBytes((float)center.X));
             byteList.AddRange(BitConverter.GetBytes((float)center.Y));
             byteList.AddRange(BitConverter.GetBytes((float)circleSizeX));
             byteList.AddRange(BitConverter.GetBytes((float)circleSizeY));
             // Four bytes per pixel to match the Bgra32 bitmap built from this buffer. For example,
             // a 640 by 360 preview gives 921,600 bytes.
-            byte[] outData = new byte[outRows * outCols * 4];
-            // The native helper receives the height first and the width second, while outRows
-            // holds the width and outCols the height; keep this order matched with the bitmap
-            // created below. Zero for the image size and null for the input image mean no source
-            // picture is passed in.
-            GraphCalculate_MaskTools_SurroundFeather(outCols, outRows, (int)MaskGraphService.MaskGraphType.Ellipse, byteList.ToArray(), outData,isFilled,0, 0,null);
-            int stride = outRows * 4;
-            BitmapSource bitmapImage = BitmapSource.Create(outRows, outCols, 96, 96, PixelFormats.Bgra32, null, outData, stride);
+            byte[] outData = new byte[width * height * 4];
+            // The native helper takes rows (height) first, then columns (width); keep this order
+            // matched with the bitmap created below. Zero for the image size and null for the input
+            // image mean no source picture is passed in.
+            GraphCalculate_MaskTools_SurroundFeather(height, width, (int)MaskGraphService.MaskGraphType.Ellipse, byteList.ToArray(), outData,isFilled,0, 0,null);
+            int stride = width * 4;
+            BitmapSource bitmapImage = BitmapSource.Create(width, height, 96, 96, PixelFormats.Bgra32, null, outData, stride);
             return bitmapImage;
         }
         private void GetPathPoint()

@@ -671,11 +671,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return null;
             }
-            // nRow holds the canvas width and nCol the height, despite the names; the native call
-            // below receives them swapped so that its row count is the height and its column count
-            // is the width.
-            int nRow = (int)ParentDrawingCanvas.ActualWidth;
-            int nCol = (int)ParentDrawingCanvas.ActualHeight;
+            // The native call takes rows (height) first, then columns (width).
+            int width = (int)ParentDrawingCanvas.ActualWidth;
+            int height = (int)ParentDrawingCanvas.ActualHeight;
             CalcPathPoint();
             // The parameter block is 60 bytes: four floats for position and size in percent, the
             // rotation truncated to an int, the width and height as ints, then the same four float
@@ -689,8 +687,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             iop.AddRange(BitConverter.GetBytes((float)(_sizeX * 100)));
             iop.AddRange(BitConverter.GetBytes((float)(_sizeY * 100)));
             iop.AddRange(BitConverter.GetBytes((int)_rotate));
-            iop.AddRange(BitConverter.GetBytes(nRow));
-            iop.AddRange(BitConverter.GetBytes(nCol));
+            iop.AddRange(BitConverter.GetBytes(width));
+            iop.AddRange(BitConverter.GetBytes(height));
             iop.AddRange(BitConverter.GetBytes((float)_topLeftPt.X));
             iop.AddRange(BitConverter.GetBytes((float)_topLeftPt.Y));
             iop.AddRange(BitConverter.GetBytes((float)_bottomRightPt.X));
@@ -702,14 +700,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // One BGRA pixel is four bytes, so a 640 x 360 canvas needs 921,600 bytes; the native
             // routine fills this buffer in place.
-            byte[] pix = new byte[nRow * nCol * 4];
+            byte[] pix = new byte[width * height * 4];
             // Mode 3 selects the gradient template in the native routine; the last three arguments
             // pass no source image.
-            GraphCalculate_MaskTools_SurroundFeather(nCol, nRow, 3, iop.ToArray(), pix, isFilled, 0, 0, null);
+            GraphCalculate_MaskTools_SurroundFeather(height, width, 3, iop.ToArray(), pix, isFilled, 0, 0, null);
             // The stride is the width times four bytes per Bgra32 pixel, which matches the buffer
             // size above with no row padding.
-            int stride = nRow * 4;
-            BitmapSource image = BitmapSource.Create(nRow, nCol, 96, 96, PixelFormats.Bgra32, null, pix, stride);
+            int stride = width * 4;
+            BitmapSource image = BitmapSource.Create(width, height, 96, 96, PixelFormats.Bgra32, null, pix, stride);
 
             return image;
         }

@@ -401,12 +401,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             bool libFloat = (_libView as IFloatView).IsFloat;
             bool mediaEditorFloat = (_timelineMediaEditorView as IFloatView).IsFloat;
-            // Note the inverted result. MediaEditorModel.IsActive becomes false only when every
-            // condition holds: nothing floats, single mode is on, another tab is current, and the
-            // tab is active.
-            bool isMediaEditorActive = !libFloat && !mediaEditorFloat && !model.IsDualMode && (model.CurTab != CurTabType.Editor) && model.IsActive;
+            // MediaEditorModel.IsActive becomes false only when every condition holds: nothing
+            // floats, single mode is on, another tab is current, and the tab is active.
+            bool isMediaEditorHidden = !libFloat && !mediaEditorFloat && !model.IsDualMode && (model.CurTab != CurTabType.Editor) && model.IsActive;
             
-            model.MediaEditorModel.IsActive = !isMediaEditorActive;
+            model.MediaEditorModel.IsActive = !isMediaEditorHidden;
         }
 
         private void RefreshCurTab(object sender)

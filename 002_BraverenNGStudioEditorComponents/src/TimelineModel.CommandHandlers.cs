@@ -800,7 +800,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
 		/// Lets the user pick a file and creates a multi-camera clip from it.
 		/// </summary>
-		private void ExecuteToggleParseXMLToXultiCam(object parameter)
+		private void ExecuteToggleParseXMLToMultiCam(object parameter)
 		{
 			System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
 			if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)

@@ -211,11 +211,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            Guid UIGuid = Guid.Parse("{de43a45f-212e-41fe-8ffb-0f0203d79579}");
-            Guid AeguId = Guid.Parse("{8a8c3277-8305-464c-8ef8-579fbd725580}");     //{8a8c3277-8305-464c-8ef8-579fbd725580}
-            Guid SwderId = Guid.Parse("{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}");    //{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}
+            Guid engineGuid = Guid.Parse("{de43a45f-212e-41fe-8ffb-0f0203d79579}");
+            Guid effectGuid = Guid.Parse("{8a8c3277-8305-464c-8ef8-579fbd725580}");     //{8a8c3277-8305-464c-8ef8-579fbd725580}
+            Guid uiGuid = Guid.Parse("{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}");    //{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}
             // The rotation operator is inserted at index 0 of each clip's effect list.
-            cmd.AddInsertInfo(new OperatorId(UIGuid, AeguId, SwderId), 0);
+            cmd.AddInsertInfo(new OperatorId(engineGuid, effectGuid, uiGuid), 0);
 
             // Runs unconditionally and ignores the command outcome, so this action always reports
             // success even when no clip qualified.
@@ -512,10 +512,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                 }
 
-                Guid UIGuid = Guid.Parse("{de43a45f-212e-41fe-8ffb-0f0203d79579}");
-                Guid AeguId = Guid.Parse("{8a8c3277-8305-464c-8ef8-579fbd725580}");     //{8a8c3277-8305-464c-8ef8-579fbd725580}
-                Guid SwderId = Guid.Parse("{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}");    //{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}
-                cmd.AddInsertInfo(new OperatorId(UIGuid, AeguId, SwderId), 0);
+                Guid engineGuid = Guid.Parse("{de43a45f-212e-41fe-8ffb-0f0203d79579}");
+                Guid effectGuid = Guid.Parse("{8a8c3277-8305-464c-8ef8-579fbd725580}");     //{8a8c3277-8305-464c-8ef8-579fbd725580}
+                Guid uiGuid = Guid.Parse("{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}");    //{77a462ea-5ec3-43e2-b92b-acfcb8e411e4}
+                cmd.AddInsertInfo(new OperatorId(engineGuid, effectGuid, uiGuid), 0);
 
                 result.CanDo = ExecuteCommand(cmd, false, false);
             }

@@ -256,7 +256,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _toggleMatchColorCommand = new ModelCommand(ExecuteToggleMatchColor);
             _toggleMotionTrackCommand = new ModelCommand(ExecuteToggleMotionTrack, CanExecuteToggleMotionTrack);
             _toggleMultiCamCommand = new ModelCommand(ExecuteToggleMultiCam);
-            _toggleParseXMLToMultiCamCommand = new ModelCommand(ExecuteToggleParseXMLToXultiCam);
+            _toggleParseXMLToMultiCamCommand = new ModelCommand(ExecuteToggleParseXMLToMultiCam);
             _toggleTrackExpanderCommand = new ModelCommand(ExecuteToggleTrackExpander);
             _toggleTransparencyCommand = new ModelCommand(ExecuteToggleTransparency);
             _toggleTrimModeCommand = new ModelCommand(ExecuteToggleTrimModeCommand, CanExecuteToggleTrimModeCommand);

@@ -59,9 +59,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
 			timelineMediaEditor.Source = new Uri("pack://application:,,,/X_MovieEditorComponents;Component/TimelineMediaEditor/TimelineEditorResource.xaml", UriKind.Absolute);
 			System.Windows.Application.Current.Resources.MergedDictionaries.Add(timelineMediaEditor);
 
-			ResourceDictionary matchColor = new ResourceDictionary();
-			matchColor.Source = new Uri("pack://application:,,,/X_MovieEditorComponents;Component/MaskEditor/MaskEditorResource.xaml", UriKind.Absolute);
-			System.Windows.Application.Current.Resources.MergedDictionaries.Add(matchColor);
+			ResourceDictionary maskEditor = new ResourceDictionary();
+			maskEditor.Source = new Uri("pack://application:,,,/X_MovieEditorComponents;Component/MaskEditor/MaskEditorResource.xaml", UriKind.Absolute);
+			System.Windows.Application.Current.Resources.MergedDictionaries.Add(maskEditor);
 
 			CommandRegistry.RegisterContext("MovieEditor");
 

@@ -580,15 +580,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineMedia
         {
             List<Point> retList = new List<Point>();
             Point zeroPoint=new Point(0,0.5);
-            Point onePointTwoFive = new Point(0.25, 0.5);
-            Point onePointFive = new Point(0.5, 0.5);
-            Point onePointSevenFive = new Point(0.75, 0.5);
+            Point quarterPoint = new Point(0.25, 0.5);
+            Point halfPoint = new Point(0.5, 0.5);
+            Point threeQuarterPoint = new Point(0.75, 0.5);
             Point onePoint = new Point(1, 0.5);
 
             retList.Add(zeroPoint);
-            retList.Add(onePointTwoFive);
-            retList.Add(onePointFive);
-            retList.Add(onePointSevenFive);
+            retList.Add(quarterPoint);
+            retList.Add(halfPoint);
+            retList.Add(threeQuarterPoint);
             retList.Add(onePoint);
 
             return retList;
