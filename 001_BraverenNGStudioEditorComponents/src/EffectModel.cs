@@ -1458,8 +1458,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                         // The keyframe position is stored as a fraction of the duration: a key at
                         // 250 in a 1000 duration becomes "0.25". With bKeepF it is rounded to two
                         // decimals.
-                        double plagBug = (double)(kf.key.Time / this.TheEffectProperty.Duration);
-                        XML_Keyframe.SetAttribute(OperatorXMLTags.UIDesc_Preset_Keyframe_Position, plagBug.ToString("F", CultureInfo.InvariantCulture));
+                        double keyPosition = (double)(kf.key.Time / this.TheEffectProperty.Duration);
+                        XML_Keyframe.SetAttribute(OperatorXMLTags.UIDesc_Preset_Keyframe_Position, keyPosition.ToString("F", CultureInfo.InvariantCulture));
                     }
                     else
                         XML_Keyframe.SetAttribute(OperatorXMLTags.UIDesc_Preset_Keyframe_Position, ((double)(kf.key.Time / this.TheEffectProperty.Duration)).ToString(CultureInfo.InvariantCulture));

@@ -24,7 +24,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// Forwards a mark-in/out request to the model bound on the ViewModelContext grid; the two
         /// doubles and the flag pass through unchanged.
         /// </summary>
-        private void MarkInOut_SetMarkInOut(double arg1, double arg2, bool arg3)
+        private void MarkInOut_SetMarkInOut(double markIn, double markOut, bool simulation)
         {
             // Does nothing when no model is set or the bound object is some other type, so the
             // call is dropped rather than throwing.
@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 (ViewModelContext.DataContext is PreviewMediaPlayerModel)
                 )
             {
-                (ViewModelContext.DataContext as PreviewMediaPlayerModel).SetMarkInOut(arg1, arg2, arg3);
+                (ViewModelContext.DataContext as PreviewMediaPlayerModel).SetMarkInOut(markIn, markOut, simulation);
 
             }
         }

@@ -46,9 +46,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
     /// Forwards the in/out marks from the MarkInOut control to the model; does nothing until a
     /// PreviewMediaPlayerModel is set as the grid's DataContext.
     /// </summary>
-    void MarkInOut_SetMarkInOut(double arg1, double arg2, bool arg3) {
+    void MarkInOut_SetMarkInOut(double markIn, double markOut, bool simulation) {
       if(ViewModelContext.DataContext != null && ViewModelContext.DataContext is PreviewMediaPlayerModel) {
-        (ViewModelContext.DataContext as PreviewMediaPlayerModel).SetMarkInOut(arg1, arg2, arg3);
+        (ViewModelContext.DataContext as PreviewMediaPlayerModel).SetMarkInOut(markIn, markOut, simulation);
       }
     }
 

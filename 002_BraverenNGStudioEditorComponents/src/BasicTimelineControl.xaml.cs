@@ -5039,11 +5039,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        private void MarkInOut_SetMarkInOut(double arg1, double arg2, bool arg3)
+        private void MarkInOut_SetMarkInOut(double markIn, double markOut, bool simulation)
         {
             if (LayoutRoot.DataContext != null && LayoutRoot.DataContext is TimelineModel)
             {
-                (LayoutRoot.DataContext as TimelineModel).SetMarkInOut(arg1, arg2, arg3);
+                (LayoutRoot.DataContext as TimelineModel).SetMarkInOut(markIn, markOut, simulation);
             }
         }
         #endregion

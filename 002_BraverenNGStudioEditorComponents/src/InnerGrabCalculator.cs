@@ -19,17 +19,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             r = f3.ScreenRect;
             Point p3 = r.TopLeft.GetCenter(r.BottomRight);
 
-            // Centre gaps under br count as zero, meaning the frames are treated as overlapping.
+            // Centre gaps under GrabBorder count as zero, meaning the frames are treated as overlapping.
             var dist1D = p1.GetGreaterD1Distance(p2);
-            if (dist1D < br)
+            if (dist1D < GrabBorder)
                 dist1D = 0d;
 
             var dist2D = p1.GetGreaterD1Distance(p3);
-            if (dist2D < br)
+            if (dist2D < GrabBorder)
                 dist2D = 0d;
 
             var dist3D = p2.GetGreaterD1Distance(p3);
-            if (dist3D < br)
+            if (dist3D < GrabBorder)
                 dist3D = 0d;
 
             //normal case
@@ -54,11 +54,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         internal static Rect SetMaxInnerRect(PAZViewFrame f)
         {
             var r = f.ScreenRect;
-            // Insets by br in total, half per side: a 100-wide rect becomes X+3, width 94.
-            if (r.Width > br + 1)
+            // Insets by GrabBorder in total, half per side: a 100-wide rect becomes X+3, width 94.
+            if (r.Width > GrabBorder + 1)
             {
-                r.X += br / 2;
-                r.Width -= br;
+                r.X += GrabBorder / 2;
+                r.Width -= GrabBorder;
             }
             else
             {
@@ -66,10 +66,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 r.Width = 1;
             }
 
-            if (r.Height > br + 1)
+            if (r.Height > GrabBorder + 1)
             {
-                r.Y += br / 2;
-                r.Height -= br;
+                r.Y += GrabBorder / 2;
+                r.Height -= GrabBorder;
             }
             else
             {
@@ -80,6 +80,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return r;
         }
 
-        internal static double br = 6;
+        internal static double GrabBorder = 6;
     }
 }

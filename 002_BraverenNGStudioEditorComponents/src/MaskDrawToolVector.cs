@@ -171,7 +171,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private bool CanPointBeAdded(Point point, MaskGraphVector vector)
         {
-            bool flag = false;
+            bool crossesEarlierEdge = false;
             List<Point> pointList = vector.ActualVectorPointList;
             for (int i = 0; i < pointList.Count; i++)
             {
@@ -193,7 +193,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         if ((y1 - y2) / (x1 - x2) != (ppy - y3) / (px - x3))
                         {
-                            flag = false;
+                            crossesEarlierEdge = false;
                         }
                     }
                     else
@@ -209,14 +209,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             // lie within [0,1] for the segments to meet.
                             if ((uA >= 0 && uA <= 1) && (uB >= 0 && uB <= 1))
                             {
-                                flag = true;
+                                crossesEarlierEdge = true;
                                 break;
                             }
                         }
                     }
                 }
             }
-            return flag == false;
+            return crossesEarlierEdge == false;
         }
 
         private bool IsMoveToExistingPoint(MaskGraphVector vector, Point p, ref bool isMoveToFirstPoint)

@@ -55,11 +55,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                            ((IPreviewMediaPlayerModel)GenericPreviewModel).EnableWavePreviewScrubZoom = false;
                      }
                      
-                     IView view1 = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Expert, "Slider")); 
-                     if (view1 != null )
+                     IView sliderView = ModelViewManager.GetView(GenericPreviewModel, new MvViewHint(MvExpertLevel.Expert, "Slider")); 
+                     if (sliderView != null )
                      {
-                           AddNestedView(view1);
-                           TransportRulerView = view1;
+                           AddNestedView(sliderView);
+                           TransportRulerView = sliderView;
                      }
               }
 

@@ -900,7 +900,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
         
-        double r = InnerGrabCalculator.br;
+        double r = InnerGrabCalculator.GrabBorder;
         readonly double er = 4.0;
         
         public delegate void PAZSetCustom();

@@ -406,23 +406,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (waveForm != null)
                     {
                         IList<IOperatorPreset> presets = ChannelMixer.GetRealPresets();
-                        int array1, array2;
+                        int minChannels, maxChannels;
 
                         foreach (IOperatorPreset preset in presets)
                         {
-                            array1 = 0;
-                            array2 = 0;
+                            minChannels = 0;
+                            maxChannels = 0;
 
                             // Preset parameters 9 and 10 are read as an inclusive range of channel
                             // counts. A preset whose values do not parse as integers is left out
                             // of the filter.
-                            if (int.TryParse(preset.GetParameterValue(9), out array1) &&
-                                int.TryParse(preset.GetParameterValue(10), out array2))
+                            if (int.TryParse(preset.GetParameterValue(9), out minChannels) &&
+                                int.TryParse(preset.GetParameterValue(10), out maxChannels))
                             {
                                 // For example, a stereo source (2 channels) matches a preset with
                                 // the range 1..2 and skips one with 6..6. A 6-channel source
                                 // matches only the second.
-                                if (AudioSourceInfo.Channels >= array1 && AudioSourceInfo.Channels <= array2)
+                                if (AudioSourceInfo.Channels >= minChannels && AudioSourceInfo.Channels <= maxChannels)
                                 {
                                     presetIds.Add(preset.PresetID);
                                 }
