@@ -299,8 +299,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 //in case of memory problems the image is shrinked down to less than 1mio pixels
                 while (null == _OriginalImage && bitMap.PixelHeight * bitMap.PixelWidth > 1000000)
                 {
-                    int lWidth = (int)bitMap.PixelWidth / 2;
-                    int lHeight = (int)bitMap.PixelHeight / 2;
+                    int lWidth = bitMap.PixelWidth / 2;
+                    int lHeight = bitMap.PixelHeight / 2;
 
                     bitMap = null;
                     bitMap = new BitmapImage();

@@ -77,7 +77,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 				// The width pads the tail on both sides, top and bottom stay 0: ThumbWidth 6 gives
 				// TailMargin (6,0,6,0). This overwrites any TailMargin set directly.
 				Thickness m = new Thickness(val, 0, val, 0);
-				((d as MarkerThumbControlBase) as MarkerThumbControlBase).TailMargin = m;
+				(d as MarkerThumbControlBase).TailMargin = m;
 			}
         }
 

@@ -343,7 +343,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// </summary>
         public static readonly DependencyProperty IsScrubbingProperty =
             DependencyProperty.Register("IsScrubbing", typeof(bool), typeof(MarkersTrackViewCustomPanel),
-            new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.None, null));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None, null));
         
         /// <summary>
         /// Identifies the ThumbWidth dependency property.

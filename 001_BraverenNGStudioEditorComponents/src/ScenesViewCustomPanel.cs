@@ -32,10 +32,10 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             DependencyProperty.Register("PlayerPos", typeof(double), typeof(ScenesViewCustomPanel), new FrameworkPropertyMetadata((double)0, FrameworkPropertyMetadataOptions.None));
 
         public static readonly DependencyProperty IsScrubbingProperty =
-            DependencyProperty.Register("IsScrubbing", typeof(bool), typeof(ScenesViewCustomPanel), new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.None));
+            DependencyProperty.Register("IsScrubbing", typeof(bool), typeof(ScenesViewCustomPanel), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None));
 
         public static readonly DependencyProperty IsHidingScenesProperty =
-            DependencyProperty.Register("IsHidingScenes", typeof(bool), typeof(ScenesViewCustomPanel), new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.AffectsArrange));
+            DependencyProperty.Register("IsHidingScenes", typeof(bool), typeof(ScenesViewCustomPanel), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         /// <summary>
         /// The callback is static and writes a shared pen, so the latest brush set on any panel

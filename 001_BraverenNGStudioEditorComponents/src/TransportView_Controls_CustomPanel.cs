@@ -24,7 +24,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             DependencyProperty.RegisterAttached("Element",
                                                 typeof(TransportElements),
                                                 typeof(TransportView_Controls_CustomPanel),                                                
-                                                new FrameworkPropertyMetadata((TransportElements)TransportElements.Play,
+                                                new FrameworkPropertyMetadata(TransportElements.Play,
                                                                               FrameworkPropertyMetadataOptions.AffectsMeasure));
         
         /// <summary>
@@ -54,7 +54,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             DependencyProperty.Register("Elements",
                                         typeof(TransportElements),
                                         typeof(TransportView_Controls_CustomPanel),                
-                                        new FrameworkPropertyMetadata((TransportElements)TransportElements.All,
+                                        new FrameworkPropertyMetadata(TransportElements.All,
                                         FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsParentMeasure));
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
 				
 			double mousePos = Mouse.GetPosition(this).X;
 			// For example, start 5, span 10, width 500 and mouse at x = 250 give time 10.
-			double mouseTime = VisibleStartTime + (double)mousePos * VisibleTimespan / ActualWidth;
+			double mouseTime = VisibleStartTime + mousePos * VisibleTimespan / ActualWidth;
 			if (mouseTime < StartPos) {
 				mouseTime = StartPos;
 			}
@@ -270,7 +270,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
 			}
 			if (IsScrubbing) {
 				double mousePos = Mouse.GetPosition(this).X;
-				double mouseTime = VisibleStartTime + (double)mousePos * VisibleTimespan / ActualWidth;
+				double mouseTime = VisibleStartTime + mousePos * VisibleTimespan / ActualWidth;
 				if (mouseTime < StartPos) {
 					mouseTime = StartPos;
 				}
@@ -356,14 +356,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
 				if (scale != _LastScale) {
 					if (!_bScaling) {
 						_FixTime = PlayerPos;
-						_FixPixel = (PlayerPos - VisibleStartTime) / (double)VisibleTimespan
+						_FixPixel = (PlayerPos - VisibleStartTime) / VisibleTimespan
 							* ActualWidth;
 
 						// If the player is left of the view, this falls back to the center pixel.
 						// The formula reduces to VisibleStartTime + VisibleTimespan / 2.
 						if (_FixPixel < 0 || VisibleTimespan > ActualWidth) {
 							_FixPixel = ActualWidth / 2;
-							_FixTime = (double)(_FixPixel + (VisibleStartTime / VisibleTimespan * ActualWidth)) / ActualWidth * VisibleTimespan;
+							_FixTime = (_FixPixel + (VisibleStartTime / VisibleTimespan * ActualWidth)) / ActualWidth * VisibleTimespan;
 						}
 
 						// A NaN pixel, as with a zero span, turns off anchored scaling.
@@ -379,16 +379,16 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
 							new
 							tmLST = _FixTime * pix / actWid - (_FixPixel * scale/actWidth), tmLEnd = tmLST + scale */
 				
-					newStart = _FixTime / scale * (double)ActualWidth - _FixPixel;
+					newStart = _FixTime / scale * ActualWidth - _FixPixel;
 					// This equals _FixTime - _FixPixel * scale / ActualWidth. For example, time
 					// 20, pixel 100, scale 10 and width 500 give a start of 18.
-					newStart = newStart * (double)scale / ActualWidth;
+					newStart = newStart * scale / ActualWidth;
 				} else {
 					newStart = VisibleStartTime;
 				}
 
 				// This uses the old VisibleTimespan, not the new scale.
-				double playerPixels = (PlayerPos - newStart) / (double)VisibleTimespan * ActualWidth;
+				double playerPixels = (PlayerPos - newStart) / VisibleTimespan * ActualWidth;
 
 				// When not scrubbing, the view pages: a player in the left zone ends up at 90% of
 				// the width, and one in the right zone at 10%. When scrubbing, the player is held

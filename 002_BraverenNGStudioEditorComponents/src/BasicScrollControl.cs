@@ -16,56 +16,56 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		/// </summary>
 		public static readonly DependencyProperty NavigatorStartTimeProperty =
 			  DependencyProperty.Register( "NavigatorStartTime", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)0.0, new PropertyChangedCallback( OnNavigatorStartTimeChanged ) ) );
+			  new FrameworkPropertyMetadata( 0.0, new PropertyChangedCallback( OnNavigatorStartTimeChanged ) ) );
 
 		/// <summary>
 		/// Visible time span of the navigator this control is connected to
 		/// </summary>
 		public static readonly DependencyProperty NavigatorTimespanProperty =
 			  DependencyProperty.Register( "NavigatorTimespan", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)60.0, new PropertyChangedCallback( OnNavigatorTimespanChanged ) ) );
+			  new FrameworkPropertyMetadata( 60.0, new PropertyChangedCallback( OnNavigatorTimespanChanged ) ) );
 
 		/// <summary>
 		/// The absolute time (in seconds) that this control is visually starting with
 		/// </summary>
 		public static readonly DependencyProperty VisibleStartTimeProperty =
 			  DependencyProperty.Register( "VisibleStartTime", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)0.0, new PropertyChangedCallback( OnStartTimeChanged ) ) );
+			  new FrameworkPropertyMetadata( 0.0, new PropertyChangedCallback( OnStartTimeChanged ) ) );
 
 		/// <summary>
 		/// The visible time span (in seconds) of this particular control
 		/// </summary>
 		public static readonly DependencyProperty VisibleTimespanProperty =
 			  DependencyProperty.Register( "VisibleTimespan", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)60.0, new PropertyChangedCallback( OnTimeSpanChanged ) ) );
+			  new FrameworkPropertyMetadata( 60.0, new PropertyChangedCallback( OnTimeSpanChanged ) ) );
 
 		/// <summary>
 		/// Property controls where the scrubber is set
 		/// </summary>
 		public static readonly DependencyProperty ScrubberTimeProperty =
 			  DependencyProperty.Register( "ScrubberTime", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)0.0, new PropertyChangedCallback( OnScrubberTimeChanged ) ) );
+			  new FrameworkPropertyMetadata( 0.0, new PropertyChangedCallback( OnScrubberTimeChanged ) ) );
 
 		/// <summary>
 		/// Property controls where the Mark In is shown
 		/// </summary>
 		public static readonly DependencyProperty MarkInProperty =
 			  DependencyProperty.Register( "MarkIn", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)0.0, new PropertyChangedCallback( OnScrubberTimeChanged ) ) );
+			  new FrameworkPropertyMetadata( 0.0, new PropertyChangedCallback( OnScrubberTimeChanged ) ) );
 
 		/// <summary>
 		/// Property controls where the Mark Out is shown
 		/// </summary>
 		public static readonly DependencyProperty MarkOutProperty =
 			  DependencyProperty.Register( "MarkOut", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)0.0, new PropertyChangedCallback( OnScrubberTimeChanged ) ) );
+			  new FrameworkPropertyMetadata( 0.0, new PropertyChangedCallback( OnScrubberTimeChanged ) ) );
 
 		/// <summary>
 		/// Property controls the root scrolling instance that gives update about auto-scrolling
 		/// </summary>
 		public static readonly DependencyProperty AutoScrollProperty =
 			  DependencyProperty.Register( "AutoScroll", typeof( double ), typeof( BasicScrollControl ),
-			  new FrameworkPropertyMetadata( (double)0.0, new PropertyChangedCallback( OnAutoScrollChanged ) ) );
+			  new FrameworkPropertyMetadata( 0.0, new PropertyChangedCallback( OnAutoScrollChanged ) ) );
 
 		/// <summary>
 		/// Property controls the root scrolling instance for dynamic updates

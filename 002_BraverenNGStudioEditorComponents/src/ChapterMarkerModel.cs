@@ -415,7 +415,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
 
                 string title = StringTranslator.GetString("MovieEditorComponents.ChapterMarkerModel.TooManyChapterMarkers.Title");
-                string description = string.Format(StringTranslator.GetString("MovieEditorComponents.ChapterMarkerModel.TooManyChapterMarkers.Msg"), (int)99, ChapterList.Count - 99);
+                string description = string.Format(StringTranslator.GetString("MovieEditorComponents.ChapterMarkerModel.TooManyChapterMarkers.Msg"), 99, ChapterList.Count - 99);
                 errorHandler.ReportWarning("MovieEditor", description, title);
                 _lastShownError = DateTime.Now;
             }

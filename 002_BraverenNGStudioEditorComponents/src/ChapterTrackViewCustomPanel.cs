@@ -51,7 +51,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
            typeof(double),
            typeof(ChapterTrackViewCustomPanel),
            new FrameworkPropertyMetadata(
-              (double)0.0,
+              0.0,
                FrameworkPropertyMetadataOptions.AffectsArrange));
 
         public double VisibleStartTime
@@ -70,7 +70,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                typeof(double),
                typeof(ChapterTrackViewCustomPanel),
                new FrameworkPropertyMetadata(
-                  (double)10.0,
+                  10.0,
                    FrameworkPropertyMetadataOptions.AffectsMeasure));
 
         public double VisibleTimespan
@@ -85,7 +85,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                typeof(double),
                typeof(ChapterTrackViewCustomPanel),
                new FrameworkPropertyMetadata(
-                  (double)0.0,
+                  0.0,
                    FrameworkPropertyMetadataOptions.None));
 
         public double PlayerPos

@@ -3835,8 +3835,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       bool CanExecuteTimeFreezeDeleteCommand(object parameter)
       {
          IEditActionResult check = ClipModel.SequenceModel.CanDoEditAction(EditActions.TIME_FREEZE_DELETE, EditActionType.DoIt, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
-         bool bRet = (bool)check.CanDo;
-         return bRet;
+         return check.CanDo;
       }
       /// <summary>
       /// Removing freezes first shrinks the clip by the total freeze duration, then deletes the

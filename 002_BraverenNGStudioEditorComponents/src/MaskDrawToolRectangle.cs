@@ -30,7 +30,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             MaskDrawingCanvas canvas = DrawCanvas as MaskDrawingCanvas;
-            Point point = Mouse.GetPosition((IInputElement)canvas);
+            Point point = Mouse.GetPosition(canvas);
             _lastPoint = point;
             _mouseDownPt = point;
             IOperatorPropertyHelper operatorPropertyHelper = PublicInterface.Get<IOperatorPropertyHelper>();

@@ -50,7 +50,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
               h.IsCenteringSelectedItem = false;
               h.SupportDragAndDrop = false;
             }
-            this.userControl.ucEffectLib.Child = v.UIElement as UIElement;
+            this.userControl.ucEffectLib.Child = v.UIElement;
             this.V_LowerLibrary = v as ILowerLibraryView;
             AddNestedView(v);
           }
@@ -62,7 +62,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
               mav.TopControlType = MediaEditor_TopControlType.ShowRecentLibabryControl;
             }
-            this.userControl.ucAssetLib.Child = v.UIElement as UIElement;
+            this.userControl.ucAssetLib.Child = v.UIElement;
             AddNestedView(v);
           }
 
@@ -74,7 +74,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
               mav.TopControlType = MediaEditor_TopControlType.ShowRecentLibabryControl;
             }
-            this.userControl.importMediaControl.ucAssetLib.Child = v.UIElement as UIElement;
+            this.userControl.importMediaControl.ucAssetLib.Child = v.UIElement;
             AddNestedView(v);
           }
         }

@@ -551,10 +551,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             dataList.AddRange(BitConverter.GetBytes((float)(-_positionY * 100)));
             dataList.AddRange(BitConverter.GetBytes((float)(_sizeX * 100)));
             dataList.AddRange(BitConverter.GetBytes((float)(_sizeY * 100)));
-            dataList.AddRange(BitConverter.GetBytes((int)0));
+            dataList.AddRange(BitConverter.GetBytes(0));
             dataList.AddRange(BitConverter.GetBytes((int)_feather));
-            dataList.AddRange(BitConverter.GetBytes((int)width));
-            dataList.AddRange(BitConverter.GetBytes((int)height));
+            dataList.AddRange(BitConverter.GetBytes(width));
+            dataList.AddRange(BitConverter.GetBytes(height));
             dataList.AddRange(BitConverter.GetBytes((float)(_groupX * 100)));
             dataList.AddRange(BitConverter.GetBytes((float)(_groupY * 100)));
             Double groupX = 0;
@@ -568,13 +568,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 dataList.AddRange(BitConverter.GetBytes((float)_brushAxisXPercentList[i]));
                 dataList.AddRange(BitConverter.GetBytes((float)_brushAxisYPercentList[i]));
-                dataList.AddRange(BitConverter.GetBytes((int)_pathPointList[i].Count));
+                dataList.AddRange(BitConverter.GetBytes(_pathPointList[i].Count));
                 for (int j = 0; j < _pathPointList[i].Count; j++)
                 {
                     dataList.AddRange(BitConverter.GetBytes((float)_pathPointList[i][j].X));
                     dataList.AddRange(BitConverter.GetBytes((float)_pathPointList[i][j].Y));
                 }
-                dataList.AddRange(BitConverter.GetBytes((int)_isBrushMaskInvert[i]));
+                dataList.AddRange(BitConverter.GetBytes(_isBrushMaskInvert[i]));
             }
             byte[] outRegion = new byte[width * height * 4];
             byte[] results = new byte[16];
@@ -680,7 +680,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     dataList.AddRange(BitConverter.GetBytes((float)axisXList[i]));
                     dataList.AddRange(BitConverter.GetBytes((float)axisYList[i]));
-                    dataList.AddRange(BitConverter.GetBytes((int)pointList[i].Count));
+                    dataList.AddRange(BitConverter.GetBytes(pointList[i].Count));
                     for (int j = 0; j < pointList[i].Count; j++)
                     {
                         dataList.AddRange(BitConverter.GetBytes((float)pointList[i][j].X));
@@ -702,7 +702,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     dataList.AddRange(BitConverter.GetBytes((float)_eraserGroupYList[i]));
                     dataList.AddRange(BitConverter.GetBytes((float)axisXList[i]));
                     dataList.AddRange(BitConverter.GetBytes((float)axisYList[i]));
-                    dataList.AddRange(BitConverter.GetBytes((int)pointList[i].Count));
+                    dataList.AddRange(BitConverter.GetBytes(pointList[i].Count));
                     for (int j = 0; j < pointList[i].Count; j++)
                     {
                         dataList.AddRange(BitConverter.GetBytes((float)pointList[i][j].X));
@@ -1036,8 +1036,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Rotation is truncated to whole degrees here, so 12.7 degrees is sent as 12.
             dataList.AddRange(BitConverter.GetBytes((int)_rotate));
             dataList.AddRange(BitConverter.GetBytes((int)_feather));
-            dataList.AddRange(BitConverter.GetBytes((int)width));
-            dataList.AddRange(BitConverter.GetBytes((int)height));
+            dataList.AddRange(BitConverter.GetBytes(width));
+            dataList.AddRange(BitConverter.GetBytes(height));
             dataList.AddRange(BitConverter.GetBytes((float)(groupX * 100)));
             dataList.AddRange(BitConverter.GetBytes((float)(groupY * 100)));
             Double groupSelectedX = 0;
@@ -1051,7 +1051,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 dataList.AddRange(BitConverter.GetBytes((float)axisXList[i]));
                 dataList.AddRange(BitConverter.GetBytes((float)axisYList[i]));
-                dataList.AddRange(BitConverter.GetBytes((int)pathList[i].Count));
+                dataList.AddRange(BitConverter.GetBytes(pathList[i].Count));
                 for (int j = 0; j < pathList[i].Count; j++)
                 {
                     dataList.AddRange(BitConverter.GetBytes((float)pathList[i][j].X));
@@ -1059,7 +1059,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 if (invertList != null)
                 {
-                    dataList.AddRange(BitConverter.GetBytes((int)invertList[i]));
+                    dataList.AddRange(BitConverter.GetBytes(invertList[i]));
                 }
             }
             return dataList.ToArray();

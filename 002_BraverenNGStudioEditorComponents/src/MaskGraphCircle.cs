@@ -683,8 +683,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The cast truncates toward zero, so a rotation of 12.7 degrees is sent as 12.
             byteList.AddRange(BitConverter.GetBytes((Int32)_rotate));
             byteList.AddRange(BitConverter.GetBytes((Int32)_feather));
-            byteList.AddRange(BitConverter.GetBytes((Int32)width));
-            byteList.AddRange(BitConverter.GetBytes((Int32)height));
+            byteList.AddRange(BitConverter.GetBytes(width));
+            byteList.AddRange(BitConverter.GetBytes(height));
             byteList.AddRange(BitConverter.GetBytes((float)center.X));
             byteList.AddRange(BitConverter.GetBytes((float)center.Y));
             byteList.AddRange(BitConverter.GetBytes((float)circleSizeX));

@@ -1152,15 +1152,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             param.AddRange(BitConverter.GetBytes((float)0));
             param.AddRange(BitConverter.GetBytes((float)100));
             param.AddRange(BitConverter.GetBytes((float)100));
-            param.AddRange(BitConverter.GetBytes((int)0));
-            param.AddRange(BitConverter.GetBytes((int)0));
+            param.AddRange(BitConverter.GetBytes(0));
+            param.AddRange(BitConverter.GetBytes(0));
             param.AddRange(BitConverter.GetBytes(width));
             param.AddRange(BitConverter.GetBytes(height));
             param.AddRange(BitConverter.GetBytes((float)0));
             param.AddRange(BitConverter.GetBytes((float)0));
             param.AddRange(BitConverter.GetBytes((float)((_imageGroupX - imageGraphX) * 100)));
             param.AddRange(BitConverter.GetBytes((float)((_imageGroupY - imageGraphY) * 100)));
-            param.AddRange(BitConverter.GetBytes((int)0));
+            param.AddRange(BitConverter.GetBytes(0));
             param.AddRange(BitConverter.GetBytes(_pathPointList.Count));
 
             for (int i = 0; i < _pathPointList.Count; i++)

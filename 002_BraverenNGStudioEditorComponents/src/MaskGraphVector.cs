@@ -314,7 +314,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             drawingContext.DrawGeometry(null, pen, streamGeometry);
 
             // Midpoint of the rotated top edge. The rotate handle hangs off this point.
-            Point rotateMiddle = (Point)new Point((rectPointList[0].X + rectPointList[1].X) / 2, (rectPointList[0].Y + rectPointList[1].Y) / 2);
+            Point rotateMiddle = new Point((rectPointList[0].X + rectPointList[1].X) / 2, (rectPointList[0].Y + rectPointList[1].Y) / 2);
             drawingContext.DrawLine(new Pen(GraphBase._internalBrush, 1), rotateMiddle, GetHandle((int)GraphHandleNumber.Graph_Rotate));
         }
         private void DrawTracker(System.Windows.Media.DrawingContext drawingContext, Point center,
@@ -423,7 +423,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             double radian = _rotate / 180 * Math.PI;
             GraphHandleNumber graphRectangleHandleNumber = (GraphHandleNumber)handleNumber;
             var contentSize = GetPreviewContentSize();
-            Point rotateMiddle = (Point)new Point((_rectPointList[0].X + _rectPointList[2].X) / 2, (_rectPointList[0].Y + _rectPointList[2].Y) / 2);
+            Point rotateMiddle = new Point((_rectPointList[0].X + _rectPointList[2].X) / 2, (_rectPointList[0].Y + _rectPointList[2].Y) / 2);
             // The screen point is rotated by +radian about the rectangle centre. This undoes the
             // -radian used for display, so the edit happens in unrotated coordinates.
             Point pointAfterRotate = GraphicsHelper.RotatePoint(point, radian, rotateMiddle);
@@ -834,7 +834,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void CalcPosAndSize()
         {  
-            Point rotateMiddle = (Point)new Point((_rectPointList[0].X + _rectPointList[2].X) / 2, (_rectPointList[0].Y + _rectPointList[2].Y) / 2);
+            Point rotateMiddle = new Point((_rectPointList[0].X + _rectPointList[2].X) / 2, (_rectPointList[0].Y + _rectPointList[2].Y) / 2);
             var tl = _rectPointList[0];
             var br = _rectPointList[2];
             Point canvasMiddle = new Point(MaskCanvas.ActualWidth / 2.0, MaskCanvas.ActualHeight / 2.0);

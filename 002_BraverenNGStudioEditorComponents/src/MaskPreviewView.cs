@@ -26,7 +26,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
               {
                      _maskPreviewControl = new MaskPreviewControl();
                      // The control's handlers and the canvases find this view as their DataContext.
-                     _maskPreviewControl.DataContext = (object)this;
+                     _maskPreviewControl.DataContext = this;
                      _maskPreviewControl.tools.DrawTarget = _maskPreviewControl._drawCancas;
               }
 

@@ -17,7 +17,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                      _maskPreviewControl = new MaskSourcePreview();
                      // The control binds to this view rather than to the model, so its bindings
                      // reach the view's own properties such as IsSourceSelected.
-                     _maskPreviewControl.DataContext = (object)this;
+                     _maskPreviewControl.DataContext = this;
                      
               }
 

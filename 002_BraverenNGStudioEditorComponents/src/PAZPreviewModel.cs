@@ -158,7 +158,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         if (NoVideoSourcePlayerModel.Player != null)
                         {
-                            this.NoVideoSourcePlayerModel.Player.Seek((MTime)(double)_player.VisiblePosition);
+                            this.NoVideoSourcePlayerModel.Player.Seek((MTime)_player.VisiblePosition);
                         }
                     }
                     OnPropertyChanged("VisiblePosition");

@@ -686,7 +686,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The scrubber is converted to clip-relative ticks so it can be compared with the
                 // native play time.
                 scrubberTime = (ulong)(
-                    ((MTime) (double) model.ScrubberTime - track.GetRecIn(model.SelectedClipList[0].ClipIndex))
+                    ((MTime)model.ScrubberTime - track.GetRecIn(model.SelectedClipList[0].ClipIndex))
                     *
                     (MTime) 10000000);
             }
@@ -1419,9 +1419,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         switch (cnt)
                         {
-                            case 0: x = ((object)k.key.Value as TypedParameterValue<double>).Value; break;
-                            case 1: y = ((object)k.key.Value as TypedParameterValue<double>).Value; break;
-                            case 2: z = ((object)k.key.Value as TypedParameterValue<double>).Value; break;
+                            case 0: x = (k.key.Value as TypedParameterValue<double>).Value; break;
+                            case 1: y = (k.key.Value as TypedParameterValue<double>).Value; break;
+                            case 2: z = (k.key.Value as TypedParameterValue<double>).Value; break;
                         }
                     }
                 }

@@ -279,7 +279,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (rbCurrentFrame.IsChecked == true)
             {
-                return (MTime)(double)SequenceModel.ScrubberTime;
+                return (MTime)SequenceModel.ScrubberTime;
             }
             else if (rbFirstFrame.IsChecked == true)
             {

@@ -978,8 +978,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		    // Pivot and position are percentages of the content rect with the origin at its centre
 		    // and Y pointing up, hence +0.5 and the negated Y. Example: rect 640x360, pivotX 10,
 		    // positionX 0 gives x = (0.1+0.5)*640 = 384.
-		    Point pt = new Point((((double) pivotX * 0.01 + 0.5) * contentRect.Width) + positionXOffset,
-		                         (((double) pivotY * (-0.01) + 0.5) * contentRect.Height) + positionYOffset);
+		    Point pt = new Point(((pivotX * 0.01 + 0.5) * contentRect.Width) + positionXOffset,
+		                         ((pivotY * (-0.01) + 0.5) * contentRect.Height) + positionYOffset);
 
 			// Pivot Z changes the drawn radius around the base 9; pivotZ 200 gives radius 7, and
 			// pivotZ above 900 gives a negative radius.

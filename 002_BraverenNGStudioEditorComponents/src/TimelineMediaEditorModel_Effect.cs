@@ -37,17 +37,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             ConditionEnvironment conditionEnvironment = new ConditionEnvironment();
-            // FrameLength is wrapped in a nullable that is never null here, so the check below
-            // always passes.
-            MTime? frameLength = new MTime?((MTime)((double)this.FrameLength));
+            MTime frameLength = (MTime)this.FrameLength;
             conditionEnvironment.Stereoscopic = this.VideoFormat.StereoscopicType.Value;
             this.M_TransitionEditor.AllowKeyframes = EffectModelKeyframeMode.Enabled;
             this.M_TransitionEditor.ExtendedParameters = true;
-            this.M_TransitionEditor.Duration = (MTime)((double)this.Duration);
-            if (frameLength != null)
-            {
-                this.M_TransitionEditor.FrameLength = frameLength.Value;
-            }
+            this.M_TransitionEditor.Duration = (MTime)this.Duration;
+            this.M_TransitionEditor.FrameLength = frameLength;
             this.M_TransitionEditor.Environment = conditionEnvironment;
             this.M_TransitionEditor.TheTransition = transition;
             // Applies the current keyframe-expand state to the new property bag. This must run
@@ -273,7 +268,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Converts a timeline time to a time inside the source clip. Example: RecIn 10 s,
             // MarkIn 2 s, timeline 15 s gives 15 - 10 + 2 = 7 s into the source.
-            return posInTimeline - (MTime)((double)this.RecIn) + (MTime)((double)this.MarkIn);
+            return posInTimeline - (MTime)this.RecIn + (MTime)this.MarkIn;
         }
 
         private void GetWaveData(string VideoFileName)
@@ -579,10 +574,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             effectInterpolationCommand.EffectId = this.EffectEditor.TheEffect.ObjectId;
             effectInterpolationCommand.SetActions(actions);
             // Keys within one frame of an existing key snap to it instead of creating a neighbour.
-            effectInterpolationCommand.KeySnapTolerance = (MTime)((double)this.FrameLength);
+            effectInterpolationCommand.KeySnapTolerance = (MTime)this.FrameLength;
             effectInterpolationCommand.Simulate = !commit;
             effectInterpolationCommand.SyncKeyframes = false;
-            effectInterpolationCommand.EffectDuration = (MTime)((double)(this.RecOut - this.RecIn));
+            effectInterpolationCommand.EffectDuration = (MTime)(this.RecOut - this.RecIn);
             // Uses a zero-timeout lock, so when the command context is busy the change is dropped
             // instead of waiting.
             if (this.CommandSequence.TryLockContext(effectInterpolationCommand, 0))
@@ -611,7 +606,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             effectPropertyParameterCommand.EffectId = this.EffectEditor.TheEffect.ObjectId;
             effectPropertyParameterCommand.SetAction(action);
             effectPropertyParameterCommand.SetParameterIDs(parameter_ids);
-            effectPropertyParameterCommand.EffectDuration = (MTime)((double)(this.RecOut - this.RecIn));
+            effectPropertyParameterCommand.EffectDuration = (MTime)(this.RecOut - this.RecIn);
             effectPropertyParameterCommand.SyncKeyframes = false;
             // Only key insertion has a position. Delete uses the parameter IDs alone.
             if (action == OperatorParameterAction.ADD_KEY)

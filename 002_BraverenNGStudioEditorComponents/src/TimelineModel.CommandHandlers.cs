@@ -979,7 +979,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The zoom factor is the reciprocal of the current span; for a visible span of 20,
             // Zoom receives 0.05.
-            Zoom(1.0 / (double)VisibleTimespan);
+            Zoom(1.0 / VisibleTimespan);
         }
 
         private void ExecuteToggleTrimModeCommand(object parameter)

@@ -424,15 +424,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             MTime keyframeTime = MTime.Zero;
             actions[0].ParameterID = (int)PanoramaViewEffectParameter.Pan;
             actions[0].key = new Keyframe(
-                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, pan)), keyframeTime), (ParameterPoint[])null,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, pan), keyframeTime), null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
             actions[1].ParameterID = (int)PanoramaViewEffectParameter.Tilt;
             actions[1].key = new Keyframe(
-                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, tilt)), keyframeTime), (ParameterPoint[])null,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, tilt), keyframeTime), null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
             actions[2].ParameterID = (int)PanoramaViewEffectParameter.Fov;
             actions[2].key = new Keyframe(
-                new ParameterPoint((ParameterValue)(new TypedParameterValue<double>(ParameterType.eParmType_Double, fov)), keyframeTime), (ParameterPoint[])null,
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.eParmType_Double, fov), keyframeTime), null,
                 InterpolationTypes.Default, TimeInterpolation.Default);
             return actions;
         }

@@ -120,7 +120,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
 			// The shift is the distance from the range start to the scrubber. For example, a range
 			// starting at 10 s with the scrubber at 25 s gives a shift of +15 s, which lands the
 			// range at the scrubber.
-			cmd.TimeShift = (MTime)(Double)ScrubberTime - fullStart;
+			cmd.TimeShift = (MTime)ScrubberTime - fullStart;
             cmd.SetSequence(this.GetSequence());
             cmd.SetEditMode(this.EditMode);
             result.CanDo = ExecuteCommand(cmd, (actionType == EditActionType.Simulate), testOnly);
@@ -406,7 +406,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
             // Value is an opacity fraction where 1.0 means fully opaque. It is scaled to percent,
             // clamped to 0..100 and inverted into transparency, so Value 0.8 gives 80, then 100 -
             // 80 = 20 percent transparency, and Value 1.3 clamps to 100 and gives 0.
-            double transparency = ((double)rightParameter.Value * 100.0);
+            double transparency = (rightParameter.Value * 100.0);
             transparency = 100.0 - Math.Min(100.0, Math.Max(0.0, transparency));
             cmd.Transparency = transparency;
             // The undo flag is the negation of Do_And_Undo, which differs from the other actions
@@ -565,7 +565,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents {
                 return;
             }
             
-            double tmp = (double)typedValue.Value;
+            double tmp = typedValue.Value;
             OperatorInterpolationAction[] actions = new OperatorInterpolationAction[1];
             actions[0] = GetSetAction(TransparencyParameterID, tmp, param.Position.Align(FrameLength));
             this.ExecutePropertyEffectChange(actions, property, ClipDuration,

@@ -40,7 +40,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            Model.UpdateFadeOut((MTime)(double)NewDuration,SimulateOn);
+            Model.UpdateFadeOut((MTime)NewDuration,SimulateOn);
        
         }
 
@@ -54,7 +54,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            Model.UpdateFadeIn((MTime)(double)NewStart, SimulateOn);
+            Model.UpdateFadeIn((MTime)NewStart, SimulateOn);
 
         }
         /// <summary>

@@ -366,7 +366,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 temp.IsAllErased[0] = 0;
                 GraphCalculate_VideoVector_MaskAndBorder(ref temp.VectorColorBrushMask[0], media.CurImageHeight,
                     media.CurImageWidth, aryImgRect, ref temp.AreaBorder[0], (int)canvas.ActualHeight, (int)canvas.ActualWidth,
-                    (int)nToolsType, ref temp.IsAllErased[0]);
+                    nToolsType, ref temp.IsAllErased[0]);
 
                 // Removing the graph makes the next refresh create a fresh brush graph.
                 if (temp.IsAllErased[0] == 1)

@@ -523,7 +523,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (Double.IsInfinity(physIn) || Double.IsInfinity(physOut) || Double.IsNaN(physIn) || Double.IsNaN(physOut))
                 return this._clipOverallDuration;
 
-            return (Double)(physOut - physIn);
+            return physOut - physIn;
         }
 
         private Double Get_ClipOverallDuration()

@@ -125,7 +125,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents.MatchColorEdi
                         this.AddNestedView(view);
                         // The view from the manager is placed directly into the bottom bar slot,
                         // so its UIElement must be a WPF UIElement.
-                        _uiElement.EditorBottomBar.Child = (System.Windows.UIElement)view.UIElement;
+                        _uiElement.EditorBottomBar.Child = view.UIElement;
                     }
                     else if (child is MatchColorPreviewModel)
                     {
