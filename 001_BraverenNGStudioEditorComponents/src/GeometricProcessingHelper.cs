@@ -268,13 +268,11 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             {
                 int i90 = ((int)(rotate / 90)) * 90;
                 if (rotate - i90 > 20) i90 = i90 + 90;
-                int ii = iir.Rotate;
                 iir.Rotate = i90;
                 rotate = rotate - i90;
             }
             if (iist != null)
             {
-                double ss = iist.Angle;
                 // Without a rotate operator the full angle is still in rotate, so only its
                 // remainder is applied. C# % keeps the sign, e.g. -100 % 90 is -10.
                 double r = rotate % 90;
@@ -291,10 +289,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 double cropRight = (iEP.GetParameter(3).InterpolatedValue(0) as TypedParameterValue<double>).Value * (1.0 / 100.0);
                 double cropBottom = (iEP.GetParameter(1).InterpolatedValue(0) as TypedParameterValue<double>).Value * (1.0 / 100.0);
                 Rect r = new Rect(cropLeft, cropTop, (100.0 - cropLeft - cropRight), (100.0 - cropTop - cropBottom));
-                Rect oldr = iic.GetTargetRect(imgsize, true);
                 iic.SetTargetRect(imgsize, r, true);
-                Rect readback = iic.GetTargetRect(imgsize, true);
-                bool result = oldr.Equals(readback);
             }
         }
 

@@ -12,8 +12,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // convert double to time
-            MTime MTime = new MTime((double) value);
-            return MTime;
+            return new MTime((double)value);
         }
 
         // convert time back into a double
@@ -21,8 +20,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Round trip returns seconds, so MTime constructed from seconds should give back the
             // same Seconds.
-            double TheDouble = ((MTime) value).Seconds;
-            return TheDouble;
+            return ((MTime)value).Seconds;
         }
     }
 }

@@ -499,11 +499,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (_isEmpty)
                     return true;
 
-                const double BlockGap = 3;
-
                 double dist = renderRect.Left - _blockRect.Right;
 
-                if (dist >= BlockGap)
+                if (dist >= BLOCK_GAP)
                     return false;
 
                 if (renderRect.Right < _blockRect.Right)

@@ -130,10 +130,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 Keyframe old_key = actin.key;
                 ParameterPoint key = old_key.key;
                 ParameterPoint[] anchors = s.ToArray();
-                Keyframe ok = actin.key;
-                InterpolationTypes it = ok.Interpolation;
-                Keyframe ok2 = actin.key;
-                Keyframe new_key = new Keyframe(key,anchors,it,ok2.TimeInterpolation);
+                InterpolationTypes it = old_key.Interpolation;
+                Keyframe new_key = new Keyframe(key,anchors,it,old_key.TimeInterpolation);
 
                 newActin.ModifiedKey = new_key;
                 actions.Add(newActin);

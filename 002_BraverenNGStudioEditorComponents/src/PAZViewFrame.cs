@@ -657,8 +657,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         protected override Visual GetVisualChild(int index)
         {
-            Visual v = vc[index] as Visual;
-            return v;
+            return vc[index];
         }
 
         private void SetRect(Rect r)

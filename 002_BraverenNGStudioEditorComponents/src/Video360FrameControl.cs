@@ -126,8 +126,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
     protected override Visual GetVisualChild(int index)
     {
-      Visual o = vc[index];
-      return o;
+      return vc[index];
     }
 
     #endregion

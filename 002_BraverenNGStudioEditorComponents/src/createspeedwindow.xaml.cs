@@ -35,8 +35,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             IView view = new Braveren.NGStudio.EditorComponents.MediaBrowser.HorizontalNavigatorView();
             view.Model = (IModel)model;
-            FrameworkElement frameworke = (FrameworkElement)view.UIElement;
-            browserGrid.Children.Add(frameworke);
+            browserGrid.Children.Add(view.UIElement);
         }
         private void OnBrowserSelectionChanged(object sender, BrowserSelectionChangedEventArgs e)
         {
