@@ -349,7 +349,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 
       // Now configure the new ZoomStrategy
-      _zoomCalculator.SetBoundaries(altimeSeqModel.TimelineStart, 86400, 1);
+      _zoomCalculator.SetBoundaries(altimeSeqModel.TimelineStart, TimelineModel.MAXTIMELINEZOOMOUT, 1);
       _zoomCalculator.PrepareZoom(altimeSeqModel.VisibleStartTime, altimeSeqModel.VisibleTimespan, (isScrubberInView ? SequenceModel.ScrubberTime : (altimeSeqModel.VisibleStartTime + altimeSeqModel.VisibleTimespan / 2)), false);
 
       (e.OriginalSource as FrameworkElement).CaptureMouse();
@@ -384,7 +384,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             temp = 0;
           }
           if ((VisibleStartTime + VisibleTimespan >= NavigatorStartTime + NavigatorTimespan) &&
-              (VisibleStartTime + VisibleTimespan < 86400) &&
+              (VisibleStartTime + VisibleTimespan < TimelineModel.MAXTIMELINEZOOMOUT) &&
               !Double.IsNaN(_zoomCalculator.EndAspectRate))
           {
             temp *= _zoomCalculator.EndAspectRate;

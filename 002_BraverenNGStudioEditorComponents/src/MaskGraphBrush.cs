@@ -201,7 +201,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public override GraphBase MoveHandleTo(Point point, ref int handleNumber)
         {
             //移动
-            if (handleNumber == 0)
+            if (handleNumber == (int)GraphHandleNumber.None)
             {
                 Move(point.X, point.Y);
                 return null;
@@ -337,7 +337,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             // Handle numbers above 5 are outside the tracker handles and get the plain arrow.
-            if (handleNumber > 5)
+            if (handleNumber > (int)GraphHandleNumber.Graph_Rotate)
             {
                 return Cursors.Arrow;
             }

@@ -324,7 +324,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Handle number 0 means the body is being dragged, and the point is then treated as a
             // delta rather than a position.
-            if (handleNumber == 0)
+            if (handleNumber == (int)GraphHandleNumber.None)
             {
                 Move(point.X, point.Y);
                 return null;

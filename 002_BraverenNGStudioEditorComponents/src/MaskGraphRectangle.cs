@@ -383,7 +383,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public override GraphBase MoveHandleTo(System.Windows.Point point, ref int handleNumber)
         {
-            if (handleNumber == 0)
+            if (handleNumber == (int)GraphHandleNumber.None)
             {
                 Move(point.X, point.Y);
                 return null;

@@ -429,7 +429,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Point pointAfterRotate = GraphicsHelper.RotatePoint(point, radian, rotateMiddle);
             Point tl = _rectPointList[0], tr = _rectPointList[1], br = _rectPointList[2], bl = _rectPointList[3];
             
-            if (handleNumber == 0)
+            if (handleNumber == (int)GraphHandleNumber.None)
             {
                 Move(point.X, point.Y);
                 return null;

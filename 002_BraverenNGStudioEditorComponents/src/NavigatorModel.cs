@@ -598,8 +598,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (!IsEditorMode)
             {
-                // Outside editor mode, zoom out is allowed while the navigator ends before 86400.
-                return NavigatorStartTime + NavigatorTimespan < 86400;
+                // Outside editor mode, zoom out is allowed while the navigator ends before the
+                // timeline's furthest zoom-out (MAXTIMELINEZOOMOUT).
+                return NavigatorStartTime + NavigatorTimespan < Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineModel.MAXTIMELINEZOOMOUT;
             }
             return NavigatorTimespan < _timelineModel.TimelineLength;
         }
