@@ -108,7 +108,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
 		protected override void OnRender(DrawingContext dc)
 		{
-			// Nothing is drawn for unreal ruler values (a start past 1440 hours) or a control under one pixel wide.
+			// Nothing is drawn for unreal ruler values (a start past 1440 hours) or a control under
+			// one pixel wide.
 			if (VisibleStartTime > 1440 * 3600 || ActualWidth < 1)
 				return;
 
