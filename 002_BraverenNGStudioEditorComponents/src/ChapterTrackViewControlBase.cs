@@ -266,6 +266,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void MarkerDragManager_QueryContinueDrag(object sender, QueryContinueDragEventArgs e)
         {
+            HitTestOverlayThenStrip();
+        }
+
+        /// <summary>
+        /// Hit-tests the overlay first, when there is one, and the strip second; null when the
+        /// pointer is over neither.
+        /// </summary>
+        private HitTestResult HitTestOverlayThenStrip()
+        {
             Point position;
             HitTestResult result = null;
             if (OverlayDropControl != null)
@@ -278,6 +287,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 position = MouseUtil.GetPosition(this);
                 result = VisualTreeHelper.HitTest(this, position);
             }
+            return result;
         }
 
         private IChapterMarkerItem GetChapterListItemAtPosition(Point Position, out ChapterTrackListBoxItem ListBoxItem)
@@ -408,18 +418,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The overlay is tested first and the strip second, because the pointer counts as
             // inside while it is over either one.
-            Point position;
-            HitTestResult result = null;
-            if (OverlayDropControl != null)
-            {
-                position = MouseUtil.GetPosition(OverlayDropControl);
-                result = VisualTreeHelper.HitTest(OverlayDropControl, position);
-            }
-            if (result == null)
-            {
-                position = MouseUtil.GetPosition(this);
-                result = VisualTreeHelper.HitTest(this, position);
-            }
+            HitTestResult result = HitTestOverlayThenStrip();
             // The pointer hit neither the overlay nor the strip, so it has left the timeline: the
             // drag feedback is made visible again, the frame hook is removed and any preview is
             // cancelled.

@@ -238,8 +238,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _RefreshHighlightImgRequire = false;
         private bool _RefreshHighlightImging = false;
         /// <summary>
-        /// Runs once per rendered frame while subscribed; HighLightDrop sets a flag and subscribes, so repeated mouse moves
-        /// between frames produce at most one recompute.
+        /// Runs once per rendered frame while subscribed; HighLightDrop sets a flag and subscribes,
+        /// so repeated mouse moves between frames produce at most one recompute.
         /// </summary>
         public void CompositionTarget_Rendering(object sender, EventArgs e)
         {
