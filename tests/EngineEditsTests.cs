@@ -90,6 +90,16 @@ public class EngineEditsTests : IDisposable
     }
 
     [Fact]
+    public void AShiftClickOnATrackWithoutSelectionExtendsTheSelectionOverTheBoxOfBothTracks()
+    {
+        var timeline = CreateTimeline(new[] { 4.0, 2.0 }, new[] { 4.0, 2.0 });
+        Click(timeline, 0, 1);
+
+        timeline.DoEditAction(EditActions.CLIP_SELECT, new EditActionParameterSelect(1, 1, 5, 5, SelectionType.Extend, true));
+        Assert.Equal(new[] { "0/0", "0/1", "1/0", "1/1" }, Selected(timeline).OrderBy(s => s));
+    }
+
+    [Fact]
     public void TheSelectedClipIsNudgedByAFrameAndDeleted()
     {
         var timeline = CreateTimeline(new[] { 4.0, 2.0, 3.0 });

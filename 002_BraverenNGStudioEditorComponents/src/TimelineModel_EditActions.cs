@@ -816,8 +816,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 uint clipCount = trackPoint.GetClipCount();
 
-                // Uses <= clipCount, so the loop also visits the index one past the last clip.
-                for (uint i = 0; i <= clipCount; ++i)
+                for (uint i = 0; i < clipCount; ++i)
                 {
                     // A clip counts if it starts inside the box, ends inside the box, or spans the
                     // whole box. MTime casts keep these comparisons at the time type's precision.
