@@ -180,4 +180,47 @@ public class MenusTests : IDisposable
         Assert.True(SequenceHelper.IsSingleFisheyeToStandardEffect(_sequence.Tracks[0], 1));
         Assert.False(SequenceHelper.IsSingleFisheyeToStandardEffect(_sequence.Tracks[0], 0));
     }
+
+    /// <summary>
+    /// The clip's property effect, described as the host lays it out: a Parameter element for
+    /// each of its parameters 0 to 5, each holding its value in its sixth attribute; the rotation,
+    /// parameter 5, stands at 30.
+    /// </summary>
+    class PropertyEffect : EngineEffect, IOperatorProperty
+    {
+        public PropertyEffect() : base(new OperatorId(Guid.Empty, new Guid("1AA2AED0-17F4-460C-B1B8-E71DC489EC7D"), Guid.Empty), SourceCategories.Video) { }
+
+        public new System.Xml.XmlDocument XML
+        {
+            get
+            {
+                var xml = new System.Xml.XmlDocument();
+                xml.LoadXml("<Property>" + string.Concat(Enumerable.Range(0, 6).Select(id => "<Parameter id=\"" + id + "\" type=\"double\" min=\"-720\" max=\"720\" default=\"0\" value=\"" + (id == 5 ? 30 : 0) + "\" />")) + "</Property>");
+                return xml;
+            }
+        }
+    }
+
+    [Fact]
+    public void RotateRightTurnsTheSelectedImageClipsAQuarterClockwiseAndSkipsOneWithoutEffects()
+    {
+        var rotated = new EngineClip(0, 4) { ObjectType = ObjectType.Image, IsSelected = true };
+        rotated.Effects.Add(new PropertyEffect());
+        var menu = CreateClipMenu(0, rotated, new EngineClip(4, 4) { ObjectType = ObjectType.Image, IsSelected = true });
+
+        menu.RotateRightCommand.Execute(null);
+
+        var action = ((OperatorInterpolationAction[])Executed<IEffectInterpolationCommand>().CallsOf("SetActions").Single()[0]).Single();
+        Assert.Equal(5, action.ParameterID);
+        Assert.Equal(120, ((TypedParameterValue<double>)action.key.key.Value).Value);
+    }
+
+    [Fact]
+    public void ShowInExplorerOnAClipWhoseMediaIsNoFileOpensNothing()
+    {
+        var menu = CreateClipMenu(0, new EngineClip(0, 4) { ObjectType = ObjectType.MovieSource, DbObject = new EngineDbObject(new Braveren.PinnacleServices.AssetDb.DbRecord { Guid = Guid.NewGuid() }) });
+
+        Assert.True(menu.IsShowExplorerVisible);
+        menu.ShowExplorerCommand.Execute(null);
+    }
 }

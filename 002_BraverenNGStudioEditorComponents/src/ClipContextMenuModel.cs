@@ -2735,6 +2735,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (tempSubRecord != null)
                tempRecord = tempSubRecord.SuperRecord as DbFileRecord;
          }
+         if (tempRecord == null)
+         {
+            return;
+         }
 
          // Opens Explorer with the file selected. The path is changed to backslashes and quoted so
          // that spaces survive. Sub-records are resolved to their parent file record.
@@ -2993,7 +2997,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand RotateRightCommand { get { return _rotateRightCommand; } }
       void ExecuteRotateRight(object parameter)
       {
-         SelectTrackAndClip(false);
+         SelectTrackAndClip(true);
       }
 
       /// <summary>
@@ -3017,7 +3021,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          if (canDoEdit)
          {
             // Only Image, Picture and MovieSource clips in the selection are rotated; other types
-            // are skipped. A false rightAndLeft means rotate right (+1).
+            // are skipped. A true rightAndLeft means rotate right (+1).
             for (int i = tracks.Count, index = 0; index < i; index++)
             {
                uint track = tracks[index];
@@ -3144,7 +3148,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
          IEffectCollection effectCollection = GetClipEffectCollection(track, clipIndex, isExternEffect);
 
          effectCollection = GetClipEffectCollection(track, clipIndex, isExternEffect);
-         if (effectCollection == null)
+         if (effectCollection == null || effectCollection.Count == 0)
          {
             return;
          }
@@ -3244,7 +3248,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       public ICommand RotateLeftCommand { get { return _rotateLeftCommand; } }
       void ExecuteRotateLeft(object parameter)
       {
-         SelectTrackAndClip(true);
+         SelectTrackAndClip(false);
       }
       bool CanExecuteRotateLeft(object parameter)
       {
