@@ -885,11 +885,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         /// <summary>
         /// Inverse of GetZoomSize, clamped to -100..100. For example, a factor of 1.835 gives (100
-        /// - 54.5) / 0.91 = 50. A factor of 0 gives an infinite quotient and clamps to -100.
+        /// - 54.5) / 0.91 = 50. A factor of 0 gives an infinite quotient and clamps to -100. A
+        /// negative factor, from an edge dragged past the opposite one, clamps to 100.
         /// </summary>
         public double GetZoomValue(double inZoom)
         {
-            if (inZoom >= 1)
+            if (inZoom >= 1 || inZoom < 0)
             {
                 return Math.Min(100, (100 - (100 / inZoom)) / 0.91);
             }
