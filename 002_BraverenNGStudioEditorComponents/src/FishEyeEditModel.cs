@@ -541,17 +541,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
             }
         }
-        public System.Drawing.Brush StaticBrush
+        public System.Windows.Media.Brush StaticBrush
         {
             get
             {
-                // The resource is looked up as a System.Drawing brush, and White is used when it
-                // is missing or of another type.
-                System.Drawing.Brush brush = System.Windows.Application.Current.Resources["Skin02_panoramaFrameColor_Brush"] as System.Drawing.Brush; 
+                // The resource is looked up as a WPF brush, and White is used when it is missing or
+                // of another type.
+                System.Windows.Media.Brush brush = System.Windows.Application.Current.Resources["Skin02_panoramaFrameColor_Brush"] as System.Windows.Media.Brush; 
                 if (brush != null)
                     return brush;
                 else
-                    return System.Drawing.Brushes.White;
+                    return System.Windows.Media.Brushes.White;
             }
         }
         #endregion
