@@ -84,7 +84,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
         /// Sorts the clip's stored formatter into one of three slots. Any parameter with keyframes
         /// makes it animated, or on-the-fly if that mode is already selected; no keyframes forces
-        /// static mode. Slots that stay empty are filled with default formats, and all three are
+        /// static mode. Slots that stay empty are filled with default formats (the animated and
+        /// on-the-fly ones stay null while the source size is unknown), and each format present is
         /// given the clip duration (RecOut - RecIn).
         /// </summary>
         private void RebuildPanAndZoom()
@@ -176,8 +177,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsPAZCountDownOn = false;
             }
             _staticFormat.Duration = (MTime)dFrom;
-            _animatedFormat.Duration = (MTime)dFrom;
-            _onTheFlyFormat.Duration = (MTime)dFrom;
+            if (_animatedFormat != null)
+                _animatedFormat.Duration = (MTime)dFrom;
+            if (_onTheFlyFormat != null)
+                _onTheFlyFormat.Duration = (MTime)dFrom;
             
         }
 

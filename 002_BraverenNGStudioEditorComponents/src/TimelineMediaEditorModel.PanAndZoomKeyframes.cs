@@ -13,14 +13,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
         /// <summary>
         /// Adds one MODIFY_KEY for each action on a synced parameter, so its last keyframe takes
-        /// the value that action sets. The input actions are kept first and in order. Returns null
-        /// when there is no formatter property, and the callers then pass that on as their action
-        /// list.
+        /// the value that action sets. The input actions are kept first and in order. Returns them
+        /// unchanged when there is no formatter property.
         /// </summary>
         private OperatorInterpolationAction[] SynchronizeLastkeyframe(OperatorInterpolationAction[] actions)
         {
             if (_FormatterProperty == null)
-                return null;
+                return actions;
 
             System.Collections.Generic.List<OperatorInterpolationAction> resActions = new System.Collections.Generic.List<OperatorInterpolationAction>();
 

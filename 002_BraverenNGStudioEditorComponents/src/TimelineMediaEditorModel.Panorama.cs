@@ -544,7 +544,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             else
             {
                 _fxPanorama.Clear();
-                var item2 = new TimelineFxItem(_fxColor, _source, _seq, _track, _source.As<IBaseClip>(), effect.ObjectId, CommandSequence, prop.ID, usage, SourceCategories.Video, name, true, true, false, false, null, false);
+                var item2 = new TimelineFxItem(_fxPanorama, _source, _seq, _track, _source.As<IBaseClip>(), effect.ObjectId, CommandSequence, prop.ID, usage, SourceCategories.Video, name, true, true, false, false, null, false);
                 item2.IsKeyframeExpand = IsKeyframeExpand;
                 item2.IsExpandEnable = IsExpandEnable;
                 _fxPanorama.Add(item2);
