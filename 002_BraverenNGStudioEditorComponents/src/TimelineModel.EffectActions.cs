@@ -763,8 +763,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                 }
 
-                // On Execute, the command is run with the execute flag false and testOnly true.
-                // Other action types pass their own flags.
+                // A drag-over simulation only tests the command; a drop executes it unless testOnly
+                // is set.
                 if (actionType == EditActionType.Simulate)
                 {
                     res.CanDo = cmd != null ? ExecuteCommand(cmd, false, true) : false;

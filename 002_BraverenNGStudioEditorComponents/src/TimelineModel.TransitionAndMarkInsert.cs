@@ -94,8 +94,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         }
                     }
                 }
-                // A real insert always executes for real, even when a test-only pass was
-                // requested.
+                // A drag-over simulation only tests the command; a drop executes it unless testOnly
+                // is set.
                 if (actionType == EditActionType.Simulate)
                 {
                     result.CanDo = cmd != null ? ExecuteCommand(cmd, false, true) : false;
