@@ -1220,6 +1220,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 _propertyParam, ref rectParam, bWideScreen))
             {
                 mainCanvas.Visibility = System.Windows.Visibility.Collapsed;
+                _propertyParam.Rotation = -_propertyParam.Rotation;
                 return;
             }
             mainCanvas.Visibility = System.Windows.Visibility.Visible;

@@ -377,9 +377,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Example: start 3 and end 9 give a count of 7, so the centre is 9 - 3 = 6.
             VisibleCenterIndex = VisibleEndIndex - VisibleClipsCount / 2;
 
-            // The time range is taken from the same two pixel positions as the index range.
-            VisibleStartTime = _panel.TranslatePoint(new Point(HorizontalOffset, 0));
-            VisibleEndTime = _panel.TranslatePoint(new Point(HorizontalOffset + ViewportWidth, 0));
+            // The time range runs from the start of the first visible clip to the end of the last.
+            VisibleStartTime = StorylineModel.GetStart(VisibleStartIndex);
+            VisibleEndTime = StorylineModel.GetStart(VisibleEndIndex) + StorylineModel.GetDuration(VisibleEndIndex);
         }
 
         private void OnScrollChanged(object sender, ScrollChangedEventArgs e)

@@ -316,9 +316,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				if (param != null)
 				{
 					// The commit is sent, and the event marked handled, only when the drag passed
-					// the threshold; a plain click sends no commit and stays unhandled.
+					// the threshold; otherwise a Cancel undoes any preview trim sent during the
+					// drag, and the event stays unhandled.
 					if (DoTrimCore(param.EventArgs.GetPosition(Mouse.Captured), EditActionType.DoIt))
 						param.EventArgs.Handled = true;
+					else
+						this.TrimEditorModel.DoTrim(0, this._isTrimmingLeftMode, EditActionType.Cancel);
 				}
 
 				// Released only after the commit, because the final position is read relative to

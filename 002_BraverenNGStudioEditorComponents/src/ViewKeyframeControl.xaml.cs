@@ -193,6 +193,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 					case FaderKeyType.None:
 						return ViewKeyFrameListAction.Add;
 					case FaderKeyType.Value: 
+					default:
 						return ViewKeyFrameListAction.RemoveSingleKeyFrame;
 				}
 			}
