@@ -188,7 +188,7 @@ public class MenusTests : IDisposable
     /// </summary>
     class PropertyEffect : EngineEffect, IOperatorProperty
     {
-        public PropertyEffect() : base(new OperatorId(Guid.Empty, new Guid("1AA2AED0-17F4-460C-B1B8-E71DC489EC7D"), Guid.Empty), SourceCategories.Video) { }
+        public PropertyEffect() : base(BraverenStudio.PropertyEffectID, SourceCategories.Video) { }
 
         public new System.Xml.XmlDocument XML
         {
