@@ -333,8 +333,10 @@ public class EngineEditsTests : IDisposable
     {
         var timeline = CreateTimeline(new[] { 4.0 });
         EngineClip clip = _sequence.Tracks[0].Clips[0];
+        timeline.OnTimeFreeze += freeze => timeline.DoEditAction(EditActions.TIME_FREEZE_INSERT, freeze);
 
         timeline.CanDoEditAction(EditActions.TIME_FREEZE_INSERT, EditActionType.DoIt, new EditActionParameterTimeFreeze(null, 0, 0, new MTime(1), new MTime(2)));
+        timeline.CanDoEditAction(EditActions.TIME_FREEZE, EditActionType.DoIt, new EditActionParameterTimeFreezeTime(1, 2, 0, 0));
         timeline.CanDoEditAction(EditActions.AddPanoramaEffect, EditActionType.DoIt, new EditActionParameterPanoramaEffectAdd(0, 1.0, default(OperatorId)));
         Assert.Empty(SequenceHelper.GetTimeFreeze(_sequence.GetTrack(0), 0));
         Assert.Null(clip.Panorama);

@@ -169,10 +169,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint version = Document.DocumentVersion;
             Document.SetVersionProtection(version, true);
 
-            // Inserts the freeze through the OnTimeFreeze delegate first. The trim that follows then
-            // lengthens the clip by the same duration, so the frozen frames add to the clip's
-            // length instead of replacing its frames.
-            OnTimeFreeze(new EditActionParameterTimeFreeze(null, trackIndex, clipIndex, duration, para.Time));
+            // Inserts the freeze through the OnTimeFreeze delegate first, unless this only tests the
+            // action. The trim that follows then lengthens the clip by the same duration, so the
+            // frozen frames add to the clip's length instead of replacing its frames.
+            if (!testOnly)
+                OnTimeFreeze(new EditActionParameterTimeFreeze(null, trackIndex, clipIndex, duration, para.Time));
 
             ISequenceAdjustCommand adjustCommand = this.CreateCommand<ISequenceAdjustCommand>();
             // Trims at the last frame of the clip: its record-in plus its duration, minus one
