@@ -216,11 +216,12 @@ public class MenusTests : IDisposable
     }
 
     [Fact]
-    public void ShowInExplorerOnAClipWhoseMediaIsNoFileOpensNothing()
+    public void ShowInExplorerOnAClipWhoseMediaIsNoFileOpensNothingAndWithoutAClipIsHidden()
     {
         var menu = CreateClipMenu(0, new EngineClip(0, 4) { ObjectType = ObjectType.MovieSource, DbObject = new EngineDbObject(new Braveren.PinnacleServices.AssetDb.DbRecord { Guid = Guid.NewGuid() }) });
 
         Assert.True(menu.IsShowExplorerVisible);
         menu.ShowExplorerCommand.Execute(null);
+        Assert.False(new ClipContextMenuModel(null).IsShowExplorerVisible);
     }
 }

@@ -1058,10 +1058,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       {
          get
          {
-            // With no valid clip this returns true, unlike the other visibility checks.
+            // With no valid clip there is no file to show, as in the other visibility checks.
             if (!IsClipModelValid)
             {
-               return true;
+               return false;
             }
 
             ObjectType objectType = ClipModel.BaseClip.ObjectType;
