@@ -192,9 +192,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 break;
                             fxRecord = subRecord.SuperRecord as DbFxRecord;
                             // Only the first element of the sub-id path is used as the preset id;
-                            // an empty path would throw here, unlike the guarded read in the
-                            // effect-add path.
-                            subRecordId = subRecord.SubIdPath[0];
+                            // an empty path keeps preset 0, as in the effect-add path.
+                            if (subRecord.SubIdPath.Length > 0)
+                                subRecordId = subRecord.SubIdPath[0];
                             break;
                         }
                     }
@@ -601,9 +601,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     insertIn = (double)new MTime(0f);
                     // An equal start and end index means the mark-out falls in a gap, so the
                     // insert begins at the end of the clip before the gap, but never before the
-                    // mark-in; a gap before the first clip would read index minus one, which wraps
-                    // around for an unsigned index.
-                    if (startClipAtOut == endClipAtOutThen)
+                    // mark-in; a gap before the first clip (or an empty track) has no clip before it.
+                    if (startClipAtOut == endClipAtOutThen && startClipAtOut > 0)
                     {
                         MTime lastTimelineClipAssetIn = new MTime(track.GetClipTime(startClipAtOut - 1, (uint)e_HILO_AB_TAG.TT_MARK_OUT)).Align(FrameLength);
                         if (MarkOutTime > lastTimelineClipAssetIn)
@@ -614,13 +613,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else if (inType == MarkType.Off)
                 {
                     insertIn = (double)MarkInTime;
-                    // Assumes the track has at least one clip; with an empty track the unsigned
-                    // index wraps around.
-                    MTime lastTimelineClipAssetOut = new MTime(track.GetClipTime(PreTrackLength - 1, (uint)e_HILO_AB_TAG.TT_MARK_OUT)).Align(FrameLength);
+                    // An empty track has no last clip, and a mark-in past the last clip has no
+                    // clip after it; the gap check below then takes the out point from the source
+                    // length.
+                    MTime lastTimelineClipAssetOut = PreTrackLength > 0 ? new MTime(track.GetClipTime(PreTrackLength - 1, (uint)e_HILO_AB_TAG.TT_MARK_OUT)).Align(FrameLength) : MarkInTime;
                     insertOut = (double)lastTimelineClipAssetOut;
                     if (startClipAtIn == endClipAtIn)
                     {
-                        MTime fistTimelineClipAssetIn = new MTime(track.GetClipTime(startClipAtIn, (uint)e_HILO_AB_TAG.TT_MARK_IN)).Align(FrameLength);
+                        MTime fistTimelineClipAssetIn = startClipAtIn < PreTrackLength ? new MTime(track.GetClipTime(startClipAtIn, (uint)e_HILO_AB_TAG.TT_MARK_IN)).Align(FrameLength) : MarkInTime;
                         // A mark-in past the last clip has no following clip, so the out point
                         // comes from the source length, e.g. in 5 s with source 2 s to 6 s gives
                         // out 9 s.
