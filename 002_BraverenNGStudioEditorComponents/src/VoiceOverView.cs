@@ -728,11 +728,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
             }
 
-            // OK is only ever turned off here, never back on.
-            if(!IsFixedDrive(displayPath))
-            {
-                sender.EnableOk(args.hwnd, false);
-            }
+            // OK follows the selected folder: off on a disallowed drive, on again on an allowed one.
+            sender.EnableOk(args.hwnd, IsFixedDrive(displayPath));
         }
 
         /// <summary>
