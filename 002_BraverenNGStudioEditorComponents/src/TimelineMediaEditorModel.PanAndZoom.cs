@@ -584,7 +584,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				}
 				else if (actions is OperatorParameterAction)
 				{
-                    OnEffectParametersChanged2((OperatorParameterAction)actions, Position, oIds as int[]);
+                    OnEffectParametersChanged2((OperatorParameterAction)actions, Position - RecIn, oIds as int[]);
 				}
 			}
 		}
