@@ -155,7 +155,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       _px = GetValue<double>(OperatorIDs.Mask3DParameterID_X);
       _py = GetValue<double>(OperatorIDs.Mask3DParameterID_Y);
       _pz = GetValue<double>(OperatorIDs.Mask3DParameterID_Z);
-      GraphDataToParameter();
+      ParameterToGraphData();
     }
 
     public override System.Windows.Input.Cursor GetHandleCursor(int handleNumber)
